@@ -1,0 +1,11 @@
+using static Assets.Code.RedNodes.NumCompareNode;
+
+namespace Assets.Code.AI
+{
+    /// <summary>
+    /// The class has no members.
+    /// </summary>
+    public class AiParameterSource 
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using Assets.Code.Data;
+using Assets.Code.GameData;
+using Assets.Code.Library;
+using Assets.Code.RoleInfo;
+using Assets.Code.Library.Fields;
+using Assets.Code.Utils;
+
+namespace Assets.Code.ActOut
+{
+    /// <summary>
+    /// Builds one ActorDataActOut per CSV entry, passing the parse id and text straight to its
+    /// constructor.
+    /// </summary>
+    public class LibraryActorDataActOut : LibraryDataContainerCsv<ActorDataActOut>
+    {
+        public LibraryActorDataActOut() : base(
+            (parseId, csvText) => new ActorDataActOut(parseId, csvText)
+        )
+        {}
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using Assets.Code.Utils;
+using Assets.Code.Utils.Attributes;
+using Assets.Code.Bundles;
+
+namespace Assets.Code.Actor
+{
+    /// <summary>
+    /// Cosmetic database of actor skins, built on the shared cosmetic base.
+    /// </summary>
+    public class ResourceDatabaseActorSkins : ResourceDatabaseActorCosmetic<ResourceDatabaseActorSkins, ResourceActorSkin>
+    {
+        
+    }
+}

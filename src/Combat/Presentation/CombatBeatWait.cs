@@ -1,0 +1,6 @@
+namespace Assets.Code.Combat.Presentation
+{
+    public class CombatBeatWait : CombatBeat
+    {
+    }
+}

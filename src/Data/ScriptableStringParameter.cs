@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Assets.Code.Data
+{
+    /// <summary>
+    /// String parameter asset that keeps its value in the shared storage.
+    /// </summary>
+    [CreateAssetMenu(menuName = PATH_ASSET_CREATE_MENU_SCRIPTABLE_PARAMETER + "String")]
+    public class ScriptableStringParameter : ScriptableParameter<string>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour of its own.
+/// </summary>
+public class DisableOnSwitchBhv : MonoBehaviour
+{
+
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Assets.Code.Events;
+using Assets.Code.Run.RunLogEntry;
+
+namespace Assets.Code.Run.Queries
+{
+	/// <summary>
+	/// Query object sent through the event system so listeners can fill it with chapter log
+	/// entries, which the caller then reads back.
+	/// </summary>
+	public class QueryRunLogChapter : QueryBase
+	{
+		protected QueryRunLogChapter(int? chapter, bool isChronological)
+		{
+			m_DisplayedLogEntries = new List<RunLogEntryBase>();
+			m_Chapter = chapter;
+			m_IsChronological = isChronological;
+		}
+
+		public static QueryRunLogChapter Trigger(int? chapter, bool isChronological)
+		{
+			QueryRunLogChapter query = new QueryRunLogChapter(chapter, isChronological);
+			EventManager.TriggerEvent(query);
+			return query;
+		}
+
+		/// <summary>
+		/// List.Sort is not stable, so entries with equal priority may not keep the order set by
+		/// the reverse step.
+		/// </summary>
+		public void Add(IEnumerable<RunLogEntryBase> entries)
+		{
+			int DisplayPrioritySortPredicate(RunLogEntryBase runLogEntryA, RunLogEntryBase runLogEntryB)
+			{
+				return runLogEntryB.m_RunLogEntryType.m_DisplayPrirorityValue.CompareTo(runLogEntryA.m_RunLogEntryType.m_DisplayPrirorityValue);
+			}
+
+			m_DisplayedLogEntries.AddRange(entries);
+
+			if (!m_IsChronological)
+			{
+				m_DisplayedLogEntries.Reverse();
+			}
+
+			// Sorts by display priority, highest first, because the comparison puts B before A.
+			m_DisplayedLogEntries.Sort(DisplayPrioritySortPredicate);
+		}
+
+		public IReadOnlyList<RunLogEntryBase> DisplayedLogEntries => m_DisplayedLogEntries;
+		public readonly int? m_Chapter;
+		public readonly bool m_IsChronological;
+
+		private List<RunLogEntryBase> m_DisplayedLogEntries;
+	}
+}

@@ -1,0 +1,12 @@
+using Assets.Code.Core.SubSystems;
+
+namespace Assets.Code.Source
+{
+    public interface ISourceSetable
+    {
+        /// <summary>
+        /// Pairs a source category with an id string.
+        /// </summary>
+        void SetSource(SourceType sourceType, string sourceId);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Code.UI.Elements
+{
+    public interface IUiBase
+    {
+        /// <summary>
+        /// Read-only visibility flag.
+        /// </summary>
+        bool IsVisible { get; }
+    }
+}

@@ -1,0 +1,34 @@
+using Assets.Code.UI.Canvases;
+using Assets.Code.Utils;
+using UnityEngine;
+
+namespace Assets.Code.UI.Tooltips
+{
+	public class DebugPlainTextTooltipBhv : TooltipUiBhv
+	{
+		[Header("Debug Plain Text Tooltip"), SerializeField]
+		private string m_text;
+
+		/// <summary>
+		/// Registers its text after start and then runs base Start from Awake itself.
+		/// </summary>
+		protected override void Awake()
+		{
+			AddPostStartCallback(() =>
+			{
+				SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.SetTooltipText(this, m_text);
+			});
+
+			base.Start();
+		}
+
+		public override void OnHoverStarted()
+		{
+			// An empty inspector string never opens a panel.
+			if (!string.IsNullOrEmpty(m_text))
+			{
+				base.OnHoverStarted();
+			}
+		}
+	}
+}

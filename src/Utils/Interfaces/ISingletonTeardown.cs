@@ -1,0 +1,10 @@
+namespace Assets.Code.Utils.Interfaces
+{
+    public interface ISingletonTeardown
+    {
+        /// <summary>
+        /// Tears down singleton state.
+        /// </summary>
+        void TeardownSingleton();
+    }
+}

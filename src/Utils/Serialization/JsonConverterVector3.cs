@@ -1,0 +1,57 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Assets.Code.Utils.Serialization
+{
+    /// <summary>
+    /// Writes a Vector3 as an object with keys m_x, m_y and m_z, e.g. (1, 2, 3) gives
+    /// {"m_x":1.0,"m_y":2.0,"m_z":3.0}.
+    /// </summary>
+    public class JsonConverterVector3 : JsonConverter
+    {
+        private class Vector3Data
+        {
+            public float m_x = 0.0f;
+            public float m_y = 0.0f;
+            public float m_z = 0.0f;
+            
+            public Vector3Data(Vector3 v3)
+            {
+                m_x = v3.x;
+                m_y = v3.y;
+                m_z = v3.z;
+            }
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            JObject.FromObject(new Vector3Data((Vector3) value)).WriteTo(writer);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            JObject jsonObj = JToken.ReadFrom(reader) as JObject;
+
+            // A JSON null or non-object reads as the zero vector.
+            if (jsonObj == null)
+            {
+                return new Vector3();
+            }
+
+            // All three keys must be present, or the read fails.
+            Vector3 vector3 = new Vector3(jsonObj["m_x"].Value<float>(),
+                jsonObj["m_y"].Value<float>(),
+                jsonObj["m_z"].Value<float>());
+            return vector3;
+        }
+        
+        public override bool CanConvert(Type objectType)
+        {
+            return typeof(Vector3) == objectType;
+        }
+
+        public override bool CanRead => true;
+    }
+}

@@ -1,0 +1,43 @@
+using Newtonsoft.Json.Serialization;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace Assets.Code.Utils.Serialization
+{
+	/// <summary>
+	/// Newtonsoft resolver that also includes non-public fields Unity would serialize.
+	/// </summary>
+	public class UnityContractResolver : DefaultContractResolver
+	{
+		public UnityContractResolver()
+		{
+		}
+
+		protected override List<MemberInfo> GetSerializableMembers(System.Type objectType)
+		{
+			List<MemberInfo> serializedMembers = base.GetSerializableMembers(objectType);
+
+			// Non-public instance fields are added so private fields Unity serializes are also
+			// saved.
+			List<FieldInfo> serializedFields = ReflectionUtils.GetSerializedFieldsWithInheritance(objectType, BindingFlags.FlattenHierarchy | BindingFlags.NonPublic | BindingFlags.Instance);
+			serializedMembers.AddRange(serializedFields);
+
+			return serializedMembers;
+		}
+		
+		protected override IList<JsonProperty> CreateProperties(System.Type type, Newtonsoft.Json.MemberSerialization memberSerialization)
+		{
+			IList<JsonProperty> members = base.CreateProperties(type, memberSerialization);
+
+			foreach (JsonProperty property in members)
+			{
+				// Forces every member readable and writable so private and read-only members still
+				// round-trip.
+				property.Readable = true;
+				property.Writable = true;
+			}
+
+			return members;
+		}
+	}
+}
