@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Assets.Code.Utils;
 
 public class DebugMgr : SingletonMonoBehaviour<DebugMgr> {
     static readonly float REPEAT_TIME = 0.5f;

@@ -2,6 +2,7 @@ using Assets.Code.Campaign;
 using Assets.Code.Data.Utils;
 using UnityEngine;
 using Assets.Code.Utils;
+using Assets.Code.Data;
 
 //================================================================
 //! Populate a character stats context from the campaign roster.

@@ -347,7 +347,7 @@ public class GameInstaller : MonoBehaviourInstaller, IMainInstaller, IInstaller,
     {
         // Only the first Install from the uninitialized state claims the global main-installer
         // slot; later calls do not reassign it.
-        if (State == InstallerState.UNINITIALIZED)
+        if (State == InstallerState.None)
         {
             Globals.MainInstaller = this;
         }

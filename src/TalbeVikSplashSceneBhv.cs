@@ -290,7 +290,7 @@ public class TalbeVikSplashSceneBhv : MonoBehaviour
         int curMonitorNumber = PlayerPrefs.GetInt("RHCurrentMonitor", -1);
         if (curMonitorNumber >= 0)
         {
-            var displays = MonitorPicker.GetDisplays();
+            var displays = MonitorPickerBhv.GetDisplays();
             if (displays != null)
             {
                 for (int displayIndex = 0; displayIndex < displays.Length; ++displayIndex)
@@ -312,7 +312,7 @@ public class TalbeVikSplashSceneBhv : MonoBehaviour
                                 if (displays[monitorIndex].monitorNumber == curMonitorNumber)
                                 {
                                     EventManager.AddListener<EventMonitorSwapped>(HandleEventMonitorSwapped);
-                                    MonitorPicker.Swap(this, displays[monitorIndex]);
+                                    MonitorPickerBhv.Swap(this, displays[monitorIndex]);
                                     monitorSwapped = true;
                                     return monitorSwapped;
                                 }

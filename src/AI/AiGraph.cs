@@ -1,6 +1,4 @@
-using Assets.Code.Encounters;
 using Assets.Code.Locale;
-using Assets.Code.Locale.ScriptableObjects;
 using Assets.Code.RedNodes;
 using Assets.Code.Utils;
 using UnityEngine;

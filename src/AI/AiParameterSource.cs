@@ -1,4 +1,3 @@
-using static Assets.Code.RedNodes.NumCompareNode;
 
 namespace Assets.Code.AI
 {

@@ -2,7 +2,6 @@ using Assets.Code.Actor;
 using Assets.Code.Library;
 using Assets.Code.RedNodes;
 using Assets.Code.Utils;
-using static Assets.Code.RedNodes.NumCompareNode;
 
 namespace Assets.Code.AI
 {

@@ -5,7 +5,7 @@ namespace Assets.Code.Achievements
     /// "actor_death"; a new entry must follow the same ToLowerInvariant pattern or it will not
     /// match the other lower-case keys.
     /// </summary>
-    public class AchievementType : Utils.CustomEnum<AchievementType>
+    public class AchievementType : CustomEnum<AchievementType>
     {
         // Called after a Actor is killed/dies
         [Utils.Attributes.StaticInitializer] public static readonly AchievementType ACTOR_DEATH = new("ACTOR_DEATH".ToLowerInvariant());

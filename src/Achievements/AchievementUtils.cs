@@ -54,7 +54,7 @@ namespace Assets.Code.Achievements
             }
 
             // Keeps only the library actors whose guid the current roster contains.
-            return ActorInstanceLibrary.Instance.GetLibraryElementKeys(actorInstance =>
+            return SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElementKeys(actorInstance =>
                 CampaignBhv.Instance.Roster.GetIsActorInRoster(actorInstance.m_ActorGuid));
         }
 
@@ -75,7 +75,7 @@ namespace Assets.Code.Achievements
             var count = 0;
             foreach (var actorGuid in actorGuids)
             {
-                var actorInst = ActorInstanceLibrary.Instance.GetLibraryElement(actorGuid);
+                var actorInst = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
 
                 if (predicate.Invoke(actorInst))
                 {
@@ -89,10 +89,10 @@ namespace Assets.Code.Achievements
         private static int CountInnsIf(Predicate<InnDefinition> predicate)
         {
             var count = 0;
-            var numberInns = InnLibrary.Instance.GetNumberOfLibraryElements();
+            var numberInns = SingletonMonoBehaviour<Library<string, InnDefinition>>.Instance.GetNumberOfLibraryElements();
             for (var index = 0; index < numberInns; index++)
             {
-                var innDef = InnLibrary.Instance.GetLibraryElementAtIndex(index);
+                var innDef = SingletonMonoBehaviour<Library<string, InnDefinition>>.Instance.GetLibraryElementAtIndex(index);
                 if (predicate.Invoke(innDef))
                 {
                     count++;
@@ -130,7 +130,7 @@ namespace Assets.Code.Achievements
                 pairTags.Add(tag);
                 foreach (var actorGuid in relationshipConnection.ActorGuids)
                 {
-                    var actorInst = ActorInstanceLibrary.Instance.GetLibraryElement(actorGuid);
+                    var actorInst = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
                     pairTags.Add(actorInst.ActorDataId);
                 }
             }

@@ -3,12 +3,7 @@ using Assets.Code.Data;
 using Assets.Code.Resource;
 using Assets.Code.Library;
 using Assets.Code.Utils;
-using Assets.Code.GameData;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Prop;
-using Assets.Code.Prop.Hotkeys;
-using Assets.Code.Core;
-using Assets.Code.Server.Responses;
 using Newtonsoft.Json;
 
 namespace Assets.Code.ActOut

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Library;
-using Assets.Code.Library.Fields;
 using Assets.Code.Resource;
 
 namespace Assets.Code.ActOut

@@ -1,8 +1,5 @@
 using Assets.Code.Data;
-using Assets.Code.GameData;
 using Assets.Code.Library;
-using Assets.Code.RoleInfo;
-using Assets.Code.Library.Fields;
 using Assets.Code.Utils;
 
 namespace Assets.Code.ActOut

@@ -17,7 +17,7 @@ using Assets.Code.Skill;
 using Assets.Code.Source;
 using Assets.Code.Effect;
 using Assets.Code.Stress;
-using static Assets.Code.Actor.ActorController;
+using Assets.Code.Actor.ActorController;
 using Assets.Code.Unlock;
 using Assets.Code.Utils;
 using Assets.Code.UI;

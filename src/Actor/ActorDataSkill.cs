@@ -6,7 +6,6 @@ using Assets.Code.Buff;
 using Assets.Code.Condition;
 using Assets.Code.Data;
 using Assets.Code.Duration;
-using Assets.Code.Identification;
 using Assets.Code.Item;
 using Assets.Code.Library;
 using Assets.Code.Math;
@@ -876,7 +875,7 @@ namespace Assets.Code.Actor
         /// Duplicates between the two parts are not removed. A null actor returns only the absolute
         /// ranks.
         /// </summary>
-        public IReadOnlyList<int> GetTargetRanks(ActorInstance relativeRanksActor)
+        public IReadOnlyList<int> GetTargetRanks(ActorInstance relativeRanksActor = null)
         {
             List<int> targetRanks = new List<int>();
 

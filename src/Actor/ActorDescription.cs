@@ -7,7 +7,6 @@ using Assets.Code.Source;
 using Assets.Code.Utils;
 using UnityEngine;
 using Assets.Code.Buff;
-using Assets.Code.Party;
 using Assets.Code.Actor;
 using Assets.Code.UI;
 using Assets.Code.Math;

@@ -1,4 +1,5 @@
 using Assets.Code.Library;
+using Assets.Code.Utils;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -25,7 +26,7 @@ namespace Assets.Code.Actor
 		/// Returns null when validation is on and the actor data id is not in the class library.
 		/// With validate false, any parsed id is accepted.
 		/// </summary>
-		public static ActorInfo Parse(JObject jsonObject, bool validate)
+		public static ActorInfo Parse(JObject jsonObject, bool validate = true)
 		{
 			ActorInfo actorInfo = null;
 

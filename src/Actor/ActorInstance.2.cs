@@ -222,8 +222,8 @@ namespace Assets.Code.Actor
                 var dyingActor = SingletonMonoBehaviour<Library.Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorDeathEvent.m_DyingActorGuid);
                 if (dyingActor != null)
                 {
-                    IncrementActorCount(ActorInstance.ActorCountType.KILL_ACTOR_ID, dyingActor.ActorDataId);
-                    IncrementActorCounts(ActorInstance.ActorCountType.KILL_ACTOR_TAG, dyingActor.GetActiveTags());
+                    IncrementActorCount(ActorCountType.KILL_ACTOR_ID, dyingActor.ActorDataId);
+                    IncrementActorCounts(ActorCountType.KILL_ACTOR_TAG, dyingActor.GetActiveTags());
                 }
             }
 

@@ -27,7 +27,7 @@ using Assets.Code.Quirk.Events;
 using Assets.Code.Run;
 using Assets.Code.Skill;
 using Assets.Code.Skill.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Source;
 using Assets.Code.Token;
 using Assets.Code.UI.Events;

@@ -1,69 +1,39 @@
-using Assets.Code.Ability;
-using Assets.Code.ActionPreview;
-using Assets.Code.Actor.ActorBehavior;
 using Assets.Code.Actor.ActorContainer;
-using Assets.Code.Actor.AI;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
-using Assets.Code.Actor.View;
 using Assets.Code.ActOut;
 using Assets.Code.ActOut.Events;
-using Assets.Code.ActOut.Queries;
 using Assets.Code.Audio;
 using Assets.Code.Audio.Events;
-using Assets.Code.Audio.FModSources;
 using Assets.Code.Boss;
 using Assets.Code.Boss.Events;
-using Assets.Code.BossCoop;
 using Assets.Code.Buff;
 using Assets.Code.Campaign;
 using Assets.Code.Campaign.Events;
-using Assets.Code.CharacterSheet;
-using Assets.Code.CharacterSheet.Events;
 using Assets.Code.Combat;
 using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Queries;
 using Assets.Code.Condition;
 using Assets.Code.Data;
-using Assets.Code.Data.DataContainerOverrides;
-using Assets.Code.Data.Events;
 using Assets.Code.Duration;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
-using Assets.Code.Game.Queries;
 using Assets.Code.Item;
 using Assets.Code.Library;
 using Assets.Code.Locale;
-using Assets.Code.Logging;
 using Assets.Code.Loot;
-using Assets.Code.MapThread;
 using Assets.Code.Math;
-using Assets.Code.Pools;
 using Assets.Code.Profile;
 using Assets.Code.Profile.Events;
 using Assets.Code.Run;
-using Assets.Code.Run.Actor;
-using Assets.Code.Run.DLC;
-using Assets.Code.Run.Event;
 using Assets.Code.Run.Events;
-using Assets.Code.Run.GameState;
-using Assets.Code.Run.Slot.Queries;
-using Assets.Code.Save;
-using Assets.Code.Settings;
 using Assets.Code.Skill;
 using Assets.Code.Source;
-using Assets.Code.Status;
-using Assets.Code.Telemetry;
-using Assets.Code.Terrain;
-using Assets.Code.Tile;
 using Assets.Code.Token;
 using Assets.Code.Unlock;
 using Assets.Code.Utils;
-using Assets.Code.Ux;
-using Assets.Code.Vo;
-using Assets.Code.Vo.Events;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -666,7 +636,7 @@ namespace Assets.Code.Actor
         /// Nothing happens when the path is unchanged, so skill replacements are not rebuilt for
         /// nothing.
         /// </summary>
-        public void SetActorPath(ActorDataPath actorDataPath, bool refundUnlockedSkills)
+        public void SetActorPath(ActorDataPath actorDataPath, bool refundUnlockedSkills = false)
         {
             if (m_ActorDataPath != actorDataPath)
             {
@@ -1059,7 +1029,7 @@ namespace Assets.Code.Actor
                             isAlwaysEquipped = actorDataSkill.m_IsAlwaysEquipped;
                         }
 
-                        SkillInstance newSkill = new SkillInstance(resourceSkill.name, SourceType.CLASS, isAlwaysEquipped, isUnlocked: newIsUnlocked);
+                        SkillInstance newSkill = new SkillInstance(resourceSkill.name, SourceType.CLASS, isAlwaysEquipped, newIsUnlocked);
 
                         if (equipPredicate(resourceSkill))
                         {

@@ -4,34 +4,25 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 
 using Assets.Code.Actor.ActorContainer;
-using Assets.Code.Actor.Controllers;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
 using Assets.Code.ActOut;
 using Assets.Code.AI;
-using Assets.Code.Ascension;
 using Assets.Code.Boss;
 using Assets.Code.Boss.Events;
 using Assets.Code.Buff;
 using Assets.Code.Campaign;
 using Assets.Code.Campaign.Events;
-using Assets.Code.Card;
-using Assets.Code.Character;
 using Assets.Code.Combat;
 using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Queries;
 using Assets.Code.Data;
-using Assets.Code.Diagnostics;
 using Assets.Code.Dot;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Events;
-using Assets.Code.Images;
 using Assets.Code.Item;
-using Assets.Code.Item.Grouping;
 using Assets.Code.Library;
-using Assets.Code.Library.Events;
-using Assets.Code.Local;
 using Assets.Code.Map.Generation;
 using Assets.Code.Memory;
 using Assets.Code.Profile;
@@ -41,21 +32,13 @@ using Assets.Code.Run.Events;
 using Assets.Code.Skill;
 using Assets.Code.Skill.Events;
 using Assets.Code.Source;
-using Assets.Code.Sound;
 using Assets.Code.Stress;
-using Assets.Code.Temp;
 using Assets.Code.Token;
 using Assets.Code.Trinket;
 using Assets.Code.UI.Events;
 using Assets.Code.Unlock;
-using Assets.Code.Util;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Injection;
-using Assets.Code.Utils.QueryUtils;
-using Assets.Code.Utils.Quests;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Utils.SerializationErrorUtils;
-using Assets.Code.Utils.Localization;
 using Assets.Code.Affinity;
 using Assets.Code.Quirk;
 using Assets.Code.Affinity.Events;
@@ -385,7 +368,7 @@ namespace Assets.Code.Actor {
         }
 
         /// <param name="isLoad">If loaded from a save file or not</param>
-        public void PostCreate(bool isLoad) {
+        public void PostCreate(bool isLoad = false) {
             // A new actor gets the default path and a freshly rolled boss modifier. A loaded actor
             // keeps the path and modifier read in LoadFromJson, so rolling again here would
             // replace the saved modifier.

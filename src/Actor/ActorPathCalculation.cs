@@ -1,5 +1,4 @@
 using Assets.Code.Map.Generation.Row;
-using Assets.Code.Reward;
 using Assets.Code.Utils;
 using System;
 using System.Collections.Generic;

@@ -5,10 +5,8 @@ using Assets.Code.Combat;
 using Assets.Code.Dot;
 using Assets.Code.Duration;
 using Assets.Code.Effect;
-using Assets.Code.Job;
 using Assets.Code.Quirk;
 using Assets.Code.Source;
-using Assets.Code.Subset;
 using Assets.Code.Token;
 using Assets.Code.Utils;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Code.Actor.Assets.Code.Actor;
 using Assets.Code.Rendering;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Assets.Code.Actor.Assets.Code.Actor;
 using Assets.Code.Rendering;
 using Assets.Code.Resource;
 using Assets.Code.Utils;

@@ -3,7 +3,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Bundles;
 
 namespace Assets.Code.Actor
 {

@@ -1,7 +1,6 @@
 using Assets.Code.Gfx;
 using Assets.Code.Rendering;
 using Assets.Code.Rendering.MaterialPropertyBlocks;
-using Assets.Code.Utils.CustomTimeline;
 using FMODUnity;
 using System.Linq;
 using UnityEngine;

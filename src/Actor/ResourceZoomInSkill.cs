@@ -1,6 +1,5 @@
 using Assets.Code.Gfx;
 using Assets.Code.Rendering.MaterialPropertyBlocks;
-using Assets.Code.Utils.CustomTimeline;
 using FMODUnity;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Source;
 using Assets.Code.Utils.Serialization;
 using System.Collections.Generic;

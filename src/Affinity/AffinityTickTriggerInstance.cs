@@ -2,7 +2,7 @@ using Assets.Code.Actor;
 using Assets.Code.Data;
 using Assets.Code.Affinity.Events;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Game;
 using Assets.Code.Library;
 using Assets.Code.Math;

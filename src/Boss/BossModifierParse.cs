@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Assets.Code.Role;
 using Assets.Code.Combat.ArenaModifier;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;

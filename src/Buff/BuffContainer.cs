@@ -1,7 +1,7 @@
 using Assets.Code.Actor.ActorContainer;
 using Assets.Code.Buff.Events;
 using Assets.Code.Condition;
-using Assets.Code.Condition.ConditionCalculation;
+using static Assets.Code.Condition.ConditionCalculation;
 using Assets.Code.Data;
 using Assets.Code.Math;
 using Assets.Code.Source;

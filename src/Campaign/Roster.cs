@@ -14,8 +14,6 @@ using Assets.Code.Map.Generation.Overrides;
 using Assets.Code.Math;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Item;
-using Assets.Code.PluginInterfaces.PlayFab.QueuableEvents;
-using Assets.Code.Progress;
 using Assets.Code.Quirk;
 using Assets.Code.Source;
 using Assets.Code.Stress;
@@ -116,7 +114,7 @@ namespace Assets.Code.Campaign
                     bool isBuildingParty = isDebugLoad;
                     if (Singleton<MapGenerationOverridesMgr>.Instance.HasBiomeOverride())
                     {
-                        BiomeDefinition biomeDefinition = Singleton<MapGenerationOverridesMgr>.Instance.GetOverridenBiome().GetBiomeType();
+                        BiomeType biomeDefinition = Singleton<MapGenerationOverridesMgr>.Instance.GetOverridenBiome(0).GetBiomeType();
                         // A biome override builds a party only when it starts past the START
                         // sub-type. Starting in the first biome leaves party choice to the player.
                         isBuildingParty |= biomeDefinition.m_SubType != BiomeSubType.START;
@@ -1533,7 +1531,7 @@ namespace Assets.Code.Campaign
         /// Statuses are changed one entry at a time, each firing its own status event, before the
         /// optional callback gets that entry's guid.
         /// </summary>
-        public void SetAllStatuses(RosterStatusType fromStatus, RosterStatusType toStatus, Action<uint> onRosterStatusChanged)
+        public void SetAllStatuses(RosterStatusType fromStatus, RosterStatusType toStatus, Action<uint> onRosterStatusChanged = null)
         {
             foreach (RosterEntry rosterEntry in m_Entries)
             {

@@ -1,11 +1,9 @@
 using Assets.Code.Data;
 using Assets.Code.Duration;
 using Assets.Code.Locale;
-using Assets.Code.Locale.Loca;
 using Assets.Code.Run;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Utils.Serialization.Attributes;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using Assets.Code.Campaign.Events;
@@ -42,7 +40,7 @@ namespace Assets.Code.Campaign
         /// Setting the same status again does nothing, so no event is raised and the duration
         /// counts are kept.
         /// </summary>
-        public void SetRosterStatus( RosterStatusType rosterStatus, uint sourceActorGuid )
+        public void SetRosterStatus( RosterStatusType rosterStatus, uint sourceActorGuid = 0 )
         {
             if ( rosterStatus != m_RosterStatus )
             {

@@ -1,6 +1,5 @@
 using System.Text;
 using Assets.Code.Locale;
-using Assets.Code.Locale.Loca;
 using Assets.Code.Run;
 using Assets.Code.Utils;
 using RedExternal;

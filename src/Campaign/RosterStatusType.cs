@@ -1,7 +1,6 @@
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Utils.Serialization.Attributes;
 
 namespace Assets.Code.Campaign
 {

@@ -12,12 +12,11 @@ using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Math;
 using Assets.Code.Run;
 using Assets.Code.Run.Events;
-using Assets.Code.Run.LibraryRunValueLevel;
+using static Assets.Code.Run.LibraryRunValueLevel;
 using Assets.Code.Rules;
 using Assets.Code.Source;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Utils.Serialization.Attributes;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -121,7 +120,7 @@ namespace Assets.Code.Campaign
         private void HandleEventInventoryItemQtyChange( EventInventoryItemQtyChange inventoryItemQtyChangeEvent )
         {
             //if we are apart of the stage coach
-            if ( Singleton<RunBhv>.Instance.StageCoach.GetIsStageCoachInventory( inventoryItemQtyChangeEvent.m_inventory ) )
+            if ( SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetIsStageCoachInventory( inventoryItemQtyChangeEvent.m_inventory ) )
             {
                 foreach ( RunValueType runValueType in CustomEnum<RunValueType>.GetInstances() )
                 {
@@ -157,7 +156,7 @@ namespace Assets.Code.Campaign
         private void HandleEventEnterBiome( EventEnterBiome biomeEnterEvent )
         {
             UpdateCachedRunStatMinMaxValues();
-            BiomeDefinition biomeDefinition = Singleton<Library<string, BiomeDefinition>>.Instance.GetLibraryElement( biomeEnterEvent.m_biomeType.GetName()  );
+            BiomeDefinition biomeDefinition = SingletonMonoBehaviour<Library<string, BiomeDefinition>>.Instance.GetLibraryElement( biomeEnterEvent.m_biomeType.GetName()  );
 
             // Types disabled by the biome go back to their default and become inactive, so later
             // SetValue and ChangeValue calls on them are ignored.
@@ -241,12 +240,12 @@ namespace Assets.Code.Campaign
 
         public float GetDefaultValue( RunValueType runValueType )
         {
-            return Singleton<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_DefaultValueRunStatType );
+            return SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_DefaultValueRunStatType );
         }
 
         public float GetResetValue( RunValueType runValueType )
         {
-            return Singleton<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_ResetValueRunStatType );
+            return SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_ResetValueRunStatType );
         }       
 
         public bool GetHasEnoughValue( RunValueType campaignValueType, float campaignValue )
@@ -316,7 +315,7 @@ namespace Assets.Code.Campaign
                 float modifier = 1f;
                 if ( runStatType != null )
                 {
-                    modifier = Singleton<RunBhv>.Instance.RunManager.GetStatValue( runStatType, sourceType?.GetName() );
+                    modifier = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( runStatType, sourceType?.GetName() );
                 }
 
                 float newValue = GetValue( runValueType ) + ( changeValue * modifier );
@@ -350,7 +349,7 @@ namespace Assets.Code.Campaign
                 //If these were set, that means we have values that are already loaded, and we should clear it out first
                 ClearRunValueLevels();
                 
-                m_CurrentRunValueLevelDefinitions = Singleton<Library<string, RunValueLevelDefinition>>.Instance.GetLibraryElements(
+                m_CurrentRunValueLevelDefinitions = SingletonMonoBehaviour<Library<string, RunValueLevelDefinition>>.Instance.GetLibraryElements(
                     runValueLevelDefinition =>
                     {
                         bool isValueTypeActive = GetIsValueTypeActive( runValueLevelDefinition.m_RunValueType );
@@ -427,13 +426,13 @@ namespace Assets.Code.Campaign
                 float maxValue = float.MaxValue;
                 if ( runValueType.m_MinValueRunStatType != null )
                 {
-                    minValue = Singleton<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_MinValueRunStatType );
+                    minValue = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_MinValueRunStatType );
                     m_CachedRunSatMinValues[ runValueType ] = minValue;
                 }
 
                 if ( runValueType.m_MaxValueRunStatType != null )
                 {
-                    maxValue = Singleton<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_MaxValueRunStatType );
+                    maxValue = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( runValueType.m_MaxValueRunStatType );
                     m_CachedRunSatMaxValues[ runValueType ] = maxValue;
                 }
 
@@ -468,7 +467,7 @@ namespace Assets.Code.Campaign
 
         public float GetTransactionCostMultiplier( RunValueTransactionDefinition runValueTransactionDefinition )
         {
-            return Singleton<RunBhv>.Instance.RunManager.GetStatValue( RunStatType.STORE_COST_BUY_MULTIPLIER, runValueTransactionDefinition.m_StoreCostMultiplierId );
+            return SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue( RunStatType.STORE_COST_BUY_MULTIPLIER, runValueTransactionDefinition.m_StoreCostMultiplierId );
         }
 
         public bool CanDoTransaction( SourceDefinition<RunValueTransactionDefinition> sourceRunValueTransaction )

@@ -1,6 +1,5 @@
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Game;
-using Assets.Code.UI.ArenaPanel;
 using Assets.Code.Utils;
 using LoadingSequencer.Src;
 using System.Collections.Generic;

@@ -1,20 +1,16 @@
-using Assets.Code.BarkSystem;
 using Assets.Code.Combat;
 using Assets.Code.Combat.BattleConfiguration;
 using Assets.Code.Combat.BattleModifier;
 using Assets.Code.Combat.Events;
 using Assets.Code.Game;
-using Assets.Code.Generation;
 using Assets.Code.Map;
 using Assets.Code.Math;
 using Assets.Code.Run;
 using Assets.Code.Skill;
 using Assets.Code.Source;
 using Assets.Code.Stress;
-using Assets.Code.UI.EndScreen;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
-using Chronicle;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 

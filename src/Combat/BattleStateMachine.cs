@@ -9,7 +9,6 @@ using Assets.Code.Source;
 using Assets.Code.Actor.Events;
 using Assets.Code.Campaign;
 using Assets.Code.Combat.Events;
-using Assets.Code.Combat.Intent;
 using Assets.Code.Game;
 using Assets.Code.Library;
 using Assets.Code.Run;

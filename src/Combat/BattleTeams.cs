@@ -1,4 +1,5 @@
 using Assets.Code.Actor;
+using ActorController = Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
@@ -8,7 +9,6 @@ using Assets.Code.Combat.BattleModifier;
 using Assets.Code.Combat.Queries;
 using Assets.Code.Combat.Summon;
 using Assets.Code.Combat.Test;
-using Assets.Code.Crown;
 using Assets.Code.Effect;
 using Assets.Code.Events;
 using Assets.Code.Game;

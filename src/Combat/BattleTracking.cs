@@ -10,7 +10,7 @@ namespace Assets.Code.Combat
     using Assets.Code.Run;
     using Assets.Code.Rules;
     using Assets.Code.Skill.Events;
-    using Assets.Code.Skill.SkillCalculation;
+    using static Assets.Code.Skill.SkillCalculation;
     using Assets.Code.Utils;
     using Assets.Code.Utils.Serialization;
     using Newtonsoft.Json.Linq;

@@ -22,28 +22,23 @@ using Assets.Code.Gfx;
 using Assets.Code.Rendering.MaterialPropertyBlocks;
 using Assets.Code.Skill.Events;
 using UnityEngine.Rendering;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Audio.Narration;
 using FMOD.Studio;
 using Assets.Code.ActOut;
 using Assets.Code.Token.Events;
 using FMODUnity;
-using UI.RewardHud;
 using Assets.Code.Audio.Music;
 using FMOD;
 using Assets.Code.Source;
-using Assets.Code.Tip;
 using UnityEngine.EventSystems;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Roguelite;
 using Assets.Code.Utils;
-using Assets.Code.Audio.Music.Events;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using Assets.Code.Library;
 using Assets.Code.Rendering;
-using Assets.Code.Utils.UI;
 using RedExternal;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -88,6 +83,13 @@ namespace Assets.Code.Combat
             Unspawned,
             WaitingToSpawn,
             Spawned
+        }
+
+        public enum AnimatorDeathsDoor
+        {
+            BASE,
+            DEATHS_DOOR,
+            DEATHS_DOOR_IDLE
         }
         
         #region Inspector Fields
@@ -1022,7 +1024,7 @@ namespace Assets.Code.Combat
             return 0;
         }
 
-        public void SetMoveTargetTeamPosition(int moveTargetTeamPosition, bool moveIsPerformerZoomIn, bool movePlaySlideAnimation)
+        public void SetMoveTargetTeamPosition(int moveTargetTeamPosition, bool moveIsPerformerZoomIn, bool movePlaySlideAnimation = true)
         {
             // m_LastInLineSortingOrder stays -1 until the first in-line placement has happened.
             // Requests that arrive before then are dropped, and the actor is placed directly at

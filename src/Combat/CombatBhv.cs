@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Code.Actor;
+using ActorController = Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
 using Assets.Code.Campaign;

@@ -12,7 +12,7 @@ namespace Assets.Code.Combat
     public class DeactivateOnCombatPresentationStateBhv : MonoBehaviour
     {
         [SerializeField]
-        private CombatPresentationState m_combatPresentationState = null;
+        private CombatPresentationState m_combatPresentationState = CombatPresentationState.SIZE;
 
         private void Awake()
         {

@@ -1032,7 +1032,7 @@ namespace Assets.Code.Condition
                         // actor type. Within the actor lookup it restricts only token counts, to
                         // tokens applied by these actors.
                         List<uint> sourceActorActorGuids = null;
-                        if (conditionDefinition.SourceConditionActorType != ConditionActorType.INVALID)
+                        if (conditionDefinition.SourceConditionActorType != ConditionActorType.NONE)
                         {
                             sourceActorActorGuids = new List<uint>();
 

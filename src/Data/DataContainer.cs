@@ -15,7 +15,6 @@ using System.Linq;
 
 namespace Assets.Code.Data
 {
-    public delegate bool DataContainerFilterPredicate(IDataContainer dataContainer);
     public delegate void OnDataContainersUpdatedDelegate(IReadOnlyList<IDataContainer> updatedDataContainers);
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace Assets.Code.Effect
 		{
 			// Rows claimed here are the ones that need custom parsing. Returning false hands the
 			// row back to the parser, so an unknown key is reported rather than silently dropped.
-			CsvUtils.ParseText(csvText, m_Id, this, isDefinitionOverride: true, (key, cells) =>
+			CsvUtils.ParseText(csvText, m_Id, this, parseMembers: true, (key, cells) =>
 			{
 				bool parseResult = false;
 				switch(key)

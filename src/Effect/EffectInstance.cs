@@ -1,16 +1,12 @@
 using Assets.Code.Actor;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
-using Assets.Code.Arena.PersistentStorageData;
 using Assets.Code.Bark;
 using Assets.Code.Buff;
 using Assets.Code.Combat.Events;
 using Assets.Code.Dot;
-using Assets.Code.Effect.Quality;
 using Assets.Code.Game;
 using Assets.Code.Item;
-using Assets.Code.Item.Inventory;
-using Assets.Code.Item.PersistentStorageData;
 using Assets.Code.Library;
 using Assets.Code.Loot;
 using Assets.Code.Map.Events;

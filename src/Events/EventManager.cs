@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Device;
 using static UnityEngine.EventSystems.EventTrigger;
 using LoadingSequencer.Src;
 

@@ -1,6 +1,5 @@
 using Assets.Code.Actor;
 using Assets.Code.Combat;
-using Assets.Code.Combat.Effect;
 using Assets.Code.Combat.Events;
 using Assets.Code.CommonLogic;
 using Assets.Code.Effect;

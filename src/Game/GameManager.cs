@@ -1,11 +1,10 @@
 using Assets.Code.Boss;
+using Assets.Code.Events;
+using Assets.Code.Game.Events;
 using Assets.Code.Boss.Events;
 using Assets.Code.Campaign;
 using Assets.Code.Campaign.Events;
 using Assets.Code.Combat;
-using Assets.Code.Combat.Definition;
-using Assets.Code.Combat.Director;
-using Assets.Code.Combat.Effect;
 using Assets.Code.Combat.Events;
 using Assets.Code.Library;
 using Assets.Code.Map.Events;
@@ -14,7 +13,6 @@ using Assets.Code.Score;
 using Assets.Code.Source;
 using Assets.Code.Story;
 using Assets.Code.Story.Events;
-using Assets.Code.Story.Manager;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Transitions;
@@ -29,22 +27,14 @@ using Assets.Code.Map.Generation;
 using Assets.Code.Run;
 using Assets.Code.UI;
 using Assets.Code.Run.Events;
-using Assets.Code.Remote;
 using Assets.Code.Analytics;
 using Assets.Code.Actor;
 using LoadingSequencer.Src;
 using Assets.Code.Item;
 using Assets.Code.Item.Events;
-using Assets.Code.Item.Manager;
-using Assets.Code.Item.Definition;
 
-using Assets.Code.Combat.Library;
 using Assets.Code.Effect;
-using Assets.Code.Item.Library;
-using Assets.Code.UI.Managers.TimeDilation;
-using Assets.Code.UI.ScreenData;
 
-using Assets.Code.UI.Screens.RunHistory;
 using UnityEngine.SceneManagement;
 
 namespace Assets.Code.Game
@@ -190,15 +180,15 @@ namespace Assets.Code.Game
 
         private void HandleBiomeComplete(EventCompleteBiome evnt)
         {
-            if (evnt.m_BiomeType.m_SubType == Biome.BiomeSubType.START)
+            if (evnt.m_BiomeType.m_SubType == Map.Generation.Biome.BiomeSubType.START)
             {
                 m_score.IncrementScore(ScoreType.START_BIOMES_CLEARED, 1);
             }
-            else if (evnt.m_BiomeType.m_SubType == Biome.BiomeSubType.TYPICAL)
+            else if (evnt.m_BiomeType.m_SubType == Map.Generation.Biome.BiomeSubType.TYPICAL)
             {
                 m_score.IncrementScore(ScoreType.TYPICAL_BIOMES_CLEARED, 1);
             }
-            else if (evnt.m_BiomeType.m_SubType == Biome.BiomeSubType.OPTIONAL)
+            else if (evnt.m_BiomeType.m_SubType == Map.Generation.Biome.BiomeSubType.OPTIONAL)
             {
                 m_score.IncrementScore(ScoreType.OPTIONAL_BIOMES_CLEARED, 1);
             }

@@ -8,6 +8,7 @@ using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Transitions;
 using Assets.Code.Utils;
+using LoadingSequencer.Src;
 using System;
 using System.Collections;
 using System.Collections.Generic;

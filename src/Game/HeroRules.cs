@@ -1,6 +1,4 @@
-using Assets.Code.Hero;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Extensions;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System;
-using Assets.Code.PostProcess;
 using UnityEngine;
 
 namespace Assets.Code.Game

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Code.Rules;
 using Assets.Code.Unlock;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Extensions;
 
 namespace Assets.Code.Game
 {

@@ -8,7 +8,7 @@ using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Map.Generation.Overrides;
 using Assets.Code.Map.Triggers;
 using Assets.Code.Run;
-using Assets.Code.Run.RunManager;
+using static Assets.Code.Run.RunManager;
 using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;

@@ -1,4 +1,3 @@
-using Assets.Code.GameEffects;
 using Assets.Code.Map;
 using Assets.Code.Utils;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Flight.Presentation.Token;
 using Assets.Code.Token.Presentation;
 using Assets.Code.Utils;
-using TalbeVik.Common.CommonLogic;
 using UnityEngine;
 
 namespace Assets.Code.Gfx {

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using Assets.Code.Math;
-using Assets.Code.Puzzles.Debugging;
-using Assets.Code.Puzzles.Scripts;
 using Assets.Code.Utils;
-using Assets.Code.Utils.GlobalEvents;
 using Assets.Code.Utils.Interfaces;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Code.Puzzles.Scripts;
 using Assets.Code.Utils;
-using Assets.Code.Utils.GlobalEvents;
 using UnityEngine;
 using Assets.Code.Math;
 

@@ -3,7 +3,7 @@ using Assets.Code.Actor;
 using Assets.Code.Cost;
 using Assets.Code.Data;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Library;
 using Assets.Code.Loot;
 using Assets.Code.Math;
@@ -99,7 +99,7 @@ namespace Assets.Code.Inn {
                 m_InnDataContainer = new DataContainer();
                 foreach (var runDataStatsId in m_InnRunDataStatsIds) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                    var instance = Library_RunDataStats.Instance.GetLibraryElement(runDataStatsId);
+                    var instance = SingletonMonoBehaviour<Library<string, RunDataStats>>.Instance.GetLibraryElement(runDataStatsId);
 #pragma warning restore CS0618 // Type or member is obsolete
                     // An unknown id is logged and skipped. The container still holds every id that
                     // resolved.
@@ -115,7 +115,7 @@ namespace Assets.Code.Inn {
                 m_NextBiomeDataContainer = new DataContainer();
                 foreach (var runDataStatsId in m_NextBiomeRunDataStatsIds) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                    var instance = Library_RunDataStats.Instance.GetLibraryElement(runDataStatsId);
+                    var instance = SingletonMonoBehaviour<Library<string, RunDataStats>>.Instance.GetLibraryElement(runDataStatsId);
 #pragma warning restore CS0618 // Type or member is obsolete
                     if (instance != null) {
                         m_NextBiomeDataContainer.AddChild(instance);
@@ -128,7 +128,7 @@ namespace Assets.Code.Inn {
             // With no explicit cost id, the inn's own id is used as the cost id.
             var actorDataPathChangeCostId = m_ActorDataPathChangeCostId ?? m_Id;
 #pragma warning disable CS0618 // Type or member is obsolete
-            m_ActorDataPathChangeCost = Library_CostDefinition.Instance.GetLibraryElement(actorDataPathChangeCostId);
+            m_ActorDataPathChangeCost = SingletonMonoBehaviour<Library<string, CostDefinition>>.Instance.GetLibraryElement(actorDataPathChangeCostId);
 #pragma warning restore CS0618 // Type or member is obsolete
         }
 
@@ -142,7 +142,7 @@ namespace Assets.Code.Inn {
             void ValidateLoot(IReadOnlyList<string> lootIds) {
                 foreach (var lootOptionId in lootIds) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                    var lootOption = Library_LootOption.Instance.GetLibraryElement(lootOptionId);
+                    var lootOption = SingletonMonoBehaviour<Library<string, Table<LootOption, Reward<LootType>>>>.Instance.GetLibraryElement(lootOptionId);
 #pragma warning restore CS0618 // Type or member is obsolete
                     if (lootOption == null) {
                         Debug.LogErrorFormat("Inn:{0} has missing loot {1}", m_Id, lootOptionId);

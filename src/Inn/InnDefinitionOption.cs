@@ -75,7 +75,7 @@ namespace Assets.Code.Inn {
                 isValid = true;
                 if (m_Type == InnDefinitionOptionType.SUB_TABLE) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                    var table = Library_InnTable.Instance.GetLibraryElement(m_Id);
+                    var table = SingletonMonoBehaviour<Library<string, Table<InnDefinitionOption, string>>>.Instance.GetLibraryElement(m_Id);
 #pragma warning restore CS0618 // Type or member is obsolete
                     if (table != null) {
                         if (checkUnlocks) {
@@ -96,14 +96,14 @@ namespace Assets.Code.Inn {
 
             if (m_Type == InnDefinitionOptionType.INN) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                var innDefinition = Library_InnDefinition.Instance.GetLibraryElement(m_Id);
+                var innDefinition = SingletonMonoBehaviour<Library<string, InnDefinition>>.Instance.GetLibraryElement(m_Id);
 #pragma warning restore CS0618 // Type or member is obsolete
                 if (innDefinition == null) {
                     Debug.LogErrorFormat("InnDefinitionOption: {0} has invalid inn definition {1}", m_TableId, m_Id);
                 }
             } else if (m_Type == InnDefinitionOptionType.SUB_TABLE) {
 #pragma warning disable CS0618 // Type or member is obsolete
-                var table = Library_InnTable.Instance.GetLibraryElement(m_Id);
+                var table = SingletonMonoBehaviour<Library<string, Table<InnDefinitionOption, string>>>.Instance.GetLibraryElement(m_Id);
 #pragma warning restore CS0618 // Type or member is obsolete
                 if (table == null) {
                     Debug.LogErrorFormat("InnDefinitionOption: {0} has invalid sub table {1}", m_TableId, m_Id);

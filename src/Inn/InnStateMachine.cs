@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Code.Actor;
 using Assets.Code.Campaign;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Game;
 using Assets.Code.Inn.Events;
 using Assets.Code.Item;

@@ -3,9 +3,7 @@ using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Unlock;
-using Assets.Code.UI.KeyboardMouseControls;
 using Assets.Code.UI;
-using Assets.Code.Debug;
 using Assets.Code.Source;
 using Assets.Code.Utils.Serialization;
 

@@ -900,7 +900,7 @@ namespace Assets.Code.Item
             m_items[m_items.Count - 1] = new ItemInstance(itemDef, qty, 0, true);
         }
 
-        public int AddItems(ItemDefinition itemDef, int qty, bool isPurchase)
+        public int AddItems(ItemDefinition itemDef, int qty, bool isPurchase = false)
         {
             int originalQty = GetItemQty(itemDef);
             // Inventories that ignore limits still cap each new slot at IGNORE_MAX_QTY_LIMIT.
@@ -957,7 +957,7 @@ namespace Assets.Code.Item
             return qty;
         }
 
-        public bool AddItemsWithOverflow(ItemDefinition itemDef, int qty, bool isPurchase)
+        public bool AddItemsWithOverflow(ItemDefinition itemDef, int qty, bool isPurchase = false)
         {
             // Always returns false, whether overflow slots were added or not.
             var success = false;
@@ -1022,7 +1022,7 @@ namespace Assets.Code.Item
             });
         }
 
-        public List<ItemInstance> AddAsManyAsPossible(IReadOnlyList<ItemInstance> itemsToAdd, bool isPurchase)
+        public List<ItemInstance> AddAsManyAsPossible(IReadOnlyList<ItemInstance> itemsToAdd, bool isPurchase = false)
         {
             List<ItemInstance> remainders = new List<ItemInstance>();
             foreach (ItemInstance itemInstance in itemsToAdd)

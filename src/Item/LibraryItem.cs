@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Library;
 using Assets.Code.Resource;
+using Assets.Code.Utils;
 
 namespace Assets.Code.Item
 {

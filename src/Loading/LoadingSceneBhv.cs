@@ -239,7 +239,7 @@ namespace Assets.Code.Loading
             int desiredMonitor = PlayerPrefs.GetInt("RHCurrentMonitor", -1);
             if (desiredMonitor >= 0)
             {
-                Rendering.Display[] displays = MonitorPicker.GetDisplays();
+                Rendering.Display[] displays = MonitorPickerBhv.GetDisplays();
                 if (displays != null)
                 {
                     for (int i = 0; i < displays.Length; i++)
@@ -263,7 +263,7 @@ namespace Assets.Code.Loading
                                     if (displays[j].monitorNumber == desiredMonitor)
                                     {
                                         EventManager.AddListener<EventMonitorSwapped>(HandleEventMonitorSwapped, false, 0);
-                                        MonitorPicker.Swap(this, displays[j]);
+                                        MonitorPickerBhv.Swap(this, displays[j]);
                                         return true;
                                     }
                                 }

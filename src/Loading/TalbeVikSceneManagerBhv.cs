@@ -16,7 +16,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Scene = UnityEngine.SceneManagement.Scene;
-using static SceneCategorizationData;
+using static Assets.Code.Loading.SceneCategorizationData;
 
 namespace Assets.Code.Loading
 {

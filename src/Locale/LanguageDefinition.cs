@@ -347,7 +347,7 @@ namespace Assets.Code.Locale
         }
     }
 
-    public class LanguageDefinitionType : Assets.Code.Utils.CustomEnum<LanguageDefinitionType>
+    public class LanguageDefinitionType : CustomEnum<LanguageDefinitionType>
     {
         [Assets.Code.Utils.Attributes.StaticInitializer]
         public static readonly LanguageDefinitionType ISO = new LanguageDefinitionType("ISO".ToLowerInvariant());

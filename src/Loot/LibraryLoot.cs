@@ -149,7 +149,7 @@ namespace Assets.Code.Loot
 
                         if (reward.m_type == LootType.ITEM)
                         {
-                            ItemDefinition itemDef = ItemDefinitionLibrary.Instance.GetLibraryElement(reward.m_id);
+                            ItemDefinition itemDef = SingletonMonoBehaviour<Library<string, ItemDefinition>>.Instance.GetLibraryElement(reward.m_id);
 
                             // Abort if the player already has the max amount of that item.
                             // Or is attempting to generate a negative amount of an item
@@ -222,7 +222,7 @@ namespace Assets.Code.Loot
                 {
                     // Non-item rewards are not turned into items; NOTHING is skipped silently and
                     // every other type is reported through the callback.
-                    outLoot.Add(new ItemInstance(ItemDefinitionLibrary.Instance.GetLibraryElement(data.m_id), data.m_qty, 0, true));
+                    outLoot.Add(new ItemInstance(SingletonMonoBehaviour<Library<string, ItemDefinition>>.Instance.GetLibraryElement(data.m_id), data.m_qty, 0, true));
                 }
                 else if (data.m_type != LootType.NOTHING)
                 {

@@ -1,7 +1,6 @@
 using RedExternal;
 using Assets.Code.Actor;
 using Assets.Code.Analytics;
-using Assets.Code.BootModeUtils;
 using Assets.Code.Campaign;
 using Assets.Code.Combat;
 using Assets.Code.Effect;
@@ -16,9 +15,7 @@ using Assets.Code.Quest;
 using Assets.Code.Run;
 using Assets.Code.Source;
 using Assets.Code.Story;
-using Assets.Code.Ui;
 using Assets.Code.UI.Managers;
-using Assets.Code.UI.Reward;
 using Assets.Code.Unlock;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;

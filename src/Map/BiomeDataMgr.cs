@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets.Code.Grid;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Math;
+using Assets.Code.Map.Generation;
 
 using LoadingSequencer.Src;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
-using EP = Assets.Code.Utils.ExtensionProperties;
 
 using Assets.Code.Grid;
+using Assets.Code.Map.Generation;
 using Assets.Code.Map.Generation.Row;
 using Assets.Code.Game;
 

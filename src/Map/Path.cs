@@ -1,3 +1,5 @@
+using Assets.Code.Map.Generation;
+using Assets.Code.Map.Generation.Row;
 using Assets.Code.Grid;
 using Assets.Code.Utils;
 using System.Collections;

@@ -202,7 +202,7 @@ namespace Assets.Code.Options
 		{
 			m_boolOptions = new Dictionary<OptionsValue, bool>();
 			m_floatOptions = new Dictionary<OptionsValue, float>();
-			foreach (OptionsValue optionsValue in Utils.CustomEnum<OptionsValue>.GetInstances())
+			foreach (OptionsValue optionsValue in CustomEnum<OptionsValue>.GetInstances())
 			{
 				if (optionsValue.m_saveType == OptionsValue.OptionSaveType.PROFILE)
 				{

@@ -9,7 +9,6 @@ using Assets.Code.Inn;
 using Assets.Code.Inn.Events;
 using Assets.Code.Item;
 using Assets.Code.Item.Events;
-using Assets.Code.Item.Filters;
 using Assets.Code.Profile;
 using Assets.Code.Profile.Events;
 using Assets.Code.Rules;
@@ -167,7 +166,7 @@ namespace Assets.Code.Player
                 case 0:
                     foreach (IReadOnlyItemInstance item in validItems)
                     {
-                        if (actorTrinketInventory.GetCanEquip(item.GetItemDefinition(), true, allowEquipped: true))
+                        if (actorTrinketInventory.GetCanEquip(item.GetItemDefinition(), true, checkConditions: true))
                             return true;
                     }
                     return false;
@@ -175,7 +174,7 @@ namespace Assets.Code.Player
                     IReadOnlyList<IReadOnlyItemInstance> itemsEquipped = trinketInventory.GetValidItems();
                     foreach (IReadOnlyItemInstance item in validItems)
                     {
-                        if (actorTrinketInventory.GetCanEquip(item.GetItemDefinition(), true, allowEquipped: true))
+                        if (actorTrinketInventory.GetCanEquip(item.GetItemDefinition(), true, checkConditions: true))
                         {
                             foreach (IReadOnlyItemInstance itemEquipped in itemsEquipped)
                             {

@@ -4,8 +4,6 @@ using Assets.Code.Profile.Events;
 using Assets.Code.Utils;
 using System;
 using System.Collections.Generic;
-using Prg.Scripts.Common.PubSub;
-using Prg.Scripts.Common.Util;
 using UnityEngine;
 using Assets.Code.Actor;
 using Assets.Code.Action;

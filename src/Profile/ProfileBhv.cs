@@ -69,8 +69,8 @@ namespace Assets.Code.Profile
         /// Loads saved profiles first, so GetCurrentProfile can find the one flagged "is_current".
         /// A default profile is created only when none is flagged or found.
         /// </summary>
-        [Src.SystemStart]
-        [Src.RunInMainThread]
+        [SystemStart]
+        [RunInMainThread]
         protected override void Initialize()
         {
             base.Initialize();

@@ -3,26 +3,16 @@ using RedExternal;
 using Newtonsoft.Json.Linq;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Action;
 using Assets.Code.Actor;
-using Assets.Code.Actor.Definitions;
-using Assets.Code.Character;
 using Assets.Code.Data;
 using Assets.Code.Inn;
 using Assets.Code.Library;
 using Assets.Code.Loot;
-using Assets.Code.Status;
-using Assets.Code.Progression;
-using Assets.Code.Dev;
 using Assets.Code.Item;
 using Assets.Code.Profile;
-using Assets.Code.Profile.Store;
 using Assets.Code.Run;
 using Assets.Code.Quest.Events;
 using Assets.Code.Resource;
-using Assets.Code.IoC.Install;
-using Assets.Code.IoC.Inject;
-using Prg.Scripts.Common.PubSub;
 using Assets.Code.Story;
 
 namespace Assets.Code.Quest

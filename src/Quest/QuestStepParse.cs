@@ -1,13 +1,8 @@
 using System;
 using Assets.Code.Library;
-using Assets.Code.Screen;
 using Assets.Code.Utils;
-using Assets.Code.Utils.CsvMapper;
-using Assets.Code.Utils.CsvMapper.Attributes;
-using Assets.Code.Utils.CsvMapper.Strings;
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Code.Screen.CharacterSelect;
 using Assets.Code.Story;
 using RedExternal;
 

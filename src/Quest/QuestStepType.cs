@@ -1,6 +1,5 @@
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Utils.CsvMapper.Strings;
 
 namespace Assets.Code.Quest
 {

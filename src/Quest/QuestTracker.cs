@@ -4,7 +4,6 @@ using Assets.Code.Unlock;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
 using Newtonsoft.Json.Linq;
-using Prg.Scripts.Common.PubSub;
 using RedExternal;
 using System.Collections.Generic;
 using UnityEngine;

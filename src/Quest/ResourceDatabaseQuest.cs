@@ -1,6 +1,4 @@
-using Prg.Scripts.Common.Util;
 using UnityEngine;
-using Assets.Code.Character;
 using Assets.Code.Resource;
 using Assets.Code.Utils;
 using UnityEngine.Serialization;

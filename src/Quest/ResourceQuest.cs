@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Prg.Scripts.Common.Util;
 using UnityEngine;
-using Assets.Code.Character;
 using Assets.Code.Utils;
 using UnityEngine.Serialization;
 

@@ -11,6 +11,7 @@ using Assets.Code.Game.Events;
 using Assets.Code.Inn.Events;
 using Assets.Code.Library;
 using Assets.Code.Math;
+using Randomizer = Assets.Code.Math.Randomizer;
 using Assets.Code.Profile;
 using Assets.Code.Quirk.Events;
 using Assets.Code.Source;

@@ -1,9 +1,7 @@
 using System;
 using Assets.Code.Cost;
 using Assets.Code.Library;
-using Assets.Code.Localization;
 using Assets.Code.Source;
-using Assets.Code.UI.Timeline;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 

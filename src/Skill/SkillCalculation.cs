@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 
 using Assets.Code.ActOut.Events;
 using Assets.Code.Actor;
+using ActorController = Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
 using Assets.Code.Affinity;
@@ -91,7 +92,7 @@ namespace Assets.Code.Skill
         /// Listeners are added here and removed in Destroy, so the class only reacts to events
         /// between those two calls.
         /// </summary>
-        public void PostCreate(BattleConfiguration.BattleConfigurationDefinition battleConfiguration, CombatSource combatSource, bool isLoad)
+        public void PostCreate(Combat.BattleConfiguration.BattleConfigurationDefinition battleConfiguration, CombatSource combatSource, bool isLoad)
         {
             AddEventListeners();
         }

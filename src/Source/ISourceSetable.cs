@@ -1,4 +1,3 @@
-using Assets.Code.Core.SubSystems;
 
 namespace Assets.Code.Source
 {

@@ -3,7 +3,6 @@ using Assets.Code.Actor;
 using Assets.Code.Data;
 using Assets.Code.Source;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Editor;
 using Assets.Code.Utils.Interfaces;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.Code.Item;
-using Assets.Code.Modifiers;
 using Assets.Code.Utils.Serialization;
 
 namespace Assets.Code.Store

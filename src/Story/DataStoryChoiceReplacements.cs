@@ -1,5 +1,4 @@
 using Assets.Code.Data;
-using Assets.Code.Result;
 using Assets.Code.UI;
 using Assets.Code.Utils;
 using System;

@@ -14,7 +14,6 @@ using Assets.Code.UI;
 using Assets.Code.UI.Queries;
 using Assets.Code.UI.Story;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Lambdas;
 using RedExternal;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Assets.Code.Library;
 using Assets.Code.Utils;
 using System.Collections.Generic;
-using Assets.Code.Logging;
 using UnityEngine;
 
 namespace Assets.Code.Story

@@ -10,7 +10,7 @@ using Assets.Code.Combat.Presentation;
 using Assets.Code.Condition;
 using Assets.Code.Cost;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Item;

@@ -10,7 +10,7 @@ using Assets.Code.Library;
 using Assets.Code.Math;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Skill.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Utils;
 using RedExternal;
 using UnityEngine;

@@ -324,7 +324,7 @@ namespace Assets.Code.Token
                             {
                                 foreach (string addId in replaceIdEntry.Value)
                                 {
-                                    TokenDefinition tokenDefinitionToAdd = TokenLibrary.Instance.GetLibraryElement(addId);
+                                    TokenDefinition tokenDefinitionToAdd = SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElement(addId);
                                     if (tokenDefinitionToAdd != null)
                                     {
                                         // Add the replaced token
@@ -403,7 +403,7 @@ namespace Assets.Code.Token
 
         public void AddRandomTokensWithTag(string tag, bool isSourceOnly, int amount, bool isLockedTeamPosition, SourceType sourceType, string sourceId, uint sourceActorGuid)
         {
-            Bag<TokenDefinition> bag = new Bag<TokenDefinition>(TokenLibrary.Instance.GetLibraryElements(tokenDefinition =>
+            Bag<TokenDefinition> bag = new Bag<TokenDefinition>(SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElements(tokenDefinition =>
             {
                 bool isValid = true;
 

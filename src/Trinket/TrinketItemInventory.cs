@@ -89,7 +89,7 @@ namespace Assets.Code.Trinket
         /// checkInventory rejects items that are not trinkets and trinkets already equipped, so the
         /// same trinket can't be equipped twice. checkConditions asks the actor.
         /// </summary>
-        public bool GetCanEquip(ItemDefinition itemDefinition, bool checkInventory, bool checkConditions)
+        public bool GetCanEquip(ItemDefinition itemDefinition, bool checkInventory = true, bool checkConditions = true)
         {
             bool canEquip = true;
             if (checkInventory)

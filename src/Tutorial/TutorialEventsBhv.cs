@@ -14,7 +14,6 @@ using Assets.Code.Dot.Events;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
-using Assets.Code.Game.Routes;
 using Assets.Code.Inn;
 using Assets.Code.Inn.Events;
 using Assets.Code.Item;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Vault;
 
 namespace Assets.Code.Tutorial
 {

@@ -7,7 +7,6 @@ using Assets.Code.Platform;
 using Assets.Code.Profile;
 using Assets.Code.Unlock;
 using Assets.Code.UI.Managers;
-using Assets.Code.UI.Shared;
 using Assets.Code.Utils;
 using System;
 using UnityEngine;

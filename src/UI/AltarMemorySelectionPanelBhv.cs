@@ -6,7 +6,6 @@ using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Data;
 using Assets.Code.Inputs;
 using Assets.Code.Item;
-using Assets.Code.UI.Behaviors;
 using Assets.Code.UI.Items;
 using Assets.Code.UI.Managers;
 using Assets.Code.Utils;

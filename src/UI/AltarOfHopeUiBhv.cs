@@ -23,9 +23,6 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.UI.Widgets;
-using Assets.Code.UI.Widgets.AltarOfHope;
-using Assets.Code.Unit;
-using Assets.Code.Room;
 using Assets.Code.Utils;
 using FMODUnity;
 using Cinemachine;
@@ -35,7 +32,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.VFX;
 using RedExternal;
-using UilsLib;
 using System;
 using Assets.Code.Boss;
 using System.Linq.Expressions;
@@ -621,7 +617,7 @@ namespace Assets.Code.UI
             if (!eventRef.IsNull)
             {
                 // Fades out at once instead of waiting for the event's normal release.
-                AudioMgr.Instance.Stop(eventRef, forceImmediateFadeOut: true);
+                AudioMgr.Instance.Stop(eventRef, allowFadeout: true);
             }
         }
 

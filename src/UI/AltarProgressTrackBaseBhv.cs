@@ -513,9 +513,9 @@ namespace Assets.Code.UI
         {
             // Stops only a playing event, so repeated stop calls from release, exit and recycle do
             // nothing extra.
-            if (m_trackHoldToPurchaseEventRef.IsEventPlaying())
+            if (AudioEventUtils.IsEventPlaying(m_trackHoldToPurchaseEventRef))
             {
-                SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_trackHoldToPurchaseEventRef);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_trackHoldToPurchaseEventRef, true);
             }
         }
 

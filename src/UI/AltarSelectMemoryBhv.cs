@@ -1,14 +1,11 @@
 using Assets.Code.Audio;
 using Assets.Code.Audio.Narration;
 using Assets.Code.Data;
-using Assets.Code.GenericPopups;
 using Assets.Code.Item;
 using Assets.Code.Profile;
 using Assets.Code.Run;
-using Assets.Code.UI.AltarReflections;
 using Assets.Code.UI.Items;
 using Assets.Code.UI.Tooltips;
-using Assets.Code.UI.Util;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Behaviors;
 using System.Collections;

@@ -269,19 +269,19 @@ namespace Assets.Code.UI
 			base.AddInitListeners();
 			// Most handlers run at priority -1000, round start at 100 and the actor info query at
 			// 1000.
-			EventManager.AddListener<EventBattleStateChanged>(HandleEventBattleStateChanged, overridable: false, -1000);
-			EventManager.AddListener<EventSpawnCombatActor>(HandleEventSpawnCombatActor, overridable: false, -1000);
-			EventManager.AddListener<EventBattleStartRound>(HandleBattleStartRound, overridable: false, 100);
-			EventManager.AddListener<EventBattleAddTurn>(HandleBattleAddTurn, overridable: false, -1000);
-			EventManager.AddListener<EventBattleRemoveTurn>(HandleBattleRemoveTurn, overridable: false, -1000);
-			EventManager.AddListener<EventGameOver>(HandleEventGameOver, overridable: false, -1000);
-			EventManager.AddListener<QueryActorInfoUi>(HandleQueryActorInfoUi, overridable: false, 1000);
-			EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, overridable: false, -1000);
-			EventManager.AddListener<EventActorChangeClass>(HandleEventActorChangeClass, overridable: false, -1000);
-			EventManager.AddListener<EventSummonProcessed>(HandleEventSummonProcessed, overridable: false, -1000);
-			EventManager.AddListener<EventSkillSelectionChanged>(HandleSkillSelectionChanged, overridable: false, -1000);
-			EventManager.AddListener<EventOnUiScreenWidgetToggle>(HandleUiScreenWidgetToggle, overridable: false, -1000);
-			EventManager.AddListener<EventCombatInputStateChanged>(HandleEventCombatInputStateChanged, overridable: false, -1000);
+			EventManager.AddListener<EventBattleStateChanged>(HandleEventBattleStateChanged, false, -1000);
+			EventManager.AddListener<EventSpawnCombatActor>(HandleEventSpawnCombatActor, false, -1000);
+			EventManager.AddListener<EventBattleStartRound>(HandleBattleStartRound, false, 100);
+			EventManager.AddListener<EventBattleAddTurn>(HandleBattleAddTurn, false, -1000);
+			EventManager.AddListener<EventBattleRemoveTurn>(HandleBattleRemoveTurn, false, -1000);
+			EventManager.AddListener<EventGameOver>(HandleEventGameOver, false, -1000);
+			EventManager.AddListener<QueryActorInfoUi>(HandleQueryActorInfoUi, false, 1000);
+			EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, false, -1000);
+			EventManager.AddListener<EventActorChangeClass>(HandleEventActorChangeClass, false, -1000);
+			EventManager.AddListener<EventSummonProcessed>(HandleEventSummonProcessed, false, -1000);
+			EventManager.AddListener<EventSkillSelectionChanged>(HandleSkillSelectionChanged, false, -1000);
+			EventManager.AddListener<EventOnUiScreenWidgetToggle>(HandleUiScreenWidgetToggle, false, -1000);
+			EventManager.AddListener<EventCombatInputStateChanged>(HandleEventCombatInputStateChanged, false, -1000);
 			InputSystemBhv.AddListener("TokenReferenceView", HandleInputTokenReferenceView);
 		}
 

@@ -89,7 +89,7 @@ private void UpdateIcon()
     }
     switch(SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice)
     {
-        case InputSystemBhv.InputDevice.KEYBOARD_AND_MOUSE:
+        case InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD:
             // Keyboard and mouse use the fixed serialized sprite rather than a map lookup.
             SetIconImage(m_defaultSprite);
             break;

@@ -24,7 +24,6 @@ using UnityEngine.UI;
 namespace Assets.Code.UI
 {
 
-using ButtonData = InputSystemBhv.ButtonData;
 using InputFocus = InputSystemBhv.InputFocus;
 
 

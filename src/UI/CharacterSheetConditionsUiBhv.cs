@@ -48,7 +48,7 @@ protected override void OnEnable()
 
 protected override void OnChange(IReadDataContextValue value)
 {
-    if(value.CurrentDataType == DataContextType.NONE)
+    if(value.CurrentDataType == DataContextValue.DataType.Unset)
     {
         // no current sheet so we return
         return;

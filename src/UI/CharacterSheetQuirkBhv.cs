@@ -84,7 +84,7 @@ public class CharacterSheetQuirkBhv : MonoBehaviour,
             PlayableDirectorUtil.ResetPlayableDirectorToBeginning(m_director);
             m_director.Stop();
         }
-        string nameString = QuirkDescription.GetNameString(quirkDef);
+        string nameString = QuirkDescription.GetNameString(quirkDef, gender: null);
         if(string.Compare(quirkDef.m_Rarity, RARE_RARITY_KEY) == 0)
         {
             foreach(GameObject go in m_rareGlowObjs)

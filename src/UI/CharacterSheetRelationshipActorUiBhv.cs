@@ -188,7 +188,7 @@ namespace Assets.Code.UI
             m_veryNegativeBand.sizeDelta = size;
 
             // The text shows the magnitude over the max, for example "4/10" for a leaning of -4.
-            GetComponent<Data.DataContextBhv>().SetStringValue("pip_value", string.Format("{0}/{1}", leaningLeft, leaningMax));
+            GetComponent<Assets.Code.Data.DataContextBhv>().SetStringValue("pip_value", string.Format("{0}/{1}", leaningLeft, leaningMax));
 
             string tooltipString = GetTooltipText(relationship, connection, activeActor);
             // Populate is deferred until the tooltip has run its own start, so text set before

@@ -138,14 +138,14 @@ namespace Assets.Code.UI
         /// Runs when the selected actor guid changes. Each teammate entry is bound to one
         /// connection of that actor, and leftover entries are hidden.
         /// </summary>
-        protected override void OnChange(Data.IReadDataContextValue value)
+        protected override void OnChange(Assets.Code.Data.IReadDataContextValue value)
         {
             if (!CanPopulateData)
             {
                 return;
             }
             
-            if (value.CurrentDataType == DataType.NULL)
+            if (value.CurrentDataType == DataContextValue.DataType.Unset)
             {
                 return;
             }

@@ -12,7 +12,6 @@ using Assets.Code.Utils;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UIElements;
 using UnityEngine.EventSystems;
 using Assets.Code.UI.Events;
 using Assets.Code.Events;
@@ -58,9 +57,9 @@ namespace Assets.Code.UI
 
 		protected override void AddEventListenersInternal()
 		{
-			EventManager.AddListener<EventBeginInventoryItemSlotSelect>(HandleBeginInventoryItemSlotSelect, highPriority: false, -100);
-			EventManager.AddListener<EventEndInventoryItemSlotSelect>(HandleEndInventoryItemSlotSelect, highPriority: false, -100);
-			EventManager.AddListener<EventActorChangeSkillEquipped>(HandleEventActorChangeSkillEquipped, highPriority: false, -100);
+			EventManager.AddListener<EventBeginInventoryItemSlotSelect>(HandleBeginInventoryItemSlotSelect, false, -100);
+			EventManager.AddListener<EventEndInventoryItemSlotSelect>(HandleEndInventoryItemSlotSelect, false, -100);
+			EventManager.AddListener<EventActorChangeSkillEquipped>(HandleEventActorChangeSkillEquipped, false, -100);
 		}
 
 		protected override void RemoveEventListenersInternal()
@@ -139,7 +138,7 @@ namespace Assets.Code.UI
 			if (originallyEquipped != equipped)
 			{
 				EventReference selectedAudio = equipped ? AudioPathsBhv.SkillEquip : AudioPathsBhv.SkillUnequip;
-				SingletonMonoBehaviour<AudioMgr>.Instance.Play(selectedAudio, (int)AudioMgr.AudioType.FOLEY);
+				SingletonMonoBehaviour<AudioMgr>.Instance.Play(selectedAudio);
 			}
 			else
 			{

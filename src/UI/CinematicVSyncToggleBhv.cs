@@ -1,5 +1,4 @@
 using Assets.Code.Audio;
-using Assets.Code.Rendering.Utils;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;

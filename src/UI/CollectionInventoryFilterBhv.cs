@@ -1,5 +1,3 @@
-using Assets.Code.Items;
-using Assets.Code.Items.Addons;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,10 +1,7 @@
 using Assets.Code.Campaign;
 using Assets.Code.Locale;
 using Assets.Code.UI.Banter;
-using Assets.Code.UI.ContextMenu;
 using Assets.Code.UI.Dragging;
-using Assets.Code.UI.GenericTooltips;
-using Assets.Code.UI.Heroes;
 using Assets.Code.UI.HeroSelect;
 using Assets.Code.Utils;
 using UnityEngine;

@@ -2,20 +2,15 @@ using Assets.Code.Actor;
 using Assets.Code.Affinity;
 using Assets.Code.Affinity.Events;
 using Assets.Code.Audio;
-using Assets.Code.Commands.Manager;
-using Assets.Code.Commands.Types;
 using Assets.Code.Data;
 using Assets.Code.Embark;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
-using Assets.Code.Inputs.ScriptableObjects;
 using Assets.Code.Locale;
 using Assets.Code.Locale.Events;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Options;
-using Assets.Code.Progression.Persistence;
-using Assets.Code.Resources;
 using Assets.Code.Run;
 using Assets.Code.UI.Elements;
 using Assets.Code.UI.Events;
@@ -23,7 +18,6 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Options;
 using Assets.Code.UI.Queries;
 using Assets.Code.UI.Screens;
-using Assets.Code.UI.Unlockables;
 using Assets.Code.Utils;
 using System;
 using System.Collections;
@@ -360,7 +354,7 @@ namespace Assets.Code.UI
 
         private void SetButtonsWithInputDevice()
         {
-            if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_KEYBOARD)
+            if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 // Mouse and keyboard hide the gamepad embark button's parent and show the mouse
                 // one; the apply-all button is moved to suit each layout.

@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using Assets.Code.Scripting;
 using Assets.Code.Analytics;
-using Assets.Code.Common;
 using Assets.Code.UI.Elements;
 
 namespace Assets.Code.UI

@@ -95,7 +95,7 @@ namespace Assets.Code.UI
 		{
 			m_dataContextBhv.SetColorValue("glow_colour", m_glowColor);
 			m_dataContextBhv.SetColorValue("frame_colour", SingletonMonoBehaviour<CommonUiBhv>.Instance.PositiveColour);
-			SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.Mouseover, AudioMgr.TypeCategory.UI, null);
+			SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.Mouseover);
 		}
 
 		public void OnPointerExit(PointerEventData eventData)
@@ -109,7 +109,7 @@ namespace Assets.Code.UI
 			// Passes null event data, so OnPointerEnter must not read its argument.
 			OnPointerEnter(null);
 			m_parentBhv.SetLastSelectedActor(m_actorGuid);
-			SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.Mouseover, AudioMgr.TypeCategory.UI, null);
+			SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.Mouseover);
 		}
 
 		public void OnDeselect(BaseEventData eventData)
@@ -163,7 +163,7 @@ namespace Assets.Code.UI
 			}
 			
 			FMODUnity.EventReference eventRef = AudioPathUtils.MakeHeroPartyAddEventRef(actorInstance.ActorDataId);
-			SingletonMonoBehaviour<AudioMgr>.Instance.Play(eventRef, AudioMgr.TypeCategory.UI, null);
+			SingletonMonoBehaviour<AudioMgr>.Instance.Play(eventRef);
 		}
 		
 		public void RefreshText()

@@ -3,8 +3,6 @@ using Assets.Code.UI.Elements;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Assets.Code.UI.Elements.Commands;
-using Assets.Code.UI.Common.UICommand;
 using Assets.Code.UI.Screens;
 
 namespace Assets.Code.UI

@@ -6,9 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 
 using Assets.Code.UI.Elements;
-using Assets.Code.UI.Elements.Commands;
 using Assets.Code.Utils;
-using Assets.Code.UI.Common.UICommand;
 using Assets.Code.Data;
 using Assets.Code.Loadout;
 using Assets.Code.Actor;

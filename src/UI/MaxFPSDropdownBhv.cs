@@ -2,7 +2,6 @@ using Assets.Code.Audio;
 using Assets.Code.Events;
 using Assets.Code.Locale;
 using Assets.Code.Rendering;
-using Assets.Code.Rendering.Utils;
 using Assets.Code.UI.Elements;
 using Assets.Code.UI.Events;
 using Assets.Code.Utils;

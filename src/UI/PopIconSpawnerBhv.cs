@@ -5,7 +5,7 @@ namespace Assets.Code.UI
     /// <summary>
     /// Class to listen and spawn Actor Icons
     /// </summary>
-    public class PopIconSpawnerBhv : Combat.Presentation.SimplePopGraphicSpawnerBhv<EventPopIcon, PopIconInstanceBhv>
+    public class PopIconSpawnerBhv : Assets.Code.Combat.Presentation.SimplePopGraphicSpawnerBhv<EventPopIcon, PopIconInstanceBhv>
     {
         /// <summary>
         /// Forwards only the sprite reference; the icon loads the image itself.

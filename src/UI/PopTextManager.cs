@@ -27,7 +27,7 @@ using Assets.Code.Quirk;
 using Assets.Code.Quirk.Events;
 using Assets.Code.Skill;
 using Assets.Code.Skill.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Source;
 using Assets.Code.Audio;
 using Assets.Code.Audio.Events;
@@ -38,7 +38,6 @@ using Assets.Code.Token.Events;
 using Assets.Code.UI.Events;
 using Assets.Code.UI.Managers;
 using Assets.Code.Utils.Attributes;
-using UIEffect;
 using UnityEngine;
 using Assets.Code.UI;
 
@@ -60,15 +59,15 @@ namespace Assets.Code.UI
     	PopTextInstanceBhv m_DefaultImmunePrefab = null;
     	
     	[SerializeField]
-    	[EffectDisplayTypeArray]
+    	[EffectDisplayTypeArray(false)]
     	PopTextInstanceBhv[] m_StaticTypePrefabs = null;
     	
     	[SerializeField]
-    	[EffectDisplayTypeArray]
+    	[EffectDisplayTypeArray(false)]
         PopTextInstanceBhv[] m_StaticTypeWorldSpacePrefabs = null;
 
         [SerializeField]
-        [EffectDisplayTypeArray]
+        [EffectDisplayTypeArray(false)]
         PopTextInstanceBhv[] m_StaticTypeInLinePrefabs = null;
 
         [SerializeField]

@@ -3,7 +3,6 @@ using Assets.Code.Audio;
 using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Inputs;
 using Assets.Code.Profile;
-using Assets.Code.Profile.StateLogic;
 using Assets.Code.Rules;
 using Assets.Code.UI.Elements;
 using Assets.Code.UI.Screens;
@@ -117,8 +116,7 @@ namespace Assets.Code.UI
                 SingletonMonoBehaviour<ProfileBhv>.Instance.CreateNewProfile();
 
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.ClickConfirm,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.ClickConfirm);
 
                 m_createWindowDirector.gameObject.SetActive(true);
 
@@ -280,8 +278,7 @@ namespace Assets.Code.UI
             if (m_selectedProfileBhv != selectedBhv)
             {
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.MinorClick,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.MinorClick);
             }
 
             // Assumes a profile was already selected by a refresh; with none, this call has no
@@ -308,29 +305,25 @@ namespace Assets.Code.UI
         public void OnShowProfileSelectionAudioSignal()
         {
             SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                AudioPathsBhv.MenuOpen,
-                (uint) AudioMgr.Channel.Ui);
+                AudioPathsBhv.MenuOpen);
         }
 
         public void OnHideProfileSelectionAudioSignal()
         {
             SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                AudioPathsBhv.MenuClose,
-                (uint) AudioMgr.Channel.Ui);
+                AudioPathsBhv.MenuClose);
         }
 
         public void OnShowCreateProfileAudioSignal()
         {
             SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                AudioPathsBhv.MenuOpen,
-                (uint) AudioMgr.Channel.Ui);
+                AudioPathsBhv.MenuOpen);
         }
 
         public void OnHideCreateProfileAudioSignal()
         {
             SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                AudioPathsBhv.MenuClose,
-                (uint) AudioMgr.Channel.Ui);
+                AudioPathsBhv.MenuClose);
         }
         #endregion
 

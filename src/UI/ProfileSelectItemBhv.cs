@@ -3,7 +3,6 @@ using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Data;
 using Assets.Code.Inputs;
 using Assets.Code.Locale;
-using Assets.Code.MetaProgressionDirector;
 using Assets.Code.Platform;
 using Assets.Code.Profile;
 using Assets.Code.UI.Elements;
@@ -117,8 +116,7 @@ namespace Assets.Code.UI
             {
                 // Can't delete the profile you just started creating.
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.ClickInvalid,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.ClickInvalid);
                 return;
             }
 
@@ -126,8 +124,7 @@ namespace Assets.Code.UI
             {
                 // Can't delete the last profile.
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.ClickInvalid,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.ClickInvalid);
                 return;
             }
 
@@ -140,15 +137,13 @@ namespace Assets.Code.UI
 
                 m_profileSelect.RefreshProfiles();
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.ClickConfirm,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.ClickConfirm);
             };
 
             Action cancelDeleteCallback = () =>
             {
                 SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                    AudioPathsBhv.ClickConfirm,
-                    (uint) AudioMgr.Channel.Ui);
+                    AudioPathsBhv.ClickConfirm);
             };
 
             SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowConfirmationDialog(
@@ -212,8 +207,7 @@ namespace Assets.Code.UI
             m_profileInstance.ChangeName(m_nameInputField.text);
 
             SingletonMonoBehaviour<AudioMgr>.Instance.Play(
-                AudioPathsBhv.MinorClickBack,
-                (uint) AudioMgr.Channel.Ui);
+                AudioPathsBhv.MinorClickBack);
 
             m_profileSelect.RefreshProfiles();
         }

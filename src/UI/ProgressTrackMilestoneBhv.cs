@@ -449,7 +449,7 @@ namespace Assets.Code.UI
         {
             if (m_holdToPurchaseEventRef.IsNull == false)
             {
-                AudioMgr.Instance.Play(m_holdToPurchaseEventRef, AudioMgr.AudioCategory.UI);
+                AudioMgr.Instance.Play(m_holdToPurchaseEventRef);
             }
         }
 

@@ -1,7 +1,6 @@
 using Assets.Code.Audio;
 using Assets.Code.Data;
 using Assets.Code.Locale;
-using Assets.Code.Rendering.Utils;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,7 +85,7 @@ namespace Assets.Code.UI
             UpdateFromSlider();
             if (m_canPlaySfx)
             {
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.MinorClick, AudioMgr.AudioCategory.UI);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.MinorClick);
             }
         }
 

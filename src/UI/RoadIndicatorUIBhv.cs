@@ -427,7 +427,7 @@ namespace Assets.Code.UI
       StopAndResetFillDirector();
       RemoveListeners();
       AudioParamUtils.StopClickToHoldAudio(m_holdSfxEventRef);
-      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef);
+      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef, true);
       m_revealed = false;
       m_triggered = false;
       m_indicatorDirection = IndicatorDirection.None;
@@ -682,9 +682,9 @@ namespace Assets.Code.UI
 
       EventRoadIntersectionOptionSelected.Trigger(m_nodeIndexInRow, m_intersectionOptionIndex);
 
-      AudioMgr.Instance.Play(m_confirmSfxEventRef, AudioChannel.UI);
+      AudioMgr.Instance.Play(m_confirmSfxEventRef);
       AudioParamUtils.StopClickToHoldAudio(m_holdSfxEventRef);
-      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef);
+      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef, true);
     }
 
     public NodeType GetNodeType()
@@ -717,13 +717,13 @@ namespace Assets.Code.UI
     public void HighlightIn()
     {
       m_highlightAlpha.ResetTo(1, (1-m_highlightAlpha.GetValue()) * MapMgrBhv.Instance.GetMinimapMgr().GetFadeInTime());
-      AudioMgr.Instance.Play(m_hoverLoopSfxEventRef, AudioChannel.UI);
+      AudioMgr.Instance.Play(m_hoverLoopSfxEventRef);
     }
 
     public void HighlightOut()
     {
       m_highlightAlpha.ResetTo(0, m_highlightAlpha.GetValue() * MapMgrBhv.Instance.GetMinimapMgr().GetFadeInTime());
-      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef);
+      AudioMgr.Instance.Stop(m_hoverLoopSfxEventRef, true);
     }
 
     public float GetDistance2D(Vector2 pos)

@@ -84,7 +84,7 @@ namespace Assets.Code.UI
 		public void Refresh()
 		{
 			float transactionCostMultiplier = SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetTransactionCostMultiplier(m_sourceRunValueTransaction.Definition);
-			m_DataContextBhv.SetStringValue("cost_label", CostDescription.GetStoreBuyDescription(m_sourceRunValueTransaction.Definition.TransactionCost, transactionCostMultiplier, showAdvancedAttributeDesc: false));
+			m_DataContextBhv.SetStringValue("cost_label", CostDescription.GetStoreBuyDescription(m_sourceRunValueTransaction.Definition.TransactionCost, transactionCostMultiplier, showStrikethrough: false));
 			// The icon shows only for an affordable armor or wheels transaction with no
 			// general-slot item able to cover the missing amount alone.
 			bool flag = false;

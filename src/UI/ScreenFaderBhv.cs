@@ -1,7 +1,5 @@
 using Assets.Code.UI.Transitions;
-using Assets.Code.UI.Behaviors;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Effects;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

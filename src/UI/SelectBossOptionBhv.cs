@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets.Code.Data;
 using System.Collections.Generic;
-using UnityEngine.Localization.Tables;
 using Assets.Code.Locale;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Audio;
@@ -12,7 +11,6 @@ using UnityEngine.UI;
 using Assets.Code.Boss;
 using UnityEngine.Playables;
 using Assets.Code.Utils;
-using Assets.Code.UI.Controls;
 
 namespace Assets.Code.UI
 {

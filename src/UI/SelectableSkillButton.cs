@@ -6,18 +6,13 @@ using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Combat.Presentation.Queries;
 using Assets.Code.Combat.Queries;
-using Assets.Code.Constants;
 using Assets.Code.Data;
-using Assets.Code.Encounter;
 using Assets.Code.Events;
-using Assets.Code.Gameplay;
-using Assets.Code.Gameplay.Screen;
 using Assets.Code.Inputs;
 using Assets.Code.Library;
 using Assets.Code.Loading;
 using Assets.Code.Platform;
 using Assets.Code.Utils;
-using Assets.Code.UI.Combat.DataModel;
 using Assets.Code.UI.Elements;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -340,7 +335,7 @@ namespace Assets.Code.UI
         {
             // allow panel to receive inputs
             InputSystemBhv.InputDevice currentInputType = SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice;
-            if (currentInputType == InputSystemBhv.InputDevice.KEYBOARD)
+            if (currentInputType == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 m_ButtonBhv.interactable = true;
 

@@ -1,8 +1,6 @@
 using Assets.Code.Actor;
-using Assets.Code.Combat.Logs;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Localization.PropertyVariants;
 
 namespace Assets.Code.UI
 {

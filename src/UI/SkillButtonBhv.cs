@@ -110,7 +110,7 @@ namespace Assets.Code.UI
 		{
 			if (m_SkillId != null)
 			{
-				EventSkillSelectionHoverChanged.Trigger(isHovering: false, m_ActorGuid, m_SkillId);
+				EventSkillSelectionHoverChanged.Trigger(isHovered: false, m_ActorGuid, m_SkillId);
 			}
 			SetIsOverlayHoveredVisible(isVisible: false);
 		}
@@ -119,7 +119,7 @@ namespace Assets.Code.UI
 		{
 			// Pointer enter routes here, so hovering also makes the button the selected one.
 			m_ButtonBhv.Select();
-			EventSkillSelectionHoverChanged.Trigger(isHovering: true, m_ActorGuid, m_SkillId);
+			EventSkillSelectionHoverChanged.Trigger(isHovered: true, m_ActorGuid, m_SkillId);
 			SetIsOverlayHoveredVisible(isVisible: true);
 		}
 
@@ -216,7 +216,7 @@ namespace Assets.Code.UI
 			{
 				return;
 			}
-			QueryDataCombatIsPresenting queryDataCombatIsPresenting = QueryIsCombatPresenting.Trigger();
+			QueryIsCombatPresenting queryDataCombatIsPresenting = QueryIsCombatPresenting.Trigger();
 			// Hotkey clicks are dropped while combat is being presented, so input cannot act in
 			// the middle of a presentation.
 			if (!queryDataCombatIsPresenting.m_IsCombatPresenting)

@@ -88,7 +88,7 @@ namespace Assets.Code.UI
             // Children are added links first, then icons. populateGroup and populateGroupLinks
             // index children by that order.
             var groupGO = Instantiate(m_skillPositionGroupPrefab);
-            groupGO.SetParent(m_skillPositionGroups, isUI: false);
+            groupGO.SetParent(m_skillPositionGroups, preserveWorldPosition: false);
             groupGO.transform.position = groupOrigin;
 
             if (hasLinks) {
@@ -112,7 +112,7 @@ namespace Assets.Code.UI
 
             for (int i = 0, max = m_skillPositionMaxIconCount; i < max; i++) {
                 var skillIconGO = Instantiate(m_skillPositionIconPrefab);
-                skillIconGO.SetParent(groupGO, isUI: false);
+                skillIconGO.SetParent(groupGO, preserveWorldPosition: false);
                 var skillIconRectTransform = skillIconGO.transform as RectTransform;
                 // Icon i sits at (width + spacing) * i, 0, 50, 100 and so on with width 40 and
                 // spacing 10.
@@ -173,8 +173,8 @@ namespace Assets.Code.UI
 
                     // An all-false array means no ranks are highlighted. The launch links are also
                     // all false, so they stay hidden in this layout.
-                    var highlightTargetRankActiveData = new bool[(int)SkillRankNumber.COUNT];
-                    var launchGroupHighlightLinkData = new bool[(int)SkillRankNumber.COUNT - 1];
+                    var highlightTargetRankActiveData = new bool[m_skillPositionMaxIconCount];
+                    var launchGroupHighlightLinkData = new bool[m_skillPositionMaxIconCount - 1];
 
                     populateGroup(m_skillPositionGroupLaunch, launchPositionRankActiveData, launchColor, launchGroupFlipped, highlightTargetRankActiveData);
                     populateGroupLinks(m_skillPositionGroupLaunch, launchGroupHighlightLinkData, m_skillPositionIconColorFriendlyTarget, launchGroupFlipped);
@@ -186,7 +186,7 @@ namespace Assets.Code.UI
             else {
                 // With no target ranks the target group is hidden and the launch row draws no
                 // highlights.
-                var highlightTargetRankActiveData = new bool[(int)SkillRankNumber.COUNT];
+                var highlightTargetRankActiveData = new bool[m_skillPositionMaxIconCount];
 
                 // displays no target visuals, only launch
                 populateGroup(m_skillPositionGroupLaunch, launchPositionRankActiveData, launchColor, launchGroupFlipped, highlightTargetRankActiveData);

@@ -1,17 +1,13 @@
 using Assets.Code.Actor;
 using Assets.Code.Actor.Events;
 using Assets.Code.Audio;
-using Assets.Code.Collisions;
 using Assets.Code.Combat;
-using Assets.Code.Combat.Analytics;
 using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
 using Assets.Code.Library;
-using Assets.Code.Parties;
-using Assets.Code.Presentation.Cameras;
 using Assets.Code.Presentation.Events;
 using Assets.Code.UI.Elements;
 using Assets.Code.UI.Events;

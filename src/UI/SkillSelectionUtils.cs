@@ -24,7 +24,7 @@ namespace Assets.Code.UI
 			switch (skillSelectionType)
 			{
 				case SkillSelectionType.EQUIPPED_COMBAT:
-					var equippedSkills = actorInstance.GetEquippedCombatSkillIds(null, false, true);
+					var equippedSkills = actorInstance.GetEquippedCombatSkillIds(null, false, true, false, false);
 					var validForcedSkills = new List<string>();
 					var normalSkills = new List<string>();
 					foreach (var skillId in equippedSkills)

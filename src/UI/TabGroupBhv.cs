@@ -72,7 +72,7 @@ namespace Assets.Code.UI
                     // The sound plays only when the page is not yet open. The callback runs on
                     // every click, even for the open tab.
                     if (!tab.page.activeInHierarchy) {
-                        SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.TabClick, useCustomCategory: (int)AudioMgr.CustomCategory.UI_SFX);
+                        SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.TabClick);
                     }
                     tab.callback?.Invoke();
                     SetTabActive(tab, true);

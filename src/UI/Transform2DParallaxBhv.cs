@@ -1,6 +1,4 @@
 using Assets.Code.Inputs;
-using Assets.Code.UI.Inputs;
-using Assets.Code.UI.Misc;
 using Assets.Code.Utils;
 using UnityEngine;
 
@@ -25,7 +23,7 @@ namespace Assets.Code.UI {
     void LateUpdate()
     {
       // ignore parallax for gamepad
-      if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputDeviceType.MOUSE) {
+      if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD) {
         // The main camera is fetched again if it was missing at Start or has since been destroyed.
         if (m_MainCam == null) {
           m_MainCam = Camera.main;

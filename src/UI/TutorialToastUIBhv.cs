@@ -1,10 +1,8 @@
 using Assets.Code.Data;
 using Assets.Code.Inputs;
 using Assets.Code.Locale;
-using Assets.Code.StateMachines;
 using Assets.Code.Tutorial;
 using Assets.Code.UI.Elements;
-using Assets.Code.UI.Inputs;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
 using System;

@@ -1,4 +1,3 @@
-using Assets.Code.UI.Misc;
 using UnityEngine;
 
 namespace Assets.Code.UI {

@@ -1,6 +1,5 @@
 using Assets.Code.Audio;
 using Assets.Code.UI.Events;
-using Assets.Code.UI.Toasts;
 using Assets.Code.Utils;
 using FMODUnity;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Code.Core;
 using Assets.Code.Library;
 using Assets.Code.Resource;
 using Assets.Code.Utils;

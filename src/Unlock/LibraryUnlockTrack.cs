@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Code.Core;
 using Assets.Code.Library;
 using Assets.Code.Resource;
 using UnityEngine;

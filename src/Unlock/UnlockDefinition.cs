@@ -33,7 +33,7 @@ namespace Assets.Code.Unlock
         {
             // Without a cost id of its own, the cost definition is looked up under the unlock id;
             // this can be null if no cost has that name.
-            m_CostDefinition = LibraryCostDefinitions.Instance.GetLibraryElement(m_CostId != null ? m_CostId : m_Id);
+            m_CostDefinition = SingletonMonoBehaviour<Library<string, CostDefinition>>.Instance.GetLibraryElement(m_CostId != null ? m_CostId : m_Id);
         }
 
         public bool IsKeyEqual(string key)

@@ -78,7 +78,7 @@ namespace Assets.Code.Unlock
                     if(cells.Length == (int)UnlockTable.CsvCostRows.COUNT)
                     {
                         string costId = cells[(int)UnlockTable.CsvCostRows.COST_ID];
-                        CostDefinition costDefinition = LibraryCostDefinitions.Instance.GetLibraryElement(costId);
+                        CostDefinition costDefinition = SingletonMonoBehaviour<Library<string, CostDefinition>>.Instance.GetLibraryElement(costId);
                         if(costDefinition != null)
                         {
                             float minPercent = cells[(int)UnlockTable.CsvCostRows.MIN_PERCENT].ToFloat();

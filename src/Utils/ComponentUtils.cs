@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Assets.Code.Combat.Signals.BoneRemapping;
+using static Assets.Code.Combat.Signals.BoneRemapping;
 using UnityEngine;
 
 namespace Assets.Code.Utils

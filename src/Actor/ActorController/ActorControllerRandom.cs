@@ -3,7 +3,6 @@ using Assets.Code.Game;
 using Assets.Code.Combat;
 using System.Collections.Generic;
 using UnityEngine;
-using RedExternal.DataBasedValue;
 
 namespace Assets.Code.Actor.ActorController
 {

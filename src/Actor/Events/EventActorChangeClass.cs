@@ -52,7 +52,7 @@ namespace Assets.Code.Actor.Events
             string newActorClassId,
             bool updateVisuals,
             SourceType sourceType,
-            string sourceId)
+            string sourceId = null)
         {
             EventManager.TriggerEvent(new EventActorChangeClass(
                 actorGuid, 

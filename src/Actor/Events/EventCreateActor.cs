@@ -48,7 +48,7 @@ namespace Assets.Code.Actor.Events
             string newActorClassId, 
             bool recordAndApplyLockedTeamPositionInfos, 
             bool startSpawnAnimation,
-            bool isSummonWave)
+            bool isSummonWave = false)
         {
             // Passing 0 as the guid makes ReuseExistingActor false, so this path creates a new
             // actor.

@@ -4,7 +4,6 @@ using Assets.Code.Actor;
 using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Data;
 using Assets.Code.Events;
-using Assets.Code.Events.Queries;
 using Assets.Code.Locale;
 using Assets.Code.Tests;
 using Assets.Code.UI.Managers;

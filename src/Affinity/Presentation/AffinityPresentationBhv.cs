@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Bark;
 using Assets.Code.Events;
-using Assets.Code.Events.Queries;
 using Assets.Code.Game;
 using Assets.Code.Loading;
 using Assets.Code.Map;

@@ -11,7 +11,6 @@ using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
-using Assets.Code.Game.Queries;
 using Assets.Code.Locale;
 using Assets.Code.Run;
 using Assets.Code.Source;

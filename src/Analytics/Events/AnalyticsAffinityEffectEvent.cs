@@ -1,6 +1,5 @@
 using Assets.Code.Analytics.PlayFab;
 using Assets.Code.Utils.Serialization;
-using PlayFab.AuthenticationModels;
 using PlayFab.ClientModels;
 
 namespace Assets.Code.Analytics.Events

@@ -1,6 +1,5 @@
 using Assets.Code.Analytics.PlayFab;
 using PlayFab;
-using PlayFab.AuthenticationModels;
 using PlayFab.ClientModels;
 
 namespace Assets.Code.Analytics.Events

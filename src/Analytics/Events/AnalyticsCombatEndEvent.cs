@@ -4,7 +4,6 @@ using Assets.Code.Campaign;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
 using Newtonsoft.Json;
-using PlayFab.AuthenticationModels;
 using PlayFab.ClientModels;
 
 namespace Assets.Code.Analytics.Events

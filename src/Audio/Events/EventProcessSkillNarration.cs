@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Assets.Code.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 
 namespace Assets.Code.Audio.Events
 {

@@ -17,7 +17,7 @@ using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Math;
 using Assets.Code.Rules;
 using Assets.Code.Run;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Source;
 using Assets.Code.Token;
 using Assets.Code.Token.Events;

@@ -1,9 +1,7 @@
 using Assets.Code.Utils.Serialization;
-using Chronos;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using UnityAssemblyCSharp.Code.Utils.Serialization.Types;
 
 using ListUtils = Assets.Code.Utils.ListUtils;
 using Utils = Assets.Code.Utils.Utils;

@@ -1,4 +1,4 @@
-using Assets.Code.Combat.BattleState;
+using static Assets.Code.Combat.BattleState;
 
 namespace Assets.Code.Combat.BattleCondition
 {

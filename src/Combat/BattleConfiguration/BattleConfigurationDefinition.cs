@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Combat.BattleModifier;
 using Assets.Code.Combat.Summon;
-using Assets.Code.Combat.Threshold;
 using Assets.Code.Condition;
 using Assets.Code.Effect;
 using Assets.Code.Game;
@@ -10,7 +9,6 @@ using Assets.Code.Library;
 using Assets.Code.Loot;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Run;
-using Assets.Code.Run.Screens;
 using Assets.Code.UI;
 using Assets.Code.Utils;
 

@@ -1,5 +1,5 @@
 using Assets.Code.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 
 namespace Assets.Code.Combat.Events
 {

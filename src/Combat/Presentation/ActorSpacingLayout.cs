@@ -1,9 +1,6 @@
 using Assets.Code.Events;
 using Assets.Code.Skill;
-using Assets.Code.Statuses;
-using Assets.Code.UI.Skill;
 using Assets.Code.Utils;
-using Assets.Code.Utils.SkillEffectTriggers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

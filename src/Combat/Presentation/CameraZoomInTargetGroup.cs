@@ -1,5 +1,4 @@
 using Assets.Code.Events;
-using Assets.Code.Utils.SkillEffectTriggers;
 using Cinemachine;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,14 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Assets.Code.CommonLogic;
-using Assets.Code.CommonLogic._ObservableProps;
-using Assets.Code.Combat.Definitions;
-using Assets.Code.Combat.Locations;
-using Assets.Code.Combat.State;
-using Assets.Code.Combat.Presentation.SkillAnimation;
-using Assets.Code.Data.SOs;
 using Assets.Code.Game;
-using Assets.Code.Game.Systems;
 using Assets.Code.Utils;
 
 using Cinemachine;

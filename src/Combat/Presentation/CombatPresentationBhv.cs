@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Assets.Code.Actor;
-using Assets.Code.Actor.DataStructs.Conditionals.Parameters;
 using Assets.Code.Actor.Events;
 
 using Assets.Code.ActOut;
@@ -26,7 +25,7 @@ using Assets.Code.Combat.Signals;
 using Assets.Code.CommonLogic;
 using Assets.Code.Data;
 using Assets.Code.Effect;
-using Assets.Code.Effect.AppliedEffects;
+using static Assets.Code.Effect.AppliedEffects;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Gfx;
@@ -38,13 +37,11 @@ using Assets.Code.Profile;
 using Assets.Code.Run;
 using Assets.Code.Skill;
 using Assets.Code.Skill.Events;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 using Assets.Code.Source;
 using Assets.Code.Tests;
 using Assets.Code.UI;
-using Assets.Code.UI.Display;
 using Assets.Code.UI.Managers;
-using Assets.Code.UI.PhotoMode;
 using Assets.Code.UI.Queries;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
@@ -504,7 +501,7 @@ namespace Assets.Code.Combat.Presentation
 				return;
 			}
 
-			if (eventSpawnCombatActor.SpawnState == CombatActorBhv.SpawnStates.Despawned)
+			if (eventSpawnCombatActor.SpawnState == CombatActorBhv.SpawnStates.Unspawned)
 			{
 				if (m_CombatActorsMap.ContainsKey(eventSpawnCombatActor.CombatActorGuid))
 				{

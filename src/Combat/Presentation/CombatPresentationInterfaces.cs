@@ -70,6 +70,9 @@ namespace Assets.Code.Combat.Presentation
         /// <summary> Fired on skill timeline when skill damage and effects is applied </summary>
         APPLY_SKILL,
 
+        DEFEAT_ROUTINE,
+        VICTORY_ROUTINE,
+
         /// <summary> Sentinel value for the size of the enum </summary>
         SIZE,
     }

@@ -103,14 +103,14 @@ namespace Assets.Code.Combat.Presentation
         {
             if(skillSelectionChangedEvent.m_IsSelected)
             {
-                var playerActor = LibraryActorInstance.Instance.GetLibraryElement(skillSelectionChangedEvent.m_ActorGuid);
+                var playerActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(skillSelectionChangedEvent.m_ActorGuid);
 
                 if(playerActor != null && m_Animator != null)
                 {
                     if (m_sympatheticActors.Length > 0)
                     {
                         // Same lookup as playerActor above, so this is the same instance.
-                        var actorInstance = LibraryActorInstance.Instance.GetLibraryElement(skillSelectionChangedEvent.m_ActorGuid);
+                        var actorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(skillSelectionChangedEvent.m_ActorGuid);
                         foreach (var sympatheticActor in m_sympatheticActors)
                         {
                             // TargetResourceActor must be assigned for every entry; its name is
@@ -150,8 +150,8 @@ namespace Assets.Code.Combat.Presentation
                 
                 // Both actors are read without a null check, so each result's guids must resolve
                 // in the library.
-                var performerActor = LibraryActorInstance.Instance.GetLibraryElement(actorResult.m_PerformerActorGuid);
-                var targetActor = LibraryActorInstance.Instance.GetLibraryElement(actorResult.m_TargetActorGuid);
+                var performerActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorResult.m_PerformerActorGuid);
+                var targetActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorResult.m_TargetActorGuid);
 
                 // Within each entry, the performer is tested before the target, so an entry
                 // matching the performer wins for that entry.

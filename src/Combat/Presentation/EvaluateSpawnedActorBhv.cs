@@ -1,8 +1,6 @@
 using Assets.Code.Actor;
-using Assets.Code.Actor.Configurations;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
-using Assets.Code.Background.Queries;
 using Assets.Code.Combat.Events;
 using Assets.Code.Events;
 using Assets.Code.Game;
@@ -139,7 +137,7 @@ namespace Assets.Code.Combat.Presentation
             {
                 // Actors still in the default spawn state are skipped, so an actor that has not
                 // begun spawning never matches. The first match in AllActors order wins.
-                if(actorBhv.SpawnState != default(CombatActorBhv.ActorSpawnState))
+                if(actorBhv.SpawnState != default(CombatActorBhv.SpawnStates))
                 {
                     bool resourceMatch = false;
                     if(m_OnlyMatchCurrentClass)

@@ -1,4 +1,3 @@
-using Assets.Code.ScriptableObject;
 using UnityEngine;
 
 namespace Assets.Code.Combat.Presentation

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.Code.Actor;
-using Assets.Code.Skill.SkillCalculation;
+using static Assets.Code.Skill.SkillCalculation;
 
 namespace Assets.Code.Combat.Presentation
 {

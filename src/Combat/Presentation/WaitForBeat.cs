@@ -1,7 +1,6 @@
 using Assets.Code.Utils;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace Assets.Code.Combat.Presentation
 {

@@ -1,5 +1,5 @@
 using Assets.Code.Events;
-using static Assets.Code.Actor.ActorController;
+using Assets.Code.Actor.ActorController;
 
 namespace Assets.Code.Combat.Queries
 {

@@ -3,7 +3,6 @@ using Assets.Code.Library;
 using Assets.Code.UI;
 using Assets.Code.Utils;
 using UnityEngine;
-using Assets.Code.Utils.Serialization.Steam;
 
 namespace Assets.Code.Combat.Summon
 {

@@ -2,7 +2,7 @@ using Assets.Code.Actor;
 using Assets.Code.Locale;
 using Assets.Code.Math;
 using Assets.Code.Resist;
-using Assets.Code.Skill.SkillCalculation.ActorResult;
+using static Assets.Code.Skill.SkillCalculation.ActorResult;
 using Assets.Code.Source;
 using Assets.Code.Utils;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Assets.Code.Map.Events;
 using Assets.Code.Map.Generation.Route;
 using Assets.Code.Map.RoadEvents;
 using Assets.Code.Tests;
-using Assets.Code.UI.CombatStats;
 using Assets.Code.UI.Events;
 using Assets.Code.Utils;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Assets.Code.Locale;
 using UnityEngine;
-using Assets.Code.UI.ItemsMenu;
 using Assets.Code.Utils;
 using Assets.Code.Game.StageCoach;
 

@@ -2,7 +2,6 @@ using System;
 using Assets.Code.Campaign;
 using Assets.Code.Events;
 using Assets.Code.Game.Events;
-using Assets.Code.Pools;
 using Assets.Code.Run;
 using Assets.Code.Utils;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Timeline;
 
 namespace Assets.Code.Gfx.Timeline

@@ -20,7 +20,7 @@ namespace Assets.Code.Item.Events
             this.m_checkToRemoveSlots = checkToRemoveSlots;
         }
 
-        public static void Trigger(ItemInventory inventory, int[] itemIndices, bool checkToRemoveSlots)
+        public static void Trigger(ItemInventory inventory, int[] itemIndices, bool checkToRemoveSlots = true)
         {
             // A null inventory is logged and dropped, so listeners never see one; the log joins
             // indices and handles null indices as empty.

@@ -26,7 +26,7 @@ namespace Assets.Code.Item.Events
             m_isAnalyticsValid = isAnalyticsValid;
         }
 
-        public static void Trigger(IReadOnlyItemInstance item, bool isAnalyticsValid)
+        public static void Trigger(IReadOnlyItemInstance item, bool isAnalyticsValid = true)
         {
             var evnt = new EventItemDiscarded(item, isAnalyticsValid);
             EventManager.TriggerEvent(evnt);

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.Localization;
 
 using Assets.Code.Game;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Utils;
 using Assets.Code.Map.Generation.Overrides;
-using Assets.Code.Map.Tracker;
 using Assets.Code.Math;
 using Assets.Code.Player;
 

@@ -7,7 +7,6 @@ using Assets.Code.Rules;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 using UnityEngine;
-using UnityEngine.U2D;
 
 namespace Assets.Code.Map.Generation
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Assets.Code.Map.Generation.Overrides;
-using Assets.Code.Map.Generation.Road;
 using Assets.Code.Map.Generation.Route;
 using Assets.Code.Map.RoadEvents;
 using Assets.Code.Math;
-using Assets.Code.Movement.Road;
 using Assets.Code.Run;
 using Assets.Code.Rules;
 using Assets.Code.Utils;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Map.Generation.Biome;
-using Assets.Code.Map.Generation.Connectors;
 using Assets.Code.Map.Generation.Row;
 using Assets.Code.Math;
-using Assets.Code.Minimap;
 using UnityEngine;
 
 namespace Assets.Code.Map.Generation 

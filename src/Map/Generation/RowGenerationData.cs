@@ -3,7 +3,6 @@ using Assets.Code.Map.Generation.Overrides;
 using Assets.Code.Math;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
-using Assets.Code.Utils.Extensions;
 using UnityEngine;
 
 namespace Assets.Code.Map.Generation

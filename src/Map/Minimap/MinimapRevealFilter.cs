@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Game;
 using Assets.Code.Map.Generation;
+using Route = Assets.Code.Map.Generation.Route;
 using Assets.Code.Math;
 using Assets.Code.Run;
 using Assets.Code.Utils;

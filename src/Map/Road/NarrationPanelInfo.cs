@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace Assets.Code.Map.Road
+namespace Assets.Code.Map.Generation
 {
     /// <summary>
     /// Identifies a narration panel prefab by subfolder and event id.

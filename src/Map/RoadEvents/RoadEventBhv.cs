@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Map.Triggers;
 using Assets.Code.Math;
-using Assets.Code.Pooling;
 using Assets.Code.Resource;
 using Assets.Code.Rules;
 using Assets.Code.Utils;
@@ -19,7 +18,6 @@ using Assets.Code.Map.Generation;
 using Assets.Code.Map.Generation.Row;
 using Assets.Code.Map.RoadInteractions;
 using Assets.Code.Run;
-using Assets.Code.Utils.Extensions;
 
 namespace Assets.Code.Map.RoadEvents
 {

@@ -1,10 +1,6 @@
-using Assets.Code.Game.Solving.Database;
 using Assets.Code.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
-using CsvMapping = Assets.Code.Image.Loader.CsvMapping;
-using MappingByIndex = Assets.Code.Image.Loader.MappingByIndex;
-using IMapping = Assets.Code.Image.Loader.IMapping;
 using Assets.Code.Math;
 using Assets.Code.Library;
 namespace Assets.Code.Map.RoadEvents

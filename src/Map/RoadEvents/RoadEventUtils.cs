@@ -1,6 +1,5 @@
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Map.RoadEvents;
-using Assets.Code.Utils.Extensions;
 using System.Linq;
 using System.Text;
 

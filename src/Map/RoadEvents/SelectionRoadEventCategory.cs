@@ -1,12 +1,7 @@
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Map.RoadEvents;
 using Assets.Code.Rules;
-using Assets.Code.Rules.Customizer;
-using Assets.Code.Rules.Customizer.Initializer;
-using Assets.Code.Rules.Interfaces;
-using Assets.Code.Rules.Rule_Types;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Extensions;
 using System;
 using UnityEngine;
 

@@ -31,7 +31,7 @@ namespace Assets.Code.Map.Triggers
       // Needs a TileNodeBhv on this object or a parent.
       var hasLoot = GetComponentInParent<TileNodeBhv>().HasLootRewards(); //replace with loot found flag
       var entryLabelKey = "node_interaction_cache_label";
-      if (RunBhv.ActiveBiome == Biome.BiomeType.CAVE)
+      if (RunBhv.ActiveBiome == Generation.Biome.BiomeType.CAVE)
       {
         entryLabelKey = "node_interaction_caves_cache_label";
       }
@@ -42,7 +42,7 @@ namespace Assets.Code.Map.Triggers
     {
       string locationKey = null;
 
-      if (RunBhv.ActiveBiome == Biome.BiomeType.CAVE)
+      if (RunBhv.ActiveBiome == Generation.Biome.BiomeType.CAVE)
       {
         locationKey = "caves";
       }

@@ -1,6 +1,5 @@
 using Assets.Code.Game;
 using Assets.Code.Item;
-using Assets.Code.Lang;
 using Assets.Code.Math;
 using Assets.Code.Run;
 using Assets.Code.Source;

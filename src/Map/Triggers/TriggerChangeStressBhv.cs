@@ -1,6 +1,5 @@
 using Assets.Code.Campaign;
 using Assets.Code.Game;
-using Assets.Code.Map.Managers;
 using Assets.Code.Math;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;

@@ -3,8 +3,6 @@ using Assets.Code.Audio;
 using Assets.Code.Game;
 using Assets.Code.Locale;
 using Assets.Code.Rendering;
-using Assets.Code.Rendering.Animation;
-using Assets.Code.Rendering.LodComponent;
 using Assets.Code.UI.Events;
 using Assets.Code.UI.Managers;
 using Assets.Code.Utils;

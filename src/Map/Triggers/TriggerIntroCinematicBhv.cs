@@ -2,6 +2,7 @@ using System;
 using Assets.Code.Profile;
 using Assets.Code.UI;
 using Assets.Code.Utils;
+using Assets.Code.Game;
 using Assets.Code.Video;
 using UnityEngine;
 using UnityEngine.Video;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Code.Item;
 using Assets.Code.Loot;
-using Assets.Code.Map.Managers;
 using Assets.Code.Run;
 using Assets.Code.Source;
 using Assets.Code.Utils;

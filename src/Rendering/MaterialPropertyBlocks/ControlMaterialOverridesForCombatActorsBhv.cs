@@ -12,6 +12,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
     using Assets.Code.Actor.Events;
     using Assets.Code.Events;
     using Assets.Code.Combat.Presentation;
+    using CombatPreview = Assets.Code.Combat.Presentation.CombatPreview;
     using Assets.Code.CommonLogic;
     using Assets.Code.Animation.Tweens;
     using Assets.Code.Game;

@@ -1,8 +1,6 @@
 using Assets.Code.Utils.Attributes;
 
-using Assets.Resources.Vfx;
 using System.Text;
-using Assets.Code.Skill.Graph;
 using Assets.Code.Skill;
 
 namespace Assets.Code.Token.Presentation

@@ -631,7 +631,7 @@ namespace Assets.Code.UI.Banter
             }
         }
 
-        public void OnHoverStarted(BaseEventData eventData)
+        public void OnHoverStarted(BaseEventData eventData = null)
         {
             OnPointerEnter(null);
             // It's sufficient to just listen for pointer events here since
@@ -641,7 +641,7 @@ namespace Assets.Code.UI.Banter
             m_actorStatus.OnHoverStarted();
         }
 
-        public void OnHoverStopped(BaseEventData eventData)
+        public void OnHoverStopped(BaseEventData eventData = null)
         {
             OnPointerExit(null);
             // It's sufficient to just listen for pointer events here since
@@ -651,7 +651,7 @@ namespace Assets.Code.UI.Banter
             m_actorStatus.OnHoverStopped();
         }
 
-        public void OnSubmit(BaseEventData eventData)
+        public void OnSubmit(BaseEventData eventData = null)
         {
             // We simulate a fake pointer event to cover reordering or opening
             // character sheet.
@@ -699,7 +699,7 @@ namespace Assets.Code.UI.Banter
             }
         }
 
-        public void OnCancel(BaseEventData eventData)
+        public void OnCancel(BaseEventData eventData = null)
         {
             // We simulate a fake pointer event to cover reordering or opening
             // character sheet.

@@ -337,7 +337,7 @@ namespace Assets.Code.UI.Canvases
             elementBhv.AddPostStartCallback(() => { elementBhv.SkillText = text; });
         }
 
-        public void SetSkillTooltipDataSkill(TooltipUiBhv tooltipBhv, ActorDataSkill skill, uint actorGuid)
+        public void SetSkillTooltipDataSkill(TooltipUiBhv tooltipBhv, ActorDataSkill skill, uint actorGuid = 0)
         {
             var elementBhv = GetTooltipCanvasElementBhv<SkillTooltipCanvasElementBhv>(tooltipBhv);
 

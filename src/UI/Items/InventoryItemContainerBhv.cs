@@ -485,7 +485,7 @@ namespace Assets.Code.UI.Items
     /// destroys the hovered slot. A filter not found in m_filters only deactivates the current
     /// filter.
     /// </summary>
-    public virtual void ApplyFilter(InventoryFilterBhv filterBhv, bool moveSelected)
+    public virtual void ApplyFilter(InventoryFilterBhv filterBhv, bool moveSelected = false)
     {
       var currentFilter = CurrentFilter;
       if (currentFilter != null)

@@ -75,7 +75,7 @@ namespace Assets.Code.UI.Items
             CheckIfOutOfStock();
         }
 
-        public override void ApplyFilter(InventoryFilterBhv filterBhv, bool moveSelected)
+        public override void ApplyFilter(InventoryFilterBhv filterBhv, bool moveSelected = false)
         {
             base.ApplyFilter(filterBhv, moveSelected);
             CheckIfOutOfStock();

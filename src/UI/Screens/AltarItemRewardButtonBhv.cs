@@ -309,7 +309,7 @@ namespace Assets.Code.UI.Screens
         /// Rewinds the button timeline. If the pointer is still hovering, it jumps straight to the
         /// end of the hover pose so the glow stays.
         /// </summary>
-        public void ResetPress(bool stopButtonHoldSfx)
+        public void ResetPress(bool stopButtonHoldSfx = false)
         {
             m_pressed = false;
             m_buttonDirector.Stop();

@@ -1,4 +1,5 @@
 using Assets.Code.Actor;
+using ActorController = Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.Events;
 using Assets.Code.Audio;
 using Assets.Code.CommonLogic.Pooling;

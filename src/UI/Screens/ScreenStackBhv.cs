@@ -350,7 +350,7 @@ namespace Assets.Code.UI.Screens
     #endregion
 
     #region Screen Order
-    public void AddScreenToOrder(ScreenOrderType type, GameObject obj)
+    public void AddScreenToOrder(ScreenOrderType type, GameObject obj = null)
     {
       m_ActiveScreenOrder.Add(new ScreenOrderItem(type, obj));
     }
@@ -359,7 +359,7 @@ namespace Assets.Code.UI.Screens
     /// Screens are matched by object; other order types by type alone, removing the earliest entry
     /// of that type. Unknown entries are ignored.
     /// </summary>
-    public void RemoveScreenFromOrder(ScreenOrderType type, GameObject obj)
+    public void RemoveScreenFromOrder(ScreenOrderType type, GameObject obj = null)
     {
       int removeIndex = -1;
       if (type == ScreenOrderType.SCREEN)

@@ -65,7 +65,7 @@ namespace Assets.Code.UI.Screens
 		private InventoryItemContainerStageCoachUpgradeBhv m_flameSlot;
 
 		[SerializeField]
-		private Data.DataContextBhv m_DataContextBhv;
+		private Assets.Code.Data.DataContextBhv m_DataContextBhv;
 
 		[SerializeField]
 		private CanvasGroup m_baseCanvasGroup;

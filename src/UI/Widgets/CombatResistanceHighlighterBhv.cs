@@ -14,7 +14,7 @@ namespace Assets.Code.UI.Widgets
         [Serializable]
         public struct EnemyCombatResistanceUI
         {
-            public Data.DataContextBhv m_dataContextBhv;
+            public Assets.Code.Data.DataContextBhv m_dataContextBhv;
             public string m_resistType;
             public Color m_nameLabelColor;
         }

@@ -31,7 +31,7 @@ namespace Assets.Code.UI.Widgets
 
         [SerializeField] private TMP_Text m_TitleText;
 
-        private Data.DataContextBhv m_DataContextBhv;
+        private Assets.Code.Data.DataContextBhv m_DataContextBhv;
 
         private Action m_ConfirmAction;
         private Action m_DeclineAction;
@@ -47,7 +47,7 @@ namespace Assets.Code.UI.Widgets
         {
             base.Awake();
 
-            m_DataContextBhv = gameObject.GetComponent<Data.DataContextBhv>();
+            m_DataContextBhv = gameObject.GetComponent<Assets.Code.Data.DataContextBhv>();
         }
 
         public void Init(CommonUiBhv.ConfirmationDialogType dialogType,

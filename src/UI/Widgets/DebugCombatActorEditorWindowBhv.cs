@@ -6,7 +6,7 @@ using Assets.Code.Buff;
 using Assets.Code.Campaign;
 using Assets.Code.Dot;
 using Assets.Code.Item;
-using Assets.Code.Item.LibraryItem;
+using static Assets.Code.Item.LibraryItem;
 using Assets.Code.Library;
 using Assets.Code.Quirk;
 using Assets.Code.Run;

@@ -39,7 +39,7 @@ namespace Assets.Code.UI.Widgets
             RefreshScoreValues(gameScore);
         }
 
-        public void PopulateScoreValues(ScoreInstance gameScore, bool forceUpdate, bool isVictory, bool isPenalty, bool setInactive)
+        public void PopulateScoreValues(ScoreInstance gameScore, bool forceUpdate, bool isVictory, bool isPenalty, bool setInactive = false)
         {
             // Resets the pool and the tracked rows before spawning. The stored value per row is
             // the score plus its modifier.

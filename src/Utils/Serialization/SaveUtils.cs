@@ -8,7 +8,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Code.Achievements;
-using Assets.Code.Actor.LibraryActors;
+using static Assets.Code.Actor.LibraryActors;
 using Assets.Code.ActOut;
 using Assets.Code.AltarOfHope;
 using Assets.Code.Audio.Narration;

@@ -1,7 +1,4 @@
 using Assets.Code.Combat.Events;
-using Assets.Code.Combat.ScriptableObjects;
-using Assets.Code.Combat.Serialization;
-using Assets.Code.Combat.Sources;
 using Assets.Code.Events;
 using Assets.Code.Management;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Assets.Code.Map.Events;
 using Assets.Code.Map.Generation.Node;
 using Assets.Code.Map.Generation.Overrides;
 using Assets.Code.Map.Generation.Row;
-using Assets.Code.Map.Generation.Simulation.Data;
 using Assets.Code.Math;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Rendering.Lighting;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Code.Campaign;
 using Assets.Code.Game;
 using Assets.Code.Map.Generation.Biome;
-using Assets.Code.Modding;
 using Assets.Code.Profile;
 using Assets.Code.Score;
 using Assets.Code.Utils;

@@ -6,8 +6,6 @@ using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Map.Generation.Node;
 using Assets.Code.Map.Generation.Route;
 using Assets.Code.Map.RoadEvents;
-using Assets.Code.Map.Step;
-using Assets.Code.Modding;
 using Assets.Code.Profile;
 using Assets.Code.Rendering.Lighting;
 using Assets.Code.Run;

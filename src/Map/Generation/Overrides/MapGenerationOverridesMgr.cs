@@ -1,5 +1,4 @@
 using Assets.Code.Boss;
-using Assets.Code.Input;
 using Assets.Code.Library;
 using Assets.Code.Loot;
 using Assets.Code.Map.Generation.Biome;

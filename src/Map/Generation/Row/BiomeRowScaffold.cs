@@ -548,7 +548,7 @@ namespace Assets.Code.Map.Generation.Row
 
                     for (int e = 0; e < Map.RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
                     {
-                        var roadEventType = Utils.CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
+                        var roadEventType = CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
 
                         bool hasPostNodeBasedRestriction = 
                             nodeGenDataRef.HasPostNodeBasedRoadEventRestriction(roadEventType, startNodeType);
@@ -593,7 +593,7 @@ namespace Assets.Code.Map.Generation.Row
 
                         for (int e = 0; e < Map.RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
                         {
-                            var roadEventType = Utils.CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
+                            var roadEventType = CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
 
                             // A quantity given explicitly by the connection wins. Node-based
                             // restrictions fill in only the categories it leaves unspecified.

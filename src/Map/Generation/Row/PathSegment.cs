@@ -1,12 +1,9 @@
-using Assets.Code.DesignPatterns;
 using Assets.Code.Grid;
 using Assets.Code.Math;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Macro;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static Assets.Code.Map.Generation.Row.Path;
 
 namespace Assets.Code.Map.Generation.Row
 {

@@ -4,7 +4,6 @@ using Assets.Code.Game;
 using Assets.Code.Grid;
 using Assets.Code.Utils;
 using Assets.Code.Math;
-using Assets.Code.Utils.Serialization.Unity;
 using Assets.Code.Utils.Serialization;
 
 namespace Assets.Code.Map.Generation.Row

@@ -17,7 +17,6 @@ using Assets.Code.Utils.Attributes;
 using FMOD.Studio;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.AI;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceProviders;
 

@@ -1,4 +1,3 @@
-using Assets.Code.Bundles;
 using Assets.Code.Library;
 using Assets.Code.Resource;
 using Assets.Code.Utils;
@@ -8,7 +7,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
-namespace Assets.Code.Actor.Assets.Code.Actor
+namespace Assets.Code.Actor
 {
     /// <summary>
     /// Cosmetic asset that points to its base actor through an addressable reference.

@@ -1,0 +1,9 @@
+namespace Assets.Code.Analytics.Events
+{
+    public class AnalyticsBiomeStartEvent : AnalyticsTitleEvent
+    {
+        public AnalyticsBiomeStartEvent() : base("BiomeStart")
+        {
+        }
+    }
+}

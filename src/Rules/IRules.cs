@@ -1,0 +1,6 @@
+namespace Assets.Code.Rules
+{
+	public interface IRules
+	{
+	}
+}

@@ -1,0 +1,114 @@
+// Stand-in for Unity.TextMeshPro: text components keep and return their text and style; nothing is drawn.
+using System.Text;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    [System.Flags]
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
+        Left = 513, Center = 514, Right = 516, Justified = 520, Flush = 528, CenterGeoAligned = 544,
+        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, BottomJustified = 1032, BottomFlush = 1040, BottomGeoAligned = 1056,
+        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052, BaselineJustified = 2056, BaselineFlush = 2064, BaselineGeoAligned = 2080,
+        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100, MidlineJustified = 4104, MidlineFlush = 4112, MidlineGeoAligned = 4128,
+        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196, CaplineJustified = 8200, CaplineFlush = 8208, CaplineGeoAligned = 8224,
+        Converted = 65535
+    }
+
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        private static readonly Regex s_Tags = new Regex("<[^<>]*>");
+        private static readonly Regex s_Format = new Regex(@"\{(\d)(?::(\d))?\}");
+
+        [SerializeField] protected string m_text = string.Empty;
+        [SerializeField] protected TMP_FontAsset m_fontAsset;
+        [SerializeField] protected Material m_sharedMaterial;
+        [SerializeField] protected float m_fontSize = 36;
+        [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
+        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+        [SerializeField] protected int m_maxVisibleCharacters = 99999;
+        private Material m_fontMaterial;
+
+        public virtual string text
+        {
+            get => m_text;
+            set { value ??= string.Empty; if (m_text == value) return; m_text = value; havePropertiesChanged = true; SetLayoutDirty(); }
+        }
+        public void SetText(string sourceText) => text = sourceText;
+        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
+        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0, 0, 0, 0, 0, 0, 0);
+        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0, 0, 0, 0, 0, 0);
+        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2, 0, 0, 0, 0, 0);
+        public void SetText(string sourceText, float arg0, float arg1, float arg2, float arg3) => text = Format(sourceText, arg0, arg1, arg2, arg3, 0, 0, 0, 0);
+        public void SetText(StringBuilder sourceText) => text = sourceText?.ToString();
+        public void SetText(char[] sourceText) => text = sourceText == null ? string.Empty : new string(sourceText);
+        public void SetText(char[] sourceText, int start, int length) => text = sourceText == null ? string.Empty : new string(sourceText, start, length);
+
+        // "{0}" writes the argument; "{0:2}" writes it with two decimals.
+        private static string Format(string s, params float[] args)
+        {
+            if (s == null) return string.Empty;
+            return s_Format.Replace(s, m =>
+            {
+                float v = args[m.Groups[1].Value[0] - '0'];
+                return m.Groups[2].Success
+                    ? v.ToString("F" + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture)
+                    : v.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            });
+        }
+
+        public string GetParsedText() => richText ? s_Tags.Replace(m_text ?? "", "") : m_text ?? "";
+
+        public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; if (value != null && m_sharedMaterial == null) m_sharedMaterial = value.material; } }
+        public virtual Material fontSharedMaterial { get => m_sharedMaterial; set => m_sharedMaterial = value; }
+        public virtual Material fontMaterial
+        {
+            get
+            {
+                if (m_fontMaterial == null && m_sharedMaterial != null) m_fontMaterial = new Material(m_sharedMaterial);
+                return m_fontMaterial != null ? m_fontMaterial : m_sharedMaterial;
+            }
+            set { m_fontMaterial = value; m_sharedMaterial = value; }
+        }
+        public override Material material { get => fontSharedMaterial != null ? fontSharedMaterial : base.material; set => fontSharedMaterial = value; }
+        public float fontSize { get => m_fontSize; set { m_fontSize = value; SetLayoutDirty(); } }
+        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
+        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
+        public bool richText { get; set; } = true;
+        public float lineSpacing { get; set; }
+        public Vector4 margin { get; set; }
+        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
+        public bool havePropertiesChanged { get; set; }
+        public float alpha { get => color.a; set { Color c = color; c.a = value; color = c; } }
+
+
+        // Plain measure: each visible character is half the font size wide; lines are 1.2 font sizes high.
+        public virtual float preferredWidth => TextMeasure.Width(GetParsedText(), m_fontSize);
+        public virtual float preferredHeight => TextMeasure.Height(GetParsedText(), m_fontSize);
+        public Vector2 GetRenderedValues() => GetRenderedValues(true);
+        public Vector2 GetRenderedValues(bool onlyVisibleCharacters)
+        {
+            string p = GetParsedText();
+            if (onlyVisibleCharacters && m_maxVisibleCharacters < p.Length) p = p.Substring(0, Mathf.Max(0, m_maxVisibleCharacters));
+            return new Vector2(TextMeasure.Width(p, m_fontSize), TextMeasure.Height(p, m_fontSize));
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer)), ExecuteAlways, DisallowMultipleComponent]
+    public class TextMeshProUGUI : TMP_Text, ILayoutElement
+    {
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+        public virtual float minWidth => 0;
+        public virtual float flexibleWidth => -1;
+        public virtual float minHeight => 0;
+        public virtual float flexibleHeight => -1;
+        public virtual int layoutPriority => 0;
+    }
+}

@@ -1,0 +1,127 @@
+// Stand-in for UnityEngine (CoreModule): logging to standard output (with type and context), the logger, assertions; drawing helpers draw nothing.
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public interface ILogHandler
+    {
+        void LogFormat(LogType logType, Object context, string format, params object[] args);
+        void LogException(Exception exception, Object context);
+    }
+    public interface ILogger : ILogHandler
+    {
+        ILogHandler logHandler { get; set; }
+        bool logEnabled { get; set; }
+        LogType filterLogType { get; set; }
+        bool IsLogTypeAllowed(LogType logType);
+        void Log(LogType logType, object message);
+        void Log(LogType logType, object message, Object context);
+        void Log(LogType logType, string tag, object message);
+        void Log(LogType logType, string tag, object message, Object context);
+        void Log(object message);
+        void Log(string tag, object message);
+        void Log(string tag, object message, Object context);
+        void LogWarning(string tag, object message);
+        void LogWarning(string tag, object message, Object context);
+        void LogError(string tag, object message);
+        void LogError(string tag, object message, Object context);
+        void LogFormat(LogType logType, string format, params object[] args);
+        void LogException(Exception exception);
+    }
+
+    // Writes each entry to standard output and raises Application.logMessageReceived.
+    sealed class ConsoleLogHandler : ILogHandler
+    {
+        public void LogFormat(LogType logType, Object context, string format, params object[] args)
+        {
+            string msg = args == null || args.Length == 0 ? format : string.Format(format, args);
+            Write(logType, msg, context, Environment.StackTrace);
+        }
+        public void LogException(Exception exception, Object context)
+            => Write(LogType.Exception, exception == null ? "null" : exception.GetType().FullName + ": " + exception.Message, context, exception?.StackTrace ?? "");
+        internal static void Write(LogType type, string msg, Object context, string stack)
+        {
+            string prefix = type switch { LogType.Log => "", LogType.Warning => "Warning: ", LogType.Error => "Error: ", LogType.Assert => "Assert: ", _ => "Exception: " };
+            string ctx = (object)context != null ? $" (context: {(context ? context.name : "destroyed")})" : "";
+            lock (typeof(ConsoleLogHandler))
+            {
+                Console.Out.WriteLine(prefix + msg + ctx);
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) Console.Out.WriteLine(stack);
+            }
+            Application.RaiseLog(msg, stack, type);
+        }
+    }
+
+    public class Logger : ILogger
+    {
+        public Logger(ILogHandler logHandler) { this.logHandler = logHandler; logEnabled = true; filterLogType = LogType.Log; }
+        public ILogHandler logHandler { get; set; }
+        public bool logEnabled { get; set; }
+        public LogType filterLogType { get; set; }
+        public bool IsLogTypeAllowed(LogType logType)
+        {
+            return logEnabled && (logType == LogType.Exception || filterLogType == LogType.Exception || logType <= filterLogType);
+        }
+        static string S(object o) => o == null ? "Null" : o is Object u && !u ? "null" : o.ToString();
+        public void Log(LogType logType, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}", S(message)); }
+        public void Log(LogType logType, object message, Object context) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}", S(message)); }
+        public void Log(LogType logType, string tag, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}: {1}", tag, S(message)); }
+        public void Log(LogType logType, string tag, object message, Object context) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}: {1}", tag, S(message)); }
+        public void Log(object message) => Log(LogType.Log, message);
+        public void Log(string tag, object message) => Log(LogType.Log, tag, message);
+        public void Log(string tag, object message, Object context) => Log(LogType.Log, tag, message, context);
+        public void LogWarning(string tag, object message) => Log(LogType.Warning, tag, message);
+        public void LogWarning(string tag, object message, Object context) => Log(LogType.Warning, tag, message, context);
+        public void LogError(string tag, object message) => Log(LogType.Error, tag, message);
+        public void LogError(string tag, object message, Object context) => Log(LogType.Error, tag, message, context);
+        public void LogFormat(LogType logType, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, format, args); }
+        public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }
+        public void LogException(Exception exception) => LogException(exception, null);
+        public void LogException(Exception exception, Object context) { if (logEnabled) logHandler.LogException(exception, context); }
+    }
+
+    public class Debug
+    {
+        static readonly Logger s_logger = new Logger(new ConsoleLogHandler());
+        public static ILogger unityLogger => s_logger;
+        public static bool isDebugBuild => false;
+        public static bool developerConsoleVisible { get; set; }
+        public static void ClearDeveloperConsole() { }
+        public static void Break() { }
+
+        public static void Log(object message) => s_logger.Log(LogType.Log, message);
+        public static void Log(object message, Object context) => s_logger.Log(LogType.Log, message, context);
+        public static void LogFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Log, format, args);
+        public static void LogFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Log, context, format, args);
+        public static void LogWarning(object message) => s_logger.Log(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => s_logger.Log(LogType.Warning, message, context);
+        public static void LogWarningFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Warning, format, args);
+        public static void LogWarningFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Warning, context, format, args);
+        public static void LogError(object message) => s_logger.Log(LogType.Error, message);
+        public static void LogError(object message, Object context) => s_logger.Log(LogType.Error, message, context);
+        public static void LogErrorFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Error, format, args);
+        public static void LogErrorFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Error, context, format, args);
+        public static void LogException(Exception exception) => s_logger.LogException(exception, null);
+        public static void LogException(Exception exception, Object context) => s_logger.LogException(exception, context);
+        public static void LogAssertion(object message) => s_logger.Log(LogType.Assert, message);
+        public static void LogAssertion(object message, Object context) => s_logger.Log(LogType.Assert, message, context);
+
+        public static void Assert(bool condition) { if (!condition) s_logger.Log(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) s_logger.Log(LogType.Assert, message); }
+        public static void Assert(bool condition, string message) { if (!condition) s_logger.Log(LogType.Assert, message); }
+        public static void Assert(bool condition, Object context) { if (!condition) s_logger.Log(LogType.Assert, (object)"Assertion failed", context); }
+        public static void Assert(bool condition, object message, Object context) { if (!condition) s_logger.Log(LogType.Assert, message, context); }
+        public static void Assert(bool condition, string message, Object context) { if (!condition) s_logger.Log(LogType.Assert, (object)message, context); }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+    }
+}

@@ -1,0 +1,91 @@
+// Stand-in for UnityEngine (CoreModule) Events: UnityEvent with 0..4 arguments calling their runtime listeners in order.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    [Serializable]
+    public abstract class UnityEventBase : ISerializationCallbackReceiver
+    {
+        internal readonly List<Delegate> m_calls = new List<Delegate>();
+
+        // Persistent listeners are those set in the inspector; a player built from code has none.
+        public int GetPersistentEventCount() => 0;
+        public void RemoveAllListeners() => m_calls.Clear();
+        public override string ToString() => base.ToString() + " " + GetType().FullName;
+        void ISerializationCallbackReceiver.OnBeforeSerialize() { }
+        void ISerializationCallbackReceiver.OnAfterDeserialize() { }
+
+        protected void AddCall(Delegate d) { if (d != null) m_calls.Add(d); }
+        protected void RemoveCall(Delegate d)
+        {
+            for (int i = m_calls.Count - 1; i >= 0; i--)
+                if (m_calls[i].Equals(d)) m_calls.RemoveAt(i);
+        }
+        // Calls the listeners in the order added; one that throws is logged and the others still run, as in the engine.
+        protected void InvokeAll(Action<Delegate> call)
+        {
+            foreach (var d in m_calls.ToArray())
+            {
+                try { call(d); }
+                catch (Exception ex) { Debug.LogException(ex); }
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public UnityEvent() { }
+        public void AddListener(UnityAction call) => AddCall(call);
+        public void RemoveListener(UnityAction call) => RemoveCall(call);
+        public void Invoke() => InvokeAll(d => ((UnityAction)d)());
+    }
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public UnityEvent() { }
+        public void AddListener(UnityAction<T0> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
+        public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
+    }
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public UnityEvent() { }
+        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
+        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
+    }
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public UnityEvent() { }
+        public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
+    }
+    [Serializable]
+    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public UnityEvent() { }
+        public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => InvokeAll(d => ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3));
+    }
+}
+
+namespace UnityEngine
+{
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine (CoreModule): lights, LOD groups, skyboxes and the render/quality settings, all keeping the values set.
+using System;
+
+namespace UnityEngine
+{
+    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
+    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public float spotAngle { get; set; } = 30f;
+        public float bounceIntensity { get; set; } = 1f;
+        public LightShadows shadows { get; set; }
+        public float shadowStrength { get; set; } = 1f;
+        public int cullingMask { get; set; } = -1;
+        public float colorTemperature { get; set; } = 6570f;
+    }
+
+    public sealed class LODGroup : Component
+    {
+        public bool enabled { get; set; } = true;
+        public int lodCount { get; private set; } = 1;
+        // The forced level, or -1 when the group picks its level itself.
+        internal int forcedLOD = -1;
+        public void ForceLOD(int index) { forcedLOD = index; }
+    }
+
+    public sealed class Skybox : Behaviour
+    {
+        public Material material { get; set; }
+    }
+
+    public sealed class RenderSettings : Object
+    {
+        public static bool fog { get; set; }
+        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
+        public static Color fogColor { get; set; } = Color.gray;
+        public static float fogDensity { get; set; } = 0.01f;
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; } = 300f;
+        public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
+        public static Material skybox { get; set; }
+    }
+
+    public sealed class QualitySettings : Object
+    {
+        static readonly int s_Level = 2;
+        public static string[] names => new[] { "Low", "Medium", "High" };
+        public static int vSyncCount { get; set; } = 1;
+        public static int GetQualityLevel() => s_Level;
+    }
+}

@@ -1,0 +1,245 @@
+// Stand-in for UnityEngine (CoreModule): shaders, materials and property blocks that keep their values by property id.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    // Values kept per property id: floats/ints, vectors/colours, textures, matrices.
+    internal sealed class PropertyStore
+    {
+        internal readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+        internal readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
+        internal readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
+        internal readonly Dictionary<int, Matrix4x4> matrices = new Dictionary<int, Matrix4x4>();
+        internal bool IsEmpty => floats.Count == 0 && vectors.Count == 0 && textures.Count == 0 && matrices.Count == 0;
+        internal bool Has(int id) => floats.ContainsKey(id) || vectors.ContainsKey(id) || textures.ContainsKey(id) || matrices.ContainsKey(id);
+        internal void Clear() { floats.Clear(); vectors.Clear(); textures.Clear(); matrices.Clear(); }
+        internal void CopyFrom(PropertyStore o)
+        {
+            Clear();
+            foreach (var kv in o.floats) floats[kv.Key] = kv.Value;
+            foreach (var kv in o.vectors) vectors[kv.Key] = kv.Value;
+            foreach (var kv in o.textures) textures[kv.Key] = kv.Value;
+            foreach (var kv in o.matrices) matrices[kv.Key] = kv.Value;
+        }
+        internal float F(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
+        internal Vector4 V(int id) => vectors.TryGetValue(id, out var v) ? v : Vector4.zero;
+        internal Texture T(int id) => textures.TryGetValue(id, out var v) ? v : null;
+        internal Matrix4x4 M(int id) => matrices.TryGetValue(id, out var v) ? v : Matrix4x4.identity;
+    }
+
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
+        static readonly List<string> s_Names = new List<string>();
+        static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
+        static readonly PropertyStore s_Globals = new PropertyStore();
+        static readonly HashSet<string> s_Keywords = new HashSet<string>();
+
+        // Properties this shader declares (name and default value), in order.
+        readonly List<string> m_PropNames = new List<string>();
+        readonly List<Vector4> m_PropDefaults = new List<Vector4>();
+
+        public int maximumLOD { get; set; } = -1;
+        public static int globalMaximumLOD { get; set; } = int.MaxValue;
+        public bool isSupported => true;
+        public int renderQueue { get; internal set; } = 2000;
+
+        public static int PropertyToID(string name)
+        {
+            name ??= "";
+            lock (s_Ids)
+            {
+                if (!s_Ids.TryGetValue(name, out int id)) { id = s_Names.Count; s_Ids[name] = id; s_Names.Add(name); }
+                return id;
+            }
+        }
+        internal static string IDToName(int id) { lock (s_Ids) return id >= 0 && id < s_Names.Count ? s_Names[id] : ""; }
+
+        // Shaders are assets; a name asked for the first time makes its shader.
+        public static Shader Find(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            if (!s_Shaders.TryGetValue(name, out var s) || s == null) { s = new Shader { name = name }; s_Shaders[name] = s; }
+            return s;
+        }
+
+        internal void DeclareProperty(string propName, Vector4 defaultValue)
+        {
+            int i = m_PropNames.IndexOf(propName);
+            if (i < 0) { m_PropNames.Add(propName); m_PropDefaults.Add(defaultValue); }
+            else m_PropDefaults[i] = defaultValue;
+        }
+        public int GetPropertyCount() => m_PropNames.Count;
+        public string GetPropertyName(int propertyIndex) => m_PropNames[propertyIndex];
+        public int FindPropertyIndex(string propertyName) => m_PropNames.IndexOf(propertyName);
+        public float GetPropertyDefaultFloatValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex].x : 0f;
+        public Vector4 GetPropertyDefaultVectorValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex] : Vector4.zero;
+
+        public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
+        public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
+        public static bool IsKeywordEnabled(string keyword) => s_Keywords.Contains(keyword);
+
+        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
+        public static void SetGlobalFloat(int nameID, float value) { s_Globals.floats[nameID] = value; }
+        public static void SetGlobalInt(string name, int value) => SetGlobalFloat(PropertyToID(name), value);
+        public static void SetGlobalInt(int nameID, int value) => SetGlobalFloat(nameID, value);
+        public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
+        public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.vectors[nameID] = value; }
+        public static void SetGlobalColor(string name, Color value) => SetGlobalVector(PropertyToID(name), value);
+        public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, value);
+        public static void SetGlobalTexture(string name, Texture value) => SetGlobalTexture(PropertyToID(name), value);
+        public static void SetGlobalTexture(int nameID, Texture value) { s_Globals.textures[nameID] = value; }
+        public static void SetGlobalMatrix(string name, Matrix4x4 value) => SetGlobalMatrix(PropertyToID(name), value);
+        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { s_Globals.matrices[nameID] = value; }
+        public static float GetGlobalFloat(string name) => s_Globals.F(PropertyToID(name));
+        public static float GetGlobalFloat(int nameID) => s_Globals.F(nameID);
+        public static int GetGlobalInt(string name) => (int)s_Globals.F(PropertyToID(name));
+        public static int GetGlobalInt(int nameID) => (int)s_Globals.F(nameID);
+        public static Vector4 GetGlobalVector(string name) => s_Globals.V(PropertyToID(name));
+        public static Vector4 GetGlobalVector(int nameID) => s_Globals.V(nameID);
+        public static Color GetGlobalColor(string name) => s_Globals.V(PropertyToID(name));
+        public static Color GetGlobalColor(int nameID) => s_Globals.V(nameID);
+        public static Texture GetGlobalTexture(string name) => s_Globals.T(PropertyToID(name));
+        public static Texture GetGlobalTexture(int nameID) => s_Globals.T(nameID);
+        public static Matrix4x4 GetGlobalMatrix(string name) => s_Globals.M(PropertyToID(name));
+        public static Matrix4x4 GetGlobalMatrix(int nameID) => s_Globals.M(nameID);
+    }
+
+    public class Material : Object
+    {
+        internal readonly PropertyStore m_Props = new PropertyStore();
+        readonly List<string> m_Keywords = new List<string>();
+        Shader m_Shader;
+        int m_RenderQueue = -1;
+
+        public Material(Shader shader) { m_Shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Material source)
+        {
+            if (source == null) return;
+            m_Shader = source.m_Shader;
+            name = source.name;
+            CopyPropertiesFromMaterial(source);
+        }
+
+        public Shader shader { get => m_Shader; set => m_Shader = value; }
+        public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
+        public bool enableInstancing { get; set; }
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
+        public int passCount => 1;
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+
+        public string[] shaderKeywords
+        {
+            get => m_Keywords.ToArray();
+            set { m_Keywords.Clear(); if (value != null) foreach (var k in value) if (!m_Keywords.Contains(k)) m_Keywords.Add(k); }
+        }
+        public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
+        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+
+        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
+        public bool HasProperty(int nameID) => m_Props.Has(nameID) || (m_Shader != null && m_Shader.FindPropertyIndex(Shader.IDToName(nameID)) >= 0);
+        public bool HasFloat(string name) => m_Props.floats.ContainsKey(Shader.PropertyToID(name));
+        public bool HasColor(string name) => m_Props.vectors.ContainsKey(Shader.PropertyToID(name));
+        public bool HasVector(string name) => m_Props.vectors.ContainsKey(Shader.PropertyToID(name));
+        public bool HasTexture(string name) => m_Props.textures.ContainsKey(Shader.PropertyToID(name));
+
+        Vector4 Default(int id) => m_Shader != null ? m_Shader.GetPropertyDefaultVectorValue(m_Shader.FindPropertyIndex(Shader.IDToName(id))) : Vector4.zero;
+
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) { m_Props.floats[nameID] = value; }
+        public void SetInt(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public void SetInteger(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetInteger(int nameID, int value) => SetFloat(nameID, value);
+        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) { m_Props.vectors[nameID] = value; }
+        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) { m_Props.vectors[nameID] = value; }
+        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) { m_Props.textures[nameID] = value; }
+        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.matrices[nameID] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { int id = Shader.PropertyToID(name + "_ST"); var st = GetST(id); m_Props.vectors[id] = new Vector4(st.x, st.y, value.x, value.y); }
+        public void SetTextureScale(string name, Vector2 value) { int id = Shader.PropertyToID(name + "_ST"); var st = GetST(id); m_Props.vectors[id] = new Vector4(value.x, value.y, st.z, st.w); }
+        Vector4 GetST(int id) => m_Props.vectors.TryGetValue(id, out var v) ? v : new Vector4(1f, 1f, 0f, 0f);
+
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => m_Props.floats.TryGetValue(nameID, out var v) ? v : Default(nameID).x;
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int nameID) => (int)GetFloat(nameID);
+        public int GetInteger(string name) => (int)GetFloat(name);
+        public int GetInteger(int nameID) => (int)GetFloat(nameID);
+        public Color GetColor(string name) => GetVector(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => GetVector(nameID);
+        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => m_Props.vectors.TryGetValue(nameID, out var v) ? v : Default(nameID);
+        public Texture GetTexture(string name) => m_Props.T(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => m_Props.T(nameID);
+        public Matrix4x4 GetMatrix(string name) => m_Props.M(Shader.PropertyToID(name));
+        public Matrix4x4 GetMatrix(int nameID) => m_Props.M(nameID);
+        public Vector2 GetTextureOffset(string name) { var st = GetST(Shader.PropertyToID(name + "_ST")); return new Vector2(st.z, st.w); }
+        public Vector2 GetTextureScale(string name) { var st = GetST(Shader.PropertyToID(name + "_ST")); return new Vector2(st.x, st.y); }
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            if (mat == null) return;
+            m_Props.CopyFrom(mat.m_Props);
+            shaderKeywords = mat.shaderKeywords;
+            m_RenderQueue = mat.m_RenderQueue;
+        }
+        public void Lerp(Material start, Material end, float t)
+        {
+            var ids = new HashSet<int>(start.m_Props.floats.Keys); ids.UnionWith(end.m_Props.floats.Keys);
+            foreach (int id in ids) SetFloat(id, Mathf.Lerp(start.GetFloat(id), end.GetFloat(id), t));
+            ids = new HashSet<int>(start.m_Props.vectors.Keys); ids.UnionWith(end.m_Props.vectors.Keys);
+            foreach (int id in ids) SetVector(id, Vector4.Lerp(start.GetVector(id), end.GetVector(id), t));
+        }
+    }
+
+    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal readonly PropertyStore m_Props = new PropertyStore();
+
+        public bool isEmpty => m_Props.IsEmpty;
+        public void Clear() => m_Props.Clear();
+        public void CopyFrom(MaterialPropertyBlock other) => m_Props.CopyFrom(other.m_Props);
+
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) { m_Props.floats[nameID] = value; }
+        public void SetInt(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public void SetInteger(int nameID, int value) => SetFloat(nameID, value);
+        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) { m_Props.vectors[nameID] = value; }
+        public void SetColor(string name, Color value) => SetVector(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => SetVector(nameID, value);
+        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) { m_Props.textures[nameID] = value; }
+        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.matrices[nameID] = value; }
+
+        public float GetFloat(string name) => m_Props.F(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => m_Props.F(nameID);
+        public int GetInt(int nameID) => (int)m_Props.F(nameID);
+        public Vector4 GetVector(string name) => m_Props.V(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => m_Props.V(nameID);
+        public Color GetColor(string name) => m_Props.V(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => m_Props.V(nameID);
+        public Texture GetTexture(string name) => m_Props.T(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => m_Props.T(nameID);
+        public Matrix4x4 GetMatrix(int nameID) => m_Props.M(nameID);
+        public bool HasFloat(int nameID) => m_Props.floats.ContainsKey(nameID);
+        public bool HasVector(int nameID) => m_Props.vectors.ContainsKey(nameID);
+        public bool HasColor(int nameID) => m_Props.vectors.ContainsKey(nameID);
+        public bool HasTexture(int nameID) => m_Props.textures.ContainsKey(nameID);
+        public bool HasProperty(int nameID) => m_Props.Has(nameID);
+    }
+}

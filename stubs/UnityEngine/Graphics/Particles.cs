@@ -1,0 +1,317 @@
+// Stand-in for UnityEngine (ParticleSystemModule): particle systems that keep their module settings, play state and clock, and the particles emitted by Emit; nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+
+    public sealed class ParticleSystemRenderer : Renderer
+    {
+        public ParticleSystemRenderMode renderMode { get; set; }
+        public Vector3 flip { get; set; }
+        public Vector3 pivot { get; set; }
+        public float lengthScale { get; set; } = 2f;
+        public float velocityScale { get; set; }
+    }
+
+    public sealed class ParticleSystem : Component
+    {
+        [Serializable]
+        public struct MinMaxCurve
+        {
+            ParticleSystemCurveMode m_Mode;
+            float m_Multiplier, m_ConstantMin, m_ConstantMax;
+            AnimationCurve m_CurveMin, m_CurveMax;
+
+            public MinMaxCurve(float constant) { m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMax = constant; m_ConstantMin = 0f; m_Multiplier = 1f; m_CurveMin = m_CurveMax = null; }
+            public MinMaxCurve(float min, float max) { m_Mode = ParticleSystemCurveMode.TwoConstants; m_ConstantMin = min; m_ConstantMax = max; m_Multiplier = 1f; m_CurveMin = m_CurveMax = null; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { m_Mode = ParticleSystemCurveMode.Curve; m_Multiplier = multiplier; m_CurveMax = curve; m_CurveMin = null; m_ConstantMin = m_ConstantMax = 0f; }
+            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) { m_Mode = ParticleSystemCurveMode.TwoCurves; m_Multiplier = multiplier; m_CurveMin = min; m_CurveMax = max; m_ConstantMin = m_ConstantMax = 0f; }
+
+            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
+            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
+            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
+            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
+            public float curveMultiplier { get => m_Multiplier; set => m_Multiplier = value; }
+            public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
+            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
+            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
+
+            public float Evaluate(float time) => Evaluate(time, 1f);
+            public float Evaluate(float time, float lerpFactor) => m_Mode switch
+            {
+                ParticleSystemCurveMode.Constant => m_ConstantMax,
+                ParticleSystemCurveMode.TwoConstants => Mathf.Lerp(m_ConstantMin, m_ConstantMax, lerpFactor),
+                ParticleSystemCurveMode.Curve => (m_CurveMax?.Evaluate(time) ?? 0f) * m_Multiplier,
+                _ => Mathf.Lerp(m_CurveMin?.Evaluate(time) ?? 0f, m_CurveMax?.Evaluate(time) ?? 0f, lerpFactor) * m_Multiplier,
+            };
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        [Serializable]
+        public struct MinMaxGradient
+        {
+            ParticleSystemGradientMode m_Mode;
+            Color m_ColorMin, m_ColorMax;
+            Gradient m_GradientMin, m_GradientMax;
+            public MinMaxGradient(Color color) { m_Mode = ParticleSystemGradientMode.Color; m_ColorMax = color; m_ColorMin = default; m_GradientMin = m_GradientMax = null; }
+            public MinMaxGradient(Color min, Color max) { m_Mode = ParticleSystemGradientMode.TwoColors; m_ColorMin = min; m_ColorMax = max; m_GradientMin = m_GradientMax = null; }
+            public MinMaxGradient(Gradient gradient) { m_Mode = ParticleSystemGradientMode.Gradient; m_GradientMax = gradient; m_GradientMin = null; m_ColorMin = m_ColorMax = default; }
+            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
+            public Color color { get => m_ColorMax; set => m_ColorMax = value; }
+            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
+            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
+            public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
+            public Color Evaluate(float time) => Evaluate(time, 1f);
+            public Color Evaluate(float time, float lerpFactor) => m_Mode switch
+            {
+                ParticleSystemGradientMode.Color => m_ColorMax,
+                ParticleSystemGradientMode.TwoColors => Color.Lerp(m_ColorMin, m_ColorMax, lerpFactor),
+                ParticleSystemGradientMode.Gradient => m_GradientMax?.Evaluate(time) ?? Color.white,
+                _ => Color.Lerp(m_GradientMin?.Evaluate(time) ?? Color.white, m_GradientMax?.Evaluate(time) ?? Color.white, lerpFactor),
+            };
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
+        }
+
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public float startLifetime { get; set; }
+            public float remainingLifetime { get; set; }
+            public Color32 startColor { get; set; }
+            public float startSize { get; set; }
+            public uint randomSeed { get; set; }
+        }
+
+        public struct EmitParams
+        {
+            internal bool m_Pos, m_Vel, m_Life, m_Color, m_Size;
+            Vector3 m_Position, m_Velocity; float m_Lifetime, m_StartSize; Color32 m_StartColor;
+            public Vector3 position { get => m_Position; set { m_Position = value; m_Pos = true; } }
+            public Vector3 velocity { get => m_Velocity; set { m_Velocity = value; m_Vel = true; } }
+            public float startLifetime { get => m_Lifetime; set { m_Lifetime = value; m_Life = true; } }
+            public float startSize { get => m_StartSize; set { m_StartSize = value; m_Size = true; } }
+            public Color32 startColor { get => m_StartColor; set { m_StartColor = value; m_Color = true; } }
+            public bool applyShapeToPosition { get; set; }
+            public void ResetPosition() => m_Pos = false;
+        }
+
+        // Settings kept by the modules.
+        internal float m_Duration = 5f, m_SimSpeed = 1f, m_FlipRotation, m_GravityModifier, m_RateOverDistanceMul = 1f, m_RateOverTimeMul = 1f;
+        internal bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true, m_UnscaledTime;
+        internal int m_MaxParticles = 1000;
+        internal MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_RateOverTime = 10f, m_RateOverDistance = 0f;
+        internal MinMaxGradient m_StartColor = Color.white;
+        internal ParticleSystemSimulationSpace m_Space;
+        internal Vector3 m_ShapePosition, m_ShapeRotation, m_ShapeScale = Vector3.one;
+        internal bool m_ShapeEnabled = true;
+        internal readonly List<ParticleSystem> m_SubEmitters = new List<ParticleSystem>();
+
+        public struct MainModule
+        {
+            internal ParticleSystem s;
+            public float duration { get => s.m_Duration; set => s.m_Duration = value; }
+            public bool loop { get => s.m_Loop; set => s.m_Loop = value; }
+            public bool playOnAwake { get => s.m_PlayOnAwake; set => s.m_PlayOnAwake = value; }
+            public int maxParticles { get => s.m_MaxParticles; set => s.m_MaxParticles = value; }
+            public MinMaxCurve startLifetime { get => s.m_StartLifetime; set => s.m_StartLifetime = value; }
+            public MinMaxCurve startSpeed { get => s.m_StartSpeed; set => s.m_StartSpeed = value; }
+            public MinMaxCurve startSize { get => s.m_StartSize; set => s.m_StartSize = value; }
+            public MinMaxGradient startColor { get => s.m_StartColor; set => s.m_StartColor = value; }
+            public ParticleSystemSimulationSpace simulationSpace { get => s.m_Space; set => s.m_Space = value; }
+            public float simulationSpeed { get => s.m_SimSpeed; set => s.m_SimSpeed = value; }
+            public float flipRotation { get => s.m_FlipRotation; set => s.m_FlipRotation = value; }
+            public float gravityModifierMultiplier { get => s.m_GravityModifier; set => s.m_GravityModifier = value; }
+            public bool useUnscaledTime { get => s.m_UnscaledTime; set => s.m_UnscaledTime = value; }
+        }
+        public struct EmissionModule
+        {
+            internal ParticleSystem s;
+            public bool enabled { get => s.m_EmissionEnabled; set => s.m_EmissionEnabled = value; }
+            public MinMaxCurve rateOverTime { get => s.m_RateOverTime; set => s.m_RateOverTime = value; }
+            public float rateOverTimeMultiplier { get => s.m_RateOverTimeMul; set => s.m_RateOverTimeMul = value; }
+            public MinMaxCurve rateOverDistance { get => s.m_RateOverDistance; set => s.m_RateOverDistance = value; }
+            public float rateOverDistanceMultiplier { get => s.m_RateOverDistanceMul; set => s.m_RateOverDistanceMul = value; }
+        }
+        public struct ShapeModule
+        {
+            internal ParticleSystem s;
+            public bool enabled { get => s.m_ShapeEnabled; set => s.m_ShapeEnabled = value; }
+            public Vector3 position { get => s.m_ShapePosition; set => s.m_ShapePosition = value; }
+            public Vector3 rotation { get => s.m_ShapeRotation; set => s.m_ShapeRotation = value; }
+            public Vector3 scale { get => s.m_ShapeScale; set => s.m_ShapeScale = value; }
+        }
+        public struct SubEmittersModule
+        {
+            internal ParticleSystem s;
+            public int subEmittersCount => s.m_SubEmitters.Count;
+            public ParticleSystem GetSubEmitterSystem(int index) => s.m_SubEmitters[index];
+            public void AddSubEmitter(ParticleSystem subEmitter) => s.m_SubEmitters.Add(subEmitter);
+            public void RemoveSubEmitter(int index) => s.m_SubEmitters.RemoveAt(index);
+        }
+
+        public MainModule main => new MainModule { s = this };
+        public EmissionModule emission => new EmissionModule { s = this };
+        public ShapeModule shape => new ShapeModule { s = this };
+        public SubEmittersModule subEmitters => new SubEmittersModule { s = this };
+
+        public bool useAutoRandomSeed { get; set; } = true;
+        uint m_Seed;
+        public uint randomSeed { get => m_Seed; set { m_Seed = value; m_Rng = new System.Random((int)value); } }
+        System.Random m_Rng = new System.Random();
+
+        // Play state and the system's own clock, brought up to date from the game clock when read.
+        bool m_Playing, m_Paused, m_Emitting;
+        float m_Time, m_LastClock;
+        readonly List<Particle> m_Particles = new List<Particle>();
+
+        static readonly List<ParticleSystem> s_All = new List<ParticleSystem>();
+        public ParticleSystem() { s_All.Add(this); }
+        bool m_WasActive, m_Touched;
+        // Once per frame: a system whose object became active plays by itself (playOnAwake) unless code already started or stopped it.
+        internal static void TickAll()
+        {
+            s_All.RemoveAll(p => p == null);
+            foreach (var ps in s_All.ToArray())
+            {
+                bool active = ps.gameObject != null && ps.gameObject.activeInHierarchy;
+                if (active && !ps.m_WasActive && ps.m_PlayOnAwake && !ps.m_Touched) ps.Play(false);
+                if (!active) ps.m_Touched = false;
+                ps.m_WasActive = active;
+            }
+        }
+
+        float Clock => m_UnscaledTime ? Time.unscaledTime : Time.time;
+        void Sync()
+        {
+            float now = Clock;
+            float dt = (now - m_LastClock) * m_SimSpeed;
+            m_LastClock = now;
+            if (!m_Paused && dt > 0f && (m_Playing || m_Particles.Count > 0)) Advance(dt);
+        }
+        void Advance(float dt)
+        {
+            for (int i = m_Particles.Count - 1; i >= 0; i--)
+            {
+                var p = m_Particles[i];
+                p.remainingLifetime -= dt;
+                p.position += p.velocity * dt;
+                if (p.remainingLifetime <= 0f) m_Particles.RemoveAt(i); else m_Particles[i] = p;
+            }
+            if (!m_Playing) return;
+            m_Time += dt;
+            if (m_Time >= m_Duration)
+            {
+                if (m_Loop && m_Duration > 0f) m_Time %= m_Duration;
+                else { m_Time = m_Duration; m_Emitting = false; if (m_Particles.Count == 0) m_Playing = false; }
+            }
+        }
+
+        public float time { get { Sync(); return m_Time; } set { Sync(); m_Time = Math.Max(0f, value); } }
+        public bool isPlaying { get { Sync(); return m_Playing && !m_Paused; } }
+        public bool isPaused => m_Paused;
+        public bool isStopped { get { Sync(); return !m_Playing && !m_Paused && m_Particles.Count == 0; } }
+        public bool isEmitting { get { Sync(); return m_Playing && m_Emitting && !m_Paused; } }
+        public int particleCount { get { Sync(); return m_Particles.Count; } }
+
+        IEnumerable<ParticleSystem> Systems(bool withChildren)
+        {
+            if (!withChildren || gameObject == null) { yield return this; yield break; }
+            foreach (var ps in gameObject.GetComponentsInChildren<ParticleSystem>(true)) yield return ps;
+        }
+
+        public void Play() => Play(true);
+        public void Play(bool withChildren)
+        {
+            foreach (var ps in Systems(withChildren))
+            {
+                ps.Sync();
+                ps.m_Touched = true;
+                if (!ps.m_Playing) ps.m_Time = 0f;
+                ps.m_Playing = ps.m_Emitting = true; ps.m_Paused = false;
+            }
+        }
+        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
+        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            foreach (var ps in Systems(withChildren))
+            {
+                ps.Sync();
+                ps.m_Touched = true;
+                ps.m_Playing = ps.m_Emitting = ps.m_Paused = false;
+                ps.m_Time = 0f;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.m_Particles.Clear();
+            }
+        }
+        public void Pause() => Pause(true);
+        public void Pause(bool withChildren) { foreach (var ps in Systems(withChildren)) { ps.Sync(); ps.m_Paused = true; } }
+        public void Clear() => Clear(true);
+        public void Clear(bool withChildren) { foreach (var ps in Systems(withChildren)) ps.m_Particles.Clear(); }
+        public bool IsAlive() => IsAlive(true);
+        public bool IsAlive(bool withChildren)
+        {
+            foreach (var ps in Systems(withChildren)) { ps.Sync(); if (ps.m_Playing || ps.m_Particles.Count > 0) return true; }
+            return false;
+        }
+
+        // Runs the clock forward by t seconds (from the start when restart), then leaves the system paused.
+        public void Simulate(float t) => Simulate(t, true, true, true);
+        public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true, true);
+        public void Simulate(float t, bool withChildren, bool restart) => Simulate(t, withChildren, restart, true);
+        public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
+        {
+            foreach (var ps in Systems(withChildren))
+            {
+                ps.Sync();
+                ps.m_Touched = true;
+                if (restart) { ps.m_Particles.Clear(); ps.m_Time = 0f; }
+                ps.m_Playing = ps.m_Emitting = true;
+                ps.m_Paused = false;
+                if (t > 0f) ps.Advance(t * ps.m_SimSpeed);
+                ps.m_Paused = true;
+            }
+        }
+
+        public void Emit(int count) => Emit(new EmitParams(), count);
+        public void Emit(EmitParams emitParams, int count)
+        {
+            Sync();
+            float nt = m_Duration > 0f ? m_Time / m_Duration : 0f;
+            Vector3 origin = m_Space == ParticleSystemSimulationSpace.World && transform != null ? transform.TransformPoint(m_ShapePosition) : m_ShapePosition;
+            for (int i = 0; i < count && m_Particles.Count < m_MaxParticles; i++)
+            {
+                float r = (float)m_Rng.NextDouble();
+                float life = emitParams.m_Life ? emitParams.startLifetime : m_StartLifetime.Evaluate(nt, r);
+                m_Particles.Add(new Particle
+                {
+                    position = emitParams.m_Pos ? emitParams.position : origin,
+                    velocity = emitParams.m_Vel ? emitParams.velocity : Vector3.zero,
+                    startLifetime = life, remainingLifetime = life,
+                    startSize = emitParams.m_Size ? emitParams.startSize : m_StartSize.Evaluate(nt, r),
+                    startColor = emitParams.m_Color ? emitParams.startColor : (Color32)m_StartColor.Evaluate(nt, r),
+                    randomSeed = (uint)m_Rng.Next(),
+                });
+            }
+        }
+        public int GetParticles(Particle[] particles)
+        {
+            Sync();
+            int n = Math.Min(particles.Length, m_Particles.Count);
+            m_Particles.CopyTo(0, particles, 0, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles, int size)
+        {
+            m_Particles.Clear();
+            for (int i = 0; i < Math.Min(size, particles.Length); i++) if (particles[i].remainingLifetime > 0f) m_Particles.Add(particles[i]);
+        }
+    }
+}

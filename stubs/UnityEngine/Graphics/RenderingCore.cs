@@ -1,0 +1,96 @@
+// Stand-in for UnityEngine (CoreModule, UnityEngine.Rendering): command buffers that apply their global settings when executed, the render pipeline's events and settings; nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public struct RenderTargetIdentifier : IEquatable<RenderTargetIdentifier>
+    {
+        internal Texture m_Texture;
+        internal int m_NameID;
+        public RenderTargetIdentifier(Texture tex) { m_Texture = tex; m_NameID = -1; }
+        public RenderTargetIdentifier(string name) { m_Texture = null; m_NameID = Shader.PropertyToID(name); }
+        public RenderTargetIdentifier(int nameID) { m_Texture = null; m_NameID = nameID; }
+        public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
+        public static implicit operator RenderTargetIdentifier(string name) => new RenderTargetIdentifier(name);
+        public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
+        public bool Equals(RenderTargetIdentifier o) => ReferenceEquals(m_Texture, o.m_Texture) && m_NameID == o.m_NameID;
+        public override bool Equals(object o) => o is RenderTargetIdentifier r && Equals(r);
+        public override int GetHashCode() => HashCode.Combine(m_Texture?.GetHashCode() ?? 0, m_NameID);
+        public static bool operator ==(RenderTargetIdentifier a, RenderTargetIdentifier b) => a.Equals(b);
+        public static bool operator !=(RenderTargetIdentifier a, RenderTargetIdentifier b) => !a.Equals(b);
+    }
+
+    // Records commands; executing it applies the global shader values it sets (drawing does nothing).
+    public class CommandBuffer : IDisposable
+    {
+        readonly List<Action> m_Commands = new List<Action>();
+        public string name { get; set; } = "";
+        public int sizeInBytes => m_Commands.Count * 16;
+        public CommandBuffer() { }
+
+        public void Clear() => m_Commands.Clear();
+        public void Release() => m_Commands.Clear();
+        public void Dispose() => Release();
+        internal void Execute() { foreach (var c in m_Commands) c(); }
+
+        public void SetGlobalFloat(string name, float value) => m_Commands.Add(() => Shader.SetGlobalFloat(name, value));
+        public void SetGlobalFloat(int nameID, float value) => m_Commands.Add(() => Shader.SetGlobalFloat(nameID, value));
+        public void SetGlobalInt(int nameID, int value) => m_Commands.Add(() => Shader.SetGlobalInt(nameID, value));
+        public void SetGlobalVector(string name, Vector4 value) => m_Commands.Add(() => Shader.SetGlobalVector(name, value));
+        public void SetGlobalVector(int nameID, Vector4 value) => m_Commands.Add(() => Shader.SetGlobalVector(nameID, value));
+        public void SetGlobalColor(int nameID, Color value) => m_Commands.Add(() => Shader.SetGlobalColor(nameID, value));
+        public void SetGlobalMatrix(int nameID, Matrix4x4 value) => m_Commands.Add(() => Shader.SetGlobalMatrix(nameID, value));
+        public void SetGlobalTexture(string name, RenderTargetIdentifier value) => SetGlobalTexture(Shader.PropertyToID(name), value);
+        public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) => m_Commands.Add(() => Shader.SetGlobalTexture(nameID, value.m_Texture));
+        public void EnableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.EnableKeyword(keyword));
+        public void DisableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.DisableKeyword(keyword));
+        public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) { }
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
+        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
+        public void SetRenderTarget(RenderTargetIdentifier rt) { }
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { }
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
+        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat, int pass = -1) { }
+    }
+
+    public struct ScriptableRenderContext
+    {
+        public void ExecuteCommandBuffer(CommandBuffer commandBuffer) => commandBuffer?.Execute();
+        public void Submit() { }
+    }
+
+    public abstract class RenderPipelineAsset : ScriptableObject
+    {
+    }
+
+    public sealed class GraphicsSettings : Object
+    {
+        public static RenderPipelineAsset defaultRenderPipeline { get; set; }
+        public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
+    }
+
+    public static class RenderPipelineManager
+    {
+        public static event Action<ScriptableRenderContext, Camera[]> beginFrameRendering;
+        public static event Action<ScriptableRenderContext, Camera[]> endFrameRendering;
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+        public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
+
+        // Called once per frame by the player loop: raises the frame and camera events for every enabled camera.
+        internal static void RenderFrame()
+        {
+            var ctx = new ScriptableRenderContext();
+            Camera[] cams = Camera.allCameras;
+            beginFrameRendering?.Invoke(ctx, cams);
+            foreach (var c in cams)
+            {
+                Camera.current = c;
+                beginCameraRendering?.Invoke(ctx, c);
+                endCameraRendering?.Invoke(ctx, c);
+            }
+            Camera.current = null;
+            endFrameRendering?.Invoke(ctx, cams);
+        }
+    }
+}
