@@ -1,3 +1,4 @@
+using Assets.Code.Utils;
 using Assets.Code.Utils.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Assets.Code.Utils;
 using System.Collections;
 using System.Collections.Generic;
 

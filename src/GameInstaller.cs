@@ -23,6 +23,7 @@ using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Condition;
 using Assets.Code.Cost;
 using Assets.Code.Data;
+using Assets.Code.Dot;
 using Assets.Code.Doom;
 using Assets.Code.Effect;
 using Assets.Code.Embark;

@@ -586,8 +586,8 @@ public class MaterialPropertyBhv : MonoBehaviour
     public void AddOverride(
         MaterialPropertyOverride propertyOverride,
         uint priority,
-        float weight,
-        UnityEngine.Object sourceObject,
+        float weight = 1f,
+        UnityEngine.Object sourceObject = null,
         int secondaryInstanceId = -1)
     {
         // do not add overrides that do not pass our filter

@@ -1,7 +1,6 @@
 using Assets.Code.Game;
 using Assets.Code.Loading;
 using Assets.Code.Utils;
-using Assets.Code.Utils.EditorPrefsManager;
 using Assets.Code.Utils.Interfaces;
 using LoadingSequencer.Src;
 using RedExternal;

@@ -1,7 +1,6 @@
 using Assets.Code.Affinity.Presentation;
 using Assets.Code.Loading;
 using Assets.Code.Utils;
-using Assets.Code.Utils.EditorPrefsManager;
 using RedExternal;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ using Assets.Code.Utils;
 
 public static class RunGoalDescription
 {
-    public static string GetDescription(RunGoalDefinition runGoal, bool addCandleBonus)
+    public static string GetDescription(RunGoalDefinition runGoal, bool addCandleBonus = false)
     {
         StringBuilder descriptionBuilder = new StringBuilder();
         string description = string.Empty;

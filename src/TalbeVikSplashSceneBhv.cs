@@ -26,7 +26,6 @@ using Assets.Code.UI;
 using Assets.Code.UI.Options;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Behaviors;
-using Assets.Code.Utils.Scenes;
 using System.IO;
 using Assets.Code.Platform;
 using LoadingSequencer.Src;

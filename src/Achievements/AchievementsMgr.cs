@@ -1064,7 +1064,7 @@ namespace Assets.Code.Achievements {
       }
 
       if (type == AchievementType.DRIVING_DISTANCE) {
-        return profileInst.m_TotalDistanceDriven;
+        return (float)profileInst.m_TotalDistanceDriven;
       }
 
       if (type == AchievementType.SKILL_HEALTH_DAMAGE) {

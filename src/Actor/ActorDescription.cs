@@ -64,7 +64,7 @@ namespace Assets.Code.Actor
 					{
 						// Other sources are read with the class base as the default, so the result
 						// is that source's own contribution.
-						sourceValue = actor.GetUnclampedStatValue(statType, subStat, sourceType, defaultBaseValue: classBaseValue);
+						sourceValue = actor.GetUnclampedStatValue(statType, subStat, sourceType, baseValue: classBaseValue);
 					}
 
 					float sourceValueRounded = isPercentage ? MathUtils.RoundToInt(sourceValue * 100) : (MathUtils.RoundToInt(sourceValue));
@@ -209,7 +209,7 @@ namespace Assets.Code.Actor
 						}
 						else
 						{
-							float sourceValue = curActor.GetUnclampedStatValue(affinityTagChanceStat, relationshipTag, sourceType, defaultBaseValue: 0);
+							float sourceValue = curActor.GetUnclampedStatValue(affinityTagChanceStat, relationshipTag, sourceType, baseValue: 0);
 
 							if (Mathf.Abs(sourceValue) > 0.001f)
 							{

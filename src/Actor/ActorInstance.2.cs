@@ -92,7 +92,7 @@ namespace Assets.Code.Actor
             EventManager.AddListener<EventReachedNode>(HandleEventReachedNode);
             // Registered with priority -100, in contrast to the default used elsewhere, so its
             // place relative to other biome listeners is set by priority.
-            EventManager.AddListener<Map.Events.EventEnterBiome>(HandleEventEnterBiome, m_Priority: -100);
+            EventManager.AddListener<Map.Events.EventEnterBiome>(HandleEventEnterBiome, priority: -100);
             EventManager.AddListener<EventAffinityConnectionLeaningChange>(HandleEventAffinityConnectionLeaningChange);
             EventManager.AddListener<ActOut.Events.EventQueuePotentialActOuts>(HandleEventQueuePotentialActOuts);
             EventManager.AddListener<ActOut.Events.EventActOutApplied>(HandleEventActOutApplied);
@@ -123,7 +123,7 @@ namespace Assets.Code.Actor
             EventManager.AddListener<EventBattleStartRound>(HandleEventBattleStartRound);
             // Registered with priority 100, so its place relative to other end-of-round listeners
             // is set by priority.
-            EventManager.AddListener<EventBattleEndRound>(HandleEventBattleEndRound, m_Priority: 100);
+            EventManager.AddListener<EventBattleEndRound>(HandleEventBattleEndRound, priority: 100);
 
             EventManager.AddListener<EventBattlePass>(HandleEventBattlePass);
 

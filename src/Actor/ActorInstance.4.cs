@@ -699,7 +699,7 @@ namespace Assets.Code.Actor
                     if (ActorDataClass.GetIsDeathsDoorPossible())
                     {
                         m_Hp = -1;
-                        m_Statuses[ActorStatusType.DEATHS_DOOR] = true;
+                        m_Statuses[ActorStatusType.DEATHS_DOOR.EnumValue] = true;
                     }
                     else
                     {
@@ -1045,7 +1045,7 @@ namespace Assets.Code.Actor
                         // requirement is applied at once with a DEBUG source.
                         if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.HERO_UPGRADE))
                         {
-                            List<UnlockDefinition> unlocks = LibraryUnlock.GetUnlocksFromRequirementId(resourceSkill.name);
+                            IReadOnlyList<UnlockDefinition> unlocks = LibraryUnlock.GetUnlocksFromRequirementId(resourceSkill.name);
                             foreach (UnlockDefinition unlockDefinition in unlocks)
                             {
                                 UnlockSwapSkillIds(ref skillInstances, ref skillReplacements, unlockDefinition, SourceType.DEBUG);

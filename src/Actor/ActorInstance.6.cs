@@ -188,7 +188,7 @@ namespace Assets.Code.Actor
 			m_ActorController = actorController;
 			m_ActorController.Init(this);
 
-			if(ActorControllerType.INPUT == m_ActorController.m_ActorControllerType && null != m_AiRunner)
+			if(ActorController.ActorControllerType.INPUT == m_ActorController.m_ActorControllerType && null != m_AiRunner)
 			{
 				UnityEngine.Debug.LogWarning("Actor: [" + LogString +"] has input controller and is destroying ai runner");
 				m_AiRunner = null;
@@ -484,7 +484,7 @@ namespace Assets.Code.Actor
 		/// </summary>
 		private void RefreshPartyTeamPosition()
 		{
-			uint[] actorGuids = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
+			IReadOnlyList<uint> actorGuids = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 			int newTeamPosition = actorGuids.FindIndex(m_ActorGuid);
 
 			if(newTeamPosition >= 0 && m_TeamPosition != newTeamPosition)
@@ -795,7 +795,7 @@ namespace Assets.Code.Actor
 			return GetStatValue(actorStatType, null, null, 0f, false, false);
 		}
 
-		public float GetUnclampedStatValue(ActorStatType actorStatType, SourceType sourceType, float baseValue)
+		public float GetUnclampedStatValue(ActorStatType actorStatType, SourceType sourceType, float baseValue = 0f)
 		{
 			return GetStatValue(actorStatType, null, sourceType, baseValue, false, false);
 		}
@@ -810,7 +810,7 @@ namespace Assets.Code.Actor
 			return GetStatValue(actorStatType, null, null, 0f, false, TextBasedEditorPrefs.GetBool(logEditorPrefBoolType));
 		}
 
-		public float GetUnclampedStatValue(ActorStatType actorStatType, string subStatKey, SourceType sourceType, float baseValue)
+		public float GetUnclampedStatValue(ActorStatType actorStatType, string subStatKey, SourceType sourceType, float baseValue = 0f)
 		{
 			return GetStatValue(actorStatType, subStatKey, sourceType, baseValue, false, false);
 		}

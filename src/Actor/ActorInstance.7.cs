@@ -215,7 +215,7 @@ namespace Assets.Code.Actor
 			return isHealthVisible;
         }
 
-		public void ApplyHealthDamage(float damage, bool isCrit, bool isRiposte, ActorInstance damagingActor, DeathType deathType, SourceType sourceType, string sourceId, bool hasDisplayed)
+		public void ApplyHealthDamage(float damage, bool isCrit, bool isRiposte, ActorInstance damagingActor, DeathType deathType, SourceType sourceType, string sourceId = null, bool hasDisplayed = false)
 		{
 			List<uint> damagingActorList = new()
 			{
@@ -296,7 +296,7 @@ namespace Assets.Code.Actor
 			}
 		}
 
-		public void ApplyHealthHeal(float heal, bool isCrit, SourceType sourceType, bool hasDisplayed)
+		public void ApplyHealthHeal(float heal, bool isCrit, SourceType sourceType, bool hasDisplayed = false)
 		{
 			if (heal > 0 && GetIsHealthEnabled())
 			{
@@ -642,14 +642,14 @@ namespace Assets.Code.Actor
 
 		public bool GetIsStatusActive(ActorStatusType actorStatusType)
 		{
-			return m_Statuses[actorStatusType];
+			return m_Statuses[actorStatusType.EnumValue];
 		}
 
 		private bool SetStatusIsActive(ActorStatusType actorStatusType, bool isActive, SourceType sourceType, bool isLoad)
 		{
 			bool changed = false;
 
-			int enumIndex = actorStatusType;
+			int enumIndex = actorStatusType.EnumValue;
 
 			if(m_Statuses[enumIndex] != isActive)
 			{

@@ -671,7 +671,7 @@ namespace Assets.Code.Actor
 		public float GetAdditionalDamageValue(AdditionalDamageValueType additionalDamageValueType, string actorValueString)
 		{
 			float additionalDamage = 0f;
-			if (additionalDamageValueType == AdditionalDamageValueType.DOT_TAG)
+			if (additionalDamageValueType == AdditionalDamageValueType.DOT_TAG_TOTAL_HEALTH_DAMAGE_OVER_TIME)
 			{
 				int numberOfInstances = DotContainer.GetNumberOfInstances();
 				for (int i = 0; i < numberOfInstances; i++)

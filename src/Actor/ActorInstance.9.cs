@@ -62,7 +62,7 @@ namespace Assets.Code.Actor
                 // The driving rules give one effect set for a correct choice and another for a
                 // wrong one. Either way the effect lands on this actor with the ROUTE_CHOICE
                 // source.
-                EffectDefinition effect = RulesManager.GetRules<DrivingRules>().GetRouteChoiceEffects(isCorrect);
+                IReadOnlyList<EffectDefinition> effect = RulesManager.GetRules<DrivingRules>().GetRouteChoiceEffects(isCorrect);
 
                 EffectApply.Apply(new AppliedEffects.Input<EffectDefinition>(effect, this), SourceType.ROUTE_CHOICE);
             }
@@ -159,7 +159,7 @@ namespace Assets.Code.Actor
         public void CheckForCharacterSheetNotifications()
         {
             CampaignBhv campaignBhv = CampaignBhv.Instance;
-            CampaignRoster roster = campaignBhv.Roster;
+            Roster roster = campaignBhv.Roster;
 
             bool isActorInParty = roster.GetIsActorInParty(this.m_ActorGuid);
 

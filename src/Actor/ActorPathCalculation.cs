@@ -1,4 +1,5 @@
 using Assets.Code.Map.Generation.Row;
+using Assets.Code.Library;
 using Assets.Code.Utils;
 using System;
 using System.Collections.Generic;

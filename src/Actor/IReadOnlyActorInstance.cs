@@ -38,11 +38,11 @@ namespace Assets.Code.Actor
         /// <summary>
         /// Takes a source type and a base value, so the stat is worked out relative to that source.
         /// </summary>
-        float GetUnclampedStatValue(ActorStatType actorStatType, SourceType sourceType, float baseValue);
+        float GetUnclampedStatValue(ActorStatType actorStatType, SourceType sourceType, float baseValue = 0f);
         float GetUnclampedStatValue(ActorStatType actorStatType, string subStatKey);
 
         float GetUnclampedStatValue(ActorStatType actorStatType, string subStatKey, SourceType sourceType,
-            float baseValue);
+            float baseValue = 0f);
 
         /// <summary>
         /// The general form the other getters lead to; clamp and log choose the behaviour.

@@ -718,7 +718,7 @@ namespace Assets.Code.Affinity
         /// </summary>
         public void RemoveKilledActors(SkillResult skillResult, List<AffinityTickTriggerInstance> outRolledTickTriggers)
         {
-            List<uint> killedActorGuids = skillResult.GetKilledActorGuids();
+            IReadOnlyList<uint> killedActorGuids = skillResult.GetKilledActorGuids();
             foreach (uint killedActorGuid in killedActorGuids)
             {
                 RemoveTickTriggersWithActorGuid(outRolledTickTriggers, killedActorGuid);
@@ -1259,8 +1259,8 @@ namespace Assets.Code.Affinity
                         if (isValid)
                         {
                             AffinityTickTriggerInstance tickTriggerInstance = new AffinityTickTriggerInstance(
-                                affinityConnection: connection,
-                                affinityTickTriggerDefinition: affinityTickTrigger,
+                                connection: connection,
+                                definition: affinityTickTrigger,
                                 performerActorGuid: performerActorGuid,
                                 targetActorGuid: targetActorGuid);
 

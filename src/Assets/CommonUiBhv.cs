@@ -477,7 +477,7 @@ namespace Assets
                     void HandleEventInputFocusChanged(EventInputFocusChanged obj)
                     {
                         
-                        if (obj.m_inputFocus == EventInputFocusChanged.InputFocusType.Game)
+                        if (obj.m_inputFocus == InputSystemBhv.InputFocus.NO_FOCUS)
                         {
 
                             ScreenStackBhv.Instance.SelectFirstItemOnTopMostScreen();
@@ -599,7 +599,7 @@ namespace Assets
                         UiScreenBhv screenBhv = null;
                         if (lastScreenOrderItem != null)
                         {
-                            if (lastScreenOrderItem.m_screenType == ScreenStackBhv.ScreenOrderType.UI_SCREEN)
+                            if (lastScreenOrderItem.m_screenType == ScreenStackBhv.ScreenOrderType.SCREEN)
                             {
                                 screenBhv = lastScreenOrderItem.m_screenObj.GetComponent<UiScreenBhv>();
                                 canCloseLastScreen = screenBhv != null && screenBhv.IsAllowedToClose;
@@ -628,7 +628,7 @@ namespace Assets
                         }
                         else if (canCloseLastScreen == true)
                         {
-                            if (lastScreenOrderItem.m_screenType == ScreenStackBhv.ScreenOrderType.UI_SCREEN)
+                            if (lastScreenOrderItem.m_screenType == ScreenStackBhv.ScreenOrderType.SCREEN)
                             {
                                 // Goback the screen
                                 if (screenBhv.GoBack() == true)
@@ -2478,7 +2478,7 @@ namespace Assets
                     {
                         if (HasScreenInstance<UserReportingUiBhv>(m_userReportingPrefab) == false)
                         {
-                            UserReportingUiBhv.UserReportingUiPushParams userReportingParams = new UserReportingUiBhv.UserReportingUiPushParams(isFlaggingHunter: false);
+                            UserReportingUiBhv.UserReportingUiPushParams userReportingParams = new UserReportingUiBhv.UserReportingUiPushParams(pauseGame: false);
 
                             ShowUserReportScreen(userReportingParams);
                         }

@@ -85,7 +85,7 @@ namespace Assets.Code.Audio
             return eventName;
         }
 
-        public static string GetEventName(EventDescription desc)
+        public static string GetEventName(this EventDescription desc)
         {
             if (!AudioValidationUtils.ValidateEventDescription(desc, out string errorMsg))
             {
@@ -263,7 +263,7 @@ namespace Assets.Code.Audio
         /// True when at least one live instance of the event is in any non-stopped state; every
         /// failure along the way returns false.
         /// </summary>
-        public static bool IsEventPlaying(EventReference eventRef)
+        public static bool IsEventPlaying(this EventReference eventRef)
         {
             if (!AudioValidationUtils.ValidateEventReference(eventRef, out string errorMsg))
             {
@@ -487,7 +487,7 @@ namespace Assets.Code.Audio
         /// Returns null on failure so callers can tell a failed lookup apart from an empty list of
         /// instances.
         /// </summary>
-        public static FMOD.Studio.EventInstance[] GetEventInstances(EventDescription desc)
+        public static FMOD.Studio.EventInstance[] GetEventInstances(this EventDescription desc)
         {
             if (!AudioValidationUtils.ValidateEventDescription(desc, out string errorMsg))
             {

@@ -97,7 +97,7 @@ namespace Assets.Code.Audio {
 
             public ParamData(
                 KeyValuePair<string, float>[] floatPairs,
-                KeyValuePair<string, string>[] stringPairs,
+                KeyValuePair<string, string>[] stringPairs = null,
                 MarkerCallback markerCallback = null,
                 int? timelinePosition = null) {
                 m_floatPairs = floatPairs;
@@ -1060,7 +1060,7 @@ namespace Assets.Code.Audio {
         /// <summary>
         /// Stops all event instances for eventRef.
         /// </summary>
-        public bool Stop(EventReference eventRef, bool allowFadeout) {
+        public bool Stop(EventReference eventRef, bool allowFadeout = true) {
             if (!IsInited) {
                 AudioLogError($"{nameof(Stop)}() called too early: \"{eventRef}\"");
                 return false;
@@ -1095,7 +1095,7 @@ namespace Assets.Code.Audio {
             return allSuccess;
         }
 
-        public bool Stop(EventInstance inst, bool allowFadeout) {
+        public bool Stop(EventInstance inst, bool allowFadeout = true) {
             if (!IsInited) {
                 AudioLogError($"{nameof(Stop)}() called too early.");
                 return false;
@@ -1198,7 +1198,7 @@ namespace Assets.Code.Audio {
         /// <summary>
         /// Releases all event instances for eventRef.
         /// </summary>
-        public bool Release(EventReference eventRef, bool allowFadeout) {
+        public bool Release(EventReference eventRef, bool allowFadeout = true) {
             if (!IsInited) {
                 AudioLogError($"{nameof(Release)}() called too early: \"{eventRef}\"");
                 return false;
@@ -1233,7 +1233,7 @@ namespace Assets.Code.Audio {
             return allSuccess;
         }
 
-        public bool Release(EventInstance inst, bool allowFadeout) {
+        public bool Release(EventInstance inst, bool allowFadeout = true) {
             if (!IsInited) {
                 AudioLogError($"{nameof(Release)}() called too early.");
                 return false;

@@ -22,7 +22,7 @@ namespace Assets.Code.Audio
         {
             // The confirm click plays first, then the hold sound starts with cancel off.
             AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm);
-            AudioMgr.Instance.Play(holdEventRef, AudioMgr.PlayType.Auto, MakeClickToHoldAudioParams(false));
+            AudioMgr.Instance.Play(holdEventRef, paramData: MakeClickToHoldAudioParams(false));
         }
 
         public static void StopClickToHoldAudio(EventReference holdEventRef)

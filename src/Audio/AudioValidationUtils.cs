@@ -97,7 +97,7 @@ namespace Assets.Code.Audio
             return true;
         }
 
-        public static bool ValidateEventDescription(EventDescription desc, out string errorMsg)
+        public static bool ValidateEventDescription(this EventDescription desc, out string errorMsg)
         {
             if (!desc.isValid())
             {
@@ -109,7 +109,7 @@ namespace Assets.Code.Audio
             return true;
         }
 
-        public static bool ValidateBank(Bank bank, out string errorMsg)
+        public static bool ValidateBank(this Bank bank, out string errorMsg)
         {
             if (!bank.isValid())
             {

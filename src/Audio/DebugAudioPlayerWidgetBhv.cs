@@ -5,7 +5,6 @@ using Assets.Code.Audio.Banks;
 using Assets.Code.Audio.Narration;
 using Assets.Code.Data;
 using Assets.Code.UI.Widgets;
-using Assets.Code.UI.Widgets.CommandButtons;
 using Object = UnityEngine.Object;
 
 namespace Assets.Code.Audio

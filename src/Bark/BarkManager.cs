@@ -140,7 +140,7 @@ namespace Assets.Code.Bark
             if (GetIsActive(isCombatGameModeValid: true) &&
                 !MathUtils.IsEpsilonZero(torchLevelChangedEvent.TorchValueChange))
             {
-                BarkTriggerType barkTriggerType = (MathUtils.IsAboveZero(torchLevelChangedEvent.TorchValueChange)) ? BarkTriggerType.TORCH_DAMAGE : BarkTriggerType.TORCH_HEALING;
+                BarkTriggerType barkTriggerType = (MathUtils.IsAboveZero(torchLevelChangedEvent.TorchValueChange)) ? BarkTriggerType.TORCH_INCREASE : BarkTriggerType.TORCH_DECREASE;
                 QueueBarkTrigger(barkTriggerType, torchLevelChangedEvent.m_AddedTorchLevelIds);
             }
         }
@@ -149,7 +149,7 @@ namespace Assets.Code.Bark
         {
             if (GetIsActive(isCombatGameModeValid: true))
             {
-                BarkTriggerType barkTriggerType = (actorStatusChangedEvent.m_IsActive) ? BarkTriggerType.GAIN_STATUS : BarkTriggerType.LOSE_STATUS;
+                BarkTriggerType barkTriggerType = (actorStatusChangedEvent.m_IsActive) ? BarkTriggerType.STATUS_ENTER : BarkTriggerType.STATUS_EXIT;
                 QueueBarkTrigger(actorStatusChangedEvent.m_ActorGuid, barkTriggerType, actorStatusChangedEvent.m_ActorStatusType.GetName(), null);
             }
         }
@@ -200,7 +200,7 @@ namespace Assets.Code.Bark
                     int repositionAmount = teamPositionChangeEvent.m_NewTeamPosition - teamPositionChangeEvent.m_PreviousTeamPosition;
                     if (repositionAmount != 0)
                     {
-                        BarkTriggerType barkTriggerType = (repositionAmount > 0) ? BarkTriggerType.POSITION_FORWARDS : BarkTriggerType.POSITION_BACKWARDS;
+                        BarkTriggerType barkTriggerType = (repositionAmount > 0) ? BarkTriggerType.SKILL_MOVE_FORWARD : BarkTriggerType.SKILL_MOVE_BACK;
                         QueueBarkTrigger(teamPositionChangeEvent.m_SourceActorGuid, teamPositionChangeEvent.m_ActorGuid, barkTriggerType);
                     }
                 }
@@ -484,7 +484,7 @@ namespace Assets.Code.Bark
                 if (actorInstance.IsLiving)
                 {
                     string locKey = LocalizationCascadingLookup.GetLocKey(BARK_TRIGGER_PREFIX_ID, processBarkTriggerQueueElement.m_Key, actorInstance.ActorDataId);
-                    EventBark.Trigger(processBarkTriggerQueueElement.m_ActorGuid, locKey, processBarkTriggerQueueElement.m_DisplayType, isSingleBark: true, processBarkTriggerQueueElement.m_SourceType, processBarkTriggerQueueElement.m_SourceId);
+                    EventBark.Trigger(processBarkTriggerQueueElement.m_ActorGuid, locKey, processBarkTriggerQueueElement.m_DisplayType, isInstant: true, processBarkTriggerQueueElement.m_SourceType, processBarkTriggerQueueElement.m_SourceId);
                     RedDebug.Log(TextBasedEditorPrefsBaseType.BARK_TAG, "Bark Trigger: Processing bark: [" + processBarkTriggerQueueElement.m_Key + "] on actor : [" + processBarkTriggerQueueElement.m_ActorGuid + "]");
                     if (!TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.HERO_TEST_BARK_TRIGGER_MULTIPLE) && processBarkTriggerQueueElement.m_Limit > 0)
                     {

@@ -79,7 +79,7 @@ namespace Assets.Code.Boss
 		public static BossModifierDefinition GetTestBossModifier(ActorDataClass actorDataClass)
 		{
 			BossModifierDefinition bossModifierDefinition = null;
-			const TextBasedEditorPrefsBaseType debugType = TextBasedEditorPrefsBaseType.RUN_TEST_BOSS_MODIFIER;
+			TextBasedEditorPrefsStringType debugType = TextBasedEditorPrefsBaseType.RUN_TEST_BOSS_MODIFIER;
 			string testBossModifierId = TextBasedEditorPrefs.GetString(debugType);
 			if (!testBossModifierId.IsNullOrEmpty())
 			{

@@ -19,7 +19,7 @@ namespace Assets.Code.Boss
             for (int i = 0; i < numResources; i++)
             {
                 ResourceText resource = m_ResourceDatabase.GetResourceAtIndex(i);
-                var item = new BossDefinition(resource.m_Name, data:resource.m_Data, isInDatabaseLibrary:true);
+                var item = new BossDefinition(resource.m_Name, csvText:resource.m_Data, isLibraryDependent:true);
                 item.Init();
                 AddLibraryElement(item);
             }

@@ -217,7 +217,7 @@ namespace Assets.Code.Buff
 
             // External buffs come from data the actor already carries per source type; they get
             // one child container per source and are never removed, only re-evaluated.
-            List<SourceType> sourceTypes = ActorInstance.GetUniqueSourceTypes();
+            IReadOnlyList<SourceType> sourceTypes = ActorInstance.GetUniqueSourceTypes();
             foreach (SourceType sourceType in sourceTypes)
             {
                 DataExternalBuffs dataExternalBuffs = new DataExternalBuffs();

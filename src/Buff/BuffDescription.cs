@@ -169,7 +169,8 @@ namespace Assets.Code.Buff
 		{
 			switch(numberType)
 			{
-				case StatType<T>.NumberType.NUMBER:
+				case StatType<T>.NumberType.VALUE:
+				case StatType<T>.NumberType.VALUE_ROUNDED:
 				{
 					return value;
 				}
@@ -837,7 +838,7 @@ namespace Assets.Code.Buff
 				if(!string.IsNullOrEmpty(overrideString))
 				{
 					// Add duration info if it should be displayed
-					if(buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationType.DurationDisplayType.NONE)
+					if(buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationDisplayType.None)
 					{
 						// stackCount is passed as the duration amount here, since the tuple's
 						// fourth item feeds duration text.
@@ -928,7 +929,8 @@ namespace Assets.Code.Buff
 		{
 			switch(statType.m_NumberType)
 			{
-				case StatType<T>.NumberType.NUMBER:
+				case StatType<T>.NumberType.VALUE:
+				case StatType<T>.NumberType.VALUE_ROUNDED:
 				{
 					break;
 				}
@@ -1086,7 +1088,7 @@ namespace Assets.Code.Buff
 					}
 				
 					{
-						float statAddValue = statContainer.GetStatAddValue(statType, null);
+						float statAddValue = statContainer.GetStatAddValue(statType, (string)null);
 						bool shouldAdd = statAddValue != 0;
 						if (string.Compare(statType.ToString(), "torch_max_value") == 0)
 						{
@@ -1101,7 +1103,7 @@ namespace Assets.Code.Buff
 					}
 				
 					{
-						float statMultValue = statContainer.GetStatMultiplyValue(statType, null);
+						float statMultValue = statContainer.GetStatMultiplyValue(statType, (string)null);
 						bool shouldAdd = statMultValue != 0;
 						if(shouldAdd)
 						{
@@ -1141,7 +1143,7 @@ namespace Assets.Code.Buff
 				}
 
 				{
-					float addStat = statContainer.GetStatAddValue(statType, null);
+					float addStat = statContainer.GetStatAddValue(statType, (string)null);
 					if (addStat != 0)
 					{
 						ProcessItemStatString(statType, null, addStat, sb);
@@ -1149,7 +1151,7 @@ namespace Assets.Code.Buff
 				}
 
 				{
-					float multiplyStat = statContainer.GetStatMultiplyValue(statType, null);
+					float multiplyStat = statContainer.GetStatMultiplyValue(statType, (string)null);
 					if (multiplyStat != 0)
 					{
 						ProcessItemStatString(statType, null, multiplyStat, sb);
@@ -1166,7 +1168,7 @@ namespace Assets.Code.Buff
 			// receives the amount with a null type and relies on GetDurationText to return empty.
 			DurationType statDurationType = null;
 			int statDuration = durationAmount;
-			if(buffDef != null && buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationType.DurationDisplayType.NONE)
+			if(buffDef != null && buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationDisplayType.None)
 			{
 				statDurationType = buffDef.DurationType;
 			}
@@ -1193,7 +1195,8 @@ namespace Assets.Code.Buff
 					{
 						switch(statType.m_NumberType)
 						{
-							case StatType<T>.NumberType.NUMBER:
+							case StatType<T>.NumberType.VALUE:
+							case StatType<T>.NumberType.VALUE_ROUNDED:
 							{
 								break;
 							}
@@ -1260,7 +1263,8 @@ namespace Assets.Code.Buff
 					{
 						switch(statType.m_NumberType)
 						{
-							case StatType<T>.NumberType.NUMBER:
+							case StatType<T>.NumberType.VALUE:
+							case StatType<T>.NumberType.VALUE_ROUNDED:
 							{
 								break;
 							}
@@ -1315,14 +1319,15 @@ namespace Assets.Code.Buff
 				}
 				
 				{
-					float statAddValue = statContainer.GetStatAddValue(statType, null);
+					float statAddValue = statContainer.GetStatAddValue(statType, (string)null);
 					bool shouldAdd = statAddValue != 0
-						&& statContainer.GetStatTotal(statType, null, true) != statType.m_BaseValue;
+						&& statContainer.GetStatTotal(statType, (string)null, true) != statType.m_BaseValue;
 					if(shouldAdd)
 					{
 						switch(statType.m_NumberType)
 						{
-							case StatType<T>.NumberType.NUMBER:
+							case StatType<T>.NumberType.VALUE:
+							case StatType<T>.NumberType.VALUE_ROUNDED:
 							{
 								break;
 							}
@@ -1372,7 +1377,7 @@ namespace Assets.Code.Buff
 						}
 					}
 
-					float statMultValue = statContainer.GetStatMultiplyValue(statType, null);
+					float statMultValue = statContainer.GetStatMultiplyValue(statType, (string)null);
 					shouldAdd = statMultValue != 0;
 					if(shouldAdd)
 					{
@@ -1602,7 +1607,7 @@ namespace Assets.Code.Buff
 				if(!string.IsNullOrEmpty(overrideString))
 				{
 					// Add duration info if it should be displayed
-					if(buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationType.DurationDisplayType.NONE)
+					if(buffDef.GetHasDuration() && buffDef.DurationType.m_DurationDisplayType != DurationDisplayType.None)
 					{
 						durationString = DurationDescription.GetDurationText(buffDef.DurationType, buffInst.GetDurationAmount());
 						if (string.IsNullOrEmpty(durationString) == false)
@@ -1635,7 +1640,7 @@ namespace Assets.Code.Buff
 								{
 									if (statType == ActorStatType.HEALTH_MAX)
 									{
-										float statMultiply = actorStatContainer.GetStatMultiplyValue(statType, null);
+										float statMultiply = actorStatContainer.GetStatMultiplyValue(statType, (string)null);
 										// The multiplier is scaled by the number of doom resets
 										// and applied to the source actor's unclamped max health.
 										// For example, 0.1 with 3 resets on 50 health gives +15.

@@ -676,7 +676,7 @@ namespace Assets.Code.Campaign
                     //clears any guids over the loadout
                     uint replacedGuid = m_SelectedActorGuids[rosterIndex];
                     m_SelectedActorGuids[rosterIndex] = 0;
-                    m_HeroSelectRosterObjects[rosterIndex].Populate(0);
+                    m_HeroSelectRosterObjects[rosterIndex].Populate(0, null, null);
 
                     //if there is an existing actor in the replaced slot make sure it's display is not set as being in the roster
                     if (m_heroSelectActorBhvs.ContainsKey(replacedGuid))
@@ -964,7 +964,7 @@ namespace Assets.Code.Campaign
         {
             int rosterIndex = m_SelectedActorGuids.FindIndex(actorGuid);
             m_SelectedActorGuids[rosterIndex] = 0;
-            m_HeroSelectRosterObjects[rosterIndex].Populate(0); // Clears the actor data
+            m_HeroSelectRosterObjects[rosterIndex].Populate(0, null, null); // Clears the actor data
             CheckToSetConfirmButtonActive();
 
             if (m_heroSelectActorBhvs.ContainsKey(actorGuid))
@@ -997,7 +997,7 @@ namespace Assets.Code.Campaign
         {
             uint actorAtIndex = m_SelectedActorGuids[index];
             m_SelectedActorGuids[index] = 0;
-            m_HeroSelectRosterObjects[index].Populate(0); // Clears the actor data
+            m_HeroSelectRosterObjects[index].Populate(0, null, null); // Clears the actor data
             CheckToSetConfirmButtonActive();
 
             if (m_heroSelectActorBhvs.ContainsKey(actorAtIndex))
@@ -1686,7 +1686,7 @@ namespace Assets.Code.Campaign
                     }
                 }
 
-                CommonUiBhv.Instance.ToggleCharacterSheet(CharacterSheetUiBhv.Tab.Skills, m_SpawnedActorGuid, showRankUpPing, isOverviewDisabled: IsSelectedRoster);
+                CommonUiBhv.Instance.ToggleCharacterSheet(CharacterSheetUiBhv.Tab.Skills, m_SpawnedActorGuid, showRankUpPing, heroSelectFilterParty: IsSelectedRoster);
             }
         }
 
@@ -1928,7 +1928,7 @@ namespace Assets.Code.Campaign
             {
                 m_SpawnedActor.SetActorPalette(null);
                 UpdateDataContextByActorPalette(null);
-                m_SpawnedActor.ActorInstance.SetActorPalette(null);
+                m_SpawnedActor.ActorInstance.SetActorPalette((ResourceActorPalette)null);
             }
 
             if (playSfx)
@@ -2187,7 +2187,7 @@ namespace Assets.Code.Campaign
                 
                 m_SpawnedActor.SetActorPalette(null);
                 UpdateDataContextByActorPalette(null);
-                m_SpawnedActor.ActorInstance.SetActorPalette(null);
+                m_SpawnedActor.ActorInstance.SetActorPalette((ResourceActorPalette)null);
             });
 
             CommonUiBhv.Instance.ShowConfirmationDialog(CommonUiBhv.ConfirmationDialogType.HotkeyCloseable, "", Localization.Instance.GetString("hero_select_reset_dialog"),

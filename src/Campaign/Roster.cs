@@ -790,7 +790,7 @@ namespace Assets.Code.Campaign
                                 QuirkDefinition quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(quirkDefinitionId);
                                 if (quirkDefinition != null)
                                 {
-                                    newPartyActorInstance.QuirkContainer.Add(quirkDefinition, SourceType.DEBUG);
+                                    newPartyActorInstance.QuirkContainer.Add(quirkDefinition, SourceType.DEBUG, null, 0u);
                                 }
                                 else
                                 {
@@ -809,7 +809,7 @@ namespace Assets.Code.Campaign
                             int numberOfHeroQuirksToAdd = 7;
                             int heroQuirkIndex = partyMemberIndex * numberOfHeroQuirksToAdd;
 
-                            newPartyActorInstance.QuirkContainer.RemoveAllInstances(SourceType.DEBUG);
+                            newPartyActorInstance.QuirkContainer.RemoveAllInstances(SourceType.DEBUG, null, 0u);
 
                             while (numberOfHeroQuirksToAdd > 0)
                             {
@@ -820,7 +820,7 @@ namespace Assets.Code.Campaign
                                     QuirkDefinition quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(quirkDefinitionId);
                                     if (quirkDefinition != null)
                                     {
-                                        newPartyActorInstance.QuirkContainer.Add(quirkDefinition, SourceType.DEBUG);
+                                        newPartyActorInstance.QuirkContainer.Add(quirkDefinition, SourceType.DEBUG, null, 0u);
                                     }
                                     else
                                     {

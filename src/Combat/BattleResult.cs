@@ -158,7 +158,7 @@ namespace Assets.Code.Combat
 			LibraryLoot.CollectLoot( lootTables,
 				RandomIdentifier.LOOT,
 				m_LootRewards,
-				checkHasUnlocked: null );
+				additionalCheck: null );
 
 			// Story unlocks take priority over the combat reasons; only a completed story fight
 			// records the story id.

@@ -667,7 +667,7 @@ namespace Assets.Code.Combat
             if (skill != null && performerActorGuid != targetActorGuid)
             {
                 ActOutSkillParameters skillParameters = new ActOutSkillParameters(skill, true, false);
-                SingletonMonoBehaviour<RunBhv>.Instance.ActOutManager.QueuePotentialActOuts(actOutType, performerActorGuid, targetActorGuid, skillParameters);
+                SingletonMonoBehaviour<RunBhv>.Instance.ActOutManager.QueuePotentialActOuts(actOutType, performerActorGuid, targetActorGuid, skillParameters, null, null);
             }
 
             // Immediate act-out types select the next combat act-out right away, even if nothing
@@ -688,7 +688,7 @@ namespace Assets.Code.Combat
                     if (actorResult.IsActOutValid)
                     {
                         ActOutSkillParameters skillParameters = new ActOutSkillParameters(skill, actorResult.IsHit, actorResult.IsGuarding);
-                        SingletonMonoBehaviour<RunBhv>.Instance.ActOutManager.QueuePotentialActOuts(actOutType, actorResult.m_PerformerActorGuid, actorResult.m_TargetActorGuid, skillParameters);
+                        SingletonMonoBehaviour<RunBhv>.Instance.ActOutManager.QueuePotentialActOuts(actOutType, actorResult.m_PerformerActorGuid, actorResult.m_TargetActorGuid, skillParameters, null, null);
                     }
                 }
             }

@@ -287,7 +287,7 @@ namespace Assets.Code.Combat
 
                 // Hits are counted once per qualifying result, so a skill hitting three targets
                 // adds three to its id's count.
-                if (actorResult.m_Type == ResultType.ATTACK || actorResult.m_Type == ResultType.RIPOSTE_TARGET || actorResult.m_Type == ResultType.ACT_OUT_TARGET)
+                if (actorResult.m_Type == ResultType.TARGET || actorResult.m_Type == ResultType.RIPOSTE_TARGET || actorResult.m_Type == ResultType.ACT_OUT_TARGET)
                 {
                     if (actorResult.IsHit)
                     {                        

@@ -693,7 +693,7 @@ namespace Assets.Code.Combat
                         if (newResourceActor.m_SpawnOnClassChangeTimeline != null)
                         {
                             ForceDetachArenaControlTrack();
-                            CachedActorBhv.PlayTimelineAsset(newResourceActor.m_SpawnOnClassChangeTimeline);
+                            CachedActorBhv.PlayTimelineAsset(newResourceActor.m_SpawnOnClassChangeTimeline, DirectorWrapMode.None);
                         }
 
                         if (actorChangeClassEvent.m_UpdateVisuals)
@@ -1777,7 +1777,7 @@ namespace Assets.Code.Combat
             if (m_MaterialPropertyBhvs != null && m_MaterialPropertyBhvs.Length > 0)
             {
                 MaterialPropertyOverride flipShadow = new MaterialPropertyOverride(
-                    "_FlipShadow", !IsFacingRight
+                    "_FlipShadow", !IsFacingRight, false
                     );
                 foreach (MaterialPropertyBhv mpb in m_MaterialPropertyBhvs)
                 {
@@ -1916,7 +1916,7 @@ namespace Assets.Code.Combat
             var deathClassResource = m_CachedActorBhv.CurrentResource.m_DeathClassResource;
             if (m_HasInitialized && m_KillIsDeathClassValid && deathClassResource != null)
             {
-                m_CachedActorBhv.ChangeClass(deathClassResource.name);
+                m_CachedActorBhv.ChangeClass(deathClassResource.name, true);
                 SendOnKillEvent(currentResource, deathClassResource, false);
             }
             else
@@ -1929,7 +1929,7 @@ namespace Assets.Code.Combat
 
         public void OnAnimationTrigger(ActorAnimationTriggerType animationTriggerType)
         {
-            if (animationTriggerType == ActorAnimationTriggerType.death_complete)
+            if (animationTriggerType == ActorAnimationTriggerType.DEATH)
             {
                 OnDeathAnimationCompleted();
             }
@@ -1952,7 +1952,7 @@ namespace Assets.Code.Combat
             
             if (CurrentResource.m_SpawnOnCreateTimeline != null)
             {
-                CachedActorBhv.PlayTimelineAsset(CurrentResource.m_SpawnOnCreateTimeline);
+                CachedActorBhv.PlayTimelineAsset(CurrentResource.m_SpawnOnCreateTimeline, DirectorWrapMode.None);
             }
             HandleSpawnVfxSfx(m_IsFromWaveSummon);
             HandleSpawnVfxNarration(m_IsFromWaveSummon);
@@ -2123,7 +2123,7 @@ namespace Assets.Code.Combat
             }
             if (deathTimeline == null)
             {
-                deathTimeline = m_CachedActorBhv.CurrentResource.GetDeathTimelineByTag(deathType.m_DeathPresentationType.ToString());
+                deathTimeline = m_CachedActorBhv.CurrentResource.GetDeathTimelineByTag(deathType.m_DeathPresentationType.ToString(), true);
             }
             if (deathTimeline != null)
             {
@@ -2158,7 +2158,7 @@ namespace Assets.Code.Combat
                 else
                 {
                     ForceDetachArenaControlTrack();
-                    yield return CachedActorBhv.PlayTimelineAssetAndYield(deathTimeline);
+                    yield return CachedActorBhv.PlayTimelineAssetAndYield(deathTimeline, DirectorWrapMode.None);
                 }
                 OnDeathAnimationCompleted();
                 ResetKillAnimation();
@@ -2362,7 +2362,7 @@ namespace Assets.Code.Combat
                 foreach (string tokenId in tokenResourceIdsList)
                 {
                     string boolName = "token_" + tokenId;
-                    if (CachedActorBhv.AttemptAnimatorSetBool(boolName))
+                    if (CachedActorBhv.AttemptAnimatorSetBool(boolName, true))
                     {
                         m_AnimationTokenIdsAdded.Add(tokenId);
                     }
@@ -2392,7 +2392,8 @@ namespace Assets.Code.Combat
                             tokenResource.m_AppliedMaterialPropertySettings.AddTarget(
                                 m_CachedActorBhv,
                                 tokenResource.m_AppliedPropertyOverridePriority,
-                                this
+                                this,
+                                1F
                                 );
                         }
                         // Tokens with a locked team position (not -1) apply material effects but

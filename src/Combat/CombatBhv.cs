@@ -275,7 +275,7 @@ namespace Assets.Code.Combat
                 {
                     // The load result is not checked. If loading leaves m_Battle null, the spawn
                     // coroutine in PostCreate dereferences it.
-                    SaveUtils.TryLoadCombat(ignoreCheck: false);
+                    SaveUtils.TryLoadCombat(isValidationOnly: false);
                 }
                 else
                 {
@@ -315,7 +315,7 @@ namespace Assets.Code.Combat
             // already loaded. It must be parsed before the prefs below are read.
             if (textFileToAdd.Length > 0)
             {
-                TextBasedEditorPrefs.ParseTextFile(Application.dataPath + "/" + textFileToAdd, enableOverride: true);
+                TextBasedEditorPrefs.ParseTextFile(Application.dataPath + "/" + textFileToAdd, isAdditive: true);
             }
             
             IReadOnlyList<BattleTestTeamParameters> battleTestTeamParameters = GatherBattleTestTeams();
@@ -924,7 +924,7 @@ namespace Assets.Code.Combat
         private IEnumerator SpawnActor(uint actorGuid, int teamIndex, int teamPosition, bool playSpawnAnimation, bool isSummonWave)
         {
             TeamLayout teamLayout = ArenaBhv.Instance.GetTeamLayout(teamIndex);
-            ActorBhv spawnedActor = ActorCreateGameObjectBhv.Instance.CreateActorGameObject(actorGuid, teamLayout.transform, teamLayout.gameObject.layer);
+            ActorBhv spawnedActor = ActorCreateGameObjectBhv.Instance.CreateActorGameObject(actorGuid, teamLayout.transform, teamLayout.gameObject.layer, null, true);
             PreLoadInitializeCombatActor(spawnedActor, isSummonWave);
 
             // The layout slot is sized before loading so that the formation can account for the
@@ -969,7 +969,7 @@ namespace Assets.Code.Combat
                     ActorSpacingElement actorSpacingElement = teamLayout.InlineLayout.Area.GetElement(actorInstance.TeamPosition);
                     actorSpacingElement.Size = actorInstance.Size;
                     actorSpacingElements.Add(actorSpacingElement);
-                    ActorBhv spawnedActor = ActorCreateGameObjectBhv.Instance.CreateActorGameObject(actorGuid, teamLayout.transform, teamLayout.gameObject.layer);
+                    ActorBhv spawnedActor = ActorCreateGameObjectBhv.Instance.CreateActorGameObject(actorGuid, teamLayout.transform, teamLayout.gameObject.layer, null, true);
                     spawnedActors.Add(spawnedActor);
                 }
             }

@@ -78,12 +78,12 @@ namespace Assets.Code.Combat
 
         /// <summary>
         /// Chains to the default constructor first, so every effect list exists before parsing
-        /// appends to it. Parsing uses strict validation. The callback handles only the six effect
+        /// appends to it. Fields are parsed by name first. The callback handles only the six effect
         /// keys and returns false for any other key, leaving that key to the generic parsing.
         /// </summary>
         public CombatRules(string csvText) : this()
         {
-            CsvUtils.ParseText(csvText, "combat_rules", this, strictValidation: true,
+            CsvUtils.ParseText(csvText, "combat_rules", this, parseMembers: true,
                 (key, cells) =>
                 {
                     switch (key)

@@ -254,8 +254,8 @@ namespace Assets.Code.Combat
       {
         if (index < m_Actors.Count)
         {
-          ActorInstance actor = m_Actors[index];
-          addedActorBackRank = actor.GetBackRank() + 1;
+          ActorInstance actorInFront = m_Actors[index];
+          addedActorBackRank = actorInFront.GetBackRank() + 1;
         }
       }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Assets.Code.Utils;
 using Newtonsoft.Json;
 
@@ -81,8 +82,8 @@ namespace Assets.Code.CommonLogic
     /// </summary>
     public class BaseParameter<T> : IDynamicParameter
     {
-        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.EQUALS |
-                                                                           DynamicCondition.ComparisonMode.NOT_EQUALS;
+        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equals |
+                                                                           DynamicCondition.ComparisonMode.NotEqual;
 
         public string Name { get; set; }
 
@@ -138,8 +139,8 @@ namespace Assets.Code.CommonLogic
     public class EnumParameter<T> : BaseParameter<T>
         where T : System.Enum
     {
-        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.EQUALS |
-                                                                           DynamicCondition.ComparisonMode.NOT_EQUALS;
+        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equals |
+                                                                           DynamicCondition.ComparisonMode.NotEqual;
 
         public override int Evaluate(IDynamicParameter value, IParameterSource parameterSource)
         {
@@ -161,8 +162,8 @@ namespace Assets.Code.CommonLogic
     /// </summary>
     public class StringParameter : BaseParameter<string>
     {
-        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.EQUALS |
-                                                                           DynamicCondition.ComparisonMode.NOT_EQUALS;
+        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equals |
+                                                                           DynamicCondition.ComparisonMode.NotEqual;
 
         override public int Evaluate(IDynamicParameter otherParameter, IParameterSource parameterSource)
         {
@@ -258,8 +259,8 @@ namespace Assets.Code.CommonLogic
 
     public class BoolParameter : BaseParameter<bool>
     {
-        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.EQUALS |
-                                                                           DynamicCondition.ComparisonMode.NOT_EQUALS;
+        static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equals |
+                                                                           DynamicCondition.ComparisonMode.NotEqual;
 
         /// <summary>
         /// Booleans have no order: any difference gives -1, and equality gives 0.

@@ -156,7 +156,7 @@ namespace Assets.Code.Cost
         /// Gets the value with a multiplier. If we are not free and have no cost
         /// then our minimum cost after mulitplier will be one. Multiplier is ignored if it is less than 0
         /// </summary>
-        public float GetProfileValueValue(float multiplier)
+        public float GetProfileValueValue(float multiplier = 1f)
         {
             float cost = 0f;
 

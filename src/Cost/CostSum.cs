@@ -34,7 +34,7 @@ namespace Assets.Code.Cost
             return value;
         }
 
-        public float GetProfileValueValue(float multiplier)
+        public float GetProfileValueValue(float multiplier = 1f)
         {
             float value = 0.0f;
 

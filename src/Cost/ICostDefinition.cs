@@ -11,7 +11,7 @@ namespace Assets.Code.Cost
         /// multiplier of 2 doubles a base cost of 10 to 20.
         /// </summary>
         float GetRunValue(float multiplier);
-        float GetProfileValueValue(float multiplier);
+        float GetProfileValueValue(float multiplier = 1f);
         /// <summary>
         /// Item quantity is an int, so a scaled amount is whole numbers only.
         /// </summary>

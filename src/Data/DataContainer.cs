@@ -1,14 +1,11 @@
-using Assets.Code.Actor.Data;
 using Assets.Code.CommonLogic;
 using Assets.Code.Events;
 using Assets.Code.Library;
-using Assets.Code.Utils.ContentPool;
 using Assets.Code.Utils.Serialization;
 using Assets.Code.Source;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using static Assets.Code.Utils.Serialization.JsonSerializerBhv;
 using Assets.Code.Utils;
 using UnityEngine;
 using System.Linq;
@@ -366,7 +363,7 @@ namespace Assets.Code.Data
         }
 
         // If you just want to call a function as you go
-        public void CallPerDataContainer<DataContainerType>(Action<DataContainerType, SourceType> perDataContainerAction, SourceType lastSourceType) where DataContainerType : class, IDataContainer
+        public void CallPerDataContainer<DataContainerType>(Action<DataContainerType, SourceType> perDataContainerAction, SourceType lastSourceType = null) where DataContainerType : class, IDataContainer
         {
             // The closest sourced ancestor, or the node itself, is passed on as the source.
             if (m_SourceType != null)

@@ -71,7 +71,7 @@ namespace Assets.Code.Data
         // Made public so that subclasses (that may not be nested inside IDataContainer)
         // Can easily call this method down the tree without having to coordinate how
         // each subclass wants to handle it
-        void CallPerDataContainer<DataContainerType>(Action<DataContainerType, SourceType> perDataContainerAction, SourceType lastSourceType)
+        void CallPerDataContainer<DataContainerType>(Action<DataContainerType, SourceType> perDataContainerAction, SourceType lastSourceType = null)
             where DataContainerType : class, IDataContainer;
 
         // Can an InstanceDefinition be constructed from this definition

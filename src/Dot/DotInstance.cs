@@ -47,7 +47,7 @@ namespace Assets.Code.Dot
 			{
 				sourceActorInstance = targetActor;
 			}
-			AppliedEffects appliedEffects = AppliedEffects.GetAppliedEffects(new AppliedEffects.Input<EffectDefinition>(Definition.m_Effects, sourceActorInstance,
+			AppliedEffects.OutputContainer<EffectDefinition> appliedEffects = AppliedEffects.GetAppliedEffects(new AppliedEffects.Input<EffectDefinition>(Definition.m_Effects, sourceActorInstance,
 				targetActor, m_EffectValueChange, m_EffectValueMultiplier), SourceType.DOT, Definition.m_Type);
 			EffectApply.Apply(appliedEffects.Outputs, effectApplyCombinedResult);
 		}

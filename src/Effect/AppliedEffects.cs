@@ -96,7 +96,7 @@ namespace Assets.Code.Effect
 			return outputContainer;
 		}
 
-		public static AppliedEffects.OutputContainer<SourceDefinition<EffectDefinition>> GetAppliedEffects(AppliedEffects.Input<SourceDefinition<EffectDefinition>> sourceEffectInput, ActorDataEffects actorDataEffects, ActorDataEffectType actorDataEffectType, ActorEffectTriggerSourceType actorEffectTriggerSourceType)
+		public static AppliedEffects.OutputContainer<SourceDefinition<EffectDefinition>> GetAppliedEffects(AppliedEffects.Input<SourceDefinition<EffectDefinition>> sourceEffectInput, ActorDataEffects actorDataEffects, ActorDataEffectType actorDataEffectType, ActorEffectTriggerSourceType actorEffectTriggerSourceType = null)
 		{
 			AppliedEffects.OutputContainer<SourceDefinition<EffectDefinition>> outputContainer = new AppliedEffects.OutputContainer<SourceDefinition<EffectDefinition>>();
 			AppliedEffects.GetAppliedEffects(sourceEffectInput, actorDataEffects, actorDataEffectType, actorEffectTriggerSourceType, outputContainer);

@@ -24,7 +24,7 @@ namespace Assets.Code.Effect
 		{
 			// Each output pairs one performer and one target with the effect instances chosen for
 			// that pair. Filtering by source happens inside GetAppliedEffects, not here.
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput).Outputs;
 
 			// Each output is flushed separately, so changes for different targets are never summed
@@ -44,7 +44,7 @@ namespace Assets.Code.Effect
 			SourceType sourceType,
 			string sourceId)
 		{
-			AppliedEffects.Output<EffectDefinition>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<EffectDefinition>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(effectsInput, sourceType, sourceId).Outputs;
 
 			Apply(sourceEffectsOutputs);
@@ -54,7 +54,7 @@ namespace Assets.Code.Effect
 			AppliedEffects.Input<SourceDefinition<EffectDefinition>> sourceEffectsInput,
 			IReadOnlyList<EffectGroup<StoryDataEffectType>> storyEffectGroups)
 		{
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput, storyEffectGroups, null).Outputs;
 
 			Apply(sourceEffectsOutputs);
@@ -65,7 +65,7 @@ namespace Assets.Code.Effect
 			StoryDataEffects storyDataEffects,
 			StoryDataEffectType storyEffectType)
 		{
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput, storyDataEffects, storyEffectType).Outputs;
 
 			Apply(sourceEffectsOutputs);
@@ -76,7 +76,7 @@ namespace Assets.Code.Effect
 			ActorInstance actorDataActor,
 			ActorDataEffectType actorDataEffectType)
 		{
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput, actorDataActor, actorDataEffectType).Outputs;
 
 			Apply(sourceEffectsOutputs);
@@ -86,7 +86,7 @@ namespace Assets.Code.Effect
 			AppliedEffects.Input<SourceDefinition<EffectDefinition>> sourceEffectsInput,
 			ActorDataEffectType actorDataEffectType)
 		{
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput, actorDataEffectType).Outputs;
 
 			Apply(sourceEffectsOutputs);
@@ -122,7 +122,7 @@ namespace Assets.Code.Effect
 			ActorDataEffects actorDataEffects,
 			ActorDataEffectType actorDataEffectType)
 		{
-			AppliedEffects.Output<SourceDefinition<EffectDefinition>>[] sourceEffectsOutputs =
+			IReadOnlyList<AppliedEffects.Output<SourceDefinition<EffectDefinition>>> sourceEffectsOutputs =
 				AppliedEffects.GetAppliedEffects(sourceEffectsInput, actorDataEffects, actorDataEffectType, null).Outputs;
 
 			Apply(sourceEffectsOutputs);

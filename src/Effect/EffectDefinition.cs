@@ -736,7 +736,7 @@ namespace Assets.Code.Effect
 		{
 			m_ChanceMultiplierStatSubTypes = new List<string>();
 
-			IReadOnlyList<SkillAttributeType> skillAttributes = this.GetSkillAttributes();
+			IEnumerable<SkillAttributeType> skillAttributes = this.GetSkillAttributes();
 
 			foreach(SkillAttributeType skillAttribute in skillAttributes)
 			{
@@ -975,7 +975,7 @@ namespace Assets.Code.Effect
 
 		// Summon
 		public readonly string m_SummonClassActorId = null;
-		public readonly SummonLocationType m_SummonLocationType = SummonLocationType.Close;
+		public readonly SummonLocationType m_SummonLocationType = SummonLocationType.BACK;
 		public readonly bool m_SummonIfRoom = false;
 		public readonly bool m_SummonIsWave = false;
 

@@ -1007,7 +1007,7 @@ namespace Assets.Code.Effect
 				{
 					foreach (ConditionDefinition condition in extraConditions)
 					{
-						effectDescription = ConditionDescription.GetConditionString(addComma: false, condition, effectDescription);
+						effectDescription = ConditionDescription.GetConditionString(false, condition, effectDescription);
 					}
 				}
 				effectDescription = string.Format(Singleton<Localization>.Instance.GetString("effect_tooltip_skill_effect_on_resist_bundled"), resistTags, effectDescription);

@@ -451,7 +451,7 @@ namespace Assets.Code.Game
 		private static void ApplyDmgAll(float amount)
 		{
 			// Every party member gets the same amount; an empty party does nothing.
-			HashSet<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
+			IReadOnlyList<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 			foreach (uint actorGuid in partyActors)
 			{
 				ApplyDmg(actorGuid, amount);
@@ -471,7 +471,7 @@ namespace Assets.Code.Game
 		}
 		private static void HealAll(float amount)
 		{
-			HashSet<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
+			IReadOnlyList<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 			foreach (uint actorGuid in partyActors)
 			{
 				Heal(actorGuid, amount);
@@ -492,7 +492,7 @@ namespace Assets.Code.Game
 		}
 		private static void ApplyStressAll(float amount)
 		{
-			HashSet<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
+			IReadOnlyList<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 			foreach (uint actorGuid in partyActors)
 			{
 				ApplyStress(actorGuid, amount);
@@ -512,7 +512,7 @@ namespace Assets.Code.Game
 		}
 		private static void HealStressAll(float amount)
 		{
-			HashSet<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
+			IReadOnlyList<uint> partyActors = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 			foreach (uint actorGuid in partyActors)
 			{
 				HealStress(actorGuid, amount);

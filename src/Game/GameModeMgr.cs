@@ -251,7 +251,7 @@ namespace Assets.Code.Game
             yield break;
         }
 
-        public void SetMode(GameModeType mode, bool isLoad, SceneTransition transitionOverride = null, bool? showTransitionThrobberOverride = null)
+        public void SetMode(GameModeType mode, bool isLoad = false, SceneTransition transitionOverride = null, bool? showTransitionThrobberOverride = null)
         {
             // The override applies once: after it is used, IsInCurrentGameMode stays true and
             // later calls keep the mode they asked for.

@@ -838,7 +838,7 @@ namespace Assets.Code.Game {
 			return m_heroRibbonContainer.HandleCancel();
 		}
 
-		public void UpdateDoomWidget( bool animate, bool playNarration ) {
+		public void UpdateDoomWidget( bool animate = false, bool playNarration = false ) {
 			m_doomMeterWidget.UpdateDoom( animate, playNarration );
 		}
 

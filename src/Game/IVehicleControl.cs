@@ -37,7 +37,7 @@ namespace Assets.Code.Game
         void ForceStop(bool isStoppingForBarricade, Action<bool> onForcedStop = null);
 
         // Go To Target
-        void GoToTarget(Vector3 targetPos, bool stopOnArrival, Action<bool> onReached = null, float maxSpdRatio = 1.0f, float maxAccelRatio = 1.0f);
+        void GoToTarget(Vector3 targetPos, bool stopOnArrival = false, Action<bool> onReached = null, float maxSpdRatio = 1.0f, float maxAccelRatio = 1.0f);
         
         // Driving Checks
         bool IsPlayerInputEnabled { get; }

@@ -28,7 +28,7 @@ namespace Assets.Code.Game
         /// Camera -&gt; effect type -&gt; components taken from every matching volume; a type
         /// shared by several volumes holds one entry per volume.
         /// </summary>
-        private readonly Dictionary<Camera, Dictionary<Type, List<VolumeComponent>>> m_Changes = new Dictionary<Camera, Dictionary<Type, List<VolumeComponent>>>();
+        private readonly Dictionary<UnityEngine.Camera, Dictionary<Type, List<VolumeComponent>>> m_Changes = new Dictionary<UnityEngine.Camera, Dictionary<Type, List<VolumeComponent>>>();
         private          Volume[]                                                    m_Volumes;
 
         private void Awake()
@@ -63,7 +63,7 @@ namespace Assets.Code.Game
 
         private void RestoreAllVolumeChanges()
         {
-            foreach (Camera camera in m_Changes.Keys)
+            foreach (UnityEngine.Camera camera in m_Changes.Keys)
             {
                 ResetEffects(camera);
             }
@@ -73,7 +73,7 @@ namespace Assets.Code.Game
         /// Must run after FindVolumes; if m_Volumes is still null the foreach throws. Each call
         /// appends, so calling it twice for the same camera registers each component twice.
         /// </summary>
-        public void Initialize(Camera postProcessingCamera, List<PostProcessingChange> changes)
+        public void Initialize(UnityEngine.Camera postProcessingCamera, List<PostProcessingChange> changes)
         {
             UniversalAdditionalCameraData cameraData = postProcessingCamera.GetComponent<UniversalAdditionalCameraData>();
             foreach (Volume volume in m_Volumes)
@@ -117,7 +117,7 @@ namespace Assets.Code.Game
         /// Throws if Initialize never registered this camera or an effect type; every change must
         /// have matched at least one profile.
         /// </summary>
-        public void SetEffects(Camera postProcessingCamera, List<PostProcessingChange> changes)
+        public void SetEffects(UnityEngine.Camera postProcessingCamera, List<PostProcessingChange> changes)
         {
             Dictionary<Type, List<VolumeComponent>> components = m_Changes[postProcessingCamera];
             for (int i = 0; i < changes.Count; i++)
@@ -136,7 +136,7 @@ namespace Assets.Code.Game
         /// Sets the opposite of each change's Active, so it assumes the component's state before
         /// SetEffects was the inverse of Active.
         /// </summary>
-        public void RevertEffects(Camera postProcessingCamera, List<PostProcessingChange> changes)
+        public void RevertEffects(UnityEngine.Camera postProcessingCamera, List<PostProcessingChange> changes)
         {
             Dictionary<Type, List<VolumeComponent>> components = m_Changes[postProcessingCamera];
             for (int i = 0; i < changes.Count; i++)
@@ -157,7 +157,7 @@ namespace Assets.Code.Game
         /// nothing until Initialize runs again. The camera keys and type keys stay in the
         /// dictionaries.
         /// </summary>
-        private void ResetEffects(Camera postProcessingCamera)
+        private void ResetEffects(UnityEngine.Camera postProcessingCamera)
         {
             foreach (List<VolumeComponent> volumeComponents in m_Changes[postProcessingCamera].Values)
             {

@@ -27,7 +27,7 @@ namespace Assets.Code.Game
         {
             switch (triggerState)
             {
-                case TriggerState.Before: break;
+                case TriggerState.None: break;
                 // Jumps to the final frame and evaluates once instead of playing, so a loaded
                 // triggered route shows its end pose straight away.
                 case TriggerState.Triggered:

@@ -112,7 +112,7 @@ namespace Assets.Code.Game
     /// </summary>
     public class RandomIdentifierDynamic : IRandomIdentifierContainer
     {
-        public RandomIdentifierDynamic(string id, bool saved)
+        public RandomIdentifierDynamic(string id, bool saved = false)
         {
             m_id = id;
             m_saved = saved;

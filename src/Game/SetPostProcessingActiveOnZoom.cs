@@ -11,16 +11,16 @@ namespace Assets.Code.Game
     /// Applies the listed effect changes only while this camera renders, and only while at least
     /// one actor is zoomed in.
     /// </summary>
-    [RequireComponent(typeof(Camera))]
+    [RequireComponent(typeof(UnityEngine.Camera))]
     public class SetPostProcessingActiveOnZoom : MonoBehaviour
     {
-        [SerializeField] private Camera                      m_Camera;
+        [SerializeField] private UnityEngine.Camera          m_Camera;
         [SerializeField] private List<PostProcessingChange>  m_Changes;
         private                  bool                        m_SubscribedToRenderPipeline;
 
         private void Awake()
         {
-            m_Camera = GetComponent<Camera>();
+            m_Camera = GetComponent<UnityEngine.Camera>();
         }
 
         private void Start()
@@ -75,7 +75,7 @@ namespace Assets.Code.Game
             UnsubscribeFromRenderPipeline();
         }
 
-        private void BeginCamera(ScriptableRenderContext ctx, Camera renderingCamera)
+        private void BeginCamera(ScriptableRenderContext ctx, UnityEngine.Camera renderingCamera)
         {
             // The render callbacks fire for every camera, so other cameras are skipped here.
             if (m_Camera != renderingCamera)
@@ -87,7 +87,7 @@ namespace Assets.Code.Game
             PostProcessingManager.Instance.SetEffects(m_Camera, m_Changes);
         }
 
-        private void EndCamera(ScriptableRenderContext ctx, Camera renderingCamera)
+        private void EndCamera(ScriptableRenderContext ctx, UnityEngine.Camera renderingCamera)
         {
             if (m_Camera != renderingCamera)
             {

@@ -127,7 +127,7 @@ namespace Assets.Code.Game
         {
             if (m_PlayPhase == PlayPhase.WaitForPlayer)
             {
-                MapDriveController controller = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
+                IVehicleControl controller = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
                 // Holding at m_HoldForDrivingTime lasts until the player starts driving.
                 if (controller.IsPlayerDriving)
                 {

@@ -25,7 +25,7 @@ namespace Assets.Code.Game
             m_VirtualCamera.gameObject.SetActive(true);
             // Fetched at execute time. It needs a main camera tagged MainCamera that carries a
             // CinemachineBrain.
-            m_CinemachineBrain = Camera.main.GetComponent<CinemachineBrain>();
+            m_CinemachineBrain = UnityEngine.Camera.main.GetComponent<CinemachineBrain>();
         }
 
         public override void EndExecution(Collider other)

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Assets.Code.CommonLogic.Identification;
 using Assets.Code.CommonLogic.Pooling;
-using Assets.Code.Flight.Presentation.Token;
 using Assets.Code.Token.Presentation;
 using Assets.Code.Utils;
 using UnityEngine;

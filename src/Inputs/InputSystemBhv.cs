@@ -59,7 +59,10 @@ namespace Assets.Code.Inputs
             INN_REST = 5,
 
             //Stagecoach Sheet: The player is using the Stagecoach Sheet screen.
-            STAGECOACH_SHEET = 6
+            STAGECOACH_SHEET = 6,
+
+            //Hero Ribbons: The player is browsing or reordering the hero ribbons.
+            HERO_RIBBONS = 7
         }
 
         public InputFocus Focus { get; private set; }

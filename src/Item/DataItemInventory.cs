@@ -13,7 +13,7 @@ namespace Assets.Code.Item
     {
         [DontSerializeToJson] private DataContainer m_DataContainer;
         
-        public DataItemInventory(ItemType equipItemType, ItemSlotType equipItemSlotType, int numberOfSlots, Run.RunStatType slotRunStatType, IReadOnlyList<UnlockDefinition> slotUnlocks, bool ignoresMaxQty, bool expands, bool sendsEvents, SourceType sourceType, bool acceptsOverflow)
+        public DataItemInventory(ItemType equipItemType, ItemSlotType equipItemSlotType, int numberOfSlots, Run.RunStatType slotRunStatType, IReadOnlyList<UnlockDefinition> slotUnlocks, bool ignoresMaxQty, bool expands, bool sendsEvents, SourceType sourceType, bool acceptsOverflow = false)
             : base(equipItemType, equipItemSlotType, numberOfSlots, slotRunStatType, slotUnlocks, ignoresMaxQty, expands, sendsEvents, acceptsOverflow)
         {
             m_DataContainer = new DataContainer(sourceType);

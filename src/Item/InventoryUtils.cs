@@ -75,7 +75,7 @@ namespace Assets.Code.Item
         /// Note that ToolTipper also changes its behavior depending on whether or not we've
         /// also registered a relevant stat block tag.
         /// </summary>
-        public static List<string> GetItemInventoryTags(ItemInventory itemInventory)
+        public static List<string> GetItemInventoryTags(this ItemInventory itemInventory)
         {
             // Comparisons below are by reference, so only the live inventory objects held by the
             // run match; an equal copy would not.
@@ -177,7 +177,7 @@ namespace Assets.Code.Item
         /// our run state, return that inventory.  Returns null if we fail
         /// to find the inventory implied by the tag.
         /// </summary>
-        public static ItemInventory GetItemInventoryFromTag(string inventoryTag, ActorInstance ownerActorInst)
+        public static ItemInventory GetItemInventoryFromTag(this string inventoryTag, ActorInstance ownerActorInst)
         {
             var stageCoach = RunBhv.Instance.StageCoach;
 
@@ -288,7 +288,7 @@ namespace Assets.Code.Item
         /// of an actor, return the ActorDataId for that actor.  Return
         /// null if the given inventory doesn't belong to any actor.
         /// </summary>
-        public static string GetOwnerActorDataId(ItemInventory inventory)
+        public static string GetOwnerActorDataId(this ItemInventory inventory)
         {
             // We must check HasInstance() so that we don't end up creating a CampaignBhv at
             // the very end of the run.

@@ -35,7 +35,7 @@ namespace Assets.Code.Item
         const string DISCARD_PREFIX = "<size=80%><color=#{item_discardline}>";
         const string TRINKET_SET_PREFIX = "<color=#{set_bonus}>";
 
-        public static string GetTitle(ItemDefinition itemDef, int qty = 0)
+        public static string GetTitle(this ItemDefinition itemDef, int qty = 0)
         {
             return GetTitle(itemDef.m_id, qty);
         }
@@ -772,7 +772,7 @@ namespace Assets.Code.Item
                             {
                                 if (quirkDef.ItemBlockDefinition.m_ItemIds.Contains(itemDef.m_id))
                                 {
-                                    string blamedQuirk = QuirkDescription.GetNameString(quirkDef);
+                                    string blamedQuirk = QuirkDescription.GetNameString(quirkDef, party);
 
                                     // A quirk shared by several party members is named only once.
                                     // Because the check is done on the label text, a name that

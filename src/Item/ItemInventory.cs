@@ -53,10 +53,10 @@ namespace Assets.Code.Item
             ItemType equipItemType,
             ItemSlotType equipItemSlotType,
             int baseNumberOfSlots,
-            bool ignoresMaxQty,
-            bool expands,
-            bool sendsEvents,
-            bool acceptsOverflow)
+            bool ignoresMaxQty = false,
+            bool expands = false,
+            bool sendsEvents = false,
+            bool acceptsOverflow = false)
             : this(equipItemType, equipItemSlotType, baseNumberOfSlots, null, null, ignoresMaxQty, expands, sendsEvents, acceptsOverflow)
         {
         }
@@ -988,7 +988,7 @@ namespace Assets.Code.Item
             });
         }
 
-        public bool CanAdd(IReadOnlyItemInstance[] itemsToAdd)
+        public bool CanAdd(params IReadOnlyItemInstance[] itemsToAdd)
         {
             return Simulate((inventory) =>
             {

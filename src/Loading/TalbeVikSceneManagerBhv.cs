@@ -53,7 +53,7 @@ namespace Assets.Code.Loading
 		/// <summary>
 		/// This reports loading when no instance exists yet, so it is safe to read during startup.
 		/// </summary>
-		public static bool isLoading { get { return !SingletonMonoBehaviour<TalbeVikSceneManagerBhv>.HasInstance(createNew: false) || Instance.m_loadingCoroutine != null; } }
+		public static bool isLoading { get { return !SingletonMonoBehaviour<TalbeVikSceneManagerBhv>.HasInstance(tryToFind: false) || Instance.m_loadingCoroutine != null; } }
 		private bool m_readyToEnterNextMode = true;
 
 		private bool m_initialSceneEvents = true;
@@ -361,7 +361,7 @@ namespace Assets.Code.Loading
 		// because it will only be called if it's not already loaded or queued to load etc.
 		public static bool LoadSceneAdditively(
 			string sceneName,
-			UnityEngine.Object source,
+			UnityEngine.Object source = null,
 			BeforeSceneLoad beforeSceneLoadCallback = null,
 			Vector3? offset = null)
 		{
@@ -372,7 +372,7 @@ namespace Assets.Code.Loading
 		public static bool LoadSceneAdditively(
 			AssetReference assetRef,
 			string sceneName,
-			UnityEngine.Object source,
+			UnityEngine.Object source = null,
 			Vector3? offset = null)
 		{
 			return Instance.LoadSceneAdditively_Internal(sceneName, source, null, offset, assetRef);
@@ -537,7 +537,7 @@ namespace Assets.Code.Loading
 
 		private void QueueDependantScenes(string sceneName)
 		{
-			List<string> dependencies = m_dependencyData.GetSceneDependenciesToLoad(sceneName);
+			string[] dependencies = m_dependencyData.GetSceneDependenciesToLoad(sceneName);
 			foreach (string dependency in dependencies)
 			{
 				QueueSceneForLoad(dependency, null, null, null);

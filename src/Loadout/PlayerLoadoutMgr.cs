@@ -164,7 +164,7 @@ namespace Assets.Code.Loadout
             {
                 if(guid != 0)
                 {
-                    partyActors.Add(ActorLibrary.Instance.GetLibraryElement(guid));
+                    partyActors.Add(LibraryActors.Instance.GetLibraryElement(guid));
                 }
             }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Events;
 using Assets.Code.Inputs;
-using Assets.Code.Inputs.Events;
 using Assets.Code.Locale.Events;
 using Assets.Code.Math;
 using Assets.Code.Profile;

@@ -248,7 +248,7 @@ namespace Assets.Code.Loot
             qtyInPossession += RunBhv.Instance.StageCoach.GetSlotInventory(ItemSlotType.TROPHY).GetItemQty(itemDef);
 
             // Check each minion's inventories
-            List<ActorInstance> actorInsts = CampaignBhv.Instance.Roster.GetInventoryTrackedActors();
+            IReadOnlyList<ActorInstance> actorInsts = CampaignBhv.Instance.Roster.GetInventoryTrackedActors();
             foreach (ActorInstance actorInst in actorInsts)
             {
                 // Only actors returned by GetInventoryTrackedActors count, and only their trinket,

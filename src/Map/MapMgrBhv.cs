@@ -220,7 +220,7 @@ namespace Assets.Code.Map
     {
       if (this.m_map == null)
         return;
-      this.m_map.UnloadEverything((Action) null);
+      this.m_map.UnloadEverything(null);
       this.m_map = (Map) null;
     }
 
@@ -280,7 +280,7 @@ namespace Assets.Code.Map
 
     public bool GetCanExecuteNode()
     {
-      return (this.m_state == MapState.DRIVING & GetVehicleControl() != null & m_isInDrivingGameMode & !EventDetectedAny.Trigger<QueryStageCoachVisualsNeedsToChange>().m_NeedsToChange);
+      return (this.m_state == MapState.DRIVING & GetVehicleControl() != null & m_isInDrivingGameMode & !QueryStageCoachVisualsNeedsToChange.Trigger().m_NeedsToChange);
     }
 
     private void HandleEventExecuteNodeStarted(EventExecuteNodeStarted executeNodeStarted)
@@ -433,7 +433,7 @@ namespace Assets.Code.Map
           // reloads it again.
           if (this.m_map == null)
             return;
-          this.m_map.UnloadEverything((Action) null);
+          this.m_map.UnloadEverything(null);
           this.m_map = (Map) null;
         }
       }
@@ -480,7 +480,7 @@ namespace Assets.Code.Map
       this.m_stagecoach = (GameObject) null;
       if (this.m_map != null)
       {
-        this.m_map.UnloadEverything((Action) null);
+        this.m_map.UnloadEverything(null);
         this.m_map = (Map) null;
       }
       this.m_activeCells.Clear();
@@ -799,7 +799,7 @@ namespace Assets.Code.Map
           mapObject.Deactivate();
       }
       this.m_activeMapObjects.Clear();
-      this.m_activeMapObjects.AddRange<MapObject>((IEnumerable<MapObject>) newMapObjects);
+      this.m_activeMapObjects.AddRange(newMapObjects);
       this.PointCullingHandler.Cull(this.m_activeShapeInstance);
       this.BoundsCullingHandler.Cull(Camera.main);
     }
@@ -849,7 +849,7 @@ namespace Assets.Code.Map
       // The active set becomes the new set even when no deactivation was queued, so objects left
       // out here are no longer tracked and are not deactivated later.
       this.m_activeMapObjects.Clear();
-      this.m_activeMapObjects.AddRange<MapObject>((IEnumerable<MapObject>) newMapObjects);
+      this.m_activeMapObjects.AddRange(newMapObjects);
     }
 
     public void CheckDestroyedGObjs()
@@ -917,7 +917,7 @@ namespace Assets.Code.Map
 
     public void EndCurrentBiome()
     {
-      this.m_map.QueueUnloadCurrentBiome((Action) null);
+      this.m_map.QueueUnloadCurrentBiome(null);
       UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
       this.m_stagecoach = (GameObject) null;
       this.m_stagecoachBhv = (StageCoachVehicleControlBhv) null;

@@ -1,6 +1,7 @@
 using Assets.Code.Map.Generation;
 using Assets.Code.Map.Generation.Row;
 using Assets.Code.Grid;
+using Assets.Code.Game;
 using Assets.Code.Utils;
 using System.Collections;
 using System.Collections.Generic;

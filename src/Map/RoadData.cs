@@ -78,20 +78,20 @@ namespace Assets.Code.Map
     }
 
     /// <summary>
-    /// Picks the width easing from which ends are FLAT: both flat gives linear, otherwise the
-    /// smoothing is applied at each non-flat end.
+    /// Picks the width easing from which ends are LINEAR: both linear gives linear, otherwise the
+    /// smoothing is applied at each non-linear end.
     /// </summary>
     public Func<float, float> GetEaseFunc()
     {
-      if (m_startEase == EaseType.FLAT)
+      if (m_startEase == EaseType.LINEAR)
       {
-        if (m_endEase == EaseType.FLAT)
+        if (m_endEase == EaseType.LINEAR)
         {
           return EaseUtils.Linear;
         }
         return EaseUtils.EaseSmooth2End;
       }
-      if (m_endEase == EaseType.FLAT)
+      if (m_endEase == EaseType.LINEAR)
       {
         return EaseUtils.EaseSmooth2Start;
       }

@@ -19,6 +19,15 @@ namespace Assets.Code.Math
         }
 
         /// <summary>
+        /// Construct a lerped value that rests at one value until it is reset; the time is kept
+        /// at EPSILON so GetValue never divides by zero.
+        /// </summary>
+        public LerpedValue(T value)
+            : this(value, value, MathUtils.EPSILON)
+        {
+        }
+
+        /// <summary>
         /// Update to evaluate the timer and increment elapsed time
         /// </summary>
         public void Update(float elapsedTime)

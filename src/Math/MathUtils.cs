@@ -103,7 +103,7 @@ namespace Assets.Code.Math
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public static int RoundToInt(float input)
+        public static int RoundToInt(this float input)
         {
             return (int)Round(input);
         }
@@ -328,7 +328,7 @@ namespace Assets.Code.Math
         /// <summary>
         /// Get a minimum value. Check if val1 smaller than val2
         /// </summary>
-        public static int Min(int val1, int val2)
+        public static int Min(this int val1, int val2)
         {
             if (val1 < val2)
             {

@@ -221,7 +221,7 @@ namespace Assets.Code.Math
             container.ReturnToUnidentifiedState();
             return value;
         }
-        public static int Range(IRandomIdentifierContainer identifierContainer, int min, int max)
+        public static int Range(IRandomIdentifierContainer identifierContainer, int min = 0, int max = int.MaxValue)
         {
             RandomContainer container = GetRandomContainerForIdentifier(identifierContainer);
 
@@ -234,7 +234,7 @@ namespace Assets.Code.Math
         {
             return Range(identifierContainer, 0, max);
         }
-        public static int UpTo(IRandomIdentifierContainer identifierContainer, int max)
+        public static int UpTo(IRandomIdentifierContainer identifierContainer, int max = int.MaxValue)
         {
             return Range(identifierContainer, 0, max);
         }

@@ -191,7 +191,7 @@ namespace Assets.Code.Options
 	}
 
 	/// <summary>
-	/// Options saved per player; filled with defaults from every option whose save type is PROFILE.
+	/// Options saved per player; filled with defaults from every option whose save type is GAME.
 	/// </summary>
 	public class OptionsProfile
 	{
@@ -204,7 +204,7 @@ namespace Assets.Code.Options
 			m_floatOptions = new Dictionary<OptionsValue, float>();
 			foreach (OptionsValue optionsValue in CustomEnum<OptionsValue>.GetInstances())
 			{
-				if (optionsValue.m_saveType == OptionsValue.OptionSaveType.PROFILE)
+				if (optionsValue.m_saveType == OptionsValue.OptionSaveType.GAME)
 				{
 					if (optionsValue.m_optionType == OptionsValue.OptionType.TOGGLE)
 					{

@@ -68,7 +68,7 @@ namespace Assets.Code.Presentation
         {
             foreach (ActorInfoUiBhv actorInfoUiInstance in m_actorInfoInstances)
             {
-                actorInfoUiInstance.MarkForRefresh();
+                actorInfoUiInstance.MarkForRefresh(false);
             }
         }
         #endregion

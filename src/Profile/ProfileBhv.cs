@@ -16,7 +16,6 @@ using Assets.Code.Boss.Events;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
-using Assets.Code.Input;
 using Assets.Code.Library;
 using Assets.Code.Loadout;
 using Assets.Code.Locale;
@@ -25,11 +24,9 @@ using Assets.Code.Math;
 using Assets.Code.Options;
 using Assets.Code.Profile.Events;
 using Assets.Code.Run;
-using Assets.Code.Scene;
 using Assets.Code.Tutorial;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
-using Assets.Code.Vfx;
 
 namespace Assets.Code.Profile
 {

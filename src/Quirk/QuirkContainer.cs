@@ -74,7 +74,7 @@ namespace Assets.Code.Quirk {
 						ListUtils.Contains(quirkInstance.Definition.Tags, tagLimitElement.Key) &&
 						!quirkInstance.IsLocked() &&
 						quirkInstance.GetAddGroup() < m_AddGroup,
-						numberOfExtraInstancesWithTag);
+						numberOfExtraInstancesWithTag, false, false, SourceType.QUIRK, null, 0);
 				}
 			}
 
@@ -211,8 +211,8 @@ namespace Assets.Code.Quirk {
 				m_IncrementAddGroup = false;
 			}
 
-			if (!GetHasInstanceWithId(quirkDefinition.m_Id)) {
-				Add(new QuirkInstance(quirkDefinition, ActorInstance, m_AddGroup, sourceType, sourceId, sourceActorGuid));
+			if (!GetHasInstanceWithId(quirkDefinition.m_Id, false, 0)) {
+				Add(new QuirkInstance(quirkDefinition, ActorInstance, m_AddGroup, sourceType, sourceId, sourceActorGuid), false);
 			}
 		}
 
@@ -253,7 +253,7 @@ namespace Assets.Code.Quirk {
 					returnValue &= !ListUtils.Contains(m_QuirkContainerDefinition.InvalidQuirks, quirkDefinition);
 				}
 				if (returnValue) {
-					returnValue &= !GetHasInstanceWithId(quirkDefinition.m_Id);
+					returnValue &= !GetHasInstanceWithId(quirkDefinition.m_Id, false, 0);
 				}
 				if (returnValue) {
 					returnValue &= ActorInstance.GetIsDataExternalBuffsValid(quirkDefinition.DataExternalBuffs);

@@ -136,7 +136,7 @@ namespace Assets.Code.Quirk {
         /// SetSourceOfChildren so every child is tagged with this quirk as source.
         /// </summary>
         public void PostInit() {
-            m_ActorDataActOut = LibraryActorDataActOut.LibraryActorDataActOutInstance.GetLibraryElement(m_ActOutId ?? m_Id);
+            m_ActorDataActOut = LibraryActorDataActOut.Instance.GetLibraryElement(m_ActOutId ?? m_Id);
 
             if (m_ActorDataActOut != null) {
                 m_DataContainer.AddChild(m_ActorDataActOut);
@@ -150,7 +150,7 @@ namespace Assets.Code.Quirk {
                 }
             }
 
-            m_ActorDataEffects = LibraryActorDataEffects.LibraryActorDataEffectsInstance.GetLibraryElement(m_ActorDataEffectsId ?? m_Id);
+            m_ActorDataEffects = LibraryActorDataEffects.Instance.GetLibraryElement(m_ActorDataEffectsId ?? m_Id);
 
             if (m_ActorDataEffects != null) {
                 m_DataContainer.AddChild(m_ActorDataEffects);

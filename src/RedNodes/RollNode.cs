@@ -24,7 +24,7 @@ namespace Assets.Code.RedNodes {
         public static string PORTNAME_Failed = "Failed";
 
         [SerializeField]
-        [GameConstants("chance")]
+        [GameConstants("chance", true)]
         private string m_gameConstantString = string.Empty;  // This is Stats:LibraryGameConstants definitions
         public string ChanceString { get { return m_gameConstantString; } set { m_gameConstantString = value; } }
 

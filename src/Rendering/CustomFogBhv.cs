@@ -1,5 +1,4 @@
 using Assets.Code.Game;
-using Assets.Code.Game.GameModeFlow;
 using Assets.Code.Rendering.Lighting;
 using System;
 using System.Collections;

@@ -6,6 +6,7 @@ using UnityEngine;
 using Cinemachine;
 using Assets.Code.Combat;
 using Assets.Code.Combat.Events;
+using Assets.Code.Combat.Presentation;
 using Assets.Code.Events;
 using Assets.Code.Utils;
 using Assets.Code.Run;
@@ -481,8 +482,8 @@ namespace Assets.Code.Rendering
 
 		private void HandleEventCombatPresentationStateChanged(EventCombatPresentationStateChanged evt)
 		{
-			// Acts only on transitions out of Pending.
-			if(evt.m_FromState != CombatPresentationState.Pending)
+			// Acts only on transitions out of PRE_INTRO.
+			if(evt.m_FromState != CombatPresentationState.PRE_INTRO)
 				return;
 
 			CombatScenarioData combat = RunBhv.Instance.CombatScenarioData;

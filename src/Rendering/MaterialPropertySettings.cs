@@ -38,7 +38,7 @@ namespace Assets.Code.Rendering
             MaterialPropertyBhv materialProperty,
             uint priority,
             UnityEngine.Object sourceObject,
-            float blendWeight,
+            float blendWeight = 1f,
             int secondaryId = -1,
             HashSet<string> filterPropertyNames = null,
             string filter = null

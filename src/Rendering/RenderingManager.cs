@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Code.Events;
 using Assets.Code.Game;
-using Assets.Code.Rendering.Utils;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 using LoadingSequencer.Src;
@@ -181,8 +180,8 @@ namespace Assets.Code.Rendering
 
             for (int i = 0; i < GetScreenResolutions().Count; ++i)
             {
-                int widthDelta = Math.Abs(width - GetScreenResolutions()[i].width);
-                int heightDelta = Math.Abs(height - GetScreenResolutions()[i].height);
+                int widthDelta = System.Math.Abs(width - GetScreenResolutions()[i].width);
+                int heightDelta = System.Math.Abs(height - GetScreenResolutions()[i].height);
                 if ((heightDelta + widthDelta) < (closestHeightDelta + closestWidthDelta))
                 {
                     closestIndex = i;

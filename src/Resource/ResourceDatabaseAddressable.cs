@@ -101,7 +101,7 @@ namespace Assets.Code.Resource
             return m_ResourceLocationDictionary.Count;
         }
 
-        public string GetResourceNameAtIndex(int index, bool includeTypeIfPossible)
+        public string GetResourceNameAtIndex(int index, bool includeTypeIfPossible = false)
         {
             return m_ResourceNames[index];
         }

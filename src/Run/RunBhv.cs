@@ -21,6 +21,7 @@ using Assets.Code.Options;
 using Assets.Code.Campaign;
 using LoadingSequencer.Src;
 using Assets.Code.ActOut;
+using Assets.Systems.Installers;
 
 namespace Assets.Code.Run
 {

@@ -200,7 +200,7 @@ namespace Assets.Code.Run
 
             if (m_UnlockDefinition != null)
             {
-                ProfileData currentProfile = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile();
+                ProfileInstance currentProfile = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile();
                 ret = currentProfile.GetIsUnlocked(m_UnlockDefinition.m_Id);
             }
 

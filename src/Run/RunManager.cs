@@ -46,6 +46,7 @@ using Assets.Code.Loot;
 using Assets.Code.Run.Events;
 using Assets.Code.Utils.Version;
 using Assets.Code.Profile;
+using Assets.Systems.Installers;
 
 namespace Assets.Code.Run
 {
@@ -260,7 +261,7 @@ namespace Assets.Code.Run
                 
                 if(rollBossForOverrides)
                 {
-                    m_Boss = SingletonMonoBehaviour<Library<string, BossDefinition>>.Instance.GetLibraryElementRandom<BossDefinition>(RandomBossPredicate, RandomIdentifier.BOSS);
+                    m_Boss = SingletonMonoBehaviour<Library<string, BossDefinition>>.Instance.GetLibraryElementRandom(RandomBossPredicate, RandomIdentifier.BOSS);
                 
                     // Bosses without an end biome get weight 0 and can never be picked; all others
                     // have equal weight.
@@ -497,10 +498,10 @@ namespace Assets.Code.Run
                     {
                         break;
                     }
-                // Intro and outro use the inn's own layers, while END swaps to the layers meant
+                // Start and load use the inn's own layers, while END swaps to the layers meant
                 // for the next biome.
-                case InnState.INTRO:
-                case InnState.OUTRO:
+                case InnState.START:
+                case InnState.LOAD:
                     {
                         SetInnData(innStateChangedEvent.m_InnDefinition, innStateChangedEvent.m_InnBonusDefinitions, true);
                         break;

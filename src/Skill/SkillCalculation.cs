@@ -348,7 +348,7 @@ namespace Assets.Code.Skill
             }
 
             // Act Out calculation
-            QueryActOutSelectedSkillActors.Output performerActOutSelectedSkillActorsOutput = QueryActOutSelectedSkillActors.Trigger();
+            QueryActOutSelectedSkillActors performerActOutSelectedSkillActorsOutput = QueryActOutSelectedSkillActors.Trigger();
             IReadOnlyList<uint> actOutSelectedSkillActorGuids = performerActOutSelectedSkillActorsOutput.m_ActOutSelectedSkillActorGuids;
             // Each actor with a queued act-out skill reacts to this skill in turn. Its results go
             // into the same final result.
@@ -471,7 +471,7 @@ namespace Assets.Code.Skill
                 CalculateResult(performerActor, performerActor, null, null, true, actorDataSkill, resultSkillId, reultSkillIsStallInvalidating, turnInformation, false, false, 0.0f, null, isPreviewOnly, potentialValidActorResults, potentialPreviewOnlyActorResults);
             }
 
-            ActorResult performerResultHit = null;
+            ActorResult.Hit performerResultHit = null;
             // The on-crit scan starts here, so the performer-only result above never counts as a
             // crit.
             int performerActorResultStartIndex = potentialValidActorResults.Count;
@@ -1426,7 +1426,7 @@ namespace Assets.Code.Skill
             ActorInstance actorInstance = m_BattleTeams.GetActorFromActorGuid(actorGuid);
             if(actorInstance != null)
             {
-                actorInstance.TokenContainer.Remove(tokenInstances, SourceType.SKILL);
+                actorInstance.TokenContainer.Remove(tokenInstances, SourceType.SKILL, null, 0u);
             }
         }
 

@@ -212,8 +212,8 @@ namespace Assets.Code.Skill
 				// damage range
 				if (actorDataSkill.GetIsDamaging())
 				{
-					float maxDamageBase = stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE, null, true);
-					float maxDamage = maxDamageBase + stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE_RANGE, null, true);
+					float maxDamageBase = stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE);
+					float maxDamage = maxDamageBase + stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE_RANGE);
 					// The displayed range is the base damage up to base plus range, cast toward
 					// zero. For example, base 3.7 and range 2.5 show as 3 to 6.
 					int fpMin = (int)maxDamageBase;
@@ -239,7 +239,7 @@ namespace Assets.Code.Skill
 				}
 
 				// Crit fragment
-				float critChance = stats.StatContainer.GetStatTotal(ActorStatType.CRIT_CHANCE, null, true);
+				float critChance = stats.StatContainer.GetStatTotal(ActorStatType.CRIT_CHANCE);
 				if (critChance != 0f)
 				{
 					if (sb.Length > 0)
@@ -1131,8 +1131,8 @@ namespace Assets.Code.Skill
 			ActorDataStats stats = actorDataSkill.GetDataContainerSum<ActorDataStats>(null);
 			if (stats != null)
 			{
-				float maxDamageBase = stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE, null, true);
-				float maxDamage = maxDamageBase + stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE_RANGE, null, true);
+				float maxDamageBase = stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE);
+				float maxDamage = maxDamageBase + stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_DAMAGE_RANGE);
 				int fpMin = (int)maxDamageBase;
 				int fpMax = (int)maxDamage;
 
@@ -1149,7 +1149,7 @@ namespace Assets.Code.Skill
 				}
 
 				// Crit fragment
-				float critChance = stats.StatContainer.GetStatTotal(ActorStatType.CRIT_CHANCE, null, true);
+				float critChance = stats.StatContainer.GetStatTotal(ActorStatType.CRIT_CHANCE);
 				if (critChance != 0f)
 				{
 					if (sb.Length > 0)

@@ -10,7 +10,7 @@ namespace Assets.Code.Skill
 		/// <summary>
 		/// Counts only skills that can be toggled; always-equipped skills are not counted.
 		/// </summary>
-		public static int GetNumberOfSkillsEquipped(IReadOnlyList<SkillInstance> skills)
+		public static int GetNumberOfSkillsEquipped(this IReadOnlyList<SkillInstance> skills)
 		{
 			int numSkillsEquipped = 0;
 
@@ -60,7 +60,7 @@ namespace Assets.Code.Skill
         /// Renumbers the equipped, toggleable skills as 1..n in sorted order. Example: orders 2, 5
         /// and 9 become 1, 2 and 3. Always-equipped and unequipped skills are not touched.
         /// </summary>
-        public static void UpdateEquippedOrder(IReadOnlyList<SkillInstance> skills)
+        public static void UpdateEquippedOrder(this IReadOnlyList<SkillInstance> skills)
         {
             List<SkillInstance> equippedSkills = new List<SkillInstance>();
             foreach (SkillInstance skillInstance in skills)

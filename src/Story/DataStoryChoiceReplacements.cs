@@ -32,7 +32,7 @@ namespace Assets.Code.Story
         {
             // Keys are matched ignoring case. Any key other than story_choice_replacements is
             // reported as not parsed.
-            CsvUtils.ParseText(csvText, parseId, this,ignoreKeyCase: true,parseLine: (key, cells) =>
+            CsvUtils.ParseText(csvText, parseId, this,ignoreKeyCase: true,nonMemberParseLine: (key, cells) =>
             {
                 bool parsed = false;
 

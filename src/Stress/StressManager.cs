@@ -203,7 +203,7 @@ namespace Assets.Code.Stress
 
                 // apply stress to an actor (uses stress and how we calculate stress)
                 ActorInstance actorInstance =
-                    LibraryActorInstance.Instance.GetLibraryElement(
+                    LibraryActors.LibraryActorsInstance.GetLibraryElement(
                         stressTriggerQueueElement.m_ActorGuid);
                 if (actorInstance != null && actorInstance.GetIsStressEnabled())
                 {
@@ -254,7 +254,7 @@ namespace Assets.Code.Stress
         {
             bool result = false;
             overstressDefinitionToApply = null;
-            ActorInstance actorInstance = LibraryActorInstance.Instance.GetLibraryElement(actorGuid);
+            ActorInstance actorInstance = LibraryActors.LibraryActorsInstance.GetLibraryElement(actorGuid);
             // Assumes the actor exists; a guid missing from the library would throw here.
             if (actorInstance.GetIsOverstressed())
             {

@@ -124,7 +124,7 @@ namespace Assets.Code.Subtitles
 
         private void HandleEventCombatResultsStateChanged(EventCombatResultsStateChanged obj)
         {
-            if (obj.m_state == CombatResultsState.OPEN)
+            if (obj.m_state == EventCombatResultsStateChanged.State.Enter)
             {
                 // The combat results screen always uses the default position, whatever override
                 // the current mode has.

@@ -879,7 +879,7 @@ namespace Assets.Code.Token
                     // Removal runs once after the loop, not inside it, so the instance list is
                     // never changed while it is being walked. Whether a marked token actually
                     // leaves now or later is decided by GetShouldRemove.
-                    RemoveAllInstances(tokenInstance => tokenInstance.GetShouldRemove(ActorInstance), SourceType.COMBAT);
+                    RemoveAllInstances(tokenInstance => tokenInstance.GetShouldRemove(ActorInstance), SourceType.COMBAT, null, 0u);
                 }
             }
 

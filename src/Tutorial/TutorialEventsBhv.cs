@@ -699,7 +699,7 @@ namespace Assets.Code.Tutorial
                     }
                 }
             }
-            else if (nodeType.m_nodeExitBarkType != NodeExitBarkType.NONE
+            else if (nodeType.m_nodeExitBarkType != NodeExitBarkType.None
                      && nodeType != NodeType.GATE)
             {
                 EventTutorialTypeTriggered.Trigger(TutorialType.LOCATIONS_INTRO);

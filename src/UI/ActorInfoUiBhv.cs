@@ -1608,7 +1608,7 @@ namespace Assets.Code.UI
                 dotIconBhv.SetIconClear();
             }
             
-            AudioMgr.Instance.Play(AudioPathsBhv.Mouseover, (int)CommonEmitter.HUD);
+            AudioMgr.Instance.Play(AudioPathsBhv.Mouseover);
         }
         
         /// <summary>

@@ -232,7 +232,7 @@ namespace Assets.Code.UI
                 {
                     // NOTE: Normally I don't want to add additional queries. Testing tying this UI
                     // to the preview targeting rather than our old triggered results version.
-                    QueryHoveredActor queryHoveredActor = QueryHoveredActor.Trigger(shouldTrigger: false);
+                    QueryHoveredActor queryHoveredActor = QueryHoveredActor.Trigger(blockActorInfo: false);
                     if (queryHoveredActor.m_actorGuid.IsValid())
                     {
                         

@@ -297,7 +297,7 @@ namespace Assets.Code.UI
             EventManager.AddListener<EventProfileValueChanged>(HandleEventProfileValueChanged);
             EventManager.AddListener<EventProfileUnlock>(HandleEventProfileUnlock);
             // Registered with priority -1000, while the other listeners use the default priority.
-            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, -1000);
+            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, -1000);
 
             InputSystemBhv.AddListener("Embark", HandleInputEmbark);
             InputSystemBhv.AddListener("NextStat", HandleInputDpadDown);
@@ -412,7 +412,7 @@ namespace Assets.Code.UI
         {
             switch (obj.m_ProfileValueType)
             {
-                case ProfileValueType.CANDLES:
+                case ProfileValueType valueType when valueType == ProfileValueType.CANDLES:
                     RefreshCandleValue();
                     m_candleChangeDirector.Play();
                     break;

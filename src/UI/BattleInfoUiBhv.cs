@@ -208,7 +208,7 @@ namespace Assets.Code.UI
 			}
 			GameObject gameObject = new GameObject("InactiveActorInfos");
 			GameObjectUtils.SetParent(gameObject, base.transform);
-			m_ActorInfoPool = new GameObjectPool(m_actorInfoPrefab, gameObject.transform);
+			m_ActorInfoPool = new GameObjectPool(m_actorInfoPrefab, gameObject.transform, 8, ObjectPool<GameObject>.MaxCapacityBehaviour.Expand);
 			m_ActorInfoByGuid = new Dictionary<uint, ActorInfoUiBhv>(8);
 			m_CanvasGroups = base.gameObject.GetComponentsInChildren<CanvasGroup>();
 			m_presentationBhv = GetComponentInParent<CombatPresentationBhv>();
@@ -601,7 +601,7 @@ namespace Assets.Code.UI
 			case CombatPresentationState.START_TURN:
 				m_retreatAttempted = false;
 				break;
-			case CombatPresentationState.OUTRO_BEGIN:
+			case CombatPresentationState.OUTRO:
 			case CombatPresentationState.BOSS_OUTRO_BEGIN:
 			case CombatPresentationState.BOSS_OUTRO_MIDDLE:
 				base.gameObject.SetActive(value: false);
@@ -696,7 +696,7 @@ namespace Assets.Code.UI
 		private void HandleEventSpawnCombatActor(EventSpawnCombatActor evt)
 		{
 			uint combatActorGuid = evt.CombatActorGuid;
-			if (evt.SpawnState == CombatActorBhv.SpawnStates.PreSpawn)
+			if (evt.SpawnState == CombatActorBhv.SpawnStates.Unspawned)
 			{
 				ActorInfoUiBhv actorInfoUiBhv = FindActorInfo(combatActorGuid);
 				// The info is only flagged; it is recycled once refreshing or animations finish.
@@ -950,7 +950,7 @@ namespace Assets.Code.UI
 		private void RefreshActorInfos(bool forceNow, bool markForRefresh = true)
 		{
 			int num = 0;
-			QueryTeamActors queryTeamActors = QueryTeamActors.Trigger(0);
+			QueryTeamActors queryTeamActors = QueryTeamActors.Trigger(0, true);
 			// The team 0 list is walked backwards and team 1 forwards, so team 0 fills the leading
 			// sibling slots in reverse.
 			for (int num2 = queryTeamActors.m_TeamActorGuids.Count - 1; num2 >= 0; num2--)
@@ -966,7 +966,7 @@ namespace Assets.Code.UI
 					num++;
 				}
 			}
-			QueryTeamActors queryTeamActors2 = QueryTeamActors.Trigger(1);
+			QueryTeamActors queryTeamActors2 = QueryTeamActors.Trigger(1, true);
 			for (int i = 0; i < queryTeamActors2.m_TeamActorGuids.Count; i++)
 			{
 				ActorInfoUiBhv actorInfo2 = GetActorInfo(queryTeamActors2.m_TeamActorGuids[i]);
@@ -1119,7 +1119,7 @@ namespace Assets.Code.UI
 			m_combatCompleteObjectsAdded.Clear();
 			int num = 0;
 			int num2 = 0;
-			QuerySummonController querySummonController = QuerySummonController.Query();
+			QuerySummonController querySummonController = QuerySummonController.Query(BattleTeams.ENEMY_TEAM_INDEX);
 			if (querySummonController.m_ShowWaveProgress)
 			{
 				// In wave mode the map always shows two steps: the second is current while a wave
@@ -1127,7 +1127,7 @@ namespace Assets.Code.UI
 				num = 2;
 				num2 = ((!querySummonController.m_HasWaveQueue) ? 1 : 0);
 			}
-			else if (SingletonMonoBehaviour<RunBhv>.HasInstance(logAssertWarning: false))
+			else if (SingletonMonoBehaviour<RunBhv>.HasInstance(false))
 			{
 				num = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles;
 				num2 = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles - SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.RemainingNumberOfBattles;
@@ -1223,12 +1223,12 @@ namespace Assets.Code.UI
 
 		public void DebugWinCombat()
 		{
-			SingletonMonoBehaviour<CombatBhv>.Instance.ForceEndCombat(isWin: true);
+			SingletonMonoBehaviour<CombatBhv>.Instance.ForceEndCombat(isForceComplete: true);
 		}
 
 		public void DebugLoseCombat()
 		{
-			SingletonMonoBehaviour<CombatBhv>.Instance.ForceEndCombat(isWin: false);
+			SingletonMonoBehaviour<CombatBhv>.Instance.ForceEndCombat(isForceComplete: false);
 		}
 
 		public void DebugShowActorEditorWindow()

@@ -152,7 +152,7 @@ namespace Assets.Code.UI
             
             // Which character was just selected?
             uint currentActorGuid = (uint)value.IntValue;
-            IReadOnlyList<uint> connectedActorGuids = SingletonMonoBehaviour<RunBhv>.Instance.AffinityManager.GetConnectionActorGuids();
+            IReadOnlyList<uint> connectedActorGuids = SingletonMonoBehaviour<RunBhv>.Instance.AffinityManager.GetConnectionActorGuids(true);
 
             bool hasRelationships = false;
 

@@ -1057,7 +1057,7 @@ namespace Assets.Code.UI
                     actor.GetCombatSkillInventory(),
                     false,
                     interactivityPredicate,
-                    onPointerSlotAction: () =>
+                    showPlayerInventoryAction: () =>
                     {
                         // The flag requests the inventory screen variant opened from the combat
                         // item slot, and only when the inventory is not already showing.
@@ -1065,7 +1065,7 @@ namespace Assets.Code.UI
 
                         if (!CommonUiBhv.Instance.IsInventoryActive)
                         {
-                            CommonUiBhv.Instance.TryShowPlayerInventory(interactivityPredicate, shouldOpenDakkon, screenLayer: ScreenStackBhv.Layer.Items);
+                            CommonUiBhv.Instance.TryShowPlayerInventory(interactivityPredicate, shouldOpenDakkon, layer: ScreenStackBhv.Layer.Items);
                         }
                     }
                 );

@@ -174,9 +174,9 @@ namespace Assets.Code.UI
 
         private void HandleInputStateChanged(EventCombatInputStateChanged evt)
         {
-            // Only the NONE state turns the button off; other states leave interactability to
+            // Only the SKILL_SELECT state turns the button off; other states leave interactability to
             // skill selection.
-            if (evt.InputState == InputSelectionState.NONE)
+            if (evt.InputState == SkillSelectionBhv.InputState.SKILL_SELECT)
             {
                 m_button.interactable = false;
             }

@@ -1,4 +1,5 @@
 using Assets.Code.Actor;
+using Assets.Code.Actor.ActorController;
 using Assets.Code.Actor.Events;
 using Assets.Code.Actor.Queries;
 using Assets.Code.ActOut.Events;
@@ -987,9 +988,9 @@ namespace Assets.Code.UI
                         ListUtils.AddRange(m_targetConditionalEffectedIds, skillPreview.TargetConditionValidEffectIds);
                     }
 
-                    // Stat numbers are shown only for damage results from the selecting actor that
+                    // Stat numbers are shown only for target results from the selecting actor that
                     // involve the hovered actor, either directly or as the guard.
-                    if (skillPreview.m_ResultType == SkillCalculation.ActorResult.ResultType.DAMAGE && skillPreview.m_PerformerActorGuid == m_selectedSkillActorGuid)
+                    if (skillPreview.m_ResultType == SkillCalculation.ResultType.TARGET && skillPreview.m_PerformerActorGuid == m_selectedSkillActorGuid)
                     {
                         if (skillPreview.m_TargetActorGuid == m_hoveredActorGuid
                             || skillPreview.m_GuardingActorGuid == m_hoveredActorGuid)

@@ -321,7 +321,7 @@ namespace Assets.Code.UI
 				return;
 			}
 
-			if (enterState == CombatPresentationState.TURN_START
+			if (enterState == CombatPresentationState.START_TURN
 				|| enterState == CombatPresentationState.PLAYER_TURN || enterState == CombatPresentationState.ENEMY_TURN
 				|| enterState == CombatPresentationState.BATTLE_OVER || enterState == CombatPresentationState.PARRY_END
 				|| enterState == CombatPresentationState.APPLY_SKILL)

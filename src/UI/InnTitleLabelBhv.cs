@@ -171,7 +171,7 @@ namespace Assets.Code.UI
 			if (innComponent.InnDataContainer != null)
 			{
 				var combinedRunStatContainer = innComponent.InnDataContainer.GetDataContainerSum<RunDataStats>(
-					filterSourceTypes: null, predicate: null);
+					checkSourceType: null, filterPredicate: null);
 				
 				foreach (RunStatType runStatType in CustomEnum<RunStatType>.GetInstances())
 				{
@@ -189,7 +189,7 @@ namespace Assets.Code.UI
 			if (innComponent.NextBiomeDataContainer != null)
 			{
 				var combinedRunStatContainer = innComponent.NextBiomeDataContainer.GetDataContainerSum<RunDataStats>(
-					filterSourceTypes: null, predicate: null);
+					checkSourceType: null, filterPredicate: null);
 				
 				foreach (RunStatType runStatType in CustomEnum<RunStatType>.GetInstances())
 				{

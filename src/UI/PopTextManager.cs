@@ -597,7 +597,7 @@ namespace Assets.Code.UI
                 return;
             }
             // Actors tagged "corpse" get no cured text.
-            if (Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(evt.Actor.m_ActorGuid).ContainsTag("corpse"))
+            if (SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(evt.Actor.m_ActorGuid).ContainsTag("corpse"))
             {
                 return;
             }
@@ -728,12 +728,12 @@ namespace Assets.Code.UI
                 return;
             }
 
-            TokenDefinition tokenDefinition = Singleton<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenId);
+            TokenDefinition tokenDefinition = SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenId);
             if (!tokenDefinition.IsHidden)
             {
                 ResourceToken tokenResource = Singleton<ResourceDatabaseTokens>.Instance.GetResource(tokenId);
 
-                ActorInstance actorInstance = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
+                ActorInstance actorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
                 string gender = null;
                 if (actorInstance != null && actorInstance.ActorDataClass != null)
                 {
@@ -768,13 +768,13 @@ namespace Assets.Code.UI
 
         void HandleEventTokenConsumed(EventTokenConsumed tokenConsumedEvent)
         {
-            // Only consumes of type TOKEN produce a pop text.
-            if (tokenConsumedEvent.m_TokenConsumeType != TokenDefinition.ConsumeType.TOKEN)
+            // Untracked consumes (previews and missed hits) spend nothing, so they produce no pop text.
+            if (tokenConsumedEvent.m_TokenConsumeType == TokenConsumeType.UNTRACKED)
             {
                 return;
             }
             string tokenId = tokenConsumedEvent.m_TokenId;
-            var tokenDefinition = Singleton<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenId);
+            var tokenDefinition = SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenId);
             // A missing definition does not stop the pop text here. Only an explicit
             // m_ShowConsumePopText of false suppresses it.
             if (tokenDefinition != null && !tokenDefinition.m_ShowConsumePopText)
@@ -906,7 +906,7 @@ namespace Assets.Code.UI
             // sound, with a "_battle" suffix in combat.
             if (stressDamageEvent.m_SourceType == SourceType.DOT)
             {
-                eventRef = AudioPathUtils.MakeBattleDotTickEvent("horror");
+                eventRef = AudioPathUtils.MakeBattleDotTickEvent("horror", null);
             }
             else
             {
@@ -1048,8 +1048,8 @@ namespace Assets.Code.UI
                 || (obj.m_SourceType == SourceType.QUIRK && showPopText)
                 )
             {
-                var actor = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-                var quirkDefinition = Singleton<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
+                var actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                var quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
                 var locId = Singleton<Localization>.Instance.GetString("pop_text_quirk_added");
                 var popText = string.Format(locId, QuirkDescription.GetNameString(quirkDefinition, actor));
                 EffectDisplayType display = EffectDisplayType.QUIRK;
@@ -1074,8 +1074,8 @@ namespace Assets.Code.UI
             // Only removals from rest items, trinkets and skills show a pop text.
             if (obj.m_Source == SourceType.REST_ITEM || obj.m_Source == SourceType.TRINKET || obj.m_Source == SourceType.SKILL)
             {
-                var actor = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-                var quirkDefinition = Singleton<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
+                var actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                var quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
                 var popText = QuirkDescription.GetNameString(quirkDefinition, actor);
                 PopTextQueueElement popTextQueueElement = new PopTextQueueElement(obj.m_ActorGuid, EffectDisplayType.QUIRK_REMOVED, true)
                 {
@@ -1112,10 +1112,10 @@ namespace Assets.Code.UI
             // are ignored.
             if (obj.m_SourceType == SourceType.QUIRK)
             {
-                var quirkDefinition = Singleton<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_sourceId);
+                var quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_sourceId);
                 if (quirkDefinition != null)
                 {
-                    var actor = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                    var actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
                     var popText = QuirkDescription.GetNameString(quirkDefinition, actor);
                     PopTextQueueElement popTextQueueElement = new PopTextQueueElement(obj.m_ActorGuid, EffectDisplayType.REST_ITEM_BLOCK_QUIRK, true)
                     {
@@ -1271,7 +1271,7 @@ namespace Assets.Code.UI
             bool isInLine,
             bool isCombo)
         {
-            ActorInstance hitActorInstance = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
+            ActorInstance hitActorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
             if (hitActorInstance == null)
             {
                 Debug.LogError(string.Format("Couldn't queue health damage pop text for missing actor GUID {0}.", actorGuid), gameObject);
@@ -1622,7 +1622,7 @@ namespace Assets.Code.UI
 
         static EventReference MakeBattleHealEvent(uint actorGuid, bool isCrit)
         {
-            var actorInstance = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
+            var actorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
 			return AudioPathUtils.MakeBattleHealEvent(actorInstance.TeamIndex == 0, isCrit);
         }
 
@@ -1635,7 +1635,7 @@ namespace Assets.Code.UI
             string teamString = null;
             if (isHoT)
             {
-                var actorInstance = Singleton<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
+                var actorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
                 teamString = AudioPathUtils.MakeTeamString(actorInstance.TeamIndex == 0);
             }
             return teamString;

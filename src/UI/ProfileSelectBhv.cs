@@ -62,12 +62,12 @@ namespace Assets.Code.UI
             PlayableDirectorUtil.ForceDirectorToEndOfTimeline(
                 m_profileSelectPanel,
                 m_profileSelectOut,
-                silentStop: false);
+                forceComplete: true);
 
             PlayableDirectorUtil.ForceDirectorToEndOfTimeline(
                 m_createWindowDirector,
                 m_createProfileOut,
-                silentStop: false);
+                forceComplete: true);
         }
 
         public bool IsCreateProfileWindowActive()
@@ -93,12 +93,12 @@ namespace Assets.Code.UI
             PlayableDirectorUtil.ForceDirectorToEndOfTimeline(
                 m_profileSelectPanel,
                 m_profileSelectOut,
-                silentStop: false);
+                forceComplete: true);
 
             PlayableDirectorUtil.ForceDirectorToEndOfTimeline(
                 m_createWindowDirector,
                 m_createProfileOut,
-                silentStop: false);
+                forceComplete: true);
         }
 
         void OnDisable()

@@ -253,7 +253,7 @@ namespace Assets.Code.UI
                     {
                         foreach (SourceDefinition<EffectDefinition> effect in group.SourceEffects)
                         {
-                            Reward<LootType>[] loot_rewards = LibraryLoot.CollectLoot(effect.Definition.m_LootIds, RandomIdentifier.LOOT);
+                            List<Reward<LootType>> loot_rewards = LibraryLoot.CollectLoot(effect.Definition.m_LootIds, RandomIdentifier.LOOT);
 
                             foreach (Reward<LootType> reward in loot_rewards)
                             {

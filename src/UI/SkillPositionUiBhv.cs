@@ -95,7 +95,7 @@ namespace Assets.Code.UI
                 // One link per gap, so count minus one links. A count of 0 or 1 adds none.
                 for (int i = (m_skillPositionMaxIconCount - 1), linkIndex = 0; linkIndex < i; linkIndex++) {
                     var skillLinkGO = Instantiate(m_skillPositionLinkPrefab);
-                    skillLinkGO.SetParent(groupGO, isUI: false);
+                    skillLinkGO.SetParent(groupGO, preserveWorldPosition: false);
                     // Each link starts at the middle of icon linkIndex. Example: width 40, spacing
                     // 10, link 1 starts at 20 + 50 = 70.
                     var skillLinkX = m_skillPositionIconWidth * 0.5f + ((m_skillPositionIconWidth + m_skillPositionIconSpacing) * linkIndex);

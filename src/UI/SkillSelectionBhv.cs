@@ -358,7 +358,7 @@ namespace Assets.Code.UI
 
                 // Navigation is rebuilt only for the combat selection type, after all buttons are
                 // active, so it follows the final layout.
-                if (m_Type == SkillSelectionType.COMBAT)
+                if (m_Type == SkillSelectionType.EQUIPPED_COMBAT)
                 {
                     // Set the naviagation
                     UiUtils.BuildNavigationFromLayoutTransformHorizontal(this.transform);

@@ -282,8 +282,8 @@ namespace Assets.Code.UI
         private MaterialPropertyOverride m_MatPropOverride_RimColour = new MaterialPropertyOverride("_RimColour", Color.white, MaterialPropertyBlendType.Override);
         private MaterialPropertyOverride m_MatPropOverride_RimLightBlend = new MaterialPropertyOverride("_RimLight", 1f);
         private MaterialPropertyOverride m_MatPropOverride_ColorTintColor = new MaterialPropertyOverride("_ColorTintColor", Color.white, MaterialPropertyBlendType.TopTwo);
-        private MaterialPropertyOverride m_MatPropOverride_Rim = new MaterialPropertyOverride("_RIM", true, keyword: true);
-        private MaterialPropertyOverride m_MatPropOverride_Flip_Rim = new MaterialPropertyOverride("_FLIP_RIM", true, keyword: true);
+        private MaterialPropertyOverride m_MatPropOverride_Rim = new MaterialPropertyOverride("_RIM", true, isKeyword: true);
+        private MaterialPropertyOverride m_MatPropOverride_Flip_Rim = new MaterialPropertyOverride("_FLIP_RIM", true, isKeyword: true);
 
         #region IGameModeEnterStart
 
@@ -383,7 +383,7 @@ namespace Assets.Code.UI
         {
             // When input returns to hero selection, any sheen left from an earlier hover is
             // stopped.
-            if (evt.InputState == EventCombatInputStateChanged.CombatInputState.READY_TO_SELECT_HERO)
+            if (evt.InputState == SkillSelectionBhv.InputState.SKILL_SELECT)
             {
                 ResetPortaits();
             }

@@ -115,7 +115,7 @@ namespace Assets.Code.UI
                 
                 // ActorInstance must be set whenever a skill id is present, since it is
                 // dereferenced without a check.
-                m_DataContextBhv.PopulateUnlockDataFromUnlockId(this.ActorInstance.UnlockContainer, m_SkillId);
+                UnlockDataContextUtil.PopulateUnlockDataFromUnlockId(m_DataContextBhv, this.ActorInstance.UnlockContainer, m_SkillId);
 
                 string skillWithoutLevel = m_SkillId;
                 if (!ActorInstance.UnlockContainer.GetIsUnlocked(m_SkillId))

@@ -20,7 +20,7 @@ namespace Assets.Code.Utils
 		/// <summary>
 		/// An id of zero marks an actor guid with no actor.
 		/// </summary>
-		public static bool IsValid(uint actorGuid)
+		public static bool IsValid(this uint actorGuid)
 		{
 			return actorGuid != 0;
 		}

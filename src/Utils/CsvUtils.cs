@@ -14,23 +14,33 @@ namespace Assets.Code.Utils
         public const int KEY_INDEX = 0;
         public const int VALUE_START_INDEX = 1;
         public const string PARSE_TYPE_FUNCTION_NAME = "ParseCsv";
+        // Keys of a definition's id, tags and chance lines, named as the definition fields they fill.
+        public const string KEY_ID = "m_Id";
+        public const string KEY_TAGS = "m_Tags";
+        public const string KEY_CHANCE = "m_Chance";
         public delegate bool ParseLineDelegate(string key, string[] cells);
 
         /// <summary>
         /// Each line is read as key,value[,value...]; when parseMembers is set a field on the
         /// destination whose name matches the key is filled first, and nonMemberParseLine is only
-        /// asked when no field matched.
+        /// asked when no field matched. With ignoreKeyCase the field name is matched ignoring case
+        /// and nonMemberParseLine gets the key in lower case.
         /// </summary>
-        public static void ParseText(string parseSource, string parseId, object parseDestinationObject, bool parseMembers, ParseLineDelegate nonMemberParseLine)
+        public static void ParseText(string parseSource, string parseId, object parseDestinationObject, bool parseMembers = true, ParseLineDelegate nonMemberParseLine = null, bool ignoreKeyCase = false)
         {
             ParseTextInternal(parseSource, parseId, parseDestinationObject, (string key, string[] cells) =>
             {
                 bool hasParsed = false;
                 if (parseMembers)
                 {
-                    // Field lookup is case-sensitive and includes private instance fields, so the
-                    // key must match the field name exactly.
-                    FieldInfo field = parseDestinationObject.GetType().GetField(key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    // Field lookup includes private instance fields and, unless ignoreKeyCase is
+                    // set, is case-sensitive, so the key must match the field name exactly.
+                    BindingFlags fieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                    if (ignoreKeyCase)
+                    {
+                        fieldFlags |= BindingFlags.IgnoreCase;
+                    }
+                    FieldInfo field = parseDestinationObject.GetType().GetField(key, fieldFlags);
                     if (field != null)
                     {
                         field.SetValueFromCsvCells(parseId, parseDestinationObject, cells);
@@ -39,7 +49,7 @@ namespace Assets.Code.Utils
                 }
                 if (!hasParsed && nonMemberParseLine != null)
                 {
-                    hasParsed = nonMemberParseLine(key, cells);
+                    hasParsed = nonMemberParseLine(ignoreKeyCase ? key.ToLowerInvariant() : key, cells);
                 }
                 return hasParsed;
             });

@@ -52,7 +52,7 @@ namespace Assets.Code.Utils
 		/// Draws the shaft, then numberOfArrowFins head lines fanned evenly around the tip. A zero
 		/// direction draws nothing, since LookRotation has no defined facing for it.
 		/// </summary>
-		public static void DrawArrow( Vector3 pos, Vector3 direction, float arrowHeadRatio = 0.25f, float arrowHeadAngle = 20.0f, int numberOfArrowFins = 8 )
+		public static void DrawArrow( this Vector3 pos, Vector3 direction, float arrowHeadRatio = 0.25f, float arrowHeadAngle = 20.0f, int numberOfArrowFins = 8 )
 		{
 			if (!direction.IsZero())
 			{
@@ -82,7 +82,7 @@ namespace Assets.Code.Utils
 		/// <summary>
 		/// Restores the previous gizmo colour so callers' colour state is left unchanged.
 		/// </summary>
-		public static void DrawArrow(Vector3 pos, Vector3 direction, Color color, float arrowHeadRatio = 0.25f, float arrowHeadAngle = 20.0f )
+		public static void DrawArrow(this Vector3 pos, Vector3 direction, Color color, float arrowHeadRatio = 0.25f, float arrowHeadAngle = 20.0f )
 		{
 			Color prevColor = Gizmos.color;
 			Gizmos.color = color;
@@ -214,7 +214,7 @@ namespace Assets.Code.Utils
 			}
 		}
 
-		public static void DrawText(Vector3 pos, string text, Color color, TextAnchor anchor = TextAnchor.MiddleCenter, int fontSize = 12)
+		public static void DrawText(this Vector3 pos, string text, Color color, TextAnchor anchor = TextAnchor.MiddleCenter, int fontSize = 12)
 		{
 		}
 

@@ -7,19 +7,19 @@ namespace Assets.Code.Utils
 	public static class ItemUtils
 	{
 		//Checks if valid item
-		public static bool IsValid(IReadOnlyItemInstance item)
+		public static bool IsValid(this IReadOnlyItemInstance item)
 		{
 			return item != null && 
 				   item.GetItemDefinition() != null && 
 				   item.GetQty() > 0;
 		}
 
-		public static bool IsEmpty(IReadOnlyItemInstance item)
+		public static bool IsEmpty(this IReadOnlyItemInstance item)
 		{
 			return item == null || item.GetQty() == 0;
 		}
 
-		public static bool Matches(IReadOnlyItemInstance a, IReadOnlyItemInstance b)
+		public static bool Matches(this IReadOnlyItemInstance a, IReadOnlyItemInstance b)
 		{
 			if (IsEmpty(a))
 				return IsEmpty(b);

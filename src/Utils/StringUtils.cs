@@ -350,6 +350,12 @@ namespace Assets.Code.Utils
             return string.IsNullOrEmpty(str);
         }
 
+        // ("a", "b", "c") -> "abc"; null parts count as empty.
+        public static string Concat(params string[] parts)
+        {
+            return string.Concat(parts);
+        }
+
         // "example" -> "    example"
         public static void PrepadWithSpacesUpto(this StringBuilder builder, int minNumbOfChars)
         {

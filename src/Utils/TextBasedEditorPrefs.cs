@@ -6,7 +6,6 @@ using UnityEngine.Assertions;
 using System.Collections.Generic;
 
 using Assets.Code.Analytics;
-using Assets.Code.Management.Phases;
 using Assets.Code.Utils.Serialization;
 using Newtonsoft.Json.Linq;
 
@@ -107,7 +106,7 @@ namespace Assets.Code.Utils
             }
         }
 
-        public static void SetEditorPrefsFromStringArray(string[] textFileLines, bool isAdditive)
+        public static void SetEditorPrefsFromStringArray(string[] textFileLines, bool isAdditive = false)
         {
             var valueHasBeenSet = false;
             // Non-additive loads reset every pref first, so keys absent from the file return to
@@ -365,7 +364,7 @@ namespace Assets.Code.Utils
         /// Rebuilds the file text: full-line comments first, then known keys in their existing
         /// order with trailing comments, then remaining prefs; prefs at default values are omitted.
         /// </summary>
-        public static string CreateEditorPrefsString(string[] existingTextFileLines)
+        public static string CreateEditorPrefsString(string[] existingTextFileLines = null)
         {
             StringBuilder newTextBuilder = new StringBuilder();
             AppendFullLineComments(existingTextFileLines, newTextBuilder);

@@ -28,6 +28,14 @@ namespace Assets.Code.Utils
 		}
 
 		/// <summary>
+		/// The transform as its derived type, e.g. a RectTransform; null when it is not one.
+		/// </summary>
+		public static T As<T>(this Transform transform) where T : Transform
+		{
+			return transform as T;
+		}
+
+		/// <summary>
 		/// Return rect that fully contains the input axis-aligned points.
 		/// </summary>
 		private static Rect MinAndMaxToBBox(Vector2 minPoint, Vector2 maxPoint)

@@ -1,7 +1,6 @@
 using Assets.Code.Audio;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
-using Assets.Code.Rendering.Utils;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Transitions;
 using Assets.Code.Utils;
@@ -348,7 +347,7 @@ namespace Assets.Code.Video
                 {
                     m_accSkipVisibleTime = 0f;
                     m_skipButtonHoldTime += Time.deltaTime;
-                    m_movieScreen?.SetProgressBarLength(Math.Min(m_skipButtonHoldTime / SKIP_BUTTON_HOLD_TIME_SECS, 1f));
+                    m_movieScreen?.SetProgressBarLength(System.Math.Min(m_skipButtonHoldTime / SKIP_BUTTON_HOLD_TIME_SECS, 1f));
                     if (m_skipButtonHoldTime >= SKIP_BUTTON_HOLD_TIME_SECS)
                     {
                         skipVideoButtonHold = true;

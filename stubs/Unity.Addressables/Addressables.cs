@@ -27,6 +27,8 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync()
             => Run<IResourceLocator>("InitializeAsync", o => o.Succeed(StandInCatalog.Instance));
+        // The catalog holds nothing a handle release could free, so auto-release changes nothing here.
+        public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle) => InitializeAsync();
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
             => Run<TObject>(NameOf(key), o =>

@@ -44,6 +44,8 @@ namespace UnityEngine.Rendering.Universal
         public virtual void OnCameraSetup(CommandBuffer cmd, ref RenderingData renderingData) { }
         public virtual void Configure(CommandBuffer cmd, RenderTextureDescriptor cameraTextureDescriptor) { }
         public abstract void Execute(ScriptableRenderContext context, ref RenderingData renderingData);
+        // Draws the camera's colour through the material: nothing is drawn here.
+        public void Blit(CommandBuffer cmd, ref RenderingData renderingData, Material material, int passIndex = 0) { }
     }
 
     public abstract class ScriptableRendererFeature : ScriptableObject { }

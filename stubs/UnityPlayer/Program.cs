@@ -1,16 +1,28 @@
-// Stand-in for the Unity player executable: loads the game's assembly, runs its start-up hooks in
-// Unity's order, creates the first scene's launch object and runs frames with a fixed time step.
+// Stand-in for the Unity player executable: loads the game's assembly, runs its [RuntimeInitializeOnLoadMethod]
+// hooks in Unity's order, loads the first scene (what the game's launch and splash scenes hold, as its code shows
+// them), and runs frames with a fixed time step until Application.Quit or the given frame count.
 using System;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace UnityPlayer
 {
     public static class Program
     {
-        private static readonly string[] LoadTypeOrder =
+        private const float FrameTime = 1f / 60f;
+        private const string LaunchScene = "rh_launch";
+        private const string SplashScene = "rh_splash_launch";
+        private const string GameInstallerKey = "GameInstaller";
+
+        private static readonly RuntimeInitializeLoadType[] BeforeFirstScene =
         {
-            "SubsystemRegistration", "AfterAssembliesLoaded", "BeforeSplashScreen", "BeforeSceneLoad",
+            RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+            RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad,
         };
 
         public static int Main(string[] args)
@@ -23,34 +35,104 @@ namespace UnityPlayer
 
             Assembly game = Assembly.Load("Assembly-CSharp");
             Console.WriteLine($"UnityPlayer: loaded {game.GetName().Name}, {game.GetTypes().Length} types");
+            RegisterScenes(game);
 
             MethodInfo[] hooks = game.GetTypes()
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(m => m.GetCustomAttributes().Any(a => a.GetType().Name == "RuntimeInitializeOnLoadMethodAttribute"))
+                .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
                 .ToArray();
-            foreach (string loadType in LoadTypeOrder)
+            foreach (RuntimeInitializeLoadType loadType in BeforeFirstScene)
             {
-                foreach (MethodInfo hook in hooks.Where(m => LoadTypeOf(m) == loadType))
-                {
-                    hook.Invoke(null, null);
-                }
+                RunHooks(hooks, loadType);
+                if (Player.QuitRequested) return Quit(0);
             }
 
-            Type launch = game.GetType("Assets.Code.Loading.LaunchSceneBhv");
-            if (launch == null)
+            Player.LoadSceneNow(LaunchScene);
+            RunHooks(hooks, RuntimeInitializeLoadType.AfterSceneLoad);
+
+            int frame = 0;
+            while (!Player.QuitRequested && frame < frames)
             {
-                Console.WriteLine("UnityPlayer: Assets.Code.Loading.LaunchSceneBhv is not compiled yet; the first scene cannot start.");
-                return 0;
+                Player.RunFrame(FrameTime);
+                frame++;
             }
-            Console.WriteLine($"UnityPlayer: the engine's player loop is not there yet; {frames} frames not run.");
+            if (Player.QuitRequested) return Quit(frame);
+            Console.WriteLine($"UnityPlayer: ran {frame} frames");
             return 0;
         }
 
-        private static string LoadTypeOf(MethodInfo method)
+        private static int Quit(int frames)
         {
-            Attribute attribute = method.GetCustomAttributes().First(a => a.GetType().Name == "RuntimeInitializeOnLoadMethodAttribute");
-            object loadType = attribute.GetType().GetProperty("loadType")?.GetValue(attribute);
-            return loadType?.ToString() ?? "AfterSceneLoad";
+            Console.WriteLine($"UnityPlayer: Application.Quit after {frames} frames, exit code {Player.ExitCode}");
+            return Player.ExitCode;
+        }
+
+        private static void RunHooks(MethodInfo[] hooks, RuntimeInitializeLoadType loadType)
+        {
+            foreach (MethodInfo hook in hooks.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == loadType))
+            {
+                try
+                {
+                    hook.Invoke(null, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException);
+                }
+            }
+        }
+
+        // The launch scene holds the object that loads the splash scene; the splash scene holds the boot driver, which
+        // instantiates the GameInstaller prefab, and the UI event system.
+        private static void RegisterScenes(Assembly game)
+        {
+            Player.RegisterScene(LaunchScene, () => AddGameComponent(new GameObject("Launch"), game, "Assets.Code.Loading.LaunchSceneBhv"));
+
+            GameObject installer = Player.CreatePrefab(GameInstallerKey, go =>
+            {
+                go.SetActive(false);
+                AddGameComponent(go, game, "GameInstaller");
+            });
+            StandInCatalog.Register("Assets/Prefabs/GameInstaller.prefab", installer, GameInstallerKey);
+
+            StandInCatalog.RegisterScene(SplashScene);
+            Player.RegisterScene(SplashScene, () =>
+            {
+                GameObject events = new GameObject("ui_events");
+                events.AddComponent<EventSystem>();
+                events.AddComponent<StandaloneInputModule>();
+
+                Component loading = AddGameComponent(new GameObject("Loading"), game, "Assets.Code.Loading.LoadingSceneBhv");
+                if (loading == null) return;
+                SetField(loading, "nextScene", "main_menu");
+                SetField(loading, "m_gameInstallerAsset", new AssetReferenceGameObject(GameInstallerKey));
+                SetField(loading, "m_loadingCamera", new GameObject("LoadingCamera").AddComponent<Camera>());
+                foreach (string card in new[] { "m_FECard1", "m_FECard2" })
+                {
+                    GameObject cardObject = new GameObject(card.Substring(2));
+                    cardObject.AddComponent<CanvasRenderer>();
+                    cardObject.SetActive(false);
+                    SetField(loading, card + "GameObject", cardObject);
+                    SetField(loading, card + "Image", cardObject.AddComponent<RawImage>());
+                }
+            });
+        }
+
+        private static Component AddGameComponent(GameObject go, Assembly game, string typeName)
+        {
+            Type type = game.GetType(typeName);
+            if (type == null)
+            {
+                Console.WriteLine($"UnityPlayer: {typeName} is not compiled yet; {go.name} is left without it.");
+                return null;
+            }
+            return go.AddComponent(type);
+        }
+
+        // What the engine's scene loading does with a serialized field.
+        private static void SetField(Component target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

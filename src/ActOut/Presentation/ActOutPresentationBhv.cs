@@ -187,7 +187,7 @@ namespace Assets.Code.ActOut.Presentation
             CheckForCJKLanguages();
             
             // wait for updates
-            yield return m_CombatPresentationBhv.WaitForActorUpdates(animatorTriggers: true, activateActors: true, deactivateActors: true);
+            yield return m_CombatPresentationBhv.WaitForActorUpdates(true, true, true, true);
             
             // Setup Start
             m_CurrentActOut = actOut;
@@ -277,11 +277,11 @@ namespace Assets.Code.ActOut.Presentation
                     ActorSpacingElement barkerPerformerSpacingElement = m_heroSpacingLayout.Area.GetElement(barkerPerformerActor.ActorTeamRank);
                     // Barker takes zoom slot 0 with the higher sorting priority (20 over 10) so it
                     // draws in front of the target.
-                    barkerPerformerActor.AddToZoomIn(0, CombatActorBhv.ZoomInType.ActOut, barkerPerformerSpacingElement, sortingLayerPriority: 20);
+                    barkerPerformerActor.AddToZoomIn(0, CombatActorBhv.ZoomInType.ActOut, barkerPerformerSpacingElement, depthSortingPriority: 20);
                     
                     // default priority for targeted actor
                     ActorSpacingElement targetActorSpacingElement = m_heroSpacingLayout.Area.GetElement(barkingTargetActor.ActorTeamRank);
-                    barkingTargetActor.AddToZoomIn(1, CombatActorBhv.ZoomInType.ActOut, targetActorSpacingElement, sortingLayerPriority: 10);
+                    barkingTargetActor.AddToZoomIn(1, CombatActorBhv.ZoomInType.ActOut, targetActorSpacingElement, depthSortingPriority: 10);
                     
                     // show motifs
                     if (actOutRelationshipId != null)
@@ -322,9 +322,9 @@ namespace Assets.Code.ActOut.Presentation
                 // like the bark actors are.
                 RedDebug.Log(TextBasedEditorPrefsBaseType.COMBAT_PRESENTATION_TAG, $"Starting {actOutDefinition.m_Id} Act Out presentation from {effectPerformerActor.name} to {effectTargetActor.name}", gameObject);
 
-                AddTarget(barkerPerformerActor, isUI: true, startingPositionOffset: 0);
-                // Offsets 0 and -1 keep the two targets in separate starting positions.
-                AddTarget(barkingTargetActor, isUI: true, startingPositionOffset: -1);
+                AddTarget(barkerPerformerActor, activeCharacter: true, performerIndex: 0);
+                // Index 0 adds the barker as the performer; -1 adds the barked-at actor as a target.
+                AddTarget(barkingTargetActor, activeCharacter: true, performerIndex: -1);
                 AddInactiveCharacters(new uint[] { barkerPerformerActor.GetActorGuid(), barkingTargetActor.GetActorGuid() });
                 
                 // mute actors depending on display type
@@ -452,7 +452,7 @@ namespace Assets.Code.ActOut.Presentation
             // Overwrites m_CurrentRoutine even if another routine is still running; only the
             // latest is stopped on combat exit.
             m_CurrentRoutine = new CombatPresentationRoutine(ActOutRoutine(actOut, combatBeat), "Running Act Out",
-                gameObject, priority, forceEnd: false);
+                gameObject, priority);
             return m_CurrentRoutine;
         }
 
@@ -522,7 +522,7 @@ namespace Assets.Code.ActOut.Presentation
 
             if (actOutTurnStartSfx != null)
             {
-                AudioMgr.Instance.Play(actOutTurnStartSfx.m_eventRef, AudioMgr.PlayMode.START_VIA_2D_EMITTER);
+                AudioMgr.Instance.Play(actOutTurnStartSfx.m_eventRef);
             }
         }
 

@@ -22,7 +22,7 @@ namespace Assets.Code.Actor.ActorContainer
         /// The removal-condition lists stay null unless the definition has conditions and an actor
         /// was given. Callers must treat null as "no conditions".
         /// </summary>
-        private ActorContainerInstance(CombatContainerDefinitionType definition, ActorInstance actorInstance, SourceType sourceType, string sourceId, uint sourceActorGuid)
+        protected ActorContainerInstance(CombatContainerDefinitionType definition, ActorInstance actorInstance, SourceType sourceType, string sourceId, uint sourceActorGuid)
         {
             m_Definition = definition;
             m_SourceType = sourceType;
@@ -49,7 +49,7 @@ namespace Assets.Code.Actor.ActorContainer
         {
             // Adds the definition's base amount, the actor's bonus for the duration type, and the
             // caller's extra; for example, 3 + 1 + 2 gives 5. This dereferences actorInstance, so
-            // a null actor throws here even though the private constructor accepts null.
+            // a null actor throws here even though the shorter constructor accepts null.
             m_DurationAmountRemaining = definition.DurationAmount + actorInstance.GetExtraDuration(definition.DurationType) + extraDuration;
             m_IsNoDurationComplete = isNoDurationComplete;
         }

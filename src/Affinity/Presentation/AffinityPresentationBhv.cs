@@ -99,7 +99,7 @@ namespace Assets.Code.Affinity.Presentation
                 return;
             }
             
-            vehicleControl.ForceStop();
+            vehicleControl.ForceStop(false);
             // The can-drive delegate always returns false, keeping the vehicle still until
             // StartDriving unregisters it.
             vehicleControl.RegisterCanDriveDelegate(Delegate_CanDrive);

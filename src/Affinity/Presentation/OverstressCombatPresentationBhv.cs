@@ -420,7 +420,7 @@ namespace Assets.Code.Affinity.Presentation
             {
                 if (QueryActorInfoUi.TryGet(leaningChange.m_Connection.GetAdjacentActorGuid(ourActorGuid), out ActorInfoUiBhv actorInfoUi))
                 {
-                    actorInfoUi.GetComponentInChildren<AffinityChangeUIBhv>().Play(leaningChange.m_LeaningChange, leaningChange.m_Connection);
+                    actorInfoUi.GetComponentInChildren<AffinityChangeUIBhv>().Play(leaningChange.m_LeaningChange, leaningChange.m_Connection, false);
                 }
             }
         }
@@ -479,18 +479,18 @@ namespace Assets.Code.Affinity.Presentation
             }
             else
             {
-                AudioMgr.Instance.Play(timelineData.EventRef, Audio.AudioBus.SFX);
+                AudioMgr.Instance.Play(timelineData.EventRef);
             }
         }
 
         public void OnResolutePresentationStartAudioSignal()
         {
-            AudioMgr.Instance.Play(AudioPathsBhv.ResolutePresentationStart, Audio.AudioBus.SFX);
+            AudioMgr.Instance.Play(AudioPathsBhv.ResolutePresentationStart);
         }
 
         public void OnMeltdownPresentationStartAudioSignal()
         {
-            AudioMgr.Instance.Play(AudioPathsBhv.MeltdownPresentationStart, Audio.AudioBus.SFX);
+            AudioMgr.Instance.Play(AudioPathsBhv.MeltdownPresentationStart);
         }
 
         /// <summary>

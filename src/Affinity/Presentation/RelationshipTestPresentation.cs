@@ -348,7 +348,7 @@ namespace Assets.Code.Affinity.Presentation
                 {
                     // Stop the vehicle if its moving since it will be affected by the slow time mode, making it appear as if it is driving very slowly.
                     // E.g. For Hard Brake Event: vehicle goes into SLOW mode, it slows to a stop as would be expected, then the Relationship event loads and the vehicle drives very slowly.
-                    vehicleControl.ForceStop();
+                    vehicleControl.ForceStop(false);
                     // The CanDrive delegate holds the vehicle still until RunTimeline unregisters
                     // it at the end of the run.
                     vehicleControl.RegisterCanDriveDelegate(Delegate_CanDrive);

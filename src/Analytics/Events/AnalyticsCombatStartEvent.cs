@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Code.Actor;
 using Assets.Code.Item;
+using Assets.Code.Utils;
 
 namespace Assets.Code.Analytics.Events
 {

@@ -1,8 +1,6 @@
 using Assets.Code.Boss;
 using Assets.Code.Campaign;
-using Assets.Code.HeroResource;
 using Assets.Code.Run;
-using Assets.Code.Stats;
 using Assets.Code.Utils;
 using Newtonsoft.Json;
 

@@ -4,7 +4,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
 
-using IAnalyticsAuthInterface = Assets.Code.Analytics.PlayFab.IAnalyticsAuthInterface;
+using IAnalyticsAuthInterface = Assets.Code.Analytics.IAnalyticsAuthInterface;
 using AnalyticsEventBase = Assets.Code.Analytics.Events.AnalyticsEventBase;
 using PlayFabAuth_Epic = Assets.Code.Analytics.PlayFab.PlayFabAuth_Epic;
 

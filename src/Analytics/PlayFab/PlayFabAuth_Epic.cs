@@ -1,7 +1,7 @@
 using PlayFab;
 using PlayFab.ClientModels;
 
-using IAnalyticsAuthInterface = Assets.Code.Analytics.PlayFab.IAnalyticsAuthInterface;
+using IAnalyticsAuthInterface = Assets.Code.Analytics.IAnalyticsAuthInterface;
 using System;
 using UnityEngine;
 

@@ -28,12 +28,12 @@ namespace Assets.Code.Audio.Ambience
 			// Registered with an execution order of -1000 so this handler is ordered ahead of
 			// other listeners for the same event.
 			const int ExecutionOrder = -1000;
-			Events.EventManager.AddListener<EventRunValueChanged>(HandleEventRunValueChanged, false, ExecutionOrder);
+			Assets.Code.Events.EventManager.AddListener<EventRunValueChanged>(HandleEventRunValueChanged, false, ExecutionOrder);
 	    }
 
 	    private void RemoveListeners()
 	    {
-			Events.EventManager.RemoveListener<EventRunValueChanged>(HandleEventRunValueChanged);
+			Assets.Code.Events.EventManager.RemoveListener<EventRunValueChanged>(HandleEventRunValueChanged);
 	    }
 
 		#endregion

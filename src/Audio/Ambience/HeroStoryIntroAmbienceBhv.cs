@@ -41,16 +41,13 @@ namespace Assets.Code.Audio.Ambience
 
         private void Play()
         {
-            // Drawn in front of the UI so the ambience stays audible while full-screen menus cover
-            // the story.
-            SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef, visibility: 
-                ITopDownScreen.Visibility.IN_FRONT_OF_UI);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef);
         }
 
         private void Stop()
         {
             // We stop immediately because we don't want the reward screen SFX to play.
-            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, immediate: true);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, allowFadeout: false);
         }
     
         #endregion

@@ -92,13 +92,12 @@ namespace Assets.Code.Audio.Ambience
 
         private void Play(EventReference eventRef)
         {
-            SingletonMonoBehaviour<AudioMgr>.Instance.Play(eventRef, visibility: 
-                ITopDownScreen.Visibility.IN_FRONT_OF_UI);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Play(eventRef);
         }
 
         private void Stop(EventReference eventRef)
         {
-            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(eventRef, immediate: true);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(eventRef, allowFadeout: false);
         }
     
         #endregion

@@ -93,7 +93,7 @@ namespace Assets.Code.Audio.Ambience
         {
             // Checked first so that teardown does not create or touch an AudioMgr that no longer
             // exists.
-            if (SingletonMonoBehaviour<AudioMgr>.HasInstance(worldSpecific: false))
+            if (SingletonMonoBehaviour<AudioMgr>.HasInstance(tryToFind: false))
             {
                 SetIntensityParam(0f);
             }

@@ -52,11 +52,10 @@ namespace Assets.Code.Audio.Ambience
                 return;
             }
 
-            SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef, visibility: 
-                ITopDownScreen.Visibility.IN_FRONT_OF_UI);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef);
 
             // don't want campfires everywhere in our reward screens
-            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(worldSpecific: false))
+            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false))
             {
                 RedDebug.LogWarning(Assets.Code.Utils.TextBasedEditorPrefsBaseType.AUDIO_TAG, 
                     "No MapMgrBhv available.", gameObject);
@@ -90,7 +89,7 @@ namespace Assets.Code.Audio.Ambience
                 return;
             }
             
-            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, immediate: true);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, allowFadeout: false);
         }
     
         #endregion

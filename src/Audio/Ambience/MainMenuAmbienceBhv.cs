@@ -69,8 +69,7 @@ namespace Assets.Code.Audio.Ambience
                 AudioMgr.ParamData paramData = MakeParamData();
                 // The parameter is passed at start so the first frames use the current title
                 // state.
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef, visibility: 
-                    ITopDownScreen.Visibility.IN_FRONT_OF_UI, paramData: paramData);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(m_eventRef, paramData: paramData);
             }
         }
         
@@ -92,7 +91,7 @@ namespace Assets.Code.Audio.Ambience
         private void Stop()
         {
             // A failed stop only logs a warning.
-            if (!m_eventRef.IsNull && !SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, immediate: true))
+            if (!m_eventRef.IsNull && !SingletonMonoBehaviour<AudioMgr>.Instance.Stop(m_eventRef, allowFadeout: false))
             {
                 RedDebug.LogWarning(Assets.Code.Utils.TextBasedEditorPrefsBaseType.AUDIO_TAG,
                     $"Couldn't stop main menu ambience \"{m_eventRef}\".", gameObject);

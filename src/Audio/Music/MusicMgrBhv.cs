@@ -178,6 +178,90 @@ namespace Assets.Code.Audio.Music
 
         #endregion
 
+        #region IGameModeEnterStart Methods
+
+        /// <summary>
+        /// Picks the music of the mode being entered. Driving resumes its track where it was saved
+        /// on the way into combat; combat saves the position of what was playing. Modes not named
+        /// here keep the current music.
+        /// </summary>
+        public void OnGameModeEnterStart(GameModeType enteringGameMode, bool isLoad)
+        {
+            if (ReferenceEquals(enteringGameMode, GameModeType.DRIVING)
+                || ReferenceEquals(enteringGameMode, GameModeType.HERO_SELECT))
+            {
+                BiomeType activeBiomeType = RunBhv.ActiveBiome;
+                BiomeMusic biomeMusic = FindBiomeMusic(activeBiomeType);
+                if (biomeMusic == null)
+                {
+                    RedDebug.LogWarning(TextBasedEditorPrefsBaseType.AUDIO_TAG,
+                        $"Couldn't find {nameof(BiomeMusic)} for \"{activeBiomeType}\" biome to play on entering {enteringGameMode}.", gameObject);
+                    return;
+                }
+
+                int timelinePosition = 0;
+                if (m_savedMusicState != null && m_savedMusicState.m_eventRef.Guid == biomeMusic.m_drivingEventRef.Guid)
+                {
+                    timelinePosition = m_savedMusicState.m_timelinePosition;
+                }
+                m_savedMusicState = null;
+
+                HandleMusicChange(new PlayMusicParams(biomeMusic.m_drivingEventRef, MakeGameModeParams(enteringGameMode), timelinePosition));
+            }
+            else if (ReferenceEquals(enteringGameMode, GameModeType.COMBAT))
+            {
+                HandleMusicChange(new PlayMusicParams(FindCombatEventRef(), MakeGameModeParams(GameModeType.COMBAT),
+                    saveCurrentTimelinePosition: true));
+            }
+            else if (ReferenceEquals(enteringGameMode, GameModeType.INN))
+            {
+                HandleMusicChange(new PlayMusicParams(m_innEventRef));
+            }
+            else if (ReferenceEquals(enteringGameMode, GameModeType.ALTAR_OF_HOPE))
+            {
+                if (ArrayUtils.IsNullOrEmpty(m_altarOfHopeEventRefs))
+                {
+                    return;
+                }
+
+                // Progress runs from 0 to 1 over the map; each track covers an equal share of it.
+                int stage = Mathf.FloorToInt(m_altarOfHopeProgressParam.value * m_altarOfHopeEventRefs.Length);
+                stage = Mathf.Clamp(stage, 0, m_altarOfHopeEventRefs.Length - 1);
+                HandleMusicChange(new PlayMusicParams(m_altarOfHopeEventRefs[stage]));
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The combat track: a battle config override first, then a combat source override, then
+        /// the active biome's combat track. A null reference when none applies.
+        /// </summary>
+        private EventReference FindCombatEventRef()
+        {
+            CombatScenarioData combatScenarioData = RunBhv.Instance.CombatScenarioData;
+            if (combatScenarioData != null)
+            {
+                if (combatScenarioData.CurrentBattleConfiguration != null)
+                {
+                    BattleConfigMusicOverride battleConfigMusicOverride = FindBattleConfigMusicOverride(combatScenarioData.CurrentBattleConfiguration.m_Id);
+                    if (battleConfigMusicOverride != null)
+                    {
+                        return battleConfigMusicOverride.m_eventRef;
+                    }
+                }
+
+                CombatSourceMusicOverride combatSourceMusicOverride = FindCombatSourceMusicOverride(combatScenarioData.m_LoadedFrom);
+                if (combatSourceMusicOverride != null)
+                {
+                    return combatSourceMusicOverride.m_eventRef;
+                }
+            }
+
+            BiomeMusic biomeMusic = FindBiomeMusic(RunBhv.ActiveBiome);
+            return biomeMusic != null ? biomeMusic.m_combatEventRef : new EventReference();
+        }
+
         public bool IsCurrentEventPlaying()
         {
             return AudioEventUtils.IsEventPlaying(m_curEventRef);

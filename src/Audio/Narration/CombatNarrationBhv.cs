@@ -6,7 +6,6 @@ using Assets.Code.Buff.Events;
 using Assets.Code.Combat;
 using Assets.Code.Combat.BattleConfiguration;
 using Assets.Code.Combat.Events;
-using Assets.Code.Combat.Phases;
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Dot;
 using Assets.Code.Dot.Events;
@@ -177,7 +176,7 @@ private void HandleEventActorDeath(EventActorDeath evt) {
 
 	// If the dying actor is the last one alive, that means this was a team wipe. The one exception is if the chain has a
 	// death actor set but it hasn't died yet.
-	QueryTeamActors query = QueryTeamActors.Trigger(teamIndex:dyingActorTeamIndex);
+	QueryTeamActors query = QueryTeamActors.Trigger(teamIndex:dyingActorTeamIndex, isFriendly:true);
 	bool isTeamWipe = true;
 	foreach (uint teamActorGuid in query.m_TeamActorGuids) {
 		if (teamActorGuid != deadActorGuid) {
@@ -302,7 +301,7 @@ private void HandleEventCombatPresentationStateChanged(EventCombatPresentationSt
 		}
 
 		// Say boss appear narration.
-		QueryTeamActors query = QueryTeamActors.Trigger(teamIndex:1);
+		QueryTeamActors query = QueryTeamActors.Trigger(teamIndex:1, isFriendly:true);
 		// Every team-1 actor that has a boss-appear tag queues its own line. When a battle
 		// configuration exists, its id is added as a second tag.
 		foreach (uint guid in query.m_TeamActorGuids) {

@@ -200,7 +200,7 @@ namespace Assets.Code.Audio.Narration
         {
             // Does nothing while the map is missing or disabled, not in a driving state, or the
             // game mode is changing.
-            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(evenIfDisabled: false)
+            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false)
                 || !MapUtils.IsMapStateInDriving(SingletonMonoBehaviour<MapMgrBhv>.Instance.CurrentState)
                 || Singleton<GameModeMgr>.Instance.IsChangingState())
             {
@@ -277,7 +277,7 @@ namespace Assets.Code.Audio.Narration
 
         private void HandleEventRoadIntersectionEnter(EventIntersectionCalculatedChoices evt)
         {
-            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(evenIfDisabled: false)
+            if (!SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false)
                 || !MapUtils.IsMapStateInDriving(SingletonMonoBehaviour<MapMgrBhv>.Instance.CurrentState))
             {
                 return;
@@ -376,7 +376,7 @@ namespace Assets.Code.Audio.Narration
         private void Update()
         {
             if (!ReferenceEquals(GameModeMgr.CurrentMode, GameModeType.DRIVING)
-                || !SingletonMonoBehaviour<MapMgrBhv>.HasInstance(evenIfDisabled: false)
+                || !SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false)
                 || !m_isInIntersection)
             {
                 return;

@@ -6,7 +6,6 @@ using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
 using Assets.Code.Library;
-using Assets.Code.Localization;
 using Assets.Code.Math;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Profile;
@@ -132,7 +131,7 @@ namespace Assets.Code.Audio.Narration
 
 		private bool IsTypeUnderOccurrenceLimits(NarrationTypeDefinition typeDef)
 		{
-			var checkOccurrenceLimit = delegate (NarrationOccurrenceType occurrenceType, Func<bool> isScopeActiveFunc)
+			Func<NarrationOccurrenceType, Func<bool>, bool> checkOccurrenceLimit = delegate (NarrationOccurrenceType occurrenceType, Func<bool> isScopeActiveFunc)
 			{
 				var narrationOccurrenceInfo = typeDef.FindOccurrenceInfo(occurrenceType);
 				if (narrationOccurrenceInfo == null)
@@ -166,7 +165,7 @@ namespace Assets.Code.Audio.Narration
 
 		private bool IsEntryUnderOccurrenceLimits(NarrationEntryDefinition entryDef)
 		{
-			var checkOccurrenceLimit = delegate (NarrationOccurrenceType occurrenceType, Func<bool> isScopeActiveFunc)
+			Func<NarrationOccurrenceType, Func<bool>, bool> checkOccurrenceLimit = delegate (NarrationOccurrenceType occurrenceType, Func<bool> isScopeActiveFunc)
 			{
 				var narrationOccurrenceInfo = entryDef.FindOccurrenceInfo(occurrenceType);
 				if (narrationOccurrenceInfo == null)

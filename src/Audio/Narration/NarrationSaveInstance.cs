@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using ListUtils = Assets.Code.Utils.ListUtils;
-using Utils = Assets.Code.Utils.Utils;
 
 namespace Assets.Code.Audio.Narration
 {

@@ -2,7 +2,6 @@ using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 using System;
 
-using CollectionUtils = Assets.Code.Utils.CollectionUtils;
 
 namespace Assets.Code.Audio.Narration
 {

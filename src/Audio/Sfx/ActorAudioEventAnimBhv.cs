@@ -251,7 +251,7 @@ namespace Assets.Code.Audio.Sfx
             }
 
             Transform actorTransform = GetActorTransform(animator);
-            AudioMgr.Instance.Play(eventRef, actorTransform, ref m_inst, AudioEventLoadType.WAIT_FOR_STAGED);
+            AudioMgr.Instance.Play(eventRef, actorTransform, ref m_inst);
             m_played = true;
         }
         

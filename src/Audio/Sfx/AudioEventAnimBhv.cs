@@ -60,7 +60,7 @@ namespace Assets.Code.Audio.Sfx
             if (m_startType == StartType.ENTER)
             {
                 Transform actorTransform = GetActorTransform(animator);
-                AudioMgr.Instance.Play(m_eventRef, actorTransform, AudioEventLoadType.WAIT_FOR_STAGED);
+                AudioMgr.Instance.Play(m_eventRef, actorTransform);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Assets.Code.Audio.Sfx
             if (m_startType == StartType.EXIT)
             {
                 Transform actorTransform = GetActorTransform(animator);
-                AudioMgr.Instance.Play(m_eventRef, actorTransform, AudioEventLoadType.WAIT_FOR_STAGED);
+                AudioMgr.Instance.Play(m_eventRef, actorTransform);
             }
             else
             {

@@ -118,7 +118,7 @@ namespace Assets.Code.Audio.Sfx
                     // Unscaled time, so the delay ignores time scale and pausing.
                     m_prevPlayTime = Time.unscaledTime;
 
-                    AudioMgr.Instance.Play(m_eventRef, AudioEventLoadType.WAIT_FOR_STAGED);
+                    AudioMgr.Instance.Play(m_eventRef);
                     m_played = true;
                 }
             }

@@ -164,7 +164,7 @@ namespace Assets.Code.Audio.Sfx {
           continue;
         }
 
-        if (!AudioMgr.Instance.TrySetParams(dps.m_eventInst, new AudioMgr.ParamData(basicParams: pairs))) {
+        if (!AudioMgr.Instance.TrySetParams(dps.m_eventInst, new AudioMgr.ParamData(floatPairs: pairs))) {
           RedDebug.LogWarning(TextBasedEditorPrefsBaseType.AUDIO_TAG, "Couldn't set node focus parameter for \"" + soundBhv.name + "\".", gameObject);
         }
       }

@@ -133,8 +133,8 @@ namespace Assets.Code.Audio.Sfx {
 
         // Update params.
         var paramData = new AudioMgr.ParamData(
-          basicParams: new KeyValuePair<string, float>[] { new KeyValuePair<string, float>(HORSE_VELOCITY_PARAM, NormalizedHorseSpeed) },
-          globalParams: new KeyValuePair<string, string>[] { new KeyValuePair<string, string>(BIOME_PARAM, CurrentBiomeGroupTag) }
+          floatPairs: new KeyValuePair<string, float>[] { new KeyValuePair<string, float>(HORSE_VELOCITY_PARAM, NormalizedHorseSpeed) },
+          stringPairs: new KeyValuePair<string, string>[] { new KeyValuePair<string, string>(BIOME_PARAM, CurrentBiomeGroupTag) }
         );
 
         if (!AudioMgr.Instance.TrySetParams(hoofEventRef, paramData)) {

@@ -165,7 +165,7 @@ namespace Assets.Code.Audio.Sfx
 
         private void HandleEventExecuteRoadEventStarted(EventExecuteRoadEventStarted evt)
         {
-            if (evt.m_RoadEventCategory != RoadEvents.RoadEventCategory.ROUTE)
+            if (evt.m_RoadEventCategory != Map.RoadEvents.RoadEventCategory.ROUTE)
             {
                 return;
             }

@@ -31,7 +31,7 @@ namespace Assets.Code.Bark.Events
         /// The only way to create one: builds the event and hands it straight to the event manager.
         /// </summary>
         public static void Trigger(uint speakingActorGuid, string barkKey, BarkDisplayType barkDisplayType, bool isInstant, 
-            SourceType sourceType, string sourceId)
+            SourceType sourceType, string sourceId = null)
         {
             EventManager.TriggerEvent(new EventBark(speakingActorGuid, barkKey, barkDisplayType, isInstant, sourceType, sourceId));
         }

@@ -38,7 +38,7 @@ namespace Assets.Code.Combat.BattleModifier
 				{
 					// The run's chance stat gates whether any modifier is picked at all; failing
 					// the check yields null even when the library has weighted entries.
-					float statValue = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.BATTLE_MODIFIER_CHANCE, null);
+					float statValue = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.BATTLE_MODIFIER_CHANCE, (string)null);
 					if (RandomContainer.CheckValue(RandomIdentifier.COMBAT, statValue))
 					{
 						WeightedBag<BattleModifierDefinition> weightedBag = new WeightedBag<BattleModifierDefinition>();

@@ -385,6 +385,7 @@ namespace Assets.Code.Combat.Presentation
 			EventManager.AddListener<EventActorDeath>(HandleEventActorDeath);
 			EventManager.AddListener<EventActorRemove>(HandleEventActorRemove);
 			EventManager.AddListener<EventPlayBossEndUI>(HandleEventPlayBossEndUI);
+			EventManager.AddListener<EventCombatPresentationStateRequest>(HandleCombatPresentationStateRequest);
 			EventManager.AddListener<QueryCombatPresentationPerformer>(HandleQueryCombatPresentationPerformer);
 			EventManager.AddListener<QueryCombatPresentationState>(HandleQueryCombatPresentationState);
 			EventManager.AddListener<QueryCurrentSkillPresentationData>(HandleQueryCurrentSkillPresentationData);
@@ -403,6 +404,7 @@ namespace Assets.Code.Combat.Presentation
 			EventManager.RemoveListener<EventActorDeath>(HandleEventActorDeath);
 			EventManager.RemoveListener<EventActorRemove>(HandleEventActorRemove);
 			EventManager.RemoveListener<EventPlayBossEndUI>(HandleEventPlayBossEndUI);
+			EventManager.RemoveListener<EventCombatPresentationStateRequest>(HandleCombatPresentationStateRequest);
 			EventManager.RemoveListener<QueryCombatPresentationPerformer>(HandleQueryCombatPresentationPerformer);
 			EventManager.RemoveListener<QueryCombatPresentationState>(HandleQueryCombatPresentationState);
 			EventManager.RemoveListener<QueryCurrentSkillPresentationData>(HandleQueryCurrentSkillPresentationData);
@@ -453,7 +455,7 @@ namespace Assets.Code.Combat.Presentation
 				{
 					skillPresentationData.AddAdditionalResult(result);
 				}
-				else if (result.m_Type == ResultType.NORMAL 
+				else if (result.m_Type == ResultType.TARGET 
 				         || result.m_Type == ResultType.RIPOSTE_TARGET 
 				         || result.m_Type == ResultType.ACT_OUT_TARGET)
 				{
@@ -564,6 +566,11 @@ namespace Assets.Code.Combat.Presentation
 			SetBossEndDataContext();
 			m_bossEndDirector.Play();
 			m_HasStartedBossEndUI = true;
+		}
+
+		private void HandleCombatPresentationStateRequest(EventCombatPresentationStateRequest evt)
+		{
+			SetPresentationState(evt.m_CombatPresentationState);
 		}
 
 		private void HandleQueryIsCombatPresenting(QueryIsCombatPresenting isCombatPresentingQuery)
@@ -1659,7 +1666,7 @@ namespace Assets.Code.Combat.Presentation
 					return AudioPathUtils.MakeBattleRiposteEvent(isHit);
 				}
 
-				SkillAudioPresentationType actType = isHit ? SkillAudioPresentationType.Hit : SkillAudioPresentationType.Miss;
+				SkillAudioPresentationType actType = isHit ? SkillAudioPresentationType.Use : SkillAudioPresentationType.Miss;
 				return AudioPathUtils.MakeActorSkillEventRef(performerGuid, resourceSkillBase, actType, performer.CurrentResource);
 			}
 		}
@@ -2589,7 +2596,7 @@ namespace Assets.Code.Combat.Presentation
 			dyingActor.AddToZoomIn(-1, CombatActorBhv.ZoomInType.InLineZoomIn, actorSpacingElement);
 			dyingActor.StartKill(isDeathClassValid, false, deathType);
 
-			m_DeathFromInLineZoomInSkillCameraOffset.SetOffsetByActors(dyingActor);
+			m_DeathFromInLineZoomInSkillCameraOffset.SetOffsetByActors(dyingActor, new List<CombatActorBhv>());
 			MyPlayableDirector.playableAsset = m_DeathFromInLineZoomInTimeline;
 			MyPlayableDirector.extrapolationMode = DirectorWrapMode.Hold;
 			
@@ -2605,8 +2612,8 @@ namespace Assets.Code.Combat.Presentation
 			if (deathType.m_SpawnDeathBlowGraphic && resourceActor.m_IsDeathBlowValid)
 			{
 				DeathStampSpawnerBhv.DeathGraphicType graphicType = dyingActor.ActorInstance.GetHasDeathsDoorArmor() ? 
-					DeathStampSpawnerBhv.DeathGraphicType.DEATH_ARMOR :
-					DeathStampSpawnerBhv.DeathGraphicType.DEATH;
+					DeathStampSpawnerBhv.DeathGraphicType.Execution :
+					DeathStampSpawnerBhv.DeathGraphicType.Deathblow;
 
 				m_DeathStampSpawner.SpawnGraphic(dyingActor.ActorInstance, graphicType);
 			}
@@ -3095,7 +3102,7 @@ namespace Assets.Code.Combat.Presentation
 				Scene scene = SceneManager.GetSceneAt(i);
 				if (scene.name.StartsWith("combat_arena", true, System.Globalization.CultureInfo.InvariantCulture))
 				{
-					components.AddRange(scene.GetComponentsFromSceneRoots<ComponentType>());
+					components.AddRange(scene.GetComponentsFromSceneRoots<ComponentType>(true));
 				}
 			}
 			

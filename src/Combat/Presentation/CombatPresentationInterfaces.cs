@@ -72,6 +72,13 @@ namespace Assets.Code.Combat.Presentation
 
         DEFEAT_ROUTINE,
         VICTORY_ROUTINE,
+        BOSS_OUTRO_BEGIN,
+        BOSS_OUTRO_MIDDLE,
+        PLAYER_TURN,
+        ENEMY_TURN,
+        BATTLE_OVER,
+        PARRY_END,
+        INVALID,
 
         /// <summary> Sentinel value for the size of the enum </summary>
         SIZE,

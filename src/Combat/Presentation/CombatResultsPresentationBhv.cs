@@ -19,6 +19,7 @@ using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
+using Assets.Systems.Installers;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
@@ -115,7 +116,7 @@ namespace Assets.Code.Combat.Presentation
 			}
 			else
 			{
-				RunBhv.Instance.LootManager.ShowLoot(m_BattleResult.m_LootReason, m_BattleResult.m_LootReasonId, m_BattleResult.m_CombatSource, EndTimeline, showNarrationBubble: false);
+				RunBhv.Instance.LootManager.ShowLoot(m_BattleResult.m_LootReason, m_BattleResult.m_LootReasonId, m_BattleResult.m_CombatSource, EndTimeline);
 			}
 		}
 
@@ -201,7 +202,7 @@ namespace Assets.Code.Combat.Presentation
 					}
 					if (string.IsNullOrEmpty(m_CurrentStoryChoice.m_ResultActorClassId))
 					{
-						PartyPresentation.SpawnActorByActorGuid(m_StoryActorGuid, animatorState);
+						PartyPresentation.SpawnActorByActorGuid(m_StoryActorGuid, animatorState, null);
 					}
 					else
 					{
@@ -335,18 +336,18 @@ namespace Assets.Code.Combat.Presentation
 
 		public void OnWipeInAudioSignal()
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeIn, (int)AudioLayerType.WorldMedium);
+			AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeIn);
 
 			// NOTE: The below fx/sfx only play when combat viewer/results are used
 			if (m_BattleResult != null)
 			{
-				AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeInNew, (int) AudioLayerType.WorldMedium);
+				AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeInNew);
 			}
 		}
 
 		public void OnWipeOutAudioSignal()
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeOut, (int)AudioLayerType.WorldMedium);
+			AudioMgr.Instance.Play(AudioPathsBhv.ResultsWipeOut);
 		}
 
 		private void AddListeners()

@@ -78,7 +78,7 @@ namespace Assets.Code.Combat.Presentation
 
             // Left gives -1, Right or None gives 1, and m_Invert swaps the sign. Only X is
             // overwritten, so any existing X magnitude is lost.
-            float xScale = direction.GetValue() == DirectionParameter.Directions.Left ? -1f : 1f;
+            float xScale = (DirectionParameter.Directions)direction.GetValue() == DirectionParameter.Directions.Left ? -1f : 1f;
             if (m_Invert)
             {
                 xScale *= -1f;

@@ -42,7 +42,7 @@ namespace Assets.Code.Combat.Presentation
         {
             // A pop graphic is spawned on the event's actor and then filled in with the event's
             // data.
-            var textPop = Spawn(evt.m_ActorGuid);
+            var textPop = Spawn(evt.m_ActorGuid, 0);
             Populate(evt, textPop);
         }
 

@@ -16,7 +16,7 @@ namespace Assets.Code.Combat.Presentation
 	public class SelectionRosterStatus : SelectionCustomEnum<RosterStatusType>
 	{
 		public SelectionRosterStatus()
-			: base() { }
+			: base(null) { }
 
 		public SelectionRosterStatus(RosterStatusType defaultValue)
 			: base(defaultValue) { }

@@ -8,7 +8,7 @@ namespace Assets.Code.Combat.Presentation
         /// The values are combined with a bitwise OR, so Equal and NotEqual must be distinct flags
         /// for this mask to work.
         /// </summary>
-        private static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equal | DynamicCondition.ComparisonMode.NotEqual;
+        private static DynamicCondition.ComparisonMode SUPPORTED_COMPARISIONMODE = DynamicCondition.ComparisonMode.Equals | DynamicCondition.ComparisonMode.NotEqual;
 
         /// <summary>
         /// Returns 0 (match) when the other trigger is true and -1 when it is false. This

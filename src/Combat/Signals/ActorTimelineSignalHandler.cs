@@ -91,7 +91,7 @@ namespace Assets.Code.Combat.Signals {
       }
 
       public void OnWipeToCombatResults() {
-         SingletonMonoBehaviour<ScreenFaderBhv>.Instance.TransitionToBlack(TransitionType.LEFT_TO_RIGHT);
+         SingletonMonoBehaviour<ScreenFaderBhv>.Instance.TransitionToBlack(TransitionType.LEFT_TO_RIGHT, false);
          TransitionSfxSingletonBhv transitionSfxSingleton = SingletonMonoBehaviour<TransitionSfxSingletonBhv>.Instance;
          TransitionSfxSingletonBhv.TransitionDef transitionDef = transitionSfxSingleton.FindTransitionDef(GameModeType.COMBAT);
          transitionSfxSingleton.Play(transitionDef.m_exitAudioEventRef);
@@ -225,7 +225,7 @@ namespace Assets.Code.Combat.Signals {
                StartCoroutine(CoroutineUtil.WaitForEndOfFrame(() => SendCommonEffectToTargets(commonEffectAsset)));
             } else if(signalAsset is BarkSignalAsset) {
                BarkSignalAsset barkSignalAsset = (BarkSignalAsset)signalAsset;
-               EventBark.Trigger(m_CombatActorBhv.GetActorGuid(), barkSignalAsset.BarkLocId, barkSignalAsset.BarkDisplayType, true, SourceType.COMBAT);
+               EventBark.Trigger(m_CombatActorBhv.GetActorGuid(), barkSignalAsset.BarkLocId, barkSignalAsset.BarkDisplayType, true, SourceType.COMBAT, null);
             }
          }
       }

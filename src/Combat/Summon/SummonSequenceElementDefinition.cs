@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Code.Actor;
 using Assets.Code.Condition;
 using Assets.Code.Library;
 using Assets.Code.UI;

@@ -5,7 +5,6 @@ using Assets.Code.Events;
 using Assets.Code.Library;
 using Assets.Code.UI;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

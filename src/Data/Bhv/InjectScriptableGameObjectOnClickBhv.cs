@@ -1,4 +1,3 @@
-using Assets.Code.DependencyInjection;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Assets.Code.DependencyInjection;
 using Assets.Code.Game;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;

@@ -22,7 +22,7 @@ namespace Assets.Code.Data.Utils
 		/// </summary>
 		private const float DEATH_ARMOR_TOKEN_STAT_VALUE = 100f;
 
-		public static void PopulateArtDataContextFromResourceActor(DataContextBhv dataContextBhv, ResourceActor actorResource)
+		public static void PopulateArtDataContextFromResourceActor(this DataContextBhv dataContextBhv, ResourceActor actorResource)
         {
             dataContextBhv.SetSpriteValue("actor_portrait", actorResource.m_StoryPortrait);
         }
@@ -31,7 +31,7 @@ namespace Assets.Code.Data.Utils
 		/// Sets all known stats as well as all distinct substat settings.
 		/// Set values: "StatName" = Int numeric value of that stat, "StatName_color" = hex color code based on the basevalue of the stat
 		/// </summary>
-		public static void PopulateStatsDataContextFromActor(DataContextBhv dataContextBhv, IReadOnlyActorInstance actor, SkillPreview skillPreview)
+		public static void PopulateStatsDataContextFromActor(this DataContextBhv dataContextBhv, IReadOnlyActorInstance actor, SkillPreview skillPreview = null)
 		{
 			// Every stat type is written, so the bound context always has a key per stat even when
 			// the actor has no substats for it.

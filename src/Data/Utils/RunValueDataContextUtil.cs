@@ -1,5 +1,4 @@
 using Assets.Code.Campaign;
-using Assets.Code.DependencyInjection;
 using Assets.Code.Run;
 using Assets.Code.Utils;
 

@@ -1,6 +1,4 @@
 using Assets.Code.Actor;
-using Assets.Code.DependencyInjection;
-using Assets.Code.EncounterMapSkill;
 using Assets.Code.Skill;
 using Assets.Code.Utils;
 using System.Collections.Generic;

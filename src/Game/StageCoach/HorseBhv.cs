@@ -127,7 +127,7 @@ namespace Assets.Code.Game.StageCoach
 
             raycastHit = default;
             // The buffer holds two hits; any more are dropped, and the nearest of those kept wins.
-            int hits = Physics.RaycastNonAlloc(farAboveOrigin, Vector3.down, _hisRaycastHits, m_raycastRange, m_raycastLayerMask);
+            int hits = UnityEngine.Physics.RaycastNonAlloc(farAboveOrigin, Vector3.down, _hisRaycastHits, m_raycastRange, m_raycastLayerMask);
 
             if (hits > 0)
             {

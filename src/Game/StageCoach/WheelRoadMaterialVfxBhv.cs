@@ -49,7 +49,7 @@ namespace Assets.Code.Game.StageCoach
 		{
 			// Registered with priority -1000, so its place among EventRoadMaterialChanged
 			// listeners differs from the default.
-			EventManager.AddListener<EventRoadMaterialChanged>(HandleEventRoadMaterialChanged, -1000);
+			EventManager.AddListener<EventRoadMaterialChanged>(HandleEventRoadMaterialChanged, false, -1000);
 		}
 
 		private void RemoveListeners()

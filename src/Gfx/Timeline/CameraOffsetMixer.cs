@@ -112,7 +112,7 @@ namespace Assets.Code.Gfx.Timeline
                 var time = playable.GetTime();
 
                 // 0.01 is a little arbitrary since we use doubles to calculate durations and easing
-                if (i == inputCount - 1 && Math.Abs(m_clips[i].end - m_playableDirector.duration) < 0.01 && Math.Abs(time - m_playableDirector.duration) < 0.01)
+                if (i == inputCount - 1 && System.Math.Abs(m_clips[i].end - m_playableDirector.duration) < 0.01 && System.Math.Abs(time - m_playableDirector.duration) < 0.01)
                 {
                     inputWeight = m_clips[i].hasBlendOut || m_clips[i].easeOutDuration > 0 ? 0f : 1f;
                 }

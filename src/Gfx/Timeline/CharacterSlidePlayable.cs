@@ -92,7 +92,7 @@ namespace Assets.Code.Gfx.Timeline
 
 					switch (m_SlideTrackRef.TargetTeam)
 					{
-						case TeamType.Team:
+						case TeamType.Performer:
 							refActorList = performers;
 							break;
 						case TeamType.Enemy:

@@ -123,15 +123,15 @@ namespace Assets.Code.Gfx.Timeline
 			}
 
 			// The 0.1 s minimum keeps the modulo below from dividing by zero.
-			var durationHolding = Math.Max(0.1, director.duration);
+			var durationHolding = System.Math.Max(0.1, director.duration);
 			switch (director.extrapolationMode)
 			{
 				case DirectorWrapMode.Hold:
 				case DirectorWrapMode.None:
-					resultTime = Math.Min(durationHolding, Math.Max(0, resultTime));
+					resultTime = System.Math.Min(durationHolding, System.Math.Max(0, resultTime));
 					break;
 				case DirectorWrapMode.Loop:
-					resultTime = Math.Max(0, resultTime % durationHolding);
+					resultTime = System.Math.Max(0, resultTime % durationHolding);
 					break;
 			}
 

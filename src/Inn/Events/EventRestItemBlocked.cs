@@ -23,7 +23,7 @@ namespace Assets.Code.Inn.Events
 			this.m_sourceId = sourceId;
 		}
 
-		public static void Trigger(uint actorGuid, SourceType sourceType, string sourceId)
+		public static void Trigger(uint actorGuid, SourceType sourceType, string sourceId = null)
 		{
 			EventManager.TriggerEvent<EventRestItemBlocked>(
 				new EventRestItemBlocked(actorGuid, sourceType, sourceId));

@@ -271,7 +271,7 @@ namespace Assets.Code.Inn.Presentation
                 {
                     // Every run stat type is offered to ProcessStat, which decides what, if
                     // anything, to append.
-                    List<RunStatType> entryPossibilities = CustomEnum<RunStatType>.GetInstances();
+                    IReadOnlyList<RunStatType> entryPossibilities = CustomEnum<RunStatType>.GetInstances();
                     foreach(RunStatType key in entryPossibilities)
                     {
                         BuffDescription.ProcessStat(key, choiceBiomeModifier.RunDataStats, sb);
@@ -281,7 +281,7 @@ namespace Assets.Code.Inn.Presentation
                 DataExternalBuffs buffs = choiceBiomeModifier.ActorDataExternalBuffs;
                 if(buffs != null)
                 {
-                    List<BuffDefinition> buffList = buffs.GetBuffs();
+                    IReadOnlyList<BuffDefinition> buffList = buffs.GetBuffs();
                     foreach(BuffDefinition buffDefinition in buffList)
                     {
                         // A line break goes only between entries, never before the first.
@@ -318,7 +318,7 @@ namespace Assets.Code.Inn.Presentation
                 BiomeGoalRewardInstance choiceBiomeGoalReward = biomeChoice.m_BiomeGoalReward;
                 if(choiceBiomeGoalReward != null)
                 {
-                    List<Reward<LootType>> rewards = choiceBiomeGoalReward.LootPreRoll.LootRewards;
+                    IReadOnlyList<Reward<LootType>> rewards = choiceBiomeGoalReward.LootPreRoll.LootRewards;
                     foreach(Reward<LootType> reward in rewards)
                     {
                         if(reward.m_type == LootType.PROVISION)

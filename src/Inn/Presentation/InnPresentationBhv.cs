@@ -674,9 +674,9 @@ namespace Assets.Code.Inn.Presentation
 
 		public void OnDisabledEmbarkClick()
 		{
-			// Relies on InnState ordering: only states at or after CHECK_EXIT open route
+			// Relies on InnState ordering: only states at or after WAIT_ON_PLAYER open route
 			// selection.
-			if (m_innBhv.GetInnState() >= InnState.CHECK_EXIT && !SingletonMonoBehaviour<InnBhv>.Instance.HasSelectedBiomeChoice())
+			if (m_innBhv.GetInnState() >= InnState.WAIT_ON_PLAYER && !SingletonMonoBehaviour<InnBhv>.Instance.HasSelectedBiomeChoice())
 			{
 				if (!IsRestWidgetPresenting())
 				{
@@ -1139,7 +1139,7 @@ namespace Assets.Code.Inn.Presentation
 
 		public bool CanSpawnPopText()
 		{
-			return m_lastActiveScreen == null && (m_innBhv.GetInnState() >= InnState.CHECK_EXIT);
+			return m_lastActiveScreen == null && (m_innBhv.GetInnState() >= InnState.WAIT_ON_PLAYER);
 		}
 
 		private void Handle_QueryActorTeamInfo(QueryActorTeamInfo obj)

@@ -114,7 +114,7 @@ namespace Assets.Code.Map.Generation
         /// that cannot be built are freed and removed for good, and the scan stops at the first
         /// lower value that can be built.
         /// </summary>
-        public void UpdateIdealTileChoice( MapGenerationSimulation mapSimulation )
+        public void UpdateIdealTileChoice( MapGenerationSimulation mapSimulation = null )
         {
             m_selectedEval = float.MinValue;
             m_idealPermutations.Clear();

@@ -120,7 +120,7 @@ namespace Assets.Code.Map.Generation
         /// Relies on the sorted list running from highest to lowest placement value, so the first
         /// buildable entry sets the best value and scanning stops at the first lower buildable one.
         /// </summary>
-        public void UpdateIdealTileChoice(MapGenerationSimulation mapSimulation)
+        public void UpdateIdealTileChoice(MapGenerationSimulation mapSimulation = null)
         {
             m_selectedEval = float.MinValue;
             m_idealPermutations.Clear();

@@ -9,6 +9,7 @@ namespace Assets.Code.Map.Generation
 		OBSTACLE,
 		ROAD,
 		NODE,
-		DECOR
+		DECOR,
+		NONE
 	}
 }

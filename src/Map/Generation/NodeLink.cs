@@ -23,7 +23,7 @@ namespace Assets.Code.Map.Generation
         public readonly int m_row;
 
         [DontSerializeToJson]
-        private Row.Lane m_lane;
+        private Lane m_lane;
         
         private RouteDefinition m_Route;
 
@@ -168,8 +168,8 @@ namespace Assets.Code.Map.Generation
             m_roadEventQtys[category.EnumValue] = qty;
         }
 
-        public Row.Lane GetLane() { return m_lane; }
-        public void SetLane(Row.Lane lane) { m_lane = lane; }
+        public Lane GetLane() { return m_lane; }
+        public void SetLane(Lane lane) { m_lane = lane; }
 
         /// <summary>
         /// True when one link lies strictly inside the other's span. Links sharing a start or an

@@ -34,7 +34,7 @@ namespace Assets.Code.Map.Generation
         public ShapeConstraintsDecor(Vector2Int coords, Grid.Grid<MapObject> gridRef, ShapePermutation permutation)
         {
             m_roadCellPositions = new List<Vector2Int>();
-            List<Vector2Int> neighborCoords = permutation.GetNeighborCoords(coords);
+            List<Vector2Int> neighborCoords = new List<Vector2Int>(permutation.GetNeighborCoords(coords));
             for (int i = 0, iMax = neighborCoords.Count; i < iMax; i++)
             {
                 Vector2Int c = neighborCoords[i];

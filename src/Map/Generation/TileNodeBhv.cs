@@ -344,12 +344,12 @@ namespace Assets.Code.Map.Generation
         }
 
         #endregion // GETTERS
-        public void CollectIncomingPaths(ICollection<Row.Path> returnPaths)
+        public void CollectIncomingPaths(ICollection<Path> returnPaths)
         {
             returnPaths.AddRange(m_mapObj.GetIncomingPaths());
         }
 
-        public void CollectOutgoingPaths(ICollection<Row.Path> returnPaths)
+        public void CollectOutgoingPaths(ICollection<Path> returnPaths)
         {
             returnPaths.AddRange(m_mapObj.GetOutgoingPaths());
         }
@@ -423,7 +423,7 @@ namespace Assets.Code.Map.Generation
                     MapMgrBhv.Instance.GetPlayerPartyBhv().OnReachedNode(GetNodeType());
                 }
 
-                m_interaction.OnEnter(isFirstTimeEnter: m_triggerState == TriggerState.None);
+                m_interaction.OnEnter(canTrigger: m_triggerState == TriggerState.None);
             }
 
             // Balanced by the decrement in OnTriggerExit. The count can be nonzero on several
@@ -435,7 +435,7 @@ namespace Assets.Code.Map.Generation
         {
             // The sequence can start only from the None state, so it never starts twice while a
             // run is in progress. Retrigger nodes go back to None once the end sequence finishes.
-            if (MapMgrBhv.HasInstance(mustBeActiveAndEnabled: false)
+            if (MapMgrBhv.HasInstance(false)
                 && Singleton<GameModeMgr>.HasInstance()
                 && m_triggerState == TriggerState.None
                 && MapMgrBhv.Instance.GetCanExecuteNode())

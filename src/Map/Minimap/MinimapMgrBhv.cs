@@ -328,7 +328,7 @@ namespace Assets.Code.Map.Minimap
 
         private void HandleEventActiveInputDeviceChanged(EventActiveInputDeviceChanged obj)
         {
-            if (m_controllerNavigating && obj.m_inputDevice == ActiveInputDevice.Mouse)
+            if (m_controllerNavigating && obj.m_inputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 CancelControllerNavigation();
             }

@@ -9,6 +9,7 @@ namespace Assets.Code.Map.RoadEvents
         DRIVE_THROUGH,
         OBSTACLE,
         PARKING,
-        RETRIGGER
+        RETRIGGER,
+        NONE
     }
 }

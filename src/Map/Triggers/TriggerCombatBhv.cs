@@ -250,9 +250,9 @@ namespace Assets.Code.Map.Triggers
 
     public void OnGameModeEnterComplete(GameModeType enteringGameMode, bool isLoad)
     {
-      // Any state from Executing onward counts as post-battle when driving is re-entered,
+      // Any state from Executed onward counts as post-battle when driving is re-entered,
       // including after a load.
-      m_isPostBattle = TriggerState >= TriggerState.Executing && enteringGameMode == GameModeType.DRIVING;
+      m_isPostBattle = TriggerState >= TriggerState.Executed && enteringGameMode == GameModeType.DRIVING;
       SetBattleState(m_isPostBattle);
     }
 

@@ -61,7 +61,7 @@ namespace Assets.Code.Map.Triggers
 
         // This throws if the trigger has no TileNodeBhv parent when one of these modes is
         // selected.
-        bool hasLoot = GetComponentInParent<Map.Generation.TileNodeBhv>().HasLootRewards();
+        bool hasLoot = GetComponentInParent<Generation.TileNodeBhv>().HasLootRewards();
         string nodeTitleKey = "node_interaction_" + gameMode.ToString().ToLowerInvariant() + "_label";
         SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowEnterNodeScreen(handleConfirm, nodeTitleKey, hasLoot);
 

@@ -43,13 +43,13 @@ namespace Assets.Code.Map.Triggers
             // toggled look and unexecuted ones restore the initial look.
             switch (triggerState)
             {
-                case TriggerState.EXECUTED:
-                case TriggerState.EXECUTED_NOT_BLOCKING:
+                case TriggerState.Executed:
+                case TriggerState.Completed:
                     UpdateVisualState(true);
                     break;
 
-                case TriggerState.NOT_ACTIVATED:
-                case TriggerState.ACTIVATED:
+                case TriggerState.None:
+                case TriggerState.Triggered:
                     UpdateVisualState(false);
                     break;
             }

@@ -20,7 +20,7 @@ namespace Assets.Code.Map.Triggers
             {
                 // The playlist is kept, so music can resume later; m_allowFadeout chooses between
                 // letting the track end and stopping it at once.
-                SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(clearPlaylist: false, allowEnd: m_allowFadeout);
+                SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false, m_allowFadeout);
             }
         }
     }

@@ -21,7 +21,7 @@ namespace Assets.Code.Math.Curves {
         /// Polyline length over `precision` equal steps in t, starting from m_start. It
         /// underestimates the arc length and returns 0 when precision is 0 or less.
         /// </summary>
-        public float GetApproxLength(int precision) {
+        public float GetApproxLength(int precision = 50) {
 
             float length = 0.0f;
             Vector3 lastPoint = m_start;

@@ -415,7 +415,7 @@ namespace Assets.Code.Math.Curves
                 subdivisions = Mathf.Max(4, subdivisions / subdivisionDivider);
                 for (int i = 0; i < bestOfToKeep; ++i)
                 {
-                    _nextRanges[i].Set(start: Mathf.Max(0.0f, _bestTs[i].m_t - _bestTs[i].m_divisionSize), end: Mathf.Min(1.0f, _bestTs[i].m_t + _bestTs[i].m_divisionSize), subdivisions:subdivisions);
+                    _nextRanges[i].Set(startTime: Mathf.Max(0.0f, _bestTs[i].m_t - _bestTs[i].m_divisionSize), endTime: Mathf.Min(1.0f, _bestTs[i].m_t + _bestTs[i].m_divisionSize), subdivisions:subdivisions);
                 }
 
                 // Reset lists of bests for next iteration.

@@ -206,7 +206,7 @@ namespace Assets.Code.Math.Randomizer
 
             if (m_UnlockDefinition != null)
             {
-                ProfileData playerProfile = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile();
+                ProfileInstance playerProfile = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile();
                 isUnlocked = playerProfile.GetIsUnlocked(m_UnlockDefinition.m_Id);
             }
 

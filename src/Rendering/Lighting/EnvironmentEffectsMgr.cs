@@ -1,4 +1,3 @@
-using Assets.Code.Projections;
 using System;
 using System.Collections.Generic;
 using Assets.Code.Game;

@@ -46,7 +46,7 @@ namespace Assets.Code.Rendering.Lighting
 
         #region Properties
 
-        public GameModeType ActiveGameMode => m_ActiveGameMode.ToUnderlyingType();
+        public GameModeType ActiveGameMode => m_ActiveGameMode.GetSelection();
 
         public ContainerDataPair Top => m_NextIndex >= 0 && m_NextIndex < m_LightingStack.Count ? m_LightingStack[m_NextIndex] : null;
 

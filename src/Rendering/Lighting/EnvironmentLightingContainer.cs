@@ -266,7 +266,7 @@ namespace Assets.Code.Rendering.Lighting
                 m_AmbientColour = RenderSettings.ambientSkyColor;
                 m_SkyboxMaterial = RenderSettings.skybox;
 
-                GameObject.FindObjectOfType<SkyboxBhv>();
+                GameObject.FindObjectOfType<Skybox>();
             }
 
             //Fog

@@ -270,7 +270,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                 IActorSpawnSource spawnSource = m_ActorSpawnSource.GetComponent<IActorSpawnSource>();
                 if (spawnSource != null)
                 {
-                    IReadOnlyList<ActorBhv> actors = spawnSource.GetActors();
+                    ICollection<ActorBhv> actors = spawnSource.GetActors();
                     foreach (ActorBhv ab in actors)
                     {
                         UpdateActor(ab, out IReadOnlyList<MaterialPropertyBhv> bhvs, weightValue, overrideToRemove);
@@ -345,7 +345,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                 modifiedMaterialPropertyBhvs = System.Array.Empty<MaterialPropertyBhv>();
                 return;
             }
-            QueryGetActorBhv.Response queryResponse = QueryGetActorBhv.Trigger(actorGuid);
+            QueryGetActorBhv queryResponse = QueryGetActorBhv.Trigger(actorGuid);
             ActorBhv actorBhv = queryResponse.actorBhv;
             if(actorBhv == null)
             {
@@ -386,7 +386,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 
         private void RemoveActor(uint actorGuid)
         {
-            QueryGetActorBhv.Response queryResponse = QueryGetActorBhv.Trigger(actorGuid);
+            QueryGetActorBhv queryResponse = QueryGetActorBhv.Trigger(actorGuid);
             ActorBhv actorBhv = queryResponse.actorBhv;
             if (actorBhv != null)
             {
@@ -423,7 +423,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                 IActorSpawnSource spawnSource = m_ActorSpawnSource.GetComponent<IActorSpawnSource>();
                 if (spawnSource != null)
                 {
-                    IReadOnlyList<ActorBhv> actors = spawnSource.GetActors();
+                    ICollection<ActorBhv> actors = spawnSource.GetActors();
                     foreach (ActorBhv ab in actors)
                     {
                         IReadOnlyList<MaterialPropertyBhv> matBhvs = ab.MaterialPropertyBlocks;

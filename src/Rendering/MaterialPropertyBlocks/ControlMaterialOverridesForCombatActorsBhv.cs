@@ -99,10 +99,10 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
         {
             if (evt.SpawnState == CombatActorBhv.SpawnStates.Spawned)
             {
-                QueryGetCombatActorBhv.Response queryResponse = QueryGetCombatActorBhv.Trigger(evt.CombatActorGuid);
+                QueryGetCombatActorBhv queryResponse = QueryGetCombatActorBhv.Trigger(evt.CombatActorGuid);
                 Add(queryResponse.CombatActorBhv);
             }
-            else if(evt.SpawnState == CombatActorBhv.SpawnStates.Despawning)
+            else if(evt.SpawnState == CombatActorBhv.SpawnStates.Unspawned)
             {
                 foreach (CombatActorBhv combatActorBhv in m_CombatActors)
                 {
@@ -168,7 +168,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                 List<uint> actors = QueryCurrentActors.Trigger().m_CurrentActorGuids;
                 foreach (uint actorGuid in actors)
                 {
-                    QueryGetCombatActorBhv.Response queryResponse = QueryGetCombatActorBhv.Trigger(actorGuid);
+                    QueryGetCombatActorBhv queryResponse = QueryGetCombatActorBhv.Trigger(actorGuid);
                     CombatActorBhv combatActor = queryResponse.CombatActorBhv;
                     if (combatActor != null)
                     {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Code.FSM;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -243,11 +242,11 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 					}
 					else
 					{
-						// Blend types other than BlendTwo and Override match no case and leave the
+						// Blend types other than TopTwo and Override match no case and leave the
 						// zero default.
 						switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 						{
-							case MaterialPropertyBlendType.BlendTwo:
+							case MaterialPropertyBlendType.TopTwo:
 								{
 									// This is the default mode and will be the "default" case if the blend type is invalid
 									// Since we are blending cache out the first one as the base material if this is the first override
@@ -312,7 +311,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 					{
 						switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 						{
-							case MaterialPropertyBlendType.BlendTwo:
+							case MaterialPropertyBlendType.TopTwo:
 								{
 									// This is the default mode and will be the "default" case if the blend type is invalid
 									// Since we are blending cache out the first one as the base material if this is the first override
@@ -396,7 +395,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 						{
 							switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 							{
-								case MaterialPropertyBlendType.BlendTwo:
+								case MaterialPropertyBlendType.TopTwo:
 									{
 										// This is the default mode and will be the "default" case if the blend type is invalid
 										// Since we are blending cache out the first one as the base material if this is the first override
@@ -439,7 +438,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 						{
 							switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 							{
-								case MaterialPropertyBlendType.BlendTwo:
+								case MaterialPropertyBlendType.TopTwo:
 									{
 										// This is the default mode and will be the "default" case if the blend type is invalid
 										// Since we are blending cache out the first one as the base material if this is the first override
@@ -477,7 +476,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 					{
 						switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 						{
-							case MaterialPropertyBlendType.BlendTwo: // Use higher of the highest and second highest
+							case MaterialPropertyBlendType.TopTwo: // Use higher of the highest and second highest
 								{
 									// No cross-fade for textures: the top texture wins at weight
 									// 0.5 or more, otherwise the one below wins.
@@ -526,7 +525,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 					{
 						switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 						{
-							case MaterialPropertyBlendType.BlendTwo:
+							case MaterialPropertyBlendType.TopTwo:
 								{
 									// No blending for this property, just default to using the enabled state of the last property if its higher than 0.0, otherwise the 2nd last prop.
 									if (m_Overrides[lastIndex].weight > 0.0f)
@@ -586,7 +585,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 					{
 						switch (m_Overrides[lastIndex].propertyOverride.BlendType)
 						{
-							case MaterialPropertyBlendType.BlendTwo:
+							case MaterialPropertyBlendType.TopTwo:
 								{
 									// No blending for this property, just default to using the enabled state of the last property if its higher than 0.0, otherwise the 2nd last prop.
 									if (m_Overrides[lastIndex].weight > 0.0f)

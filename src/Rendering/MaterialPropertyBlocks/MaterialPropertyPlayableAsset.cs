@@ -1,4 +1,3 @@
-using Assets.Code.FSM;
 using Assets.Code.Utils.Attributes;
 using System;
 using System.Collections.Generic;

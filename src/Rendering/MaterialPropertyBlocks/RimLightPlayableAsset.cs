@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets.Code.Combat;
-using Assets.Code.Combat.BuffStateMachines;
 using Assets.Code.Combat.Presentation;
-using Assets.Code.Rendering.MaterialEffects;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -1,6 +1,5 @@
 using Assets.Code.Combat;
 using Assets.Code.Combat.Presentation;
-using Assets.Code.Rendering.MaterialEffects;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

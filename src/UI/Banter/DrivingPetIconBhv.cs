@@ -165,14 +165,11 @@ namespace Assets.Code.UI.Banter
                 sb.Append(
                     ItemDescription.GetDescription(
                         petItem.GetItemDefinition(),
-                        depth: 0,
-                        numStacks: 0,
-                        showFullDescription: false,
-                        useParenthesis: false,
-                        useMultipleEntries: true,
-                        useTooltip: true,
-                        showName: true,
-                        overrideName: petItem.GetName()));
+                        -1,
+                        0,
+                        showCost: false,
+                        showDiscard: false,
+                        itemName: petItem.GetName()));
                 
                 // The tooltip text is applied through a callback rather than set directly.
                 m_tooltipBhv.AddPostEnableCallback(() => m_tooltipBhv.Populate(sb.ToString()));

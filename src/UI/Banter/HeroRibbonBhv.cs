@@ -5,6 +5,7 @@ using Assets.Code.UI.Events;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
+using Assets.Systems.Installers;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -25,7 +26,6 @@ using Assets.Code.Bark.Events;
 using Assets.Code.Combat.Events;
 using Assets.Code.Data;
 using Assets.Code.Events;
-using Assets.Code.Input;
 using Assets.Code.Item.Events;
 using Assets.Code.Locale;
 using Assets.Code.Locale.Events;
@@ -34,12 +34,9 @@ using Assets.Code.Map.Events;
 using Assets.Code.Map.Generation;
 using Assets.Code.Quirk;
 using Assets.Code.Source;
-using Assets.Code.Telemetry;
-using Assets.Code.Telemetry.Events;
 using Assets.Code.Tutorial;
 using Assets.Code.Tutorial.Events;
 using Assets.Code.UI.Tooltips;
-using Assets.Code.UI.Tooltips.Data;
 using RedExternal;
 using UnityEngine.InputSystem;
 
@@ -218,7 +215,7 @@ namespace Assets.Code.UI.Banter
                     Deactivate();
                 }
 
-                m_AffinityChangeUi.OnActorSet(this);
+                m_AffinityChangeUi.OnActorSet(this, true);
 
                 ProfilerUtils.EndSample();
             }
@@ -376,7 +373,7 @@ namespace Assets.Code.UI.Banter
                 var preferenceOutcome = m_actor.ApplyRouteChoiceResults(routeChoice);
                 // Only a negative outcome shakes the portrait; other outcomes have no visual
                 // reaction here.
-                if (preferenceOutcome == Row.RouteChoiceResult.NEGATIVE)
+                if (preferenceOutcome == Map.Generation.Row.RouteChoiceResult.NEGATIVE)
                 {
                     m_shaker.Shake(m_shakeMagnitude);
                     m_rotationShaker.Shake(m_shakeRotMagnitude);
@@ -729,7 +726,7 @@ namespace Assets.Code.UI.Banter
                 {
                     // The team position, front rank and stats follow the slot, so a reorder
                     // changes the actor's standing and not just the layout.
-                    m_actor.SetTeamPosition(slot);
+                    m_actor.SetTeamPosition(slot, true, false);
                     m_actor.SetFrontRank(slot);
                     m_actor.RefreshStats();
                 }

@@ -39,7 +39,7 @@ namespace Assets.Code.UI.Banter
         [SerializeField] private float m_dragRibbonYValue = 25;
         [SerializeField] private GameObject m_ribbonPromptIndicator = null;
 
-        private Range m_heroRibbonXRange;
+        private Math.Range m_heroRibbonXRange;
         
         private List<Vector2> m_heroRibbonSlotPositions = new List<Vector2>();
         private bool m_ribbonsActive = false;
@@ -801,7 +801,7 @@ namespace Assets.Code.UI.Banter
         {
             // Leaving the ribbons to focus on anything else drops any reorder and hover, which
             // gives driving back.
-            if (evt.m_inputFocus != EventInputFocusChanged.InputFocus.HERO_RIBBONS)
+            if (evt.m_inputFocus != InputSystemBhv.InputFocus.HERO_RIBBONS)
             {
                 if (m_currentPhase == GamepadInputPhase.Reordering)
                 {

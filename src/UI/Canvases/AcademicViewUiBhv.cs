@@ -712,7 +712,7 @@ namespace Assets.Code.UI.Canvases
                 RunManager runManager = RunBhv.Instance.RunManager;
                 if (runManager != null)
                 {
-                    RunBossInstance bossInstance = runManager.Boss;
+                    BossDefinition bossInstance = runManager.Boss;
                     if (bossInstance != null)
                     {
                         bossResourceId = bossInstance.m_Id;
@@ -778,7 +778,7 @@ namespace Assets.Code.UI.Canvases
             Transform container;
             // A copy is made, because the enemy branch inserts round-start and round-end skills
             // into this list.
-            List<string> skillIds = new List<string>(actorInstance.GetEquippedCombatSkillIds(SkillType.TURN, includeTemp: false));
+            List<string> skillIds = new List<string>(actorInstance.GetEquippedCombatSkillIds(SkillType.TURN, includeAlwaysEquippedSkills: false));
             m_userDirector.Stop();
             m_enemyDirector.Stop();
             // HP is truncated to int before building the label and the bar. For example, 12.7 of
@@ -981,11 +981,11 @@ namespace Assets.Code.UI.Canvases
 
                     blessingTokenBhv.Populate(
                         title: Localization.Instance.GetString("stat_source_type_boss"),
-                        bodyText: string.Format(
+                        desc: string.Format(
                             Localization.Instance.GetString("buff_blessing_description"),
                             Localization.Instance.GetString($"boss_{RunBhv.Instance.RunManager.Boss.m_Id}_core")
                         ),
-                        spriteOverride: bossResource.m_BlessingSprite_Small
+                        icon: bossResource.m_BlessingSprite_Small
                     );
 
                     // -- Tooltip --
@@ -1264,8 +1264,8 @@ namespace Assets.Code.UI.Canvases
             {
                 tokenBhv.Populate(
                     title: TokenDescription.GetUnglyphedNameStringWithCount(tokenDefinition, stackSize),
-                    bodyText: TokenDescription.GetDetailString(tokenInstance),
-                    spriteOverride: tokenResource.m_TokenSprite
+                    desc: TokenDescription.GetDetailString(tokenInstance),
+                    icon: tokenResource.m_TokenSprite
                 );
             }
             else
@@ -1291,8 +1291,8 @@ namespace Assets.Code.UI.Canvases
             {
                 dotBhv.Populate(
                     title: DotDescription.GetUnglyphedName(dotType),
-                    bodyText: DotTooltipBhv.MakeTooltipText(dotInstances, !TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.TOOLTIP_DOTS_INDIVIDUAL)),
-                    spriteOverride: dotResource.m_DotSprite
+                    desc: DotTooltipBhv.MakeTooltipText(dotInstances, !TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.TOOLTIP_DOTS_INDIVIDUAL)),
+                    icon: dotResource.m_DotSprite
                 );
             }
             else
@@ -1322,8 +1322,8 @@ namespace Assets.Code.UI.Canvases
 
             bhv.Populate(
                 title: Localization.Instance.GetString("buffs_label"),
-                bodyText: BuffTooltipBhv.MakeCombinedTooltipText(m_buffProperties, buffInstances, guid),
-                spriteOverride: m_buffProperties.Icon
+                desc: BuffTooltipBhv.MakeCombinedTooltipText(m_buffProperties, buffInstances, guid),
+                icon: m_buffProperties.Icon
             );
 
             m_tokensAdded.Add(bhv);
@@ -1344,8 +1344,8 @@ namespace Assets.Code.UI.Canvases
 
             bhv.Populate(
                 title: Localization.Instance.GetString("debuffs_label"),
-                bodyText: BuffTooltipBhv.MakeCombinedTooltipText(m_debuffProperties, buffInstances, guid),
-                spriteOverride: m_debuffProperties.Icon
+                desc: BuffTooltipBhv.MakeCombinedTooltipText(m_debuffProperties, buffInstances, guid),
+                icon: m_debuffProperties.Icon
             );
 
             m_tokensAdded.Add(bhv);
@@ -1360,7 +1360,7 @@ namespace Assets.Code.UI.Canvases
             actor.GetUniqueSourceTypes();
             Localization.Instance.GetString("stat_source_type_class");
 
-            IReadOnlySubstatCollection resistances = actor.GetSubstatKeys(ActorStatType.RESISTANCE);
+            string[] resistances = actor.GetSubstatKeys(ActorStatType.RESISTANCE);
             foreach (string subStat in resistances)
             {
                 string actorResistanceString = ActorDescription.GetActorStatTypeString(actor, ActorStatType.RESISTANCE, subStat: subStat);

@@ -365,7 +365,7 @@ namespace Assets.Code.UI.Combat
             {
                 combatPresentationBhv.AddRoutine(new CombatPresentationRoutine(HideAfterBeat(m_HideNoZoomBeat), "Showing Non-Zoom Skill Banner", gameObject, m_HideNoZoomBeat.Priority, false, false));
             }
-            else if (enterState > CombatPresentationState.ENDED_TURN || enterState != CombatPresentationState.APPLY_SKILL)
+            else if (enterState > CombatPresentationState.END_TURN || enterState != CombatPresentationState.APPLY_SKILL)
             {
                 Deactivate(false);
             }

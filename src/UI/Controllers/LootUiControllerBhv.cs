@@ -409,7 +409,7 @@ namespace Assets.Code.UI.Controllers
       {
         SingletonMonoBehaviour<CommonUiBhv>.Instance.TryShowPlayerInventory(InventoryItemContainerBhv.DefaultInteractivityPredicate, true, null, ScreenStackBhv.Layer.Items);
         m_lootScreenWidget.OnInventoryActive();
-        SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowCharacterSheet(CharacterSheetUiBhv.Tab.Skills, partyActors[0], m_autoSelecectNextCharacter: true, false);
+        SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowCharacterSheet(CharacterSheetUiBhv.Tab.Skills, partyActors[0], true, false);
       }
       SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm);
     }

@@ -649,7 +649,7 @@ namespace Assets.Code.UI.Controllers
 		
 		public void ButtonShowCheatMenu()
 		{
-			UiScreenBhv existingScreen = SingletonMonoBehaviour<ScreenStackBhv>.Instance.FindInstance(m_cheatMenuScreen);
+			GameObject existingScreen = SingletonMonoBehaviour<ScreenStackBhv>.Instance.FindInstance(m_cheatMenuScreen);
 			// The cheat menu is pushed only if no instance is already on the stack, so repeated
 			// presses do not stack copies.
 			if (existingScreen == null)

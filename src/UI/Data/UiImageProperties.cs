@@ -19,16 +19,16 @@ namespace Assets.Code.UI.Data
 		/// <summary>
 		/// Shown only for Sliced images.
 		/// </summary>
-		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Sliced , DisablingType.DONT_DRAW, conditionNegation: false )]
+		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Sliced , DisablingType.DONT_DRAW )]
 		public bool       m_fillCenter          = true;
 		/// <summary>
 		/// Shown only for Simple images.
 		/// </summary>
-		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Simple , DisablingType.DONT_DRAW, conditionNegation: false )]
+		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Simple , DisablingType.DONT_DRAW )]
 		public bool       m_useSpriteMesh       = false;
-		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Simple , DisablingType.DONT_DRAW, conditionNegation: false )]
+		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Simple , DisablingType.DONT_DRAW )]
 		public bool       m_preserveAspect      = false;
-		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Sliced , DisablingType.DONT_DRAW, conditionNegation: false )]
+		[Conditional( "m_type", ComparisonType.EQUALS, Image.Type.Sliced , DisablingType.DONT_DRAW )]
 		public int        m_pixelsPerUnitMultiplier = 1;
 
 		public override UiPropertiesType PropertiesType => UiPropertiesType.Image;

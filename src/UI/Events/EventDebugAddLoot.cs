@@ -1,5 +1,4 @@
 using Assets.Code.Events;
-using Assets.Code.Loot.DataClasses;
 
 namespace Assets.Code.UI.Events
 {

@@ -3,6 +3,7 @@ using Assets.Code.Campaign;
 using Assets.Code.Campaign.Events;
 using Assets.Code.Data;
 using Assets.Code.DLC;
+using Assets.Code.Item;
 using Assets.Code.Locale;
 using Assets.Code.Platform;
 using Assets.Code.UI.Dragging;
@@ -120,7 +121,7 @@ namespace Assets.Code.UI.HeroSelect
 			}
 
 			ActorInstance actorInstance = this.ActorInstance;
-			Inventory memInventory = actorInstance.GetMemoryInventory();
+			ItemInventory memInventory = actorInstance.GetMemoryInventory();
 			int filledMemorySlots = memInventory.GetNumberOfFilledSlots();
 
 			// The memory badge appears once at least one memory slot is filled.
@@ -355,7 +356,7 @@ namespace Assets.Code.UI.HeroSelect
 		protected override void OnDragStarted()
 		{
 			// Always set this character in his dragstate as the only selected hero
-			m_ScreenParent.OnActorSelected(this, refreshHeroSelect: true);
+			m_ScreenParent.OnActorSelected(this, playAudio: true);
 
 			if (m_IsRosterSlot)
 			{
@@ -400,14 +401,14 @@ namespace Assets.Code.UI.HeroSelect
 					m_ScreenParent.ClearRosterSlotWithActorGuid(droppedActorBhv.ActorGuid);
 				}
 
-				m_ScreenParent.OnActorSelected(this, refreshHeroSelect: true);
+				m_ScreenParent.OnActorSelected(this, playAudio: true);
 			}
 			else
 			{
-				m_ScreenParent.SetHeroSelection(droppedActorBhv.ActorGuid, RosterIndex);
-				// The dragged list entry stays selected, not the target slot; refreshHeroSelect is
+				m_ScreenParent.SetHeroSelection(droppedActorBhv.ActorGuid, RosterIndex, true);
+				// The dragged list entry stays selected, not the target slot; playAudio is
 				// false here.
-				m_ScreenParent.OnActorSelected(droppedActorBhv, refreshHeroSelect: false);
+				m_ScreenParent.OnActorSelected(droppedActorBhv, playAudio: false);
 			}
 		}
 
@@ -494,14 +495,14 @@ namespace Assets.Code.UI.HeroSelect
 				m_ScreenParent.GetSpawnedActorGuid();
 				if (ActorUtils.IsValid(ActorGuid))
 				{
-					m_ScreenParent.OnActorSelected(this, refreshHeroSelect:true);
+					m_ScreenParent.OnActorSelected(this, playAudio: true);
 				}
 			}
 			else
 			{
 				if (ActorUtils.IsValid(ActorGuid))
 				{
-					m_ScreenParent.OnActorSelected(this, refreshHeroSelect: true);
+					m_ScreenParent.OnActorSelected(this, playAudio: true);
 				}
 			}
 		}

@@ -94,7 +94,7 @@ namespace Assets.Code.UI.Items
                     // Bag and combat-slot swaps honor the take-one modifier that was held when the
                     // selection began.
                     DefaultSwap(bhv, m_takeOneHeld);
-                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemEquip, Group.UserInterface);
+                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemEquip);
                 };
             }
 
@@ -108,7 +108,7 @@ namespace Assets.Code.UI.Items
                     bool shouldAddToJournal = droppedItem.IsNew();
                     // A loot swap always moves the whole stack and ignores take-one.
                     DefaultSwap(bhv, false);
-                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemEquip, Group.UserInterface);
+                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemEquip);
 
                     if (shouldAddToJournal)
                     {
@@ -189,7 +189,7 @@ namespace Assets.Code.UI.Items
                 // combat filter already active stays silent.
                 if (!ListUtils.EqualContent(new List<ItemType>(CommonUiBhv.Instance.GetPlayerInventoryFilterTypes()), existingPlayerInventoryFilters))
                 {
-                    AudioMgr.Instance.Play(AudioPathsBhv.MinorClick, Group.UserInterface);
+                    AudioMgr.Instance.Play(AudioPathsBhv.MinorClick);
                 }
             }
         }
@@ -219,11 +219,11 @@ namespace Assets.Code.UI.Items
                     ItemContainer.Inventory.TakeItemQty(ItemIndex, qty);
                     Refresh();
 
-                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemUnequip, Group.UserInterface);
+                    AudioMgr.Instance.Play(AudioPathsBhv.CombatItemUnequip);
                 }
                 else
                 {
-                    AudioMgr.Instance.Play(AudioPathsBhv.ClickInvalid, Group.UserInterface);
+                    AudioMgr.Instance.Play(AudioPathsBhv.ClickInvalid);
                 }
                 
             }
@@ -231,7 +231,7 @@ namespace Assets.Code.UI.Items
 
         protected override void OnCannotSwapWith(InventoryItemBhv sourceBhv)
         {
-            AudioMgr.Instance.Play(AudioPathsBhv.ClickInvalid, Group.UserInterface);
+            AudioMgr.Instance.Play(AudioPathsBhv.ClickInvalid);
         }
 
         public override void Refresh()

@@ -109,7 +109,7 @@ namespace Assets.Code.UI.Items
                 // Nothing is discarded at drop time. The item is removed only if the player
                 // confirms, and declining just plays a confirm click.
                 System.Action positiveCallback = itemBhv.OnDiscardItem;
-                System.Action negativeCallback = () => { AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm, Group.UserInterface); };
+                System.Action negativeCallback = () => { AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm); };
                 // The dialog is placed on the modal layer of the screen stack.
                 CommonUiBhv.Instance.ShowConfirmationDialog(
                     CommonUiBhv.ConfirmationDialogType.DiscardItem,

@@ -4,7 +4,6 @@ using Assets.Code.Item;
 using Assets.Code.Item.Events;
 using Assets.Code.Run;
 using Assets.Code.UI.Dragging;
-using Assets.Code.UI.Shop;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
 using UnityEngine;

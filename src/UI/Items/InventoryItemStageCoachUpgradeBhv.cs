@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Assets.Code.Actor;
 using Assets.Code.Audio;
 using Assets.Code.Campaign;
@@ -9,7 +10,6 @@ using Assets.Code.Item.Events;
 using Assets.Code.Locale;
 using Assets.Code.Math;
 using Assets.Code.Player;
-using Assets.Code.Roster;
 using Assets.Code.Run;
 using Assets.Code.UI.Canvases;
 using Assets.Code.UI.Dragging;
@@ -442,7 +442,7 @@ namespace Assets.Code.UI.Items
             // upgrade that fits this slot. The loop stops at the first match.
             if (!ItemUtils.IsValid(Item) && !m_Locked && SingletonMonoBehaviour<CommonUiBhv>.Instance.IsStageCoachActiveAndEditable())
             {
-                IReadOnlyItemInstance[] items = RunBhv.Instance.PlayerInventory.GetValidItems();
+                IReadOnlyList<IReadOnlyItemInstance> items = RunBhv.Instance.PlayerInventory.GetValidItems();
                 foreach (IReadOnlyItemInstance instance in items)
                 {
                     ItemDefinition itemDef = instance.GetItemDefinition();

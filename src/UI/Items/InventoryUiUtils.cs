@@ -28,6 +28,14 @@ namespace Assets.Code.UI.Items
         private static int EmptySlotObjectPoolSize = 50;
         private static int OccupiedSlotObjectPoolSize = 12;
 
+        /// <summary>
+        /// Size variants of an item icon prefab, as the value given to its VariableAppearanceBhv.
+        /// </summary>
+        public enum ItemSize
+        {
+            MEDIUM = 1,
+        }
+
 
         public static bool ItemPrefabObjectPoolExists(GameObject prefab)
         {

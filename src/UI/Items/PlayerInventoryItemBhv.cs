@@ -8,7 +8,6 @@ using Assets.Code.Inn.Presentation;
 using Assets.Code.Item;
 using Assets.Code.Item.Events;
 using Assets.Code.Locale;
-using Assets.Code.Roster;
 using Assets.Code.Run;
 using Assets.Code.UI.Canvases;
 using Assets.Code.UI.Dragging;
@@ -771,7 +770,7 @@ namespace Assets.Code.UI.Items
             {
                 ItemDefinition currencyItemDef = SingletonMonoBehaviour<Library<string, ItemDefinition>>.Instance.GetLibraryElement(costDef.ItemId);
                 // Checks that the currency would fit, counting the sold slot as freed.
-                canResolveCost = sourceInventory.CanAddIfRemove(currencyItemDef, costDef.GetItemQty(sellMultiplier), sourceIndex);
+                canResolveCost = sourceInventory.CanAddIfRemove(currencyItemDef, costDef.GetItemQty(sellMultiplier), sourceIndex, 1);
             }
 
             if (!canResolveCost)
@@ -837,7 +836,7 @@ namespace Assets.Code.UI.Items
                     BackgroundPlayableDirector.Play(m_newItemLoop);
                     PlayableDirector.Play();
 
-                    (item as ItemInstance).SetViewed();
+                    (item as ItemInstance).SetViewed(true);
                 }
                 else
                 {

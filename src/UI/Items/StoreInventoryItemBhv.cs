@@ -6,7 +6,6 @@ using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
 using Assets.Code.Item;
-using Assets.Code.Items.Events;
 using Assets.Code.Item.Events;
 using Assets.Code.Player;
 using Assets.Code.Run;
@@ -14,7 +13,6 @@ using Assets.Code.Source;
 using Assets.Code.UI.Canvases;
 using Assets.Code.UI.Dragging;
 using Assets.Code.UI.Events;
-using Assets.Code.UI.Items.Events;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.UI.Widgets;
@@ -186,7 +184,7 @@ namespace Assets.Code.UI.Items
             ItemInstance singleItem = storeInventory.TakeItemQty(itemIndex, 1);
             // The quantity is forced to 1 so the player receives a single unit whatever the taken
             // instance reports.
-            singleItem.SetQty(1);
+            singleItem.SetQty(1, singleItem.GetPurchasedQty());
             playerInventory.SwapItems(singleItem, playerSlot);
 
             // reselect item if previous item selection was destroyed

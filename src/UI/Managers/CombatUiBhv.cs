@@ -6,6 +6,7 @@ using Assets.Code.Campaign;
 using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.CommonLogic.Presentation;
 using Assets.Code.Combat;
+using Assets.Code.Combat.BattleModifier;
 using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Presentation;
 using Assets.Code.Data;
@@ -294,7 +295,7 @@ namespace Assets.Code.UI.Managers
             {
                 // Inspecting a party member toggles their sheet. Actors not in the party are
                 // ignored.
-                CommonUiBhv.Instance.ToggleCharacterSheet(null, evt.m_ActorGuid);
+                CommonUiBhv.Instance.ToggleCharacterSheet(null, evt.m_ActorGuid, false);
             }
         }
 
@@ -310,7 +311,7 @@ namespace Assets.Code.UI.Managers
         {
             // Only switching to keyboard/mouse ends more info mode. Switching to a controller
             // leaves it unchanged.
-            if (m_moreInfoActive && obj.m_inputDevice == InputSystemBhv.InputDevice.KEYBOARD_MOUSE)
+            if (m_moreInfoActive && obj.m_inputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 ToggleMoreInfo(false);
             }
@@ -522,7 +523,7 @@ namespace Assets.Code.UI.Managers
                 // in the party. Enemies, and no current actor, do nothing.
                 if (actorGuid != null &&  runRoster.GetIsActorInParty(actorGuid.Value))
                 {
-                    CommonUiBhv.Instance.ShowCharacterSheet(tab, actorGuid.Value);
+                    CommonUiBhv.Instance.ShowCharacterSheet(tab, actorGuid.Value, false);
                 }
             }
             else

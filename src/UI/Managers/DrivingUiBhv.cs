@@ -82,9 +82,8 @@ namespace Assets.Code.UI.Managers
         {
             // Priority -1000 at registration sets where this handler runs among other
             // EventInspectActor listeners.
-            CommonUiBhv.Instance.ToggleCharacterSheet(guid: evt.m_ActorGuid,
-                shouldDisplayReturnButton: true,
-                exitCharactersheetOnMouseDown: false);
+            CommonUiBhv.Instance.ToggleCharacterSheet(tab: null, actorGuid: evt.m_ActorGuid,
+                isEditable: true);
         }
 
         private void HandleInputInventoryUi(string actionName, InputActionDelegateValues values)
@@ -104,9 +103,8 @@ namespace Assets.Code.UI.Managers
             if (values.m_performed)
             {
                 CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(
-                    defaultTabToOpen: CharacterSheetUiBhv.Tab.Relationships,
-                    shouldDisplayReturnButton: true,
-                    exitCharactersheetOnMouseDown: false);
+                    tab: CharacterSheetUiBhv.Tab.Relationships,
+                    isEditable: true);
             }
         }
 
@@ -115,9 +113,8 @@ namespace Assets.Code.UI.Managers
             if (values.m_performed)
             {
                 CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(
-                    defaultTabToOpen: CharacterSheetUiBhv.Tab.Skills,
-                    shouldDisplayReturnButton: true,
-                    exitCharactersheetOnMouseDown: false);
+                    tab: CharacterSheetUiBhv.Tab.Skills,
+                    isEditable: true);
             }
         }
 
@@ -127,7 +124,7 @@ namespace Assets.Code.UI.Managers
             if (values.m_performed && !CommonUiBhv.Instance.IsStoryScreenActive)
             {
                 var result = CommonUiBhv.Instance.ToggleStageCoachSheet(
-                    new StageCoachScreenPushParams(showReturnButton: false, defaultCompanionTab: null));
+                    new StageCoachScreenPushParams(false));
                 GameUIBhv.Instance.HighlightStageCoachButton(result);
             }
         }
@@ -195,7 +192,7 @@ namespace Assets.Code.UI.Managers
                 !GameUIBhv.Instance.IsHeroRibbonReordering &&
                 !CommonUiBhv.Instance.IsStoryScreenActive)
             {
-                CommonUiBhv.Instance.ToggleStageCoachSheet(new StageCoachScreenPushParams(showReturnButton: false, defaultCompanionTab: null));
+                CommonUiBhv.Instance.ToggleStageCoachSheet(new StageCoachScreenPushParams(false));
             }
         }
 
@@ -242,9 +239,8 @@ namespace Assets.Code.UI.Managers
         public void OnCharacterSheetTouchPressed()
         {
             CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(
-                defaultTabToOpen: CharacterSheetUiBhv.Tab.Skills,
-                shouldDisplayReturnButton: true,
-                exitCharactersheetOnMouseDown: false);
+                tab: CharacterSheetUiBhv.Tab.Skills,
+                isEditable: true);
         }
         /// <summary>
         /// Every registration here must have a matching removal in RemoveListeners, using the same

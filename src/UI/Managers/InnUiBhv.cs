@@ -88,10 +88,9 @@ namespace Assets.Code.UI.Managers
 
         private void HandleEventInspectActor(EventInspectActor evt)
         {
-            CommonUiBhv.Instance.ToggleCharacterSheet(defaultTabToOpen: CharacterSheetUiBhv.Tab.Skills,
-                guid: evt.m_ActorGuid,
-                shouldDisplayReturnButton: true,
-                exitCharactersheetOnMouseDown: false);
+            CommonUiBhv.Instance.ToggleCharacterSheet(tab: CharacterSheetUiBhv.Tab.Skills,
+                actorGuid: evt.m_ActorGuid,
+                isEditable: true);
         }
 
         private void HandleEventInnStateChanged(EventInnStateChanged innStateChangedEvent)
@@ -117,23 +116,20 @@ namespace Assets.Code.UI.Managers
                 !InnPresentationBhv.Instance.IsRestWidgetPresenting())
             {
                 // On the replacement screen, the sheet shows the last selected replacement hero
-                // without a return button. Everywhere else it uses the default actor and shows
-                // one.
+                // and is not editable. Everywhere else it uses the default actor and is editable.
                 if (CommonUiBhv.Instance.IsInnHeroReplacementScreenActive())
                 {
                     bool shouldExitCharactersheetOnMouseDown = false;
-                    CommonUiBhv.Instance.ToggleCharacterSheet(defaultTabToOpen: CharacterSheetUiBhv.Tab.Skills,
-                        guid: CommonUiBhv.Instance.GetLastSelectedInnReplacementHero(),
-                        shouldDisplayReturnButton: shouldExitCharactersheetOnMouseDown,
-                        exitCharactersheetOnMouseDown: false);
+                    CommonUiBhv.Instance.ToggleCharacterSheet(tab: CharacterSheetUiBhv.Tab.Skills,
+                        actorGuid: CommonUiBhv.Instance.GetLastSelectedInnReplacementHero(),
+                        isEditable: shouldExitCharactersheetOnMouseDown);
                 }
                 else
                 {
                     bool shouldExitCharactersheetOnMouseDown = true;
                 CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(
-                    defaultTabToOpen: CharacterSheetUiBhv.Tab.Skills,
-                    shouldDisplayReturnButton: shouldExitCharactersheetOnMouseDown,
-                    exitCharactersheetOnMouseDown: false);
+                    tab: CharacterSheetUiBhv.Tab.Skills,
+                    isEditable: shouldExitCharactersheetOnMouseDown);
                 }
             }
         }
@@ -147,18 +143,16 @@ namespace Assets.Code.UI.Managers
                 if (CommonUiBhv.Instance.IsInnHeroReplacementScreenActive())
                 {
                     bool shouldExitCharactersheetOnMouseDown = false;
-                    CommonUiBhv.Instance.ToggleCharacterSheet(defaultTabToOpen: CharacterSheetUiBhv.Tab.Relationships,
-                        guid: CommonUiBhv.Instance.GetLastSelectedInnReplacementHero(),
-                        shouldDisplayReturnButton: shouldExitCharactersheetOnMouseDown,
-                        exitCharactersheetOnMouseDown: false);
+                    CommonUiBhv.Instance.ToggleCharacterSheet(tab: CharacterSheetUiBhv.Tab.Relationships,
+                        actorGuid: CommonUiBhv.Instance.GetLastSelectedInnReplacementHero(),
+                        isEditable: shouldExitCharactersheetOnMouseDown);
                 }
                 else
                 {
                     bool shouldExitCharactersheetOnMouseDown = true;
                 CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(
-                    defaultTabToOpen: CharacterSheetUiBhv.Tab.Relationships,
-                    shouldDisplayReturnButton: shouldExitCharactersheetOnMouseDown,
-                    exitCharactersheetOnMouseDown: false);
+                    tab: CharacterSheetUiBhv.Tab.Relationships,
+                    isEditable: shouldExitCharactersheetOnMouseDown);
                 }
             }
         }

@@ -90,7 +90,7 @@ namespace Assets.Code.UI.Options
       if (!string.IsNullOrEmpty(m_optionValue.m_tooltipLocKey))
       {
         m_tooltipObject.SetActive(true);
-        AudioMgr.Instance.Play(AudioPathsBhv.Mouseover, AudioMgr.SoundType.UI, null);
+        AudioMgr.Instance.Play(AudioPathsBhv.Mouseover);
       }
     }
 

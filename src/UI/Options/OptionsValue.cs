@@ -1,7 +1,6 @@
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
 using Assets.Code.Data;
-using Assets.Code.NodeMap.PathAttribute;
 using Assets.Code.Platform;
 using System.Collections.Generic;
 using static Assets.Code.Platform.PlatformMgr;

@@ -46,7 +46,7 @@ namespace Assets.Code.UI.RunLog {
                 }
 
                 if (showCharacterSheet) {
-                    CommonUiBhv.Instance.ShowCharacterSheet(UI.Widgets.CharacterSheetUiBhv.Tab.Skills, characterSheetTargetGuid);
+                    CommonUiBhv.Instance.ShowCharacterSheet(UI.Widgets.CharacterSheetUiBhv.Tab.Skills, characterSheetTargetGuid, false);
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace Assets.Code.UI.RunLog
       {
         controllingPool = m_LogClassNameToPoolMap[logEntryClassName];
       }
-      var spawnedLogItem = controllingPool.Spawn<Data.DataContextBhv>(m_LogSpawnTarget);
+      var spawnedLogItem = controllingPool.Spawn<Code.Data.DataContextBhv>(m_LogSpawnTarget);
       var tooltipBhv = spawnedLogItem.GetComponent<TooltipUiBhv>();
       if (null != tooltipBhv)
       {

@@ -1,5 +1,4 @@
 using Assets.Code.Actor;
-using Assets.Code.CommonLogic.InspectorL;
 using Assets.Code.Data;
 using Assets.Code.Inputs;
 using Assets.Code.Library;

@@ -140,7 +140,7 @@ namespace Assets.Code.UI.Screens
 
             if (cost != null)
             {
-                m_dataContextBhv.SetStringValue("cost_value", string.Format("{0}", cost.GetProfileValueValue()));
+                m_dataContextBhv.SetStringValue("cost_value", string.Format("{0}", cost.GetProfileValueValue(1)));
             }
 
             m_costBackground.SetActive(!m_isLocked);
@@ -196,7 +196,7 @@ namespace Assets.Code.UI.Screens
                         PlayableDirectorUtil.ForceDirectorToEndOfTimeline(m_buttonDirector);
                         m_parentRewardInterface.PlayRewardPresentation(itemId);
 
-                        EventItemUnlocked.Trigger(itemId, m_currentUnlockTableId, (int)cost.GetProfileValueValue());
+                        EventItemUnlocked.Trigger(itemId, m_currentUnlockTableId, (int)cost.GetProfileValueValue(1));
                     }
                     else
                     {

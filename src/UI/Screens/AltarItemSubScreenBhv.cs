@@ -238,7 +238,7 @@ namespace Assets.Code.UI.Screens
             m_dataContextBhv.SetSpriteValue("item_icon", iconVab.GetActiveChild().GetComponent<Image>().sprite);
             
             m_dataContextBhv.SetStringValue("item_name", Singleton<Localization>.Instance.GetString($"item_name_{itemId}"));
-            m_dataContextBhv.SetStringValue("item_desc", ItemDescription.GetDescription(itemDef));
+            m_dataContextBhv.SetStringValue("item_desc", ItemDescription.GetDescription(itemDef, -1, 0, false, false));
             
             InventoryUiUtils.RecycleItemPrefabToObjectPool(itemIcon);
 

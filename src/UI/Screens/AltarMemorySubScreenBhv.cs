@@ -149,7 +149,7 @@ namespace Assets.Code.UI.Screens
             if (values.m_performed)
             {
                 var commonUiBhv = SingletonMonoBehaviour<CommonUiBhv>.Instance;
-                commonUiBhv.ToggleCharacterSheetWithDefault(CharacterSheetUiBhv.Tab.Skills);
+                commonUiBhv.ToggleCharacterSheetWithDefault(CharacterSheetUiBhv.Tab.Skills, false);
             }
         }
 

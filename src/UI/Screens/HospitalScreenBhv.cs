@@ -729,7 +729,7 @@ namespace Assets.Code.UI.Screens
         {
             HandleOnClickedQuirksTreatButton(TreatmentType.REMOVE, () =>
             {
-                m_selectedActor.QuirkContainer.Remove(m_selectedQuirkToTreat, Source.SourceType.HOSPITAL);
+                m_selectedActor.QuirkContainer.Remove(m_selectedQuirkToTreat, Source.SourceType.HOSPITAL, null, 0);
             });
         }
 
@@ -776,7 +776,7 @@ namespace Assets.Code.UI.Screens
                 string idForAnalytics = m_ActiveDiseaseQuirk.Definition.Id;
                 // Only the first quirk tagged "disease" is cured per purchase. The next
                 // UpdateValues picks the following disease, if there is one.
-                m_selectedActor.QuirkContainer.Remove(m_ActiveDiseaseQuirk, Source.SourceType.HOSPITAL);
+                m_selectedActor.QuirkContainer.Remove(m_ActiveDiseaseQuirk, Source.SourceType.HOSPITAL, null, 0);
                 RunBhv.Instance.PlayerInventory.RemoveItem(RulesManager.GetRules<InventoryRules>().GOLD, cost);
                 EventHospitalDiseaseTreated.Trigger(m_selectedActor.m_ActorGuid, idForAnalytics);
                 UpdateValues();

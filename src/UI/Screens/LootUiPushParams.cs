@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Code.Cost;
-using Assets.Code.Crafting;
 using Assets.Code.Data;
 using Assets.Code.Inputs;
 using Assets.Code.Item;
@@ -14,26 +13,15 @@ using Assets.Code.UI.Widgets;
 using Assets.Code.Game;
 using UnityEngine.Playables;
 using UnityEngine.UI;
-using Assets.Code.Game.Data;
 using Assets.Code.Library;
 using Assets.Code.Locale;
 using Assets.Code.Quest;
-using Assets.Code.Status;
 using Assets.Code.UI.Managers;
 using TMPro;
-using Assets.Code.Achievement;
-using Assets.Code.Debug;
-using Assets.Code.Dialog;
-using Assets.Code.UI.Widgets.Messages;
 using Assets.Code.Audio;
-using Assets.Code.Cheats;
 using Assets.Code.Combat;
-using Assets.Code.Data.Battle;
-using Assets.Code.Spawn.Rewards;
 using RedExternal;
 using Assets.Code.Locale.Events;
-using Debug = Assets.Code.Debug.Debug;
-using Assets.Code.UI.Widgets.Common;
 
 
 namespace Assets.Code.UI.Screens

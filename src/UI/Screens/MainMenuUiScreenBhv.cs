@@ -6,8 +6,6 @@ using Assets.Code.Audio.Music;
 using Assets.Code.Campaign;
 using Assets.Code.Data;
 using Assets.Code.DLC;
-using Assets.Code.Encounter;
-using Assets.Code.Encounter.Biome;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
@@ -20,7 +18,6 @@ using Assets.Code.Profile;
 using Assets.Code.Profile.Events;
 using Assets.Code.Run;
 using Assets.Code.UI.Elements;
-using Assets.Code.UI.Elements.Buttons;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.UI.Transitions;
@@ -188,7 +185,7 @@ namespace Assets.Code.UI.Screens
 		{
 			if( exitingGameMode == GameModeType.MAIN_MENU )
 			{
-				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.SetToBlack();
+				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.SetToBlack(null);
 			}
 		}
 
@@ -347,7 +344,7 @@ namespace Assets.Code.UI.Screens
 			return saveValidationAction != SaveUtils.SaveValidationAction.INVALIDATE_RUN &&
 					saveValidationAction != SaveUtils.SaveValidationAction.INVALIDATE_CAMPAIGN &&
 					saveValidationAction != SaveUtils.SaveValidationAction.DONT_LOAD &&
-					saveValidationAction != SaveUtils.SaveValidationAction.NONE;
+					saveValidationAction != SaveUtils.SaveValidationAction.NO_SAVE;
 		}
 
 		public void UpdateProfileItems()
@@ -388,7 +385,7 @@ namespace Assets.Code.UI.Screens
 				m_gdprDirector.stopped += OnGDPRDirectorComplete;
 				m_gdprDirector.Play();
 
-				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.PlayTransition( m_revealTimeline );
+				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.PlayTransition( m_revealTimeline, false, false );
 				SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuFirstProfileCreationWipeInEventRef );
 
 				m_bottomLeftButtonGroup.blocksRaycasts = true;
@@ -412,7 +409,7 @@ namespace Assets.Code.UI.Screens
 			}
 			else
 			{
-				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.PlayTransition( TransitionType.FADE );
+				SingletonMonoBehaviour<ScreenFaderBhv>.Instance.PlayTransition( TransitionType.FADE, false, false );
 
 				PlayableDirectorUtil.ResetPlayableDirectorToBeginning( m_playableDirector, m_openTimeline );
 
@@ -515,7 +512,7 @@ namespace Assets.Code.UI.Screens
 			Singleton<GameModeMgr>.Instance.OnNextGameModeEnterComplete( OnContinueComplete );
 
 			SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuContinueGame );
-			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop();
+			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false);
 		}
 
 		/// <summary>
@@ -584,7 +581,7 @@ namespace Assets.Code.UI.Screens
 				ClearMissingDLCFromProfile();
 
 				SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuNewGame );
-				SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop();
+				SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false);
 
 				bool viewedIntroCinematic = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().ViewedIntroCinematic 
 											|| TextBasedEditorPrefs.GetBool( TextBasedEditorPrefsBaseType.DISABLE_INTRO_CINEMATIC )
@@ -646,7 +643,7 @@ namespace Assets.Code.UI.Screens
 			}
 
 			SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuNewGame );
-			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop();
+			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false);
 
 			if( !Singleton<GameModeMgr>.Instance.IsChangingState() )
 			{
@@ -665,7 +662,7 @@ namespace Assets.Code.UI.Screens
 			System.Action confirmCallback = delegate
 			{
 				SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuNewGame );
-				SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop();
+				SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false);
 
 				ClearMissingDLCFromProfile();
 
@@ -698,7 +695,7 @@ namespace Assets.Code.UI.Screens
 
 		private void DisableMainMenuAndPlayCinematic( string videoName, System.Action playbackCompleteCallback )
 		{
-			SingletonMonoBehaviour<VideoPlayerControllerBhv>.Instance.Play( videoName, playbackCompleteCallback: playbackCompleteCallback, changeType: CinematicGameModeChangeType.GAME_MODE_CHANGE_WITH_REVERT, prevGameModeType: GameModeType.DRIVING );
+			SingletonMonoBehaviour<VideoPlayerControllerBhv>.Instance.Play( videoName, playbackCompleteCallback: playbackCompleteCallback, changeGameModeType: CinematicGameModeChangeType.GAME_MODE_CHANGE_WITH_REVERT, segwayGameMode: GameModeType.DRIVING );
 		}
 
 		private void CancelChoice()
@@ -997,7 +994,7 @@ namespace Assets.Code.UI.Screens
 			ClearMissingDLCFromProfile();
 
 			SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuNewGame );
-			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop();
+			SingletonMonoBehaviour<MusicMgrBhv>.Instance.Stop(false);
 
 			ClearSavedGameAndReloadDirectly();
 		}
@@ -1187,9 +1184,9 @@ namespace Assets.Code.UI.Screens
 				br.Fields.Add( new UserReportNamedValue( "Category", "Bad save file" ) );
 
 				// Attach files
-				UserReportingUiBhv.AttachSaveFilesToReport(br);
-				UserReportingUiBhv.AttachLogFileToReport( br );
-				UserReportingUiBhv.AttachMostRecentRunLog( br );
+				UserReportingUiBhv.AttachSaveFilesToReport(br, null);
+				UserReportingUiBhv.AttachLogFileToReport( br, null );
+				UserReportingUiBhv.AttachMostRecentRunLog( br, null );
 
 				// Send the report
 				UnityUserReporting.CurrentClient.SendUserReport( br, null, delegate ( bool success, UserReport br2 )
@@ -1361,7 +1358,7 @@ namespace Assets.Code.UI.Screens
 		{
 			SingletonMonoBehaviour<AudioMgr>.Instance.Play( AudioPathsBhv.MainMenuNewGame );
 
-			SingletonMonoBehaviour<VideoPlayerControllerBhv>.Instance.Play( videoKey, playbackCompleteCallback: callback, changeType: CinematicGameModeChangeType.GAME_MODE_CHANGE_WITH_REVERT );
+			SingletonMonoBehaviour<VideoPlayerControllerBhv>.Instance.Play( videoKey, playbackCompleteCallback: callback, changeGameModeType: CinematicGameModeChangeType.GAME_MODE_CHANGE_WITH_REVERT );
 		}
 
 		public void OnEndCinematicPress()

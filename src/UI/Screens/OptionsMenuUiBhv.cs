@@ -226,12 +226,12 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 		if (pushParams is OptionsMenuPushParams optionsParams && optionsParams.m_isPrimaryPauseMenu)
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.MainMenuOptionsMenuOpen, AudioMgr.ListenerSpace.User2D);
+			AudioMgr.Instance.Play(AudioPathsBhv.MainMenuOptionsMenuOpen);
 		}
 
 		// Mouse users get the first tab opened right away; controller users start on the tab list
 		// and open a tab by clicking it.
-		if (InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYS)
+		if (InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
 		{
 			HandleTabButtonClick(0);
 		}
@@ -302,7 +302,7 @@ public class OptionsMenuUiBhv : UiScreenBhv
 						OptionsPoolItemBhv optionsTogglePoolItemBhv = optionsEntry.GetComponent<OptionsPoolItemBhv>();
 						optionsTogglePoolItemBhv.Init(optionsValue);
 						break;
-					case OptionsValue.OptionType.FLOAT:
+					case OptionsValue.OptionType.SLIDER:
 						optionsEntry = m_optionsSliderPool.Spawn(content);
 						m_populatedOptions.Add(optionsEntry, optionsValue);
 
@@ -330,11 +330,11 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 		if (PushParams is OptionsMenuPushParams optionsParams)
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.SharedBack, AudioMgr.ListenerSpace.User2D);
+			AudioMgr.Instance.Play(AudioPathsBhv.SharedBack);
 
 			if (optionsParams.m_isPrimaryPauseMenu)
 			{
-				AudioMgr.Instance.Play(AudioPathsBhv.MainMenuOptionsMenuClose, AudioMgr.ListenerSpace.User2D);
+				AudioMgr.Instance.Play(AudioPathsBhv.MainMenuOptionsMenuClose);
 			}
 		}
 
@@ -393,7 +393,7 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 			// A true result lets the screen close; with a tab open this is only allowed from the
 			// pause menu with mouse and keys, and otherwise the first back only closes the tab.
-			if (CommonUiBhv.Instance.IsPauseMenuActive() && InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYS)
+			if (CommonUiBhv.Instance.IsPauseMenuActive() && InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
 			{
 				return true;
 			}
@@ -578,13 +578,13 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 		Action confirmAction = () =>
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm, AudioMgr.ListenerSpace.User2D);
+			AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm);
 			OnUserReportConsentReceived();
 		};
 
 		Action secondAction = () =>
 		{
-			AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm, AudioMgr.ListenerSpace.User2D);
+			AudioMgr.Instance.Play(AudioPathsBhv.ClickConfirm);
 			// No action needed - just close the dialog
 		};
 
@@ -643,9 +643,9 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 		Toggle toggle = parent.GetComponentInChildren<Toggle>();
 
-		// Only PROFILE, DEVICE and RUN are handled; any other save type is silently ignored. The
+		// Only GAME, DEVICE and RUN are handled; any other save type is silently ignored. The
 		// RUN branch assumes a RunBhv instance exists.
-		if (optionValue.m_saveType == OptionsValue.OptionSaveType.PROFILE)
+		if (optionValue.m_saveType == OptionsValue.OptionSaveType.GAME)
 		{
 			OptionsGame.Instance.ProfileOptions.SetBoolValue(optionValue, toggle.isOn);
 		}
@@ -673,7 +673,7 @@ public class OptionsMenuUiBhv : UiScreenBhv
 		// here.
 		float scaledValue = ((maxValue - minValue) * currentValue) + minValue;
 
-		if (optionValue.m_saveType == OptionsValue.OptionSaveType.PROFILE)
+		if (optionValue.m_saveType == OptionsValue.OptionSaveType.GAME)
 		{
 			OptionsGame.Instance.ProfileOptions.SetFloatValue(optionValue, scaledValue);
 		}

@@ -154,11 +154,11 @@ namespace Assets.Code.UI.Screens
 			m_IsEditable = stageCoachScreenPushParams == null || stageCoachScreenPushParams.m_isEditable;
 			// The name limit comes from localisation. If the parse fails, result is 0, which
 			// TextMesh Pro treats as no limit.
-			ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", logMissingLoc: true), out int result);
+			ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out int result);
 			m_coachNameInputLabel.characterLimit = result;
 			if (IsInn)
 			{
-				m_DataContextBhv.SetStringValue("stagecoach_title", Singleton<Localization>.Instance.GetString("inn_screen_name_stage_coach", logMissingLoc: true));
+				m_DataContextBhv.SetStringValue("stagecoach_title", Singleton<Localization>.Instance.GetString("inn_screen_name_stage_coach", showMissingLocWarning: true));
 				m_DataContextBhv.SetBoolValue("show_wainwright", value: true);
 				EventTutorialTypeTriggered.Trigger(TutorialType.WAINWRIGHT);
 				InnDefinition activeInnDefinition = SingletonMonoBehaviour<InnPresentationBhv>.Instance.ActiveInnDefinition;
@@ -188,7 +188,7 @@ namespace Assets.Code.UI.Screens
 			}
 			else
 			{
-				m_DataContextBhv.SetStringValue("stagecoach_title", Singleton<Localization>.Instance.GetString("stagecoach_sheet_driving_title", logMissingLoc: true));
+				m_DataContextBhv.SetStringValue("stagecoach_title", Singleton<Localization>.Instance.GetString("stagecoach_sheet_driving_title", showMissingLocWarning: true));
 				m_DataContextBhv.SetBoolValue("show_wainwright", value: false);
 			}
 			// The clones are made before the template is hidden, so a clone made here starts
@@ -227,7 +227,7 @@ namespace Assets.Code.UI.Screens
 			ClearSlots();
 			// The HUD may already be gone when the screen is popped, so its presence is checked
 			// first.
-			if (SingletonMonoBehaviour<GameUIBhv>.HasInstance(onlyActive: false))
+			if (SingletonMonoBehaviour<GameUIBhv>.HasInstance(tryToFind: false))
 			{
 				SingletonMonoBehaviour<GameUIBhv>.Instance.CheckToHighlightHUDButtons();
 			}
@@ -336,11 +336,11 @@ namespace Assets.Code.UI.Screens
 			// The label follows whichever container is active after the tab switch.
 			if (m_coachItemContainer.activeInHierarchy)
 			{
-				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_items_tab_label", logMissingLoc: true));
+				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_items_tab_label", showMissingLocWarning: true));
 			}
 			else
 			{
-				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_repairs_tab_label", logMissingLoc: true));
+				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_repairs_tab_label", showMissingLocWarning: true));
 			}
 		}
 
@@ -407,10 +407,10 @@ namespace Assets.Code.UI.Screens
 			ItemInventory slotInventory2 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_trophySlots.SlotType);
 			ItemInventory slotInventory3 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_petSlots.SlotType);
 			ItemInventory slotInventory4 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_flameSlot.SlotType);
-			m_generalSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory, showSlotBorders: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_trophySlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory2, showSlotBorders: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_petSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory3, showSlotBorders: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_flameSlot.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory4, showSlotBorders: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_generalSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_trophySlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory2, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_petSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory3, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_flameSlot.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory4, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
 			RefreshStats();
 			m_coachNameInputLabel.text = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetStageCoachName();
 			if (m_subScreenCollectionBhv != null)
@@ -448,7 +448,7 @@ namespace Assets.Code.UI.Screens
 				m_coachItemContainer.SetActive(value: true);
 				m_infoSectionContainer.gameObject.SetActive(value: false);
 				m_infoSectionContainer.anchoredPosition = m_controllerInfoSectionPosition;
-				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_items_tab_label", logMissingLoc: true));
+				m_DataContextBhv.SetStringValue("tab_label", Singleton<Localization>.Instance.GetString("stage_coach_items_tab_label", showMissingLocWarning: true));
 			}
 			else
 			{
@@ -461,7 +461,7 @@ namespace Assets.Code.UI.Screens
 
 		public void RefreshStats()
 		{
-			string @string = Singleton<Localization>.Instance.GetString("stagecoach_sheet_cargo_slots", logMissingLoc: true);
+			string @string = Singleton<Localization>.Instance.GetString("stagecoach_sheet_cargo_slots", showMissingLocWarning: true);
 			// The cargo line shows only the base inventory size from the rules.
 			m_DataContextBhv.SetStringValue("stagecoach_cargo_slots", string.Format(@string, RulesManager.GetRules<InventoryRules>().m_defaultSize));
 			// The tooltip content is filled in after the tooltip's own start callback runs.
@@ -471,8 +471,8 @@ namespace Assets.Code.UI.Screens
 			});
 			// The label shows the current value against the base maximum, while the repair check
 			// uses the current maximum stat.
-			m_DataContextBhv.SetStringValue("armor_stat_label", string.Format(Singleton<Localization>.Instance.GetString("stage_coach_sheet_armor_stat_label", logMissingLoc: true), SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR), SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetBaseStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)));
-			m_DataContextBhv.SetStringValue("wheel_stat_label", string.Format(Singleton<Localization>.Instance.GetString("stage_coach_sheet_wheel_stat_label", logMissingLoc: true), SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS), SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetBaseStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)));
+			m_DataContextBhv.SetStringValue("armor_stat_label", string.Format(Singleton<Localization>.Instance.GetString("stage_coach_sheet_armor_stat_label", showMissingLocWarning: true), SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR), SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetBaseStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)));
+			m_DataContextBhv.SetStringValue("wheel_stat_label", string.Format(Singleton<Localization>.Instance.GetString("stage_coach_sheet_wheel_stat_label", showMissingLocWarning: true), SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS), SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetBaseStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)));
 		}
 
 		private void HandleRename(string actionname, InputActionDelegateValues values)
@@ -502,7 +502,7 @@ namespace Assets.Code.UI.Screens
 			// once it closes. The same limit is parsed here as unsigned.
 			if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER)
 			{
-				ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", logMissingLoc: true), out uint result);
+				ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out uint result);
 				if (PlatformMgr.Instance.ShowVirtualKeyboard(result, m_lastValidName))
 				{
 					StartCoroutine(SetInputFieldOnVirtualKeyboard());
@@ -511,7 +511,7 @@ namespace Assets.Code.UI.Screens
 			m_IsInputtingText = true;
 			// Driving is blocked while text is being typed. The delegate reads the typing state
 			// from CommonUiBhv, not from this screen's field.
-			if (SingletonMonoBehaviour<MapMgrBhv>.HasInstance(onlyActive: false))
+			if (SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false))
 			{
 				IVehicleControl vehicleControl = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
 				if (vehicleControl != null)
@@ -561,7 +561,7 @@ namespace Assets.Code.UI.Screens
 			}
 			SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.SetStageCoachName(m_coachNameInputLabel.text);
 			m_IsInputtingText = false;
-			if (SingletonMonoBehaviour<MapMgrBhv>.HasInstance(onlyActive: false))
+			if (SingletonMonoBehaviour<MapMgrBhv>.HasInstance(tryToFind: false))
 			{
 				IVehicleControl vehicleControl = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
 				if (vehicleControl != null)

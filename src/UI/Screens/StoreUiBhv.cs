@@ -511,7 +511,7 @@ namespace Assets.Code.UI.Screens
 
         private void Finish()
         {
-            AudioMgr.Instance.Play(AudioPathsBhv.StoreExitButton, AudioDestination.World);
+            AudioMgr.Instance.Play(AudioPathsBhv.StoreExitButton);
             if (m_screenBhv != null)
             {
                 m_screenBhv.ForceCloseScreen();

@@ -340,7 +340,7 @@ namespace Assets.Code.UI.Screens {
         }
 
         public void OnCharacterSheetButtonPressed() {
-            CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(CharacterSheetUiBhv.Tab.Skills);
+            CommonUiBhv.Instance.ToggleCharacterSheetWithDefault(CharacterSheetUiBhv.Tab.Skills, false);
         }
     }
 }

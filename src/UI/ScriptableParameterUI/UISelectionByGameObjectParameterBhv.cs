@@ -3,7 +3,6 @@ using Assets.Code.AltarOfHope;
 using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Locale;
-using Assets.Code.UI.AltarOfHope;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;

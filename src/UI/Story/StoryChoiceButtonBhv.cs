@@ -589,7 +589,7 @@ namespace Assets.Code.UI.Story
     {
       if (eventData.button == PointerEventData.InputButton.Right)
       {
-        SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowCharacterSheet(CharacterSheetUiBhv.Tab.Skills, m_ActorGuid);
+        SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowCharacterSheet(CharacterSheetUiBhv.Tab.Skills, m_ActorGuid, false);
       }
     }
 
@@ -788,7 +788,7 @@ namespace Assets.Code.UI.Story
     {
       // Switching to the mouse drops controller selection, so no stale highlight stays next to the
       // mouse cursor.
-      if (obj.m_inputDevice == InputDeviceType.Mouse && m_ControllerSelected)
+      if (obj.m_inputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD && m_ControllerSelected)
       {
         EventSystem.current.SetSelectedGameObject(null);
 

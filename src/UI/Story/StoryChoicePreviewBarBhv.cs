@@ -113,7 +113,7 @@ namespace Assets.Code.UI.Story
         {
             base.AddInitListeners();
             EventManager.AddListener<EventShowStoryChoicePreviewBar>(HandleEventShowStoryChoicePreviewBar);
-            EventManager.AddListener<Story.Events.EventSelectStoryChoice>(HandleEventSelectStoryChoice);
+            EventManager.AddListener<EventSelectStoryChoice>(HandleEventSelectStoryChoice);
             InputSystemBhv.AddListener("MoreInfo", HandleInputStoryIconDescriptionToggle);
             InputSystemBhv.AddListener(INPUT_ACTION_CHOICE_DESCRIPTION_VIEW, HandleInputStoryIconDescription);
         }
@@ -122,7 +122,7 @@ namespace Assets.Code.UI.Story
         {
             base.RemoveListeners();
             EventManager.RemoveListener<EventShowStoryChoicePreviewBar>(HandleEventShowStoryChoicePreviewBar);
-            EventManager.RemoveListener<Story.Events.EventSelectStoryChoice>(HandleEventSelectStoryChoice);
+            EventManager.RemoveListener<EventSelectStoryChoice>(HandleEventSelectStoryChoice);
             InputSystemBhv.RemoveListener("MoreInfo", HandleInputStoryIconDescriptionToggle);
             InputSystemBhv.RemoveListener(INPUT_ACTION_CHOICE_DESCRIPTION_VIEW, HandleInputStoryIconDescription);
         }

@@ -25,7 +25,7 @@ namespace Assets.Code.UI.Tooltips
 				// set is appended.
 				if (activeCharacterSheetActorGuid.HasValue)
 				{
-					TrinketSetDefinition currentTrinketSetDefinition = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(activeCharacterSheetActorGuid.Value).GetTrinketInventory().CurrentTrinketSetDefinition;
+					TrinketSetDefinition currentTrinketSetDefinition = (SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(activeCharacterSheetActorGuid.Value).GetTrinketInventory() as TrinketItemInventory).CurrentTrinketSetDefinition;
 					if (currentTrinketSetDefinition != null)
 					{
 						m_text = m_text + "\n" + Item.ItemDescription.GetTrinketSetDescription(currentTrinketSetDefinition);

@@ -84,7 +84,7 @@ namespace Assets.Code.UI.Tooltips
 					SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.SetTooltipText(this, m_text);
 					if (!HoverAudioEventRef.IsNull)
 					{
-						SingletonMonoBehaviour<AudioMgr>.Instance.Play(HoverAudioEventRef, AudioMgr.FadeType.FIXED, null);
+						SingletonMonoBehaviour<AudioMgr>.Instance.Play(HoverAudioEventRef);
 					}
 
 					UpdateDisplayPosition();

@@ -65,7 +65,7 @@ namespace Assets.Code.UI.Tooltips
             for (int i = 0; i < resultStrings.Count; i++)
             {
                 var labelGO = m_skillTargetLabelPool.Spawn(m_skillTargetLabelPool.transform);
-                labelGO.GetComponent<Data.DataContextBhv>().SetStringValue("target_text", resultStrings[i]);
+                labelGO.GetComponent<Code.Data.DataContextBhv>().SetStringValue("target_text", resultStrings[i]);
                 labelGO.GetComponentInChildren<TextMeshProUGUI>().text = resultStrings[i];
                 // Sibling index matches list order so labels appear in the order the result
                 // strings were returned.

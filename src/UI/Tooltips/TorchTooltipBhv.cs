@@ -83,7 +83,7 @@ namespace Assets.Code.UI.Tooltips
                     torchLevels.AppendLine();
                 }
 
-                TorchDefinition def = torchManager.GetTorchLevelDefinition(i);
+                TorchLevelDefinition def = torchManager.GetTorchLevelDefinition(i);
                 string levelText = TorchDescription.GetDescription(def);
                 torchLevels.Append(levelText);
             }

@@ -52,7 +52,7 @@ namespace Assets.Code.UI.Tooltips
             for (int i = 0; i < targetString.Count; i++)
             {
                 GameObject item = m_upgradeTargetLabelPool.Spawn(m_upgradeTargetLabelPool.transform);
-                item.GetComponent<Data.DataContextBhv>().SetStringValue("target_text", FormatSkillUpgradeText(targetString[i]));
+                item.GetComponent<Code.Data.DataContextBhv>().SetStringValue("target_text", FormatSkillUpgradeText(targetString[i]));
                 item.GetComponentInChildren<TextMeshProUGUI>().text = targetString[i];
                 // Keeps labels in the order of the result strings within the pool's transform.
                 item.transform.SetSiblingIndex(i);

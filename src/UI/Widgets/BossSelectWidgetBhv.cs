@@ -4,7 +4,6 @@ using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Locale;
 using Assets.Code.Profile;
-using Assets.Code.Screens;
 using System.Collections.Generic;
 using Assets.Code.Audio.Narration;
 using Assets.Code.Library;

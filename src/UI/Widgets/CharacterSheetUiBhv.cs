@@ -363,7 +363,7 @@ namespace Assets.Code.UI.Widgets
                 IVehicleControl vehicleControl = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
                 if (vehicleControl != null)
                 {
-                    (vehicleControl.GetInternalState() as StageCoach.StageCoachInternalState).DisableTurning();
+                    (vehicleControl.GetInternalState() as Game.StageCoach.StageCoachInternalState).DisableTurning();
 
                     var optionsGame = OptionsGame.Instance;
                     if (optionsGame.ProfileOptions.GetBoolValue(OptionsValue.CHARACTER_SHEET_STOP_DRIVING))
@@ -436,7 +436,7 @@ namespace Assets.Code.UI.Widgets
                 IVehicleControl vehicleControl = SingletonMonoBehaviour<MapMgrBhv>.Instance.GetVehicleControl();
                 if (vehicleControl != null)
                 {
-                    (vehicleControl.GetInternalState() as StageCoach.StageCoachInternalState).EnableTurning();
+                    (vehicleControl.GetInternalState() as Game.StageCoach.StageCoachInternalState).EnableTurning();
                     
                     var optionsGame = OptionsGame.Instance;
                     if (optionsGame.ProfileOptions.GetBoolValue(OptionsValue.CHARACTER_SHEET_STOP_DRIVING))
@@ -556,7 +556,7 @@ namespace Assets.Code.UI.Widgets
             // those set in PopulateSheet.
             Singleton<ResourceDatabaseActors>.Instance.GetResource(actor.ActorDataId, true, null).GetTopMostParent();
 
-            m_dataContextBhv.SetStringValue("seal_name", ActorPathDescription.GetNameString(actor.ActorDataPath, actor.ActorDataClass.m_LocalizationGender));
+            m_dataContextBhv.SetStringValue("seal_name", ActorPathDescription.GetNameString(actor.ActorDataPath, actor.ActorDataClass.m_LocalizationGender, false));
             m_dataContextBhv.SetSpriteValue("seal_image", Singleton<ResourceDatabaseActorPaths>.Instance.GetResource(actor.ActorDataPath.Id, true, null).m_SealIcon);
             string sealDescription = ActorPathDescription.GetDescriptionString(actor.ActorDataPath, actor);
             // The seal tooltip is filled through a post-start callback so that Populate runs only
@@ -567,7 +567,7 @@ namespace Assets.Code.UI.Widgets
         private void HandleInputDeviceChanged(EventActiveInputDeviceChanged obj)
         {
             // Tooltip view is controller navigation, so switching to the mouse leaves it.
-            if (obj.m_inputDevice == InputSystemBhv.InputDevice.MOUSE && InTooltipView)
+            if (obj.m_inputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD && InTooltipView)
             {
                 ToggleTooltipView();
             }
@@ -590,7 +590,7 @@ namespace Assets.Code.UI.Widgets
         /// </summary>
         private void HandleInputSelectRightPressed(string action, InputActionDelegateValues values)
         {
-            if (values.m_performed && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE)
+            if (values.m_performed && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 HandlePreviousActorButton();
             }
@@ -598,7 +598,7 @@ namespace Assets.Code.UI.Widgets
 
         private void HandleInputSelectLeftPressed(string action, InputActionDelegateValues values)
         {
-            if (values.m_performed && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE)
+            if (values.m_performed && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD)
             {
                 HandleNextActorButton();
             }
@@ -795,7 +795,7 @@ namespace Assets.Code.UI.Widgets
 
             // When the screen is closed the panel is not activated. SelectTab still plays the
             // panel's director and updates the tab buttons.
-            if (m_screenBhv.ScreenState != UiScreenBhv.State.CLOSED)
+            if (m_screenBhv.ScreenState != UiScreenState.Closed)
             {
                 SetPanelActive(GetTabPanel(tab));
             }
@@ -818,7 +818,7 @@ namespace Assets.Code.UI.Widgets
             CheckForNotificationsInActiveTab();
             ResourceActor actorResource = Singleton<ResourceDatabaseActors>.Instance.GetResource(actor.ActorDataId, true, null).GetTopMostParent();
 
-            m_dataContextBhv.SetStringValue("seal_name", ActorPathDescription.GetNameString(actor.ActorDataPath, actor.ActorDataClass.m_LocalizationGender));
+            m_dataContextBhv.SetStringValue("seal_name", ActorPathDescription.GetNameString(actor.ActorDataPath, actor.ActorDataClass.m_LocalizationGender, false));
             m_dataContextBhv.SetSpriteValue("seal_image", Singleton<ResourceDatabaseActorPaths>.Instance.GetResource(actor.ActorDataPath.Id, true, null).m_SealIcon);
             string sealDescription = ActorPathDescription.GetDescriptionString(actor.ActorDataPath, actor);
             m_heroSealTooltip.AddPostStartCallback(() => m_heroSealTooltip.Populate(sealDescription));

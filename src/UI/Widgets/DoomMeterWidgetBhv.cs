@@ -21,7 +21,6 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Misc;
 using FMODUnity;
 using RedExternal;
 using UnityEngine;
@@ -455,6 +454,7 @@ namespace Assets.Code.UI.Widgets {
                 if (doom == maxDoom) {
                     if (!RunBhv.ActiveBiome.IsValid()) {
                         RedDebug.LogWarning(
+                            TextBasedEditorPrefsBaseType.UI_TAG,
                             "No valid BiomeType for doom max increase SFX.",
                             gameObject
                             );
@@ -465,6 +465,7 @@ namespace Assets.Code.UI.Widgets {
 
                     if (boss == null) {
                         RedDebug.LogWarning(
+                            TextBasedEditorPrefsBaseType.UI_TAG,
                             "No selected BossDefinition for doom max increase SFX.",
                             gameObject
                             );
@@ -505,7 +506,7 @@ namespace Assets.Code.UI.Widgets {
 
                     var additionalIds = new List<string>() { doom.ToString() };
                     SingletonMonoBehaviour<NarrationMgr>.Instance.Queue(NarrationType.LOATHING_LEVEL,
-                        additionalIds: additionalIds
+                        queueTags: additionalIds
                     );
                 }
                 )

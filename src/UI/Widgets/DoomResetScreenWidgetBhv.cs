@@ -1,15 +1,17 @@
 using System.Text;
 using Assets.Code.Actor;
 using Assets.Code.Boss;
+using Assets.Code.Buff;
 using Assets.Code.Data;
 using Assets.Code.Effect;
+using Assets.Code.Game;
 using Assets.Code.Library;
 using Assets.Code.Locale;
+using Assets.Code.Math;
 using Assets.Code.Run;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.Utils;
-using Assets.Code.Utils.Misc;
 using TMPro;
 using UnityEngine;
 

@@ -79,7 +79,7 @@ namespace Assets.Code.UI.Widgets {
             EnterNodeScreenWidgetBhv enterNodeWidget = null;
             // Ignores Submit when a normal screen without this widget is on top. An empty stack or
             // a non-normal top screen still passes.
-            if (topScreen != null && topScreen.m_screenType == ScreenStackBhv.ScreenOrderItem.Type.NORMAL && !topScreen.m_screenObj.TryGetComponent(out enterNodeWidget)) {
+            if (topScreen != null && topScreen.m_screenType == ScreenStackBhv.ScreenOrderType.SCREEN && !topScreen.m_screenObj.TryGetComponent(out enterNodeWidget)) {
                 return;
             }
 

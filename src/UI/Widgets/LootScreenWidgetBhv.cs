@@ -728,7 +728,7 @@ namespace Assets.Code.UI.Widgets {
 
 			foreach (IReadOnlyItemInstance itemInstance in items) {
 				string itemId = itemInstance.GetItemDefinition().m_id;
-				ItemResource resource = Singleton<ResourceDatabaseItem>.Instance.GetResource(itemId);
+				ResourceItem resource = Singleton<ResourceDatabaseItem>.Instance.GetResource(itemId);
 				if (resource.m_hasUniqueLootNarration) {
 					result.Add(itemId);
 				}

@@ -41,7 +41,7 @@ namespace Assets.Code.UI.Widgets
       m_nameInputLabel.ActivateInputField();
       // A keyboard user starts from an empty field, while other devices get a default name so the
       // create button can be enabled without typing.
-      m_nameInputLabel.text = SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.KEYBOARD ? "" : "Darkest";
+      m_nameInputLabel.text = SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD ? "" : "Darkest";
       m_nameInputLabel.caretPosition = 0;
       OnEdittingName();
     }

@@ -15,7 +15,6 @@ using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Inn.Events;
 using Assets.Code.Inputs;
-using Assets.Code.Inputs.Events;
 using Assets.Code.Item;
 using Assets.Code.Item.Events;
 using Assets.Code.Locale;
@@ -619,7 +618,7 @@ namespace Assets.Code.UI.Widgets
 
             if (m_actorBhv != null && !string.IsNullOrEmpty(animName))
             {
-                m_actorBhv.AttemptAnimatorTrigger(animName, instant:false);
+                m_actorBhv.AttemptAnimatorTrigger(animName, evaluateImmediately: false);
             }
         }
 

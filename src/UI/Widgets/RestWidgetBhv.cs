@@ -147,7 +147,7 @@ namespace Assets.Code.UI.Widgets
                         StartCoroutine(restItemSlot.ApplyAffinityOutline(color, duration));
                         restItemSlot.PlayAffinityChange(value, m_actorAffinityOutlineQueue.First().Item3, false);
                         EventReference strobeAudio = value > 0 ? AudioPathsBhv.DrivingAffinityGained : AudioPathsBhv.DrivingAffinityLost;
-                        SingletonMonoBehaviour<AudioMgr>.Instance.Play(strobeAudio, restItemSlot.transform, ListenerMask.UI);
+                        SingletonMonoBehaviour<AudioMgr>.Instance.Play(strobeAudio, restItemSlot.transform);
                     }
                 }
                 // The entry is removed only after its wait. Changes that arrive during the run are
@@ -350,7 +350,7 @@ namespace Assets.Code.UI.Widgets
                         }
                         // With a mouse, after the first of two picks the item stays attached to
                         // the cursor for the second.
-                        bool hoverDragNeeded = m_currStagingTargets.Count == 1 && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE;
+                        bool hoverDragNeeded = m_currStagingTargets.Count == 1 && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.MOUSE_AND_KEYBOARD;
                         if (hoverDragNeeded)
                         {
                             SingletonMonoBehaviour<DragCanvasUiBhv>.Instance.BeginHovering(m_stagingItem);

@@ -117,7 +117,7 @@ namespace Assets.Code.UI.Widgets
 
 				int scoreToTick = currentScore + labelScore;
                 var listItemSfx = labelScore > 0 ? AudioPathsBhv.GameResultsListItemShowCandles : AudioPathsBhv.GameResultsListItemShow;
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(listItemSfx, ListenerMask.UI);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(listItemSfx);
                 yield return new WaitForSeconds(0.25f);
 				// tickAmt never changes, so the total rises by 1 per 0.05s tick. For example, a
 				// row worth 40 takes about 2s.
@@ -127,7 +127,7 @@ namespace Assets.Code.UI.Widgets
                 {
                     currentScore += Mathf.CeilToInt(tickAmt);
                     m_dataContextBhv.SetStringValue("total_score", currentScore.ToString());
-                    SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.GameResultsCandlesTickUp, ListenerMask.UI);
+                    SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.GameResultsCandlesTickUp);
                     yield return new WaitForSeconds(0.05f);
                 }
 

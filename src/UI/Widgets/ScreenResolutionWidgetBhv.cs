@@ -318,8 +318,7 @@ namespace Assets.Code.UI.Widgets
             // click sound.
             if (m_canPlaySfx)
             {
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm,
-                    (uint)AudioGroupsBhv.Group.Gui);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm);
             }
         }
 
@@ -345,15 +344,13 @@ namespace Assets.Code.UI.Widgets
             {
                 ButtonKeepResolution();
                 EventSystem.current.SetSelectedGameObject(m_resolutionDropdown.gameObject);
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm,
-                    (uint)AudioGroupsBhv.Group.Gui);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm);
             };
             Action cancelButtonOnClickAction = () =>
             {
                 ButtonRevert();
                 EventSystem.current.SetSelectedGameObject(m_resolutionDropdown.gameObject);
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm,
-                    (uint)AudioGroupsBhv.Group.Gui);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm);
             };
             SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowConfirmationDialog(CommonUiBhv.ConfirmationDialogType.Default,
                 descriptionLine1, descriptionLine2, confirmButtonOnClickAction, keepChangesString, cancelButtonOnClickAction, revertChangesString, ScreenStackBhv.Layer.PauseModal, false);

@@ -91,7 +91,7 @@ namespace Assets.Code.UI.Widgets
 
         public void OnSaveLoadout()
         {
-            SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.AddActorLoadout(m_actorInstance, true);
+            SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.AddActorLoadout(m_actorInstance, true, false);
             RepopulateLoadouts();
         }
 
@@ -105,7 +105,7 @@ namespace Assets.Code.UI.Widgets
 
         private void PopulateLoadouts()
         {
-            IReadOnlyList<Assets.Code.Loadout.ActorLoadout> loadouts = SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.GetActorLoadouts(m_actorInstance.ActorDataId);
+            IReadOnlyList<Assets.Code.Loadout.ActorLoadout> loadouts = SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.GetActorLoadouts(m_actorInstance.ActorDataId, false);
 
             // create our new buttons
             int buttonIndex = 0;
@@ -143,14 +143,14 @@ namespace Assets.Code.UI.Widgets
 
         public void OnAddLoadoutButton()
         {
-            var loc = SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.GetActorLoadouts(m_actorInstance.ActorDataId);
+            var loc = SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.GetActorLoadouts(m_actorInstance.ActorDataId, false);
             var cnt = loc.Count;
 
             HeroRules rules = RulesManager.GetRules<HeroRules>();
             // Adding is blocked at the limit and also when no hero rules are loaded.
             if (rules != null && cnt < rules.m_MaxNumSkillLoadouts)
             {
-                SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.AddActorLoadout(m_actorInstance, true);
+                SingletonMonoBehaviour<PlayerLoadoutMgr>.Instance.AddActorLoadout(m_actorInstance, true, false);
                 RepopulateLoadouts();
             }
         }

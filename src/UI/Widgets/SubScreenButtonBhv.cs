@@ -15,6 +15,7 @@ namespace Assets.Code.UI.Widgets
         [SerializeField] private Image m_Icon;
         [SerializeField] private TextMeshProUGUI m_Label;
         [SerializeField] private GameObject m_NotificationIcon;
+        [SerializeField] private GameObject m_Highlight;
 
         private SubScreenCollectionBhv m_Collection;
         private SubScreenElementBhv m_Element;
@@ -54,6 +55,21 @@ namespace Assets.Code.UI.Widgets
             }
             m_Button.interactable = isUnlocked;
             CheckNotificationIcon();
+        }
+
+        /// <summary>
+        /// Marks the button of the open sub screen, in the element's active colour.
+        /// </summary>
+        public void Highlight(bool isHighlighted)
+        {
+            if (m_Highlight != null)
+            {
+                m_Highlight.SetActive(isHighlighted);
+            }
+            if (m_Icon != null && m_Element != null)
+            {
+                m_Icon.color = isHighlighted ? m_Element.GetActiveColor() : m_Element.GetTabColor();
+            }
         }
 
         public void CheckNotificationIcon()

@@ -29,7 +29,7 @@ namespace Assets.Code.UI.Widgets
             // The score is finalized with the final score applied before being shown, so the total
             // here matches what ending the run would record.
             ScoreInstance gameScore = SingletonMonoBehaviour<RunBhv>.Instance.GameManager.GetGameScore();
-            gameScore.UpdateScores(bCheckForIntelligentSystems: false, bApplyFinalScore: true);
+            gameScore.UpdateScores();
             m_resultsScoreBhv.PopulateScoreValues(gameScore, true, false, false, false);
             m_dataContextBhv.SetStringValue("total_score", gameScore.GetTotalScore().ToString());
 

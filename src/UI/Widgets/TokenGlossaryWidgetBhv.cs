@@ -16,7 +16,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Assets.Code.AltarOfHope;
 using Assets.Code.Locale;
-using Assets.Code.Engine.GenericResources;
 
 namespace Assets.Code.UI.Widgets
 {

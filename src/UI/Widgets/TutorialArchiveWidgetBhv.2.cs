@@ -320,7 +320,7 @@ namespace Assets.Code.UI.Widgets
 				if (GetTutorialButton(tutorialType2) == null)
 				{
 					GameObject gameObject = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
-					gameObject.GetComponent<TutorialArchiveOptionBhv>().Init(tutorialType2, isViewed: true);
+					gameObject.GetComponent<TutorialArchiveOptionBhv>().Init(tutorialType2, viewed: true);
 					gameObject.SetActive(value: true);
 					m_typeDictionary.Add(gameObject, tutorialType2);
 					if (tutorialType2 == tutorialType)
@@ -341,7 +341,7 @@ namespace Assets.Code.UI.Widgets
 							gameObject2.SetActive(true);
 							gameObject2.transform.GetChild(2).localScale = new Vector3(0.75f, 0.75f, 0.75f);
 							gameObject2.GetComponent<HorizontalLayoutGroup>().padding.left = m_minorCategoryLeftPadding;
-							gameObject2.GetComponent<TutorialArchiveOptionBhv>().Init(item, isViewed: false);
+							gameObject2.GetComponent<TutorialArchiveOptionBhv>().Init(item, viewed: false);
 							m_typeDictionary.Add(gameObject2, item);
 							obj = gameObject2;
 						}

@@ -26,7 +26,7 @@ namespace Assets.Code.UI.Widgets
 		public virtual void OnScreenOpenStart()
 		{
 			AddListeners();
-			EventOnUiScreenWidgetToggle.Trigger(ActiveFocus, active: true);
+			EventOnUiScreenWidgetToggle.Trigger(ActiveFocus, opening: true);
 		}
 
 		public virtual void OnScreenOpenCompleted()
@@ -40,7 +40,7 @@ namespace Assets.Code.UI.Widgets
 		public virtual void OnScreenCloseStart()
 		{
 			// Focus is released before listeners are removed, mirroring the order used on open.
-			EventOnUiScreenWidgetToggle.Trigger(ActiveFocus, active: false);
+			EventOnUiScreenWidgetToggle.Trigger(ActiveFocus, opening: false);
 			RemoveListeners();
 		}
 		public virtual void OnScreenCloseCompleted()
@@ -51,7 +51,7 @@ namespace Assets.Code.UI.Widgets
 		{
 			// Registered with priority -1000, which orders it against other listeners of this
 			// event.
-			EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, uiUpdate: false, -1000);
+			EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, oneShot: false, -1000);
 		}
 
 		protected virtual void RemoveListeners()

@@ -77,8 +77,8 @@ namespace Assets.Code.UI.Widgets
 						num = i;
 						break;
 					}
-					int num4 = Math.Abs(Screen.height - resolutions[i].height);
-					int num5 = Math.Abs(Screen.width - resolutions[i].width);
+					int num4 = System.Math.Abs(Screen.height - resolutions[i].height);
+					int num5 = System.Math.Abs(Screen.width - resolutions[i].width);
 					if (num4 + num5 < num3 + num2)
 					{
 						num = i;

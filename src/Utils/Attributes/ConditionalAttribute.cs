@@ -15,18 +15,29 @@ namespace Assets.Code.Utils.Attributes
         public ComparisonType m_comparisonType { get; private set; }
         public DisablingType m_disablingType { get; private set; }
         public Boolean m_resetIfDisabled { get; private set; }
+        public object m_resetValue { get; private set; }
 
         /// <summary>
         /// comparedPropertyName names the sibling member to compare against; resetIfDisabled asks
-        /// for the field to be reset while disabled.
+        /// for the field to be reset to resetValue while disabled.
         /// </summary>
-        public ConditionalAttribute(String comparedPropertyName, ComparisonType comparisonType, object comparedValue, DisablingType disablingType = DisablingType.DONT_DRAW, Boolean resetIfDisabled = false)
+        public ConditionalAttribute(String comparedPropertyName, ComparisonType comparisonType, object comparedValue, DisablingType disablingType = DisablingType.DONT_DRAW, Boolean resetIfDisabled = false, object resetValue = null)
         {
             this.m_comparedPropertyName = comparedPropertyName;
             this.m_comparedValue = comparedValue;
             this.m_comparisonType = comparisonType;
             this.m_disablingType = disablingType;
             this.m_resetIfDisabled = resetIfDisabled;
+            this.m_resetValue = resetValue;
+        }
+
+        /// <summary>
+        /// For a bool member: the field is drawn only while that member is true.
+        /// </summary>
+        public ConditionalAttribute(String comparedPropertyName) :
+            this(comparedPropertyName, ComparisonType.EQUALS, true)
+        {
+
         }
 
         /// <summary>

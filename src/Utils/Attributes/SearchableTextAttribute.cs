@@ -11,7 +11,7 @@ namespace Assets.Code.Utils.Attributes
         /// </summary>
         public readonly int m_maxCount = 10;
 
-        public SearchableTextAttribute(Type libraryType, int maxCount)
+        public SearchableTextAttribute(Type libraryType, int maxCount = 10)
         {
             m_libraryType = libraryType;
             m_maxCount = maxCount;

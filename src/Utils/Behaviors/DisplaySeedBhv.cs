@@ -51,7 +51,7 @@ namespace Assets.Code.Utils.Behaviors
             // Release builds get empty text so no seed is shown.
             if (Debug.isDebugBuild)
             {
-                uint seedValue = RandomContainer.GetSeed(m_randomIdentifier);
+                int seedValue = RandomContainer.GetSeed(m_randomIdentifier);
                 valueText = $"Seed : {seedValue}";
             }
 

@@ -41,6 +41,8 @@ namespace Assets.Code.Utils.Behaviors
 
         private ValueType m_value;
 
+        private bool m_hasAppearance = false;
+
         private ScriptableObjectType m_subscribedToParameter;
 
         public static string PROPERT_NAME_SCRIPTABLE_VALUE = $"m_scriptableValue";
@@ -101,6 +103,50 @@ namespace Assets.Code.Utils.Behaviors
         {
             // Falls back to m_value when the parameter is disabled or unassigned.
             return (m_DisableScriptableValue == false && m_scriptableValue != null ? m_scriptableValue.value : m_value);
+        }
+
+        /// <summary>
+        /// Shows the target of the last threshold the value reaches (thresholds are in ascending
+        /// order, a dynamic threshold overriding the fixed one) and hides the other targets; below
+        /// every threshold the base is shown. Unless forced, a value already shown changes nothing.
+        /// </summary>
+        public void SetAppearance(ValueType value, bool force = false)
+        {
+            if (!force && m_hasAppearance && m_value.Equals(value))
+            {
+                return;
+            }
+
+            m_value = value;
+            m_hasAppearance = true;
+
+            GameObject activeTarget = m_base;
+            foreach (var threshold in m_thresholds)
+            {
+                ValueType thresholdValue = threshold.m_dynamicThreshold != null ? threshold.m_dynamicThreshold.value : threshold.m_threshold;
+                if (value.CompareTo(thresholdValue) >= 0)
+                {
+                    activeTarget = threshold.m_target;
+                }
+            }
+
+            foreach (var threshold in m_thresholds)
+            {
+                if (threshold.m_target != null && threshold.m_target != activeTarget)
+                {
+                    threshold.m_target.SetActive(false);
+                }
+            }
+
+            if (m_base != null && m_base != activeTarget)
+            {
+                m_base.SetActive(false);
+            }
+
+            if (activeTarget != null)
+            {
+                activeTarget.SetActive(true);
+            }
         }
 
         /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using Assets.Code.DataModels;
-using Assets.Code.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

@@ -20,7 +20,7 @@ namespace Assets.Code.Utils.Serialization
         /// A null token gives default(T) without consulting any serializer. An explicit JSON null
         /// token is passed on, and each serializer decides how to handle it.
         /// </summary>
-        public static T FromJson<T>(JToken token)
+        public static T FromJson<T>(this JToken token)
         {
             T value = default(T);
             if (token != null)
@@ -35,7 +35,7 @@ namespace Assets.Code.Utils.Serialization
         /// Any exception from a serializer is logged and an empty JObject is returned, so callers
         /// never see the failure. This applies to primitives and arrays as well.
         /// </summary>
-        public static JToken ToJson<T>(T obj)
+        public static JToken ToJson<T>(this T obj)
         {
             try
             {
@@ -55,7 +55,7 @@ namespace Assets.Code.Utils.Serialization
         /// <param name="obj"> The obj </param>
         /// <typeparam name="T"> The type of the obj </typeparam>
         /// <returns> returns the JToken for the obj </returns>
-        public static JToken PerFieldToJson<T>(T obj)
+        public static JToken PerFieldToJson<T>(this T obj)
         {
             try
             {
@@ -75,7 +75,7 @@ namespace Assets.Code.Utils.Serialization
         /// <param name="token"> The token </param>
         /// <typeparam name="ObjT"> The type of the obj </typeparam>
         /// <returns> returns the obj read from the token </returns>
-        public static ObjT PerFieldFromJson<ObjT>(JToken token)
+        public static ObjT PerFieldFromJson<ObjT>(this JToken token)
         {
             return JsonSerializationUtils.ComplexTypeSerializer<ObjT>.Instance.FromJson(token);
         }
@@ -87,7 +87,7 @@ namespace Assets.Code.Utils.Serialization
         /// <param name="target"> The obj to apply the values to </param>
         /// <param name="token"> The token </param>
         /// <typeparam name="ObjT"> The type of the obj </typeparam>
-        public static void PerFieldApplyTo<ObjT>(ObjT target, JToken token)
+        public static void PerFieldApplyTo<ObjT>(this ObjT target, JToken token)
         {
             if (token != null)
             {
@@ -214,7 +214,7 @@ namespace Assets.Code.Utils.Serialization
         {
             if (!CachedFieldInfos.ContainsKey(type))
             {
-                const BindingFlags flags = ReflectionUtils.ALL_SERIALIZABLE_FLAGS;
+                BindingFlags flags = ReflectionUtils.ALL_SERIALIZABLE_FLAGS;
 
                 List<FieldInfo> complexTypeSerializableFields = type.GetFieldsWithInheritance(flags);
 

@@ -35,7 +35,7 @@ namespace Assets.Code.Utils.Serialization
         /// Integer style allows only leading/trailing white space and a leading sign, so "1,000" or
         /// "1.0" throw here.
         /// </summary>
-        public static int ParseInteger(string s) => Int32.Parse(s, DEFAULT_NUMBER_STYLES_INT, s_InvariantNumberFormatInfo);
+        public static int ParseInteger(this string s) => Int32.Parse(s, DEFAULT_NUMBER_STYLES_INT, s_InvariantNumberFormatInfo);
 
         public static bool TryParse(string s, out int result) => Int32.TryParse(s, DEFAULT_NUMBER_STYLES_INT, s_InvariantNumberFormatInfo, out result);
 

@@ -35,6 +35,8 @@ using Assets.Code.Utils.Version;
 using Newtonsoft.Json.Linq;
 using RedExternal;
 using UnityEngine;
+using Assets.Systems.Installers;
+using Path = System.IO.Path;
 
 namespace Assets.Code.Utils.Serialization 
 {

@@ -80,6 +80,7 @@ namespace UnityEngine
         public int nameHash => 0;
         public float normalizedTime => 0f;
         public float duration => 0f;
+        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == fullPathHash || h == nameHash; }
     }
 
     public class Animator : Behaviour

@@ -49,9 +49,10 @@ namespace UnityEngine
 
     public sealed class QualitySettings : Object
     {
-        static readonly int s_Level = 2;
+        static int s_Level = 2;
         public static string[] names => new[] { "Low", "Medium", "High" };
         public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() => s_Level;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_Level = Mathf.Clamp(index, 0, names.Length - 1);
     }
 }

@@ -2,7 +2,6 @@ using Assets.Code.Audio.Ambience;
 using Assets.Code.Audio.Sfx;
 using Assets.Code.Game;
 using Assets.Code.Loading;
-using Assets.Code.UI.Driving;
 using Assets.Code.UI.Managers;
 using Assets.Code.Map;
 using Assets.Code.Story;

@@ -4,7 +4,6 @@ using LoadingSequencer.Src;
 using Newtonsoft.Json;
 using UnityEngine;
 
-using static Assets.Code.Utils.EditorApplicationUtils;
 
 namespace Assets.Systems.Installers
 {

@@ -44,7 +44,7 @@ namespace Assets.Code.Map.Generation.Biome
         {
         }
 
-        public BiomeGenerationData(BiomeType type, int runLength)
+        public BiomeGenerationData(BiomeType type, int runLength = 0)
         {
             SetBiome(type, runLength);
         }

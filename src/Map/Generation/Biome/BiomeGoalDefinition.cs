@@ -62,7 +62,7 @@ namespace Assets.Code.Map.Generation.Biome
                 Debug.LogErrorFormat("BiomeGoal:{0} needs either a complete threshold or a fail threshold", m_Id);
 
 
-            if (m_Type == BiomeGoalType.ITEM)
+            if (m_Type == BiomeGoalType.STAGE_COACH_ITEM_EQUIPPED)
                 foreach (var typeString in m_TypeStrings)
                     if (ItemSlotType.Cast(typeString) == null)
                     {

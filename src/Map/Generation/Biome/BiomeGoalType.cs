@@ -9,6 +9,7 @@ namespace Assets.Code.Map.Generation.Biome
 		BATTLE_FINISHED_SOURCE,
 		BATTLE_STARTED_TAG,
 		BATTLE_FINISHED_TAG,
+		CONCLUD_COLLAIDOR,
 		/// <summary>
 		/// COUNT is used as the size, so new goal types go before it.
 		/// </summary>

@@ -226,7 +226,7 @@ namespace Assets.Code.Map.Generation.Overrides
             return m_overrides.m_nodeOverride.GetSelection();
         }
         
-        public bool HasSimpleRowOverride(int rowIndex)
+        public bool HasSimpleRowOverride(int rowIndex = 0)
         {
             // The row index acts as an index into m_nodes, so rows at or beyond the list length
             // keep normal generation.

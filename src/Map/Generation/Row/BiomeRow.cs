@@ -1566,7 +1566,7 @@ namespace Assets.Code.Map.Generation.Row {
 					if (Enum.TryParse(jsonList[j].Value<string>(), true, out TriggerState result)) {
 						// Any triggered state in a row ahead of the carriage is logged as a
 						// determinism error, but it is still applied.
-						if (result != TriggerState.UNTRIGGERED && GetRowIndex() > carriageRowIndex) {
+						if (result != TriggerState.None && GetRowIndex() > carriageRowIndex) {
 							Debug.LogError(string.Format(
 								"Determinism Issue: loading a {0} {1} for a row {2} which has not been reached yet!",
 								result, "TriggerState", GetRowIndex()), eventComp);

@@ -106,7 +106,7 @@ namespace Assets.Code.Map.Generation.Row
             BiomeRowScaffold prev,
             bool connectToPrev,
             IRandomIdentifierContainer biomeRandomId,
-            ref int lastEndNodeRowIndex)
+            out int lastEndNodeRowIndex)
         {
             var endScaffolds = new List<BiomeRowScaffold>();
             var endNodeTypes = data.GetNodeGenDataRef().GetEndNodeTypes();
@@ -263,9 +263,9 @@ namespace Assets.Code.Map.Generation.Row
             m_genSeed = Mathf.FloorToInt(RandomContainer.GetValue(biomeRandomId) * int.MaxValue);
             // The row index is part of the identifier, so each row gets its own deterministic
             // stream under the biome's identifier.
-            m_genRandomId = new RandomIdentifierDynamic($"{biomeRandomId.GetIdentifier()}_r{m_rowIndex}", isDeterministicByDefault: true);
+            m_genRandomId = new RandomIdentifierDynamic($"{biomeRandomId.GetIdentifier()}_r{m_rowIndex}", saved: true);
             var nonDeterministicSeed = Mathf.FloorToInt(RandomContainer.GetValue(biomeRandomId) * int.MaxValue);
-            m_nonDeterministicRandomId = new RandomIdentifierDynamic(nonDeterministicSeed.ToString(), isDeterministicByDefault: false);
+            m_nonDeterministicRandomId = new RandomIdentifierDynamic(nonDeterministicSeed.ToString(), saved: false);
             // The spacing rolls below use this seeded non-deterministic stream, so they do not
             // consume the row's generation stream.
             RandomContainer.SetSeed(m_nonDeterministicRandomId, nonDeterministicSeed);
@@ -432,14 +432,14 @@ namespace Assets.Code.Map.Generation.Row
             return num;
         }
 
-        public BiomeRow CreateRow(Map.Generation.Biome.Biome biomeRef, bool isFiller)
+        public BiomeRow CreateRow(Generation.Biome.Biome biomeRef, bool isFiller)
         {
             var prevRow = GetPrevRow();
             m_biomeRowRef = new BiomeRow(m_mapGenDataRef, m_biomeGenDataRef, m_gridRef, biomeRef, this, prevRow, isFiller);
             return m_biomeRowRef;
         }
 
-        public BiomeRow SimulateCreateRow(Map.Generation.Biome.Biome biomeRef, MapGenerationSimulation mapSimulation)
+        public BiomeRow SimulateCreateRow(Generation.Biome.Biome biomeRef, MapGenerationSimulation mapSimulation)
         {
             var prevRow = GetPrevRow();
             m_biomeRowRef = new BiomeRow(m_mapGenDataRef, m_biomeGenDataRef, m_gridRef, biomeRef, this, prevRow, false, mapSimulation);
@@ -518,7 +518,7 @@ namespace Assets.Code.Map.Generation.Row
         }
 
         public void UpdateNodeCoordsAndRoadEventQtys(int numberOfRows, 
-            Assets.Code.Map.Generation.Overrides.RowOverride rowOverride)
+            Assets.Code.Map.Generation.Overrides.RowOverride rowOverride = null)
         {
             if (m_nextScaffold != null)
             {
@@ -546,9 +546,9 @@ namespace Assets.Code.Map.Generation.Row
                     var startNodeType = m_nodeInstances[link.m_startIndex].NodeType;
                     var endNodeType = m_nextScaffold.m_nodeInstances[link.m_endIndex].NodeType;
 
-                    for (int e = 0; e < Map.RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
+                    for (int e = 0; e < RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
                     {
-                        var roadEventType = CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
+                        var roadEventType = CustomEnum<RoadEvents.RoadEventCategory>.Cast(e);
 
                         bool hasPostNodeBasedRestriction = 
                             nodeGenDataRef.HasPostNodeBasedRoadEventRestriction(roadEventType, startNodeType);
@@ -591,9 +591,9 @@ namespace Assets.Code.Map.Generation.Row
                         var link = m_nodeLinks[linkIndex];
                         var startNodeType = m_nodeInstances[link.m_startIndex].NodeType;
 
-                        for (int e = 0; e < Map.RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
+                        for (int e = 0; e < RoadEvents.RoadEventCategory.SIZE.EnumValue; e++)
                         {
-                            var roadEventType = CustomEnum<Map.RoadEvents.RoadEventCategory>.Cast(e);
+                            var roadEventType = CustomEnum<RoadEvents.RoadEventCategory>.Cast(e);
 
                             // A quantity given explicitly by the connection wins. Node-based
                             // restrictions fill in only the categories it leaves unspecified.

@@ -193,7 +193,7 @@ namespace Assets.Code.Map.Generation.Row
         /// Rebuilds m_idealPermutations as every buildable permutation that shares the best
         /// placement value. Unbuildable entries met on the way are freed and removed for good.
         /// </summary>
-        public void UpdateIdealTileChoice(MapGenerationSimulation mapSimulation)
+        public void UpdateIdealTileChoice(MapGenerationSimulation mapSimulation = null)
         {
             // Starting at float.MinValue means the first entry can never take the equality branch.
             // It is always checked for buildability first.
@@ -294,7 +294,7 @@ namespace Assets.Code.Map.Generation.Row
                     Vector2Int coord = Coords[j];
                     Cell<MapObject> cell = m_gridRef.GetCell(coord);
                     MapObject gridObject = cell.GetGridObject();
-                    if (gridObject != null && gridObject.GetMapObjType() != MapObjectTypeEnum.NONE)
+                    if (gridObject != null && gridObject.GetMapObjType() != MapObjectType.NONE)
                     {
                         isTileFullyEmpty = false;
                         break;

@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 
 using Assets.Code.Map.Generation.Node;
 using Assets.Code.Math;
+using Range = Assets.Code.Math.Range;
 using Assets.Code.Game;
 using Assets.Code.Utils;
 
