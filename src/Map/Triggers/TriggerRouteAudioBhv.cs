@@ -44,8 +44,7 @@ namespace Assets.Code.Map.Triggers
         {
             if (exitingGameMode == GameModeType.DRIVING && m_shouldTriggerCombatTransitionSfx)
             {
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.RouteCombatTransitionEventRef,
-                    AudioMgr.Priority.HIGH);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.RouteCombatTransitionEventRef);
             }
 
             // Cleared on every exit, including ones that are not from driving, so a stale flag
@@ -146,8 +145,7 @@ namespace Assets.Code.Map.Triggers
                 return;
             }
 
-            SingletonMonoBehaviour<AudioMgr>.Instance.Play(routeSfxRef, transform,
-                AudioMgr.Priority.HIGH);
+            SingletonMonoBehaviour<AudioMgr>.Instance.Play(routeSfxRef, transform);
         }
     }
 }

@@ -89,8 +89,7 @@ namespace Assets.Code.Map.Triggers
                 IReadOnlyList<IReadOnlyItemInstance> items = GetLootTableItems();
 
                 SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowDrivingStore(items.ToArray(), m_isValleyStore);
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.MerchantNodeEngage,
-                    AudioMgr.Priority.HIGH);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.MerchantNodeEngage);
             }
 
             // Requires a TileNodeBhv on a parent object; it tells the enter screen whether combat

@@ -137,7 +137,7 @@ namespace Assets.Code.Map.Triggers
                 // Plays only when the type asks for the sound and the reference is set.
                 if (engageSfx.HasValue && !engageSfx.Value.IsNull)
                 {
-                    AudioMgr.Instance.Play(engageSfx.Value, AudioMgr.Category.AMBIENT);
+                    AudioMgr.Instance.Play(engageSfx.Value);
                 }
 
                 StoryStateMachine.ShowResultDelegate postDialogAction = null;

@@ -22,7 +22,7 @@ namespace Assets.Code.Map.Triggers
 
             System.Action proceed = () =>
             {
-                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.NodeClickToEnter, AudioMgr.Category.AMBIENT);
+                SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.NodeClickToEnter);
             };
             bool hasRewards = GetComponentInParent<TileNodeBhv>().HasLootRewards();
             CommonUiBhv.Instance.ShowEnterNodeScreen(proceed, "node_interaction_watchtower_label", hasRewards);

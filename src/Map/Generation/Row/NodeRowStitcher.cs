@@ -28,7 +28,7 @@ namespace Assets.Code.Map.Generation.Row
             int randomInt;
             foreach (var link in links)
             {
-                randomInt = baseInt + randomIdentifier.UpTo(quotient);
+                randomInt = baseInt + RandomContainer.UpTo(randomIdentifier, quotient);
                 laneIndexes.Add(randomInt);
                 baseInt += quotient;
 
@@ -37,7 +37,7 @@ namespace Assets.Code.Map.Generation.Row
                 {
                     // The skip is at least 1 and never more than the remaining spare lanes, so
                     // remainder never goes negative.
-                    randomInt = randomIdentifier.UpTo(remainder);
+                    randomInt = RandomContainer.UpTo(randomIdentifier, remainder);
                     randomInt++;
                     baseInt += randomInt;
                     remainder -= randomInt;
