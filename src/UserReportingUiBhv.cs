@@ -48,7 +48,7 @@ public class UserReportingUiBhv : UiScreenBhv
     public const string TEMPORARY_ZIPPED_SAVE_FILE_FILENAME = "/UserReportSaveFile.zip";
     public const string TEMPORARY_ZIPPED_PROFILE_FILENAME = "/UserReportProfile.zip";
 
-    private const string RUN_LOG_FOLDER = "\\TalbeVikGameLogs";
+    private const string RUN_LOG_FOLDER = "TalbeVikGameLogs";
     private const string RUN_LOG_FILE_NAME = "run_log_";
     private const string RUN_LOG_FILE_EXTENSION = ".txt";
 
@@ -855,7 +855,7 @@ public class UserReportingUiBhv : UiScreenBhv
     {
         try
         {
-            string runLogFolder = Application.persistentDataPath + RUN_LOG_FOLDER;
+            string runLogFolder = System.IO.Path.Combine(Application.persistentDataPath, RUN_LOG_FOLDER);
             if (System.IO.Directory.Exists(runLogFolder))
             {
                 // Matches "run_log_*.txt". The file with the newest last-write time wins. Starting

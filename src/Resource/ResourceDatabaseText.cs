@@ -94,9 +94,9 @@ namespace Assets.Code.Resource
 				{
 					foreach (string validPath in GetValidResourceFilePaths(textFolder.m_Folder, filterType, m_FileExtension))
 					{
-						// Takes the name from the last backslash up to the first following dot.
-						// For "Excel\Units.Stats.txt" this is "Units".
-						int indexStart = validPath.LastIndexOf("\\");
+						// Takes the name from the last path separator up to the first following dot.
+						// For "Excel\Units.Stats.txt" or "Excel/Units.Stats.txt" this is "Units".
+						int indexStart = validPath.LastIndexOfAny(new[] { '\\', '/' });
 						indexStart++;
 						int indexEnd = validPath.IndexOf('.', indexStart);
 						string name = validPath.Substring(indexStart, indexEnd - indexStart);

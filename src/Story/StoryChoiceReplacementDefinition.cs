@@ -13,9 +13,9 @@ namespace Assets.Code.Story
     /// </summary>
     public class StoryChoiceReplacementDefinition : SerializedLibraryElement<StoryChoiceReplacementDefinition>
     {
-        public readonly IReadOnlyList<string> m_FromDrawTags;
-        public readonly IReadOnlyList<string> m_ToDrawTags;
-        public readonly IReadOnlyList<string> m_RemoveDrawTags;
+        public readonly IReadOnlyList<string> m_FromDrawTags = new List<string>();
+        public readonly IReadOnlyList<string> m_ToDrawTags = new List<string>();
+        public readonly IReadOnlyList<string> m_RemoveDrawTags = new List<string>();
 
         public StoryChoiceReplacementDefinition(string id, string csvText)
             : base(id)

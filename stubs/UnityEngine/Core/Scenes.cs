@@ -32,7 +32,7 @@ namespace UnityEngine.SceneManagement
         public bool isDirty => false;
         public bool isSubScene { get; set; }
         public int rootCount => m_Data?.roots.Count ?? 0;
-        public bool IsValid() => m_Data != null;
+        public bool IsValid() => m_Data != null && m_Data != SceneRegistry.Assets;
         public GameObject[] GetRootGameObjects() { var l = new List<GameObject>(); GetRootGameObjects(l); return l.ToArray(); }
         public void GetRootGameObjects(List<GameObject> rootGameObjects)
         {

@@ -1,0 +1,572 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Code.AI;
+using Assets.Code.Actor;
+using Assets.Code.Actor.Events;
+using Assets.Code.Buff;
+using Assets.Code.Campaign;
+using Assets.Code.Combat;
+using Assets.Code.Combat.BattleConfiguration;
+using Assets.Code.Combat.Events;
+using Assets.Code.Condition;
+using Assets.Code.Dot;
+using Assets.Code.Effect;
+using Assets.Code.Events;
+using Assets.Code.Library;
+using Assets.Code.Rules;
+using Assets.Code.Run;
+using Assets.Code.Skill;
+using Assets.Code.Source;
+using Assets.Code.Utils;
+using Assets.Code.Utils.Interfaces;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Combat
+{
+    /// <summary>
+    /// The systems a battle reads, as the installer leaves them before data is loaded: every rules
+    /// sheet (combat rules from the given text), every library empty, and a campaign with an empty
+    /// roster. Actors are added from stats and class text the way the libraries parse their files.
+    /// Everything is torn down again on Dispose.
+    /// </summary>
+    internal sealed class BattleScope : IDisposable
+    {
+        private readonly GameObject m_Systems = new GameObject("BattleScope");
+        private readonly InstalledRules m_Rules;
+        private readonly List<ActorInstance> m_Actors = new List<ActorInstance>();
+        private readonly List<ResourceActor> m_Resources = new List<ResourceActor>();
+        private readonly List<BattleTeams> m_Teams = new List<BattleTeams>();
+        private uint m_NextGuid = 1;
+
+        public BattleScope(string combatRules)
+        {
+            m_Rules = new InstalledRules(RulesType.GetInstances().Select(type => type.m_CreateRulesLambda(type == RulesType.COMBAT ? combatRules : "")).ToArray());
+            foreach (Type type in typeof(ActorInstance).Assembly.GetTypes().Where(IsLibrary))
+            {
+                Component library = m_Systems.AddComponent(type);
+                type.GetMethod("PreInit").Invoke(library, null);
+            }
+            CampaignBhv campaign = m_Systems.AddComponent<CampaignBhv>();
+            typeof(SingletonMonoBehaviour<CampaignBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, campaign);
+            typeof(CampaignBhv).GetField("m_Roster", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(campaign, new Roster());
+            // A run that has not started yet: its manager exists, as the run system holds it.
+            RunBhv run = m_Systems.AddComponent<RunBhv>();
+            typeof(SingletonMonoBehaviour<RunBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, run);
+            typeof(RunBhv).GetField("m_RunManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new RunManager());
+            typeof(RunBhv).GetField("m_AffinityManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new Assets.Code.Affinity.AffinityManager());
+        }
+
+        private static bool IsLibrary(Type type)
+        {
+            if (type.IsAbstract || type.ContainsGenericParameters) return false;
+            for (Type b = type.BaseType; b != null; b = b.BaseType)
+            {
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Library<,>)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>Adds a class with the given stats sheet and class sheet and an actor of it.</summary>
+        public uint AddActor(string classId, string stats, string classSheet = "")
+        {
+            var actorDataStats = new ActorDataStats(classId, stats);
+            actorDataStats.Init(classId);
+            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            var actorDataClass = new ActorDataClass(classId, classSheet);
+            actorDataClass.Init(classId);
+            Library<string, ActorDataClass>.Instance.AddLibraryElement(actorDataClass);
+
+            var resource = ScriptableObject.CreateInstance<ResourceActor>();
+            resource.name = classId;
+            m_Resources.Add(resource);
+            uint guid = m_NextGuid++;
+            ((LibraryActors)Library<uint, ActorInstance>.Instance).CreateActorInstance(guid, resource, null, null);
+            ActorInstance actor = Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
+            m_Actors.Add(actor);
+            return actor.m_ActorGuid;
+        }
+
+        /// <summary>Adds a buff parsed from its sheet, with its stats sheet under the same id.</summary>
+        public BuffDefinition AddBuff(string id, string buffSheet, string stats)
+        {
+            var actorDataStats = new ActorDataStats(id, stats);
+            actorDataStats.Init(id);
+            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            var buff = new BuffDefinition(id, buffSheet);
+            buff.Init();
+            buff.PostLibraryLoadInit();
+            Library<string, BuffDefinition>.Instance.AddLibraryElement(buff);
+            return buff;
+        }
+
+        /// <summary>Adds a dot parsed from its sheet and the one effect it names.</summary>
+        public DotDefinition AddDot(string id, string dotSheet, string effectId, string effectSheet)
+        {
+            var effect = new EffectDefinition(effectId, effectSheet);
+            effect.Init();
+            Library<string, EffectDefinition>.Instance.AddLibraryElement(effect);
+            effect.PostInit();
+            var dot = new DotDefinition(id, dotSheet);
+            dot.Init();
+            Library<string, DotDefinition>.Instance.AddLibraryElement(dot);
+            return dot;
+        }
+
+        /// <summary>Adds a skill parsed from its sheet, with its stats sheet under the same id.</summary>
+        public ActorDataSkill AddSkill(string id, string skillSheet, string stats)
+        {
+            var actorDataStats = new ActorDataStats(id, stats);
+            actorDataStats.Init(id);
+            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            var skill = new ActorDataSkill(id, skillSheet);
+            skill.Init(id);
+            Library<string, ActorDataSkill>.Instance.AddLibraryElement(skill);
+            return skill;
+        }
+
+        public ConditionDefinition AddCondition(string id, string sheet)
+        {
+            var condition = new ConditionDefinition(id, sheet);
+            Library<string, ConditionDefinition>.Instance.AddLibraryElement(condition);
+            return condition;
+        }
+
+        public BattleTeams CreateTeams(params uint[][] teams)
+        {
+            var parameters = new BattleTeams.Parameters { m_TeamParameters = new List<BattleTeams.Parameters.TeamParameters>() };
+            foreach (uint[] guids in teams)
+            {
+                var team = new BattleTeams.Parameters.TeamParameters { m_TeamSize = BattleTeams.DEFAULT_TEAM_SIZE };
+                team.m_Guids.AddRange(guids);
+                parameters.m_TeamParameters.Add(team);
+            }
+            var battleTeams = new BattleTeams();
+            battleTeams.Create(parameters, null);
+            m_Teams.Add(battleTeams);
+            return battleTeams;
+        }
+
+        public void Dispose()
+        {
+            foreach (BattleTeams teams in m_Teams)
+            {
+                teams.Destroy(null);
+            }
+            foreach (ActorInstance actor in m_Actors)
+            {
+                actor.Destroy();
+                // Destroy leaves this one listening (ActorInstance.RemoveEventListeners misses it).
+                EventManager.RemoveListener((Action<EventActorRemove>)Delegate.CreateDelegate(typeof(Action<EventActorRemove>), actor, "HandleEventActorRemove"));
+            }
+            foreach (ISingletonTeardown system in m_Systems.GetComponents<Component>().OfType<ISingletonTeardown>())
+            {
+                system.TeardownSingleton();
+            }
+            UnityEngine.Object.DestroyImmediate(m_Systems);
+            foreach (ResourceActor resource in m_Resources)
+            {
+                UnityEngine.Object.DestroyImmediate(resource);
+            }
+            m_Rules.Dispose();
+        }
+    }
+
+    public class BattleTurnOrderTests : CombatTestBase, IDisposable
+    {
+        // No speed roll, so the order follows the stats alone.
+        private readonly BattleScope m_Scope;
+
+        // Built in the constructor, after the base has filled the game's tables.
+        public BattleTurnOrderTests() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\nm_TurnOrderSpeedRollPerExtraAction,4\n");
+
+        public void Dispose() => m_Scope.Dispose();
+
+        private static List<uint> PlayRound(BattleTurnOrder turnOrder)
+        {
+            var actors = new List<uint>();
+            turnOrder.StartRound();
+            while (!turnOrder.GetIsOutOfTurns())
+            {
+                actors.Add(turnOrder.GetCurrentActorActorGuid());
+                turnOrder.IncrementTurn();
+            }
+            turnOrder.EndRound();
+            return actors;
+        }
+
+        private static string Stats(float speed, float tieBreaker = 0, int extraTurns = 0) =>
+            $"key_map,speed,speed_tie_breaker,speed_number_of_turns\nadd_stats,{speed},{tieBreaker},{extraTurns}\n";
+
+        [Fact]
+        public void RoundOrdersTurnsBySpeedThenTieBreakerThenTeamOrder()
+        {
+            uint a = m_Scope.AddActor("a", Stats(3));
+            uint b = m_Scope.AddActor("b", Stats(7));
+            uint c = m_Scope.AddActor("c", Stats(5));
+            uint d = m_Scope.AddActor("d", Stats(5, tieBreaker: 2));
+            uint e = m_Scope.AddActor("e", Stats(7));
+            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { a, b }, new[] { c, d, e }));
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+
+            Assert.Equal(new[] { b, e, d, c, a }, PlayRound(turnOrder));
+            Assert.Equal(1, turnOrder.GetRound());
+        }
+
+        [Fact]
+        public void AmbushedTeamActsLastInTheFirstRoundOnly()
+        {
+            uint hero = m_Scope.AddActor("hero", Stats(9));
+            uint enemy = m_Scope.AddActor("enemy", Stats(1));
+            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { hero }, new[] { enemy }));
+            turnOrder.Create(new BattleTurnOrder.Parameters { m_AmbushTeamIndex = BattleTeams.HERO_TEAM_INDEX });
+
+            Assert.Equal(new[] { enemy, hero }, PlayRound(turnOrder));
+            Assert.Equal(new[] { hero, enemy }, PlayRound(turnOrder));
+        }
+
+        [Fact]
+        public void ExtraTurnsFromSpeedStatComeLaterByTheRulesPenalty()
+        {
+            uint fast = m_Scope.AddActor("fast", Stats(10, extraTurns: 1));
+            uint mid = m_Scope.AddActor("mid", Stats(8));
+            uint slow = m_Scope.AddActor("slow", Stats(5));
+            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { fast, slow }, new[] { mid }));
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+
+            // The second turn of "fast" rolls at 10 - 4 = 6.
+            Assert.Equal(new[] { fast, mid, fast, slow }, PlayRound(turnOrder));
+        }
+
+        [Fact]
+        public void AddedAndRemovedTurnsChangeTheRestOfTheRound()
+        {
+            uint a = m_Scope.AddActor("a", Stats(9));
+            uint b = m_Scope.AddActor("b", Stats(5));
+            uint c = m_Scope.AddActor("c", Stats(1));
+            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { a, c }, new[] { b }));
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            turnOrder.PostCreate(null, null, false);
+            try
+            {
+                turnOrder.StartRound();
+                EventBattleAddTurn.Trigger(c, 1, false, false);  // right after a
+                EventBattleAddTurn.Trigger(a, 1, true, false);   // at the end of the round
+                EventBattleRemoveTurn.Trigger(b, 1);
+                var actors = new List<uint>();
+                while (!turnOrder.GetIsOutOfTurns())
+                {
+                    actors.Add(turnOrder.GetCurrentActorActorGuid());
+                    if (turnOrder.GetCurrentTurnType().m_IsExtra)
+                    {
+                        EventBattleAddTurn.Trigger(b, 1, false, false); // refused during an extra turn
+                    }
+                    turnOrder.IncrementTurn();
+                }
+
+                Assert.Equal(new[] { a, c, c, a }, actors);
+            }
+            finally
+            {
+                turnOrder.Destroy(null);
+            }
+        }
+
+        [Fact]
+        public void SavedTurnOrderResumesMidRound()
+        {
+            uint a = m_Scope.AddActor("a", Stats(9));
+            uint b = m_Scope.AddActor("b", Stats(5));
+            uint c = m_Scope.AddActor("c", Stats(1));
+            BattleTeams teams = m_Scope.CreateTeams(new[] { a, c }, new[] { b });
+            var turnOrder = new BattleTurnOrder(teams);
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            turnOrder.StartRound();
+            turnOrder.IncrementTurn();
+
+            var loaded = new BattleTurnOrder(teams);
+            loaded.LoadFromJson((Newtonsoft.Json.Linq.JObject)turnOrder.SaveToJson());
+
+            Assert.Equal(1, loaded.GetRound());
+            Assert.False(loaded.GetIsAtStartOfNewRound());
+            Assert.Equal(b, loaded.GetCurrentActorActorGuid());
+            loaded.IncrementTurn();
+            Assert.Equal(c, loaded.GetCurrentActorActorGuid());
+        }
+    }
+
+    public class BuffTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+
+        // Built in the constructor, after the base has filled the game's tables.
+        public BuffTests() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\n");
+
+        public void Dispose() => m_Scope.Dispose();
+
+        [Fact]
+        public void RoundEndBuffAddsItsStatsForOneRoundThenExpires()
+        {
+            // Buffs are refreshed with the health scaling, so the actor has health as every class does.
+            uint slow = m_Scope.AddActor("slow", "key_map,speed,health_max\nadd_stats,1,10\n");
+            uint fast = m_Scope.AddActor("fast", "key_map,speed\nadd_stats,5\n");
+            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { slow }, new[] { fast }));
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            BuffDefinition haste = m_Scope.AddBuff("haste", "m_DurationType,round_end\nm_DurationAmount,1\n", "key_map,speed\nadd_stats,10\n");
+            ActorInstance slowActor = Library<uint, ActorInstance>.Instance.GetLibraryElement(slow);
+
+            slowActor.BuffContainer.Add(haste, false, SourceType.SKILL_BUFF, null, fast);
+
+            Assert.Equal(11f, slowActor.GetClampedStatValue(ActorStatType.SPEED));
+            turnOrder.StartRound();
+            Assert.Equal(slow, turnOrder.GetCurrentActorActorGuid());
+            turnOrder.EndRound(); // round end durations tick down
+            Assert.Equal(0, slowActor.BuffContainer.GetNumberOfInstances());
+            Assert.Equal(1f, slowActor.GetClampedStatValue(ActorStatType.SPEED));
+            turnOrder.StartRound();
+            Assert.Equal(fast, turnOrder.GetCurrentActorActorGuid());
+        }
+    }
+
+    public class DotTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+
+        public DotTests() => m_Scope = new BattleScope("m_CritDotExtraDuration,1\n");
+
+        public void Dispose() => m_Scope.Dispose();
+
+        [Theory]
+        [InlineData(false, new[] { 8f, 6f, 6f })]    // two turns of bleed
+        [InlineData(true, new[] { 8f, 6f, 4f })]     // a crit lasts the rules' extra turn longer
+        public void BleedDealsItsDamageAtEachOfTheTargetsTurnStarts(bool isCrit, float[] hpAfterEachTurn)
+        {
+            uint target = m_Scope.AddActor("target", "key_map,speed,health_max\nadd_stats,1,10\n");
+            uint source = m_Scope.AddActor("source", "key_map,speed,health_max\nadd_stats,2,10\n");
+            m_Scope.CreateTeams(new[] { target }, new[] { source });
+            DotDefinition bleed = m_Scope.AddDot("bleed", "m_Type,bleed\nm_DurationType,performer_turn_start\nm_DurationAmount,2\neffects,bleed_hit\n", "bleed_hit", "m_HealthDamageAmount,2\n");
+            ActorInstance targetActor = Library<uint, ActorInstance>.Instance.GetLibraryElement(target);
+            ActorInstance sourceActor = Library<uint, ActorInstance>.Instance.GetLibraryElement(source);
+
+            targetActor.DotContainer.Add(bleed, false, isCrit, SourceType.SKILL, null, sourceActor);
+
+            var hp = new List<float>();
+            foreach (float _ in hpAfterEachTurn)
+            {
+                targetActor.OnStartTurn(target, BattleTeams.HERO_TEAM_INDEX, BattleTurnType.TURN, false);
+                hp.Add(targetActor.HpRaw);
+            }
+            Assert.Equal(hpAfterEachTurn, hp);
+            Assert.Equal(0, targetActor.DotContainer.GetNumberOfInstances());
+        }
+    }
+
+    public class AiTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+        private readonly List<UnityEngine.Object> m_Assets = new List<UnityEngine.Object>();
+
+        public AiTests() => m_Scope = new BattleScope("");
+
+        public void Dispose()
+        {
+            foreach (UnityEngine.Object asset in m_Assets)
+            {
+                UnityEngine.Object.DestroyImmediate(asset);
+            }
+            m_Scope.Dispose();
+        }
+
+        // The graph asset's serialized data: nodes, their port connections and the fields they hold.
+        private Assets.Code.RedNodes.RedNode Node(AiGraph graph, Type nodeType, params (string field, object value)[] fields)
+        {
+            var node = (Assets.Code.RedNodes.RedNode)ScriptableObject.CreateInstance(nodeType);
+            node.name = nodeType.Name + graph.m_Nodes.Count;
+            foreach (var (field, value) in fields)
+            {
+                FieldInfo info = null;
+                for (Type type = nodeType; info == null && type != null; type = type.BaseType)
+                {
+                    info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+                }
+                info.SetValue(node, value);
+            }
+            graph.m_Nodes.Add(node);
+            m_Assets.Add(node);
+            return node;
+        }
+
+        private static void Connect(Assets.Code.RedNodes.RedNode from, string port, Assets.Code.RedNodes.RedNode to)
+        {
+            typeof(Assets.Code.RedNodes.RedPort).GetField("m_ConnectedNodes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(from.GetPort(port), new[] { to });
+        }
+
+        private ResourceZoomInSkill Skill(string id)
+        {
+            var skill = ScriptableObject.CreateInstance<ResourceZoomInSkill>();
+            skill.name = id;
+            m_Assets.Add(skill);
+            return skill;
+        }
+
+        [Theory]
+        [InlineData(10f, "attack")] // unhurt: the condition fails
+        [InlineData(4f, "heal")]    // below half health
+        public void AiGraphPicksTheSkillOfTheBranchItsConditionTakes(float hp, string expectedSkill)
+        {
+            uint guid = m_Scope.AddActor("ai_enemy", "key_map,speed,health_max\nadd_stats,1,10\n");
+            m_Scope.CreateTeams(new uint[0], new[] { guid });
+            ActorInstance actor = Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
+            actor.ApplyHealthDamage(10f - hp, false, false, actor, DeathType.SKILL, SourceType.SKILL);
+            m_Scope.AddCondition("is_hurt", "m_ConditionType,health_percent\nm_ConditionActorType,PERFORMER\nm_ConditionNumberType,LESS_THAN\nm_ConditionNumber,0.5\n");
+
+            AiGraph graph = ScriptableObject.CreateInstance<AiGraph>();
+            m_Assets.Add(graph);
+            var start = Node(graph, typeof(Assets.Code.RedNodes.StartNode));
+            var isHurt = Node(graph, typeof(AiRunner).Assembly.GetType("Assets.Code.AI.PerformerConditionDefinitionNode"), ("m_ConditionId", "is_hurt"));
+            var heal = Node(graph, typeof(SelectSkillNode), ("m_Skill", Skill("heal")));
+            var attack = Node(graph, typeof(SelectSkillNode), ("m_Skill", Skill("attack")));
+            var end = Node(graph, typeof(Assets.Code.RedNodes.EndNode));
+            Connect(start, Assets.Code.RedNodes.RedNode.PORTNAME_OUT, isHurt);
+            Connect(isHurt, Assets.Code.RedNodes.RedNode.PORTNAME_OUT, heal);
+            Connect(isHurt, ConditionDefinitionNode.PORTNAME_FAILED, attack);
+            Connect(heal, Assets.Code.RedNodes.RedNode.PORTNAME_OUT, end);
+            Connect(attack, Assets.Code.RedNodes.RedNode.PORTNAME_OUT, end);
+
+            var selected = new List<string>();
+            Action<EventSkillSelectionChanged> listener = e => selected.Add(e.m_ActorGuid == guid ? e.m_SkillId : "other");
+            EventManager.AddListener(listener);
+            try
+            {
+                var runner = new AiRunner(guid);
+                runner.SetAi(graph);
+                // One skill each update; the end node after it starts the graph again.
+                runner.Update();
+                runner.Update();
+            }
+            finally
+            {
+                EventManager.RemoveListener(listener);
+            }
+
+            Assert.Equal(new[] { expectedSkill, expectedSkill }, selected);
+        }
+    }
+
+    public class SkillResolutionTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+
+        // Crit damage multipliers by crit score; one crit source gives score 1.
+        public SkillResolutionTests() => m_Scope = new BattleScope("m_CritDamageMultiplications,1,2,3\n");
+
+        public void Dispose() => m_Scope.Dispose();
+
+        [Theory]
+        [InlineData(0f, 0, 7f)]  // no crit: the skill's 3 damage
+        [InlineData(1f, 1, 4f)]  // sure crit, score 1: 3 x 2
+        public void SkillDamageReachesTheTargetAndCritsUseTheRulesMultiplier(float critChance, int expectedCrits, float expectedTargetHp)
+        {
+            uint performer = m_Scope.AddActor("attacker", "key_map,speed,health_max\nadd_stats,2,10\n");
+            uint target = m_Scope.AddActor("target", "key_map,speed,health_max\nadd_stats,1,10\n");
+            BattleTeams teams = m_Scope.CreateTeams(new[] { performer }, new[] { target });
+            m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", $"key_map,health_damage,crit_chance\nadd_stats,3,{critChance}\n");
+            var turnOrder = new BattleTurnOrder(teams);
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            var tracking = new BattleTracking(teams);
+            tracking.Create();
+            var skills = new SkillCalculation(teams, turnOrder, tracking);
+            skills.Create();
+            turnOrder.StartRound(); // the attacker's turn
+
+            var input = new SkillCalculation.Input(turnOrder.GetCurrentActorActorGuid(), "strike", target);
+            SkillCalculation.SkillResult result = skills.AddPotentialResult(input, new List<uint> { target });
+            skills.SetFinalInput(input);
+            skills.FinalizeResults();
+            skills.ApplyResults();
+
+            Assert.Equal(expectedCrits, result.ActorResults.Count(r => r.IsCrit));
+            Assert.Equal(expectedTargetHp, Library<uint, ActorInstance>.Instance.GetLibraryElement(target).HpRaw);
+        }
+    }
+
+    public class BattleConditionsTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+
+        // Built in the constructor, after the base has filled the game's tables.
+        public BattleConditionsTests() => m_Scope = new BattleScope("");
+
+        public void Dispose() => m_Scope.Dispose();
+
+        private BattleConditions Conditions(bool heroDone, bool enemyDone, string configuration, out BattleTurnOrder turnOrder)
+        {
+            // A class marked battle complete no longer counts as standing in its team.
+            uint hero = m_Scope.AddActor("hero", "key_map,speed\nadd_stats,2\n", heroDone ? "m_IsBattleComplete,true\n" : "");
+            uint enemy = m_Scope.AddActor("enemy", "key_map,speed\nadd_stats,1\n", enemyDone ? "m_IsBattleComplete,true\n" : "");
+            BattleTeams teams = m_Scope.CreateTeams(new[] { hero }, new[] { enemy });
+            turnOrder = new BattleTurnOrder(teams);
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            var conditions = new BattleConditions(teams, turnOrder);
+            conditions.Create();
+            conditions.PostCreate(new BattleConfigurationDefinition("fight", configuration), null, false);
+            return conditions;
+        }
+
+        [Theory]
+        [InlineData(false, false, false, false)] // both teams standing: the battle goes on
+        [InlineData(false, true, true, true)]    // only the heroes stand: won
+        [InlineData(true, false, true, false)]   // only the enemies stand: over, not won
+        [InlineData(true, true, true, true)]     // nobody stands: over and counted complete (NoTeamBattleCondition)
+        public void BattleEndsWhenAtMostOneTeamIsLeftAndTheEnemyStandingMeansNotWon(bool heroDone, bool enemyDone, bool expectedEnd, bool expectedComplete)
+        {
+            BattleConditions conditions = Conditions(heroDone, enemyDone, "", out _);
+            try
+            {
+                Assert.Equal(expectedEnd, conditions.CheckForEnd());
+                Assert.Equal(expectedComplete, conditions.GetIsComplete());
+            }
+            finally
+            {
+                conditions.Destroy(null);
+            }
+        }
+
+        [Fact]
+        public void RoundLimitFromTheConfigurationEndsTheBattleUnwon()
+        {
+            BattleConditions conditions = Conditions(false, false, "m_RoundLimit,2\n", out BattleTurnOrder turnOrder);
+            try
+            {
+                turnOrder.StartRound();
+                Assert.False(conditions.CheckForEnd());
+                turnOrder.EndRound();
+                turnOrder.StartRound();
+                Assert.True(conditions.CheckForEnd());
+                Assert.False(conditions.GetIsComplete());
+            }
+            finally
+            {
+                conditions.Destroy(null);
+            }
+        }
+
+        [Fact]
+        public void RetreatEndsTheBattleUnwon()
+        {
+            BattleConditions conditions = Conditions(false, false, "", out _);
+            try
+            {
+                conditions.Retreat();
+                Assert.True(conditions.CheckForEnd());
+                Assert.False(conditions.GetIsComplete());
+            }
+            finally
+            {
+                conditions.Destroy(null);
+            }
+        }
+    }
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Assets.Code.Inputs;
+using System.Reflection;
+using Assets.Code.Options;
+using Assets.Code.Platform;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Game.Tests.Presentation
+{
+    /// <summary>
+    /// A stand-in platform layer for tests that need PlatformMgr.Instance without Steam: the game's own SteamPlatformMgr
+    /// (and its licence check) is never started, and nothing here reaches Steam.
+    /// </summary>
+    internal sealed class TestPlatformMgr : PlatformMgr
+    {
+        private static readonly FieldInfo s_instance = typeof(PlatformMgr).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic);
+
+        /// <summary>InputSystemBhv started as the installer does, with an empty prompt map as its prefab holds one.</summary>
+        public static InputSystemBhv StartInput(SystemsUnderTest systems, ButtonPromptMap prompts, PlayerInput unityInput = null)
+        {
+            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                typeof(ButtonPromptMap).GetField(icons, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prompts, new ButtonPromptMap.InputIconEntry[0]);
+            return systems.Start<InputSystemBhv>(input =>
+            {
+                typeof(InputSystemBhv).GetField("m_iconMap", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, prompts);
+                typeof(InputSystemBhv).GetField("m_unityInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput);
+            });
+        }
+
+        public static TestPlatformMgr Install() { var p = new GameObject("TestPlatformMgr").AddComponent<TestPlatformMgr>(); s_instance.SetValue(null, p); return p; }
+        public static void Remove() { if (Instance != null) DestroyImmediate(Instance.gameObject); s_instance.SetValue(null, null); }
+
+        protected override bool InitializePlatform() => false;
+        public override string GetPlatformID() => "test";
+        public override string GetUserName() => "test";
+        public override void UpdateAchievementProgressInteger(string achievementName, int value) { }
+        public override void UpdateAchievementProgressFloat(string achievementName, float value) { }
+        public override void UnlockAchievement(string achievementName) { }
+        public override void GetUserStats() { }
+        public override void ClearAllAchievements() { }
+        public override void ClearAchievement(string achievementName) { }
+        public override bool ShowVirtualKeyboard(uint maxChars, string existingText) => false;
+        public override ButtonPromptMap.ControllerType GetActiveControllerType() => ButtonPromptMap.ControllerType.XBOX;
+    }
+
+    /// <summary>
+    /// The game's Unity input source over a PlayerInput: keyboard state events reach the game's action listeners
+    /// as its maps and the device-handling option allow.
+    /// </summary>
+    public sealed class PresentationInputTests : IDisposable
+    {
+        private readonly GameObject m_player = new GameObject("PlayerInput");
+        private readonly InputActionAsset m_asset = ScriptableObject.CreateInstance<InputActionAsset>();
+        private readonly Keyboard m_keyboard = Keyboard.current;
+        private readonly InputDeviceHandlingType m_oldHandling = OptionsGame.Instance.InputDeviceHandlingType;
+        private readonly List<string> m_heard = new List<string>();
+        private readonly InputSource_Unity m_source;
+
+        public PresentationInputTests()
+        {
+            TestPlatformMgr.Install();
+            InputActionMap defaults = m_asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
+            defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
+            defaults.AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
+            m_asset.AddActionMap(InputSystemBhv.MAP_DRIVING).AddAction("Horn", InputActionType.Button, "<Keyboard>/h");
+            var playerInput = m_player.AddComponent<PlayerInput>();
+            playerInput.actions = m_asset;
+            m_source = new InputSource_Unity(playerInput);
+            foreach (string action in new[] { "PauseMenu", "Confirm", "Horn" })
+                m_source.AddListener(action, (name, values) => { if (values.m_performed) m_heard.Add(name); });
+        }
+
+        public void Dispose()
+        {
+            OptionsGame.Instance.InputDeviceHandlingType = m_oldHandling;
+            m_asset.Disable();
+            UnityEngine.Object.DestroyImmediate(m_player);
+            UnityEngine.Object.DestroyImmediate(m_asset);
+            TestPlatformMgr.Remove();
+        }
+
+        private void Press(Key key)
+        {
+            InputSystem.QueueDeltaStateEvent(m_keyboard[key], 1f);
+            InputSystem.Update();
+            InputSystem.QueueDeltaStateEvent(m_keyboard[key], 0f);
+            InputSystem.Update();
+        }
+
+        [Fact]
+        public void OnlyTheDefaultMapsStartEnabledAndEnablingAMapLetsItsActionsThrough()
+        {
+            Press(Key.Enter);
+            Press(Key.H);
+            Assert.Equal(new[] { "Confirm" }, m_heard);
+
+            m_source.SetInputActionMapEnabled(InputSystemBhv.MAP_DRIVING, true);
+            Press(Key.H);
+            Assert.Equal(new[] { "Confirm", "Horn" }, m_heard);
+        }
+
+        [Fact]
+        public void AGamepadOnlyOptionDropsKeyboardActionsButThePauseMenu()
+        {
+            OptionsGame.Instance.InputDeviceHandlingType = InputDeviceHandlingType.GAMEPAD_ONLY;
+
+            Press(Key.Enter);
+            Press(Key.Escape);
+
+            Assert.Equal(new[] { "PauseMenu" }, m_heard);
+        }
+    }
+
+    /// <summary>InputSystemBhv as the installer starts it (batch mode: the batch input source).</summary>
+    public sealed class PresentationInputSystemTests : IDisposable
+    {
+        private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
+        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+
+        public PresentationInputSystemTests() { TestPlatformMgr.Install(); }
+
+        public void Dispose()
+        {
+            m_systems.Dispose();
+            UnityEngine.Object.DestroyImmediate(m_prompts);
+            TestPlatformMgr.Remove();
+        }
+
+        [Fact]
+        public void FocusStartsUnfocusedOnThePlatformsDeviceAndFollowsFocusEvents()
+        {
+            InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts);
+            Assert.Equal(InputSystemBhv.InputFocus.NO_FOCUS, input.Focus);
+            Assert.Equal(PlatformMgr.Instance.PreferredInputDeviceType, input.ActiveInputDevice);
+
+            Assets.Code.UI.Events.EventInputFocusChanged.Trigger(InputSystemBhv.InputFocus.DRIVING);
+            Assert.Equal(InputSystemBhv.InputFocus.DRIVING, input.Focus);
+        }
+
+        [Fact]
+        public void ARebindingSavedToTheProfileFolderIsRestoredByLoading()
+        {
+            using var folder = new TempWorkingFolder();
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputAction confirm = asset.AddActionMap(InputSystemBhv.MAP_UI).AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
+            var player = new GameObject("PlayerInput");
+            try
+            {
+                var playerInput = player.AddComponent<PlayerInput>();
+                playerInput.actions = asset;
+                InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts, playerInput);
+
+                input.LoadBindingsFromJson(folder.Root);
+                Assert.Equal("<Keyboard>/enter", confirm.bindings[0].effectivePath);
+
+                confirm.ApplyBindingOverride(0, "<Keyboard>/space");
+                input.SaveBindingsToJson(folder.Root);
+                confirm.RemoveAllBindingOverrides();
+                input.LoadBindingsFromJson(folder.Root);
+
+                Assert.True(File.Exists(Path.Combine(folder.Root, InputSystemBhv.GetSaveFilename())));
+                Assert.Equal("<Keyboard>/space", confirm.bindings[0].effectivePath);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(player);
+                UnityEngine.Object.DestroyImmediate(asset);
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Reflection;
+using Assets.Code.Inputs;
+using Assets.Code.UI.Screens;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.Presentation
+{
+    /// <summary>The screen stack built as its prefab holds it, with screens pushed, opened, clicked and popped.</summary>
+    public sealed class PresentationScreenTests : IDisposable
+    {
+        private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
+        private readonly GameObject m_eventSystem = new GameObject("EventSystem");
+        private readonly GameObject m_layerPrefab;
+        private readonly GameObject m_screenPrefab;
+        private readonly ScreenStackBhv m_stack;
+        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+
+        public PresentationScreenTests()
+        {
+            m_eventSystem.AddComponent<EventSystem>();
+            TestPlatformMgr.Install();
+            TestPlatformMgr.StartInput(m_systems, m_prompts);
+            m_layerPrefab = Player.CreatePrefab("Layer", go => { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); });
+            m_screenPrefab = Player.CreatePrefab("TestScreen", go => { go.AddComponent<RectTransform>(); go.AddComponent<UiScreenBhv>(); });
+            m_stack = m_systems.Start<ScreenStackBhv>(stack =>
+            {
+                var blur = new GameObject("Blur");
+                blur.transform.SetParent(stack.transform);
+                var pool = new GameObject("Pool");
+                pool.transform.SetParent(stack.transform);
+                Set(stack, "m_LayerPrefab", m_layerPrefab);
+                Set(stack, "m_LayerOrderOverrides", new ScreenStackBhv.LayerOrderOverride[0]);
+                Set(stack, "m_BlurCanvas", blur.AddComponent<Canvas>());
+                Set(stack, "m_UIPoolParent", pool.transform);
+            });
+        }
+
+        public void Dispose()
+        {
+            m_systems.Dispose();
+            UnityEngine.Object.DestroyImmediate(m_eventSystem);
+            UnityEngine.Object.DestroyImmediate(m_screenPrefab);
+            UnityEngine.Object.DestroyImmediate(m_layerPrefab);
+            UnityEngine.Object.DestroyImmediate(m_prompts);
+            TestPlatformMgr.Remove();
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        [Fact]
+        public void ASceneScreenPushedOnALayerOpensAndARightClickClosesIt()
+        {
+            var screen = new GameObject("Screen", typeof(RectTransform));
+            var screenBhv = screen.AddComponent<UiScreenBhv>();
+            screen.SetActive(false);
+
+            m_stack.PushScreen(screen, ScreenStackBhv.Layer.Modal);
+            Player.RunFrame(0.02f);
+
+            Assert.Equal(UiScreenState.Open, screenBhv.ScreenState);
+            Assert.True(screen.activeInHierarchy);
+            Assert.True(m_stack.GetLayerActive(ScreenStackBhv.Layer.Modal));
+            Assert.Same(m_stack.GetLayerScreen<UiScreenBhv>(ScreenStackBhv.Layer.Modal, 0), screenBhv);
+
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right };
+            ExecuteEvents.Execute(screen, click, ExecuteEvents.pointerClickHandler);
+
+            Assert.Equal(UiScreenState.Closed, screenBhv.ScreenState);
+            Assert.False(screen.activeSelf);
+        }
+
+        // The stack tells prefabs from scene objects by their scene's IsValid().
+        [Fact]
+        public void APrefabPushedTwiceHasOneInstanceWhichPopDestroysAndEmptiesTheLayer()
+        {
+            GameObject first = m_stack.PushScreen(m_screenPrefab, ScreenStackBhv.Layer.Items);
+            GameObject second = m_stack.PushScreen(m_screenPrefab, ScreenStackBhv.Layer.Items);
+            Player.RunFrame(0.02f);
+            Assert.Same(first, second);
+            Assert.NotSame(m_screenPrefab, first);
+            Assert.Equal(UiScreenState.Open, first.GetComponent<UiScreenBhv>().ScreenState);
+            Assert.Same(first, m_stack.GetTopMostScreenInstance().m_screenObj);
+
+            m_stack.PopScreen(m_screenPrefab);
+            Player.RunFrame(0.02f);
+
+            Assert.True(first == null);
+            Assert.False(m_stack.ContainsPrefab(m_screenPrefab));
+            Assert.False(m_stack.GetLayerActive(ScreenStackBhv.Layer.Items));
+        }
+    }
+}
