@@ -74,40 +74,6 @@ namespace Cinemachine
         public Vector3 EvaluatePositionAtUnit(float pos, PositionUnits units) => EvaluatePosition(ToNativePathUnits(pos, units));
     }
 
-    // A path through waypoints, passing through each of them (Catmull-Rom between waypoints).
-    public class CinemachineSmoothPath : CinemachinePathBase
-    {
-        [Serializable]
-        public struct Waypoint { public Vector3 position; public float roll; }
-
-        [SerializeField] public bool m_Looped;
-        [SerializeField] public Waypoint[] m_Waypoints = new Waypoint[0];
-
-        internal override float MinPos => 0;
-        internal override float MaxPos { get { int n = m_Waypoints.Length - 1; return n < 1 ? 0 : m_Looped ? n + 1 : n; } }
-        internal override bool Looped => m_Looped;
-
-        Vector3 At(int i)
-        {
-            int n = m_Waypoints.Length;
-            i = m_Looped ? ((i % n) + n) % n : Mathf.Clamp(i, 0, n - 1);
-            return m_Waypoints[i].position;
-        }
-
-        internal override Vector3 EvaluateLocalPosition(float pos)
-        {
-            if (m_Waypoints.Length == 0) return Vector3.zero;
-            if (m_Waypoints.Length == 1) return m_Waypoints[0].position;
-            pos = ToNativePathUnits(pos, PositionUnits.PathUnits);
-            int i = Mathf.FloorToInt(pos);
-            if (!m_Looped && i >= m_Waypoints.Length - 1) i = m_Waypoints.Length - 2;
-            float t = pos - i;
-            Vector3 p0 = At(i - 1), p1 = At(i), p2 = At(i + 1), p3 = At(i + 2);
-            float t2 = t * t, t3 = t2 * t;
-            return 0.5f * ((2f * p1) + (-p0 + p2) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t2 + (-p0 + 3f * p1 - 3f * p2 + p3) * t3);
-        }
-    }
-
     // Places the camera on its path at the path position (plus the follow offset).
     public class CinemachineTrackedDolly : CinemachineComponentBase
     {
