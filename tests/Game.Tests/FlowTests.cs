@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Inputs;
+using Assets.Code.Loading;
+using Assets.Code.Management;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Transitions;
+using Game.Tests.Core;
+using Game.Tests.Presentation;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Flow
+{
+    // A system as the game writes one: it hears each step of a mode change. Copies placed in a scene hear it too.
+    public class FlowListener : MonoBehaviour, IGameModeEnterStart, IGameModeEnterComplete, IGameModeExitStart, IGameModeExitComplete
+    {
+        public static readonly List<string> Log = new List<string>();
+        private string Who => transform.parent == null ? gameObject.scene.name : "system";
+
+        public void OnGameModeEnterStart(GameModeType mode, bool isLoad) => Log.Add($"{Who} enter start {mode.GetName()}");
+        public void OnGameModeEnterComplete(GameModeType mode, bool isLoad) => Log.Add($"{Who} enter complete {mode.GetName()}");
+        public void OnGameModeExitStart(GameModeType mode) => Log.Add($"{Who} exit start {mode.GetName()}");
+        public void OnGameModeExitComplete(GameModeType mode) => Log.Add($"{Who} exit complete {mode.GetName()}");
+    }
+
+    // The game's installer with the systems a mode change calls on, in place of the whole game's.
+    public class FlowInstaller : GameInstaller
+    {
+        public override void SetupSystemResolvers()
+        {
+            m_systems.RegisterSingleton<EventManager>();
+            m_systems.RegisterSingleton<GameModeMgr>();
+            SetupMonoBehaviourSystemResolver<MonoBehaviourRunner>();
+            SetupMonoBehaviourSystemResolver<TalbeVikSceneManagerBhv>();
+            SetupMonoBehaviourSystemResolver<ScreenFaderBhv>();
+            SetupMonoBehaviourSystemResolver<InputSystemBhv>();
+            SetupMonoBehaviourSystemResolver<CommonUiBhv>();
+            SetupMonoBehaviourSystemResolver<FlowListener>();
+        }
+    }
+
+    /// <summary>
+    /// GameModeMgr.SetMode as the game runs it: the installer's systems and the loaded scenes are told of the exit
+    /// and the enter, and a mode whose scene is loaded on demand gets it through Addressables and the scene manager.
+    /// </summary>
+    public sealed class FlowTests : IDisposable
+    {
+        private const string Dependencies =
+            "{ \"GameModeMgr\": [\"EventManager\", \"MonoBehaviourRunner\", \"TalbeVikSceneManagerBhv\", \"ScreenFaderBhv\", \"InputSystemBhv\"]," +
+            "  \"CommonUiBhv\": [\"EventManager\", \"InputSystemBhv\"] }";
+
+        private const string StartScene = "flow_start";
+
+        private readonly InstallerFixture m_fixture = new InstallerFixture();
+        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+        private readonly SceneCategorizationData m_categories = ScriptableObject.CreateInstance<SceneCategorizationData>();
+        private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
+        private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
+        private readonly GameModeMgr m_modes;
+
+        public FlowTests()
+        {
+            FlowListener.Log.Clear();
+            // The game always runs with a first scene open (the scene manager names it as the starting scene). The
+            // engine keeps its last scene, so an empty one may stay open after the test; it is opened once only.
+            if (SceneManager.sceneCount == 0)
+            {
+                Player.RegisterScene(StartScene, () => { });
+                Player.LoadSceneNow(StartScene, LoadSceneMode.Additive);
+            }
+            foreach (string scene in new[] { GameModeType.HERO_SELECT.m_sceneName, GameModeType.INN.m_sceneName })
+            {
+                Player.RegisterScene(scene, () => new GameObject("listener in " + scene).AddComponent<FlowListener>());
+                StandInCatalog.RegisterScene(scene);
+            }
+            TestPlatformMgr.Install();
+
+            // What the game's prefab holds for the systems with serialized fields.
+            var director = new GameObject("director").AddComponent<PlayableDirector>();
+            var throbber = new GameObject("throbber").AddComponent<PlayableDirector>();
+            throbber.gameObject.SetActive(false);
+            director.transform.SetParent(m_prefabObjects.transform);
+            throbber.transform.SetParent(m_prefabObjects.transform);
+            var fader = m_prefabObjects.AddComponent<ScreenFaderBhv>();
+            Set(fader, "m_playableDirector", director);
+            Set(fader, "m_throbber", throbber);
+            Set(fader, "m_fadeTransitions", new SceneTransitionDefinition());
+
+            var scenes = m_prefabObjects.AddComponent<TalbeVikSceneManagerBhv>();
+            scenes.m_categoryData = m_categories;
+            scenes.m_dependencyData = m_sceneDependencies;
+            Set(m_sceneDependencies, "m_data", new List<SceneDependancyData.SceneDependency>());
+
+            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                Set(m_prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
+            Set(m_prefabObjects.AddComponent<InputSystemBhv>(), "m_iconMap", m_prompts);
+
+            m_fixture.HeldSystem = m_prefabObjects;
+            FlowInstaller installer = m_fixture.Install<FlowInstaller>(Dependencies);
+            for (int i = 0; i < 60 && installer.State == InstallerState.Loading; i++) Player.RunFrame(1f / 60f);
+            Assert.Equal(InstallerState.Loaded, installer.State);
+            m_modes = installer.Systems.Get<GameModeMgr>(createIfMissing: false);
+            RunUntilSettled();
+            FlowListener.Log.Clear();
+        }
+
+        public void Dispose()
+        {
+            foreach (string scene in new[] { GameModeType.HERO_SELECT.m_sceneName, GameModeType.INN.m_sceneName })
+            {
+                if (SceneManager.GetSceneByName(scene).isLoaded) SceneManager.UnloadSceneAsync(scene);
+            }
+            InstallerFixture.RunFrames(2);
+            m_fixture.Dispose();
+            if (m_prefabObjects != null) Object.DestroyImmediate(m_prefabObjects);
+            Object.DestroyImmediate(m_prompts);
+            Object.DestroyImmediate(m_categories);
+            Object.DestroyImmediate(m_sceneDependencies);
+            TestPlatformMgr.Remove();
+            StandInCatalog.Clear();
+            FlowListener.Log.Clear();
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private void RunUntilSettled()
+        {
+            for (int i = 0; i < 200 && (GameModeMgr.IsLoadingGameMode || m_modes.IsChangingState()); i++)
+            {
+                Player.RunFrame(1f / 60f);
+            }
+            Assert.False(m_modes.IsChangingState(), "the mode change never finished");
+        }
+
+        private void SetModeAndWait(GameModeType mode)
+        {
+            m_modes.SetMode(mode, transitionOverride: SceneTransition.SKIP, showTransitionThrobberOverride: false);
+            RunUntilSettled();
+        }
+
+        [Fact]
+        public void SetModeExitsTheOldModeLoadsTheNewModesSceneAndEntersIt()
+        {
+            SetModeAndWait(GameModeType.HERO_SELECT);
+
+            Assert.Equal(GameModeType.HERO_SELECT, GameModeMgr.CurrentMode);
+            Assert.Equal(GameModeType.HERO_SELECT.m_sceneName, SceneManager.GetActiveScene().name);
+            Assert.Equal(new[]
+            {
+                "system enter start HERO_SELECT", "hero_select enter start HERO_SELECT",
+                "system enter complete HERO_SELECT", "hero_select enter complete HERO_SELECT",
+            }, FlowListener.Log);
+
+            FlowListener.Log.Clear();
+            SetModeAndWait(GameModeType.INN);
+
+            Assert.Equal(GameModeType.INN, GameModeMgr.CurrentMode);
+            Assert.Equal(GameModeType.HERO_SELECT, m_modes.GetPreviousMode());
+            Assert.False(SceneManager.GetSceneByName(GameModeType.HERO_SELECT.m_sceneName).isLoaded);
+            Assert.True(SceneManager.GetSceneByName(GameModeType.INN.m_sceneName).isLoaded);
+            Assert.Equal(new[]
+            {
+                "system exit start HERO_SELECT", "hero_select exit start HERO_SELECT",
+                "system exit complete HERO_SELECT", "hero_select exit complete HERO_SELECT",
+            }, FlowListener.Log.Take(4));
+            // The outgoing scene may still be unloading when INN is entered (see the report); only the new mode's
+            // receivers are checked here.
+            Assert.Equal(new[]
+            {
+                "system enter start INN", "inn enter start INN",
+                "system enter complete INN", "inn enter complete INN",
+            }, FlowListener.Log.Skip(4).Where(line => !line.StartsWith("hero_select")));
+        }
+
+        // HERO_SELECT cannot transition to itself, DRIVING can: asking again for the current mode is ignored or
+        // runs a full exit and enter.
+        [Theory]
+        [InlineData("HERO_SELECT", new string[0])]
+        [InlineData("DRIVING", new[] { "system exit start DRIVING", "system exit complete DRIVING", "system enter start DRIVING", "system enter complete DRIVING" })]
+        public void SetModeToTheCurrentModeRunsOnlyForModesThatMayTransitionToThemselves(string modeName, string[] heard)
+        {
+            GameModeType mode = GameModeType.Cast(modeName);
+            SetModeAndWait(mode);
+            FlowListener.Log.Clear();
+
+            SetModeAndWait(mode);
+
+            Assert.Equal(mode, GameModeMgr.CurrentMode);
+            Assert.Equal(heard, FlowListener.Log.Where(line => line.StartsWith("system")));
+        }
+
+        // A second SetMode made while a change is still running waits for it: the first mode is fully entered
+        // before it is exited for the second.
+        [Fact]
+        public void SetModeDuringAChangeWaitsForItToFinish()
+        {
+            m_modes.SetMode(GameModeType.HERO_SELECT, transitionOverride: SceneTransition.SKIP, showTransitionThrobberOverride: false);
+            SetModeAndWait(GameModeType.INN);
+
+            Assert.Equal(GameModeType.INN, GameModeMgr.CurrentMode);
+            Assert.Equal(GameModeType.HERO_SELECT, m_modes.GetPreviousMode());
+            Assert.Equal(new[]
+            {
+                "system enter start HERO_SELECT", "system enter complete HERO_SELECT",
+                "system exit start HERO_SELECT", "system exit complete HERO_SELECT",
+                "system enter start INN", "system enter complete INN",
+            }, FlowListener.Log.Where(line => line.StartsWith("system")));
+        }
+    }
+}

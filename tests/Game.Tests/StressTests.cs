@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Assets.Code.Actor;
+using Assets.Code.Actor.Events;
+using Assets.Code.Campaign;
+using Assets.Code.Combat;
+using Assets.Code.Effect;
+using Assets.Code.Events;
+using Assets.Code.Library;
+using Assets.Code.Resource;
+using Assets.Code.Skill;
+using Assets.Code.Source;
+using Assets.Code.Stress;
+using Assets.Code.Utils;
+using Game.Tests.Actors;
+using Game.Tests.Combat;
+using LoadingSequencer.Src;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Stress
+{
+    /// <summary>
+    /// Stress on heroes: triggers read from the data files queue stress on the party when a battle
+    /// event happens, the run's StressManager applies them one at a time, and a hero whose stress
+    /// reaches its max is overstressed and gets one of its class's overstresses.
+    /// </summary>
+    public class StressTests : CombatTestBase, IDisposable
+    {
+        private readonly BattleScope m_Scope;
+        private readonly StressManager m_Stress = new StressManager();
+
+        // Built in the constructor, after the base has filled the game's tables; the run starts its
+        // stress manager at PreLoad.
+        public StressTests()
+        {
+            m_Scope = new BattleScope("m_CritDamageMultiplications,1,2,3\n");
+            m_Stress.InitPreLoad();
+        }
+
+        public void Dispose()
+        {
+            m_Stress.Destroy();
+            m_Scope.Dispose();
+        }
+
+        private static ActorInstance Actor(uint guid) => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
+
+        private static void JoinParty(params uint[] guids)
+        {
+            var entries = (List<RosterEntry>)typeof(Roster).GetField("m_Entries", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(SingletonMonoBehaviour<CampaignBhv>.Instance.Roster);
+            foreach (uint guid in guids)
+            {
+                var entry = new RosterEntry(Actor(guid).ActorDataId, guid);
+                // New entries start idle, as the roster adds heroes, and then join the party.
+                entry.SetRosterStatus(RosterStatusType.IDLE);
+                entry.SetRosterStatus(RosterStatusType.PARTY);
+                entries.Add(entry);
+            }
+        }
+
+        // The library reads every *.StressTrigger.csv file in the Excel folder at SystemStart.
+        private static void LoadStressTriggers(params (string name, string text)[] files)
+        {
+            string previousDirectory = Environment.CurrentDirectory;
+            bool hadGroupData = ResourceGroupCsvDatabase.HasInstance();
+            string root = Path.Combine(Path.GetTempPath(), "tstress-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "Excel"));
+            var database = ScriptableObject.CreateInstance<ResourceDatabaseText>();
+            try
+            {
+                foreach (var (name, text) in files)
+                {
+                    File.WriteAllText(Path.Combine(root, "Excel", name + ".StressTrigger.csv"), text);
+                }
+                Environment.CurrentDirectory = root;
+                database.m_FileTypeFilters = new List<string> { "StressTrigger" };
+                database.m_FileExtension = "csv";
+                LibraryStressTrigger library = LibraryStressTrigger.LibraryStressTriggerInstance;
+                library.m_ResourceDatabase = database;
+                var loader = new LoadSequencer();
+                loader.RegisterOperations(library);
+                ActorSystems.Run(loader, "SystemStart");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = previousDirectory;
+                Directory.Delete(root, true);
+                UnityEngine.Object.DestroyImmediate(database);
+                if (!hadGroupData)
+                {
+                    ResourceGroupCsvDatabase.ResetForExpPlayMode();
+                }
+            }
+        }
+
+        private const string HeroStats = "key_map,speed,health_max,stress_max\nadd_stats,{0},10,20\n";
+
+        [Fact]
+        public void CritOfAPartyHeroQueuesTheDataTriggersByRoleAndEachProcessAppliesOne()
+        {
+            LoadStressTriggers(
+                ("crit_seen", "m_Type,crit\nm_RoleType,OBSERVING_PERFORMER\nm_Chance,1\nm_Stress,10\n"),
+                ("crit_relief", "m_Type,crit\nm_RoleType,PERFORMER\nm_Chance,1\nm_Stress,-5\n"),
+                ("crit_hurt", "m_Type,crit\nm_RoleType,TARGET\nm_Chance,1\nm_Stress,7\n"),
+                ("death_seen", "m_Type,death\nm_RoleType,OBSERVING_TARGET\nm_Chance,1\nm_Stress,30\n"));
+            uint hero = m_Scope.AddActor("hero", string.Format(HeroStats, 3), "m_IsStressTriggerValid,true\n");
+            uint friend = m_Scope.AddActor("friend", string.Format(HeroStats, 2), "m_IsStressTriggerValid,true\n");
+            uint enemy = m_Scope.AddActor("enemy", string.Format(HeroStats, 1), "m_IsStressTriggerValid,true\n");
+            JoinParty(hero, friend);
+            Actor(hero).ApplyStressDamage(8, SourceType.DEBUG);
+            BattleTeams teams = m_Scope.CreateTeams(new[] { hero, friend }, new[] { enemy });
+            m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", "key_map,health_damage,crit_chance\nadd_stats,1,1\n");
+            var turnOrder = new BattleTurnOrder(teams);
+            turnOrder.Create(new BattleTurnOrder.Parameters());
+            var skills = new SkillCalculation(teams, turnOrder, new BattleTracking(teams));
+            skills.Create();
+            turnOrder.StartRound(); // the hero's turn
+
+            var input = new SkillCalculation.Input(hero, "strike", enemy);
+            skills.AddPotentialResult(input, new List<uint> { enemy });
+            skills.SetFinalInput(input);
+            skills.FinalizeResults();
+
+            // The enemy target is not in the party and the death trigger is of another type, so only the
+            // friend (observer) and the hero (performer) are queued.
+            Assert.True(m_Stress.AttemptProcessTrigger());
+            Assert.True(m_Stress.AttemptProcessTrigger());
+            Assert.False(m_Stress.AttemptProcessTrigger());
+            Assert.Equal(3f, Actor(hero).GetStress());
+            Assert.Equal(10f, Actor(friend).GetStress());
+            Assert.Equal(0f, Actor(enemy).GetStress());
+            Assert.Equal(0.5f, Actor(friend).GetStressPercent());
+        }
+
+        [Theory]
+        [InlineData(20, 25f, 0f, 20f, true)]   // damage stops at the max, which is overstress
+        [InlineData(20, 12f, 5f, 7f, false)]
+        [InlineData(20, 5f, 9f, 0f, false)]    // a heal stops at zero
+        [InlineData(0, 5f, 0f, 0f, false)]     // no stress max: stress is off for the class
+        public void StressStaysBetweenZeroAndTheMaxAndOnlyTheMaxIsOverstress(int stressMax, float damage, float heal, float expected, bool overstressed)
+        {
+            uint hero = m_Scope.AddActor("hero", $"key_map,speed,health_max,stress_max\nadd_stats,1,10,{stressMax}\n");
+            ActorInstance actor = Actor(hero);
+
+            actor.ApplyStressDamage(damage, SourceType.DEBUG);
+            actor.ApplyStressHeal(heal, SourceType.DEBUG);
+
+            Assert.Equal(expected, actor.GetStress());
+            Assert.Equal(overstressed, actor.GetIsOverstressed());
+        }
+
+        [Fact]
+        public void OverstressedHeroGetsItsClassOverstressWhoseEffectsApplyAndAreAnnounced()
+        {
+            var effect = new EffectDefinition("calm_down", "m_StressHeal,5\n");
+            effect.Init();
+            Library<string, EffectDefinition>.Instance.AddLibraryElement(effect);
+            effect.PostInit();
+            var rally = new OverstressDefinition("rally", "m_Chance,1\nm_LeaningChange,2\neffects,calm_down\n");
+            Library<string, OverstressDefinition>.Instance.AddLibraryElement(rally);
+            uint calm = m_Scope.AddActor("calm", string.Format(HeroStats, 2), "overstresses,rally\n");
+            uint broken = m_Scope.AddActor("broken", string.Format(HeroStats, 1), "overstresses,rally\n");
+            JoinParty(calm, broken);
+            m_Scope.CreateTeams(new[] { calm, broken }, new[] { m_Scope.AddActor("enemy", string.Format(HeroStats, 1)) }); // only actors in battle answer
+            Actor(calm).ApplyStressDamage(19, SourceType.DEBUG);
+
+            Assert.False(m_Stress.GetIsAnyActorOverstressed());
+            Assert.False(m_Stress.ProcessOverstressedActor(calm, out _));
+
+            Actor(broken).ApplyStressDamage(20, SourceType.DEBUG);
+            Assert.Equal(broken, m_Stress.GetFirstOverstressedActorGuid());
+            Assert.True(m_Stress.ProcessOverstressedActor(broken, out OverstressDefinition picked));
+            Assert.Same(rally, picked);
+            Assert.True(picked.IsPositive);
+
+            var announced = new List<uint>();
+            Action<EventActorOverstress> listener = e => announced.Add(e.m_ActorGuid);
+            EventManager.AddListener(listener);
+            try
+            {
+                Actor(broken).ApplyPendingOverstress();
+            }
+            finally
+            {
+                EventManager.RemoveListener(listener);
+            }
+            Assert.Equal(new[] { broken }, announced);
+            Assert.Equal(15f, Actor(broken).GetStress());
+            Assert.False(m_Stress.GetIsAnyActorOverstressed());
+        }
+
+        [Theory]
+        [InlineData("m_Type,crit\nm_Chance,0.5\nm_Stress,-5\n", true)]  // relief is a negative stress
+        [InlineData("m_Type,crit\nm_Chance,0\nm_Stress,5\n", false)]
+        [InlineData("m_Type,crit\nm_Chance,0.5\nm_Stress,0\n", false)]
+        public void StressTriggerDataNeedsAPositiveChanceAndANonZeroStress(string sheet, bool valid)
+        {
+            Assert.Equal(valid, new StressTriggerDefinition("trigger", sheet).Validate());
+        }
+    }
+}
