@@ -17,7 +17,6 @@ namespace UnityEngine.AddressableAssets
         public AssetReference(string guid) { m_AssetGUID = guid; }
 
         public virtual string AssetGUID => m_AssetGUID;
-        public virtual string SubObjectName { get => m_SubObjectName; set => m_SubObjectName = value; }
         public virtual object RuntimeKey => string.IsNullOrEmpty(m_SubObjectName) ? m_AssetGUID ?? "" : $"{m_AssetGUID}[{m_SubObjectName}]";
         public AsyncOperationHandle OperationHandle { get => m_Operation; internal set => m_Operation = value; }
         public virtual Object Asset => m_Operation.IsValid() ? m_Operation.Result as Object : null;
@@ -87,8 +86,6 @@ namespace UnityEngine.AddressableAssets
     {
         [SerializeField] private string m_LabelString;
         public string labelString { get => m_LabelString; set => m_LabelString = value; }
-        public object RuntimeKey => m_LabelString ?? "";
-        public bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_LabelString);
         public override string ToString() => m_LabelString;
         public override int GetHashCode() => m_LabelString?.GetHashCode() ?? 0;
         public override bool Equals(object obj) => obj is AssetLabelReference l && l.m_LabelString == m_LabelString;

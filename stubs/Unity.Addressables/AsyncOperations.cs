@@ -100,15 +100,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => Op.Status;
         public object Result => Op.Result;
         public Exception OperationException => Op.Error;
-        public float PercentComplete => Op.Progress;
-        public string DebugName => IsValid() ? m_Op.Name : "InvalidHandle";
-        public Task<object> Task => Op.GetTask();
 
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var d = value; Op.AddCallback(d, o => d(new AsyncOperationHandle(o))); }
-            remove { Op.RemoveCallback(value); }
-        }
 
         public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(m_Op, m_Version);
 
@@ -166,7 +158,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             return Result;
         }
 
-        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(m_Op, m_Version);
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.m_Op, h.m_Version);
 

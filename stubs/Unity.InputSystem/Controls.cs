@@ -16,12 +16,10 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
         public string displayName => m_DisplayName ?? Humanize(m_Name);
-        public InputControl parent => m_Parent;
         public InputDevice device => m_Device;
         public string layout => GetType().Name.Replace("Control", "");
         public string path => m_Parent == null ? "/" + m_Name : m_Parent.path + "/" + m_Name;
         public abstract object ReadValueAsObject();
-        public InputControl this[string path] => InputControlPath.FindChild(this, path.Split('/'), 0);
         public override string ToString() => $"{layout}:{path}";
 
         // How far the control is from rest: 0 when idle.

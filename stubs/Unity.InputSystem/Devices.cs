@@ -23,8 +23,6 @@ namespace UnityEngine.InputSystem
     {
         internal static int s_NextId;
         public int deviceId { get; internal set; }
-        public bool added => InputSystem.s_Devices.Contains(this);
-        public bool enabled => added;
         internal override float Magnitude => 0f;
         public override object ReadValueAsObject() => null;
 

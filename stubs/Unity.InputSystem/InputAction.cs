@@ -39,7 +39,6 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
         public InputActionType type => m_Type;
-        public Guid id => Guid.Parse(m_Id);
         public string expectedControlType { get => m_ExpectedControlType; set => m_ExpectedControlType = value; }
         public InputActionMap actionMap => m_Map;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings);
@@ -54,9 +53,7 @@ namespace UnityEngine.InputSystem
             }
         }
         public bool enabled => m_Enabled;
-        public InputActionPhase phase { get { InputSystem.EnsureUpdated(); return m_Phase; } }
         public InputControl activeControl { get { InputSystem.EnsureUpdated(); return m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed ? m_Active : null; } }
-        public bool triggered => WasPerformedThisFrame();
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -87,11 +84,6 @@ namespace UnityEngine.InputSystem
         public void Dispose() => Disable();
 
         public TValue ReadValue<TValue>() where TValue : struct { InputSystem.EnsureUpdated(); return Convert<TValue>(m_Value, m_Magnitude); }
-        public object ReadValueAsObject() { InputSystem.EnsureUpdated(); return m_Value; }
-        public bool IsPressed() { InputSystem.EnsureUpdated(); return m_Magnitude >= InputSystem.settings.defaultButtonPressPoint; }
-        public bool WasPressedThisFrame() { InputSystem.EnsureUpdated(); return m_PressUpdate == InputSystem.s_UpdateCount; }
-        public bool WasReleasedThisFrame() { InputSystem.EnsureUpdated(); return m_ReleaseUpdate == InputSystem.s_UpdateCount; }
-        public bool WasPerformedThisFrame() { InputSystem.EnsureUpdated(); return m_PerformedUpdate == InputSystem.s_UpdateCount; }
 
         public override string ToString() => m_Map != null ? $"{m_Map.name}/{m_Name}" : m_Name;
 
@@ -266,13 +258,10 @@ namespace UnityEngine.InputSystem
             public InputControl control { get; }
             public double time { get; }
             public double startTime { get; }
-            public double duration => time - startTime;
             public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Magnitude);
-            public object ReadValueAsObject() => m_Value;
-            public bool ReadValueAsButton() => m_Magnitude >= InputSystem.settings.defaultButtonPressPoint;
             public override string ToString() => $"{{ action={action} phase={phase} control={control} }}";
         }
     }

@@ -19,8 +19,6 @@ namespace UnityEngine.InputSystem
         public InputActionMap(string name = null) { m_Name = name; }
 
         public string name => m_Name;
-        public Guid id => Guid.Parse(m_Id);
-        public InputActionAsset asset => m_Asset;
         public bool enabled => m_Actions.Any(a => a.enabled);
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions);
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Actions.SelectMany(a => a.m_Bindings).ToList());
@@ -46,8 +44,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
 
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_Maps);
-        public bool enabled => m_Maps.Any(m => m.enabled);
-        public void Enable() { foreach (InputActionMap m in m_Maps) m.Enable(); }
         public void Disable() { foreach (InputActionMap m in m_Maps) m.Disable(); }
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
@@ -92,47 +88,7 @@ namespace UnityEngine.InputSystem
             return root.ToJsonString(new JsonSerializerOptions { WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
 
-        // Reads the JSON form that ToJson writes (the form of an .inputactions file).
-        public void LoadFromJson(string json)
-        {
-            foreach (InputActionMap m in m_Maps) m.Disable();
-            m_Maps.Clear();
-            JsonNode root = JsonNode.Parse(json);
-            if (root?["name"] != null) name = (string)root["name"];
-            foreach (JsonNode mj in root?["maps"]?.AsArray() ?? new JsonArray())
-            {
-                InputActionMap map = this.AddActionMap((string)mj["name"]);
-                if (mj["id"] != null) map.m_Id = (string)mj["id"];
-                foreach (JsonNode aj in mj["actions"]?.AsArray() ?? new JsonArray())
-                {
-                    Enum.TryParse((string)aj["type"] ?? "Value", out InputActionType type);
-                    InputAction action = map.AddAction((string)aj["name"], type);
-                    if (aj["id"] != null) action.m_Id = (string)aj["id"];
-                    action.expectedControlType = (string)aj["expectedControlType"];
-                }
-                foreach (JsonNode bj in mj["bindings"]?.AsArray() ?? new JsonArray())
-                {
-                    InputAction action = map.FindAction((string)bj["action"]);
-                    if (action == null) continue;
-                    var b = new InputBinding((string)bj["path"], action.name, Empty(bj["groups"]), Empty(bj["processors"]), Empty(bj["interactions"]), (string)bj["name"] ?? "")
-                    {
-                        isComposite = (bool?)bj["isComposite"] ?? false,
-                        isPartOfComposite = (bool?)bj["isPartOfComposite"] ?? false,
-                    };
-                    if (Guid.TryParse((string)bj["id"], out Guid id)) b.id = id;
-                    action.Bind(b);
-                }
-            }
-        }
 
-        private static string Empty(JsonNode n) { string s = (string)n; return string.IsNullOrEmpty(s) ? null : s; }
-
-        public static InputActionAsset FromJson(string json)
-        {
-            var asset = CreateInstance<InputActionAsset>();
-            asset.LoadFromJson(json);
-            return asset;
-        }
     }
 
     public class InputActionReference : ScriptableObject
@@ -142,24 +98,9 @@ namespace UnityEngine.InputSystem
         private InputAction m_Action;
 
         public InputAction action => m_Action ??= m_Asset != null ? m_Asset.FindAction(m_ActionId) : null;
-        public InputActionAsset asset => m_Asset;
 
-        public void Set(InputAction action)
-        {
-            m_Action = action;
-            m_Asset = action?.actionMap?.asset;
-            m_ActionId = action?.m_Id;
-            name = action == null ? null : action.actionMap != null ? $"{action.actionMap.name}/{action.name}" : action.name;
-        }
 
-        public void Set(InputActionAsset asset, string mapName, string actionName) => Set(asset.FindActionMap(mapName, true).FindAction(actionName, true));
 
-        public static InputActionReference Create(InputAction action)
-        {
-            var reference = CreateInstance<InputActionReference>();
-            reference.Set(action);
-            return reference;
-        }
 
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
         public override string ToString() => action?.ToString() ?? base.ToString();
@@ -188,8 +129,6 @@ namespace UnityEngine.InputSystem
 
         public static BindingSyntax AddBinding(this InputAction action, InputBinding binding) => action.Bind(binding);
 
-        public static BindingSyntax AddBinding(this InputAction action, string path, string interactions = null, string processors = null, string groups = null)
-            => action.Bind(new InputBinding(path, action.name, groups, processors, interactions));
 
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite, string interactions = null, string processors = null)
         {
@@ -202,7 +141,6 @@ namespace UnityEngine.InputSystem
             private readonly InputAction m_Action;
             private readonly int m_Index;
             internal BindingSyntax(InputAction action, int index) { m_Action = action; m_Index = index; }
-            public InputBinding binding => m_Action.m_Bindings[m_Index];
         }
 
         public readonly struct CompositeSyntax

@@ -30,8 +30,6 @@ namespace UnityEngine.InputSystem
         public bool isPartOfComposite { get => m_IsPartOfComposite; set => m_IsPartOfComposite = value; }
         public bool hasOverrides => overridePath != null || overrideInteractions != null || overrideProcessors != null;
         public string effectivePath => overridePath ?? m_Path;
-        public string effectiveInteractions => overrideInteractions ?? m_Interactions;
-        public string effectiveProcessors => overrideProcessors ?? m_Processors;
 
         internal bool InGroup(string group)
         {

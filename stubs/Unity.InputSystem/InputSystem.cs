@@ -55,11 +55,6 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RemoveDevice(InputDevice device)
-        {
-            s_Devices.Remove(device);
-            s_Queue.RemoveAll(e => e.control.device == device);
-        }
 
         // Feeds a new value (bool, float, Vector2) to a control; it takes effect on the next input update (next frame).
         public static void QueueDeltaStateEvent<TDelta>(InputControl control, TDelta delta, double time = -1) where TDelta : struct

@@ -16,7 +16,6 @@ namespace UnityEngine.InputSystem.Utilities
             for (int i = 0; i < Count; i++) if (predicate(m_Items[i])) return i;
             return -1;
         }
-        public TValue[] ToArray() { var a = new TValue[Count]; m_Items?.CopyTo(a, 0); return a; }
         public IEnumerator<TValue> GetEnumerator() { for (int i = 0; i < Count; i++) yield return m_Items[i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

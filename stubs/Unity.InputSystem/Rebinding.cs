@@ -68,7 +68,6 @@ namespace UnityEngine.InputSystem
             action.m_Bindings[bindingIndex] = b;
         }
 
-        public static void RemoveBindingOverride(this InputAction action, int bindingIndex) => ApplyBindingOverride(action, bindingIndex, null);
 
         public static void RemoveAllBindingOverrides(this InputAction action)
         {
@@ -130,8 +129,6 @@ namespace UnityEngine.InputSystem
             private ButtonControl m_Candidate;
             private float m_CandidateTime;
 
-            public InputAction action => m_Action;
-            public InputControl selectedControl => m_Candidate;
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }

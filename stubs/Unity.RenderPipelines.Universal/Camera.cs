@@ -13,7 +13,6 @@ namespace UnityEngine.Rendering.Universal
         [SerializeField] private LayerMask m_VolumeLayerMask = 1;
         [SerializeField] private List<Camera> m_Cameras = new List<Camera>();
 
-        public int rendererIndex => m_RendererIndex;
         public void SetRenderer(int index) => m_RendererIndex = index;
 
         public LayerMask volumeLayerMask { get => m_VolumeLayerMask; set => m_VolumeLayerMask = value; }

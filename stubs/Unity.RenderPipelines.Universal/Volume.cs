@@ -14,15 +14,7 @@ namespace UnityEngine.Rendering
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
 
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            if (Has(typeof(T))) throw new InvalidOperationException("Component already exists in the volume");
-            var component = CreateInstance<T>();
-            components.Add(component);
-            return component;
-        }
 
-        public void Remove<T>() where T : VolumeComponent => components.RemoveAll(c => c is T);
 
         public bool Has(Type type) => components.Exists(c => c != null && c.GetType() == type);
 

@@ -18,8 +18,6 @@ namespace TMPro
     public class TMP_SpriteCharacter
     {
         public TMP_SpriteCharacter() { }
-        public TMP_SpriteCharacter(uint unicode, string name) { this.unicode = unicode; this.name = name; }
-        public uint unicode { get; set; }
         public string name { get; set; }
     }
 

@@ -21,8 +21,6 @@ namespace TMPro
         [System.NonSerialized] private int m_Caret;
 
         public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public bool readOnly { get; set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
@@ -31,7 +29,6 @@ namespace TMPro
         public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Mathf.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text; } }
         public int caretPosition { get => m_Caret; set => m_Caret = Mathf.Clamp(value, 0, m_Text.Length); }
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         protected void SetText(string value, bool sendCallback = true)
         {
@@ -82,8 +79,6 @@ namespace TMPro
             [SerializeField] private Sprite m_Image;
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
             public string text { get => m_Text; set => m_Text = value; }
             public Sprite image { get => m_Image; set => m_Image = value; }
         }
@@ -99,12 +94,8 @@ namespace TMPro
         [System.NonSerialized] private bool m_Expanded;
 
         public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => SetValue(value); }
-        public bool IsExpanded => m_Expanded;
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
         private void SetValue(int v, bool sendCallback = true)
@@ -120,9 +111,6 @@ namespace TMPro
             if (m_CaptionText != null) m_CaptionText.text = data.text ?? "";
             if (m_CaptionImage != null) { m_CaptionImage.sprite = data.image; m_CaptionImage.enabled = data.image != null; }
         }
-        public void AddOptions(List<OptionData> opts) { options.AddRange(opts); RefreshShownValue(); }
-        public void AddOptions(List<string> opts) { foreach (string s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> opts) { foreach (Sprite s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
         public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
         public void Hide() => m_Expanded = false;

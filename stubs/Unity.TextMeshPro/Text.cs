@@ -41,14 +41,6 @@ namespace TMPro
             set { value ??= string.Empty; if (m_text == value) return; m_text = value; havePropertiesChanged = true; SetLayoutDirty(); }
         }
         public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0, 0, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2, float arg3) => text = Format(sourceText, arg0, arg1, arg2, arg3, 0, 0, 0, 0);
-        public void SetText(StringBuilder sourceText) => text = sourceText?.ToString();
-        public void SetText(char[] sourceText) => text = sourceText == null ? string.Empty : new string(sourceText);
-        public void SetText(char[] sourceText, int start, int length) => text = sourceText == null ? string.Empty : new string(sourceText, start, length);
 
         // "{0}" writes the argument; "{0:2}" writes it with two decimals.
         private static string Format(string s, params float[] args)
@@ -65,7 +57,6 @@ namespace TMPro
 
         public string GetParsedText() => richText ? s_Tags.Replace(m_text ?? "", "") : m_text ?? "";
 
-        public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; if (value != null && m_sharedMaterial == null) m_sharedMaterial = value.material; } }
         public virtual Material fontSharedMaterial { get => m_sharedMaterial; set => m_sharedMaterial = value; }
         public virtual Material fontMaterial
         {
@@ -81,17 +72,13 @@ namespace TMPro
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
         public bool richText { get; set; } = true;
-        public float lineSpacing { get; set; }
-        public Vector4 margin { get; set; }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
         public bool havePropertiesChanged { get; set; }
-        public float alpha { get => color.a; set { Color c = color; c.a = value; color = c; } }
 
 
         // Plain measure: each visible character is half the font size wide; lines are 1.2 font sizes high.
         public virtual float preferredWidth => TextMeasure.Width(GetParsedText(), m_fontSize);
         public virtual float preferredHeight => TextMeasure.Height(GetParsedText(), m_fontSize);
-        public Vector2 GetRenderedValues() => GetRenderedValues(true);
         public Vector2 GetRenderedValues(bool onlyVisibleCharacters)
         {
             string p = GetParsedText();

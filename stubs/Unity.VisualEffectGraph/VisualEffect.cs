@@ -10,16 +10,11 @@ namespace UnityEngine.VFX
         private readonly Dictionary<string, Vector3> m_vector3s = new Dictionary<string, Vector3>();
         private readonly Dictionary<string, Vector4> m_vector4s = new Dictionary<string, Vector4>();
 
-        public bool HasFloat(string name) => name != null && m_floats.ContainsKey(name);
         public bool HasVector3(string name) => name != null && m_vector3s.ContainsKey(name);
-        public bool HasVector4(string name) => name != null && m_vector4s.ContainsKey(name);
 
         public void SetFloat(string name, float f) { if (name != null) m_floats[name] = f; }
         public void SetVector3(string name, Vector3 v) { if (name != null) m_vector3s[name] = v; }
         public void SetVector4(string name, Vector4 v) { if (name != null) m_vector4s[name] = v; }
 
-        public float GetFloat(string name) => name != null && m_floats.TryGetValue(name, out var f) ? f : 0f;
-        public Vector3 GetVector3(string name) => name != null && m_vector3s.TryGetValue(name, out var v) ? v : Vector3.zero;
-        public Vector4 GetVector4(string name) => name != null && m_vector4s.TryGetValue(name, out var v) ? v : Vector4.zero;
     }
 }

@@ -66,7 +66,6 @@ namespace Cinemachine
     public abstract class CinemachineExtension : MonoBehaviour
     {
         [NonSerialized] CinemachineVirtualCameraBase m_Vcam;
-        public CinemachineVirtualCameraBase VirtualCamera => m_Vcam != null ? m_Vcam : (m_Vcam = GetComponent<CinemachineVirtualCameraBase>());
 
         protected virtual void Awake() { m_Vcam = GetComponent<CinemachineVirtualCameraBase>(); }
         protected virtual void OnEnable() { }

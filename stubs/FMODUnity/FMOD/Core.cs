@@ -169,7 +169,6 @@ namespace FMOD
     {
         public IntPtr handle;
         public Channel(IntPtr ptr) { handle = ptr; }
-        public bool isValid() => HandleTable.Get<ChannelState>(handle) != null;
     }
 
     public struct ChannelGroup

@@ -387,7 +387,6 @@ namespace FMOD.Studio
     {
         public IntPtr handle;
         public VCA(IntPtr ptr) { handle = ptr; }
-        public bool isValid() => HandleTable.Get<VcaState>(handle) != null;
 
         public RESULT setVolume(float volume)
         {

@@ -43,13 +43,6 @@ namespace UnityEngine.Timeline
             get { foreach (var t in OutputTracks()) foreach (var b in t.outputs) yield return b; }
         }
 
-        public void CreateMarkerTrack()
-        {
-            if (m_MarkerTrack != null) return;
-            m_MarkerTrack = CreateInstance<MarkerTrack>();
-            m_MarkerTrack.name = "Markers";
-            m_MarkerTrack.parent = this;
-        }
 
         public T CreateTrack<T>(TrackAsset parent, string trackName) where T : TrackAsset, new()
         {

@@ -19,8 +19,6 @@ namespace UnityEngine.Timeline
         public double start { get => m_Start; set => m_Start = Math.Max(0, value); }
         public double duration { get => m_Duration; set => m_Duration = Math.Max(0, value); }
         public double end => m_Start + m_Duration;
-        public double clipIn { get => m_ClipIn; set => m_ClipIn = Math.Max(0, value); }
-        public double timeScale { get => m_TimeScale; set => m_TimeScale = value > 0 ? value : 1; }
         public double easeInDuration { get => m_EaseIn; set => m_EaseIn = Math.Max(0, Math.Min(value, m_Duration)); }
         public double easeOutDuration { get => m_EaseOut; set => m_EaseOut = Math.Max(0, Math.Min(value, m_Duration)); }
         public double blendInDuration { get => m_BlendIn; set => m_BlendIn = Math.Max(0, value); }

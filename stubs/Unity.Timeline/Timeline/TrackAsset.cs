@@ -18,12 +18,7 @@ namespace UnityEngine.Timeline
         public bool muted { get => m_Muted; set => m_Muted = value; }
         public bool mutedInHierarchy => m_Muted || (m_Parent is TrackAsset t && t.mutedInHierarchy);
         public PlayableAsset parent { get => m_Parent; internal set => m_Parent = value; }
-        public TimelineAsset timelineAsset
-        {
-            get { PlayableAsset p = m_Parent; while (p is TrackAsset t) p = t.m_Parent; return p as TimelineAsset; }
-        }
         public bool hasClips => m_Clips.Count > 0;
-        public bool isEmpty => m_Clips.Count == 0 && m_Markers.Count == 0;
 
         public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
         internal List<TimelineClip> Clips => m_Clips;
@@ -97,15 +92,6 @@ namespace UnityEngine.Timeline
             return clip;
         }
 
-        public T CreateMarker<T>(double time) where T : ScriptableObject, IMarker
-        {
-            var m = CreateInstance<T>();
-            m.name = typeof(T).Name;
-            m.time = time;
-            m.Initialize(this);
-            if (m is Marker mk) m_Markers.Add(mk);
-            return m;
-        }
     }
 
     [Serializable]

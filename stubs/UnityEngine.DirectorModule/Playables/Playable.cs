@@ -122,7 +122,6 @@ namespace UnityEngine.Playables
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => N(playable).time;
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => N(playable).SetTime(value);
         public static double GetDuration<U>(this U playable) where U : struct, IPlayable => N(playable).duration;
-        public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => N(playable).speed;
         public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable => N(playable).speed = value;
         public static bool IsDone<U>(this U playable) where U : struct, IPlayable => N(playable) == null;
         public static void SetPropagateSetTime<U>(this U playable, bool value) where U : struct, IPlayable => N(playable).propagateSetTime = value;

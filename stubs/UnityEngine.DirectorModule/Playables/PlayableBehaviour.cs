@@ -52,7 +52,6 @@ namespace UnityEngine.Playables
     public class Notification : INotification
     {
         readonly PropertyName m_Id;
-        public Notification(string name) { m_Id = new PropertyName(name); }
         public PropertyName id => m_Id;
     }
 }

@@ -119,7 +119,6 @@ namespace UnityEngine.Playables
             played?.Invoke(this);
         }
         public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
-        public void Play(PlayableAsset asset, DirectorWrapMode mode) { m_WrapMode = mode; Play(asset); }
 
         public void Pause()
         {

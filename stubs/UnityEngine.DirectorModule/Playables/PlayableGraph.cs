@@ -103,7 +103,6 @@ namespace UnityEngine.Playables
         public bool IsValid() => m_Data != null && !m_Data.destroyed;
         public void Destroy() { if (IsValid()) m_Data.Destroy(); }
         public void Play() { var d = Data; d.playing = true; d.Start(); }
-        public void Stop() { var d = Data; d.playing = false; d.PauseAll(PlayState.Paused); }
         public bool IsPlaying() => IsValid() && m_Data.playing;
         public void Evaluate() => Evaluate(0f);
         public void Evaluate(float deltaTime) => Data.Evaluate(deltaTime, true, FrameData.EvaluationType.Evaluate);

@@ -41,8 +41,6 @@ namespace UnityEngine.Playables
     {
         internal readonly OutputData data;
         internal PlayableOutputHandle(OutputData d) { data = d; }
-        public static PlayableOutputHandle Null => default;
-        public bool IsValid() => data != null && !data.destroyed;
         public bool Equals(PlayableOutputHandle other) => data == other.data;
         public override bool Equals(object obj) => obj is PlayableOutputHandle h && Equals(h);
         public override int GetHashCode() => data?.GetHashCode() ?? 0;
@@ -68,7 +66,6 @@ namespace UnityEngine.Playables
     {
         readonly PlayableOutputHandle m_Handle;
         internal ScriptPlayableOutput(OutputData d) { m_Handle = new PlayableOutputHandle(d); }
-        public static ScriptPlayableOutput Null => default;
         public PlayableOutputHandle GetHandle() => m_Handle;
         public static ScriptPlayableOutput Create(PlayableGraph graph, string name) => new ScriptPlayableOutput(graph.AddOutput(name, typeof(ScriptPlayableOutput)));
         public static implicit operator PlayableOutput(ScriptPlayableOutput o) => new PlayableOutput(o.m_Handle.data);
@@ -79,7 +76,6 @@ namespace UnityEngine.Playables
     {
         static OutputData D<U>(U o) where U : struct, IPlayableOutput => o.GetHandle().data ?? throw new InvalidOperationException("This output is not valid.");
 
-        public static bool IsOutputNull<U>(this U output) where U : struct, IPlayableOutput => output.GetHandle().data == null;
         public static Object GetReferenceObject<U>(this U output) where U : struct, IPlayableOutput => D(output).referenceObject;
         internal static void SetReferenceObject<U>(this U output, Object value) where U : struct, IPlayableOutput => D(output).referenceObject = value;
         internal static void SetSourcePlayable<U, V>(this U output, V value, int port = 0) where U : struct, IPlayableOutput where V : struct, IPlayable

@@ -8,14 +8,12 @@ namespace UnityEngine.EventSystems
         protected bool m_Used;
         public virtual bool used => m_Used;
         public virtual void Reset() { m_Used = false; }
-        public virtual void Use() { m_Used = true; }
     }
 
     public class BaseEventData : AbstractEventData
     {
         private readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
         public GameObject selectedObject
         {
             get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
@@ -74,8 +72,6 @@ namespace UnityEngine.EventSystems
         public int depth;
         public int sortingLayer;
         public int sortingOrder;
-        public bool isValid => module != null && gameObject != null;
-        public void Clear() { this = default; }
         public override string ToString() => gameObject != null ? "Name: " + gameObject.name + ", distance: " + distance : "invalid";
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public class EventSystem : UIBehaviour
@@ -32,7 +31,6 @@ namespace UnityEngine.EventSystems
 
         public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        public BaseInputModule currentInputModule => m_CurrentInputModule;
         public bool alreadySelecting => m_SelectionGuard;
 
         public void UpdateModules()

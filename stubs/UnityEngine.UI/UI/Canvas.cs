@@ -50,7 +50,6 @@ namespace UnityEngine
         private Color m_Color = Color.white;
         public bool cull { get; set; }
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
     }

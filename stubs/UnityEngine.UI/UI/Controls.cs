@@ -33,11 +33,6 @@ namespace UnityEngine.UI
         [SerializeField] private ToggleGroup m_Group;
         [SerializeField] private bool m_IsOn;
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set { SetToggleGroup(value, true); }
-        }
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
@@ -127,18 +122,9 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         private float ClampValue(float input)
         {
@@ -266,9 +252,6 @@ namespace UnityEngine.UI
             [SerializeField] private string m_Text;
             [SerializeField] private Sprite m_Image;
             public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
             public string text { get => m_Text; set => m_Text = value; }
             public Sprite image { get => m_Image; set => m_Image = value; }
         }
@@ -283,14 +266,8 @@ namespace UnityEngine.UI
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
         [System.NonSerialized] private bool m_Expanded;
 
-        public RectTransform template { get => m_Template; set => m_Template = value; }
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => Set(value); }
-        public bool IsExpanded => m_Expanded;
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         private void Set(int v, bool sendCallback = true)
         {
@@ -305,10 +282,6 @@ namespace UnityEngine.UI
             if (m_CaptionText != null) m_CaptionText.text = data.text ?? "";
             if (m_CaptionImage != null) { m_CaptionImage.sprite = data.image; m_CaptionImage.enabled = data.image != null; }
         }
-        public void AddOptions(List<OptionData> opts) { options.AddRange(opts); RefreshShownValue(); }
-        public void AddOptions(List<string> opts) { foreach (string s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> opts) { foreach (Sprite s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
         public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
         public void Hide() => m_Expanded = false;
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
@@ -329,16 +302,10 @@ namespace UnityEngine.UI
         [System.NonSerialized] private bool m_Focused;
         [System.NonSerialized] private int m_Caret;
 
-        public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public bool readOnly { get; set; }
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public EndEditEvent onEndEdit { get; set; } = new EndEditEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Mathf.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text; } }
-        public int caretPosition { get => m_Caret; set => m_Caret = Mathf.Clamp(value, 0, m_Text.Length); }
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         protected void SetText(string value, bool sendCallback)
         {

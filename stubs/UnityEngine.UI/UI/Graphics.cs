@@ -42,7 +42,6 @@ namespace UnityEngine.UI
         }
         public virtual Texture mainTexture => material != null ? material.mainTexture : null;
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer
         {
             get
@@ -52,7 +51,6 @@ namespace UnityEngine.UI
                 return m_CanvasRenderer;
             }
         }
-        public int depth => -1;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
@@ -176,22 +174,13 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour, IMaterialModifier
     {
         [SerializeField] private bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
-        public RectTransform rectTransform => transform as RectTransform;
-        public Graphic graphic => GetComponent<Graphic>();
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
     }
 
-    public class RectMask2D : UIBehaviour
-    {
-        public Vector4 padding { get; set; }
-        public RectTransform rectTransform => transform as RectTransform;
-    }
 
     [ExecuteAlways]
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        public Graphic graphic => GetComponent<Graphic>();
     }
 
     public class Shadow : BaseMeshEffect
@@ -200,8 +189,6 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
         [SerializeField] private bool m_UseGraphicAlpha = true;
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
-        public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
     }
 
     public class Outline : Shadow { }

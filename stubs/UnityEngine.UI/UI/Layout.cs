@@ -201,10 +201,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
         [SerializeField] protected bool m_ChildScaleWidth, m_ChildScaleHeight, m_ReverseArrangement;
         public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
-        public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => SetProperty(ref m_ChildForceExpandHeight, value); }
-        public bool childControlWidth { get => m_ChildControlWidth; set => SetProperty(ref m_ChildControlWidth, value); }
-        public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
 
         private void GetChildSizes(RectTransform child, int axis, bool control, bool expand, out float min, out float pref, out float flex)
         {
@@ -309,10 +305,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Vector2 m_Spacing = Vector2.zero;
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
-        public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
-        public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public Constraint constraint { get => m_Constraint; set => SetProperty(ref m_Constraint, value); }
-        public int constraintCount { get => m_ConstraintCount; set => SetProperty(ref m_ConstraintCount, Mathf.Max(1, value)); }
 
         public override void CalculateLayoutInputHorizontal()
         {

@@ -58,10 +58,8 @@ namespace UnityEngine.UI
         [System.NonSerialized] private int m_CurrentIndex = -1;
 
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
-        public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
         public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public bool interactable
         {
             get => m_Interactable;

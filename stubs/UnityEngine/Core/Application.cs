@@ -38,8 +38,6 @@ namespace UnityEngine
         public static bool IsPlaying(Object obj) => true;
         public static bool isEditor => false;
         public static bool isBatchMode => true;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
         public static RuntimePlatform platform =>
@@ -58,10 +56,6 @@ namespace UnityEngine
         }
         static System.Reflection.Assembly Main => System.Reflection.Assembly.GetEntryAssembly();
         public static string version => Main?.GetName().Version?.ToString(3) ?? "0.0.0";
-        public static string productName => Main?.GetName().Name ?? "";
-        public static string companyName => "";
-        public static string identifier => productName;
-        public static string unityVersion => "2022.3";
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)

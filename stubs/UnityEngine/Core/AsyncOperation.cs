@@ -26,13 +26,7 @@ namespace UnityEngine
 
         public bool isDone => m_isDone;
         public float progress => m_progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_isDone) value?.Invoke(this); else m_completed += value; }
-            remove => m_completed -= value;
-        }
 
         internal void Complete()
         {

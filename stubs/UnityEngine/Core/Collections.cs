@@ -18,8 +18,6 @@ namespace Unity.Collections
             if (allocator <= Allocator.None) throw new ArgumentException("Allocator must be Temp, TempJob or Persistent", nameof(allocator));
             m_Buffer = new T[length];
         }
-        public NativeArray(T[] array, Allocator allocator) { m_Buffer = (T[])array.Clone(); }
-        public NativeArray(NativeArray<T> array, Allocator allocator) { m_Buffer = array.ToArray(); }
         T[] Buf => m_Buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated.");
         public bool IsCreated => m_Buffer != null;
         public int Length => Buf.Length;
@@ -27,12 +25,6 @@ namespace Unity.Collections
         public void Dispose() => m_Buffer = null;
         public T[] ToArray() => (T[])Buf.Clone();
         public void CopyTo(T[] array) => Array.Copy(Buf, array, Buf.Length);
-        public void CopyTo(NativeArray<T> array) => Array.Copy(Buf, array.Buf, Buf.Length);
-        public void CopyFrom(T[] array) => Array.Copy(array, Buf, Buf.Length);
-        public void CopyFrom(NativeArray<T> array) => Array.Copy(array.Buf, Buf, Buf.Length);
-        public static void Copy(NativeArray<T> src, NativeArray<T> dst) => Array.Copy(src.Buf, dst.Buf, src.Length);
-        public static void Copy(T[] src, NativeArray<T> dst) => Array.Copy(src, dst.Buf, src.Length);
-        public static void Copy(NativeArray<T> src, T[] dst) => Array.Copy(src.Buf, dst, src.Length);
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Buf).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public bool Equals(NativeArray<T> other) => ReferenceEquals(m_Buffer, other.m_Buffer);
@@ -82,25 +74,14 @@ namespace Unity.Profiling
     public readonly struct ProfilerMarker
     {
         readonly string m_Name;
-        public ProfilerMarker(string name) { m_Name = name; }
         public ProfilerMarker(ProfilerCategory category, string name) { m_Name = name; }
-        public void Begin() { }
-        public void End() { }
-        public AutoScope Auto() => default;
-        public readonly struct AutoScope : IDisposable { public void Dispose() { } }
     }
 }
 
 namespace UnityEngine.Profiling
 {
-    public sealed class Profiler
-    {
-        public static bool supported => false;
-        public static bool enabled { get; set; }
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
-    }
+    // src only names this namespace in using directives; the type keeps the namespace in existence.
+    public sealed class Profiler { }
 }
 
 namespace UnityEngine.Pool
@@ -138,11 +119,8 @@ namespace UnityEngine.Experimental.Audio
         public ushort channelCount => 2;
         public uint sampleRate => 48000;
         public uint maxSampleFrameCount => 8192;
-        public uint availableSampleFrameCount => 0;
-        public uint freeSampleFrameCount => maxSampleFrameCount;
         public uint freeSampleFrameCountLowThreshold { get; set; }
         public bool enableSampleFramesAvailableEvents { get; set; }
-        public bool enableSilencePadding { get; set; }
         public uint ConsumeSampleFrames(Unity.Collections.NativeArray<float> sampleFrames) => 0;
         public void Dispose() { }
     }

@@ -89,39 +89,20 @@ namespace UnityEngine
         public static bool isDebugBuild => false;
         public static bool developerConsoleVisible { get; set; }
         public static void ClearDeveloperConsole() { }
-        public static void Break() { }
 
         public static void Log(object message) => s_logger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => s_logger.Log(LogType.Log, message, context);
         public static void LogFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Log, format, args);
-        public static void LogFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Log, context, format, args);
         public static void LogWarning(object message) => s_logger.Log(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => s_logger.Log(LogType.Warning, message, context);
         public static void LogWarningFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Warning, format, args);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Warning, context, format, args);
         public static void LogError(object message) => s_logger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => s_logger.Log(LogType.Error, message, context);
         public static void LogErrorFormat(string format, params object[] args) => s_logger.LogFormat(LogType.Error, format, args);
-        public static void LogErrorFormat(Object context, string format, params object[] args) => s_logger.LogFormat(LogType.Error, context, format, args);
         public static void LogException(Exception exception) => s_logger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => s_logger.LogException(exception, context);
         public static void LogAssertion(object message) => s_logger.Log(LogType.Assert, message);
-        public static void LogAssertion(object message, Object context) => s_logger.Log(LogType.Assert, message, context);
 
-        public static void Assert(bool condition) { if (!condition) s_logger.Log(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) s_logger.Log(LogType.Assert, message); }
-        public static void Assert(bool condition, string message) { if (!condition) s_logger.Log(LogType.Assert, message); }
-        public static void Assert(bool condition, Object context) { if (!condition) s_logger.Log(LogType.Assert, (object)"Assertion failed", context); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) s_logger.Log(LogType.Assert, message, context); }
-        public static void Assert(bool condition, string message, Object context) { if (!condition) s_logger.Log(LogType.Assert, (object)message, context); }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 }

@@ -145,18 +145,12 @@ namespace UnityEngine
             foreach (var c in m_components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_components) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-            return null;
-        }
         public T GetComponent<T>()
         {
             foreach (var c in m_components) if (c is T t) return t;
             return default;
         }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public Component[] GetComponents(Type type) { var l = new List<Component>(); GetComponents(type, l); return l.ToArray(); }
         public void GetComponents(Type type, List<Component> results) { results.Clear(); foreach (var c in m_components) if (type.IsInstanceOfType(c)) results.Add(c); }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
@@ -176,7 +170,6 @@ namespace UnityEngine
                 for (int i = ch.Count - 1; i >= 0; i--) stack.Push(ch[i].m_gameObject);
             }
         }
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             Component r = null;
@@ -190,7 +183,6 @@ namespace UnityEngine
             Walk(this, includeInactive, g => (r = g.GetComponent<T>()) != null);
             return r;
         }
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             var l = new List<Component>();
@@ -199,18 +191,10 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             Walk(this, includeInactive, g => { foreach (var c in g.m_components) if (c is T t) results.Add(t); return false; });
-        }
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            for (var t = m_transform; t != null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) { var c = t.m_gameObject.GetComponent(type); if (c != null) return c; }
-            return null;
         }
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
@@ -218,14 +202,6 @@ namespace UnityEngine
             for (var t = m_transform; t != null; t = t.m_parent)
                 if (includeInactive || t.m_gameObject.activeInHierarchy) { var c = t.m_gameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
-        }
-        public Component[] GetComponentsInParent(Type type) => GetComponentsInParent(type, false);
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            var l = new List<Component>();
-            for (var t = m_transform; t != null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) foreach (var c in t.m_gameObject.m_components) if (type.IsInstanceOfType(c)) l.Add(c);
-            return l.ToArray();
         }
         public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInParent(includeInactive, l); return l.ToArray(); }
@@ -244,24 +220,6 @@ namespace UnityEngine
         void Require(bool received, string methodName, SendMessageOptions o)
         {
             if (!received && o == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool r = false; SendTo(this, methodName, value, value != null, ref r); Require(r, methodName, options);
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool r = false;
-            var list = new List<GameObject>();
-            Walk(this, false, g => { list.Add(g); return false; });
-            foreach (var g in list) SendTo(g, methodName, parameter, parameter != null, ref r);
-            Require(r, methodName, options);
         }
 
         // ---- finding ----

@@ -116,8 +116,5 @@ namespace UnityEngine.Assertions
             Debug.LogAssertion(userMessage == null ? message : message + "\n" + userMessage);
         }
         public static void IsTrue(bool condition) { if (!condition) Fail("Assertion failure. Value was False\nExpected: True", null); }
-        public static void IsTrue(bool condition, string message) { if (!condition) Fail("Assertion failure. Value was False\nExpected: True", message); }
-        public static void IsFalse(bool condition) { if (condition) Fail("Assertion failure. Value was True\nExpected: False", null); }
-        public static void IsFalse(bool condition, string message) { if (condition) Fail("Assertion failure. Value was True\nExpected: False", message); }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public MonoBehaviour() { Loop.Register(this); }
 
-        public static void print(object message) => Debug.Log(message);
 
         // ---- lifecycle (driven by GameObject activation and the player loop) ----
         internal void Activate()
@@ -68,29 +67,11 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Messages.Find(GetType(), methodName, value == null ? 0 : 1) ?? Messages.Find(GetType(), methodName, 0);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
-                return null;
-            }
-            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-            var co = StartCoroutine(e);
-            if (co != null) co.m_methodName = methodName;
-            return co;
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_owner == this) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine)
         {
             if (routine == null) return;
             foreach (var c in m_coroutines.ToArray()) if (c.m_root == routine) c.Stop();
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var c in m_coroutines.ToArray()) if (c.m_methodName == methodName) c.Stop();
         }
         public void StopAllCoroutines()
         {
@@ -99,23 +80,18 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        public void Invoke(string methodName, float time) => Loop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
             Loop.AddInvoke(this, methodName, time, repeatRate);
         }
         public void CancelInvoke() => Loop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Loop.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Loop.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Loop.IsInvoking(this, methodName);
     }
 
     public class UnityException : Exception
     {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception inner) : base(message, inner) { }
     }
 }
 

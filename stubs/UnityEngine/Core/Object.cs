@@ -8,8 +8,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
 
     public class Object
     {
@@ -59,11 +57,6 @@ namespace UnityEngine
         internal void MarkDestroyed() { if (!m_destroyed) { m_destroyed = true; s_deadCount++; } }
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Clone(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
@@ -82,7 +75,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (Alive(obj)) obj.DestroyNow(); }
-        public static void DestroyObject(Object obj) => Destroy(obj);
 
         internal virtual void DestroyNow() => MarkDestroyed();
         // Called on each copy made by Instantiate after its fields were copied from the original.
@@ -128,13 +120,5 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => First(type, includeInactive);
         public static T[] FindObjectsOfType<T>() where T : Object => AllT<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => AllT<T>(includeInactive);
-        public static Object[] FindObjectsOfType(Type type) => All(type, false);
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => All(type, includeInactive);
-        public static T FindFirstObjectByType<T>() where T : Object => (T)First(typeof(T), false);
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inc) where T : Object => (T)First(typeof(T), inc == FindObjectsInactive.Include);
-        public static T FindAnyObjectByType<T>() where T : Object => (T)First(typeof(T), false);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inc) where T : Object => (T)First(typeof(T), inc == FindObjectsInactive.Include);
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object => AllT<T>(false);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inc, FindObjectsSortMode sort) where T : Object => AllT<T>(inc == FindObjectsInactive.Include);
     }
 }

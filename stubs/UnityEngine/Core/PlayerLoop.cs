@@ -27,7 +27,6 @@ namespace UnityEngine.StandIn
         public static bool QuitRequested { get; internal set; }
         // The code given to Application.Quit(int).
         public static int ExitCode => Application.ExitCode;
-        public static int FrameCount => Time.frameCount;
         // A prefab asset: build fills the new GameObject (components, children); it stays outside every scene, never
         // awakes and is found by no search; Object.Instantiate makes live copies of it.
         public static GameObject CreatePrefab(string name, Action<GameObject> build) => SceneRegistry.BuildAsset(name, build);

@@ -7,7 +7,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception { public PlayerPrefsException(string error) : base(error) { } }
 
     public class PlayerPrefs
     {
@@ -64,7 +63,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save()
         {
             if (s_values == null) return;

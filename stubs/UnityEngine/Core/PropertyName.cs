@@ -19,9 +19,7 @@ namespace UnityEngine
                 else if (!s_ids.TryGetValue(name, out id)) { id = s_names.Count; s_names.Add(name); s_ids[name] = id; }
             }
         }
-        public PropertyName(PropertyName other) { id = other.id; }
         public PropertyName(int id) { this.id = id; }
-        public static bool IsNullOrEmpty(PropertyName prop) => prop.id == 0;
         public static bool operator ==(PropertyName lhs, PropertyName rhs) => lhs.id == rhs.id;
         public static bool operator !=(PropertyName lhs, PropertyName rhs) => lhs.id != rhs.id;
         public override int GetHashCode() => id;

@@ -20,8 +20,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
             }
         }
-        public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -59,15 +57,11 @@ namespace UnityEngine
             return o;
         }
 
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.Load(path, systemTypeInstance);
         internal static Object LoadFromDisk(string path, Type systemTypeInstance)
         {
             foreach (var f in Candidates(path)) { var o = FromFile(f, systemTypeInstance); if (o != null) return o; }
             return null;
         }
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object
         {
             var l = new List<T>();
@@ -88,9 +82,6 @@ namespace UnityEngine
             else foreach (var f in Candidates(path)) { var o = FromFile(f, systemTypeInstance); if (o != null) l.Add(o); }
             return l.ToArray();
         }
-        public static Object[] FindObjectsOfTypeAll(Type type) { var l = new List<Object>(); foreach (var o in Object.LiveObjects()) if (type.IsInstanceOfType(o)) l.Add(o); return l.ToArray(); }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object { var l = new List<T>(); foreach (var o in Object.LiveObjects()) if (o is T t) l.Add(t); return l.ToArray(); }
-        public static void UnloadAsset(Object assetToUnload) => ResourcesAPI.ActiveAPI.UnloadAsset(assetToUnload);
         public static AsyncOperation UnloadUnusedAssets()
         {
             var dead = new List<string>();
@@ -112,17 +103,12 @@ namespace UnityEngine
         protected internal ResourcesAPI() { }
         protected internal virtual Object Load(string path, Type systemTypeInstance) => Resources.LoadFromDisk(path, systemTypeInstance);
         protected internal virtual Object[] LoadAll(string path, Type systemTypeInstance) => Resources.LoadAllFromDisk(path, systemTypeInstance);
-        protected internal virtual Object[] FindObjectsOfTypeAll(Type systemTypeInstance) => Resources.FindObjectsOfTypeAll(systemTypeInstance);
-        protected internal virtual void UnloadAsset(Object assetToUnload) { }
     }
 
     // Strings of one language looked up by key.
     public sealed class LocalizationAsset : Object
     {
         readonly Dictionary<string, string> m_strings = new Dictionary<string, string>();
-        public string localeIsoCode { get; set; } = "";
-        public bool isEditorAsset { get; set; }
         public string GetLocalizedString(string original) => original != null && m_strings.TryGetValue(original, out var s) ? s : original;
-        public void SetLocalizedString(string original, string localized) { if (original != null) m_strings[original] = localized; }
     }
 }

@@ -27,10 +27,7 @@ namespace UnityEngine.SceneManagement
         public int handle => m_Data?.handle ?? 0;
         public string name { get => m_Data?.name; set { if (m_Data != null) m_Data.name = value; } }
         public string path => m_Data?.path;
-        public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public bool isDirty => false;
-        public bool isSubScene { get; set; }
         public int rootCount => m_Data?.roots.Count ?? 0;
         public bool IsValid() => m_Data != null && m_Data != SceneRegistry.Assets;
         public GameObject[] GetRootGameObjects() { var l = new List<GameObject>(); GetRootGameObjects(l); return l.ToArray(); }
@@ -221,7 +218,6 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseActiveChanged(Scene a, Scene b) => activeSceneChanged?.Invoke(a, b);
 
         public static int sceneCount => SceneRegistry.s_loaded.Count;
-        public static int sceneCountInBuildSettings => SceneRegistry.RegisteredCount;
 
         public static Scene GetActiveScene() => new Scene(SceneRegistry.Active);
         public static bool SetActiveScene(Scene scene)
@@ -238,14 +234,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name) => new Scene(SceneRegistry.Find(s => s.name == name || s.path == name));
         public static Scene GetSceneByPath(string scenePath) => new Scene(SceneRegistry.Find(s => s.path == scenePath));
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => SceneRegistry.RequestLoad(sceneName, -1, mode, false);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => SceneRegistry.RequestLoad(null, sceneBuildIndex, mode, false);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => SceneRegistry.RequestLoad(sceneName, -1, mode, true);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => SceneRegistry.RequestLoad(null, sceneBuildIndex, mode, true);
         public static AsyncOperation UnloadSceneAsync(string sceneName) => SceneRegistry.RequestUnload(GetSceneByName(sceneName).Data);
         public static AsyncOperation UnloadSceneAsync(Scene scene) => SceneRegistry.RequestUnload(scene.Data);
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -257,7 +246,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneUtility
     {
-        public static string GetScenePathByBuildIndex(int buildIndex) { var n = SceneRegistry.RegisteredName(buildIndex); return n == null ? "" : SceneRegistry.PathOf(n); }
         public static int GetBuildIndexByScenePath(string scenePath) => SceneRegistry.IndexOf(scenePath);
     }
 }

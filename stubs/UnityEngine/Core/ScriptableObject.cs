@@ -8,14 +8,6 @@ namespace UnityEngine
     {
         internal bool m_enabledCalled;
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (var t in SafeTypes(asm))
-                    if ((t.Name == className || t.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            Debug.LogError($"Instance of {className} couldn't be created because there is no script with that name.");
-            return null;
-        }
         static Type[] SafeTypes(System.Reflection.Assembly a)
         {
             try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return Array.FindAll(e.Types, x => x != null); }
@@ -44,6 +36,5 @@ namespace UnityEngine
             Messages.Call(this, "OnDestroy");
             MarkDestroyed();
         }
-        public void SetDirty() { }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public static float deltaTime => s_inFixed ? fixedDeltaTime * s_timeScale : s_deltaTime;
         public static float unscaledTime => s_unscaledTime;
         public static float unscaledDeltaTime => s_unscaledDeltaTime;
-        public static float fixedTime => s_fixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale

@@ -14,7 +14,6 @@ namespace UnityEngine
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
         public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
         public bool defaultBool { get; set; }
     }
 
@@ -25,34 +24,21 @@ namespace UnityEngine
         internal readonly List<string> m_LayerNames = new List<string> { "Base Layer" };
         internal readonly List<Dictionary<int, float>> m_States = new List<Dictionary<int, float>> { new Dictionary<int, float>() };
         internal readonly List<AnimationClip> m_Clips = new List<AnimationClip>();
-        public AnimationClip[] animationClips => m_Clips.ToArray();
     }
 
     public class AnimationClip : Object
     {
-        public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public bool isLooping { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     public struct AnimatorClipInfo
     {
         internal AnimationClip m_Clip;
         internal float m_Weight;
-        public AnimationClip clip => m_Clip;
         public float weight => m_Weight;
     }
 
     public sealed class AnimationEvent
     {
-        public string stringParameter { get; set; } = "";
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
-        public string functionName { get; set; } = "";
-        public float time { get; set; }
-        public AnimatorStateInfo animatorStateInfo { get; internal set; }
         public AnimatorClipInfo animatorClipInfo { get; internal set; }
     }
 
@@ -63,15 +49,11 @@ namespace UnityEngine
         internal bool m_Loop;
         public int fullPathHash => m_FullPath;
         public int shortNameHash => m_Name;
-        public int nameHash => m_FullPath;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public float speed => m_Speed;
-        public float speedMultiplier => 1f;
         public bool loop => m_Loop;
-        public int tagHash => 0;
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name; }
-        public bool IsTag(string tag) => false;
     }
 
     public struct AnimatorTransitionInfo
@@ -103,10 +85,7 @@ namespace UnityEngine
         }
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public bool keepAnimatorStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public bool logWarnings { get; set; } = true;
         public bool isInitialized => m_Controller != null && gameObject != null && gameObject.activeInHierarchy;
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -114,14 +93,8 @@ namespace UnityEngine
             set { m_Controller = value; Rebind(); }
         }
         public int layerCount => m_Controller != null ? m_Controller.m_LayerNames.Count : 0;
-        public string GetLayerName(int layerIndex) => m_Controller.m_LayerNames[layerIndex];
-        public int GetLayerIndex(string layerName) => m_Controller != null ? m_Controller.m_LayerNames.IndexOf(layerName) : -1;
-        public float GetLayerWeight(int layerIndex) => Layer(layerIndex).weight;
-        public void SetLayerWeight(int layerIndex, float weight) => Layer(layerIndex).weight = weight;
 
         public AnimatorControllerParameter[] parameters => m_Controller != null ? m_Controller.m_Parameters.ToArray() : Array.Empty<AnimatorControllerParameter>();
-        public int parameterCount => m_Controller != null ? m_Controller.m_Parameters.Count : 0;
-        public AnimatorControllerParameter GetParameter(int index) => parameters[index];
 
         // Unity names animator hashes by a CRC-32 of the text.
         public static int StringToHash(string name)
@@ -142,12 +115,7 @@ namespace UnityEngine
         }
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : Param(id)?.defaultFloat ?? 0f;
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) { m_Floats[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : Param(id)?.defaultInt ?? 0;
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) { m_Ints[id] = value; }
         public bool GetBool(string name) => GetBool(StringToHash(name));
@@ -158,7 +126,6 @@ namespace UnityEngine
         public void SetTrigger(int id) { m_Triggers.Add(id); }
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) { m_Triggers.Remove(id); }
-        public bool IsParameterControlledByCurve(string name) => false;
 
         LayerState Layer(int layer)
         {
@@ -192,9 +159,6 @@ namespace UnityEngine
             var l = Layer(layer);
             l.hash = l.shortHash = stateNameHash; l.time = fixedTime;
         }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(StringToHash(stateName), layer, normalizedTimeOffset);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateHashName, layer, normalizedTimeOffset);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => PlayInFixedTime(StringToHash(stateName), layer, fixedTimeOffset);
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => PlayInFixedTime(stateHashName, layer, fixedTimeOffset);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -210,7 +174,6 @@ namespace UnityEngine
         // Advances every layer's state time by deltaTime scaled by speed.
         public void Update(float deltaTime) { foreach (var l in m_Layers) l.time += deltaTime * speed; }
         public void Rebind() { m_Layers.Clear(); m_Triggers.Clear(); m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); }
-        public void WriteDefaultValues() { }
 
         // Inverse kinematics targets are kept; no pose is solved.
         readonly Dictionary<int, Vector3> m_IK = new Dictionary<int, Vector3>();
@@ -219,8 +182,6 @@ namespace UnityEngine
         public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) => m_IKWeights[100] = weight;
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => m_IK[(int)goal] = goalPosition;
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => m_IKWeights[(int)goal] = value;
-        public Vector3 GetIKPosition(AvatarIKGoal goal) => m_IK.TryGetValue((int)goal, out var v) ? v : Vector3.zero;
-        public float GetIKPositionWeight(AvatarIKGoal goal) => m_IKWeights.TryGetValue((int)goal, out var v) ? v : 0f;
         public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) => m_IK[10 + (int)hint] = hintPosition;
         public void SetIKHintPositionWeight(AvatarIKHint hint, float value) => m_IKWeights[10 + (int)hint] = value;
     }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public class Camera : Behaviour
     {
@@ -23,17 +21,8 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
 
-        public Rect rect { get => m_Rect; set => m_Rect = value; }
         public Rect pixelRect
         {
             get { float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height; return new Rect(m_Rect.x * w, m_Rect.y * h, m_Rect.width * w, m_Rect.height * h); }
@@ -41,16 +30,12 @@ namespace UnityEngine
         }
         public int pixelWidth => Math.Max(1, (int)Math.Round(pixelRect.width));
         public int pixelHeight => Math.Max(1, (int)Math.Round(pixelRect.height));
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
         public float aspect { get => m_Aspect ?? (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = null;
 
         public Matrix4x4 worldToCameraMatrix
         {
             get { Transform t = transform; return t == null ? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) : Matrix4x4.TRS(t.position, t.rotation, new Vector3(1f, 1f, -1f)).inverse; }
         }
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
         public Matrix4x4 projectionMatrix
         {
             get
@@ -61,7 +46,6 @@ namespace UnityEngine
             }
             set => m_Projection = value;
         }
-        public void ResetProjectionMatrix() => m_Projection = null;
 
         public static Camera main
         {
@@ -84,7 +68,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
 
         // Viewport (0..1, z = distance along the view axis) to camera-local position (Unity axes: +z forward).
         Vector3 ViewportToLocal(Vector3 v)
@@ -122,7 +105,6 @@ namespace UnityEngine
             Vector3 local = ViewportToLocal(position);
             return t == null ? local : t.position + t.rotation * local;
         }
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Ray ViewportPointToRay(Vector3 position)
         {
             Transform t = transform;

@@ -11,20 +11,13 @@ namespace UnityEngine
     public sealed class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 16;
-        public int lineHeight => (int)Math.Ceiling(fontSize * 1.15f);
     }
 
     public class GUIContent
     {
         public string text { get; set; } = "";
-        public Texture image { get; set; }
-        public string tooltip { get; set; } = "";
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip ?? ""; }
-        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
         public static GUIContent none => new GUIContent("");
     }
 
@@ -78,18 +71,13 @@ namespace UnityEngine
     public sealed class GUISkin : ScriptableObject
     {
         public GUIStyle box { get; set; } = new GUIStyle { padding = new RectOffset(4, 4, 4, 4) };
-        public GUIStyle label { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle { padding = new RectOffset(6, 6, 3, 3) };
-        public Font font { get; set; }
     }
 
     public class GUI
     {
         static GUISkin s_Skin;
         public static GUISkin skin { get => s_Skin ??= ScriptableObject.CreateInstance<GUISkin>(); set => s_Skin = value; }
-        public static Color color { get; set; } = Color.white;
-        public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, GUIContent content) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
@@ -102,12 +90,10 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
         public static void DrawMesh(Mesh mesh, Vector3 position = default, Quaternion rotation = default, Vector3 scale = default) { }
         public static void DrawWireMesh(Mesh mesh, Vector3 position = default, Quaternion rotation = default, Vector3 scale = default) { }

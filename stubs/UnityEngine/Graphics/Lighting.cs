@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine
 {
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 
     public sealed class Light : Behaviour
@@ -13,18 +12,11 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float bounceIntensity { get; set; } = 1f;
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
-        public float colorTemperature { get; set; } = 6570f;
     }
 
     public sealed class LODGroup : Component
     {
         public bool enabled { get; set; } = true;
-        public int lodCount { get; private set; } = 1;
         // The forced level, or -1 when the group picks its level itself.
         internal int forcedLOD = -1;
         public void ForceLOD(int index) { forcedLOD = index; }

@@ -40,10 +40,6 @@ namespace UnityEngine
         readonly List<string> m_PropNames = new List<string>();
         readonly List<Vector4> m_PropDefaults = new List<Vector4>();
 
-        public int maximumLOD { get; set; } = -1;
-        public static int globalMaximumLOD { get; set; } = int.MaxValue;
-        public bool isSupported => true;
-        public int renderQueue { get; internal set; } = 2000;
 
         public static int PropertyToID(string name)
         {
@@ -70,8 +66,6 @@ namespace UnityEngine
             if (i < 0) { m_PropNames.Add(propName); m_PropDefaults.Add(defaultValue); }
             else m_PropDefaults[i] = defaultValue;
         }
-        public int GetPropertyCount() => m_PropNames.Count;
-        public string GetPropertyName(int propertyIndex) => m_PropNames[propertyIndex];
         public int FindPropertyIndex(string propertyName) => m_PropNames.IndexOf(propertyName);
         public float GetPropertyDefaultFloatValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex].x : 0f;
         public Vector4 GetPropertyDefaultVectorValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex] : Vector4.zero;
@@ -82,28 +76,16 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
         public static void SetGlobalFloat(int nameID, float value) { s_Globals.floats[nameID] = value; }
-        public static void SetGlobalInt(string name, int value) => SetGlobalFloat(PropertyToID(name), value);
-        public static void SetGlobalInt(int nameID, int value) => SetGlobalFloat(nameID, value);
         public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.vectors[nameID] = value; }
         public static void SetGlobalColor(string name, Color value) => SetGlobalVector(PropertyToID(name), value);
         public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, value);
         public static void SetGlobalTexture(string name, Texture value) => SetGlobalTexture(PropertyToID(name), value);
         public static void SetGlobalTexture(int nameID, Texture value) { s_Globals.textures[nameID] = value; }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => SetGlobalMatrix(PropertyToID(name), value);
-        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { s_Globals.matrices[nameID] = value; }
         public static float GetGlobalFloat(string name) => s_Globals.F(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => s_Globals.F(nameID);
-        public static int GetGlobalInt(string name) => (int)s_Globals.F(PropertyToID(name));
-        public static int GetGlobalInt(int nameID) => (int)s_Globals.F(nameID);
-        public static Vector4 GetGlobalVector(string name) => s_Globals.V(PropertyToID(name));
-        public static Vector4 GetGlobalVector(int nameID) => s_Globals.V(nameID);
         public static Color GetGlobalColor(string name) => s_Globals.V(PropertyToID(name));
         public static Color GetGlobalColor(int nameID) => s_Globals.V(nameID);
         public static Texture GetGlobalTexture(string name) => s_Globals.T(PropertyToID(name));
-        public static Texture GetGlobalTexture(int nameID) => s_Globals.T(nameID);
-        public static Matrix4x4 GetGlobalMatrix(string name) => s_Globals.M(PropertyToID(name));
-        public static Matrix4x4 GetGlobalMatrix(int nameID) => s_Globals.M(nameID);
     }
 
     public class Material : Object
@@ -123,15 +105,9 @@ namespace UnityEngine
         }
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
-        public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
-        public bool enableInstancing { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
-        public int passCount => 1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
         public string[] shaderKeywords
         {
@@ -144,47 +120,25 @@ namespace UnityEngine
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => m_Props.Has(nameID) || (m_Shader != null && m_Shader.FindPropertyIndex(Shader.IDToName(nameID)) >= 0);
-        public bool HasFloat(string name) => m_Props.floats.ContainsKey(Shader.PropertyToID(name));
-        public bool HasColor(string name) => m_Props.vectors.ContainsKey(Shader.PropertyToID(name));
-        public bool HasVector(string name) => m_Props.vectors.ContainsKey(Shader.PropertyToID(name));
-        public bool HasTexture(string name) => m_Props.textures.ContainsKey(Shader.PropertyToID(name));
 
         Vector4 Default(int id) => m_Shader != null ? m_Shader.GetPropertyDefaultVectorValue(m_Shader.FindPropertyIndex(Shader.IDToName(id))) : Vector4.zero;
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) { m_Props.floats[nameID] = value; }
-        public void SetInt(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public void SetInteger(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetInteger(int nameID, int value) => SetFloat(nameID, value);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) { m_Props.vectors[nameID] = value; }
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) { m_Props.vectors[nameID] = value; }
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) { m_Props.textures[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.matrices[nameID] = value; }
-        public void SetTextureOffset(string name, Vector2 value) { int id = Shader.PropertyToID(name + "_ST"); var st = GetST(id); m_Props.vectors[id] = new Vector4(st.x, st.y, value.x, value.y); }
-        public void SetTextureScale(string name, Vector2 value) { int id = Shader.PropertyToID(name + "_ST"); var st = GetST(id); m_Props.vectors[id] = new Vector4(value.x, value.y, st.z, st.w); }
         Vector4 GetST(int id) => m_Props.vectors.TryGetValue(id, out var v) ? v : new Vector4(1f, 1f, 0f, 0f);
 
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => m_Props.floats.TryGetValue(nameID, out var v) ? v : Default(nameID).x;
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public int GetInteger(int nameID) => (int)GetFloat(nameID);
         public Color GetColor(string name) => GetVector(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => GetVector(nameID);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => m_Props.vectors.TryGetValue(nameID, out var v) ? v : Default(nameID);
         public Texture GetTexture(string name) => m_Props.T(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => m_Props.T(nameID);
-        public Matrix4x4 GetMatrix(string name) => m_Props.M(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => m_Props.M(nameID);
-        public Vector2 GetTextureOffset(string name) { var st = GetST(Shader.PropertyToID(name + "_ST")); return new Vector2(st.z, st.w); }
-        public Vector2 GetTextureScale(string name) { var st = GetST(Shader.PropertyToID(name + "_ST")); return new Vector2(st.x, st.y); }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -193,16 +147,8 @@ namespace UnityEngine
             shaderKeywords = mat.shaderKeywords;
             m_RenderQueue = mat.m_RenderQueue;
         }
-        public void Lerp(Material start, Material end, float t)
-        {
-            var ids = new HashSet<int>(start.m_Props.floats.Keys); ids.UnionWith(end.m_Props.floats.Keys);
-            foreach (int id in ids) SetFloat(id, Mathf.Lerp(start.GetFloat(id), end.GetFloat(id), t));
-            ids = new HashSet<int>(start.m_Props.vectors.Keys); ids.UnionWith(end.m_Props.vectors.Keys);
-            foreach (int id in ids) SetVector(id, Vector4.Lerp(start.GetVector(id), end.GetVector(id), t));
-        }
     }
 
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
 
     public sealed class MaterialPropertyBlock
     {
@@ -212,34 +158,11 @@ namespace UnityEngine
         public void Clear() => m_Props.Clear();
         public void CopyFrom(MaterialPropertyBlock other) => m_Props.CopyFrom(other.m_Props);
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) { m_Props.floats[nameID] = value; }
-        public void SetInt(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public void SetInteger(int nameID, int value) => SetFloat(nameID, value);
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) { m_Props.vectors[nameID] = value; }
-        public void SetColor(string name, Color value) => SetVector(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => SetVector(nameID, value);
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) { m_Props.textures[nameID] = value; }
-        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.matrices[nameID] = value; }
 
-        public float GetFloat(string name) => m_Props.F(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Props.F(nameID);
-        public int GetInt(int nameID) => (int)m_Props.F(nameID);
-        public Vector4 GetVector(string name) => m_Props.V(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Props.V(nameID);
-        public Color GetColor(string name) => m_Props.V(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => m_Props.V(nameID);
-        public Texture GetTexture(string name) => m_Props.T(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => m_Props.T(nameID);
-        public Matrix4x4 GetMatrix(int nameID) => m_Props.M(nameID);
-        public bool HasFloat(int nameID) => m_Props.floats.ContainsKey(nameID);
-        public bool HasVector(int nameID) => m_Props.vectors.ContainsKey(nameID);
-        public bool HasColor(int nameID) => m_Props.vectors.ContainsKey(nameID);
-        public bool HasTexture(int nameID) => m_Props.textures.ContainsKey(nameID);
-        public bool HasProperty(int nameID) => m_Props.Has(nameID);
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 flip { get; set; }
         public Vector3 pivot { get; set; }
         public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
     }
 
     public sealed class ParticleSystem : Component
@@ -29,20 +28,15 @@ namespace UnityEngine
             AnimationCurve m_CurveMin, m_CurveMax;
 
             public MinMaxCurve(float constant) { m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMax = constant; m_ConstantMin = 0f; m_Multiplier = 1f; m_CurveMin = m_CurveMax = null; }
-            public MinMaxCurve(float min, float max) { m_Mode = ParticleSystemCurveMode.TwoConstants; m_ConstantMin = min; m_ConstantMax = max; m_Multiplier = 1f; m_CurveMin = m_CurveMax = null; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) { m_Mode = ParticleSystemCurveMode.Curve; m_Multiplier = multiplier; m_CurveMax = curve; m_CurveMin = null; m_ConstantMin = m_ConstantMax = 0f; }
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) { m_Mode = ParticleSystemCurveMode.TwoCurves; m_Multiplier = multiplier; m_CurveMin = min; m_CurveMax = max; m_ConstantMin = m_ConstantMax = 0f; }
 
             public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
             public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
             public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
             public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float curveMultiplier { get => m_Multiplier; set => m_Multiplier = value; }
             public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
             public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
             public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
 
-            public float Evaluate(float time) => Evaluate(time, 1f);
             public float Evaluate(float time, float lerpFactor) => m_Mode switch
             {
                 ParticleSystemCurveMode.Constant => m_ConstantMax,
@@ -60,14 +54,7 @@ namespace UnityEngine
             Color m_ColorMin, m_ColorMax;
             Gradient m_GradientMin, m_GradientMax;
             public MinMaxGradient(Color color) { m_Mode = ParticleSystemGradientMode.Color; m_ColorMax = color; m_ColorMin = default; m_GradientMin = m_GradientMax = null; }
-            public MinMaxGradient(Color min, Color max) { m_Mode = ParticleSystemGradientMode.TwoColors; m_ColorMin = min; m_ColorMax = max; m_GradientMin = m_GradientMax = null; }
             public MinMaxGradient(Gradient gradient) { m_Mode = ParticleSystemGradientMode.Gradient; m_GradientMax = gradient; m_GradientMin = null; m_ColorMin = m_ColorMax = default; }
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
-            public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
-            public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
-            public Color Evaluate(float time) => Evaluate(time, 1f);
             public Color Evaluate(float time, float lerpFactor) => m_Mode switch
             {
                 ParticleSystemGradientMode.Color => m_ColorMax,
@@ -99,8 +86,6 @@ namespace UnityEngine
             public float startLifetime { get => m_Lifetime; set { m_Lifetime = value; m_Life = true; } }
             public float startSize { get => m_StartSize; set { m_StartSize = value; m_Size = true; } }
             public Color32 startColor { get => m_StartColor; set { m_StartColor = value; m_Color = true; } }
-            public bool applyShapeToPosition { get; set; }
-            public void ResetPosition() => m_Pos = false;
         }
 
         // Settings kept by the modules.
@@ -121,40 +106,27 @@ namespace UnityEngine
             public bool loop { get => s.m_Loop; set => s.m_Loop = value; }
             public bool playOnAwake { get => s.m_PlayOnAwake; set => s.m_PlayOnAwake = value; }
             public int maxParticles { get => s.m_MaxParticles; set => s.m_MaxParticles = value; }
-            public MinMaxCurve startLifetime { get => s.m_StartLifetime; set => s.m_StartLifetime = value; }
-            public MinMaxCurve startSpeed { get => s.m_StartSpeed; set => s.m_StartSpeed = value; }
-            public MinMaxCurve startSize { get => s.m_StartSize; set => s.m_StartSize = value; }
             public MinMaxGradient startColor { get => s.m_StartColor; set => s.m_StartColor = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => s.m_Space; set => s.m_Space = value; }
-            public float simulationSpeed { get => s.m_SimSpeed; set => s.m_SimSpeed = value; }
             public float flipRotation { get => s.m_FlipRotation; set => s.m_FlipRotation = value; }
-            public float gravityModifierMultiplier { get => s.m_GravityModifier; set => s.m_GravityModifier = value; }
-            public bool useUnscaledTime { get => s.m_UnscaledTime; set => s.m_UnscaledTime = value; }
         }
         public struct EmissionModule
         {
             internal ParticleSystem s;
             public bool enabled { get => s.m_EmissionEnabled; set => s.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => s.m_RateOverTime; set => s.m_RateOverTime = value; }
-            public float rateOverTimeMultiplier { get => s.m_RateOverTimeMul; set => s.m_RateOverTimeMul = value; }
             public MinMaxCurve rateOverDistance { get => s.m_RateOverDistance; set => s.m_RateOverDistance = value; }
             public float rateOverDistanceMultiplier { get => s.m_RateOverDistanceMul; set => s.m_RateOverDistanceMul = value; }
         }
         public struct ShapeModule
         {
             internal ParticleSystem s;
-            public bool enabled { get => s.m_ShapeEnabled; set => s.m_ShapeEnabled = value; }
             public Vector3 position { get => s.m_ShapePosition; set => s.m_ShapePosition = value; }
-            public Vector3 rotation { get => s.m_ShapeRotation; set => s.m_ShapeRotation = value; }
-            public Vector3 scale { get => s.m_ShapeScale; set => s.m_ShapeScale = value; }
         }
         public struct SubEmittersModule
         {
             internal ParticleSystem s;
             public int subEmittersCount => s.m_SubEmitters.Count;
             public ParticleSystem GetSubEmitterSystem(int index) => s.m_SubEmitters[index];
-            public void AddSubEmitter(ParticleSystem subEmitter) => s.m_SubEmitters.Add(subEmitter);
-            public void RemoveSubEmitter(int index) => s.m_SubEmitters.RemoveAt(index);
         }
 
         public MainModule main => new MainModule { s = this };
@@ -216,10 +188,6 @@ namespace UnityEngine
 
         public float time { get { Sync(); return m_Time; } set { Sync(); m_Time = Math.Max(0f, value); } }
         public bool isPlaying { get { Sync(); return m_Playing && !m_Paused; } }
-        public bool isPaused => m_Paused;
-        public bool isStopped { get { Sync(); return !m_Playing && !m_Paused && m_Particles.Count == 0; } }
-        public bool isEmitting { get { Sync(); return m_Playing && m_Emitting && !m_Paused; } }
-        public int particleCount { get { Sync(); return m_Particles.Count; } }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
         {
@@ -255,17 +223,8 @@ namespace UnityEngine
         public void Pause(bool withChildren) { foreach (var ps in Systems(withChildren)) { ps.Sync(); ps.m_Paused = true; } }
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { foreach (var ps in Systems(withChildren)) ps.m_Particles.Clear(); }
-        public bool IsAlive() => IsAlive(true);
-        public bool IsAlive(bool withChildren)
-        {
-            foreach (var ps in Systems(withChildren)) { ps.Sync(); if (ps.m_Playing || ps.m_Particles.Count > 0) return true; }
-            return false;
-        }
 
         // Runs the clock forward by t seconds (from the start when restart), then leaves the system paused.
-        public void Simulate(float t) => Simulate(t, true, true, true);
-        public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true, true);
-        public void Simulate(float t, bool withChildren, bool restart) => Simulate(t, withChildren, restart, true);
         public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
         {
             foreach (var ps in Systems(withChildren))
@@ -280,7 +239,6 @@ namespace UnityEngine
             }
         }
 
-        public void Emit(int count) => Emit(new EmitParams(), count);
         public void Emit(EmitParams emitParams, int count)
         {
             Sync();
@@ -307,11 +265,6 @@ namespace UnityEngine
             int n = Math.Min(particles.Length, m_Particles.Count);
             m_Particles.CopyTo(0, particles, 0, n);
             return n;
-        }
-        public void SetParticles(Particle[] particles, int size)
-        {
-            m_Particles.Clear();
-            for (int i = 0; i < Math.Min(size, particles.Length); i++) if (particles[i].remainingLifetime > 0f) m_Particles.Add(particles[i]);
         }
     }
 }

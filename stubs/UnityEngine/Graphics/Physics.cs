@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         public Rigidbody attachedRigidbody => gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null;
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -141,14 +140,8 @@ namespace UnityEngine
     public class WheelCollider : Collider
     {
         public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float suspensionDistance { get; set; } = 0.3f;
-        public float mass { get; set; } = 20f;
-        public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
-        public float rpm => 0f;
-        public bool isGrounded => false;
         // With no suspension simulated the wheel rests at its centre, turned by its steer angle.
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {
@@ -158,23 +151,13 @@ namespace UnityEngine
         }
     }
 
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
-    }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
         public Vector3 position { get => transform != null ? transform.position : Vector3.zero; set { if (transform != null) transform.position = value; } }
         public Quaternion rotation { get => transform != null ? transform.rotation : Quaternion.identity; set { if (transform != null) transform.rotation = value; } }
         public void MovePosition(Vector3 position) => this.position = position;
@@ -201,12 +184,8 @@ namespace UnityEngine
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
-        public Vector3 anchor { get; set; }
         public Vector3 connectedAnchor { get; set; }
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
         public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
-        public bool enableCollision { get; set; }
     }
     public class FixedJoint : Joint { }
     public class CharacterJoint : Joint { }
@@ -218,11 +197,7 @@ namespace UnityEngine
         internal float m_Distance;
         internal Collider m_Collider;
         public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public Collider collider => m_Collider;
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
@@ -231,10 +206,6 @@ namespace UnityEngine
         internal Collider m_This, m_Other;
         internal float m_Separation;
         public Vector3 point => m_Point;
-        public Vector3 normal => m_Normal;
-        public Collider thisCollider => m_This;
-        public Collider otherCollider => m_Other;
-        public float separation => m_Separation;
     }
 
     public class Collision
@@ -243,14 +214,7 @@ namespace UnityEngine
         internal Collider m_Collider;
         internal Vector3 m_RelativeVelocity;
         public ContactPoint[] contacts => m_Contacts;
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint GetContact(int index) => m_Contacts[index];
-        public Collider collider => m_Collider;
         public GameObject gameObject => m_Collider != null ? m_Collider.gameObject : null;
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Vector3 relativeVelocity => m_RelativeVelocity;
-        public Vector3 impulse => Vector3.zero;
     }
 
     public class Physics
@@ -258,12 +222,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         public const int IgnoreRaycastLayer = 4;
         public const int AllLayers = -1;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
         public static bool queriesHitTriggers { get; set; } = true;
         public static void SyncTransforms() { }
-        public static void Simulate(float step) { }
 
         static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
@@ -282,20 +243,14 @@ namespace UnityEngine
             return hits;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var h = Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
             hitInfo = h.Count > 0 ? h[0] : default;
             return h.Count > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var h = Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
@@ -303,7 +258,5 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) results[i] = h[i];
             return n;
         }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
     }
 }

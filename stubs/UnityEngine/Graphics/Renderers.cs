@@ -13,10 +13,6 @@ namespace UnityEngine
         bool m_Enabled = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public int sortingOrder { get; set; }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public uint renderingLayerMask { get; set; } = 1;
         public bool forceRenderingOff { get; set; }
 
         public Material sharedMaterial
@@ -51,8 +47,6 @@ namespace UnityEngine
             get { for (int i = 0; i < m_Shared.Length; i++) Instance(i); return (Material[])m_Shared.Clone(); }
             set { sharedMaterials = value; for (int i = 0; i < m_Instanced.Length; i++) m_Instanced[i] = true; }
         }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Shared); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
 
         public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
         public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -69,7 +63,6 @@ namespace UnityEngine
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
-        public Bounds localBounds => LocalBounds;
         public Bounds bounds
         {
             get
@@ -117,15 +110,11 @@ namespace UnityEngine
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : base.LocalBounds;
     }
 
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
         Vector2? m_Size;
         public Vector2 size { get => m_Size ?? (sprite != null ? new Vector2(sprite.rect.width / sprite.pixelsPerUnit, sprite.rect.height / sprite.pixelsPerUnit) : Vector2.zero); set => m_Size = value; }
         internal override Bounds LocalBounds => sprite != null ? sprite.bounds : base.LocalBounds;
@@ -172,16 +161,11 @@ namespace UnityEngine
 
         public int vertexCount => m_Vertices.Length;
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); RecalculateBounds(); } }
-        public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? Array.Empty<Color>()).Clone(); }
         public int[] triangles { get => (int[])m_Triangles.Clone(); set => m_Triangles = (int[])(value ?? Array.Empty<int>()).Clone(); }
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
         public void SetColors(Color[] inColors) => colors = inColors;
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => triangles = tris;
-        public void Clear() { m_Vertices = Array.Empty<Vector3>(); m_Normals = Array.Empty<Vector3>(); m_UV = Array.Empty<Vector2>(); m_Colors = Array.Empty<Color>(); m_Triangles = Array.Empty<int>(); m_Bounds = default; }
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = default; return; }
@@ -189,22 +173,9 @@ namespace UnityEngine
             foreach (var v in m_Vertices) { mn = Vector3.Min(mn, v); mx = Vector3.Max(mx, v); }
             m_Bounds = new Bounds((mn + mx) * 0.5f, mx - mn);
         }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-            {
-                int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-                Vector3 f = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += f; n[b] += f; n[c] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }

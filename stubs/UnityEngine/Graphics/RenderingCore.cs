@@ -26,7 +26,6 @@ namespace UnityEngine.Rendering
     {
         readonly List<Action> m_Commands = new List<Action>();
         public string name { get; set; } = "";
-        public int sizeInBytes => m_Commands.Count * 16;
         public CommandBuffer() { }
 
         public void Clear() => m_Commands.Clear();
@@ -34,24 +33,12 @@ namespace UnityEngine.Rendering
         public void Dispose() => Release();
         internal void Execute() { foreach (var c in m_Commands) c(); }
 
-        public void SetGlobalFloat(string name, float value) => m_Commands.Add(() => Shader.SetGlobalFloat(name, value));
-        public void SetGlobalFloat(int nameID, float value) => m_Commands.Add(() => Shader.SetGlobalFloat(nameID, value));
-        public void SetGlobalInt(int nameID, int value) => m_Commands.Add(() => Shader.SetGlobalInt(nameID, value));
         public void SetGlobalVector(string name, Vector4 value) => m_Commands.Add(() => Shader.SetGlobalVector(name, value));
-        public void SetGlobalVector(int nameID, Vector4 value) => m_Commands.Add(() => Shader.SetGlobalVector(nameID, value));
-        public void SetGlobalColor(int nameID, Color value) => m_Commands.Add(() => Shader.SetGlobalColor(nameID, value));
-        public void SetGlobalMatrix(int nameID, Matrix4x4 value) => m_Commands.Add(() => Shader.SetGlobalMatrix(nameID, value));
         public void SetGlobalTexture(string name, RenderTargetIdentifier value) => SetGlobalTexture(Shader.PropertyToID(name), value);
         public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) => m_Commands.Add(() => Shader.SetGlobalTexture(nameID, value.m_Texture));
-        public void EnableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.EnableKeyword(keyword));
-        public void DisableShaderKeyword(string keyword) => m_Commands.Add(() => Shader.DisableKeyword(keyword));
         public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) { }
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
-        public void SetRenderTarget(RenderTargetIdentifier rt) { }
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat, int pass = -1) { }
     }
 
     public struct ScriptableRenderContext

@@ -32,10 +32,7 @@ namespace UnityEngine
 
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static Rect safeArea => new Rect(0f, 0f, s_Width, s_Height);
         public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRateRatio = s_Rate };
         // The display's modes: the common 16:9 sizes up to the current size.
         public static Resolution[] resolutions
@@ -60,7 +57,6 @@ namespace UnityEngine
             SetResolution(width, height, fullscreenMode);
             if (preferredRefreshRate.value > 0) s_Rate = preferredRefreshRate;
         }
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
     public sealed class SystemInfo

@@ -17,10 +17,7 @@ namespace UnityEngine
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(width == 0 ? 0f : 1f / width, height == 0 ? 0f : 1f / height);
 
         // Texture memory statistics: nothing is uploaded here, so all are zero.
         public static ulong currentTextureMemory => 0;
@@ -51,8 +48,6 @@ namespace UnityEngine
         }
 
         public override int mipmapCount => m_Mip ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(new Color(0f, 0f, 0f, 0f));
         static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c; return t; }
 
         int Index(int x, int y)
@@ -62,15 +57,8 @@ namespace UnityEngine
             return y * width + x;
         }
         public void SetPixel(int x, int y, Color color) { if (width > 0 && height > 0) m_Pixels[Index(x, y)] = color; }
-        public Color GetPixel(int x, int y) => width > 0 && height > 0 ? m_Pixels[Index(x, y)] : Color.clear;
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)Math.Floor(u * width), (int)Math.Floor(v * height));
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, m_Pixels.Length); i++) m_Pixels[i] = colors[i]; }
-        public Color32[] GetPixels32() { var r = new Color32[m_Pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i]; return r; }
-        public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Reinitialize(int width, int height)
         {
             m_Width = width; m_Height = height; m_Pixels = new Color[width * height];
@@ -149,7 +137,6 @@ namespace UnityEngine
     public static class ImageConversion
     {
         public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadHeader(data);
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadHeader(data);
         public static byte[] EncodeToPNG(this Texture2D tex) => tex.ToPng();
     }
 
@@ -182,8 +169,6 @@ namespace UnityEngine
         public bool sRGB { get; set; }
         public bool enableRandomWrite { get; set; }
 
-        public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0, -1) { }
-        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat) : this(width, height, colorFormat, 0, -1) { }
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this(width, height, colorFormat, depthBufferBits, -1) { }
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits, int mipCount)
         {
@@ -199,22 +184,11 @@ namespace UnityEngine
         bool m_Created;
 
         public RenderTexture(RenderTextureDescriptor desc) { m_Desc = desc; m_Width = desc.width; m_Height = desc.height; }
-        public RenderTexture(int width, int height, int depth) : this(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, depth)) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(new RenderTextureDescriptor(width, height, format, depth)) { }
 
         public static RenderTexture active { get; set; }
-        public RenderTextureDescriptor descriptor { get { var d = m_Desc; d.width = width; d.height = height; return d; } set { m_Desc = value; m_Width = value.width; m_Height = value.height; } }
-        public RenderTextureFormat format { get => m_Desc.colorFormat; set => m_Desc.colorFormat = value; }
-        public int depth { get => m_Desc.depthBufferBits; set => m_Desc.depthBufferBits = value; }
-        public bool useMipMap { get => m_Desc.useMipMap; set => m_Desc.useMipMap = value; }
-        public int antiAliasing { get => m_Desc.msaaSamples; set => m_Desc.msaaSamples = value; }
-        public bool IsCreated() => m_Created;
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-            => new RenderTexture(width, height, depthBuffer, format);
-        public static RenderTexture GetTemporary(RenderTextureDescriptor desc) => new RenderTexture(desc);
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }

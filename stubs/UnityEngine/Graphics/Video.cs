@@ -5,17 +5,11 @@ using System.Collections.Generic;
 namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0, Url = 1 }
-    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
     public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
 
     public sealed class VideoClip : Object
     {
         public double length { get; set; }
-        public ulong frameCount { get; set; }
-        public double frameRate { get; set; } = 30.0;
-        public uint width { get; set; }
-        public uint height { get; set; }
-        public string originalPath { get; set; } = "";
     }
 
     public sealed class VideoPlayer : Behaviour
@@ -35,14 +29,10 @@ namespace UnityEngine.Video
         public VideoClip clip { get => m_Clip; set { if (m_Clip != value) { m_Clip = value; Reset(); } } }
         public string url { get; set; } = "";
         public VideoSource source { get; set; }
-        public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public RenderTexture targetTexture { get; set; }
         public Camera targetCamera { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.AudioSource;
         public bool isLooping { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public bool waitForFirstFrame { get; set; } = true;
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
 
         bool m_Preparing, m_Prepared, m_Playing, m_Paused, m_PlayWhenPrepared;
@@ -51,11 +41,8 @@ namespace UnityEngine.Video
 
         public bool isPrepared => m_Prepared;
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
         public double length => m_Clip != null ? m_Clip.length : 0.0;
         public double time { get => m_Time; set => m_Time = Math.Max(0.0, value); }
-        public long frame => m_Clip != null ? (long)(m_Time * m_Clip.frameRate) : -1;
-        public ulong frameCount => m_Clip != null ? m_Clip.frameCount : 0;
 
         void Reset() { m_Preparing = m_Prepared = m_Playing = m_Paused = m_PlayWhenPrepared = false; m_Time = 0.0; }
 

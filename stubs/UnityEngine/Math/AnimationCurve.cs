@@ -53,33 +53,6 @@ namespace UnityEngine
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++)
-            {
-                if (m_Keys[i].time == key.time) return -1;
-                if (m_Keys[i].time > key.time) { m_Keys.Insert(i, key); return i; }
-            }
-            m_Keys.Add(key);
-            return m_Keys.Count - 1;
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            int i = AddKey(key);
-            return i < 0 ? index : i;
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index <= 0 || index >= m_Keys.Count - 1) { var k0 = m_Keys[index]; k0.inTangent = k0.outTangent = 0f; m_Keys[index] = k0; return; }
-            Keyframe p = m_Keys[index - 1], k = m_Keys[index], n = m_Keys[index + 1];
-            float s = (n.value - p.value) / (n.time - p.time);
-            k.inTangent = k.outTangent = s;
-            m_Keys[index] = k;
-        }
 
         float WrapTime(float t)
         {
@@ -139,7 +112,6 @@ namespace UnityEngine
             return o * o * o * y0 + 3f * o * o * s * y1 + 3f * o * s * s * y2 + s * s * s * y3;
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));

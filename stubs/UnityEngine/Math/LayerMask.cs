@@ -18,11 +18,9 @@ namespace UnityEngine
             return n;
         }
 
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++) if (s_Names[i] != null && s_Names[i] == layerName) return i;
@@ -80,16 +78,6 @@ namespace UnityEngine
                     return true;
             }
             return false;
-        }
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
-        }
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
         }
     }
 }

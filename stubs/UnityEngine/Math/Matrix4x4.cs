@@ -8,13 +8,6 @@ namespace UnityEngine
     {
         public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-            m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-            m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-            m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-        }
 
         public float this[int row, int column] { get => this[row + column * 4]; set => this[row + column * 4] = value; }
         public float this[int index]
@@ -42,43 +35,7 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-        public Vector4 GetRow(int i) => new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-        public void SetColumn(int i, Vector4 c) { this[0, i] = c.x; this[1, i] = c.y; this[2, i] = c.z; this[3, i] = c.w; }
-        public void SetRow(int i, Vector4 r) { this[i, 0] = r.x; this[i, 1] = r.y; this[i, 2] = r.z; this[i, 3] = r.w; }
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 s = lossyScale;
-                if (s.x == 0f || s.y == 0f || s.z == 0f) return Quaternion.identity;
-                return Quaternion.FromMatrix(m00 / s.x, m01 / s.y, m02 / s.z, m10 / s.x, m11 / s.y, m12 / s.z, m20 / s.x, m21 / s.y, m22 / s.z);
-            }
-        }
-        public bool isIdentity => this == identity;
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var r = new Matrix4x4();
-                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
         public Matrix4x4 inverse => Inverse(this);
-        public float determinant
-        {
-            get
-            {
-                var a = this;
-                float s0 = a.m00 * a.m11 - a.m10 * a.m01, s1 = a.m00 * a.m12 - a.m10 * a.m02, s2 = a.m00 * a.m13 - a.m10 * a.m03;
-                float s3 = a.m01 * a.m12 - a.m11 * a.m02, s4 = a.m01 * a.m13 - a.m11 * a.m03, s5 = a.m02 * a.m13 - a.m12 * a.m03;
-                float c5 = a.m22 * a.m33 - a.m32 * a.m23, c4 = a.m21 * a.m33 - a.m31 * a.m23, c3 = a.m21 * a.m32 - a.m31 * a.m22;
-                float c2 = a.m20 * a.m33 - a.m30 * a.m23, c1 = a.m20 * a.m32 - a.m30 * a.m22, c0 = a.m20 * a.m31 - a.m30 * a.m21;
-                return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-            }
-        }
 
         public static Matrix4x4 Inverse(Matrix4x4 m)
         {
@@ -103,7 +60,6 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) res[i, j] = a[i, j + 4];
             return res;
         }
-        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
         public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
         public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
         public static Matrix4x4 Rotate(Quaternion q)
@@ -119,7 +75,6 @@ namespace UnityEngine
             };
         }
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
             float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
@@ -136,21 +91,7 @@ namespace UnityEngine
             m11 = 2f / (top - bottom), m13 = -(top + bottom) / (top - bottom),
             m22 = -2f / (zFar - zNear), m23 = -(zFar + zNear) / (zFar - zNear), m33 = 1f
         };
-        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-        {
-            Quaternion q = Quaternion.LookRotation(to - from, up);
-            return TRS(from, q, Vector3.one);
-        }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            if (w != 0f) { w = 1f / w; x *= w; y *= w; z *= w; }
-            return new Vector3(x, y, z);
-        }
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
         public Vector3 MultiplyVector(Vector3 v) => new Vector3(
