@@ -138,14 +138,4 @@ namespace UnityEngine
         }
         public override void Reset() => m_WaitUntilTime = -1f;
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public override bool keepWaiting => m_Predicate();
-    }
 }
