@@ -15,11 +15,9 @@ namespace Assets.Code.Rendering
         {
             this.renderPassEvent = renderPassEvent;
             Settings = settings;
-            Tag = tag;
         }
 
         public TSettings Settings { get; set; }
-        public string Tag { get; }
         public abstract string ShaderPath { get; }
 
         protected Material Material

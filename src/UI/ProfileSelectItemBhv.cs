@@ -29,7 +29,7 @@ namespace Assets.Code.UI
         [SerializeField] GameObject m_createdBG;
         [SerializeField] TMP_InputField m_nameInputField;
         [SerializeField] ScrollRect m_scrollRect;
-        [SerializeField] SelectOnEmptyNavigationBhv m_selectOnEmptyNavBhv;
+        [SerializeField] SelectOnEmptyFallbackBhv m_selectOnEmptyNavBhv;
         string m_lastValidName;
 
         ProfileInstance m_profileInstance;

@@ -84,12 +84,12 @@ namespace Assets.Code.UI
             { 
                 m_bossDefinition = bossDef;   
                 m_buttonComponent.interactable = isSelectable;
-                this.GetComponent<SelectOnEmptyNavigationBhv>().enabled = isSelectable;
+                this.GetComponent<SelectOnEmptyFallbackBhv>().enabled = isSelectable;
             }
             else
             {
                 m_buttonComponent.interactable = false;
-                this.GetComponent<SelectOnEmptyNavigationBhv>().enabled = false;
+                this.GetComponent<SelectOnEmptyFallbackBhv>().enabled = false;
             }
 
 

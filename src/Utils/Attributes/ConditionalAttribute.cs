@@ -15,7 +15,6 @@ namespace Assets.Code.Utils.Attributes
         public ComparisonType m_comparisonType { get; private set; }
         public DisablingType m_disablingType { get; private set; }
         public Boolean m_resetIfDisabled { get; private set; }
-        public object m_resetValue { get; private set; }
 
         /// <summary>
         /// comparedPropertyName names the sibling member to compare against; resetIfDisabled asks
@@ -28,7 +27,6 @@ namespace Assets.Code.Utils.Attributes
             this.m_comparisonType = comparisonType;
             this.m_disablingType = disablingType;
             this.m_resetIfDisabled = resetIfDisabled;
-            this.m_resetValue = resetValue;
         }
 
         /// <summary>
