@@ -64,6 +64,7 @@ namespace Game.Tests.Flow
 
         private readonly InstallerFixture m_fixture = new InstallerFixture();
         private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+        private readonly UnityEngine.InputSystem.InputActionAsset m_inputActions = ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>();
         private readonly SceneCategorizationData m_categories = ScriptableObject.CreateInstance<SceneCategorizationData>();
         private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
         private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
@@ -104,7 +105,12 @@ namespace Game.Tests.Flow
 
             foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
                 Set(m_prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
-            Set(m_prefabObjects.AddComponent<InputSystemBhv>(), "m_iconMap", m_prompts);
+            var input = m_prefabObjects.AddComponent<InputSystemBhv>();
+            var unityInput = m_prefabObjects.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+            unityInput.actions = m_inputActions;
+            Set(input, "m_iconMap", m_prompts);
+            Set(input, "m_unityInput", unityInput);
+            Set(input, "m_defaultInputActions", m_inputActions);
 
             m_fixture.HeldSystem = m_prefabObjects;
             FlowInstaller installer = m_fixture.Install<FlowInstaller>(Dependencies);
@@ -125,6 +131,7 @@ namespace Game.Tests.Flow
             m_fixture.Dispose();
             if (m_prefabObjects != null) Object.DestroyImmediate(m_prefabObjects);
             Object.DestroyImmediate(m_prompts);
+            Object.DestroyImmediate(m_inputActions);
             Object.DestroyImmediate(m_categories);
             Object.DestroyImmediate(m_sceneDependencies);
             TestPlatformMgr.Remove();

@@ -19,15 +19,21 @@ namespace Game.Tests.Presentation
     {
         private static readonly FieldInfo s_instance = typeof(PlatformMgr).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic);
 
-        /// <summary>InputSystemBhv started as the installer does, with an empty prompt map as its prefab holds one.</summary>
+        /// <summary>
+        /// InputSystemBhv started as the installer does in a player not started with -batchmode, with an empty prompt map and a
+        /// PlayerInput (by default on the system's object, over an empty action asset) as its prefab holds them.
+        /// </summary>
         public static InputSystemBhv StartInput(SystemsUnderTest systems, ButtonPromptMap prompts, PlayerInput unityInput = null)
         {
             foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
                 typeof(ButtonPromptMap).GetField(icons, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prompts, new ButtonPromptMap.InputIconEntry[0]);
             return systems.Start<InputSystemBhv>(input =>
             {
+                unityInput ??= input.gameObject.AddComponent<PlayerInput>();
+                unityInput.actions ??= ScriptableObject.CreateInstance<InputActionAsset>();
                 typeof(InputSystemBhv).GetField("m_iconMap", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, prompts);
                 typeof(InputSystemBhv).GetField("m_unityInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput);
+                typeof(InputSystemBhv).GetField("m_defaultInputActions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput.actions);
             });
         }
 
@@ -115,7 +121,7 @@ namespace Game.Tests.Presentation
         }
     }
 
-    /// <summary>InputSystemBhv as the installer starts it (batch mode: the batch input source).</summary>
+    /// <summary>InputSystemBhv as the installer starts it (not in batch mode: the Unity input source).</summary>
     public sealed class PresentationInputSystemTests : IDisposable
     {
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();

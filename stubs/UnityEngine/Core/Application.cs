@@ -37,7 +37,7 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool IsPlaying(Object obj) => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
+        public static bool isBatchMode => Array.IndexOf(Environment.GetCommandLineArgs(), "-batchmode") >= 0;
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
         public static RuntimePlatform platform =>
