@@ -1,35 +1,39 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Assets.Code.Rendering
 {
     /// <summary>
-    /// Lists the displays and moves the game window between them. Swap reports the move through
-    /// EventMonitorSwapStarted, then EventMonitorSwapped a frame later.
+    /// Lists the engine's displays and moves the game window between them. Swap reports the move
+    /// through EventMonitorSwapStarted, then EventMonitorSwapped once the engine has moved it.
     /// </summary>
     public class MonitorPickerBhv : MonoBehaviour
     {
-        private static int s_CurrentMonitorNumber;
-
         public static Display[] GetDisplays()
         {
-            Resolution resolution = Screen.currentResolution;
-            return new[]
+            var layout = new List<DisplayInfo>();
+            Screen.GetDisplayLayout(layout);
+            DisplayInfo window = Screen.mainWindowDisplayInfo;
+            var displays = new Display[layout.Count];
+            for (int i = 0; i < layout.Count; i++)
             {
-                new Display
+                displays[i] = new Display
                 {
-                    index = 0,
-                    res = new Vector2Int(resolution.width, resolution.height),
-                    device = "Display 0",
-                    hasWindow = s_CurrentMonitorNumber == 0,
-                    monitorNumber = 0,
-                },
-            };
+                    index = i,
+                    res = new Vector2Int(layout[i].width, layout[i].height),
+                    device = layout[i].name,
+                    hasWindow = layout[i].Equals(window),
+                    monitorNumber = i,
+                };
+            }
+            return displays;
         }
 
         public static int GetCurrentMonitorNumber()
         {
-            return s_CurrentMonitorNumber;
+            return Array.FindIndex(GetDisplays(), display => display.hasWindow);
         }
 
         public static void Swap(MonoBehaviour owner, Display display)
@@ -40,8 +44,9 @@ namespace Assets.Code.Rendering
         private static IEnumerator SwapRoutine(Display display)
         {
             EventMonitorSwapStarted.Trigger(display.monitorNumber);
-            yield return null;
-            s_CurrentMonitorNumber = display.monitorNumber;
+            var layout = new List<DisplayInfo>();
+            Screen.GetDisplayLayout(layout);
+            yield return Screen.MoveMainWindowTo(layout[display.index], Vector2Int.zero);
             EventMonitorSwapped.Trigger(display.monitorNumber);
         }
     }

@@ -30,6 +30,8 @@ namespace UnityEngine.StandIn
         // A prefab asset: build fills the new GameObject (components, children); it stays outside every scene, never
         // awakes and is found by no search; Object.Instantiate makes live copies of it.
         public static GameObject CreatePrefab(string name, Action<GameObject> build) => SceneRegistry.BuildAsset(name, build);
+        // The displays the machine has (Screen.GetDisplayLayout), in the system's order; the window is put on the first.
+        public static void SetDisplays(params DisplayInfo[] displays) => Screen.SetDisplays(displays);
     }
 
     internal static class Loop

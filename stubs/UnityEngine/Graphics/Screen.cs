@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine (CoreModule): the window's size and mode, kept as set (1920x1080 at start), and the cursor state.
+// Stand-in for UnityEngine (CoreModule): the window's size and mode, kept as set (1920x1080 at start), the displays the host lists
+// (one main display unless it lists others) with the one the window is on, and the cursor state.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -25,8 +27,45 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height} @ {refreshRateRatio}Hz";
     }
 
+    // A display as Screen.GetDisplayLayout lists it; the handle tells displays apart.
+    public struct DisplayInfo : IEquatable<DisplayInfo>
+    {
+        internal ulong handle;
+        public int width;
+        public int height;
+        public string name;
+        public bool Equals(DisplayInfo other) => handle == other.handle;
+    }
+
     public sealed class Screen
     {
+        static DisplayInfo[] s_Displays = { new DisplayInfo { handle = 1, width = 1920, height = 1080, name = "Main Display" } };
+        static int s_WindowDisplay;
+
+        // The host's displays, in the system's order; the window starts on the first.
+        internal static void SetDisplays(DisplayInfo[] displays)
+        {
+            s_Displays = (DisplayInfo[])displays.Clone();
+            for (int i = 0; i < s_Displays.Length; i++) s_Displays[i].handle = (ulong)i + 1;
+            s_WindowDisplay = 0;
+        }
+        public static DisplayInfo mainWindowDisplayInfo => s_Displays[s_WindowDisplay];
+        public static void GetDisplayLayout(List<DisplayInfo> displayLayout)
+        {
+            displayLayout.Clear();
+            displayLayout.AddRange(s_Displays);
+        }
+        // The window is on the display from the next frame; a display not listed leaves it where it is.
+        public static AsyncOperation MoveMainWindowTo(in DisplayInfo display, Vector2Int position)
+        {
+            DisplayInfo target = display;
+            return new AsyncOperation(() =>
+            {
+                int index = Array.IndexOf(s_Displays, target);
+                if (index >= 0) s_WindowDisplay = index;
+            }, false);
+        }
+
         static int s_Width = 1920, s_Height = 1080;
         static RefreshRate s_Rate = new RefreshRate { numerator = 60, denominator = 1 };
 
