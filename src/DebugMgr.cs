@@ -11,7 +11,21 @@ public class DebugMgr : SingletonMonoBehaviour<DebugMgr> {
 
     // Update is called once per frame
     void Update() {
-       
+        List<Key> keysToRemove = new List<Key>();
+        foreach (Key key in m_stepperMap.Keys) {
+            if (Keyboard.current[key].wasPressedThisFrame) {
+                StepKey(key, keysToRemove);
+            } else if (Keyboard.current[key].isPressed) {
+                m_timeSinceDown[key] += Time.unscaledDeltaTime;
+                if (m_timeSinceDown[key] >= REPEAT_TIME) {
+                    StepKey(key, keysToRemove);
+                }
+            }
+        }
+        foreach (Key key in keysToRemove) {
+            m_stepperMap.Remove(key);
+            m_timeSinceDown.Remove(key);
+        }
     }
 
     /// <summary>
@@ -37,7 +51,11 @@ public class DebugMgr : SingletonMonoBehaviour<DebugMgr> {
     }
 
     public void IterateOnKeyPressed(IEnumerator enumerator, Key key) {
-        
+        if (!m_stepperMap.ContainsKey(key)) {
+            m_stepperMap[key] = new List<EnumeratorStepper>();
+            m_timeSinceDown[key] = 0.0f;
+        }
+        m_stepperMap[key].Add(enumerator.GetStepper());
     }
 
     public void OnKeyPressed(System.Action action, Key key) {
