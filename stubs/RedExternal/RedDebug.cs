@@ -20,7 +20,8 @@ namespace RedExternal
         public void Close() { }
     }
 
-    // Writes to <folder>/Logs/RedDebug_<n>.log; each Open starts the next numbered file.
+    // Writes to <persistent data>/TalbeVikGameLogs/run_log_<n>.txt, where the game's user report reads the run logs; each
+    // Open starts the next numbered file that does not exist yet.
     public class FileExternalLogSource : IExternalLogSource
     {
         private StreamWriter m_writer;
@@ -29,9 +30,11 @@ namespace RedExternal
         public void Open()
         {
             Close();
-            string folder = Path.Combine(UnityEngine.Application.persistentDataPath, "Logs");
+            string folder = Path.Combine(UnityEngine.Application.persistentDataPath, "TalbeVikGameLogs");
             Directory.CreateDirectory(folder);
-            m_writer = new StreamWriter(Path.Combine(folder, $"RedDebug_{m_index++}.log"), false) { AutoFlush = true };
+            string path;
+            do path = Path.Combine(folder, $"run_log_{m_index++}.txt"); while (File.Exists(path));
+            m_writer = new StreamWriter(new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
         }
 
         public void Write(string line) => m_writer?.WriteLine(line);

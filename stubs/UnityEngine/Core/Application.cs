@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (CoreModule): the running player: folders under the working directory, platform, quit, log events.
+// Stand-in for UnityEngine (CoreModule): the running player: folders under the working directory (its log file among them), platform, quit, log events.
 using System;
 using System.Globalization;
 using System.IO;
@@ -32,7 +32,7 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(Root, "Data", "StreamingAssets").Replace('\\', '/');
         public static string persistentDataPath => Dir(Path.Combine(Root, "PersistentData"));
         public static string temporaryCachePath => Dir(Path.Combine(Root, "Temp"));
-        public static string consoleLogPath => "";
+        public static string consoleLogPath => persistentDataPath + "/Player.log";
 
         public static bool isPlaying => true;
         public static bool IsPlaying(Object obj) => true;

@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine (CoreModule): logging to standard output (with type and context), the logger, assertions; drawing helpers draw nothing.
+// Stand-in for UnityEngine (CoreModule): logging to standard output and the player's log file (with type and context), the logger, assertions; drawing helpers draw nothing.
 using System;
+using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -31,9 +33,15 @@ namespace UnityEngine
         void LogException(Exception exception);
     }
 
-    // Writes each entry to standard output and raises Application.logMessageReceived.
+    // Writes each entry to standard output and to Application.consoleLogPath, and raises Application.logMessageReceived.
+    // As the engine does, the first entry of a run in a folder moves that folder's last log aside (Player-prev.log); a
+    // run whose working folder changes (tests) keeps a log in each folder.
     sealed class ConsoleLogHandler : ILogHandler
     {
+        static readonly HashSet<string> s_logsStarted = new HashSet<string>();
+        static StreamWriter s_log;
+        static string s_logFolder;
+
         public void LogFormat(LogType logType, Object context, string format, params object[] args)
         {
             string msg = args == null || args.Length == 0 ? format : string.Format(format, args);
@@ -47,8 +55,17 @@ namespace UnityEngine
             string ctx = (object)context != null ? $" (context: {(context ? context.name : "destroyed")})" : "";
             lock (typeof(ConsoleLogHandler))
             {
-                Console.Out.WriteLine(prefix + msg + ctx);
-                if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) Console.Out.WriteLine(stack);
+                string text = prefix + msg + ctx + (type == LogType.Exception && !string.IsNullOrEmpty(stack) ? Environment.NewLine + stack : "");
+                Console.Out.WriteLine(text);
+                if (s_logFolder != Environment.CurrentDirectory)
+                {
+                    s_log?.Dispose();
+                    s_logFolder = Environment.CurrentDirectory;
+                    string path = Application.consoleLogPath;
+                    if (s_logsStarted.Add(path) && File.Exists(path)) File.Move(path, path.Insert(path.Length - ".log".Length, "-prev"), true);
+                    s_log = new StreamWriter(new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
+                }
+                s_log.WriteLine(text);
             }
             Application.RaiseLog(msg, stack, type);
         }
