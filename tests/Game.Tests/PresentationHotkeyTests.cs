@@ -9,6 +9,7 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Game.Tests.Core;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
@@ -46,6 +47,7 @@ namespace Game.Tests.Presentation
         private readonly GameObject m_layerPrefab = Player.CreatePrefab("Layer", go => { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); });
         private readonly GameObject m_reportPrefab;
         private readonly Keyboard m_keyboard = Keyboard.current;
+        private readonly GameObject m_eventSystem = new GameObject("EventSystem", typeof(EventSystem));
         private readonly HotkeyInstaller m_installer;
 
         public PresentationHotkeyTests()
@@ -86,7 +88,10 @@ namespace Game.Tests.Presentation
 
         public void Dispose()
         {
+            InputSystem.QueueDeltaStateEvent(m_keyboard[UnityEngine.InputSystem.Key.Space], 0f);
+            InputSystem.Update();
             m_fixture.Dispose();
+            Object.DestroyImmediate(m_eventSystem);
             Object.DestroyImmediate(m_prefabObjects);
             Object.DestroyImmediate(m_reportPrefab);
             Object.DestroyImmediate(m_layerPrefab);
