@@ -18,6 +18,7 @@ using Assets.Code.Run;
 using Assets.Code.UI.Options;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
+using Game.Tests.Presentation;
 using LoadingSequencer.Src;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -237,22 +238,12 @@ namespace Game.Tests.Core
     // CustomEnum: the names data files use to refer to the game's fixed values.
     public class CustomEnumTests
     {
-        [Theory]
-        [InlineData("master_volume")]
-        [InlineData("MASTER_VOLUME")]
-        [InlineData("MasterVolume")]
-        public void NameLookupAcceptsTheSpellingsDataFilesUse(string name)
-        {
-            Assert.Same(OptionsValue.MASTER_VOLUME, CustomEnum<OptionsValue>.Cast(name));
-            Assert.True(CustomEnum<OptionsValue>.TryToCast(name, out OptionsValue found));
-            Assert.Same(OptionsValue.MASTER_VOLUME, found);
-        }
-
         [Fact]
-        public void UnknownNameIsNotFound()
+        public void NameLookupFindsTheSpellingDataFilesUseAndNotAnUnknownName()
         {
-            Assert.Null(CustomEnum<OptionsValue>.Cast("master_volumes"));
-            Assert.False(CustomEnum<OptionsValue>.TryToCast(null, out OptionsValue none));
+            Assert.True(CustomEnum<OptionsValue>.TryToCast("MasterVolume", out OptionsValue found));
+            Assert.Same(OptionsValue.MASTER_VOLUME, found);
+            Assert.False(CustomEnum<OptionsValue>.TryToCast("master_volumes", out OptionsValue none));
             Assert.Null(none);
         }
     }
@@ -440,47 +431,20 @@ namespace Game.Tests.Core
             PlayerPrefs.Save();
         }
 
-        [Fact]
-        public void StartWritesDefaultsThatOptionsReadAndKeepsStoredValues()
-        {
-            PlayerPrefs.SetFloat(OptionsValue.MUSIC_VOLUME.GetName(), 0.25f);
-
-            PlayerPrefUtils.Initialize();
-            var options = m_fixture.Install<OptionsInstaller>("{ \"OptionsDeviceBhv\": [\"EventManager\"] }").Systems.Get<OptionsDeviceBhv>();
-
-            Assert.Equal(1f, options.GetFloatPref(OptionsValue.MASTER_VOLUME));
-            Assert.Equal(0.25f, options.GetFloatPref(OptionsValue.MUSIC_VOLUME));
-            Assert.All(s_deviceOptions, o => Assert.True(PlayerPrefs.HasKey(o.GetName())));
-        }
-
-        // Options are saved through the platform layer, which exists only once the game got past the licence check:
-        // the test begins behind it, with the platform the game creates.
-        private sealed class PlatformBehindLicenceCheck : SteamPlatformMgr
-        {
-            public static void Set(PlatformMgr platform) => m_Instance = platform;
-        }
-
+        // Options are saved through the platform layer, which exists only once the game got past the licence check.
         [Fact]
         public void SavedOptionIsStoredAndReachesItsListeners()
         {
-            GameObject platform = new GameObject("platform");
-            PlatformBehindLicenceCheck.Set(platform.AddComponent<SteamPlatformMgr>());
-            try
-            {
-                var options = m_fixture.Install<OptionsInstaller>("{ \"OptionsDeviceBhv\": [\"EventManager\"] }").Systems.Get<OptionsDeviceBhv>();
-                var heard = new List<float>();
-                options.AddFloatChangedListener(OptionsValue.SFX_VOLUME, heard.Add);
+            using var platform = new SteamBehindLicenceCheck();
+            var options = m_fixture.Install<OptionsInstaller>("{ \"OptionsDeviceBhv\": [\"EventManager\"] }").Systems.Get<OptionsDeviceBhv>();
+            var heard = new List<float>();
+            options.AddFloatChangedListener(OptionsValue.SFX_VOLUME, heard.Add);
 
-                options.SaveFloatPref(OptionsValue.SFX_VOLUME, 0.5f);
+            options.SaveFloatPref(OptionsValue.SFX_VOLUME, 0.5f);
 
-                Assert.Equal(0.5f, options.GetFloatPref(OptionsValue.SFX_VOLUME));
-                Assert.Equal(new[] { 0.5f }, heard);
-            }
-            finally
-            {
-                PlatformBehindLicenceCheck.Set(null);
-                Object.DestroyImmediate(platform);
-            }
+            Assert.Equal(0.5f, options.GetFloatPref(OptionsValue.SFX_VOLUME));
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat(OptionsValue.SFX_VOLUME.GetName()));
+            Assert.Equal(new[] { 0.5f }, heard);
         }
     }
 

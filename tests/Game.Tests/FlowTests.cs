@@ -56,6 +56,7 @@ namespace Game.Tests.Flow
     /// </summary>
     public sealed class FlowTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private const string Dependencies =
             "{ \"GameModeMgr\": [\"EventManager\", \"MonoBehaviourRunner\", \"TalbeVikSceneManagerBhv\", \"ScreenFaderBhv\", \"InputSystemBhv\"]," +
             "  \"CommonUiBhv\": [\"EventManager\", \"InputSystemBhv\"] }";
@@ -84,7 +85,7 @@ namespace Game.Tests.Flow
                 Player.RegisterScene(scene, () => new GameObject("listener in " + scene).AddComponent<FlowListener>());
                 StandInCatalog.RegisterScene(scene);
             }
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
 
             // What the game's prefab holds for the systems with serialized fields.
             var director = new GameObject("director").AddComponent<PlayableDirector>();
@@ -127,7 +128,7 @@ namespace Game.Tests.Flow
             Object.DestroyImmediate(m_prompts);
             Object.DestroyImmediate(m_categories);
             Object.DestroyImmediate(m_sceneDependencies);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
             StandInCatalog.Clear();
             FlowListener.Log.Clear();
         }

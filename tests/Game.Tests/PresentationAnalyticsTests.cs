@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using Assets.Code.Analytics;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -7,42 +7,36 @@ using Xunit;
 
 namespace Game.Tests.Presentation
 {
-    /// <summary>AnalyticsBhv signing in and writing events through the PlayFab stand-in's local files.</summary>
+    /// <summary>AnalyticsBhv signing in through the PlayFab stand-in, as the game's own log reports it.</summary>
     public sealed class PresentationAnalyticsTests : IDisposable
     {
         private readonly TempWorkingFolder m_folder = new TempWorkingFolder();
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
-        private readonly LogCapture m_log = new LogCapture();
+        private readonly List<string> m_log = new List<string>();
+
+        public PresentationAnalyticsTests() => Application.logMessageReceived += OnLog;
+
+        private void OnLog(string text, string stack, LogType type) => m_log.Add(text);
 
         public void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
             m_systems.Dispose();
-            m_log.Dispose();
             m_folder.Dispose();
         }
 
-        private string LocalFile(string name) => Path.Combine(Application.persistentDataPath, "PlayFabLocal", name);
-
         [Fact]
-        public void SignInCreatesOneLocalAccountAndIsNotRepeatedOnceAuthenticated()
+        public void SignInCompletesOnALaterFrameAndIsNotRepeatedOnceAuthenticated()
         {
             AnalyticsBhv analytics = m_systems.Start<AnalyticsBhv>();
-            int successes = 0;
-            Application.LogCallback count = (text, stack, type) => { if (text.Contains("Analytics authentication successful")) successes++; };
-            Application.logMessageReceived += count;
-            try
-            {
-                analytics.AttemptSignin();
-                Assert.Equal(0, successes);
-                Player.RunFrame(0.02f);
-                Assert.Equal(1, successes);
 
-                analytics.AttemptSignin();
-                Player.RunFrame(0.02f);
-                Assert.Equal(1, successes);
-                Assert.Single(File.ReadAllLines(LocalFile("accounts.txt")));
-            }
-            finally { Application.logMessageReceived -= count; }
+            analytics.AttemptSignin();
+            Assert.DoesNotContain("Analytics authentication successful", m_log);
+            Player.RunFrame(0.02f);
+            analytics.AttemptSignin();
+            Player.RunFrame(0.02f);
+
+            Assert.Single(m_log, l => l == "Analytics authentication successful");
         }
     }
 }

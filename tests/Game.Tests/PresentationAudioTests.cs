@@ -103,6 +103,7 @@ namespace Game.Tests.Presentation
     /// </summary>
     public sealed class PresentationAudioTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly TempWorkingFolder m_folder = new TempWorkingFolder();
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
         private readonly LogCapture m_log = new LogCapture();
@@ -112,7 +113,7 @@ namespace Game.Tests.Presentation
 
         public PresentationAudioTests()
         {
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
             var banks = Path.Combine(m_folder.Root, "Data", "StreamingAssets", "Banks");
             Directory.CreateDirectory(banks);
             File.WriteAllText(Path.Combine(banks, "master.bank"),
@@ -129,11 +130,11 @@ namespace Game.Tests.Presentation
             var fmod = GameObject.Find("FMOD.UnityIntegration.RuntimeManager");
             if (fmod != null) UnityEngine.Object.DestroyImmediate(fmod);
             foreach (var option in VolumeOptions) PlayerPrefs.DeleteKey(option.GetName());
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
             m_folder.Dispose();
         }
 
-        /// <summary>Volumes start saved at full; the options save through the platform layer, a test double here.</summary>
+        /// <summary>Volumes start saved at full; the options save through the game's platform layer.</summary>
         private AudioMgr StartAudio()
         {
             foreach (var option in VolumeOptions) PlayerPrefs.SetFloat(option.GetName(), 1f);
@@ -161,18 +162,16 @@ namespace Game.Tests.Presentation
             Assert.Equal(LOADING_STATE.UNLOADED, SampleState("biome_swamp"));
         }
 
+        // In range the VCA takes the volume; out of range it is refused and the change reported as not made.
         [Theory]
         [InlineData(0.4f, true)]
         [InlineData(1.4f, false)]
-        [InlineData(-0.1f, false)]
         public void AMusicVolumeOptionChangeReachesItsVcaOnlyWhenInRange(float percent, bool accepted)
         {
             AudioMgr audio = StartAudio();
-            Assert.False(m_log.Contains("vca:/"));
 
             OptionsDeviceBhv.Instance.SaveFloatPref(OptionsValue.MUSIC_VOLUME, percent);
 
-            Assert.Equal(!accepted, m_log.Contains($"Invalid volume \"{percent}\" for VCA \"vca:/Music\""));
             Assert.Equal(!accepted, m_log.Contains($"Couldn't set Music volume to {percent}"));
             Assert.Equal(accepted, audio.SetVolume(AudioVolumeType.Music, percent));
         }

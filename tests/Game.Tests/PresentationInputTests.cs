@@ -11,14 +11,8 @@ using Xunit;
 
 namespace Game.Tests.Presentation
 {
-    /// <summary>
-    /// A stand-in platform layer for tests that need PlatformMgr.Instance without Steam: the game's own SteamPlatformMgr
-    /// (and its licence check) is never started, and nothing here reaches Steam.
-    /// </summary>
-    internal sealed class TestPlatformMgr : PlatformMgr
+    internal static class InputSystemStart
     {
-        private static readonly FieldInfo s_instance = typeof(PlatformMgr).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic);
-
         /// <summary>InputSystemBhv started as the installer does, with an empty prompt map as its prefab holds one.</summary>
         public static InputSystemBhv StartInput(SystemsUnderTest systems, ButtonPromptMap prompts, PlayerInput unityInput = null)
         {
@@ -30,21 +24,6 @@ namespace Game.Tests.Presentation
                 typeof(InputSystemBhv).GetField("m_unityInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput);
             });
         }
-
-        public static TestPlatformMgr Install() { var p = new GameObject("TestPlatformMgr").AddComponent<TestPlatformMgr>(); s_instance.SetValue(null, p); return p; }
-        public static void Remove() { if (Instance != null) DestroyImmediate(Instance.gameObject); s_instance.SetValue(null, null); }
-
-        protected override bool InitializePlatform() => false;
-        public override string GetPlatformID() => "test";
-        public override string GetUserName() => "test";
-        public override void UpdateAchievementProgressInteger(string achievementName, int value) { }
-        public override void UpdateAchievementProgressFloat(string achievementName, float value) { }
-        public override void UnlockAchievement(string achievementName) { }
-        public override void GetUserStats() { }
-        public override void ClearAllAchievements() { }
-        public override void ClearAchievement(string achievementName) { }
-        public override bool ShowVirtualKeyboard(uint maxChars, string existingText) => false;
-        public override ButtonPromptMap.ControllerType GetActiveControllerType() => ButtonPromptMap.ControllerType.XBOX;
     }
 
     /// <summary>
@@ -53,6 +32,7 @@ namespace Game.Tests.Presentation
     /// </summary>
     public sealed class PresentationInputTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly GameObject m_player = new GameObject("PlayerInput");
         private readonly InputActionAsset m_asset = ScriptableObject.CreateInstance<InputActionAsset>();
         private readonly Keyboard m_keyboard = Keyboard.current;
@@ -62,7 +42,7 @@ namespace Game.Tests.Presentation
 
         public PresentationInputTests()
         {
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
             InputActionMap defaults = m_asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
             defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             defaults.AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
@@ -80,7 +60,7 @@ namespace Game.Tests.Presentation
             m_asset.Disable();
             UnityEngine.Object.DestroyImmediate(m_player);
             UnityEngine.Object.DestroyImmediate(m_asset);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
         }
 
         private void Press(Key key)
@@ -118,22 +98,23 @@ namespace Game.Tests.Presentation
     /// <summary>InputSystemBhv as the installer starts it (batch mode: the batch input source).</summary>
     public sealed class PresentationInputSystemTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
         private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
 
-        public PresentationInputSystemTests() { TestPlatformMgr.Install(); }
+        public PresentationInputSystemTests() { m_platform = new SteamBehindLicenceCheck(); }
 
         public void Dispose()
         {
             m_systems.Dispose();
             UnityEngine.Object.DestroyImmediate(m_prompts);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
         }
 
         [Fact]
         public void FocusStartsUnfocusedOnThePlatformsDeviceAndFollowsFocusEvents()
         {
-            InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts);
+            InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts);
             Assert.Equal(InputSystemBhv.InputFocus.NO_FOCUS, input.Focus);
             Assert.Equal(PlatformMgr.Instance.PreferredInputDeviceType, input.ActiveInputDevice);
 
@@ -152,7 +133,7 @@ namespace Game.Tests.Presentation
             {
                 var playerInput = player.AddComponent<PlayerInput>();
                 playerInput.actions = asset;
-                InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts, playerInput);
+                InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts, playerInput);
 
                 input.LoadBindingsFromJson(folder.Root);
                 Assert.Equal("<Keyboard>/enter", confirm.bindings[0].effectivePath);

@@ -12,6 +12,7 @@ namespace Game.Tests.Presentation
     /// <summary>The screen stack built as its prefab holds it, with screens pushed, opened, clicked and popped.</summary>
     public sealed class PresentationScreenTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
         private readonly GameObject m_eventSystem = new GameObject("EventSystem");
         private readonly GameObject m_layerPrefab;
@@ -22,8 +23,8 @@ namespace Game.Tests.Presentation
         public PresentationScreenTests()
         {
             m_eventSystem.AddComponent<EventSystem>();
-            TestPlatformMgr.Install();
-            TestPlatformMgr.StartInput(m_systems, m_prompts);
+            m_platform = new SteamBehindLicenceCheck();
+            InputSystemStart.StartInput(m_systems, m_prompts);
             m_layerPrefab = Player.CreatePrefab("Layer", go => { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); });
             m_screenPrefab = Player.CreatePrefab("TestScreen", go => { go.AddComponent<RectTransform>(); go.AddComponent<UiScreenBhv>(); });
             m_stack = m_systems.Start<ScreenStackBhv>(stack =>
@@ -46,7 +47,7 @@ namespace Game.Tests.Presentation
             UnityEngine.Object.DestroyImmediate(m_screenPrefab);
             UnityEngine.Object.DestroyImmediate(m_layerPrefab);
             UnityEngine.Object.DestroyImmediate(m_prompts);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
         }
 
         private static void Set(object target, string field, object value) =>

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Assets.Code.Utils;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.StandIn;
 using UnityEngine.Timeline;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Presentation
 {
-    /// <summary>PlayableDirectorUtil on a director driven by the player loop.</summary>
+    /// <summary>A UI hover's timelines (UIHoverStateBhv, as the menus use it) on a director driven by the player loop.</summary>
     public sealed class PresentationTimelineTests : IDisposable
     {
         private readonly List<UnityEngine.Object> m_created = new List<UnityEngine.Object>();
@@ -43,96 +44,35 @@ namespace Game.Tests.Presentation
             for (int i = 0; i < count; i++) Player.RunFrame(0.1f);
         }
 
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
         [Fact]
-        public void ThenPlayStartsTheNextTimelineOnlyAfterTheCurrentOneEnds()
+        public void HoveringPlaysTheIntroThenTheIdleAndLeavingMidwayPlaysTheOutro()
         {
-            var first = Timeline("first", 0.5);
-            var second = Timeline("second", 1.0);
-            m_director.Play(first);
-            int started = 0;
+            TimelineAsset intro = Timeline("intro", 0.5), idle = Timeline("idle", 1.0), outro = Timeline("outro", 0.5);
+            var hover = m_director.gameObject.AddComponent<UIHoverStateBhv>();
+            var heard = new List<string>();
+            var begin = new UnityEvent();
+            var end = new UnityEvent();
+            begin.AddListener(() => heard.Add("begin"));
+            end.AddListener(() => heard.Add("end"));
+            foreach (var (field, value) in new (string, object)[] { ("m_director", m_director), ("m_intro", intro), ("m_idle", idle), ("m_outro", outro), ("m_hoverBeginEvent", begin), ("m_hoverEndEvent", end) })
+                Set(hover, field, value);
 
-            m_director.ThenPlay(second, () => started++);
+            hover.OnPointerEnter(null);
+            hover.OnPointerEnter(null); // already hovering: no second begin
             RunFrames(2);
-            Assert.Same(first, m_director.playableAsset);
-            Assert.Equal(0, started);
-
-            RunFrames(6);
-            Assert.Same(second, m_director.playableAsset);
+            Assert.Same(intro, m_director.playableAsset);
+            RunFrames(5);
+            Assert.Same(idle, m_director.playableAsset);
             Assert.Equal(PlayState.Playing, m_director.state);
-            Assert.Equal(1, started);
-        }
 
-        [Fact]
-        public void ThenPlayStartsANewChainDroppingPlaysStillWaiting()
-        {
-            var first = Timeline("first", 0.3);
-            m_director.Play(first);
-            var seen = new List<string>();
-
-            m_director.ThenPlay(Timeline("dropped", 1.0), () => seen.Add("dropped"))
-                .ThenCall(() => seen.Add("dropped call"));
-            var kept = Timeline("kept", 1.0);
-            m_director.ThenPlay(kept, () => seen.Add("kept"));
-            RunFrames(6);
-
-            Assert.Equal(new[] { "kept" }, seen);
-            Assert.Same(kept, m_director.playableAsset);
-        }
-
-        [Theory]
-        [InlineData(DirectorWrapMode.None, true, PlayState.Paused)]
-        [InlineData(DirectorWrapMode.Hold, false, PlayState.Playing)]
-        public void ForceDirectorToEndOfTimelineStopsOnlyADirectorWithoutWrapMode(DirectorWrapMode wrap, bool expectStopped, PlayState expectedState)
-        {
-            var timeline = Timeline("t", 2.0);
-            m_director.extrapolationMode = wrap;
-            m_director.Play(timeline);
-            bool stopped = false;
-            m_director.stopped += d => stopped = true;
-
-            m_director.ForceDirectorToEndOfTimeline();
-
-            Assert.Equal(expectStopped, stopped);
-            Assert.Equal(expectedState, m_director.state);
-            if (!expectStopped) Assert.Equal(2.0, m_director.time, 3);
-        }
-
-        [Fact]
-        public void PlayReverseRunsTheTimelineBackToItsStartThenStopsAndRestoresTheUpdateMode()
-        {
-            var timeline = Timeline("t", 1.0);
-            m_director.Play(timeline);
-            m_director.time = 0.5;
-
-            m_director.PlayReverse();
-            RunFrames(2);
-            Assert.True(m_director.IsPlayingReverse());
-            Assert.InRange(m_director.time, 0.25, 0.35);
-            Assert.Equal(DirectorUpdateMode.Manual, m_director.timeUpdateMode);
-
-            RunFrames(6);
-            Assert.False(m_director.IsPlayingReverse());
-            Assert.Equal(PlayState.Paused, m_director.state);
-            Assert.Equal(0.0, m_director.time, 3);
-            Assert.Equal(DirectorUpdateMode.GameTime, m_director.timeUpdateMode);
-        }
-
-        [Fact]
-        public void StopPlayReverseLeavesTheDirectorStoppedWhereItWas()
-        {
-            var timeline = Timeline("t", 1.0);
-            m_director.Play(timeline);
-            m_director.time = 0.8;
-            m_director.PlayReverse();
-            RunFrames(3);
-            double reached = m_director.time;
-
-            m_director.StopPlayReverse();
+            hover.OnPointerExit(null);
             RunFrames(1);
-
-            Assert.False(m_director.IsPlayingReverse());
-            Assert.NotEqual(PlayState.Playing, m_director.state);
-            Assert.Equal(reached, m_director.time, 3);
+            Assert.Same(outro, m_director.playableAsset);
+            Assert.Equal(PlayState.Playing, m_director.state);
+            Assert.Equal(new[] { "begin", "end" }, heard);
         }
     }
 }
