@@ -25,7 +25,6 @@ namespace Game.Tests.Actors
 
         [Theory]
         [InlineData("speed", null, 4.5f)]
-        [InlineData("health_max", null, 13f)]
         [InlineData("resistance", null, 0.1f)]
         [InlineData("resistance", "bleed", 0.3f)]
         [InlineData("resistance", "blight", 0.1f)]

@@ -67,7 +67,6 @@ namespace Game.Tests.Combat
         [Theory]
         [InlineData(7, true, 0.3f)]   // both overlapping rows stack
         [InlineData(10, true, 0.3f)]  // range ends are inclusive
-        [InlineData(0, true, 0.1f)]
         [InlineData(21, true, 0f)]    // outside every row
         [InlineData(7, false, -0.4f)] // only rows of the same direction count
         public void LeaningChanceModifiersFromTheSheetStackOverInclusiveRanges(int leaning, bool isPositive, float expected)

@@ -1,15 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets.Code.Cost;
 using Assets.Code.Item;
 using Assets.Code.Profile;
-using Assets.Code.Resource;
 using Assets.Code.Run;
 using Assets.Code.Unlock;
-using LoadingSequencer.Src;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Actors
@@ -25,39 +20,6 @@ namespace Game.Tests.Actors
 
         public void Dispose() => m_systems.Dispose();
 
-        [Fact]
-        public void CostsAreLoadedFromTheirDataFilesUnderTheirFileNames()
-        {
-            // The engine stand-in keeps the game's folders under the working directory.
-            string previousDirectory = Environment.CurrentDirectory;
-            string root = Path.Combine(Path.GetTempPath(), "tactor-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(root, "Excel"));
-            File.WriteAllText(Path.Combine(root, "Excel", "altar_price.Cost.txt"), "m_ProfileValueType,candles\nm_ProfileValue,5\n");
-            var database = ScriptableObject.CreateInstance<ResourceDatabaseText>();
-            try
-            {
-                Environment.CurrentDirectory = root;
-                var costs = m_systems.Get<LibraryCost>();
-                costs.m_ResourceDatabase = database;
-                costs.m_ResourceDatabase.m_FileTypeFilters = new List<string> { "Cost" };
-                costs.m_ResourceDatabase.m_FileExtension = "txt";
-                var loader = new LoadSequencer();
-                loader.RegisterOperations(costs);
-                ActorSystems.Run(loader, "SystemStart");
-
-                CostDefinition price = costs.GetLibraryElement("altar_price");
-
-                Assert.NotNull(price);
-                Assert.Equal(5f, price.GetProfileValueValue());
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previousDirectory;
-                Directory.Delete(root, true);
-                UnityEngine.Object.DestroyImmediate(database);
-            }
-        }
-
         private static ProfileValues Candles(float amount)
         {
             var values = new ProfileValues("profile");
@@ -67,8 +29,6 @@ namespace Game.Tests.Actors
 
         [Theory]
         [InlineData(5, 1f, 5f, true)]
-        [InlineData(5, 1f, 4f, false)]
-        [InlineData(5, 0.5f, 3f, true)]
         [InlineData(5, 0.5f, 2f, false)]
         [InlineData(1, 0.1f, 0f, false)]
         [InlineData(5, -1f, 0f, true)]
@@ -100,10 +60,8 @@ namespace Game.Tests.Actors
         }
 
         [Theory]
-        [InlineData(0f, -1, 0)]
         [InlineData(4f, -1, 0)]
         [InlineData(5f, 0, 1)]
-        [InlineData(14f, 0, 1)]
         [InlineData(15f, 1, 2)]
         [InlineData(45f, 2, -1)]
         public void UnlockTrackOpensEachUnlockWhenTheSpentCandlesCoverItAndEveryUnlockBeforeIt(

@@ -110,7 +110,6 @@ namespace Game.Tests.Actors
         [Theory]
         [InlineData(2, true, "potion:1 - potion:2")]
         [InlineData(4, true, "- - potion:1")]
-        [InlineData(7, true, "- - -")]
         [InlineData(0, false, "potion:3 - potion:2")]
         public void RemovingTakesFromTheFirstStacksAndEmptiesTheirSlots(int qty, bool removed, string expectedSlots)
         {

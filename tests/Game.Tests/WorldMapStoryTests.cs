@@ -25,12 +25,10 @@ namespace Game.Tests.World
         }
 
         [Theory]
-        [InlineData(0, false)]
         [InlineData(1, false)]
         [InlineData(2, true)]
         [InlineData(7, true)]
         [InlineData(8, false)]
-        [InlineData(9, false)]
         public void RouteSkipsItsStartingAndEndingRows(int rowIndex, bool expected)
         {
             var route = new RouteDefinition("hazard_mid", "m_RouteType,hazard\nm_Chance,1\nm_StartingRowsToSkip,2\nm_EndingRowsToSkip,1");

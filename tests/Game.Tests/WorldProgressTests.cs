@@ -7,10 +7,12 @@ using Assets.Code.Game;
 using Assets.Code.Inn;
 using Assets.Code.Map.Events;
 using Assets.Code.Quest;
+using Assets.Code.Score;
 using Assets.Code.Tutorial;
 using Assets.Code.Tutorial.Events;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Attributes;
+using Game.Tests.Combat;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -160,6 +162,28 @@ namespace Game.Tests.World
 
             Assert.Equal(new[] { first, second }.OrderBy(t => t.GetName()), loaded.FinishedTutorials);
             Assert.Equal(new[] { first }, loaded.ViewedTutorials);
+        }
+    }
+
+    /// <summary>
+    /// Run end: the score the results show, from the run's counts and the score rules sheet.
+    /// </summary>
+    public class WorldScoreTests
+    {
+        public WorldScoreTests() => RuntimeHelpers.RunClassConstructor(typeof(StaticInitializerAttribute).TypeHandle);
+
+        [Theory]
+        [InlineData(false, 12)]  // abandoned: the victory-only score counts nothing
+        [InlineData(true, 112)]
+        public void RunScoreUsesTheSheetsMultipliersAndReplacementsAndVictoryScoresOnlyOnVictory(bool isVictory, int expected)
+        {
+            // Four fights won are past the multiplier table, so they take its last value: 4 x 3.
+            using var rules = new InstalledRules(new ScoreRules("score_multiplier,fights_won,1,2,3\nscore_replacement,victory,100\n"));
+            var score = new ScoreInstance();
+            score.IncrementScore(ScoreType.FIGHTS_WON, 4);
+            score.IncrementScore(ScoreType.VICTORY);
+
+            Assert.Equal(expected, score.GetTotalScore(isVictory, isPenalty: true));
         }
     }
 }

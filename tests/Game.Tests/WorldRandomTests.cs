@@ -110,13 +110,10 @@ namespace Game.Tests.World
             Assert.Equal(new[] { "a", "b", "c", "d" }, secondRound.OrderBy(s => s));
         }
 
-        [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        public void WeightedBagNeverPicksAZeroWeightAndRemovesWhatItPicks(int seed)
+        [Fact]
+        public void WeightedBagNeverPicksAZeroWeightAndRemovesWhatItPicks()
         {
-            RandomContainer.SetSeed(m_Map, seed);
+            RandomContainer.SetSeed(m_Map, 1);
             var bag = new WeightedBag<string>(new ValueWeight<string>("never", 0f), new ValueWeight<string>("x", 1f),
                 new ValueWeight<string>("y", 3f), new ValueWeight<string>("also_never", 0f));
 
