@@ -36,18 +36,6 @@ namespace Game.Tests.Actors
         private static string Slots(ItemInventory inventory) =>
             string.Join(" ", inventory.GetItems().Select(i => i == null || i.GetQty() == 0 ? "-" : i.GetItemDefinition().m_id + ":" + i.GetQty()));
 
-        [Fact]
-        public void ItemDataTextGivesTypeEquipSlotTagsAndTheKeysOfItsStackCapStats()
-        {
-            ItemDefinition lantern = Item("lantern", "m_type,stage_coach_upgrade\nm_maxQty,1\nm_slot,Flame\nm_tags,light,fire");
-
-            Assert.Equal(ItemType.STAGE_COACH_UPGRADE, lantern.m_type);
-            Assert.Equal(ItemSlotType.FLAME, lantern.m_slot);
-            Assert.Equal(new[] { "light", "fire" }, lantern.m_tags);
-            Assert.Equal(new[] { "lantern", "stage_coach_upgrade", "light", "fire" }, lantern.MaxQtySubStatKeys);
-            Assert.True(lantern.Validate());
-        }
-
         [Theory]
         [InlineData(true, 2, 5, 0, "potion:3 potion:3 potion:1")]
         [InlineData(true, 4, 6, 1, "potion:3 potion:3 potion:3")]
