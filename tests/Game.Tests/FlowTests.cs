@@ -56,7 +56,6 @@ namespace Game.Tests.Flow
     /// </summary>
     public sealed class FlowTests : IDisposable
     {
-        private readonly SteamBehindLicenceCheck m_platform;
         private const string Dependencies =
             "{ \"GameModeMgr\": [\"EventManager\", \"MonoBehaviourRunner\", \"TalbeVikSceneManagerBhv\", \"ScreenFaderBhv\", \"InputSystemBhv\"]," +
             "  \"CommonUiBhv\": [\"EventManager\", \"InputSystemBhv\"] }";
@@ -69,6 +68,7 @@ namespace Game.Tests.Flow
         private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
         private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
         private readonly GameModeMgr m_modes;
+        private readonly SteamBehindLicenceCheck m_platform;
 
         public FlowTests()
         {
