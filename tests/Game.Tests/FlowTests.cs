@@ -69,6 +69,7 @@ namespace Game.Tests.Flow
         private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
         private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
         private readonly GameModeMgr m_modes;
+        private readonly SteamBehindLicenceCheck m_platform;
 
         public FlowTests()
         {
@@ -85,7 +86,7 @@ namespace Game.Tests.Flow
                 Player.RegisterScene(scene, () => new GameObject("listener in " + scene).AddComponent<FlowListener>());
                 StandInCatalog.RegisterScene(scene);
             }
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
 
             // What the game's prefab holds for the systems with serialized fields.
             var director = new GameObject("director").AddComponent<PlayableDirector>();
@@ -134,7 +135,7 @@ namespace Game.Tests.Flow
             Object.DestroyImmediate(m_inputActions);
             Object.DestroyImmediate(m_categories);
             Object.DestroyImmediate(m_sceneDependencies);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
             StandInCatalog.Clear();
             FlowListener.Log.Clear();
         }

@@ -49,10 +49,11 @@ namespace Game.Tests.Presentation
         private readonly Keyboard m_keyboard = Keyboard.current;
         private readonly GameObject m_eventSystem = new GameObject("EventSystem", typeof(EventSystem));
         private readonly HotkeyInstaller m_installer;
+        private readonly SteamBehindLicenceCheck m_platform;
 
         public PresentationHotkeyTests()
         {
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
             // What the game's prefabs hold: the report screen with its form, the stack's layers, the input's maps and icons.
             m_reportPrefab = Player.CreatePrefab("UserReport", go =>
             {
@@ -97,7 +98,7 @@ namespace Game.Tests.Presentation
             Object.DestroyImmediate(m_layerPrefab);
             Object.DestroyImmediate(m_prompts);
             Object.DestroyImmediate(m_actions);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
             Time.timeScale = 1f;
         }
 

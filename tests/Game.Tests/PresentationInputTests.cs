@@ -11,14 +11,8 @@ using Xunit;
 
 namespace Game.Tests.Presentation
 {
-    /// <summary>
-    /// A stand-in platform layer for tests that need PlatformMgr.Instance without Steam: the game's own SteamPlatformMgr
-    /// (and its licence check) is never started, and nothing here reaches Steam.
-    /// </summary>
-    internal sealed class TestPlatformMgr : PlatformMgr
+    internal static class InputSystemStart
     {
-        private static readonly FieldInfo s_instance = typeof(PlatformMgr).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic);
-
         /// <summary>
         /// InputSystemBhv started as the installer does in a player not started with -batchmode, with an empty prompt map and a
         /// PlayerInput (by default on the system's object, over an empty action asset) as its prefab holds them.
@@ -36,21 +30,6 @@ namespace Game.Tests.Presentation
                 typeof(InputSystemBhv).GetField("m_defaultInputActions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput.actions);
             });
         }
-
-        public static TestPlatformMgr Install() { var p = new GameObject("TestPlatformMgr").AddComponent<TestPlatformMgr>(); s_instance.SetValue(null, p); return p; }
-        public static void Remove() { if (Instance != null) DestroyImmediate(Instance.gameObject); s_instance.SetValue(null, null); }
-
-        protected override bool InitializePlatform() => false;
-        public override string GetPlatformID() => "test";
-        public override string GetUserName() => "test";
-        public override void UpdateAchievementProgressInteger(string achievementName, int value) { }
-        public override void UpdateAchievementProgressFloat(string achievementName, float value) { }
-        public override void UnlockAchievement(string achievementName) { }
-        public override void GetUserStats() { }
-        public override void ClearAllAchievements() { }
-        public override void ClearAchievement(string achievementName) { }
-        public override bool ShowVirtualKeyboard(uint maxChars, string existingText) => false;
-        public override ButtonPromptMap.ControllerType GetActiveControllerType() => ButtonPromptMap.ControllerType.XBOX;
     }
 
     /// <summary>
@@ -59,6 +38,7 @@ namespace Game.Tests.Presentation
     /// </summary>
     public sealed class PresentationInputTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly GameObject m_player = new GameObject("PlayerInput");
         private readonly InputActionAsset m_asset = ScriptableObject.CreateInstance<InputActionAsset>();
         private readonly Keyboard m_keyboard = Keyboard.current;
@@ -68,7 +48,7 @@ namespace Game.Tests.Presentation
 
         public PresentationInputTests()
         {
-            TestPlatformMgr.Install();
+            m_platform = new SteamBehindLicenceCheck();
             InputActionMap defaults = m_asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
             defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             defaults.AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
@@ -86,7 +66,7 @@ namespace Game.Tests.Presentation
             m_asset.Disable();
             UnityEngine.Object.DestroyImmediate(m_player);
             UnityEngine.Object.DestroyImmediate(m_asset);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
         }
 
         private void Press(Key key)
@@ -124,22 +104,23 @@ namespace Game.Tests.Presentation
     /// <summary>InputSystemBhv as the installer starts it (not in batch mode: the Unity input source).</summary>
     public sealed class PresentationInputSystemTests : IDisposable
     {
+        private readonly SteamBehindLicenceCheck m_platform;
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
         private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
 
-        public PresentationInputSystemTests() { TestPlatformMgr.Install(); }
+        public PresentationInputSystemTests() { m_platform = new SteamBehindLicenceCheck(); }
 
         public void Dispose()
         {
             m_systems.Dispose();
             UnityEngine.Object.DestroyImmediate(m_prompts);
-            TestPlatformMgr.Remove();
+            m_platform.Dispose();
         }
 
         [Fact]
         public void FocusStartsUnfocusedOnThePlatformsDeviceAndFollowsFocusEvents()
         {
-            InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts);
+            InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts);
             Assert.Equal(InputSystemBhv.InputFocus.NO_FOCUS, input.Focus);
             Assert.Equal(PlatformMgr.Instance.PreferredInputDeviceType, input.ActiveInputDevice);
 
@@ -158,7 +139,7 @@ namespace Game.Tests.Presentation
             {
                 var playerInput = player.AddComponent<PlayerInput>();
                 playerInput.actions = asset;
-                InputSystemBhv input = TestPlatformMgr.StartInput(m_systems, m_prompts, playerInput);
+                InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts, playerInput);
 
                 input.LoadBindingsFromJson(folder.Root);
                 Assert.Equal("<Keyboard>/enter", confirm.bindings[0].effectivePath);
