@@ -80,6 +80,7 @@ namespace Game.Tests.Presentation
             var input = m_prefabObjects.AddComponent<InputSystemBhv>();
             Set(input, "m_iconMap", m_prompts);
             Set(input, "m_unityInput", playerInput);
+            Set(input, "m_defaultInputActions", m_actions);
 
             m_fixture.HeldSystem = m_prefabObjects;
             m_installer = m_fixture.Install<HotkeyInstaller>(Dependencies);
