@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Code.Actor;
+using Assets.Code.Actor.Events;
 using Assets.Code.Combat.BattleConfiguration;
 using Assets.Code.Combat.Events;
 using Assets.Code.Combat.Queries;
@@ -62,6 +63,8 @@ namespace Assets.Code.Combat
             EventManager.AddListener<QueryTurnOrder>(HandleQueryTurnOrder);
             EventManager.AddListener<EventBattleAddTurn>(HandleEventBattleAddTurn);
             EventManager.AddListener<EventBattleRemoveTurn>(HandleEventBattleRemoveTurn);
+            // After the dying actor's own death logic (PRIORITY_LOW) has changed it to its death class.
+            EventManager.AddListener<EventActorDeath>(HandleEventActorDeath, false, EventManager.PRIORITY_VERY_LOW);
         }
 
         public void Destroy(BattleResult battleResult)
@@ -69,6 +72,7 @@ namespace Assets.Code.Combat
             EventManager.RemoveListener<QueryTurnOrder>(HandleQueryTurnOrder);
             EventManager.RemoveListener<EventBattleAddTurn>(HandleEventBattleAddTurn);
             EventManager.RemoveListener<EventBattleRemoveTurn>(HandleEventBattleRemoveTurn);
+            EventManager.RemoveListener<EventActorDeath>(HandleEventActorDeath);
             m_Turns.Clear();
         }
 
@@ -277,6 +281,33 @@ namespace Assets.Code.Combat
                 {
                     ++i;
                 }
+            }
+        }
+
+        /// <summary>
+        /// An actor that changed to its death class loses its remaining turns unless that class
+        /// keeps them, and takes one right after the current turn when the class adds one.
+        /// </summary>
+        private void HandleEventActorDeath(EventActorDeath actorDeathEvent)
+        {
+            ActorInstance actor = m_BattleTeams.GetActorFromActorGuid(actorDeathEvent.m_DyingActorGuid);
+            if (!actorDeathEvent.m_IsDeathClassValid || actor == null || actor.ActorDataClass == null)
+            {
+                return;
+            }
+            if (actor.ActorDataClass.m_DeathClassRemovesTurns)
+            {
+                for (int i = m_Turns.Count - 1; i > m_TurnIndex; --i)
+                {
+                    if (m_Turns[i].m_ActorGuid == actor.m_ActorGuid)
+                    {
+                        m_Turns.RemoveAt(i);
+                    }
+                }
+            }
+            if (actor.ActorDataClass.m_DeathClassAddsTurn)
+            {
+                InsertNextTurn(actor.m_ActorGuid);
             }
         }
 
