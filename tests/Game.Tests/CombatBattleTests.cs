@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Assets.Code.ActOut;
 using Assets.Code.AI;
 using Assets.Code.Actor;
 using Assets.Code.Actor.Events;
@@ -14,6 +15,11 @@ using Assets.Code.Condition;
 using Assets.Code.Dot;
 using Assets.Code.Effect;
 using Assets.Code.Events;
+using Assets.Code.Bark;
+using Assets.Code.Game;
+using Assets.Code.Loading;
+using Assets.Code.Loot;
+using Assets.Code.Stress;
 using Assets.Code.Library;
 using Assets.Code.Rules;
 using Assets.Code.Run;
@@ -21,6 +27,8 @@ using Assets.Code.Skill;
 using Assets.Code.Source;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Interfaces;
+using Assets.Code.Resource;
+using UnityEngine.AddressableAssets;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +48,8 @@ namespace Game.Tests.Combat
         private readonly List<ResourceActor> m_Resources = new List<ResourceActor>();
         private readonly List<BattleTeams> m_Teams = new List<BattleTeams>();
         private uint m_NextGuid = 1;
+        private readonly List<Battle> m_Battles = new List<Battle>();
+        private GameManager m_GameManager;
 
         public BattleScope(string combatRules)
         {
@@ -69,8 +79,8 @@ namespace Game.Tests.Combat
             return false;
         }
 
-        /// <summary>Adds a class with the given stats sheet and class sheet and an actor of it.</summary>
-        public uint AddActor(string classId, string stats, string classSheet = "")
+        /// <summary>Adds a class with the given stats sheet and class sheet, and its resource.</summary>
+        public ResourceActor AddClass(string classId, string stats, string classSheet = "")
         {
             var actorDataStats = new ActorDataStats(classId, stats);
             actorDataStats.Init(classId);
@@ -82,6 +92,14 @@ namespace Game.Tests.Combat
             var resource = ScriptableObject.CreateInstance<ResourceActor>();
             resource.name = classId;
             m_Resources.Add(resource);
+            return resource;
+        }
+
+        /// <summary>Adds a class and an actor of it; its resource names the given death class.</summary>
+        public uint AddActor(string classId, string stats, string classSheet = "", ResourceActor deathClass = null)
+        {
+            ResourceActor resource = AddClass(classId, stats, classSheet);
+            resource.m_DeathClassResource = deathClass;
             uint guid = m_NextGuid++;
             ((LibraryActors)Library<uint, ActorInstance>.Instance).CreateActorInstance(guid, resource, null, null);
             ActorInstance actor = Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
@@ -149,8 +167,82 @@ namespace Game.Tests.Combat
             return battleTeams;
         }
 
+        /// <summary>
+        /// Starts a battle as CombatBhv does, on a run whose combat scenario has started loading and
+        /// whose managers are up, in a combat scene booted straight away (the debug boot, which saves
+        /// nothing). Every team's actors take player input.
+        /// </summary>
+        public Battle StartBattle(int ambushTeamIndex, params uint[][] teams)
+        {
+            RunBhv run = SingletonMonoBehaviour<RunBhv>.Instance;
+            m_GameManager = new GameManager();
+            SetField(run, "m_GameManager", m_GameManager);
+            SetField(run, "m_StressManager", new StressManager());
+            SetField(run, "m_BarkManager", new BarkManager());
+            SetField(run, "m_LootManager", new LootManager());
+            SetField(run, "m_ActOutManager", new ActOutManager());
+            var scenario = new CombatScenarioData(new[] { new BattleConfigurationDefinition("fight", "") }, 0, null, "", new uint[0], CombatSource.DEBUG);
+            SetField(scenario, "m_IsLoadStarted", true);
+            SetField(run, "m_CurrentCombatScenarioData", scenario);
+            TalbeVikSceneManagerBhv scenes = m_Systems.AddComponent<TalbeVikSceneManagerBhv>();
+            typeof(SingletonMonoBehaviour<TalbeVikSceneManagerBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, scenes);
+            SetField(scenes, "<StartingSceneName>k__BackingField", "combat");
+            // The actor resources as the addressable database finds them once its locations are loaded.
+            Singleton<AddressableReferencesManager>.Create();
+            var locations = m_Resources.ToDictionary(resource => resource.name, resource => StandInCatalog.Register(resource.name, resource));
+            typeof(ResourceDatabaseAddressable<ResourceDatabaseActors, ResourceActor>).GetField("m_ResourceLocationDictionary", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Singleton<ResourceDatabaseActors>.Create(), locations);
+
+            var parameters = new BattleTeams.Parameters { m_TeamParameters = new List<BattleTeams.Parameters.TeamParameters>() };
+            foreach (uint[] guids in teams)
+            {
+                var team = new BattleTeams.Parameters.TeamParameters { m_TeamSize = BattleTeams.DEFAULT_TEAM_SIZE };
+                team.m_Guids.AddRange(guids);
+                parameters.m_TeamParameters.Add(team);
+            }
+            m_Battles.Add(new Battle(new BattleParameters(parameters, new BattleTurnOrder.Parameters { m_AmbushTeamIndex = ambushTeamIndex }, null)));
+            return m_Battles[0];
+        }
+
+        /// <summary>
+        /// The battle loaded from the given save, as CombatBhv loads it. The saved one is no longer
+        /// run but stays until Dispose, since ending it would destroy the enemies the save names.
+        /// </summary>
+        public Battle LoadBattle(Newtonsoft.Json.Linq.JToken save)
+        {
+            m_Battles.Add(new Battle(save));
+            return m_Battles[m_Battles.Count - 1];
+        }
+
+        /// <summary>
+        /// Runs the battle until the given number of turns reached skill selection and returns whose
+        /// they were. Each is passed, as the player's pass button does, after onTurn(turn number).
+        /// </summary>
+        public List<uint> PlayTurns(Battle battle, int count, Action<int> onTurn = null)
+        {
+            var actors = new List<uint>();
+            for (int frame = 0; actors.Count < count && frame < 1000; ++frame)
+            {
+                battle.Update();
+                if (battle.CurrentBattleState == BattleState.IN_TURN_SELECT && battle.NextBattleState == null)
+                {
+                    onTurn?.Invoke(actors.Count);
+                    actors.Add(battle.CurrentActorGuid);
+                    EventBattlePass.Trigger(battle.CurrentActorGuid);
+                }
+            }
+            return actors;
+        }
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
         public void Dispose()
         {
+            m_Battles.ForEach(battle => battle.Destroy(null));
+            m_GameManager?.Destroy();
+            Singleton<ResourceDatabaseActors>.Instance?.TeardownSingleton();
+            Singleton<AddressableReferencesManager>.Instance?.TeardownSingleton();
+            StandInCatalog.Clear();
             foreach (BattleTeams teams in m_Teams)
             {
                 teams.Destroy(null);
@@ -184,35 +276,23 @@ namespace Game.Tests.Combat
 
         public void Dispose() => m_Scope.Dispose();
 
-        private static List<uint> PlayRound(BattleTurnOrder turnOrder)
-        {
-            var actors = new List<uint>();
-            turnOrder.StartRound();
-            while (!turnOrder.GetIsOutOfTurns())
-            {
-                actors.Add(turnOrder.GetCurrentActorActorGuid());
-                turnOrder.IncrementTurn();
-            }
-            turnOrder.EndRound();
-            return actors;
-        }
-
         private static string Stats(float speed, float tieBreaker = 0, int extraTurns = 0) =>
-            $"key_map,speed,speed_tie_breaker,speed_number_of_turns\nadd_stats,{speed},{tieBreaker},{extraTurns}\n";
+            $"key_map,speed,speed_tie_breaker,speed_number_of_turns,health_max\nadd_stats,{speed},{tieBreaker},{extraTurns},10\n";
 
         [Fact]
-        public void RoundOrdersTurnsBySpeedThenTieBreakerThenTeamOrder()
+        public void RoundOrdersTurnsBySpeedThenTieBreakerThenTeamOrderAndExtraTurnsComeLaterByTheRulesPenalty()
         {
             uint a = m_Scope.AddActor("a", Stats(3));
             uint b = m_Scope.AddActor("b", Stats(7));
             uint c = m_Scope.AddActor("c", Stats(5));
             uint d = m_Scope.AddActor("d", Stats(5, tieBreaker: 2));
             uint e = m_Scope.AddActor("e", Stats(7));
-            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { a, b }, new[] { c, d, e }));
-            turnOrder.Create(new BattleTurnOrder.Parameters());
+            uint f = m_Scope.AddActor("f", Stats(10, extraTurns: 1));
+            Battle battle = m_Scope.StartBattle(-1, new[] { a, b }, new[] { c, d, e, f });
 
-            Assert.Equal(new[] { b, e, d, c, a }, PlayRound(turnOrder));
-            Assert.Equal(1, turnOrder.GetRound());
+            // The second turn of "f" rolls at 10 - 4 = 6.
+            Assert.Equal(new[] { f, b, e, f, d, c, a }, m_Scope.PlayTurns(battle, 7));
+            Assert.Equal(1, battle.CurrentRound);
         }
 
         [Fact]
@@ -220,24 +300,10 @@ namespace Game.Tests.Combat
         {
             uint hero = m_Scope.AddActor("hero", Stats(9));
             uint enemy = m_Scope.AddActor("enemy", Stats(1));
-            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { hero }, new[] { enemy }));
-            turnOrder.Create(new BattleTurnOrder.Parameters { m_AmbushTeamIndex = BattleTeams.HERO_TEAM_INDEX });
+            Battle battle = m_Scope.StartBattle(BattleTeams.HERO_TEAM_INDEX, new[] { hero }, new[] { enemy });
 
-            Assert.Equal(new[] { enemy, hero }, PlayRound(turnOrder));
-            Assert.Equal(new[] { hero, enemy }, PlayRound(turnOrder));
-        }
-
-        [Fact]
-        public void ExtraTurnsFromSpeedStatComeLaterByTheRulesPenalty()
-        {
-            uint fast = m_Scope.AddActor("fast", Stats(10, extraTurns: 1));
-            uint mid = m_Scope.AddActor("mid", Stats(8));
-            uint slow = m_Scope.AddActor("slow", Stats(5));
-            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { fast, slow }, new[] { mid }));
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-
-            // The second turn of "fast" rolls at 10 - 4 = 6.
-            Assert.Equal(new[] { fast, mid, fast, slow }, PlayRound(turnOrder));
+            Assert.Equal(new[] { enemy, hero, hero, enemy }, m_Scope.PlayTurns(battle, 4));
+            Assert.Equal(2, battle.CurrentRound);
         }
 
         [Fact]
@@ -246,54 +312,68 @@ namespace Game.Tests.Combat
             uint a = m_Scope.AddActor("a", Stats(9));
             uint b = m_Scope.AddActor("b", Stats(5));
             uint c = m_Scope.AddActor("c", Stats(1));
-            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { a, c }, new[] { b }));
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-            turnOrder.PostCreate(null, null, false);
-            try
-            {
-                turnOrder.StartRound();
-                EventBattleAddTurn.Trigger(c, 1, false, false);  // right after a
-                EventBattleAddTurn.Trigger(a, 1, true, false);   // at the end of the round
-                EventBattleRemoveTurn.Trigger(b, 1);
-                var actors = new List<uint>();
-                while (!turnOrder.GetIsOutOfTurns())
-                {
-                    actors.Add(turnOrder.GetCurrentActorActorGuid());
-                    if (turnOrder.GetCurrentTurnType().m_IsExtra)
-                    {
-                        EventBattleAddTurn.Trigger(b, 1, false, false); // refused during an extra turn
-                    }
-                    turnOrder.IncrementTurn();
-                }
+            Battle battle = m_Scope.StartBattle(-1, new[] { a, c }, new[] { b });
 
-                Assert.Equal(new[] { a, c, c, a }, actors);
-            }
-            finally
+            // As the add and remove turn effects raise them.
+            List<uint> turns = m_Scope.PlayTurns(battle, 4, turn =>
             {
-                turnOrder.Destroy(null);
-            }
+                if (turn == 0)
+                {
+                    EventBattleAddTurn.Trigger(c, 1, false, false);  // right after a
+                    EventBattleAddTurn.Trigger(a, 1, true, false);   // at the end of the round
+                    EventBattleRemoveTurn.Trigger(b, 1);
+                }
+                else if (turn == 1)
+                {
+                    EventBattleAddTurn.Trigger(b, 1, false, false);  // refused during c's extra turn
+                }
+            });
+
+            Assert.Equal(new[] { a, c, c, a }, turns);
+            Assert.Equal(1, battle.CurrentRound);
         }
 
         [Fact]
-        public void SavedTurnOrderResumesMidRound()
+        public void SavedBattleResumesItsRoundAtTheSavedTurn()
         {
             uint a = m_Scope.AddActor("a", Stats(9));
             uint b = m_Scope.AddActor("b", Stats(5));
             uint c = m_Scope.AddActor("c", Stats(1));
-            BattleTeams teams = m_Scope.CreateTeams(new[] { a, c }, new[] { b });
-            var turnOrder = new BattleTurnOrder(teams);
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-            turnOrder.StartRound();
-            turnOrder.IncrementTurn();
+            Battle battle = m_Scope.StartBattle(-1, new[] { a, c }, new[] { b });
+            Newtonsoft.Json.Linq.JToken save = null;
+            m_Scope.PlayTurns(battle, 2, turn => save = battle.ToJson()); // saved in b's turn
 
-            var loaded = new BattleTurnOrder(teams);
-            loaded.LoadFromJson((Newtonsoft.Json.Linq.JObject)turnOrder.SaveToJson());
+            Battle loaded = m_Scope.LoadBattle(save);
 
-            Assert.Equal(1, loaded.GetRound());
-            Assert.False(loaded.GetIsAtStartOfNewRound());
-            Assert.Equal(b, loaded.GetCurrentActorActorGuid());
-            loaded.IncrementTurn();
-            Assert.Equal(c, loaded.GetCurrentActorActorGuid());
+            Assert.Equal(new[] { b, c, a }, m_Scope.PlayTurns(loaded, 3));
+            Assert.Equal(2, loaded.CurrentRound);
+        }
+
+        [Fact]
+        public void DeathClassRemovesTheActorsTurnsUnlessItsDataKeepsOrAddsThem()
+        {
+            uint knight = m_Scope.AddActor("knight", Stats(9));
+            uint imp = m_Scope.AddActor("imp", Stats(7), deathClass: m_Scope.AddClass("corpse", Stats(0)));
+            uint brute = m_Scope.AddActor("brute", Stats(5), deathClass: m_Scope.AddClass("shade", Stats(0), "m_DeathClassRemovesTurns,false\n"));
+            uint ghoul = m_Scope.AddActor("ghoul", Stats(3), deathClass: m_Scope.AddClass("wraith", Stats(0), "m_DeathClassAddsTurn,true\n"));
+            uint archer = m_Scope.AddActor("archer", Stats(1));
+            Battle battle = m_Scope.StartBattle(-1, new[] { knight, archer }, new[] { imp, brute, ghoul });
+
+            // The knight's turn kills all three enemies.
+            var turns = m_Scope.PlayTurns(battle, 4, turn =>
+            {
+                if (turn == 0)
+                {
+                    foreach (uint enemy in new[] { imp, brute, ghoul })
+                    {
+                        Library<uint, ActorInstance>.Instance.GetLibraryElement(enemy).ApplyHealthDamage(10f, false, false, Library<uint, ActorInstance>.Instance.GetLibraryElement(knight), DeathType.SKILL, SourceType.SKILL);
+                    }
+                }
+            });
+
+            // The corpse loses its turn, the shade keeps it, the wraith loses its own and takes one at once.
+            Assert.Equal(new[] { knight, ghoul, brute, archer }, turns);
+            Assert.Equal(1, battle.CurrentRound);
         }
     }
 
