@@ -6,6 +6,7 @@ using Assets.Code.ActOut;
 using Assets.Code.AI;
 using Assets.Code.Actor;
 using Assets.Code.Actor.Events;
+using Assets.Code.Bark;
 using Assets.Code.Buff;
 using Assets.Code.Campaign;
 using Assets.Code.Combat;
@@ -15,21 +16,20 @@ using Assets.Code.Condition;
 using Assets.Code.Dot;
 using Assets.Code.Effect;
 using Assets.Code.Events;
-using Assets.Code.Bark;
 using Assets.Code.Game;
+using Assets.Code.Library;
 using Assets.Code.Loading;
 using Assets.Code.Loot;
-using Assets.Code.Stress;
-using Assets.Code.Library;
+using Assets.Code.Resource;
 using Assets.Code.Rules;
 using Assets.Code.Run;
 using Assets.Code.Skill;
 using Assets.Code.Source;
+using Assets.Code.Stress;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Interfaces;
-using Assets.Code.Resource;
-using UnityEngine.AddressableAssets;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using Xunit;
 
 namespace Game.Tests.Combat
@@ -341,7 +341,7 @@ namespace Game.Tests.Combat
             uint c = m_Scope.AddActor("c", Stats(1));
             Battle battle = m_Scope.StartBattle(-1, new[] { a, c }, new[] { b });
             Newtonsoft.Json.Linq.JToken save = null;
-            m_Scope.PlayTurns(battle, 2, turn => save = battle.ToJson()); // saved in b's turn
+            m_Scope.PlayTurns(battle, 2, turn => save = turn == 1 ? battle.ToJson() : null); // saved in b's turn
 
             Battle loaded = m_Scope.LoadBattle(save);
 
