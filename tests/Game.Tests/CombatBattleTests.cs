@@ -374,6 +374,7 @@ namespace Game.Tests.Combat
             // The corpse loses its turn, the shade keeps it, the wraith loses its own and takes one at once.
             Assert.Equal(new[] { knight, ghoul, brute, archer }, turns);
             Assert.Equal(1, battle.CurrentRound);
+            Assert.Equal(new[] { "corpse", "shade", "wraith" }, new[] { imp, brute, ghoul }.Select(guid => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId));
         }
     }
 
