@@ -1,6 +1,7 @@
 // Stand-in for Unity.Addressables: the catalog of what each key holds, filled by the host (the start program or tests).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine.AddressableAssets.ResourceLocators;
 using UnityEngine.ResourceManagement.ResourceLocations;
@@ -37,8 +38,8 @@ namespace UnityEngine.AddressableAssets
         public static IResourceLocation Register(string address, UnityEngine.Object asset, params string[] keys)
         {
             if (asset == null) throw new ArgumentNullException(nameof(asset));
-            // A prefab is an asset, not a scene object: keep it under an inactive holder that no scene change destroys.
-            if (asset is GameObject prefab && prefab.transform.parent == null) prefab.transform.SetParent(Holder().transform, false);
+            // A prefab is an asset, outside every scene (Player.CreatePrefab makes one): a scene object is not.
+            if (asset is GameObject prefab && prefab.scene.IsValid()) throw new ArgumentException($"'{prefab.name}' is an object of a scene, not a prefab asset (Player.CreatePrefab makes one).", nameof(asset));
             return Add(new Entry(address, asset.GetType()) { Asset = asset }, keys);
         }
 
@@ -48,15 +49,15 @@ namespace UnityEngine.AddressableAssets
 
         public static void Clear() => s_Entries.Clear();
 
-        private static GameObject s_Holder;
-        private static GameObject Holder()
+        // Each file under `folder` (and its subfolders) as a TextAsset named as the file without its extension, under
+        // the address `addressPrefix` + its path in the folder with '/' separators.
+        public static void RegisterTextFiles(string folder, string addressPrefix)
         {
-            if (s_Holder != null) return s_Holder;
-            s_Holder = new GameObject("StandInCatalog assets");
-            s_Holder.SetActive(false);
-            s_Holder.hideFlags = HideFlags.HideAndDontSave;
-            UnityEngine.Object.DontDestroyOnLoad(s_Holder);
-            return s_Holder;
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                var text = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
+                Register(addressPrefix + Path.GetRelativePath(folder, file).Replace('\\', '/'), text);
+            }
         }
 
         private static Entry Add(Entry entry, string[] keys)

@@ -35,6 +35,7 @@ namespace UnityPlayer
 
             Assembly game = Assembly.Load("Assembly-CSharp");
             Console.WriteLine($"UnityPlayer: loaded {game.GetName().Name}, {game.GetTypes().Length} types");
+            StandInCatalog.RegisterTextFiles(Application.dataPath + "/AddressableResources", "Data/"); // the game's Assets/Data/AddressableResources/X, loaded by the address Data/X
             RegisterScenes(game);
 
             MethodInfo[] hooks = game.GetTypes()
