@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Code.Achievements;
+using Assets.Code.Analytics;
+using Assets.Code.Audio.Narration;
+using Assets.Code.Campaign;
+using Assets.Code.CommonLogic.Pooling;
+using Assets.Code.Game;
+using Assets.Code.Embark;
+using Assets.Code.Inn;
+using Assets.Code.Inputs;
+using Assets.Code.Item;
+using Assets.Code.Library;
+using Assets.Code.Loading;
+using Assets.Code.Loadout;
+using Assets.Code.Management;
+using Assets.Code.Math.Randomizer;
+using Assets.Code.Map.Generation.Overrides;
+using Assets.Code.Platform;
+using Assets.Code.Profile;
+using Assets.Code.Resource;
+using Assets.Code.Rules;
+using Assets.Code.Run;
+using Assets.Code.Tutorial;
+using Assets.Code.UI;
+using Assets.Code.Utils;
+using Assets.Code.Utils.Serialization;
+using Game.Tests.Actors;
+using Game.Tests.Combat;
+using Game.Tests.Presentation;
+using LoadingSequencer.Src;
+using Newtonsoft.Json.Linq;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests.World
+{
+    /// <summary>
+    /// An inn visit of a Steam-launched game saves the run at its SAVE state; the save carries the build's
+    /// version number, read from the version file the game ships.
+    /// </summary>
+    public sealed class SaveVersionTests : IDisposable
+    {
+        private readonly TempWorkingFolder m_folder = new TempWorkingFolder();
+        private readonly string m_shipped;
+        private readonly ActorSystems m_systems;
+        private readonly InstalledRules m_rules;
+        private readonly TalbeVikSceneManagerBhv m_scenes;
+        private readonly GameObject m_run = new GameObject("run systems");
+        private readonly LoadSequencer m_starts = new LoadSequencer();
+
+        private readonly SystemsUnderTest m_input = new SystemsUnderTest();
+        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+        private readonly InputActionAsset m_actions = ScriptableObject.CreateInstance<InputActionAsset>();
+
+        public SaveVersionTests()
+        {
+            SteamLocalClient.IsRunning = true;
+            SteamLocalClient.StartedBySteam = true;
+            SteamLocalClient.DataPath = m_folder.Root;
+            PlatformMgr.Initialize();
+
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Game.slnx"))) root = Path.GetDirectoryName(root);
+            m_shipped = Path.Combine(root, "Data", "AddressableResources");
+            StandInCatalog.RegisterTextFiles(m_shipped, "Data/");
+            // What the scene manager records once the first scene is up: its name (the start's launch scene).
+            m_scenes = new GameObject("scenes").AddComponent<TalbeVikSceneManagerBhv>();
+            typeof(SingletonMonoBehaviour<TalbeVikSceneManagerBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, m_scenes);
+            typeof(TalbeVikSceneManagerBhv).GetProperty("StartingSceneName").SetValue(m_scenes, "rh_launch");
+
+            var playerInput = m_input.Start<PlayerInput>();
+            playerInput.actions = m_actions;
+            TestPlatformMgr.StartInput(m_input, m_prompts, playerInput);
+            m_systems = new ActorSystems(typeof(InnBhv).Assembly.GetTypes().Where(IsLibrary).Select(t => t.FullName).ToArray());
+            m_rules = new InstalledRules(RulesType.GetInstances().Select(type => type.m_CreateRulesLambda(type == RulesType.INVENTORY ? "m_goldId,gold\nm_defaultSize,8" : "")).ToArray());
+            // The libraries load what their text databases find: no data files in this working folder.
+            var libraryStarts = new LoadSequencer();
+            foreach (ILibrary library in m_systems.Get<LibraryInn>().GetComponents<ILibrary>())
+            {
+                for (Type type = library.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(ResourceDatabaseText)))
+                {
+                    var database = ScriptableObject.CreateInstance<ResourceDatabaseText>();
+                    database.m_FileTypeFilters = new List<string>();
+                    field.SetValue(library, database);
+                }
+                libraryStarts.RegisterOperations(library);
+            }
+            ActorSystems.Run(libraryStarts, "SystemStart");
+            // The run's systems, started as the installer starts them, with what their prefabs hold.
+            m_starts.RegisterOperations(MapGenerationOverridesMgr.Create());
+            foreach (Type system in new[] { typeof(MonoBehaviourRunner), typeof(AnalyticsBhv), typeof(AchievementsMgr), typeof(NarrationMgr), typeof(TutorialMgr),
+                typeof(PlayerCollectionMgr), typeof(PlayerLoadoutMgr), typeof(ProfileBhv), typeof(EmbarkBhv), typeof(CampaignBhv), typeof(RunBhv), typeof(InnBhv) })
+            {
+                m_starts.RegisterOperations(m_run.AddComponent(system));
+            }
+            Set(m_run.GetComponent<AchievementsMgr>(), "m_releaseAnniversaryDate", new ReleaseAnniversaryDate());
+            GameObject toasts = Player.CreatePrefab("toasts", go => go.AddComponent<GameObjectPoolBhv>().prefab = Player.CreatePrefab("toast", t => { t.SetActive(false); t.AddComponent<TutorialToastUIBhv>(); }));
+            Set(m_run.GetComponent<TutorialMgr>(), "m_tutorialToastPool", UnityEngine.Object.Instantiate(toasts, m_run.transform).GetComponent<GameObjectPoolBhv>());
+            ActorSystems.Run(m_starts, "SystemStart");
+            m_systems.Get<LibraryItem>().AddLibraryElement(new ItemDefinition("gold", "m_type,currency\nm_maxQty,1000"));
+            // An inn to visit: with no biome active, the inn comes from the default inn table.
+            m_systems.Get<LibraryInn>().AddLibraryElement(new InnDefinition("inn", "m_NumberOfBiomeChoices,3"));
+            m_systems.Get<LibraryInnTables>().AddLibraryElement(new Table<InnDefinitionOption, string>("default", "m_chances,1\nm_ids,inn\nm_types,inn"));
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private static bool IsLibrary(Type type)
+        {
+            if (type.IsAbstract || type.ContainsGenericParameters) return false;
+            for (Type b = type.BaseType; b != null; b = b.BaseType)
+            {
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Library<,>)) return true;
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
+            CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
+            ActorSystems.Run(m_starts, "SystemStop");
+            UnityEngine.Object.DestroyImmediate(m_run);
+            m_systems.Dispose();
+            m_input.Dispose();
+            UnityEngine.Object.DestroyImmediate(m_prompts);
+            UnityEngine.Object.DestroyImmediate(m_actions);
+            m_rules.Dispose();
+            GameModeMgr.Instance.TeardownSingleton();
+            m_scenes.TeardownSingleton();
+            UnityEngine.Object.DestroyImmediate(m_scenes.gameObject);
+            if (PlatformMgr.Instance != null) UnityEngine.Object.DestroyImmediate(PlatformMgr.Instance.gameObject);
+            typeof(PlatformMgr).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            SteamLocalClient.IsRunning = false;
+            SteamLocalClient.StartedBySteam = false;
+            SteamLocalClient.DataPath = null;
+            StandInCatalog.Clear();
+            m_folder.Dispose();
+        }
+
+        // The game keeps its saves under the folder it found at its first start, in this process.
+        private static string[] RunFiles() => Directory.Exists(SaveUtils.SAVE_FILES_ROOT_PATH)
+            ? Directory.GetFiles(SaveUtils.SAVE_FILES_ROOT_PATH, Path.GetFileName(RunSaveFile.RUN.m_FilePath), SearchOption.AllDirectories) : new string[0];
+
+        [Fact]
+        public void TheInnSavesTheRunWithTheShippedVersionNumberAndWaitsOnThePlayer()
+        {
+            string[] earlierRuns = RunFiles();
+            // The game is in the inn mode, in a run of a started campaign.
+            typeof(GameModeMgr).GetField("m_CurrentMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameModeMgr.Create(), GameModeType.INN);
+            CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
+            RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
+
+            InnBhv.Instance.OnGameModeEnterStart(GameModeType.INN, false);
+            Player.RunFrame(0.02f);
+            Assert.Equal(InnState.PRELOAD, InnBhv.Instance.GetInnState());
+            InnBhv.Instance.NextState(); // the inn's screen, once loaded
+            for (int i = 0; i < 20 && InnBhv.Instance.GetInnState() != InnState.WAIT_TO_CLOSE_RESULTS; i++) Player.RunFrame(0.02f);
+            Assert.Equal(InnState.WAIT_TO_CLOSE_RESULTS, InnBhv.Instance.GetInnState());
+
+            InnBhv.Instance.NextState();
+            for (int i = 0; i < 20 && InnBhv.Instance.GetInnState() != InnState.WAIT_ON_PLAYER; i++) Player.RunFrame(0.02f);
+            Assert.Equal(InnState.WAIT_ON_PLAYER, InnBhv.Instance.GetInnState());
+
+            string run = RunFiles().Except(earlierRuns).Single();
+            Assert.True(File.Exists(Path.GetDirectoryName(run) + RunSaveFile.INN.m_FilePath));
+            int shipped = int.Parse(File.ReadAllText(Path.Combine(m_shipped, "Version", "changeset_text.txt")));
+            Assert.Equal(shipped, (int)JObject.Parse(File.ReadAllText(run))[RunSaveFile.VERSION.GetName()]["BuildVersion"]);
+        }
+    }
+}
