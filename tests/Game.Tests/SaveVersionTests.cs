@@ -78,7 +78,7 @@ namespace Game.Tests.World
 
             var playerInput = m_input.Start<PlayerInput>();
             playerInput.actions = m_actions;
-            TestPlatformMgr.StartInput(m_input, m_prompts, playerInput);
+            InputSystemStart.StartInput(m_input, m_prompts, playerInput);
             m_systems = new ActorSystems(typeof(InnBhv).Assembly.GetTypes().Where(IsLibrary).Select(t => t.FullName).ToArray());
             m_rules = new InstalledRules(RulesType.GetInstances().Select(type => type.m_CreateRulesLambda(type == RulesType.INVENTORY ? "m_goldId,gold\nm_defaultSize,8" : "")).ToArray());
             // The libraries load what their text databases find: no data files in this working folder.
