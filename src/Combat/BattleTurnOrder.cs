@@ -137,7 +137,7 @@ namespace Assets.Code.Combat
 
                     float speed = actor.GetClampedStatValue(ActorStatType.SPEED);
                     float tieBreaker = actor.GetClampedStatValue(ActorStatType.SPEED_TIE_BREAKER);
-                    int numberOfTurns = 1 + Mathf.Max(0, (int)actor.GetClampedStatValue(ActorStatType.SPEED_NUMBER_OF_TURNS));
+                    int numberOfTurns = Mathf.Max(0, (int)actor.GetClampedStatValue(ActorStatType.SPEED_NUMBER_OF_TURNS));
                     for (int i = 0; i < numberOfTurns; ++i)
                     {
                         float roll = combatRules != null ? RandomContainer.Range(RandomIdentifier.COMBAT, combatRules.m_TurnOrderSpeedRollRangeMin, combatRules.m_TurnOrderSpeedRollRangeMax) : 0.0f;

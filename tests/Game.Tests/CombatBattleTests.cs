@@ -276,8 +276,9 @@ namespace Game.Tests.Combat
 
         public void Dispose() => m_Scope.Dispose();
 
-        private static string Stats(float speed, float tieBreaker = 0, int extraTurns = 0) =>
-            $"key_map,speed,speed_tie_breaker,speed_number_of_turns,health_max\nadd_stats,{speed},{tieBreaker},{extraTurns},10\n";
+        // The class data gives each class its number of turns in a round.
+        private static string Stats(float speed, float tieBreaker = 0, int turns = 1) =>
+            $"key_map,speed,speed_tie_breaker,speed_number_of_turns,health_max\nadd_stats,{speed},{tieBreaker},{turns},10\n";
 
         [Fact]
         public void RoundOrdersTurnsBySpeedThenTieBreakerThenTeamOrderAndExtraTurnsComeLaterByTheRulesPenalty()
@@ -287,7 +288,7 @@ namespace Game.Tests.Combat
             uint c = m_Scope.AddActor("c", Stats(5));
             uint d = m_Scope.AddActor("d", Stats(5, tieBreaker: 2));
             uint e = m_Scope.AddActor("e", Stats(7));
-            uint f = m_Scope.AddActor("f", Stats(10, extraTurns: 1));
+            uint f = m_Scope.AddActor("f", Stats(10, turns: 2));
             Battle battle = m_Scope.StartBattle(-1, new[] { a, b }, new[] { c, d, e, f });
 
             // The second turn of "f" rolls at 10 - 4 = 6.
@@ -353,14 +354,14 @@ namespace Game.Tests.Combat
         public void DeathClassRemovesTheActorsTurnsUnlessItsDataKeepsOrAddsThem()
         {
             uint knight = m_Scope.AddActor("knight", Stats(9));
-            uint imp = m_Scope.AddActor("imp", Stats(7), deathClass: m_Scope.AddClass("corpse", Stats(0)));
+            uint imp = m_Scope.AddActor("imp", Stats(7), deathClass: m_Scope.AddClass("corpse", Stats(0, turns: 0)));
             uint brute = m_Scope.AddActor("brute", Stats(5), deathClass: m_Scope.AddClass("shade", Stats(0), "m_DeathClassRemovesTurns,false\n"));
-            uint ghoul = m_Scope.AddActor("ghoul", Stats(3), deathClass: m_Scope.AddClass("wraith", Stats(0), "m_DeathClassAddsTurn,true\n"));
+            uint ghoul = m_Scope.AddActor("ghoul", Stats(3), deathClass: m_Scope.AddClass("wraith", Stats(0, turns: 0), "m_DeathClassAddsTurn,true\n"));
             uint archer = m_Scope.AddActor("archer", Stats(1));
             Battle battle = m_Scope.StartBattle(-1, new[] { knight, archer }, new[] { imp, brute, ghoul });
 
             // The knight's turn kills all three enemies.
-            var turns = m_Scope.PlayTurns(battle, 4, turn =>
+            var turns = m_Scope.PlayTurns(battle, 7, turn =>
             {
                 if (turn == 0)
                 {
@@ -372,8 +373,9 @@ namespace Game.Tests.Combat
             });
 
             // The corpse loses its turn, the shade keeps it, the wraith loses its own and takes one at once.
-            Assert.Equal(new[] { knight, ghoul, brute, archer }, turns);
-            Assert.Equal(1, battle.CurrentRound);
+            // In round 2 each class has the turns its data gives: none for the corpse and the wraith.
+            Assert.Equal(new[] { knight, ghoul, brute, archer, knight, archer, brute }, turns);
+            Assert.Equal(2, battle.CurrentRound);
             Assert.Equal(new[] { "corpse", "shade", "wraith" }, new[] { imp, brute, ghoul }.Select(guid => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId));
         }
     }
@@ -391,8 +393,8 @@ namespace Game.Tests.Combat
         public void RoundEndBuffAddsItsStatsForOneRoundThenExpires()
         {
             // Buffs are refreshed with the health scaling, so the actor has health as every class does.
-            uint slow = m_Scope.AddActor("slow", "key_map,speed,health_max\nadd_stats,1,10\n");
-            uint fast = m_Scope.AddActor("fast", "key_map,speed\nadd_stats,5\n");
+            uint slow = m_Scope.AddActor("slow", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,1,1,10\n");
+            uint fast = m_Scope.AddActor("fast", "key_map,speed,speed_number_of_turns\nadd_stats,5,1\n");
             var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { slow }, new[] { fast }));
             turnOrder.Create(new BattleTurnOrder.Parameters());
             BuffDefinition haste = m_Scope.AddBuff("haste", "m_DurationType,round_end\nm_DurationAmount,1\n", "key_map,speed\nadd_stats,10\n");
@@ -550,8 +552,8 @@ namespace Game.Tests.Combat
         [InlineData(1f, 1, 4f)]  // sure crit, score 1: 3 x 2
         public void SkillDamageReachesTheTargetAndCritsUseTheRulesMultiplier(float critChance, int expectedCrits, float expectedTargetHp)
         {
-            uint performer = m_Scope.AddActor("attacker", "key_map,speed,health_max\nadd_stats,2,10\n");
-            uint target = m_Scope.AddActor("target", "key_map,speed,health_max\nadd_stats,1,10\n");
+            uint performer = m_Scope.AddActor("attacker", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,2,1,10\n");
+            uint target = m_Scope.AddActor("target", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,1,1,10\n");
             BattleTeams teams = m_Scope.CreateTeams(new[] { performer }, new[] { target });
             m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", $"key_map,health_damage,crit_chance\nadd_stats,3,{critChance}\n");
             var turnOrder = new BattleTurnOrder(teams);

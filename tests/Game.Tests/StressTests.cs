@@ -97,7 +97,7 @@ namespace Game.Tests.Stress
             }
         }
 
-        private const string HeroStats = "key_map,speed,health_max,stress_max\nadd_stats,{0},10,20\n";
+        private const string HeroStats = "key_map,speed,speed_number_of_turns,health_max,stress_max\nadd_stats,{0},1,10,20\n";
 
         [Fact]
         public void CritOfAPartyHeroQueuesTheDataTriggersByRoleAndEachProcessAppliesOne()
