@@ -162,18 +162,21 @@ namespace Game.Tests.Presentation
             Assert.Equal(LOADING_STATE.UNLOADED, SampleState("biome_swamp"));
         }
 
-        // In range the VCA takes the volume; out of range it is refused and the change reported as not made.
+        // In range the VCA takes the volume; out of range it is refused, keeps the saved full volume and the change is reported as not made.
         [Theory]
         [InlineData(0.4f, true)]
         [InlineData(1.4f, false)]
         public void AMusicVolumeOptionChangeReachesItsVcaOnlyWhenInRange(float percent, bool accepted)
         {
-            AudioMgr audio = StartAudio();
+            StartAudio();
 
             OptionsDeviceBhv.Instance.SaveFloatPref(OptionsValue.MUSIC_VOLUME, percent);
 
             Assert.Equal(!accepted, m_log.Contains($"Couldn't set Music volume to {percent}"));
-            Assert.Equal(accepted, audio.SetVolume(AudioVolumeType.Music, percent));
+            FMOD.GUID music = AudioVolumeUtils.GetVcaGuid(AudioVolumeUtils.GetVcaPath(AudioVolumeType.Music));
+            Assert.Equal(FMOD.RESULT.OK, RuntimeManager.StudioSystem.getVCAByID(music, out VCA vca));
+            vca.getVolume(out float volume);
+            Assert.Equal(accepted ? percent : 1f, volume);
         }
 
         [Fact]

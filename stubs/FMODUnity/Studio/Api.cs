@@ -397,5 +397,11 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
+        public RESULT getVolume(out float volume)
+        {
+            var v = HandleTable.Get<VcaState>(handle);
+            volume = v == null ? 0f : v.volume;
+            return v == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
     }
 }
