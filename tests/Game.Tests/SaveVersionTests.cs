@@ -24,6 +24,8 @@ using Assets.Code.Profile;
 using Assets.Code.Resource;
 using Assets.Code.Rules;
 using Assets.Code.Run;
+using Assets.Code.Run.Queries;
+using Assets.Code.Run.RunLogEntry;
 using Assets.Code.Tutorial;
 using Assets.Code.UI;
 using Assets.Code.Utils;
@@ -44,7 +46,7 @@ namespace Game.Tests.World
 {
     /// <summary>
     /// An inn visit of a Steam-launched game saves the run at its SAVE state; the save carries the build's
-    /// version number, read from the version file the game ships.
+    /// version number, read from the version file the game ships, and the run log the inn's opening fed.
     /// </summary>
     public sealed class SaveVersionTests : IDisposable
     {
@@ -127,6 +129,9 @@ namespace Game.Tests.World
 
         public void Dispose()
         {
+            // The game's update finishes the inn's save, so the next test's save is not queued behind it.
+            FieldInfo saving = typeof(SaveUtils).GetField("s_saveGameTask", BindingFlags.Static | BindingFlags.NonPublic);
+            for (int i = 0; i < 1000 && saving.GetValue(null) != null; i++) Player.RunFrame(0.02f);
             RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
             CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
             ActorSystems.Run(m_starts, "SystemStop");
@@ -148,15 +153,14 @@ namespace Game.Tests.World
             m_folder.Dispose();
         }
 
-        // The game keeps its saves under the folder it found at its first start, in this process.
-        private static string[] RunFiles() => Directory.Exists(SaveUtils.SAVE_FILES_ROOT_PATH)
-            ? Directory.GetFiles(SaveUtils.SAVE_FILES_ROOT_PATH, Path.GetFileName(RunSaveFile.RUN.m_FilePath), SearchOption.AllDirectories) : new string[0];
+        // The game keeps its saves under the engine's persistent data folder, here in the test's working folder.
+        private static string[] RunFiles() => Directory.Exists(SaveUtils.SAVE_PARENT_DIR)
+            ? Directory.GetFiles(SaveUtils.SAVE_PARENT_DIR, Path.GetFileName(RunSaveFile.RUN.m_FilePath), SearchOption.AllDirectories) : new string[0];
 
-        [Fact]
-        public void TheInnSavesTheRunWithTheShippedVersionNumberAndWaitsOnThePlayer()
+        /// <summary>The game, in the inn mode in a run of a started campaign, visits the inn to its SAVE state; answers the run file written.</summary>
+        private static string VisitTheInnInARun()
         {
             string[] earlierRuns = RunFiles();
-            // The game is in the inn mode, in a run of a started campaign.
             typeof(GameModeMgr).GetField("m_CurrentMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameModeMgr.Create(), GameModeType.INN);
             CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
             RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
@@ -172,10 +176,30 @@ namespace Game.Tests.World
             for (int i = 0; i < 20 && InnBhv.Instance.GetInnState() != InnState.WAIT_ON_PLAYER; i++) Player.RunFrame(0.02f);
             Assert.Equal(InnState.WAIT_ON_PLAYER, InnBhv.Instance.GetInnState());
 
-            string run = RunFiles().Except(earlierRuns).Single();
+            return RunFiles().Except(earlierRuns).Single();
+        }
+
+        [Fact]
+        public void TheInnSavesTheRunWithTheShippedVersionNumberAndWaitsOnThePlayer()
+        {
+            string run = VisitTheInnInARun();
             Assert.True(File.Exists(Path.GetDirectoryName(run) + RunSaveFile.INN.m_FilePath));
             int shipped = int.Parse(File.ReadAllText(Path.Combine(m_shipped, "Version", "changeset_text.txt")));
             Assert.Equal(shipped, (int)JObject.Parse(File.ReadAllText(run))[RunSaveFile.VERSION.GetName()]["BuildVersion"]);
+        }
+
+        // Run end: the run's party is empty when the inn opens, so the run log ends the run as a party wipe;
+        // the inn's save writes the entry and it reads back as the same entry.
+        [Fact]
+        public void AnInnReachedWithAWipedPartyEndsTheRunLogAndTheRunSaveKeepsIt()
+        {
+            string run = VisitTheInnInARun();
+
+            RunLogEntryBase end = Assert.Single(QueryRunLogChapter.Trigger(null, true).DisplayedLogEntries);
+            Assert.Equal(RunLogEntryType.END_RUN, end.m_RunLogEntryType);
+            Assert.Equal("inn_end_run_travelogue_entry_party_wipe", (string)end.ToJson()["m_entryLocId"]);
+            JToken saved = JObject.Parse(File.ReadAllText(run))[RunSaveFile.RUN_LOG_MANAGER.GetName()].SelectToken("m_Chapters[0].m_Phases[0].entries[0]");
+            Assert.True(JToken.DeepEquals(end.ToJson(), RunLogEntryBase.FromJson(saved).ToJson()));
         }
     }
 }
