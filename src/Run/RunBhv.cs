@@ -173,6 +173,7 @@ namespace Assets.Code.Run
                 m_RunManager.OnGameModeEnterStart(enteringGameMode, isLoad);
                 m_AffinityManager.OnGameModeEnterStart(enteringGameMode, isLoad);
                 m_ActOutManager.OnGameModeEnterStart(enteringGameMode, isLoad);
+                m_RunLogManager.OnGameModeEnterStart(enteringGameMode, isLoad);
 
                 if (m_CurrentCombatScenarioData != null)
                 {
