@@ -92,6 +92,7 @@ namespace UnityPlayer
             {
                 go.SetActive(false);
                 AddGameComponent(go, game, "GameInstaller");
+                StartAssets.FillGameInstaller(go);
             });
             StandInCatalog.Register("Assets/Prefabs/GameInstaller.prefab", installer, GameInstallerKey);
 
