@@ -96,6 +96,7 @@ namespace UnityPlayer
             });
             StandInCatalog.Register("Assets/Prefabs/GameInstaller.prefab", installer, GameInstallerKey);
 
+            StartAssets.RegisterScenes();
             StandInCatalog.RegisterScene(SplashScene);
             Player.RegisterScene(SplashScene, () =>
             {

@@ -9,6 +9,10 @@ using System.Collections.Generic;
 using Assets.Code.Actor;
 using Assets.Code.Audio;
 using Assets.Code.Bark;
+using Assets.Code.Data;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Tooltips;
+using Assets.Code.UI.Widgets;
 using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Inputs;
 using Assets.Code.Resource;
@@ -49,8 +53,75 @@ namespace UnityPlayer
             camera.AddComponent<Camera>();
             camera.SetActive(false);
             Set(gameInstaller, "m_cameraObject", camera);
+            Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
             RegisterSystems();
         }
+
+        // The loading screen scene (shown while scenes change; nothing in it is read by the game's code) and the main menu.
+        internal static void RegisterScenes()
+        {
+            foreach (string scene in new[] { "Loading", "main_menu" }) StandInCatalog.RegisterScene(scene);
+            Player.RegisterScene("Loading", () => { });
+            Player.RegisterScene("main_menu", BuildMainMenu);
+        }
+
+        // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
+        private static void BuildMainMenu()
+        {
+            GameObject installer = new GameObject("MainMenuSystemsInstaller");
+            MainMenuUiBhv menu = Child(installer, "MainMenuUiBhv").AddComponent<MainMenuUiBhv>();
+
+            GameObject screenObject = new GameObject("MainMenuUiScreen");
+            screenObject.AddComponent<PlayableDirector>();
+            MainMenuUiScreenBhv screen = screenObject.AddComponent<MainMenuUiScreenBhv>();
+            Set(menu, "m_mainMenuBhv", screen);
+            Set(screen, "m_DataContextBhv", screenObject.AddComponent<DataContextBhv>());
+            foreach (string button in new[] { "m_continueButton", "m_newGameButton", "m_playWithEditorPrefsButton", "m_profileSelectButton" })
+            {
+                Button b = Child(screenObject, button.Substring(2)).AddComponent<Button>();
+                b.gameObject.AddComponent<CanvasGroup>();
+                Set(screen, button, b);
+            }
+            screen.transform.Find("profileSelectButton").gameObject.AddComponent<LocalizedTextTooltipBhv>();
+            foreach (string go in new[] { "m_buttonsGO", "m_inputBlocker", "m_viewBlocker", "m_selectOnEmptyFallback", "m_cinematicButton", "m_endCinematicButton" })
+                Set(screen, go, Child(screenObject, go.Substring(2)));
+            Set(screen, "m_bottomLeftButtonGroup", Child(screenObject, "BottomLeftButtons").AddComponent<CanvasGroup>());
+            foreach (string timeline in new[] { "m_openTimeline", "m_revealTimeline", "m_closeTimeline", "m_skipTimeline", "m_disclaimerShowTimeline", "m_disclaimerCloseTimeline", "m_cinematicOpen", "m_cinematicClose" })
+                Set(screen, timeline, Timeline(timeline.Substring(2)));
+            foreach (string director in new[] { "m_disclaimerDirector", "m_gdprDirector", "m_cinematicDirector" })
+                Set(screen, director, Director(screenObject));
+            Set(screen, "m_mainCamera", MainCamera);
+
+            ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
+            Set(screen, "m_profileSelectBhv", profiles);
+            Set(profiles, "m_mainMenuScreenBhv", screen);
+            Set(profiles, "m_profileSelectPanel", Director(profiles.gameObject));
+            foreach (string timeline in new[] { "m_profileSelectIn", "m_profileSelectOut", "m_createProfileIn", "m_createProfileOut" })
+                Set(profiles, timeline, Timeline(timeline.Substring(2)));
+            Set(profiles, "m_profileItemPool", Pool(Child(profiles.gameObject, "ProfileItems"), "ProfileItem"));
+            Set(profiles, "m_creationWidgetBhv", ProfileCreation(profiles.gameObject));
+            Set(screen, "m_firstTimeProfileCreationBhv", ProfileCreation(screenObject));
+        }
+
+        private static ProfileCreationWidgetBhv ProfileCreation(GameObject parent)
+        {
+            GameObject widget = Child(parent, "ProfileCreation");
+            widget.AddComponent<PlayableDirector>();
+            ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
+            Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
+            LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
+            Set(language, "m_dropdown", language.gameObject.AddComponent<TMP_Dropdown>());
+            Set(creation, "m_languageDropdownBhv", language);
+            Set(creation, "m_analyticsToggle", Child(widget, "Analytics").AddComponent<Toggle>());
+            Set(creation, "m_createButton", Child(widget, "Create").AddComponent<Button>());
+            Set(creation, "m_analyticsCheckLabel", Child(widget, "AnalyticsLabel").AddComponent<TextMeshProUGUI>());
+            return creation;
+        }
+
+        // The main camera, set by the GameInstaller prefab's camera when it is turned on.
+        private static readonly ScriptableGameObjectParameter MainCamera = Named(ScriptableObject.CreateInstance<ScriptableGameObjectParameter>(), "MainCamera");
+
+        private static T Named<T>(T asset, string name) where T : UnityEngine.Object { asset.name = name; return asset; }
 
         private static void RegisterSystems()
         {
@@ -68,6 +139,7 @@ namespace UnityPlayer
             {
                 var element = Child(go, "DragElement").AddComponent<DragCanvasElementBhv>();
                 Set(element, "m_dragImage", element.gameObject.AddComponent<Image>());
+                Set(element, "m_dropCountGO", Child(element.gameObject, "DropCount"));
                 Set(s, "m_dragCanvasElementBhv", element);
             });
             System<TooltipCanvasUiBhv>((s, go) =>
@@ -96,7 +168,7 @@ namespace UnityPlayer
                 foreach (string field in new[] { "m_fadeTransitions", "m_leftToRightTransitions", "m_rightToLeftTransitions", "m_topToBottomTransitions", "m_bottomToTopTransitions" })
                     Set(s, field, new SceneTransitionDefinition { m_toBlack = Timeline(field.Substring(2) + "ToBlack"), m_fromBlack = Timeline(field.Substring(2) + "FromBlack") });
             });
-            System<AudioPathsBhv>((s, go) => Groups(s));
+            System<AudioPathsBhv>((s, go) => { });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
             System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());
             System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); bark.AddComponent<BarkInstanceBhv>(); }).GetComponent<BarkInstanceBhv>()));
@@ -135,7 +207,12 @@ namespace UnityPlayer
 
         private static void System(Type type, Action<Component, GameObject> fill)
         {
-            GameObject prefab = Player.CreatePrefab(type.Name, go => fill(go.AddComponent(type), go));
+            GameObject prefab = Player.CreatePrefab(type.Name, go =>
+            {
+                Component system = go.AddComponent(type);
+                fill(system, go);
+                Serialized(system);
+            });
             StandInCatalog.Register($"AddressableResources/Systems/{type.Name}.prefab", prefab);
         }
 
@@ -156,12 +233,25 @@ namespace UnityPlayer
             return null;
         }
 
-        // The groups of serialized values a component holds, each as the engine creates it from the prefab.
-        private static void Groups(Component component)
+        // What the engine's loading leaves in serialized fields the prefab does not set: an empty string, array or list, and
+        // a new instance of a serializable class (with its own fields filled the same way).
+        private static void Serialized(object target, int depth = 0)
         {
-            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if (field.FieldType.IsClass && field.FieldType.IsSerializable && field.GetValue(component) == null)
-                    field.SetValue(component, Activator.CreateInstance(field.FieldType, true));
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type type = field.FieldType;
+                    if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
+                    if (type == typeof(string)) field.SetValue(target, "");
+                    else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
+                    else if (depth < 4 && type.IsClass && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        object value = Activator.CreateInstance(type, true);
+                        Serialized(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
         }
 
         // A pool whose template is a blank object.
