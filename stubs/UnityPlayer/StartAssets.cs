@@ -101,6 +101,8 @@ namespace UnityPlayer
             Set(profiles, "m_profileItemPool", Pool(Child(profiles.gameObject, "ProfileItems"), "ProfileItem"));
             Set(profiles, "m_creationWidgetBhv", ProfileCreation(profiles.gameObject));
             Set(screen, "m_firstTimeProfileCreationBhv", ProfileCreation(screenObject));
+            Loaded(installer);
+            Loaded(screenObject);
         }
 
         private static ProfileCreationWidgetBhv ProfileCreation(GameObject parent)
@@ -110,7 +112,10 @@ namespace UnityPlayer
             ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
             Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
             LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
-            Set(language, "m_dropdown", language.gameObject.AddComponent<TMP_Dropdown>());
+            TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
+            dropdown.template = new GameObject("Template", typeof(RectTransform)).GetComponent<RectTransform>();
+            dropdown.template.SetParent(language.transform, false);
+            Set(language, "m_dropdown", dropdown);
             Set(creation, "m_languageDropdownBhv", language);
             Set(creation, "m_analyticsToggle", Child(widget, "Analytics").AddComponent<Toggle>());
             Set(creation, "m_createButton", Child(widget, "Create").AddComponent<Button>());
@@ -144,10 +149,20 @@ namespace UnityPlayer
             });
             System<TooltipCanvasUiBhv>((s, go) =>
             {
-                foreach (string container in new[] { "m_tooltipContainer", "m_skillTooltipContainer", "m_upgradeSkillTooltipContainer", "m_rewardLinkedTooltipContainer" })
+                foreach (var (container, element) in new[] { ("m_tooltipContainer", typeof(TooltipCanvasElementBhv)), ("m_skillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)),
+                    ("m_upgradeSkillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)), ("m_rewardLinkedTooltipContainer", typeof(RewardLinkedTooltipCanvasElement)) })
                 {
                     Transform holder = Child(go, container.Substring(2)).transform;
-                    Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = Pool(holder.gameObject, "Tooltip"), m_containerTransform = holder });
+                    GameObjectPoolBhv pool = holder.gameObject.AddComponent<GameObjectPoolBhv>();
+                    pool.prefab = Player.CreatePrefab(element.Name, panel =>
+                    {
+                        panel.SetActive(false);
+                        Component e = panel.AddComponent(element);
+                        Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
+                        Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        Loaded(panel);
+                    });
+                    Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
                 }
             });
             System<ScreenStackBhv>((s, go) =>
@@ -209,9 +224,8 @@ namespace UnityPlayer
         {
             GameObject prefab = Player.CreatePrefab(type.Name, go =>
             {
-                Component system = go.AddComponent(type);
-                fill(system, go);
-                Serialized(system);
+                fill(go.AddComponent(type), go);
+                Loaded(go);
             });
             StandInCatalog.Register($"AddressableResources/Systems/{type.Name}.prefab", prefab);
         }
@@ -231,6 +245,13 @@ namespace UnityPlayer
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (field.FieldType == typeof(ResourceDatabaseText)) return field;
             return null;
+        }
+
+        // A prefab or scene object as the engine loads it: every script's serialized fields hold at least their defaults.
+        private static GameObject Loaded(GameObject root)
+        {
+            foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true)) Serialized(behaviour);
+            return root;
         }
 
         // What the engine's loading leaves in serialized fields the prefab does not set: an empty string, array or list, and
