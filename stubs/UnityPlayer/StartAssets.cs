@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Collections.Generic;
+using Assets.Code.Achievements;
 using Assets.Code.Actor;
 using Assets.Code.Audio;
 using Assets.Code.Bark;
@@ -25,6 +26,7 @@ using Assets.Code.UI.Screens;
 using Assets.Code.UI.Transitions;
 using Assets.Code.Video;
 using TMPro;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Assets.Code.Loading;
@@ -53,6 +55,10 @@ namespace UnityPlayer
             camera.AddComponent<Camera>();
             camera.SetActive(false);
             Set(gameInstaller, "m_cameraObject", camera);
+            // The UI event system that outlives the splash scene.
+            GameObject events = Child(installer, "EventSystem");
+            events.AddComponent<EventSystem>();
+            events.AddComponent<StandaloneInputModule>();
             Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
             RegisterSystems();
         }
@@ -69,10 +75,11 @@ namespace UnityPlayer
         private static void BuildMainMenu()
         {
             GameObject installer = new GameObject("MainMenuSystemsInstaller");
+            installer.AddComponent<MainMenuSystemsInstaller>();
             MainMenuUiBhv menu = Child(installer, "MainMenuUiBhv").AddComponent<MainMenuUiBhv>();
 
             GameObject screenObject = new GameObject("MainMenuUiScreen");
-            screenObject.AddComponent<PlayableDirector>();
+            screenObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
             MainMenuUiScreenBhv screen = screenObject.AddComponent<MainMenuUiScreenBhv>();
             Set(menu, "m_mainMenuBhv", screen);
             Set(screen, "m_DataContextBhv", screenObject.AddComponent<DataContextBhv>());
@@ -89,8 +96,13 @@ namespace UnityPlayer
             foreach (string timeline in new[] { "m_openTimeline", "m_revealTimeline", "m_closeTimeline", "m_skipTimeline", "m_disclaimerShowTimeline", "m_disclaimerCloseTimeline", "m_cinematicOpen", "m_cinematicClose" })
                 Set(screen, timeline, Timeline(timeline.Substring(2)));
             foreach (string director in new[] { "m_disclaimerDirector", "m_gdprDirector", "m_cinematicDirector" })
-                Set(screen, director, Director(screenObject));
+                Set(screen, director, Director(screenObject, director.Substring(2)));
             Set(screen, "m_mainCamera", MainCamera);
+            // The buttons wired to the screen's handlers in the scene: the first-profile panel's continue, the disclaimer
+            // (any press dismisses it) and quit.
+            Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick.AddListener(screen.OnGDPRContinue);
+            Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick.AddListener(screen.OnMainMenuPress);
+            Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick.AddListener(screen.OnExitGameClicked);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -104,6 +116,24 @@ namespace UnityPlayer
             Loaded(installer);
             Loaded(screenObject);
         }
+
+        // A confirmation dialog screen: its text, and its buttons wired to the dialog's handlers.
+        private static GameObject ConfirmationDialog() => Player.CreatePrefab("ConfirmationDialog", go =>
+        {
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            ConfirmationDialogBhv dialog = go.AddComponent<ConfirmationDialogBhv>();
+            Set(dialog, "m_screenBhv", screen);
+            Set(dialog, "m_TitleText", Child(go, "Title").AddComponent<TextMeshProUGUI>());
+            foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[]
+                { ("m_AcceptBtn", "ConfirmButton", dialog.OnConfirmPressed), ("m_DeclineBtn", "DeclineButton", dialog.OnDeclinePressed), ("m_CloseBtn", "CloseButton", dialog.OnDeclinePressed) })
+            {
+                Button button = Child(go, name).AddComponent<Button>();
+                button.onClick.AddListener(handler);
+                Set(dialog, field, button.gameObject);
+            }
+            Loaded(go);
+        });
 
         private static ProfileCreationWidgetBhv ProfileCreation(GameObject parent)
         {
@@ -184,6 +214,8 @@ namespace UnityPlayer
                     Set(s, field, new SceneTransitionDefinition { m_toBlack = Timeline(field.Substring(2) + "ToBlack"), m_fromBlack = Timeline(field.Substring(2) + "FromBlack") });
             });
             System<AudioPathsBhv>((s, go) => { });
+            System<AchievementsMgr>((s, go) => { });
+            System<CommonUiBhv>((s, go) => Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog()));
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
             System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());
             System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); bark.AddComponent<BarkInstanceBhv>(); }).GetComponent<BarkInstanceBhv>()));
@@ -262,11 +294,11 @@ namespace UnityPlayer
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type type = field.FieldType;
-                    if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
+                    if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
                     if (type == typeof(string)) field.SetValue(target, "");
                     else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                     else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
-                    else if (depth < 4 && type.IsClass && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    else if (depth < 4 && type.IsClass && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                     {
                         object value = Activator.CreateInstance(type, true);
                         Serialized(value, depth + 1);
@@ -320,9 +352,10 @@ namespace UnityPlayer
             return child;
         }
 
-        private static PlayableDirector Director(GameObject parent)
+        private static PlayableDirector Director(GameObject parent, string name = "Director")
         {
-            var director = Child(parent, "Director").AddComponent<PlayableDirector>();
+            var director = Child(parent, name).AddComponent<PlayableDirector>();
+            director.extrapolationMode = DirectorWrapMode.None; // stops (and tells its listeners) at the end of what it plays
             director.playableAsset = Timeline("Empty");
             return director;
         }

@@ -224,6 +224,9 @@ namespace UnityEngine.Playables
         {
             if (s_Instance != null) return;
             var go = new GameObject("PlayableDirectorTicker");
+            // A director made while a prefab asset is built would put the ticker outside every scene, where it never
+            // updates: the next director made or played in a live scene makes it.
+            if (!go.scene.IsValid()) { Object.DestroyImmediate(go); return; }
             go.hideFlags = HideFlags.HideAndDontSave;
             Object.DontDestroyOnLoad(go);
             s_Instance = go.AddComponent<DirectorTicker>();

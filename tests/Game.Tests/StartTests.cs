@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using Assets.Code.Game;
+using Assets.Code.Profile;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
+using Assets.Code.Utils;
+using LoadingSequencer.Src;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// The start behind the licence check: Program.Main installs every system, loads the main menu, and the menu's quit
+    /// button, through its confirmation, ends the start. Quitting ends the player for good, so the run happens in a fresh
+    /// copy of the game and engine, in a working folder holding a copy of the shipped Data folder.
+    /// </summary>
+    public class StartTests
+    {
+        private sealed class FreshGame : AssemblyLoadContext
+        {
+            public FreshGame() : base(isCollectible: true) { }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        [Fact]
+        public void TheStartReachesTheMainMenuAndItsQuitButtonEndsIt()
+        {
+            string repo = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "Game.slnx"))) repo = Path.GetDirectoryName(repo);
+            string root = Path.Combine(Path.GetTempPath(), "tstart-" + Guid.NewGuid().ToString("N"));
+            string oldDirectory = Environment.CurrentDirectory;
+            var game = new FreshGame();
+            try
+            {
+                foreach (string file in Directory.GetFiles(Path.Combine(repo, "Data"), "*", SearchOption.AllDirectories))
+                {
+                    string copy = Path.Combine(root, Path.GetRelativePath(repo, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy);
+                }
+                Environment.CurrentDirectory = root;
+
+                Type run = game.LoadFromAssemblyName(typeof(StartRun).Assembly.GetName()).GetType(typeof(StartRun).FullName);
+                string[] result = (string[])run.GetMethod(nameof(StartRun.Run)).Invoke(null, null);
+
+                Assert.Equal(new[]
+                {
+                    "exit code 0", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
+                    "mode MAIN_MENU", "current profile", "quit by the menu",
+                }, result);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = oldDirectory;
+                game.Unload();
+                if (Directory.Exists(root)) Directory.Delete(root, true);
+            }
+        }
+    }
+
+    // Runs inside the fresh copy: the licence check is passed by this call alone, then the start runs until it quits.
+    public static class StartRun
+    {
+        internal static readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
+
+        public static string[] Run()
+        {
+            SteamLocalClient.IsRunning = true;
+            SteamLocalClient.StartedBySteam = true;
+            UnityEngine.Object.DontDestroyOnLoad(new GameObject("menu player").AddComponent<MenuPlayer>());
+
+            int exitCode = UnityPlayer.Program.Main(new[] { "--frames", "3000" });
+            Seen.Insert(0, "exit code " + exitCode);
+            return Seen.ToArray();
+        }
+    }
+
+    // A player at the main menu: once MAIN_MENU is entered it notes what was installed, then continues past the
+    // first-profile panel and the disclaimer, presses quit and confirms.
+    public class MenuPlayer : MonoBehaviour
+    {
+        private int m_step;
+
+        private void Update()
+        {
+            if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            var screen = FindObjectOfType<MainMenuUiScreenBhv>();
+            switch (m_step++)
+            {
+                case 0:
+                    var installer = (MonoBehaviourInstaller)Globals.MainInstaller;
+                    var menuInstaller = FindObjectOfType<MainMenuSystemsInstaller>();
+                    StartRun.Seen.Add("GameInstaller " + installer.State);
+                    StartRun.Seen.Add("MainMenuSystemsInstaller " + menuInstaller.State);
+                    if (menuInstaller.Systems.Get<MainMenuUiBhv>(createIfMissing: false) != null) StartRun.Seen.Add("MainMenuUiBhv installed");
+                    StartRun.Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
+                    if (ProfileBhv.Instance.GetCurrentProfile() != null) StartRun.Seen.Add("current profile");
+                    break;
+                case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                case 3: Click(screen.transform.Find("buttonsGO/ExitButton")); break;
+                case 4:
+                    StartRun.Seen.Add("quit by the menu");
+                    Click(FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>().transform.Find("ConfirmButton"));
+                    break;
+            }
+        }
+
+        private static void Click(Transform button) =>
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+    }
+}
