@@ -100,9 +100,9 @@ namespace UnityPlayer
             Set(screen, "m_mainCamera", MainCamera);
             // The buttons wired to the screen's handlers in the scene: the first-profile panel's continue, the disclaimer
             // (any press dismisses it) and quit.
-            Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick.AddListener(screen.OnGDPRContinue);
-            Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick.AddListener(screen.OnMainMenuPress);
-            Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick.AddListener(screen.OnExitGameClicked);
+            Player.AddPersistentListener(Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick, screen.OnGDPRContinue);
+            Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
+            Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -129,7 +129,7 @@ namespace UnityPlayer
                 { ("m_AcceptBtn", "ConfirmButton", dialog.OnConfirmPressed), ("m_DeclineBtn", "DeclineButton", dialog.OnDeclinePressed), ("m_CloseBtn", "CloseButton", dialog.OnDeclinePressed) })
             {
                 Button button = Child(go, name).AddComponent<Button>();
-                button.onClick.AddListener(handler);
+                Player.AddPersistentListener(button.onClick, handler);
                 Set(dialog, field, button.gameObject);
             }
             Loaded(go);

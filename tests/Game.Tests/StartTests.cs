@@ -83,6 +83,7 @@ namespace Game.Tests.Start
 
             int exitCode = UnityPlayer.Program.Main(new[] { "--frames", "3000" });
             Seen.Insert(0, "exit code " + exitCode);
+            if (UnityEngine.StandIn.Player.QuitRequested) Seen.Add("quit by the menu");
             return Seen.ToArray();
         }
     }
@@ -112,7 +113,6 @@ namespace Game.Tests.Start
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
                 case 3: Click(screen.transform.Find("buttonsGO/ExitButton")); break;
                 case 4:
-                    StartRun.Seen.Add("quit by the menu");
                     Click(FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>().transform.Find("ConfirmButton"));
                     break;
             }

@@ -161,8 +161,11 @@ namespace UnityEngine
             if (m_plain.TryGetValue(v, out var done)) return done;
             if (v is UnityEventBase ue)
             {
-                // Runtime listeners are not copied by the engine.
-                return m_plain[v] = Activator.CreateInstance(t, true);
+                // Runtime listeners are not copied by the engine; persistent ones are, pointed at the copied objects.
+                var copyEvent = (UnityEventBase)Activator.CreateInstance(t, true);
+                foreach (var (target, method) in ue.m_persistent)
+                    copyEvent.m_persistent.Add((target != null && m_map.TryGetValue(target, out var copied) ? copied : target, method));
+                return m_plain[v] = copyEvent;
             }
             if (v is Array a)
             {

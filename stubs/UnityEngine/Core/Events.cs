@@ -15,8 +15,10 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_calls = new List<Delegate>();
 
-        // Persistent listeners are those set in the inspector; a player built from code has none.
-        public int GetPersistentEventCount() => 0;
+        // Persistent listeners are those set in the inspector on a scene or prefab object (the start sets them through
+        // Player.AddPersistentListener): a method of an object, which Instantiate points at the copy of that object.
+        internal readonly List<(Object target, System.Reflection.MethodInfo method)> m_persistent = new List<(Object, System.Reflection.MethodInfo)>();
+        public int GetPersistentEventCount() => m_persistent.Count;
         public void RemoveAllListeners() => m_calls.Clear();
         public override string ToString() => base.ToString() + " " + GetType().FullName;
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
@@ -45,7 +47,15 @@ namespace UnityEngine.Events
         public UnityEvent() { }
         public void AddListener(UnityAction call) => AddCall(call);
         public void RemoveListener(UnityAction call) => RemoveCall(call);
-        public void Invoke() => InvokeAll(d => ((UnityAction)d)());
+        public void Invoke()
+        {
+            foreach (var (target, method) in m_persistent.ToArray())
+            {
+                try { if (target) method.Invoke(target, null); }
+                catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            }
+            InvokeAll(d => ((UnityAction)d)());
+        }
     }
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase

@@ -30,6 +30,8 @@ namespace UnityEngine.StandIn
         // A prefab asset: build fills the new GameObject (components, children); it stays outside every scene, never
         // awakes and is found by no search; Object.Instantiate makes live copies of it.
         public static GameObject CreatePrefab(string name, Action<GameObject> build) => SceneRegistry.BuildAsset(name, build);
+        // What the editor's inspector sets on a scene or prefab object's event: a listener that copies of it keep.
+        public static void AddPersistentListener(Events.UnityEvent unityEvent, Events.UnityAction call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method));
     }
 
     internal static class Loop
