@@ -5,10 +5,14 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
 using Assets.Code.Audio;
+using Assets.Code.Audio.Music;
+using FMODUnity;
 using Assets.Code.Bark;
 using Assets.Code.Data;
 using Assets.Code.UI.Managers;
@@ -213,9 +217,21 @@ namespace UnityPlayer
                 foreach (string field in new[] { "m_fadeTransitions", "m_leftToRightTransitions", "m_rightToLeftTransitions", "m_topToBottomTransitions", "m_bottomToTopTransitions" })
                     Set(s, field, new SceneTransitionDefinition { m_toBlack = Timeline(field.Substring(2) + "ToBlack"), m_fromBlack = Timeline(field.Substring(2) + "FromBlack") });
             });
-            System<AudioPathsBhv>((s, go) => { });
+            System<AudioPathsBhv>((s, go) =>
+            {
+                Serialized(s);
+                object input = Get(s, "m_inputPaths"), mainMenu = Get(s, "m_mainMenuPaths");
+                Set(input, "m_clickConfirmEventRef", Event("event:/ui/click_confirm"));
+                Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
+                Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
+            });
+            System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
             System<AchievementsMgr>((s, go) => { });
-            System<CommonUiBhv>((s, go) => Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog()));
+            System<CommonUiBhv>((s, go) =>
+            {
+                Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
+            });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
             System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());
             System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); bark.AddComponent<BarkInstanceBhv>(); }).GetComponent<BarkInstanceBhv>()));
@@ -294,11 +310,11 @@ namespace UnityPlayer
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type type = field.FieldType;
-                    if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
+                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
                     if (type == typeof(string)) field.SetValue(target, "");
                     else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                     else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
-                    else if (depth < 4 && type.IsClass && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    else if (depth < 4 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                     {
                         object value = Activator.CreateInstance(type, true);
                         Serialized(value, depth + 1);
@@ -359,6 +375,13 @@ namespace UnityPlayer
             director.playableAsset = Timeline("Empty");
             return director;
         }
+
+        // A reference to an event of the shipped banks: FMOD Studio gives each path its GUID (the FMOD stand-in's banks
+        // give the MD5 of the path).
+        private static EventReference Event(string path) => new EventReference { Guid = new FMOD.GUID(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path)))) };
+
+        private static object Get(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
         // What the engine's loading does with a serialized field.
         internal static void Set(object target, string name, object value)
