@@ -331,11 +331,17 @@ namespace UnityPlayer
             return pool;
         }
 
-        // The maps the input system enables by default and the UI map, with the actions the game looks up by name.
+        // The maps the input system enables by default, and the one the boot and main menu modes turn on; with the actions
+        // the main menu and its dialogs listen for by name.
         private static InputActionAsset InputActions()
         {
             var asset = ScriptableObject.CreateInstance<InputActionAsset>();
-            foreach (string map in new[] { InputSystemBhv.MAP_DEFAULT, InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG })
+            InputActionMap defaults = asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
+            defaults.AddAction(CommonUiBhv.INPUT_ACTION_ANY_KEY, InputActionType.Button, "<Keyboard>/anyKey");
+            defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
+            defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
+            defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
+            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING })
                 asset.AddActionMap(map);
             return asset;
         }
