@@ -64,6 +64,7 @@ namespace UnityPlayer
             events.AddComponent<EventSystem>();
             events.AddComponent<StandaloneInputModule>();
             Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
+            // The system prefabs the installer loads by address.
             RegisterSystems();
         }
 
