@@ -93,9 +93,11 @@ namespace UnityPlayer
             {
                 go.SetActive(false);
                 AddGameComponent(go, game, "GameInstaller");
+                StartAssets.FillGameInstaller(go);
             });
             StandInCatalog.Register("Assets/Prefabs/GameInstaller.prefab", installer, GameInstallerKey);
 
+            StartAssets.RegisterScenes();
             StandInCatalog.RegisterScene(SplashScene);
             Player.RegisterScene(SplashScene, () =>
             {

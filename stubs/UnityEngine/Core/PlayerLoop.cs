@@ -32,6 +32,8 @@ namespace UnityEngine.StandIn
         public static GameObject CreatePrefab(string name, Action<GameObject> build) => SceneRegistry.BuildAsset(name, build);
         // The displays the machine has (Screen.GetDisplayLayout), in the system's order; the window is put on the first.
         public static void SetDisplays(params DisplayInfo[] displays) => Screen.SetDisplays(displays);
+        // What the editor's inspector sets on a scene or prefab object's event: a listener that copies of it keep.
+        public static void AddPersistentListener(Events.UnityEvent unityEvent, Events.UnityAction call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method));
     }
 
     internal static class Loop

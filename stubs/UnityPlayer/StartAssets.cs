@@ -1,0 +1,404 @@
+// What the engine loads from the game's prefabs and scenes, which are not here: the GameInstaller prefab's references,
+// the system prefabs the installer asks for by address, and the Loading and main_menu scenes, each holding only what
+// the game's code reads from it (blank placeholders for art and scene objects, data assets in their plainest form).
+// Files the game reads from disk ship under Data/StreamingAssets.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Collections.Generic;
+using Assets.Code.Achievements;
+using Assets.Code.Actor;
+using Assets.Code.Audio;
+using Assets.Code.Audio.Music;
+using FMODUnity;
+using Assets.Code.Bark;
+using Assets.Code.Data;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Tooltips;
+using Assets.Code.UI.Widgets;
+using Assets.Code.CommonLogic.Pooling;
+using Assets.Code.Inputs;
+using Assets.Code.Resource;
+using Assets.Code.Rules;
+using Assets.Code.Tutorial;
+using Assets.Code.UI;
+using Assets.Code.UI.Canvases;
+using Assets.Code.UI.Dragging;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Transitions;
+using Assets.Code.Video;
+using TMPro;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Assets.Code.Loading;
+using Assets.Code.Rendering;
+using Assets.Code.Subtitles;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Playables;
+using UnityEngine.StandIn;
+using UnityEngine.Timeline;
+
+namespace UnityPlayer
+{
+    internal static class StartAssets
+    {
+        private const string DependencyMapFile = "SystemStartDependencies.json";
+
+        // The GameInstaller prefab's own references: the start dependency map and the camera it turns on once loaded.
+        internal static void FillGameInstaller(GameObject installer)
+        {
+            var map = new TextAsset(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, DependencyMapFile))) { name = "SystemStartDependencies" };
+            StandInCatalog.Register(DependencyMapFile, map);
+            GameInstaller gameInstaller = installer.GetComponent<GameInstaller>();
+            Set(gameInstaller, "m_dependencyMap", map);
+            GameObject camera = Child(installer, "Camera");
+            camera.AddComponent<Camera>();
+            camera.SetActive(false);
+            Set(gameInstaller, "m_cameraObject", camera);
+            // The UI event system that outlives the splash scene.
+            GameObject events = Child(installer, "EventSystem");
+            events.AddComponent<EventSystem>();
+            events.AddComponent<StandaloneInputModule>();
+            Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
+            // The system prefabs the installer loads by address.
+            RegisterSystems();
+        }
+
+        // The loading screen scene (shown while scenes change; nothing in it is read by the game's code) and the main menu.
+        internal static void RegisterScenes()
+        {
+            foreach (string scene in new[] { "Loading", "main_menu" }) StandInCatalog.RegisterScene(scene);
+            Player.RegisterScene("Loading", () => { });
+            Player.RegisterScene("main_menu", BuildMainMenu);
+        }
+
+        // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
+        private static void BuildMainMenu()
+        {
+            GameObject installer = new GameObject("MainMenuSystemsInstaller");
+            installer.AddComponent<MainMenuSystemsInstaller>();
+            MainMenuUiBhv menu = Child(installer, "MainMenuUiBhv").AddComponent<MainMenuUiBhv>();
+
+            GameObject screenObject = new GameObject("MainMenuUiScreen");
+            screenObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            MainMenuUiScreenBhv screen = screenObject.AddComponent<MainMenuUiScreenBhv>();
+            Set(menu, "m_mainMenuBhv", screen);
+            Set(screen, "m_DataContextBhv", screenObject.AddComponent<DataContextBhv>());
+            foreach (string button in new[] { "m_continueButton", "m_newGameButton", "m_playWithEditorPrefsButton", "m_profileSelectButton" })
+            {
+                Button b = Child(screenObject, button.Substring(2)).AddComponent<Button>();
+                b.gameObject.AddComponent<CanvasGroup>();
+                Set(screen, button, b);
+            }
+            screen.transform.Find("profileSelectButton").gameObject.AddComponent<LocalizedTextTooltipBhv>();
+            foreach (string go in new[] { "m_buttonsGO", "m_inputBlocker", "m_viewBlocker", "m_selectOnEmptyFallback", "m_cinematicButton", "m_endCinematicButton" })
+                Set(screen, go, Child(screenObject, go.Substring(2)));
+            Set(screen, "m_bottomLeftButtonGroup", Child(screenObject, "BottomLeftButtons").AddComponent<CanvasGroup>());
+            foreach (string timeline in new[] { "m_openTimeline", "m_revealTimeline", "m_closeTimeline", "m_skipTimeline", "m_disclaimerShowTimeline", "m_disclaimerCloseTimeline", "m_cinematicOpen", "m_cinematicClose" })
+                Set(screen, timeline, Timeline(timeline.Substring(2)));
+            foreach (string director in new[] { "m_disclaimerDirector", "m_gdprDirector", "m_cinematicDirector" })
+                Set(screen, director, Director(screenObject, director.Substring(2)));
+            Set(screen, "m_mainCamera", MainCamera);
+            // The buttons wired to the screen's handlers in the scene: the first-profile panel's continue, the disclaimer
+            // (any press dismisses it) and quit.
+            Player.AddPersistentListener(Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick, screen.OnGDPRContinue);
+            Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
+            Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
+
+            ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
+            Set(screen, "m_profileSelectBhv", profiles);
+            Set(profiles, "m_mainMenuScreenBhv", screen);
+            Set(profiles, "m_profileSelectPanel", Director(profiles.gameObject));
+            foreach (string timeline in new[] { "m_profileSelectIn", "m_profileSelectOut", "m_createProfileIn", "m_createProfileOut" })
+                Set(profiles, timeline, Timeline(timeline.Substring(2)));
+            Set(profiles, "m_profileItemPool", Pool(Child(profiles.gameObject, "ProfileItems"), "ProfileItem"));
+            Set(profiles, "m_creationWidgetBhv", ProfileCreation(profiles.gameObject));
+            Set(screen, "m_firstTimeProfileCreationBhv", ProfileCreation(screenObject));
+            Loaded(installer);
+            Loaded(screenObject);
+        }
+
+        // A confirmation dialog screen: its text, and its buttons wired to the dialog's handlers.
+        private static GameObject ConfirmationDialog() => Player.CreatePrefab("ConfirmationDialog", go =>
+        {
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            ConfirmationDialogBhv dialog = go.AddComponent<ConfirmationDialogBhv>();
+            Set(dialog, "m_screenBhv", screen);
+            Set(dialog, "m_TitleText", Child(go, "Title").AddComponent<TextMeshProUGUI>());
+            foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[]
+                { ("m_AcceptBtn", "ConfirmButton", dialog.OnConfirmPressed), ("m_DeclineBtn", "DeclineButton", dialog.OnDeclinePressed), ("m_CloseBtn", "CloseButton", dialog.OnDeclinePressed) })
+            {
+                Button button = Child(go, name).AddComponent<Button>();
+                Player.AddPersistentListener(button.onClick, handler);
+                Set(dialog, field, button.gameObject);
+            }
+            Loaded(go);
+        });
+
+        private static ProfileCreationWidgetBhv ProfileCreation(GameObject parent)
+        {
+            GameObject widget = Child(parent, "ProfileCreation");
+            widget.AddComponent<PlayableDirector>();
+            ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
+            Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
+            LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
+            TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
+            dropdown.template = new GameObject("Template", typeof(RectTransform)).GetComponent<RectTransform>();
+            dropdown.template.SetParent(language.transform, false);
+            Set(language, "m_dropdown", dropdown);
+            Set(creation, "m_languageDropdownBhv", language);
+            Set(creation, "m_analyticsToggle", Child(widget, "Analytics").AddComponent<Toggle>());
+            Set(creation, "m_createButton", Child(widget, "Create").AddComponent<Button>());
+            Set(creation, "m_analyticsCheckLabel", Child(widget, "AnalyticsLabel").AddComponent<TextMeshProUGUI>());
+            return creation;
+        }
+
+        // The main camera, set by the GameInstaller prefab's camera when it is turned on.
+        private static readonly ScriptableGameObjectParameter MainCamera = Named(ScriptableObject.CreateInstance<ScriptableGameObjectParameter>(), "MainCamera");
+
+        private static T Named<T>(T asset, string name) where T : UnityEngine.Object { asset.name = name; return asset; }
+
+        private static void RegisterSystems()
+        {
+            System<SubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
+            System<CinematicSubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
+            System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
+            System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", Player.CreatePrefab("Actor", actor => actor.AddComponent<ActorBhv>())));
+            System<TalbeVikSceneManagerBhv>((s, go) =>
+            {
+                s.m_categoryData = ScriptableObject.CreateInstance<SceneCategorizationData>();
+                s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
+                Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
+            });
+            System<DragCanvasUiBhv>((s, go) =>
+            {
+                var element = Child(go, "DragElement").AddComponent<DragCanvasElementBhv>();
+                Set(element, "m_dragImage", element.gameObject.AddComponent<Image>());
+                Set(element, "m_dropCountGO", Child(element.gameObject, "DropCount"));
+                Set(s, "m_dragCanvasElementBhv", element);
+            });
+            System<TooltipCanvasUiBhv>((s, go) =>
+            {
+                foreach (var (container, element) in new[] { ("m_tooltipContainer", typeof(TooltipCanvasElementBhv)), ("m_skillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)),
+                    ("m_upgradeSkillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)), ("m_rewardLinkedTooltipContainer", typeof(RewardLinkedTooltipCanvasElement)) })
+                {
+                    Transform holder = Child(go, container.Substring(2)).transform;
+                    GameObjectPoolBhv pool = holder.gameObject.AddComponent<GameObjectPoolBhv>();
+                    pool.prefab = Player.CreatePrefab(element.Name, panel =>
+                    {
+                        panel.SetActive(false);
+                        Component e = panel.AddComponent(element);
+                        Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
+                        Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        Loaded(panel);
+                    });
+                    Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
+                }
+            });
+            System<ScreenStackBhv>((s, go) =>
+            {
+                go.AddComponent<Canvas>();
+                Set(s, "m_LayerPrefab", Player.CreatePrefab("Layer", layer => layer.AddComponent<Canvas>()));
+                Set(s, "m_LayerOrderOverrides", new ScreenStackBhv.LayerOrderOverride[0]);
+                Set(s, "m_BlurCanvas", Child(go, "Blur").AddComponent<Canvas>());
+                Set(s, "m_UIPoolParent", Child(go, "UIPool").transform);
+            });
+            System<ScreenFaderBhv>((s, go) =>
+            {
+                Set(s, "m_playableDirector", Director(go));
+                PlayableDirector throbber = Director(go);
+                throbber.gameObject.SetActive(false);
+                Set(s, "m_throbber", throbber);
+                foreach (string field in new[] { "m_throbberIdle", "m_throbberOpen", "m_throbberClose" }) Set(s, field, Timeline(field.Substring(2)));
+                foreach (string field in new[] { "m_fadeTransitions", "m_leftToRightTransitions", "m_rightToLeftTransitions", "m_topToBottomTransitions", "m_bottomToTopTransitions" })
+                    Set(s, field, new SceneTransitionDefinition { m_toBlack = Timeline(field.Substring(2) + "ToBlack"), m_fromBlack = Timeline(field.Substring(2) + "FromBlack") });
+            });
+            System<AudioPathsBhv>((s, go) =>
+            {
+                Serialized(s);
+                object input = Get(s, "m_inputPaths"), mainMenu = Get(s, "m_mainMenuPaths");
+                Set(input, "m_clickConfirmEventRef", Event("event:/ui/click_confirm"));
+                Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
+                Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
+            });
+            System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
+            System<AchievementsMgr>((s, go) => { });
+            System<CommonUiBhv>((s, go) =>
+            {
+                Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
+            });
+            System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
+            System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());
+            System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); bark.AddComponent<BarkInstanceBhv>(); }).GetComponent<BarkInstanceBhv>()));
+            System<TutorialMgr>((s, go) =>
+            {
+                Set(s, "m_tutorialToastPool", Pool(Child(go, "ToastPool"), "Toast"));
+                Set(s, "m_backupToastContainer", Child(go, "Toasts").transform);
+            });
+            System<WaitForVideoCompletionBhv>((s, go) =>
+            {
+                GameObject camera = Child(go, "VideoCamera");
+                camera.AddComponent<Camera>();
+                Set(go.GetComponent<VideoPlayerControllerBhv>(), "m_Camera", camera.GetComponent<Camera>());
+            });
+            System<InputSystemBhv>((s, go) =>
+            {
+                var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+                foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                    Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
+                Set(s, "m_iconMap", prompts);
+                InputActionAsset actions = InputActions();
+                var player = go.AddComponent<PlayerInput>();
+                player.actions = actions;
+                Set(s, "m_unityInput", player);
+                Set(s, "m_defaultInputActions", actions);
+            });
+            foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
+            {
+                if (library.Name.StartsWith("Library") && !library.IsAbstract && !library.ContainsGenericParameters && typeof(MonoBehaviour).IsAssignableFrom(library) && DatabaseField(library) != null)
+                    System(library, (s, go) => DatabaseField(library).SetValue(s, TextDatabase(library.Name.Substring("Library".Length))));
+            }
+        }
+
+        // A system prefab under the address the installer loads it from (MonoBehaviourInstaller.CreateMonoBehaviourSystem).
+        private static void System<T>(Action<T, GameObject> fill) where T : MonoBehaviour => System(typeof(T), (s, go) => fill((T)s, go));
+
+        private static void System(Type type, Action<Component, GameObject> fill)
+        {
+            GameObject prefab = Player.CreatePrefab(type.Name, go =>
+            {
+                fill(go.AddComponent(type), go);
+                Loaded(go);
+            });
+            StandInCatalog.Register($"AddressableResources/Systems/{type.Name}.prefab", prefab);
+        }
+
+        // A library's text database: the data files named <anything>.<filter>.csv in the game's text folders.
+        private static ResourceDatabaseText TextDatabase(string filter)
+        {
+            var database = ScriptableObject.CreateInstance<ResourceDatabaseText>();
+            database.m_FileTypeFilters = new List<string> { filter };
+            database.m_FileExtension = "csv";
+            return database;
+        }
+
+        private static FieldInfo DatabaseField(Type library)
+        {
+            for (Type t = library; t != null; t = t.BaseType)
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (field.FieldType == typeof(ResourceDatabaseText)) return field;
+            return null;
+        }
+
+        // A prefab or scene object as the engine loads it: every script's serialized fields hold at least their defaults.
+        private static GameObject Loaded(GameObject root)
+        {
+            foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true)) Serialized(behaviour);
+            return root;
+        }
+
+        // What the engine's loading leaves in serialized fields the prefab does not set: an empty string, array or list, and
+        // a new instance of a serializable class (with its own fields filled the same way).
+        private static void Serialized(object target, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type type = field.FieldType;
+                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null) continue;
+                    if (type == typeof(string)) field.SetValue(target, "");
+                    else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
+                    else if (depth < 4 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        object value = Activator.CreateInstance(type, true);
+                        Serialized(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+        }
+
+        // A pool whose template is a blank object.
+        private static GameObjectPoolBhv Pool(GameObject holder, string template)
+        {
+            var pool = holder.AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab(template, null);
+            return pool;
+        }
+
+        // The maps the input system enables by default, and the one the boot and main menu modes turn on; with the actions
+        // the main menu and its dialogs listen for by name.
+        private static InputActionAsset InputActions()
+        {
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputActionMap defaults = asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
+            defaults.AddAction(CommonUiBhv.INPUT_ACTION_ANY_KEY, InputActionType.Button, "<Keyboard>/anyKey");
+            defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
+            defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
+            defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
+            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING })
+                asset.AddActionMap(map);
+            return asset;
+        }
+
+        private static TimelineAsset Timeline(string name)
+        {
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.name = name;
+            return timeline;
+        }
+
+        private static ScreenResolutions Resolutions(params (int width, int height)[] sizes)
+        {
+            var resolutions = ScriptableObject.CreateInstance<ScreenResolutions>();
+            resolutions.screenResolutions = new List<ScreenResolution>();
+            foreach (var (width, height) in sizes)
+            {
+                var resolution = ScriptableObject.CreateInstance<ScreenResolution>();
+                resolution.width = width;
+                resolution.height = height;
+                resolutions.screenResolutions.Add(resolution);
+            }
+            return resolutions;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private static PlayableDirector Director(GameObject parent, string name = "Director")
+        {
+            var director = Child(parent, name).AddComponent<PlayableDirector>();
+            director.extrapolationMode = DirectorWrapMode.None; // stops (and tells its listeners) at the end of what it plays
+            director.playableAsset = Timeline("Empty");
+            return director;
+        }
+
+        // A reference to an event of the shipped banks: FMOD Studio gives each path its GUID (the FMOD stand-in's banks
+        // give the MD5 of the path).
+        private static EventReference Event(string path) => new EventReference { Guid = new FMOD.GUID(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path)))) };
+
+        private static object Get(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
+        // What the engine's loading does with a serialized field.
+        internal static void Set(object target, string name, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) { field.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+    }
+}
