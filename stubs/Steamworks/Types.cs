@@ -32,11 +32,11 @@ namespace Steamworks
         public InputHandle_t(ulong value) { m_InputHandle = value; }
     }
 
-    public enum EResult { k_EResultOK = 1, k_EResultFail = 2, k_EResultInvalidParam = 8 }
+    public enum EResult { k_EResultOK = 1, k_EResultInvalidParam = 8 }
 
-    public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal, k_EGamepadTextInputModePassword }
+    public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal }
 
-    public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine, k_EGamepadTextInputLineModeMultipleLines }
+    public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine }
 
     public enum ESteamInputType
     {

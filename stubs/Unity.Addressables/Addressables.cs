@@ -14,7 +14,7 @@ namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
     {
-        public enum MergeMode { None = 0, UseFirst = 0, Union, Intersection }
+        public enum MergeMode { UseFirst, Union, Intersection }
 
         private static readonly Dictionary<GameObject, AsyncOp> s_Instances = new Dictionary<GameObject, AsyncOp>();
         private static readonly Dictionary<AsyncOperation, AsyncOp> s_SceneLoads = new Dictionary<AsyncOperation, AsyncOp>();

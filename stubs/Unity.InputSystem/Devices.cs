@@ -7,16 +7,7 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket,
-        Minus, Equals, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu, Escape,
-        LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock,
-        NumLock, PrintScreen, ScrollLock, Pause, NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus,
-        NumpadPeriod, NumpadEquals, Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, OEM1, OEM2, OEM3, OEM4, OEM5,
-        LeftWindows = LeftMeta, LeftApple = LeftMeta, LeftCommand = LeftMeta, RightWindows = RightMeta, RightApple = RightMeta,
-        RightCommand = RightMeta, AltGr = RightAlt,
+        None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8,
     }
 
     public class InputDevice : InputControl
@@ -39,7 +30,7 @@ namespace UnityEngine.InputSystem
 
     public class Keyboard : InputDevice
     {
-        private readonly KeyControl[] m_Keys = new KeyControl[(int)Key.OEM5 + 1];
+        private readonly KeyControl[] m_Keys = new KeyControl[Enum.GetValues(typeof(Key)).Length];
         public static Keyboard current { get { InputSystem.EnsureInitialized(); return s_Current; } private set => s_Current = value; }
         private static Keyboard s_Current;
 
@@ -51,8 +42,9 @@ namespace UnityEngine.InputSystem
 
         internal override void Build()
         {
-            for (Key k = Key.Space; k <= Key.OEM5; k++)
+            foreach (Key k in Enum.GetValues(typeof(Key)))
             {
+                if (k == Key.None) continue;
                 string n = k.ToString();
                 string controlName = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
                 string display = n.Length == 1 || n.StartsWith("Digit") ? controlName.ToUpperInvariant() : null;

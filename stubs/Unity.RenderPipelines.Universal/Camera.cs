@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntiAliasing }
-    public enum AntialiasingQuality { Low, Medium, High }
+    public enum AntialiasingMode { None }
+    public enum AntialiasingQuality { Low }
 
     public class UniversalAdditionalCameraData : MonoBehaviour
     {

@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace UnityEngine.Rendering
 {
-    [System.Flags]
-    public enum ClearFlag { None = 0, Color = 1, Depth = 2, Stencil = 4, DepthStencil = Depth | Stencil, ColorStencil = Color | Stencil, All = Color | Depth | Stencil }
+    public enum ClearFlag { None }
 
     public class RTHandle
     {

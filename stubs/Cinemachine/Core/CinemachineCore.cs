@@ -23,7 +23,7 @@ namespace Cinemachine
 
     public sealed class CinemachineCore
     {
-        public enum Stage { Body, Aim, Noise, Finalize }
+        public enum Stage { Body, Aim, Finalize }
 
         static CinemachineCore s_Instance;
         public static CinemachineCore Instance => s_Instance ??= new CinemachineCore();

@@ -12,10 +12,10 @@ namespace FMOD
         ERR_STUDIO_NOT_LOADED,
     }
 
-    [Flags] public enum INITFLAGS : uint { NORMAL = 0 }
-    public enum SPEAKERMODE { DEFAULT, RAW, MONO, STEREO, QUAD, SURROUND, _5POINT1, _7POINT1, _7POINT1POINT4 }
-    public enum SOUND_FORMAT { NONE, PCM8, PCM16, PCM24, PCM32, PCMFLOAT, BITSTREAM }
-    [Flags] public enum MODE : uint { DEFAULT = 0, LOOP_OFF = 0x1, LOOP_NORMAL = 0x2, LOOP_BIDI = 0x4, OPENUSER = 0x8 }
+    public enum INITFLAGS : uint { NORMAL }
+    public enum SPEAKERMODE { DEFAULT }
+    public enum SOUND_FORMAT { PCMFLOAT }
+    [Flags] public enum MODE : uint { LOOP_NORMAL = 0x2, OPENUSER = 0x8 }
 
     [StructLayout(LayoutKind.Sequential)]
     public struct GUID : IEquatable<GUID>

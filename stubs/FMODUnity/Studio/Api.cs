@@ -5,17 +5,16 @@ using System.Runtime.InteropServices;
 
 namespace FMOD.Studio
 {
-    [Flags] public enum INITFLAGS : uint { NORMAL = 0 }
-    [Flags] public enum LOAD_BANK_FLAGS : uint { NORMAL = 0 }
+    public enum INITFLAGS : uint { NORMAL }
+    public enum LOAD_BANK_FLAGS : uint { NORMAL }
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING, STOPPED, STARTING, STOPPING }
     public enum LOADING_STATE { UNLOADING, UNLOADED, LOADING, LOADED, ERROR }
 
     [Flags]
     public enum EVENT_CALLBACK_TYPE : uint
     {
-        CREATED = 0x1, DESTROYED = 0x2, STARTING = 0x4, STARTED = 0x8, RESTARTED = 0x10, STOPPED = 0x20,
-        START_FAILED = 0x40, TIMELINE_MARKER = 0x800, TIMELINE_BEAT = 0x1000, ALL = 0xFFFFFFFF,
+        DESTROYED = 0x2, STARTING = 0x4, STARTED = 0x8, RESTARTED = 0x10, STOPPED = 0x20, TIMELINE_MARKER = 0x800, ALL = 0xFFFFFFFF,
     }
 
     public delegate RESULT EVENT_CALLBACK(EVENT_CALLBACK_TYPE type, IntPtr _event, IntPtr parameters);

@@ -3,11 +3,9 @@ using System;
 
 namespace UnityEngine.Timeline
 {
-    [Flags]
-    public enum ClipCaps { None = 0, Blending = 16 }
+    public enum ClipCaps { None, Blending }
 
-    [Flags]
-    public enum TrackBindingFlags { None = 0, AllowCreateComponent = 1, All = AllowCreateComponent }
+    public enum TrackBindingFlags { None, All }
 
     public interface ITimelineClipAsset { ClipCaps clipCaps { get; } }
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine.Playables
 {
     public enum DirectorWrapMode { Hold, Loop, None }
-    public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
+    public enum DirectorUpdateMode { DSPClock, GameTime, Manual }
 
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {

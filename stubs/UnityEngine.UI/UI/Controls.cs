@@ -113,7 +113,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
         [System.Serializable] public class SliderEvent : UnityEvent<float> { }
 
                 [SerializeField] private Direction m_Direction = Direction.LeftToRight;
@@ -162,7 +162,7 @@ namespace UnityEngine.UI
     [SelectionBase, DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Elastic, Clamped }
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private RectTransform m_Content, m_Viewport;

@@ -80,7 +80,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;

@@ -296,9 +296,9 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+        public enum Corner { UpperLeft = 0 }
+        public enum Axis { Horizontal }
+        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         [SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
         [SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
         [SerializeField] protected Vector2 m_CellSize = new Vector2(100, 100);
@@ -370,7 +370,7 @@ namespace UnityEngine.UI
     [ExecuteAlways, RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, MinSize }
         [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
         [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
         public FitMode horizontalFit { get => m_HorizontalFit; set => m_HorizontalFit = value; }

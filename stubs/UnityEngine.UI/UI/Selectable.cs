@@ -44,7 +44,7 @@ namespace UnityEngine.UI
     [SelectionBase, DisallowMultipleComponent]
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { ColorTint }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
         protected static Selectable[] s_Selectables = new Selectable[10];

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4, AudioKernel = 5 }
-    public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
+    public enum Allocator { None, Temp, Persistent }
+    public enum NativeArrayOptions { ClearMemory }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class ReadOnlyAttribute : Attribute { }
 
     public struct NativeArray<T> : IDisposable, IEnumerable<T>, IEquatable<NativeArray<T>> where T : struct
@@ -15,7 +15,7 @@ namespace Unity.Collections
         public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory)
         {
             if (length < 0) throw new ArgumentOutOfRangeException(nameof(length));
-            if (allocator <= Allocator.None) throw new ArgumentException("Allocator must be Temp, TempJob or Persistent", nameof(allocator));
+            if (allocator <= Allocator.None) throw new ArgumentException("Allocator must be Temp or Persistent", nameof(allocator));
             m_Buffer = new T[length];
         }
         T[] Buf => m_Buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated.");

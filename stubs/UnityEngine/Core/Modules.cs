@@ -86,7 +86,7 @@ namespace UnityEngine.Scripting
 {
     public static class GarbageCollector
     {
-        public enum Mode { Disabled = 0, Enabled = 1, Manual = 2 }
+        public enum Mode { Disabled, Enabled }
         static Mode s_mode = Mode.Enabled;
         public static Mode GCMode { get => s_mode; set => s_mode = value; }
     }

@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+    public enum LightType { Point }
+    public enum FogMode { Linear, ExponentialSquared }
 
     public sealed class Light : Behaviour
     {

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
+    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors }
+    public enum ParticleSystemRenderMode { Billboard, Stretch }
 
     public sealed class ParticleSystemRenderer : Renderer
     {

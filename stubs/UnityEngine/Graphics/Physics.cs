@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public class Collider : Component
     {

@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, Windowed }
+    public enum CursorLockMode { None, Locked }
+    public enum CursorMode { Auto }
 
     public struct RefreshRate : IEquatable<RefreshRate>, IComparable<RefreshRate>
     {

@@ -5,10 +5,10 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24, RG16 = 25, R16 = 28 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32, ARGB32 }
+    public enum RenderTextureFormat { Default, ARGB64, R8 }
 
     public class Texture : Object
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public virtual int mipmapCount => 1;
 
         // Texture memory statistics: nothing is uploaded here, so all are zero.
         public static ulong currentTextureMemory => 0;
@@ -37,17 +36,15 @@ namespace UnityEngine
     {
         Color[] m_Pixels;
         public TextureFormat format { get; private set; }
-        readonly bool m_Mip;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); format = textureFormat; m_Mip = mipChain;
+            m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); format = textureFormat;
             m_Pixels = new Color[m_Width * m_Height];
         }
 
-        public override int mipmapCount => m_Mip ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
         static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c; return t; }
 
         int Index(int x, int y)
@@ -191,7 +188,7 @@ namespace UnityEngine
         public void Release() { m_Created = false; }
     }
 
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { Tight = 1 }
 
     public class Sprite : Object
     {

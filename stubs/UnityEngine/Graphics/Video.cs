@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip = 0, Url = 1 }
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
+    public enum VideoSource { VideoClip }
+    public enum VideoAudioOutputMode { AudioSource, APIOnly }
 
     public sealed class VideoClip : Object
     {

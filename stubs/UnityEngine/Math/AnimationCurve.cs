@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Loop, PingPong, ClampForever }
     public enum WeightedMode { None = 0, In = 1, Out = 2, Both = 3 }
 
     [Serializable]

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode { Blend = 0, Fixed = 1, PerceptualBlend = 2 }
+    public enum GradientMode { Blend, Fixed }
 
     [Serializable]
     public struct GradientColorKey
