@@ -5,7 +5,6 @@ namespace LoadingSequencer
 {
     public static class OperationGroups
     {
-        public const string PRE_LOAD = "PreLoad";
         public const string SYSTEM_START = "SystemStart";
         public const string SYSTEM_STOP = "SystemStop";
         public const string EXPERIMENTAL_PLAYMODE_RESTART = "ExperimentalPlaymodeRestart";

@@ -74,26 +74,16 @@ namespace Steamworks
 
     public static class SteamApps
     {
-        public static int GetDLCCount() => SteamLocalClient.Initialized ? SteamLocalClient.Dlcs.Count : 0;
+        // The store lists no DLC for this app here: none is available, owned or installed.
+        public static int GetDLCCount() => 0;
 
         public static bool BGetDLCDataByIndex(int iDLC, out AppId_t pAppID, out bool pbAvailable, out string pchName, int cchNameBufferSize)
         {
             pAppID = default; pbAvailable = false; pchName = string.Empty;
-            if (!SteamLocalClient.Initialized || iDLC < 0 || iDLC >= SteamLocalClient.Dlcs.Count) return false;
-            var dlc = SteamLocalClient.Dlcs[iDLC];
-            pAppID = dlc.id;
-            pbAvailable = true;
-            pchName = dlc.name ?? string.Empty;
-            if (cchNameBufferSize > 0 && pchName.Length > cchNameBufferSize - 1) pchName = pchName.Substring(0, cchNameBufferSize - 1);
-            return true;
-        }
-
-        public static bool BIsDlcInstalled(AppId_t appID)
-        {
-            if (!SteamLocalClient.Initialized) return false;
-            foreach (var dlc in SteamLocalClient.Dlcs) if (dlc.id == appID) return dlc.installed;
             return false;
         }
+
+        public static bool BIsDlcInstalled(AppId_t appID) => false;
     }
 
     public static class SteamUserStats
@@ -163,12 +153,11 @@ namespace Steamworks
         public static bool IsSteamRunningOnSteamDeck() =>
             SteamLocalClient.Initialized && System.Environment.GetEnvironmentVariable("SteamDeck") == "1";
 
-        /// <summary>Opens the (local) text input; it stays open until SteamLocalClient.DismissGamepadText.</summary>
+        /// <summary>Opens the (local) text input; it stays open, as no user dismisses it here.</summary>
         public static bool ShowGamepadTextInput(EGamepadTextInputMode eInputMode, EGamepadTextInputLineMode eLineInputMode, string pchDescription, uint unCharMax, string pchExistingText)
         {
             if (!SteamLocalClient.Initialized || SteamLocalClient.GamepadTextShowing) return false;
             SteamLocalClient.GamepadTextShowing = true;
-            SteamLocalClient.GamepadMaxChars = unCharMax;
             SteamLocalClient.GamepadText = pchExistingText ?? string.Empty;
             return true;
         }

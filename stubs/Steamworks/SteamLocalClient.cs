@@ -21,35 +21,11 @@ namespace Steamworks
 
         internal static bool Initialized;
         internal static uint AppId;
-        internal static readonly List<(AppId_t id, string name, bool installed)> Dlcs = new List<(AppId_t, string, bool)>();
         internal static readonly Dictionary<string, bool> Achievements = new Dictionary<string, bool>();
         internal static readonly HashSet<string> UnstoredUnlocks = new HashSet<string>();
         internal static string GamepadText;
-        internal static uint GamepadMaxChars;
         internal static bool GamepadTextShowing;
         internal static SteamAPIWarningMessageHook_t WarningHook;
-
-        /// <summary>Declares a DLC of the app as the store would list it (not owned unless installed is true).</summary>
-        public static void AddDlc(AppId_t id, string name, bool installed)
-        {
-            Dlcs.RemoveAll(d => d.id == id);
-            Dlcs.Add((id, name, installed));
-        }
-
-        /// <summary>Ends an open gamepad text input as the user would: with text (submitted) or null (cancelled).</summary>
-        public static void DismissGamepadText(string submittedText)
-        {
-            if (!GamepadTextShowing) return;
-            GamepadTextShowing = false;
-            bool submitted = submittedText != null;
-            if (submitted)
-                GamepadText = GamepadMaxChars > 0 && submittedText.Length > GamepadMaxChars ? submittedText.Substring(0, (int)GamepadMaxChars) : submittedText;
-            CallbackQueue.Post(new GamepadTextInputDismissed_t
-            {
-                m_bSubmitted = submitted,
-                m_unSubmittedText = submitted ? (uint)Encoding.UTF8.GetByteCount(GamepadText) : 0u
-            });
-        }
 
         internal static CSteamID LocalUserId()
         {

@@ -9,12 +9,8 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     public interface IResourceLocation
     {
         string InternalId { get; }
-        string ProviderId { get; }
-        IList<IResourceLocation> Dependencies { get; }
-        bool HasDependencies { get; }
         object Data { get; }
         string PrimaryKey { get; }
-        Type ResourceType { get; }
     }
 
     public class ResourceLocationBase : IResourceLocation
@@ -22,7 +18,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
         public string InternalId { get; }
         public string ProviderId { get; }
         public IList<IResourceLocation> Dependencies { get; } = new List<IResourceLocation>();
-        public bool HasDependencies => Dependencies.Count > 0;
         public object Data { get; set; }
         public string PrimaryKey { get; set; }
         public Type ResourceType { get; }
@@ -72,7 +67,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
         IEnumerable<object> Keys { get; }
         bool Locate(object key, Type type, out IList<IResourceLocation> locations);
     }

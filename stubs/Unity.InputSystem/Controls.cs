@@ -19,7 +19,6 @@ namespace UnityEngine.InputSystem
         public InputDevice device => m_Device;
         public string layout => GetType().Name.Replace("Control", "");
         public string path => m_Parent == null ? "/" + m_Name : m_Parent.path + "/" + m_Name;
-        public abstract object ReadValueAsObject();
         public override string ToString() => $"{layout}:{path}";
 
         // How far the control is from rest: 0 when idle.
@@ -63,7 +62,6 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
         public abstract TValue ReadValue();
-        public override object ReadValueAsObject() => ReadValue();
     }
 }
 

@@ -15,7 +15,6 @@ namespace UnityEngine.InputSystem
         internal static int s_NextId;
         public int deviceId { get; internal set; }
         internal override float Magnitude => 0f;
-        public override object ReadValueAsObject() => null;
 
         // The device's layout and the layouts it derives from ("Mouse" is also a "Pointer").
         internal bool IsLayout(string layoutName)

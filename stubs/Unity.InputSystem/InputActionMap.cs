@@ -102,7 +102,6 @@ namespace UnityEngine.InputSystem
 
 
 
-        public static implicit operator InputAction(InputActionReference reference) => reference?.action;
         public override string ToString() => action?.ToString() ?? base.ToString();
     }
 

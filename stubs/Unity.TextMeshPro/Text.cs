@@ -13,10 +13,8 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         private static readonly Regex s_Tags = new Regex("<[^<>]*>");
-        private static readonly Regex s_Format = new Regex(@"\{(\d)(?::(\d))?\}");
 
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected Material m_sharedMaterial;
         [SerializeField] protected float m_fontSize = 36;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
@@ -30,19 +28,6 @@ namespace TMPro
             set { value ??= string.Empty; if (m_text == value) return; m_text = value; havePropertiesChanged = true; SetLayoutDirty(); }
         }
         public void SetText(string sourceText) => text = sourceText;
-
-        // "{0}" writes the argument; "{0:2}" writes it with two decimals.
-        private static string Format(string s, params float[] args)
-        {
-            if (s == null) return string.Empty;
-            return s_Format.Replace(s, m =>
-            {
-                float v = args[m.Groups[1].Value[0] - '0'];
-                return m.Groups[2].Success
-                    ? v.ToString("F" + m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture)
-                    : v.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            });
-        }
 
         public string GetParsedText() => richText ? s_Tags.Replace(m_text ?? "", "") : m_text ?? "";
 

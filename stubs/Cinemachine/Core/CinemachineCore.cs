@@ -14,9 +14,7 @@ namespace Cinemachine
         CameraState State { get; }
         GameObject VirtualCameraGameObject { get; }
         bool IsValid { get; }
-        ICinemachineCamera ParentCamera { get; }
         bool IsLiveChild(ICinemachineCamera vcam, bool dominantChildOnly = false);
-        void UpdateCameraState(Vector3 worldUp, float deltaTime);
         void InternalUpdateCameraState(Vector3 worldUp, float deltaTime);
         void OnTransitionFromCamera(ICinemachineCamera fromCam, Vector3 worldUp, float deltaTime);
     }

@@ -73,8 +73,6 @@ namespace UnityEngine.Playables
         public bool Equals(Playable other) => m_Handle == other.m_Handle;
         public override bool Equals(object obj) => obj is Playable p && Equals(p);
         public override int GetHashCode() => m_Handle.GetHashCode();
-        public static bool operator ==(Playable a, Playable b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Playable a, Playable b) => a.m_Handle != b.m_Handle;
     }
 
     public struct ScriptPlayable<T> : IPlayable, IEquatable<ScriptPlayable<T>> where T : class, IPlayableBehaviour, new()

@@ -8,7 +8,6 @@ namespace UnityEngine.Playables
     {
         Playable CreatePlayable(PlayableGraph graph, GameObject owner);
         double duration { get; }
-        IEnumerable<PlayableBinding> outputs { get; }
     }
 
     [Serializable]
@@ -47,7 +46,6 @@ namespace UnityEngine
 {
     public interface IExposedPropertyTable
     {
-        void SetReferenceValue(PropertyName id, Object value);
         Object GetReferenceValue(PropertyName id, out bool idValid);
     }
 

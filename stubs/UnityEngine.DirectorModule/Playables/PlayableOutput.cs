@@ -68,8 +68,6 @@ namespace UnityEngine.Playables
         internal ScriptPlayableOutput(OutputData d) { m_Handle = new PlayableOutputHandle(d); }
         public PlayableOutputHandle GetHandle() => m_Handle;
         public static ScriptPlayableOutput Create(PlayableGraph graph, string name) => new ScriptPlayableOutput(graph.AddOutput(name, typeof(ScriptPlayableOutput)));
-        public static implicit operator PlayableOutput(ScriptPlayableOutput o) => new PlayableOutput(o.m_Handle.data);
-        public static explicit operator ScriptPlayableOutput(PlayableOutput o) => new ScriptPlayableOutput(o.GetHandle().data);
     }
 
     public static class PlayableOutputExtensions

@@ -258,7 +258,6 @@ namespace UnityEngine.UI
         [System.Serializable] public class OptionDataList { public List<OptionData> options { get; set; } = new List<OptionData>(); }
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
         [SerializeField] private int m_Value;

@@ -40,7 +40,6 @@ namespace UnityEngine.UI
                 return m;
             }
         }
-        public virtual Texture mainTexture => material != null ? material.mainTexture : null;
         public RectTransform rectTransform => transform as RectTransform;
         public CanvasRenderer canvasRenderer
         {
@@ -56,7 +55,6 @@ namespace UnityEngine.UI
         public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
-        public virtual void SetNativeSize() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
 
         // Fades finish at once: the renderer takes the target colour immediately.
@@ -96,15 +94,6 @@ namespace UnityEngine.UI
         public float alphaHitTestMinimumThreshold { get; set; }
         public bool useSpriteMesh { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : base.mainTexture;
-
-        public override void SetNativeSize()
-        {
-            Sprite s = overrideSprite;
-            if (s == null || rectTransform == null) return;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height);
-        }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -120,16 +109,7 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set { if (m_Texture == value) return; m_Texture = value; SetAllDirty(); } }
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
-        public override Texture mainTexture => m_Texture != null ? m_Texture : base.mainTexture;
-        public override void SetNativeSize()
-        {
-            if (m_Texture == null || rectTransform == null) return;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(m_Texture.width * uvRect.width, m_Texture.height * uvRect.height);
-        }
     }
 
     public class Text : MaskableGraphic, ILayoutElement
@@ -173,7 +153,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour, IMaterialModifier
     {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
     }
 
@@ -186,8 +165,6 @@ namespace UnityEngine.UI
     public class Shadow : BaseMeshEffect
     {
         [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] private bool m_UseGraphicAlpha = true;
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
     }
 

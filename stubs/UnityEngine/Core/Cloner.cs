@@ -14,7 +14,6 @@ namespace UnityEngine
         readonly Dictionary<Object, Object> m_map = new Dictionary<Object, Object>();
         readonly Dictionary<object, object> m_plain = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
         static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
-        static readonly Assembly s_engine = typeof(Object).Assembly;
 
         internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? pos, Quaternion? rot)
         {

@@ -30,8 +30,6 @@ namespace Unity.Collections
         public bool Equals(NativeArray<T> other) => ReferenceEquals(m_Buffer, other.m_Buffer);
         public override bool Equals(object obj) => obj is NativeArray<T> o && Equals(o);
         public override int GetHashCode() => m_Buffer?.GetHashCode() ?? 0;
-        public static bool operator ==(NativeArray<T> a, NativeArray<T> b) => a.Equals(b);
-        public static bool operator !=(NativeArray<T> a, NativeArray<T> b) => !a.Equals(b);
     }
 }
 
@@ -110,7 +108,6 @@ namespace UnityEngine.Experimental.Audio
     {
         public delegate void SampleFramesHandler(AudioSampleProvider provider, uint sampleFrameCount);
         public event SampleFramesHandler sampleFramesAvailable;
-        public event SampleFramesHandler sampleFramesOverflow;
         internal AudioSampleProvider(ushort trackIndex, Object owner) { this.trackIndex = trackIndex; this.owner = owner; }
         public uint id => (uint)GetHashCode();
         public ushort trackIndex { get; }

@@ -44,8 +44,6 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public class Behaviour : Component
     {
         internal bool m_enabled = true;

@@ -12,10 +12,8 @@ namespace UnityEngine
     }
     public interface ILogger : ILogHandler
     {
-        ILogHandler logHandler { get; set; }
         bool logEnabled { get; set; }
         LogType filterLogType { get; set; }
-        bool IsLogTypeAllowed(LogType logType);
         void Log(LogType logType, object message);
         void Log(LogType logType, object message, Object context);
         void Log(LogType logType, string tag, object message);
@@ -23,12 +21,6 @@ namespace UnityEngine
         void Log(object message);
         void Log(string tag, object message);
         void Log(string tag, object message, Object context);
-        void LogWarning(string tag, object message);
-        void LogWarning(string tag, object message, Object context);
-        void LogError(string tag, object message);
-        void LogError(string tag, object message, Object context);
-        void LogFormat(LogType logType, string format, params object[] args);
-        void LogException(Exception exception);
     }
 
     // Writes each entry to standard output and raises Application.logMessageReceived.
@@ -72,13 +64,8 @@ namespace UnityEngine
         public void Log(object message) => Log(LogType.Log, message);
         public void Log(string tag, object message) => Log(LogType.Log, tag, message);
         public void Log(string tag, object message, Object context) => Log(LogType.Log, tag, message, context);
-        public void LogWarning(string tag, object message) => Log(LogType.Warning, tag, message);
-        public void LogWarning(string tag, object message, Object context) => Log(LogType.Warning, tag, message, context);
-        public void LogError(string tag, object message) => Log(LogType.Error, tag, message);
-        public void LogError(string tag, object message, Object context) => Log(LogType.Error, tag, message, context);
         public void LogFormat(LogType logType, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, format, args); }
         public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }
-        public void LogException(Exception exception) => LogException(exception, null);
         public void LogException(Exception exception, Object context) { if (logEnabled) logHandler.LogException(exception, context); }
     }
 

@@ -212,16 +212,6 @@ namespace UnityEngine
                 if (includeInactive || t.m_gameObject.activeInHierarchy) foreach (var c in t.m_gameObject.m_components) if (c is T x) results.Add(x);
         }
 
-        // ---- messages ----
-        void SendTo(GameObject g, string methodName, object value, bool hasValue, ref bool received)
-        {
-            foreach (var c in g.ComponentsSnapshot()) if (!c.m_destroyed && Messages.Send(c, methodName, value, hasValue)) received = true;
-        }
-        void Require(bool received, string methodName, SendMessageOptions o)
-        {
-            if (!received && o == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-
         // ---- finding ----
         public static GameObject Find(string name)
         {

@@ -40,8 +40,8 @@ namespace UnityEngine
     // CPU time of the player loop's frames; there is no GPU, so its timer frequency is 0.
     public struct FrameTiming
     {
-        public ulong cpuTimePresentCalled, cpuTimeFrameComplete, frameStartTimestamp, firstSubmitTimestamp;
-        public double cpuFrameTime, cpuMainThreadFrameTime, cpuMainThreadPresentWaitTime, cpuRenderThreadFrameTime, gpuFrameTime;
+        public ulong cpuTimePresentCalled, cpuTimeFrameComplete, frameStartTimestamp;
+        public double cpuFrameTime, cpuMainThreadFrameTime, gpuFrameTime;
         public float heightScale, widthScale;
         public uint syncInterval;
     }

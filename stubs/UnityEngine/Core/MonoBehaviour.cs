@@ -116,7 +116,6 @@ namespace UnityEngine.StandIn
             s_cache[key] = m;
             return m;
         }
-        internal static bool Has(Type type, string name) => Find(type, name, 0) != null;
 
         internal static object Call(Object target, string name)
         {
@@ -132,18 +131,6 @@ namespace UnityEngine.StandIn
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, target); }
             catch (Exception ex) { Debug.LogException(ex, target); }
             return null;
-        }
-        // SendMessage: a method with that name taking no argument or one argument.
-        internal static bool Send(Component c, string name, object value, bool hasValue)
-        {
-            var t = c.GetType();
-            MethodInfo m = hasValue ? Find(t, name, 1) ?? Find(t, name, 0) : Find(t, name, 0) ?? Find(t, name, 1);
-            if (m == null) return false;
-            if (c is Behaviour b && !(c is MonoBehaviour) && !b.enabled) return false;
-            var ps = m.GetParameters();
-            object r = Invoke(c, m, ps.Length == 1 ? new[] { value } : null);
-            if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
-            return true;
         }
     }
 }

@@ -110,7 +110,6 @@ namespace UnityEngine
             foreach (var o in LiveObjects()) if (type.IsInstanceOfType(o)) yield return o;
         }
         static Object First(Type t, bool inc) { foreach (var o in FindAll(t, inc)) return o; return null; }
-        static Object[] All(Type t, bool inc) { var l = new List<Object>(FindAll(t, inc)); var a = (Object[])Array.CreateInstance(t.IsSubclassOf(typeof(Object)) || t == typeof(Object) ? t : typeof(Object), l.Count); for (int i = 0; i < l.Count; i++) a[i] = l[i]; return a; }
         static T[] AllT<T>(bool inc) { var l = new List<T>(); foreach (var o in FindAll(typeof(T), inc)) l.Add((T)(object)o); return l.ToArray(); }
 
         public static T FindObjectOfType<T>() where T : Object => (T)First(typeof(T), false);

@@ -89,11 +89,6 @@ namespace UnityEngine.StandIn
             foreach (var e in s_invokes) if (e.target == (object)mb && (method == null || e.method == method)) e.dead = true;
             s_invokes.RemoveAll(e => e.dead);
         }
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            foreach (var e in s_invokes) if (!e.dead && e.target == (object)mb && (method == null || e.method == method)) return true;
-            return false;
-        }
         static void RunInvokes()
         {
             foreach (var e in s_invokes.ToArray())

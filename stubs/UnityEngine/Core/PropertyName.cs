@@ -19,14 +19,11 @@ namespace UnityEngine
                 else if (!s_ids.TryGetValue(name, out id)) { id = s_names.Count; s_names.Add(name); s_ids[name] = id; }
             }
         }
-        public PropertyName(int id) { this.id = id; }
         public static bool operator ==(PropertyName lhs, PropertyName rhs) => lhs.id == rhs.id;
         public static bool operator !=(PropertyName lhs, PropertyName rhs) => lhs.id != rhs.id;
         public override int GetHashCode() => id;
         public override bool Equals(object other) => other is PropertyName p && p.id == id;
         public bool Equals(PropertyName other) => other.id == id;
-        public static implicit operator PropertyName(string name) => new PropertyName(name);
-        public static implicit operator PropertyName(int id) => new PropertyName(id);
         public override string ToString() { lock (s_ids) return id >= 0 && id < s_names.Count ? s_names[id] : id.ToString(); }
     }
 }

@@ -67,8 +67,6 @@ namespace UnityEngine.SceneManagement
             for (int i = 0; i < s_registered.Count; i++) if (string.Equals(s_registered[i].name, shortName, StringComparison.OrdinalIgnoreCase)) return i;
             return -1;
         }
-        internal static int RegisteredCount => s_registered.Count;
-        internal static string RegisteredName(int i) => i >= 0 && i < s_registered.Count ? s_registered[i].name : null;
         internal static string PathOf(string name) => "Assets/Scenes/" + name + ".unity";
 
         internal static SceneData DontDestroy

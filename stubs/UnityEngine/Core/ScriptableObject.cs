@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         internal bool m_enabledCalled;
 
-        static Type[] SafeTypes(System.Reflection.Assembly a)
-        {
-            try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return Array.FindAll(e.Types, x => x != null); }
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;

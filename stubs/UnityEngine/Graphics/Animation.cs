@@ -23,16 +23,10 @@ namespace UnityEngine
         internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
         internal readonly List<string> m_LayerNames = new List<string> { "Base Layer" };
         internal readonly List<Dictionary<int, float>> m_States = new List<Dictionary<int, float>> { new Dictionary<int, float>() };
-        internal readonly List<AnimationClip> m_Clips = new List<AnimationClip>();
-    }
-
-    public class AnimationClip : Object
-    {
     }
 
     public struct AnimatorClipInfo
     {
-        internal AnimationClip m_Clip;
         internal float m_Weight;
         public float weight => m_Weight;
     }
@@ -191,11 +185,7 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, Animations.AnimatorControllerPlayable controller) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, Animations.AnimatorControllerPlayable controller) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, Animations.AnimatorControllerPlayable controller) { }
     }
 }
 

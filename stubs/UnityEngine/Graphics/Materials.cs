@@ -25,7 +25,6 @@ namespace UnityEngine
         internal float F(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
         internal Vector4 V(int id) => vectors.TryGetValue(id, out var v) ? v : Vector4.zero;
         internal Texture T(int id) => textures.TryGetValue(id, out var v) ? v : null;
-        internal Matrix4x4 M(int id) => matrices.TryGetValue(id, out var v) ? v : Matrix4x4.identity;
     }
 
     public sealed class Shader : Object
@@ -60,12 +59,6 @@ namespace UnityEngine
             return s;
         }
 
-        internal void DeclareProperty(string propName, Vector4 defaultValue)
-        {
-            int i = m_PropNames.IndexOf(propName);
-            if (i < 0) { m_PropNames.Add(propName); m_PropDefaults.Add(defaultValue); }
-            else m_PropDefaults[i] = defaultValue;
-        }
         public int FindPropertyIndex(string propertyName) => m_PropNames.IndexOf(propertyName);
         public float GetPropertyDefaultFloatValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex].x : 0f;
         public Vector4 GetPropertyDefaultVectorValue(int propertyIndex) => propertyIndex >= 0 && propertyIndex < m_PropDefaults.Count ? m_PropDefaults[propertyIndex] : Vector4.zero;
@@ -107,7 +100,6 @@ namespace UnityEngine
         public Shader shader { get => m_Shader; set => m_Shader = value; }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public string[] shaderKeywords
         {
@@ -131,13 +123,11 @@ namespace UnityEngine
         public void SetVector(int nameID, Vector4 value) { m_Props.vectors[nameID] = value; }
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) { m_Props.textures[nameID] = value; }
-        Vector4 GetST(int id) => m_Props.vectors.TryGetValue(id, out var v) ? v : new Vector4(1f, 1f, 0f, 0f);
 
         public float GetFloat(int nameID) => m_Props.floats.TryGetValue(nameID, out var v) ? v : Default(nameID).x;
         public Color GetColor(string name) => GetVector(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => GetVector(nameID);
         public Vector4 GetVector(int nameID) => m_Props.vectors.TryGetValue(nameID, out var v) ? v : Default(nameID);
-        public Texture GetTexture(string name) => m_Props.T(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => m_Props.T(nameID);
 
         public void CopyPropertiesFromMaterial(Material mat)

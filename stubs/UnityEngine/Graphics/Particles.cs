@@ -54,7 +54,6 @@ namespace UnityEngine
             Color m_ColorMin, m_ColorMax;
             Gradient m_GradientMin, m_GradientMax;
             public MinMaxGradient(Color color) { m_Mode = ParticleSystemGradientMode.Color; m_ColorMax = color; m_ColorMin = default; m_GradientMin = m_GradientMax = null; }
-            public MinMaxGradient(Gradient gradient) { m_Mode = ParticleSystemGradientMode.Gradient; m_GradientMax = gradient; m_GradientMin = null; m_ColorMin = m_ColorMax = default; }
             public Color Evaluate(float time, float lerpFactor) => m_Mode switch
             {
                 ParticleSystemGradientMode.Color => m_ColorMax,
@@ -63,7 +62,6 @@ namespace UnityEngine
                 _ => Color.Lerp(m_GradientMin?.Evaluate(time) ?? Color.white, m_GradientMax?.Evaluate(time) ?? Color.white, lerpFactor),
             };
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         public struct Particle
@@ -89,14 +87,13 @@ namespace UnityEngine
         }
 
         // Settings kept by the modules.
-        internal float m_Duration = 5f, m_SimSpeed = 1f, m_FlipRotation, m_GravityModifier, m_RateOverDistanceMul = 1f, m_RateOverTimeMul = 1f;
+        internal float m_Duration = 5f, m_SimSpeed = 1f, m_FlipRotation, m_RateOverDistanceMul = 1f;
         internal bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true, m_UnscaledTime;
         internal int m_MaxParticles = 1000;
-        internal MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_RateOverTime = 10f, m_RateOverDistance = 0f;
+        internal MinMaxCurve m_StartLifetime = 5f, m_StartSize = 1f, m_RateOverDistance = 0f;
         internal MinMaxGradient m_StartColor = Color.white;
         internal ParticleSystemSimulationSpace m_Space;
-        internal Vector3 m_ShapePosition, m_ShapeRotation, m_ShapeScale = Vector3.one;
-        internal bool m_ShapeEnabled = true;
+        internal Vector3 m_ShapePosition;
         internal readonly List<ParticleSystem> m_SubEmitters = new List<ParticleSystem>();
 
         public struct MainModule

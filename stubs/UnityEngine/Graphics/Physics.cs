@@ -202,9 +202,7 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        internal Vector3 m_Point, m_Normal;
-        internal Collider m_This, m_Other;
-        internal float m_Separation;
+        internal Vector3 m_Point;
         public Vector3 point => m_Point;
     }
 
@@ -212,7 +210,6 @@ namespace UnityEngine
     {
         internal ContactPoint[] m_Contacts = Array.Empty<ContactPoint>();
         internal Collider m_Collider;
-        internal Vector3 m_RelativeVelocity;
         public ContactPoint[] contacts => m_Contacts;
         public GameObject gameObject => m_Collider != null ? m_Collider.gameObject : null;
     }
@@ -220,8 +217,6 @@ namespace UnityEngine
     public class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int IgnoreRaycastLayer = 4;
-        public const int AllLayers = -1;
         public static bool autoSimulation { get; set; } = true;
         public static bool queriesHitTriggers { get; set; } = true;
         public static void SyncTransforms() { }

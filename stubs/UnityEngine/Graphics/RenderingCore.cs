@@ -7,18 +7,10 @@ namespace UnityEngine.Rendering
     public struct RenderTargetIdentifier : IEquatable<RenderTargetIdentifier>
     {
         internal Texture m_Texture;
-        internal int m_NameID;
-        public RenderTargetIdentifier(Texture tex) { m_Texture = tex; m_NameID = -1; }
-        public RenderTargetIdentifier(string name) { m_Texture = null; m_NameID = Shader.PropertyToID(name); }
-        public RenderTargetIdentifier(int nameID) { m_Texture = null; m_NameID = nameID; }
-        public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
-        public static implicit operator RenderTargetIdentifier(string name) => new RenderTargetIdentifier(name);
-        public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
-        public bool Equals(RenderTargetIdentifier o) => ReferenceEquals(m_Texture, o.m_Texture) && m_NameID == o.m_NameID;
+        public RenderTargetIdentifier(Texture tex) { m_Texture = tex; }
+        public bool Equals(RenderTargetIdentifier o) => ReferenceEquals(m_Texture, o.m_Texture);
         public override bool Equals(object o) => o is RenderTargetIdentifier r && Equals(r);
-        public override int GetHashCode() => HashCode.Combine(m_Texture?.GetHashCode() ?? 0, m_NameID);
-        public static bool operator ==(RenderTargetIdentifier a, RenderTargetIdentifier b) => a.Equals(b);
-        public static bool operator !=(RenderTargetIdentifier a, RenderTargetIdentifier b) => !a.Equals(b);
+        public override int GetHashCode() => m_Texture?.GetHashCode() ?? 0;
     }
 
     // Records commands; executing it applies the global shader values it sets (drawing does nothing).

@@ -45,7 +45,6 @@ namespace UnityEngine
             m_Pixels = new Color[m_Width * m_Height];
         }
 
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c; return t; }
 
         int Index(int x, int y)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
@@ -101,22 +100,5 @@ namespace UnityEngine
             int next = NextPowerOfTwo(value), prev = next >> 1;
             return prev > 0 && value - prev < next - value ? prev : next;
         }
-    }
-
-    static class Noise
-    {
-        static readonly int[] perm = Build();
-        static int[] Build()
-        {
-            var p = new int[512];
-            var rnd = new System.Random(1);
-            var b = new int[256];
-            for (int i = 0; i < 256; i++) b[i] = i;
-            for (int i = 255; i > 0; i--) { int j = rnd.Next(i + 1); (b[i], b[j]) = (b[j], b[i]); }
-            for (int i = 0; i < 512; i++) p[i] = b[i & 255];
-            return p;
-        }
-        static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
-        static float Grad(int h, float x, float y) { h &= 3; return ((h & 1) == 0 ? x : -x) + ((h & 2) == 0 ? y : -y); }
     }
 }
