@@ -12,7 +12,7 @@ using PlayFab.ClientModels;
 
 namespace PlayFab
 {
-    public enum PlayFabErrorCode { InvalidParams = 1000, AccountNotFound = 1001, NotAuthenticated = 1074 }
+    public enum PlayFabErrorCode { InvalidParams, AccountNotFound, NotAuthenticated }
 
     public class PlayFabError
     {

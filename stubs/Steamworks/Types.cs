@@ -32,7 +32,7 @@ namespace Steamworks
         public InputHandle_t(ulong value) { m_InputHandle = value; }
     }
 
-    public enum EResult { k_EResultOK = 1, k_EResultInvalidParam = 8 }
+    public enum EResult { k_EResultOK, k_EResultInvalidParam }
 
     public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal }
 

@@ -187,7 +187,7 @@ namespace UnityEngine
         public void Release() { m_Created = false; }
     }
 
-    public enum SpriteMeshType { Tight = 1 }
+    public enum SpriteMeshType { Tight }
 
     public class Sprite : Object
     {
