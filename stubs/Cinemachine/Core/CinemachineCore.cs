@@ -14,16 +14,14 @@ namespace Cinemachine
         CameraState State { get; }
         GameObject VirtualCameraGameObject { get; }
         bool IsValid { get; }
-        ICinemachineCamera ParentCamera { get; }
         bool IsLiveChild(ICinemachineCamera vcam, bool dominantChildOnly = false);
-        void UpdateCameraState(Vector3 worldUp, float deltaTime);
         void InternalUpdateCameraState(Vector3 worldUp, float deltaTime);
         void OnTransitionFromCamera(ICinemachineCamera fromCam, Vector3 worldUp, float deltaTime);
     }
 
     public sealed class CinemachineCore
     {
-        public enum Stage { Body, Aim, Noise, Finalize }
+        public enum Stage { Body, Aim, Finalize }
 
         static CinemachineCore s_Instance;
         public static CinemachineCore Instance => s_Instance ??= new CinemachineCore();

@@ -113,7 +113,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
         [System.Serializable] public class SliderEvent : UnityEvent<float> { }
 
                 [SerializeField] private Direction m_Direction = Direction.LeftToRight;
@@ -162,7 +162,7 @@ namespace UnityEngine.UI
     [SelectionBase, DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Elastic, Clamped }
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private RectTransform m_Content, m_Viewport;
@@ -258,7 +258,6 @@ namespace UnityEngine.UI
         [System.Serializable] public class OptionDataList { public List<OptionData> options { get; set; } = new List<OptionData>(); }
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
         [SerializeField] private int m_Value;
