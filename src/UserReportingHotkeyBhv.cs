@@ -14,7 +14,7 @@ public class UserReportingHotkeyBhv : MonoBehaviour
 
   private void Start()
   {
-    SingletonMonoBehaviour<DebugMgr>.Instance.OnKeyPressed(ShowUserReportScreen, m_hotkey);
+    SingletonMonoBehaviour<DebugMgr>.CallOnInstance(debugMgr => debugMgr.OnKeyPressed(ShowUserReportScreen, m_hotkey));
   }
 
   private void ShowUserReportScreen()

@@ -22,7 +22,6 @@ namespace UnityEngine.AddressableAssets
 
         private sealed class Locator : IResourceLocator
         {
-            public string LocatorId => "StandInCatalog";
             public IEnumerable<object> Keys => s_Entries.SelectMany(e => e.Keys).Distinct();
             public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
             {
