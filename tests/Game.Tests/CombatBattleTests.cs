@@ -24,6 +24,7 @@ using Assets.Code.Resource;
 using Assets.Code.Rules;
 using Assets.Code.Run;
 using Assets.Code.Skill;
+using Assets.Code.Skill.Events;
 using Assets.Code.Source;
 using Assets.Code.Stress;
 using Assets.Code.Utils;
@@ -46,6 +47,7 @@ namespace Game.Tests.Combat
         private readonly InstalledRules m_Rules;
         private readonly List<ActorInstance> m_Actors = new List<ActorInstance>();
         private readonly List<ResourceActor> m_Resources = new List<ResourceActor>();
+        private readonly List<ResourceZoomInSkill> m_Skills = new List<ResourceZoomInSkill>();
         private readonly List<BattleTeams> m_Teams = new List<BattleTeams>();
         private uint m_NextGuid = 1;
         private readonly List<Battle> m_Battles = new List<Battle>();
@@ -67,6 +69,11 @@ namespace Game.Tests.Combat
             typeof(SingletonMonoBehaviour<RunBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, run);
             typeof(RunBhv).GetField("m_RunManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new RunManager());
             typeof(RunBhv).GetField("m_AffinityManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new Assets.Code.Affinity.AffinityManager());
+            SetField(run, "m_RunValues", new RunValues());
+            // The run starts its stress manager at PreLoad.
+            var stress = new StressManager();
+            stress.InitPreLoad();
+            SetField(run, "m_StressManager", stress);
         }
 
         private static bool IsLibrary(Type type)
@@ -95,11 +102,12 @@ namespace Game.Tests.Combat
             return resource;
         }
 
-        /// <summary>Adds a class and an actor of it; its resource names the given death class.</summary>
-        public uint AddActor(string classId, string stats, string classSheet = "", ResourceActor deathClass = null)
+        /// <summary>Adds a class and an actor of it; its resource names the given death class and starting skill.</summary>
+        public uint AddActor(string classId, string stats, string classSheet = "", ResourceActor deathClass = null, ResourceSkillBase skill = null)
         {
             ResourceActor resource = AddClass(classId, stats, classSheet);
             resource.m_DeathClassResource = deathClass;
+            if (skill != null) resource.m_StartingCombatSkills.Add(skill);
             uint guid = m_NextGuid++;
             ((LibraryActors)Library<uint, ActorInstance>.Instance).CreateActorInstance(guid, resource, null, null);
             ActorInstance actor = Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
@@ -133,8 +141,8 @@ namespace Game.Tests.Combat
             return dot;
         }
 
-        /// <summary>Adds a skill parsed from its sheet, with its stats sheet under the same id.</summary>
-        public ActorDataSkill AddSkill(string id, string skillSheet, string stats)
+        /// <summary>Adds a skill parsed from its sheet, with its stats sheet under the same id; returns its resource.</summary>
+        public ResourceZoomInSkill AddSkill(string id, string skillSheet, string stats)
         {
             var actorDataStats = new ActorDataStats(id, stats);
             actorDataStats.Init(id);
@@ -142,7 +150,9 @@ namespace Game.Tests.Combat
             var skill = new ActorDataSkill(id, skillSheet);
             skill.Init(id);
             Library<string, ActorDataSkill>.Instance.AddLibraryElement(skill);
-            return skill;
+            m_Skills.Add(ScriptableObject.CreateInstance<ResourceZoomInSkill>());
+            m_Skills[m_Skills.Count - 1].name = id;
+            return m_Skills[m_Skills.Count - 1];
         }
 
         public ConditionDefinition AddCondition(string id, string sheet)
@@ -150,6 +160,20 @@ namespace Game.Tests.Combat
             var condition = new ConditionDefinition(id, sheet);
             Library<string, ConditionDefinition>.Instance.AddLibraryElement(condition);
             return condition;
+        }
+
+        /// <summary>The actors join the party as the roster adds heroes: idle first, then in the party.</summary>
+        public void JoinParty(params uint[] guids)
+        {
+            var entries = (List<RosterEntry>)typeof(Roster).GetField("m_Entries", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(SingletonMonoBehaviour<CampaignBhv>.Instance.Roster);
+            foreach (uint guid in guids)
+            {
+                var entry = new RosterEntry(Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId, guid);
+                entry.SetRosterStatus(RosterStatusType.IDLE);
+                entry.SetRosterStatus(RosterStatusType.PARTY);
+                entries.Add(entry);
+            }
         }
 
         public BattleTeams CreateTeams(params uint[][] teams)
@@ -170,18 +194,17 @@ namespace Game.Tests.Combat
         /// <summary>
         /// Starts a battle as CombatBhv does, on a run whose combat scenario has started loading and
         /// whose managers are up, in a combat scene booted straight away (the debug boot, which saves
-        /// nothing). Every team's actors take player input.
+        /// nothing), under the given configuration sheet. Every team's actors take player input.
         /// </summary>
-        public Battle StartBattle(int ambushTeamIndex, params uint[][] teams)
+        public Battle StartBattle(uint[] heroes, uint[] enemies, int ambushTeamIndex = -1, string configuration = "")
         {
             RunBhv run = SingletonMonoBehaviour<RunBhv>.Instance;
             m_GameManager = new GameManager();
             SetField(run, "m_GameManager", m_GameManager);
-            SetField(run, "m_StressManager", new StressManager());
             SetField(run, "m_BarkManager", new BarkManager());
             SetField(run, "m_LootManager", new LootManager());
             SetField(run, "m_ActOutManager", new ActOutManager());
-            var scenario = new CombatScenarioData(new[] { new BattleConfigurationDefinition("fight", "") }, 0, null, "", new uint[0], CombatSource.DEBUG);
+            var scenario = new CombatScenarioData(new[] { new BattleConfigurationDefinition("fight", configuration) }, 0, null, "", new uint[0], CombatSource.DEBUG);
             SetField(scenario, "m_IsLoadStarted", true);
             SetField(run, "m_CurrentCombatScenarioData", scenario);
             TalbeVikSceneManagerBhv scenes = m_Systems.AddComponent<TalbeVikSceneManagerBhv>();
@@ -193,7 +216,7 @@ namespace Game.Tests.Combat
             typeof(ResourceDatabaseAddressable<ResourceDatabaseActors, ResourceActor>).GetField("m_ResourceLocationDictionary", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Singleton<ResourceDatabaseActors>.Create(), locations);
 
             var parameters = new BattleTeams.Parameters { m_TeamParameters = new List<BattleTeams.Parameters.TeamParameters>() };
-            foreach (uint[] guids in teams)
+            foreach (uint[] guids in new[] { heroes, enemies })
             {
                 var team = new BattleTeams.Parameters.TeamParameters { m_TeamSize = BattleTeams.DEFAULT_TEAM_SIZE };
                 team.m_Guids.AddRange(guids);
@@ -213,9 +236,17 @@ namespace Game.Tests.Combat
             return m_Battles[m_Battles.Count - 1];
         }
 
+        /// <summary>The current actor picks the skill, then its target, as the player's clicks do.</summary>
+        public static void UseSkill(Battle battle, string skillId, uint target)
+        {
+            EventSkillSelectionChanged.Trigger(true, battle.CurrentActorGuid, skillId, true, false);
+            EventSelectActor.Trigger(target, true);
+        }
+
         /// <summary>
         /// Runs the battle until the given number of turns reached skill selection and returns whose
-        /// they were. Each is passed, as the player's pass button does, after onTurn(turn number).
+        /// they were. After onTurn(turn number), a turn that chose no skill and target and queued no
+        /// state is passed, as the player's pass button does.
         /// </summary>
         public List<uint> PlayTurns(Battle battle, int count, Action<int> onTurn = null)
         {
@@ -227,7 +258,10 @@ namespace Game.Tests.Combat
                 {
                     onTurn?.Invoke(actors.Count);
                     actors.Add(battle.CurrentActorGuid);
-                    EventBattlePass.Trigger(battle.CurrentActorGuid);
+                    if (battle.NextBattleState == null && !Library<uint, ActorInstance>.Instance.GetLibraryElement(battle.CurrentActorGuid).GetIsSelectionComplete())
+                    {
+                        EventBattlePass.Trigger(battle.CurrentActorGuid);
+                    }
                 }
             }
             return actors;
@@ -240,6 +274,7 @@ namespace Game.Tests.Combat
         {
             m_Battles.ForEach(battle => battle.Destroy(null));
             m_GameManager?.Destroy();
+            SingletonMonoBehaviour<RunBhv>.Instance.StressManager.Destroy();
             Singleton<ResourceDatabaseActors>.Instance?.TeardownSingleton();
             Singleton<AddressableReferencesManager>.Instance?.TeardownSingleton();
             StandInCatalog.Clear();
@@ -258,7 +293,7 @@ namespace Game.Tests.Combat
                 system.TeardownSingleton();
             }
             UnityEngine.Object.DestroyImmediate(m_Systems);
-            foreach (ResourceActor resource in m_Resources)
+            foreach (UnityEngine.Object resource in m_Resources.Concat<UnityEngine.Object>(m_Skills))
             {
                 UnityEngine.Object.DestroyImmediate(resource);
             }
@@ -266,20 +301,29 @@ namespace Game.Tests.Combat
         }
     }
 
-    public class BattleTurnOrderTests : CombatTestBase, IDisposable
+    /// <summary>
+    /// A BattleScope for each test, with no speed roll (the order follows the stats alone), the
+    /// rules' extra-turn speed penalty and crit damage multipliers by crit score (one crit source
+    /// gives score 1).
+    /// </summary>
+    public abstract class BattleTestBase : CombatTestBase, IDisposable
     {
-        // No speed roll, so the order follows the stats alone.
-        private readonly BattleScope m_Scope;
+        private protected readonly BattleScope m_Scope;
 
         // Built in the constructor, after the base has filled the game's tables.
-        public BattleTurnOrderTests() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\nm_TurnOrderSpeedRollPerExtraAction,4\n");
+        protected BattleTestBase() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\nm_TurnOrderSpeedRollPerExtraAction,4\nm_CritDamageMultiplications,1,2,3\n");
 
         public void Dispose() => m_Scope.Dispose();
 
-        // The class data gives each class its number of turns in a round.
-        private static string Stats(float speed, float tieBreaker = 0, int turns = 1) =>
-            $"key_map,speed,speed_tie_breaker,speed_number_of_turns,health_max\nadd_stats,{speed},{tieBreaker},{turns},10\n";
+        protected static ActorInstance Actor(uint guid) => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
 
+        // The class data gives each class its number of turns in a round.
+        protected static string Stats(float speed, float tieBreaker = 0, int turns = 1) =>
+            $"key_map,speed,speed_tie_breaker,speed_number_of_turns,health_max\nadd_stats,{speed},{tieBreaker},{turns},10\n";
+    }
+
+    public class BattleTurnOrderTests : BattleTestBase
+    {
         [Fact]
         public void RoundOrdersTurnsBySpeedThenTieBreakerThenTeamOrderAndExtraTurnsComeLaterByTheRulesPenalty()
         {
@@ -289,7 +333,7 @@ namespace Game.Tests.Combat
             uint d = m_Scope.AddActor("d", Stats(5, tieBreaker: 2));
             uint e = m_Scope.AddActor("e", Stats(7));
             uint f = m_Scope.AddActor("f", Stats(10, turns: 2));
-            Battle battle = m_Scope.StartBattle(-1, new[] { a, b }, new[] { c, d, e, f });
+            Battle battle = m_Scope.StartBattle(new[] { a, b }, new[] { c, d, e, f });
 
             // The second turn of "f" rolls at 10 - 4 = 6.
             Assert.Equal(new[] { f, b, e, f, d, c, a }, m_Scope.PlayTurns(battle, 7));
@@ -301,7 +345,7 @@ namespace Game.Tests.Combat
         {
             uint hero = m_Scope.AddActor("hero", Stats(9));
             uint enemy = m_Scope.AddActor("enemy", Stats(1));
-            Battle battle = m_Scope.StartBattle(BattleTeams.HERO_TEAM_INDEX, new[] { hero }, new[] { enemy });
+            Battle battle = m_Scope.StartBattle(new[] { hero }, new[] { enemy }, BattleTeams.HERO_TEAM_INDEX);
 
             Assert.Equal(new[] { enemy, hero, hero, enemy }, m_Scope.PlayTurns(battle, 4));
             Assert.Equal(2, battle.CurrentRound);
@@ -313,7 +357,7 @@ namespace Game.Tests.Combat
             uint a = m_Scope.AddActor("a", Stats(9));
             uint b = m_Scope.AddActor("b", Stats(5));
             uint c = m_Scope.AddActor("c", Stats(1));
-            Battle battle = m_Scope.StartBattle(-1, new[] { a, c }, new[] { b });
+            Battle battle = m_Scope.StartBattle(new[] { a, c }, new[] { b });
 
             // As the add and remove turn effects raise them.
             List<uint> turns = m_Scope.PlayTurns(battle, 4, turn =>
@@ -340,7 +384,7 @@ namespace Game.Tests.Combat
             uint a = m_Scope.AddActor("a", Stats(9));
             uint b = m_Scope.AddActor("b", Stats(5));
             uint c = m_Scope.AddActor("c", Stats(1));
-            Battle battle = m_Scope.StartBattle(-1, new[] { a, c }, new[] { b });
+            Battle battle = m_Scope.StartBattle(new[] { a, c }, new[] { b });
             Newtonsoft.Json.Linq.JToken save = null;
             m_Scope.PlayTurns(battle, 2, turn => save = turn == 1 ? battle.ToJson() : null); // saved in b's turn
 
@@ -358,7 +402,7 @@ namespace Game.Tests.Combat
             uint brute = m_Scope.AddActor("brute", Stats(5), deathClass: m_Scope.AddClass("shade", Stats(0), "m_DeathClassRemovesTurns,false\n"));
             uint ghoul = m_Scope.AddActor("ghoul", Stats(3), deathClass: m_Scope.AddClass("wraith", Stats(0, turns: 0), "m_DeathClassAddsTurn,true\n"));
             uint archer = m_Scope.AddActor("archer", Stats(1));
-            Battle battle = m_Scope.StartBattle(-1, new[] { knight, archer }, new[] { imp, brute, ghoul });
+            Battle battle = m_Scope.StartBattle(new[] { knight, archer }, new[] { imp, brute, ghoul });
 
             // The knight's turn kills all three enemies.
             var turns = m_Scope.PlayTurns(battle, 7, turn =>
@@ -367,7 +411,7 @@ namespace Game.Tests.Combat
                 {
                     foreach (uint enemy in new[] { imp, brute, ghoul })
                     {
-                        Library<uint, ActorInstance>.Instance.GetLibraryElement(enemy).ApplyHealthDamage(10f, false, false, Library<uint, ActorInstance>.Instance.GetLibraryElement(knight), DeathType.SKILL, SourceType.SKILL);
+                        Actor(enemy).ApplyHealthDamage(10f, false, false, Actor(knight), DeathType.SKILL, SourceType.SKILL);
                     }
                 }
             });
@@ -376,40 +420,27 @@ namespace Game.Tests.Combat
             // In round 2 each class has the turns its data gives: none for the corpse and the wraith.
             Assert.Equal(new[] { knight, ghoul, brute, archer, knight, archer, brute }, turns);
             Assert.Equal(2, battle.CurrentRound);
-            Assert.Equal(new[] { "corpse", "shade", "wraith" }, new[] { imp, brute, ghoul }.Select(guid => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId));
+            Assert.Equal(new[] { "corpse", "shade", "wraith" }, new[] { imp, brute, ghoul }.Select(guid => Actor(guid).ActorDataId));
         }
     }
 
-    public class BuffTests : CombatTestBase, IDisposable
+    public class BuffTests : BattleTestBase
     {
-        private readonly BattleScope m_Scope;
-
-        // Built in the constructor, after the base has filled the game's tables.
-        public BuffTests() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\n");
-
-        public void Dispose() => m_Scope.Dispose();
-
         [Fact]
         public void RoundEndBuffAddsItsStatsForOneRoundThenExpires()
         {
-            // Buffs are refreshed with the health scaling, so the actor has health as every class does.
-            uint slow = m_Scope.AddActor("slow", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,1,1,10\n");
-            uint fast = m_Scope.AddActor("fast", "key_map,speed,speed_number_of_turns\nadd_stats,5,1\n");
-            var turnOrder = new BattleTurnOrder(m_Scope.CreateTeams(new[] { slow }, new[] { fast }));
-            turnOrder.Create(new BattleTurnOrder.Parameters());
+            uint slow = m_Scope.AddActor("slow", Stats(1));
+            uint fast = m_Scope.AddActor("fast", Stats(5));
             BuffDefinition haste = m_Scope.AddBuff("haste", "m_DurationType,round_end\nm_DurationAmount,1\n", "key_map,speed\nadd_stats,10\n");
-            ActorInstance slowActor = Library<uint, ActorInstance>.Instance.GetLibraryElement(slow);
+            Actor(slow).BuffContainer.Add(haste, false, SourceType.SKILL_BUFF, null, fast);
+            Assert.Equal(11f, Actor(slow).GetClampedStatValue(ActorStatType.SPEED));
 
-            slowActor.BuffContainer.Add(haste, false, SourceType.SKILL_BUFF, null, fast);
+            Battle battle = m_Scope.StartBattle(new[] { slow }, new[] { fast });
 
-            Assert.Equal(11f, slowActor.GetClampedStatValue(ActorStatType.SPEED));
-            turnOrder.StartRound();
-            Assert.Equal(slow, turnOrder.GetCurrentActorActorGuid());
-            turnOrder.EndRound(); // round end durations tick down
-            Assert.Equal(0, slowActor.BuffContainer.GetNumberOfInstances());
-            Assert.Equal(1f, slowActor.GetClampedStatValue(ActorStatType.SPEED));
-            turnOrder.StartRound();
-            Assert.Equal(fast, turnOrder.GetCurrentActorActorGuid());
+            // The end of round 1 ticks the buff down, so round 2 is ordered without it.
+            Assert.Equal(new[] { slow, fast, fast, slow }, m_Scope.PlayTurns(battle, 4));
+            Assert.Equal(0, Actor(slow).BuffContainer.GetNumberOfInstances());
+            Assert.Equal(1f, Actor(slow).GetClampedStatValue(ActorStatType.SPEED));
         }
     }
 
@@ -538,64 +569,54 @@ namespace Game.Tests.Combat
         }
     }
 
-    public class SkillResolutionTests : CombatTestBase, IDisposable
+    public class SkillResolutionTests : BattleTestBase
     {
-        private readonly BattleScope m_Scope;
-
-        // Crit damage multipliers by crit score; one crit source gives score 1.
-        public SkillResolutionTests() => m_Scope = new BattleScope("m_CritDamageMultiplications,1,2,3\n");
-
-        public void Dispose() => m_Scope.Dispose();
-
         [Theory]
         [InlineData(0f, 0, 7f)]  // no crit: the skill's 3 damage
         [InlineData(1f, 1, 4f)]  // sure crit, score 1: 3 x 2
         public void SkillDamageReachesTheTargetAndCritsUseTheRulesMultiplier(float critChance, int expectedCrits, float expectedTargetHp)
         {
-            uint performer = m_Scope.AddActor("attacker", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,2,1,10\n");
-            uint target = m_Scope.AddActor("target", "key_map,speed,speed_number_of_turns,health_max\nadd_stats,1,1,10\n");
-            BattleTeams teams = m_Scope.CreateTeams(new[] { performer }, new[] { target });
-            m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", $"key_map,health_damage,crit_chance\nadd_stats,3,{critChance}\n");
-            var turnOrder = new BattleTurnOrder(teams);
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-            var tracking = new BattleTracking(teams);
-            tracking.Create();
-            var skills = new SkillCalculation(teams, turnOrder, tracking);
-            skills.Create();
-            turnOrder.StartRound(); // the attacker's turn
+            ResourceZoomInSkill strike = m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", $"key_map,health_damage,crit_chance\nadd_stats,3,{critChance}\n");
+            uint performer = m_Scope.AddActor("attacker", Stats(2), skill: strike);
+            uint target = m_Scope.AddActor("target", Stats(1));
+            Battle battle = m_Scope.StartBattle(new[] { performer }, new[] { target });
+            var crits = new List<int>();
+            Action<EventSkillFinalizeResults> listener = e => crits.Add(e.m_ActorResults.Count(r => r.IsCrit));
+            EventManager.AddListener(listener);
+            try
+            {
+                m_Scope.PlayTurns(battle, 2, turn => { if (turn == 0) BattleScope.UseSkill(battle, "strike", target); });
+            }
+            finally
+            {
+                EventManager.RemoveListener(listener);
+            }
 
-            var input = new SkillCalculation.Input(turnOrder.GetCurrentActorActorGuid(), "strike", target);
-            SkillCalculation.SkillResult result = skills.AddPotentialResult(input, new List<uint> { target });
-            skills.SetFinalInput(input);
-            skills.FinalizeResults();
-            skills.ApplyResults();
-
-            Assert.Equal(expectedCrits, result.ActorResults.Count(r => r.IsCrit));
-            Assert.Equal(expectedTargetHp, Library<uint, ActorInstance>.Instance.GetLibraryElement(target).HpRaw);
+            Assert.Equal(new[] { expectedCrits }, crits);
+            Assert.Equal(expectedTargetHp, Actor(target).HpRaw);
         }
     }
 
-    public class BattleConditionsTests : CombatTestBase, IDisposable
+    public class BattleConditionsTests : BattleTestBase
     {
-        private readonly BattleScope m_Scope;
+        // A hero and an enemy; a class marked battle complete no longer counts as standing in its team.
+        private (uint hero, uint enemy) Teams(bool heroDone = false, bool enemyDone = false) =>
+            (m_Scope.AddActor("hero", Stats(2), heroDone ? "m_IsBattleComplete,true\n" : ""), m_Scope.AddActor("enemy", Stats(1), enemyDone ? "m_IsBattleComplete,true\n" : ""));
 
-        // Built in the constructor, after the base has filled the game's tables.
-        public BattleConditionsTests() => m_Scope = new BattleScope("");
-
-        public void Dispose() => m_Scope.Dispose();
-
-        private BattleConditions Conditions(bool heroDone, bool enemyDone, string configuration, out BattleTurnOrder turnOrder)
+        // The turns played and the result the battle announced when it ended, if it did.
+        private (List<uint> turns, BattleResult result) Play(Battle battle, int turns, Action<int> onTurn = null)
         {
-            // A class marked battle complete no longer counts as standing in its team.
-            uint hero = m_Scope.AddActor("hero", "key_map,speed\nadd_stats,2\n", heroDone ? "m_IsBattleComplete,true\n" : "");
-            uint enemy = m_Scope.AddActor("enemy", "key_map,speed\nadd_stats,1\n", enemyDone ? "m_IsBattleComplete,true\n" : "");
-            BattleTeams teams = m_Scope.CreateTeams(new[] { hero }, new[] { enemy });
-            turnOrder = new BattleTurnOrder(teams);
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-            var conditions = new BattleConditions(teams, turnOrder);
-            conditions.Create();
-            conditions.PostCreate(new BattleConfigurationDefinition("fight", configuration), null, false);
-            return conditions;
+            BattleResult result = null;
+            Action<EventBattleResult> listener = e => result = e.m_BattleResult;
+            EventManager.AddListener(listener);
+            try
+            {
+                return (m_Scope.PlayTurns(battle, turns, onTurn), result);
+            }
+            finally
+            {
+                EventManager.RemoveListener(listener);
+            }
         }
 
         [Theory]
@@ -605,51 +626,37 @@ namespace Game.Tests.Combat
         [InlineData(true, true, true, true)]     // nobody stands: over and counted complete (NoTeamBattleCondition)
         public void BattleEndsWhenAtMostOneTeamIsLeftAndTheEnemyStandingMeansNotWon(bool heroDone, bool enemyDone, bool expectedEnd, bool expectedComplete)
         {
-            BattleConditions conditions = Conditions(heroDone, enemyDone, "", out _);
-            try
-            {
-                Assert.Equal(expectedEnd, conditions.CheckForEnd());
-                Assert.Equal(expectedComplete, conditions.GetIsComplete());
-            }
-            finally
-            {
-                conditions.Destroy(null);
-            }
+            var (hero, enemy) = Teams(heroDone, enemyDone);
+
+            var (turns, result) = Play(m_Scope.StartBattle(new[] { hero }, new[] { enemy }), 1);
+
+            Assert.Equal(expectedEnd ? 0 : 1, turns.Count);
+            Assert.Equal(expectedComplete, result?.IsFightComplete ?? false);
         }
 
         [Fact]
         public void RoundLimitFromTheConfigurationEndsTheBattleUnwon()
         {
-            BattleConditions conditions = Conditions(false, false, "m_RoundLimit,2\n", out BattleTurnOrder turnOrder);
-            try
-            {
-                turnOrder.StartRound();
-                Assert.False(conditions.CheckForEnd());
-                turnOrder.EndRound();
-                turnOrder.StartRound();
-                Assert.True(conditions.CheckForEnd());
-                Assert.False(conditions.GetIsComplete());
-            }
-            finally
-            {
-                conditions.Destroy(null);
-            }
+            var (hero, enemy) = Teams();
+
+            var (turns, result) = Play(m_Scope.StartBattle(new[] { hero }, new[] { enemy }, configuration: "m_RoundLimit,2\n"), 3);
+
+            Assert.Equal(new[] { hero, enemy }, turns); // round 2 ends it before its first turn
+            Assert.False(result.IsFightComplete);
         }
 
         [Fact]
         public void RetreatEndsTheBattleUnwon()
         {
-            BattleConditions conditions = Conditions(false, false, "", out _);
-            try
-            {
-                conditions.Retreat();
-                Assert.True(conditions.CheckForEnd());
-                Assert.False(conditions.GetIsComplete());
-            }
-            finally
-            {
-                conditions.Destroy(null);
-            }
+            var (hero, enemy) = Teams();
+            m_Scope.JoinParty(hero); // the retreat's penalties fall on the party
+
+            // Raised in the hero's turn, as Battle.AttemptRetreat does when its roll succeeds.
+            var (turns, result) = Play(m_Scope.StartBattle(new[] { hero }, new[] { enemy }), 2, turn => EventBattleRetreat.Trigger(false));
+
+            Assert.Equal(new[] { hero }, turns);
+            Assert.True(result.m_IsRetreat);
+            Assert.False(result.IsFightComplete);
         }
     }
 }

@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Assets.Code.Actor;
 using Assets.Code.Actor.Events;
 using Assets.Code.Campaign;
 using Assets.Code.Combat;
+using Assets.Code.Combat.Events;
 using Assets.Code.Effect;
 using Assets.Code.Events;
 using Assets.Code.Library;
 using Assets.Code.Resource;
+using Assets.Code.Run;
 using Assets.Code.Skill;
 using Assets.Code.Source;
 using Assets.Code.Stress;
@@ -27,40 +30,10 @@ namespace Game.Tests.Stress
     /// event happens, the run's StressManager applies them one at a time, and a hero whose stress
     /// reaches its max is overstressed and gets one of its class's overstresses.
     /// </summary>
-    public class StressTests : CombatTestBase, IDisposable
+    public class StressTests : BattleTestBase
     {
-        private readonly BattleScope m_Scope;
-        private readonly StressManager m_Stress = new StressManager();
-
-        // Built in the constructor, after the base has filled the game's tables; the run starts its
-        // stress manager at PreLoad.
-        public StressTests()
-        {
-            m_Scope = new BattleScope("m_CritDamageMultiplications,1,2,3\n");
-            m_Stress.InitPreLoad();
-        }
-
-        public void Dispose()
-        {
-            m_Stress.Destroy();
-            m_Scope.Dispose();
-        }
-
-        private static ActorInstance Actor(uint guid) => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid);
-
-        private static void JoinParty(params uint[] guids)
-        {
-            var entries = (List<RosterEntry>)typeof(Roster).GetField("m_Entries", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(SingletonMonoBehaviour<CampaignBhv>.Instance.Roster);
-            foreach (uint guid in guids)
-            {
-                var entry = new RosterEntry(Actor(guid).ActorDataId, guid);
-                // New entries start idle, as the roster adds heroes, and then join the party.
-                entry.SetRosterStatus(RosterStatusType.IDLE);
-                entry.SetRosterStatus(RosterStatusType.PARTY);
-                entries.Add(entry);
-            }
-        }
+        // The run's stress manager, as the scope starts it.
+        private static StressManager Stress => SingletonMonoBehaviour<RunBhv>.Instance.StressManager;
 
         // The library reads every *.StressTrigger.csv file in the Excel folder at SystemStart.
         private static void LoadStressTriggers(params (string name, string text)[] files)
@@ -100,38 +73,35 @@ namespace Game.Tests.Stress
         private const string HeroStats = "key_map,speed,speed_number_of_turns,health_max,stress_max\nadd_stats,{0},1,10,20\n";
 
         [Fact]
-        public void CritOfAPartyHeroQueuesTheDataTriggersByRoleAndEachProcessAppliesOne()
+        public void CritOfAPartyHeroQueuesTheDataTriggersByRoleAndTheBattleAppliesThemBeforeTheTurnEnds()
         {
             LoadStressTriggers(
                 ("crit_seen", "m_Type,crit\nm_RoleType,OBSERVING_PERFORMER\nm_Chance,1\nm_Stress,10\n"),
                 ("crit_relief", "m_Type,crit\nm_RoleType,PERFORMER\nm_Chance,1\nm_Stress,-5\n"),
                 ("crit_hurt", "m_Type,crit\nm_RoleType,TARGET\nm_Chance,1\nm_Stress,7\n"),
                 ("death_seen", "m_Type,death\nm_RoleType,OBSERVING_TARGET\nm_Chance,1\nm_Stress,30\n"));
-            uint hero = m_Scope.AddActor("hero", string.Format(HeroStats, 3), "m_IsStressTriggerValid,true\n");
+            ResourceZoomInSkill strike = m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", "key_map,health_damage,crit_chance\nadd_stats,1,1\n");
+            uint hero = m_Scope.AddActor("hero", string.Format(HeroStats, 3), "m_IsStressTriggerValid,true\n", skill: strike);
             uint friend = m_Scope.AddActor("friend", string.Format(HeroStats, 2), "m_IsStressTriggerValid,true\n");
             uint enemy = m_Scope.AddActor("enemy", string.Format(HeroStats, 1), "m_IsStressTriggerValid,true\n");
-            JoinParty(hero, friend);
+            m_Scope.JoinParty(hero, friend);
             Actor(hero).ApplyStressDamage(8, SourceType.DEBUG);
-            BattleTeams teams = m_Scope.CreateTeams(new[] { hero, friend }, new[] { enemy });
-            m_Scope.AddSkill("strike", "launch_ranks,1,2,3,4\ntarget_ranks,1,2,3,4\n", "key_map,health_damage,crit_chance\nadd_stats,1,1\n");
-            var turnOrder = new BattleTurnOrder(teams);
-            turnOrder.Create(new BattleTurnOrder.Parameters());
-            var skills = new SkillCalculation(teams, turnOrder, new BattleTracking(teams));
-            skills.Create();
-            turnOrder.StartRound(); // the hero's turn
-
-            var input = new SkillCalculation.Input(hero, "strike", enemy);
-            skills.AddPotentialResult(input, new List<uint> { enemy });
-            skills.SetFinalInput(input);
-            skills.FinalizeResults();
+            Battle battle = m_Scope.StartBattle(new[] { hero, friend }, new[] { enemy });
+            var log = new List<string>();
+            Action<EventBattleStateChanged> listener = e => log.Add(e.m_ToBattleState.GetName() + " " + Actor(hero).GetStress() + " " + Actor(friend).GetStress());
+            EventManager.AddListener(listener);
+            try
+            {
+                m_Scope.PlayTurns(battle, 2, turn => { if (turn == 0) BattleScope.UseSkill(battle, "strike", enemy); });
+            }
+            finally
+            {
+                EventManager.RemoveListener(listener);
+            }
 
             // The enemy target is not in the party and the death trigger is of another type, so only the
-            // friend (observer) and the hero (performer) are queued.
-            Assert.True(m_Stress.AttemptProcessTrigger());
-            Assert.True(m_Stress.AttemptProcessTrigger());
-            Assert.False(m_Stress.AttemptProcessTrigger());
-            Assert.Equal(3f, Actor(hero).GetStress());
-            Assert.Equal(10f, Actor(friend).GetStress());
+            // friend (observer) and the hero (performer) are queued; the turn waits until both are applied.
+            Assert.Equal(new[] { "IN_TURN_AFTER_APPLY 8 0", "END_TURN 3 10" }, log.SkipWhile(entry => !entry.StartsWith("IN_TURN_AFTER_APPLY")).Take(2));
             Assert.Equal(0f, Actor(enemy).GetStress());
             Assert.Equal(0.5f, Actor(friend).GetStressPercent());
         }
@@ -164,16 +134,16 @@ namespace Game.Tests.Stress
             Library<string, OverstressDefinition>.Instance.AddLibraryElement(rally);
             uint calm = m_Scope.AddActor("calm", string.Format(HeroStats, 2), "overstresses,rally\n");
             uint broken = m_Scope.AddActor("broken", string.Format(HeroStats, 1), "overstresses,rally\n");
-            JoinParty(calm, broken);
+            m_Scope.JoinParty(calm, broken);
             m_Scope.CreateTeams(new[] { calm, broken }, new[] { m_Scope.AddActor("enemy", string.Format(HeroStats, 1)) }); // only actors in battle answer
             Actor(calm).ApplyStressDamage(19, SourceType.DEBUG);
 
-            Assert.False(m_Stress.GetIsAnyActorOverstressed());
-            Assert.False(m_Stress.ProcessOverstressedActor(calm, out _));
+            Assert.False(Stress.GetIsAnyActorOverstressed());
+            Assert.False(Stress.ProcessOverstressedActor(calm, out _));
 
             Actor(broken).ApplyStressDamage(20, SourceType.DEBUG);
-            Assert.Equal(broken, m_Stress.GetFirstOverstressedActorGuid());
-            Assert.True(m_Stress.ProcessOverstressedActor(broken, out OverstressDefinition picked));
+            Assert.Equal(broken, Stress.GetFirstOverstressedActorGuid());
+            Assert.True(Stress.ProcessOverstressedActor(broken, out OverstressDefinition picked));
             Assert.Same(rally, picked);
             Assert.True(picked.IsPositive);
 
@@ -190,7 +160,7 @@ namespace Game.Tests.Stress
             }
             Assert.Equal(new[] { broken }, announced);
             Assert.Equal(15f, Actor(broken).GetStress());
-            Assert.False(m_Stress.GetIsAnyActorOverstressed());
+            Assert.False(Stress.GetIsAnyActorOverstressed());
         }
 
         [Theory]
