@@ -150,9 +150,10 @@ namespace Game.Tests.Combat
             var skill = new ActorDataSkill(id, skillSheet);
             skill.Init(id);
             Library<string, ActorDataSkill>.Instance.AddLibraryElement(skill);
-            m_Skills.Add(ScriptableObject.CreateInstance<ResourceZoomInSkill>());
-            m_Skills[m_Skills.Count - 1].name = id;
-            return m_Skills[m_Skills.Count - 1];
+            var resource = ScriptableObject.CreateInstance<ResourceZoomInSkill>();
+            resource.name = id;
+            m_Skills.Add(resource);
+            return resource;
         }
 
         public ConditionDefinition AddCondition(string id, string sheet)
@@ -303,15 +304,15 @@ namespace Game.Tests.Combat
 
     /// <summary>
     /// A BattleScope for each test, with no speed roll (the order follows the stats alone), the
-    /// rules' extra-turn speed penalty and crit damage multipliers by crit score (one crit source
-    /// gives score 1).
+    /// rules' extra-turn speed penalty, crit damage multipliers by crit score (one crit source
+    /// gives score 1) and one extra turn of a crit dot.
     /// </summary>
     public abstract class BattleTestBase : CombatTestBase, IDisposable
     {
         private protected readonly BattleScope m_Scope;
 
         // Built in the constructor, after the base has filled the game's tables.
-        protected BattleTestBase() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\nm_TurnOrderSpeedRollPerExtraAction,4\nm_CritDamageMultiplications,1,2,3\n");
+        protected BattleTestBase() => m_Scope = new BattleScope("m_TurnOrderSpeedRollRangeMin,0\nm_TurnOrderSpeedRollRangeMax,0\nm_TurnOrderSpeedRollPerExtraAction,4\nm_CritDamageMultiplications,1,2,3\nm_CritDotExtraDuration,1\n");
 
         public void Dispose() => m_Scope.Dispose();
 
@@ -444,14 +445,8 @@ namespace Game.Tests.Combat
         }
     }
 
-    public class DotTests : CombatTestBase, IDisposable
+    public class DotTests : BattleTestBase
     {
-        private readonly BattleScope m_Scope;
-
-        public DotTests() => m_Scope = new BattleScope("m_CritDotExtraDuration,1\n");
-
-        public void Dispose() => m_Scope.Dispose();
-
         [Theory]
         [InlineData(false, new[] { 8f, 6f, 6f })]    // two turns of bleed
         [InlineData(true, new[] { 8f, 6f, 4f })]     // a crit lasts the rules' extra turn longer

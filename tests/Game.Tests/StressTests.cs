@@ -27,7 +27,7 @@ namespace Game.Tests.Stress
 {
     /// <summary>
     /// Stress on heroes: triggers read from the data files queue stress on the party when a battle
-    /// event happens, the run's StressManager applies them one at a time, and a hero whose stress
+    /// event happens, the battle waits while the run's StressManager applies them, and a hero whose stress
     /// reaches its max is overstressed and gets one of its class's overstresses.
     /// </summary>
     public class StressTests : BattleTestBase
