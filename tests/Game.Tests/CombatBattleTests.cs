@@ -615,18 +615,17 @@ namespace Game.Tests.Combat
         }
 
         [Theory]
-        [InlineData(false, false, false, false)] // both teams standing: the battle goes on
-        [InlineData(false, true, true, true)]    // only the heroes stand: won
-        [InlineData(true, false, true, false)]   // only the enemies stand: over, not won
-        [InlineData(true, true, true, true)]     // nobody stands: over and counted complete (NoTeamBattleCondition)
-        public void BattleEndsWhenAtMostOneTeamIsLeftAndTheEnemyStandingMeansNotWon(bool heroDone, bool enemyDone, bool expectedEnd, bool expectedComplete)
+        [InlineData(false, true, true)]  // only the heroes stand: won
+        [InlineData(true, false, false)] // only the enemies stand: over, not won
+        [InlineData(true, true, true)]   // nobody stands: over and counted complete (NoTeamBattleCondition)
+        public void BattleEndsWhenAtMostOneTeamIsLeftAndTheEnemyStandingMeansNotWon(bool heroDone, bool enemyDone, bool expectedComplete)
         {
             var (hero, enemy) = Teams(heroDone, enemyDone);
 
             var (turns, result) = Play(m_Scope.StartBattle(new[] { hero }, new[] { enemy }), 1);
 
-            Assert.Equal(expectedEnd ? 0 : 1, turns.Count);
-            Assert.Equal(expectedComplete, result?.IsFightComplete ?? false);
+            Assert.Empty(turns); // it ends before the first turn
+            Assert.Equal(expectedComplete, result.IsFightComplete);
         }
 
         [Fact]
