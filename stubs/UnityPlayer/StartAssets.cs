@@ -165,8 +165,8 @@ namespace UnityPlayer
 
         private static void RegisterSystems()
         {
-            System<SubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
-            System<CinematicSubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
+            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
+            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", Player.CreatePrefab("Actor", actor => actor.AddComponent<ActorBhv>())));
             System<TalbeVikSceneManagerBhv>((s, go) =>
@@ -226,11 +226,19 @@ namespace UnityPlayer
                 Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
             });
+            System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
             System<AchievementsMgr>((s, go) => { });
             System<CommonUiBhv>((s, go) =>
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                // The user report screen (the F8 hotkey's push) with its report form.
+                Set(s, "m_userReportingPrefab", Player.CreatePrefab("UserReport", go =>
+                {
+                    go.AddComponent<RectTransform>();
+                    go.AddComponent<UserReportingUiBhv>().UserReportForm = Child(go, "Form").AddComponent<UserReportScreenWidgetBhv>();
+                    Loaded(go);
+                }));
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));

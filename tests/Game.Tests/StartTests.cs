@@ -17,9 +17,10 @@ using Xunit;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The start behind the licence check: Program.Main installs every system, loads the main menu, and the menu's quit
-    /// button, through its confirmation, ends the start. Quitting ends the player for good, so the run happens in a fresh
-    /// copy of the game and engine, in a working folder holding a copy of the shipped Data folder.
+    /// The start behind the licence check: Program.Main installs every system, loads the main menu, signs in to analytics,
+    /// opens the user report screen on F8, and the menu's quit button, through its confirmation, ends the start. Quitting
+    /// ends the player for good, so the run happens in a fresh copy of the game and engine, in a working folder holding a
+    /// copy of the shipped Data folder.
     /// </summary>
     public class StartTests
     {
@@ -58,7 +59,8 @@ namespace Game.Tests.Start
                 Assert.Equal(new[]
                 {
                     "exit code 0", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
-                    "mode MAIN_MENU", "current profile", "quit by the menu",
+                    "mode MAIN_MENU", "current profile", "user report screen pushed on Pause, paused", "user report screen closed, running",
+                    "quit by the menu", "logged: Analytics authentication successful", "logged: Event sent",
                 }, result);
             }
             finally
@@ -81,15 +83,24 @@ namespace Game.Tests.Start
             SteamLocalClient.StartedBySteam = true;
             UnityEngine.Object.DontDestroyOnLoad(new GameObject("menu player").AddComponent<MenuPlayer>());
 
+            var analytics = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                // The analytics sign-in and each event sent (the profile created at the first-profile panel among them).
+                if (message == "Analytics authentication successful") analytics.Add("logged: " + message);
+                else if (System.Text.RegularExpressions.Regex.IsMatch(message, "^Event [0-9a-f]{32} sent$")) analytics.Add("logged: Event sent");
+            };
+
             int exitCode = UnityPlayer.Program.Main(new[] { "--frames", "3000" });
             Seen.Insert(0, "exit code " + exitCode);
             if (UnityEngine.StandIn.Player.QuitRequested) Seen.Add("quit by the menu");
+            Seen.AddRange(analytics);
             return Seen.ToArray();
         }
     }
 
     // A player at the main menu: once MAIN_MENU is entered it notes what was installed, then continues past the
-    // first-profile panel and the disclaimer, presses quit and confirms.
+    // first-profile panel and the disclaimer, presses F8 for the user report screen and closes it, presses quit and confirms.
     public class MenuPlayer : MonoBehaviour
     {
         private int m_step;
@@ -98,6 +109,7 @@ namespace Game.Tests.Start
         {
             if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
             var screen = FindObjectOfType<MainMenuUiScreenBhv>();
+            ScreenStackBhv stack = ScreenStackBhv.Instance;
             switch (m_step++)
             {
                 case 0:
@@ -111,12 +123,28 @@ namespace Game.Tests.Start
                     break;
                 case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
-                case 3: Click(screen.transform.Find("buttonsGO/ExitButton")); break;
+                case 3: Key(UnityEngine.InputSystem.Key.F8, true); break;
                 case 4:
+                    if (stack.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) == 0) { m_step--; break; }
+                    if (stack.GetLayerScreen<UserReportingUiBhv>(ScreenStackBhv.Layer.Pause, 0) != null && Time.timeScale == 0f)
+                        StartRun.Seen.Add("user report screen pushed on Pause, paused");
+                    Key(UnityEngine.InputSystem.Key.F8, false);
+                    SingletonMonoBehaviour<CommonUiBhv>.Instance.HideUserReportScreen();
+                    break;
+                case 5:
+                    if (stack.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) != 0) { m_step--; break; }
+                    if (Time.timeScale == 1f) StartRun.Seen.Add("user report screen closed, running");
+                    break;
+                case 6: Click(screen.transform.Find("buttonsGO/ExitButton")); break;
+                case 7:
                     Click(FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>().transform.Find("ConfirmButton"));
                     break;
             }
         }
+
+        // The stand-in keyboard's key, read by the input system's next update.
+        private static void Key(UnityEngine.InputSystem.Key key, bool down) =>
+            UnityEngine.InputSystem.InputSystem.QueueDeltaStateEvent(UnityEngine.InputSystem.Keyboard.current[key], down ? 1f : 0f);
 
         private static void Click(Transform button) =>
             ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
