@@ -71,8 +71,9 @@ namespace UnityPlayer
         // The loading screen scene (shown while scenes change; nothing in it is read by the game's code) and the main menu.
         internal static void RegisterScenes()
         {
-            foreach (string scene in new[] { "Loading", "main_menu" }) StandInCatalog.RegisterScene(scene);
+            foreach (string scene in new[] { "Loading", "main_menu", "cinematic" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene("Loading", () => { });
+            Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
         }
 
@@ -108,6 +109,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick, screen.OnGDPRContinue);
             Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
             Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
+            Player.AddPersistentListener(screen.transform.Find("newGameButton").GetComponent<Button>().onClick, screen.OnNewGameClick);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -254,6 +256,10 @@ namespace UnityPlayer
                 GameObject camera = Child(go, "VideoCamera");
                 camera.AddComponent<Camera>();
                 Set(go.GetComponent<VideoPlayerControllerBhv>(), "m_Camera", camera.GetComponent<Camera>());
+                // The cinematic a new run opens with: a blank clip at each resolution, and its sound.
+                var clip = Named(new UnityEngine.Video.VideoClip(), "BossSelect");
+                go.GetComponent<VideoPlayerControllerBhv>().m_VideoDictionary.Add(new VideoClipData
+                    { m_Name = "BossSelect", m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/boss_select") });
             });
             System<InputSystemBhv>((s, go) =>
             {

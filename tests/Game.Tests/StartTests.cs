@@ -7,6 +7,7 @@ using Assets.Code.Profile;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
+using Assets.Code.Video;
 using LoadingSequencer.Src;
 using Steamworks;
 using UnityEngine;
@@ -38,6 +39,24 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStartReachesTheMainMenuAndItsQuitButtonEndsIt()
         {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
+                "mode MAIN_MENU", "current profile", "user report screen pushed on Pause, paused", "user report screen closed, running",
+                "quit by the menu", "logged: Analytics authentication successful", "logged: Event sent",
+            }, RunTheStart(newRun: false));
+        }
+
+        // New game with no run to continue, on a profile that has not seen the intro: the game plays the intro cinematic
+        // in the CINEMATIC mode (driving follows it).
+        [Fact]
+        public void TheMainMenusNewGameButtonStartsTheRunWithItsIntroCinematic()
+        {
+            Assert.Equal(new[] { "exit code 0", "mode CINEMATIC", "video BossSelect" }, RunTheStart(newRun: true));
+        }
+
+        private static string[] RunTheStart(bool newRun)
+        {
             string repo = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "Game.slnx"))) repo = Path.GetDirectoryName(repo);
             string root = Path.Combine(Path.GetTempPath(), "tstart-" + Guid.NewGuid().ToString("N"));
@@ -54,14 +73,7 @@ namespace Game.Tests.Start
                 Environment.CurrentDirectory = root;
 
                 Type run = game.LoadFromAssemblyName(typeof(StartRun).Assembly.GetName()).GetType(typeof(StartRun).FullName);
-                string[] result = (string[])run.GetMethod(nameof(StartRun.Run)).Invoke(null, null);
-
-                Assert.Equal(new[]
-                {
-                    "exit code 0", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
-                    "mode MAIN_MENU", "current profile", "user report screen pushed on Pause, paused", "user report screen closed, running",
-                    "quit by the menu", "logged: Analytics authentication successful", "logged: Event sent",
-                }, result);
+                return (string[])run.GetMethod(nameof(StartRun.Run)).Invoke(null, new object[] { newRun });
             }
             finally
             {
@@ -77,11 +89,13 @@ namespace Game.Tests.Start
     {
         internal static readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
 
-        public static string[] Run()
+        public static string[] Run(bool newRun)
         {
             SteamLocalClient.IsRunning = true;
             SteamLocalClient.StartedBySteam = true;
-            UnityEngine.Object.DontDestroyOnLoad(new GameObject("menu player").AddComponent<MenuPlayer>());
+            var player = new GameObject("menu player").AddComponent<MenuPlayer>();
+            player.m_newRun = newRun;
+            UnityEngine.Object.DontDestroyOnLoad(player);
 
             var analytics = new System.Collections.Generic.List<string>();
             Application.logMessageReceived += (message, stack, type) =>
@@ -93,6 +107,7 @@ namespace Game.Tests.Start
 
             int exitCode = UnityPlayer.Program.Main(new[] { "--frames", "3000" });
             Seen.Insert(0, "exit code " + exitCode);
+            if (newRun) return Seen.ToArray();
             if (UnityEngine.StandIn.Player.QuitRequested) Seen.Add("quit by the menu");
             Seen.AddRange(analytics);
             return Seen.ToArray();
@@ -101,13 +116,22 @@ namespace Game.Tests.Start
 
     // A player at the main menu: once MAIN_MENU is entered it notes what was installed, then continues past the
     // first-profile panel and the disclaimer, presses F8 for the user report screen and closes it, presses quit and confirms.
+    // Or, for a new run, presses new game and, once the cinematic mode is entered, notes it and closes the game.
     public class MenuPlayer : MonoBehaviour
     {
+        internal bool m_newRun;
         private int m_step;
 
         private void Update()
         {
+            if (m_newRun && m_step == 4 && GameModeMgr.CurrentMode == GameModeType.CINEMATIC && !Singleton<GameModeMgr>.Instance.IsChangingState())
+            {
+                StartRun.Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
+                if (VideoPlayerControllerBhv.Instance.IsPlaying) StartRun.Seen.Add("video " + VideoPlayerControllerBhv.Instance.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name);
+                Application.Quit();
+            }
             if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            if (m_newRun && m_step == 0) m_step = 1;
             var screen = FindObjectOfType<MainMenuUiScreenBhv>();
             ScreenStackBhv stack = ScreenStackBhv.Instance;
             switch (m_step++)
@@ -123,6 +147,7 @@ namespace Game.Tests.Start
                     break;
                 case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                case 3 when m_newRun: Click(screen.transform.Find("newGameButton")); break;
                 case 3: Key(UnityEngine.InputSystem.Key.F8, true); break;
                 case 4:
                     if (stack.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) == 0) { m_step--; break; }
