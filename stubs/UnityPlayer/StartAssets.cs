@@ -1,5 +1,5 @@
 // What the engine loads from the game's prefabs and scenes, which are not here: the GameInstaller prefab's references,
-// the system prefabs the installer asks for by address, and the Loading and main_menu scenes, each holding only what
+// the system prefabs the installer asks for by address, and the Loading, main_menu and cinematic scenes, each holding only what
 // the game's code reads from it (blank placeholders for art and scene objects, data assets in their plainest form).
 // Files the game reads from disk ship under Data/StreamingAssets.
 using System;

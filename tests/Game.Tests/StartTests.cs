@@ -37,7 +37,7 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void TheStartReachesTheMainMenuAndItsQuitButtonEndsIt()
+        public void TheStartReachesTheMainMenuWhereF8OpensTheUserReportAnalyticsSignsInAndQuitEndsIt()
         {
             Assert.Equal(new[]
             {
