@@ -1,5 +1,5 @@
 // What the engine loads from the game's prefabs and scenes, which are not here: the GameInstaller prefab's references,
-// the system prefabs the installer asks for by address, and the Loading and main_menu scenes, each holding only what
+// the system prefabs the installer asks for by address, and the Loading, main_menu and cinematic scenes, each holding only what
 // the game's code reads from it (blank placeholders for art and scene objects, data assets in their plainest form).
 // Files the game reads from disk ship under Data/StreamingAssets.
 using System;
@@ -71,8 +71,9 @@ namespace UnityPlayer
         // The loading screen scene (shown while scenes change; nothing in it is read by the game's code) and the main menu.
         internal static void RegisterScenes()
         {
-            foreach (string scene in new[] { "Loading", "main_menu" }) StandInCatalog.RegisterScene(scene);
+            foreach (string scene in new[] { "Loading", "main_menu", "cinematic" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene("Loading", () => { });
+            Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
         }
 
@@ -108,6 +109,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick, screen.OnGDPRContinue);
             Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
             Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
+            Player.AddPersistentListener(screen.transform.Find("newGameButton").GetComponent<Button>().onClick, screen.OnNewGameClick);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -165,8 +167,8 @@ namespace UnityPlayer
 
         private static void RegisterSystems()
         {
-            System<SubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
-            System<CinematicSubtitlesMgr>((s, go) => Set(s, "m_playableDirector", Director(go)));
+            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
+            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", Player.CreatePrefab("Actor", actor => actor.AddComponent<ActorBhv>())));
             System<TalbeVikSceneManagerBhv>((s, go) =>
@@ -226,11 +228,19 @@ namespace UnityPlayer
                 Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
             });
+            System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
             System<AchievementsMgr>((s, go) => { });
             System<CommonUiBhv>((s, go) =>
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                // The user report screen (the F8 hotkey's push) with its report form.
+                Set(s, "m_userReportingPrefab", Player.CreatePrefab("UserReport", go =>
+                {
+                    go.AddComponent<RectTransform>();
+                    go.AddComponent<UserReportingUiBhv>().UserReportForm = Child(go, "Form").AddComponent<UserReportScreenWidgetBhv>();
+                    Loaded(go);
+                }));
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
@@ -246,6 +256,10 @@ namespace UnityPlayer
                 GameObject camera = Child(go, "VideoCamera");
                 camera.AddComponent<Camera>();
                 Set(go.GetComponent<VideoPlayerControllerBhv>(), "m_Camera", camera.GetComponent<Camera>());
+                // The cinematic a new run opens with: a blank clip at each resolution, and its sound.
+                var clip = Named(new UnityEngine.Video.VideoClip(), "BossSelect");
+                go.GetComponent<VideoPlayerControllerBhv>().m_VideoDictionary.Add(new VideoClipData
+                    { m_Name = "BossSelect", m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/boss_select") });
             });
             System<InputSystemBhv>((s, go) =>
             {
