@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Assets.Code.Achievements;
 using Assets.Code.Analytics;
 using Assets.Code.Audio.Narration;
@@ -131,7 +132,7 @@ namespace Game.Tests.World
         {
             // The game's update finishes the inn's save, so the next test's save is not queued behind it.
             FieldInfo saving = typeof(SaveUtils).GetField("s_saveGameTask", BindingFlags.Static | BindingFlags.NonPublic);
-            for (int i = 0; i < 1000 && saving.GetValue(null) != null; i++) Player.RunFrame(0.02f);
+            RunFramesUntil(() => saving.GetValue(null) == null);
             RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
             CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.INN, GameModeType.MAIN_MENU, false);
             ActorSystems.Run(m_starts, "SystemStop");
@@ -157,6 +158,12 @@ namespace Game.Tests.World
         private static string[] RunFiles() => Directory.Exists(SaveUtils.SAVE_PARENT_DIR)
             ? Directory.GetFiles(SaveUtils.SAVE_PARENT_DIR, Path.GetFileName(RunSaveFile.RUN.m_FilePath), SearchOption.AllDirectories) : new string[0];
 
+        // The save's completion runs on a worker task: frames go on, with the clock as the bound, until it is heard.
+        private static void RunFramesUntil(Func<bool> done)
+        {
+            for (DateTime deadline = DateTime.UtcNow.AddSeconds(10); !done() && DateTime.UtcNow < deadline; Thread.Sleep(1)) Player.RunFrame(0.02f);
+        }
+
         /// <summary>The game, in the inn mode in a run of a started campaign, visits the inn to its SAVE state; answers the run file written.</summary>
         private static string VisitTheInnInARun()
         {
@@ -169,11 +176,11 @@ namespace Game.Tests.World
             Player.RunFrame(0.02f);
             Assert.Equal(InnState.PRELOAD, InnBhv.Instance.GetInnState());
             InnBhv.Instance.NextState(); // the inn's screen, once loaded
-            for (int i = 0; i < 20 && InnBhv.Instance.GetInnState() != InnState.WAIT_TO_CLOSE_RESULTS; i++) Player.RunFrame(0.02f);
+            RunFramesUntil(() => InnBhv.Instance.GetInnState() == InnState.WAIT_TO_CLOSE_RESULTS);
             Assert.Equal(InnState.WAIT_TO_CLOSE_RESULTS, InnBhv.Instance.GetInnState());
 
             InnBhv.Instance.NextState();
-            for (int i = 0; i < 20 && InnBhv.Instance.GetInnState() != InnState.WAIT_ON_PLAYER; i++) Player.RunFrame(0.02f);
+            RunFramesUntil(() => InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER);
             Assert.Equal(InnState.WAIT_ON_PLAYER, InnBhv.Instance.GetInnState());
 
             return RunFiles().Except(earlierRuns).Single();
