@@ -256,10 +256,13 @@ namespace UnityPlayer
                 GameObject camera = Child(go, "VideoCamera");
                 camera.AddComponent<Camera>();
                 Set(go.GetComponent<VideoPlayerControllerBhv>(), "m_Camera", camera.GetComponent<Camera>());
-                // The cinematic a new run opens with: a blank clip at each resolution, and its sound.
-                var clip = Named(new UnityEngine.Video.VideoClip(), "BossSelect");
-                go.GetComponent<VideoPlayerControllerBhv>().m_VideoDictionary.Add(new VideoClipData
-                    { m_Name = "BossSelect", m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/boss_select") });
+                // The intro the loading scene plays and the cinematic a new run opens with: a blank clip at each resolution, and its sound.
+                foreach (var (name, sound) in new[] { ("Intro", "intro"), ("BossSelect", "boss_select") })
+                {
+                    var clip = Named(new UnityEngine.Video.VideoClip(), name);
+                    go.GetComponent<VideoPlayerControllerBhv>().m_VideoDictionary.Add(new VideoClipData
+                        { m_Name = name, m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/" + sound) });
+                }
             });
             System<InputSystemBhv>((s, go) =>
             {
@@ -356,7 +359,7 @@ namespace UnityPlayer
             defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
             defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
             defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
-            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING })
+            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             return asset;
         }

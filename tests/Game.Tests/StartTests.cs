@@ -41,7 +41,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
+                "exit code 0", "intro played to its end", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
                 "mode MAIN_MENU", "current profile", "user report screen pushed on Pause, paused", "user report screen closed, running",
                 "quit by the menu", "logged: Analytics authentication successful", "logged: Event sent",
             }, RunTheStart(newRun: false));
@@ -121,9 +121,14 @@ namespace Game.Tests.Start
     {
         internal bool m_newRun;
         private int m_step;
+        private bool m_intro;
 
         private void Update()
         {
+            // The loading scene's intro: seen playing, then seen ended by the video player.
+            var video = VideoPlayerControllerBhv.HasInstance(false) ? VideoPlayerControllerBhv.Instance : null;
+            if (!m_newRun && video != null && video.IsPlaying && video.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name == "Intro") m_intro = true;
+            else if (m_intro && video != null && !video.IsPlaying) { StartRun.Seen.Add("intro played to its end"); m_intro = false; }
             if (m_newRun && m_step == 4 && GameModeMgr.CurrentMode == GameModeType.CINEMATIC && !Singleton<GameModeMgr>.Instance.IsChangingState())
             {
                 StartRun.Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
