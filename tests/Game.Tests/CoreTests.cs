@@ -32,7 +32,7 @@ namespace Game.Tests.Core
     // through it. Quitting ends the player for good, so each case runs in a fresh copy of the game and engine.
     public class LicenceCheckTests
     {
-        private sealed class FreshGame : AssemblyLoadContext
+        internal sealed class FreshGame : AssemblyLoadContext
         {
             public FreshGame() : base(isCollectible: true) { }
 

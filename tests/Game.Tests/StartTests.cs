@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Loader;
 using Assets.Code.Game;
 using Assets.Code.Profile;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using Assets.Code.Video;
+using Game.Tests.Core;
 using LoadingSequencer.Src;
 using Steamworks;
 using UnityEngine;
@@ -25,17 +25,6 @@ namespace Game.Tests.Start
     /// </summary>
     public class StartTests
     {
-        private sealed class FreshGame : AssemblyLoadContext
-        {
-            public FreshGame() : base(isCollectible: true) { }
-
-            protected override Assembly Load(AssemblyName name)
-            {
-                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
-            }
-        }
-
         [Fact]
         public void TheStartReachesTheMainMenuWhereF8OpensTheUserReportAnalyticsSignsInAndQuitEndsIt()
         {
@@ -61,7 +50,7 @@ namespace Game.Tests.Start
             while (!File.Exists(Path.Combine(repo, "Game.slnx"))) repo = Path.GetDirectoryName(repo);
             string root = Path.Combine(Path.GetTempPath(), "tstart-" + Guid.NewGuid().ToString("N"));
             string oldDirectory = Environment.CurrentDirectory;
-            var game = new FreshGame();
+            var game = new LicenceCheckTests.FreshGame();
             try
             {
                 foreach (string file in Directory.GetFiles(Path.Combine(repo, "Data"), "*", SearchOption.AllDirectories))
