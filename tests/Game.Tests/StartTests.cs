@@ -30,10 +30,10 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "intro played to its end", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
+                "exit code 0", "quit", "intro played to its end", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
                 "mode MAIN_MENU", "current profile", "user report screen pushed on Pause, paused", "user report screen closed, running",
-                "quit by the menu", "logged: Analytics authentication successful", "logged: Event sent",
-            }, RunTheStart(newRun: false));
+                "logged: Analytics authentication successful", "logged: Event sent",
+            }, StartHarness.Run<MenuPlayer>());
         }
 
         // New game with no run to continue, on a profile that has not seen the intro: the game plays the intro cinematic
@@ -41,87 +41,40 @@ namespace Game.Tests.Start
         [Fact]
         public void TheMainMenusNewGameButtonStartsTheRunWithItsIntroCinematic()
         {
-            Assert.Equal(new[] { "exit code 0", "mode CINEMATIC", "video BossSelect" }, RunTheStart(newRun: true));
-        }
-
-        private static string[] RunTheStart(bool newRun)
-        {
-            string repo = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(repo, "Game.slnx"))) repo = Path.GetDirectoryName(repo);
-            string root = Path.Combine(Path.GetTempPath(), "tstart-" + Guid.NewGuid().ToString("N"));
-            string oldDirectory = Environment.CurrentDirectory;
-            var game = new LicenceCheckTests.FreshGame();
-            try
-            {
-                foreach (string file in Directory.GetFiles(Path.Combine(repo, "Data"), "*", SearchOption.AllDirectories))
-                {
-                    string copy = Path.Combine(root, Path.GetRelativePath(repo, file));
-                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                    File.Copy(file, copy);
-                }
-                Environment.CurrentDirectory = root;
-
-                Type run = game.LoadFromAssemblyName(typeof(StartRun).Assembly.GetName()).GetType(typeof(StartRun).FullName);
-                return (string[])run.GetMethod(nameof(StartRun.Run)).Invoke(null, new object[] { newRun });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = oldDirectory;
-                game.Unload();
-                if (Directory.Exists(root)) Directory.Delete(root, true);
-            }
-        }
-    }
-
-    // Runs inside the fresh copy: the licence check is passed by this call alone, then the start runs until it quits.
-    public static class StartRun
-    {
-        internal static readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
-
-        public static string[] Run(bool newRun)
-        {
-            SteamLocalClient.IsRunning = true;
-            SteamLocalClient.StartedBySteam = true;
-            var player = new GameObject("menu player").AddComponent<MenuPlayer>();
-            player.m_newRun = newRun;
-            UnityEngine.Object.DontDestroyOnLoad(player);
-
-            var analytics = new System.Collections.Generic.List<string>();
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                // The analytics sign-in and each event sent (the profile created at the first-profile panel among them).
-                if (message == "Analytics authentication successful") analytics.Add("logged: " + message);
-                else if (System.Text.RegularExpressions.Regex.IsMatch(message, "^Event [0-9a-f]{32} sent$")) analytics.Add("logged: Event sent");
-            };
-
-            int exitCode = UnityPlayer.Program.Main(new[] { "--frames", "3000" });
-            Seen.Insert(0, "exit code " + exitCode);
-            if (newRun) return Seen.ToArray();
-            if (UnityEngine.StandIn.Player.QuitRequested) Seen.Add("quit by the menu");
-            Seen.AddRange(analytics);
-            return Seen.ToArray();
+            Assert.Equal(new[] { "exit code 0", "quit", "mode CINEMATIC", "video BossSelect" }, StartHarness.Run<MenuPlayer>(option: "new run"));
         }
     }
 
     // A player at the main menu: once MAIN_MENU is entered it notes what was installed, then continues past the
     // first-profile panel and the disclaimer, presses F8 for the user report screen and closes it, presses quit and confirms.
     // Or, for a new run, presses new game and, once the cinematic mode is entered, notes it and closes the game.
-    public class MenuPlayer : MonoBehaviour
+    public class MenuPlayer : StartedPlayer
     {
-        internal bool m_newRun;
+        private readonly bool m_newRun = Option == "new run";
         private int m_step;
         private bool m_intro;
+        private readonly System.Collections.Generic.List<string> m_analytics = new System.Collections.Generic.List<string>();
+
+        private void Awake()
+        {
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                // The analytics sign-in and each event sent (the profile created at the first-profile panel among them).
+                if (message == "Analytics authentication successful") m_analytics.Add("logged: " + message);
+                else if (System.Text.RegularExpressions.Regex.IsMatch(message, "^Event [0-9a-f]{32} sent$")) m_analytics.Add("logged: Event sent");
+            };
+        }
 
         private void Update()
         {
             // The loading scene's intro: seen playing, then seen ended by the video player.
             var video = VideoPlayerControllerBhv.HasInstance(false) ? VideoPlayerControllerBhv.Instance : null;
             if (!m_newRun && video != null && video.IsPlaying && video.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name == "Intro") m_intro = true;
-            else if (m_intro && video != null && !video.IsPlaying) { StartRun.Seen.Add("intro played to its end"); m_intro = false; }
+            else if (m_intro && video != null && !video.IsPlaying) { Seen.Add("intro played to its end"); m_intro = false; }
             if (m_newRun && m_step == 4 && GameModeMgr.CurrentMode == GameModeType.CINEMATIC && !Singleton<GameModeMgr>.Instance.IsChangingState())
             {
-                StartRun.Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
-                if (VideoPlayerControllerBhv.Instance.IsPlaying) StartRun.Seen.Add("video " + VideoPlayerControllerBhv.Instance.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name);
+                Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
+                if (VideoPlayerControllerBhv.Instance.IsPlaying) Seen.Add("video " + VideoPlayerControllerBhv.Instance.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name);
                 Application.Quit();
             }
             if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
@@ -133,11 +86,11 @@ namespace Game.Tests.Start
                 case 0:
                     var installer = (MonoBehaviourInstaller)Globals.MainInstaller;
                     var menuInstaller = FindObjectOfType<MainMenuSystemsInstaller>();
-                    StartRun.Seen.Add("GameInstaller " + installer.State);
-                    StartRun.Seen.Add("MainMenuSystemsInstaller " + menuInstaller.State);
-                    if (menuInstaller.Systems.Get<MainMenuUiBhv>(createIfMissing: false) != null) StartRun.Seen.Add("MainMenuUiBhv installed");
-                    StartRun.Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
-                    if (ProfileBhv.Instance.GetCurrentProfile() != null) StartRun.Seen.Add("current profile");
+                    Seen.Add("GameInstaller " + installer.State);
+                    Seen.Add("MainMenuSystemsInstaller " + menuInstaller.State);
+                    if (menuInstaller.Systems.Get<MainMenuUiBhv>(createIfMissing: false) != null) Seen.Add("MainMenuUiBhv installed");
+                    Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
+                    if (ProfileBhv.Instance.GetCurrentProfile() != null) Seen.Add("current profile");
                     break;
                 case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
@@ -146,26 +99,20 @@ namespace Game.Tests.Start
                 case 4:
                     if (stack.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) == 0) { m_step--; break; }
                     if (stack.GetLayerScreen<UserReportingUiBhv>(ScreenStackBhv.Layer.Pause, 0) != null && Time.timeScale == 0f)
-                        StartRun.Seen.Add("user report screen pushed on Pause, paused");
+                        Seen.Add("user report screen pushed on Pause, paused");
                     Key(UnityEngine.InputSystem.Key.F8, false);
                     SingletonMonoBehaviour<CommonUiBhv>.Instance.HideUserReportScreen();
                     break;
                 case 5:
                     if (stack.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) != 0) { m_step--; break; }
-                    if (Time.timeScale == 1f) StartRun.Seen.Add("user report screen closed, running");
+                    if (Time.timeScale == 1f) Seen.Add("user report screen closed, running");
                     break;
                 case 6: Click(screen.transform.Find("buttonsGO/ExitButton")); break;
                 case 7:
+                    Seen.AddRange(m_analytics);
                     Click(FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>().transform.Find("ConfirmButton"));
                     break;
             }
         }
-
-        // The stand-in keyboard's key, read by the input system's next update.
-        private static void Key(UnityEngine.InputSystem.Key key, bool down) =>
-            UnityEngine.InputSystem.InputSystem.QueueDeltaStateEvent(UnityEngine.InputSystem.Keyboard.current[key], down ? 1f : 0f);
-
-        private static void Click(Transform button) =>
-            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 }
