@@ -467,6 +467,7 @@ public class UserReportingUiBhv : UiScreenBhv
     {
         // Integrate with JIRA Dashboard
         string tokenLine2 = "YOUR_JIRA_API_TOKEN"; // token line 2
+        string trackerAddress = Environment.GetEnvironmentVariable("USER_REPORT_TRACKER_URL") ?? "https://studio-tracker.example"; // USER_REPORT_TRACKER_URL, when set, names another tracker
         HttpClient httpClient = new HttpClient();
 
 
@@ -520,7 +521,7 @@ public class UserReportingUiBhv : UiScreenBhv
         StringContent jsonPostData = new StringContent("{\"fields\":{\"project\": {\"key\":\"BUFG\"},\"summary\":" + jsonSummaryText + ", \"description\":" + jsonDescriptionText + ", \"issuetype\":{\"name\":\"" + ticketTypeName + "\"}, \"environment\":\"" + versionText + "\", \"labels\":[\"" + gameModeText + "\"]}}", Encoding.UTF8, "application/json");
 
         // Post report to create JIRA ticket
-        var response = httpClient.PostAsync("https://studio-tracker.example/rest/api/2/issue", jsonPostData);
+        var response = httpClient.PostAsync(trackerAddress + "/rest/api/2/issue", jsonPostData);
 
         // Wait until the task is completed
         while (response.IsCompleted == false)
@@ -567,7 +568,7 @@ public class UserReportingUiBhv : UiScreenBhv
         }
 
         // Create a ticket for the report and obtain the issueID to attach to the ticket 
-        var url = "https://studio-tracker.example/rest/api/2/issue/" + issueID + "/attachments";
+        var url = trackerAddress + "/rest/api/2/issue/" + issueID + "/attachments";
 
         // Setup headers for attachment
         HttpClient httpClientForAttachments = new HttpClient();
@@ -987,8 +988,8 @@ public class UserReportingUiBhv : UiScreenBhv
             }
 
             // there's no way, using Unity layout to layer the user report screen over the pause menu and have it appear on top.
-            // so we need to hide the pause menu while the user report screen is showing
-            pauseMenuPanelTransform = pauseScreen.gameObject.transform;
+            // so we need to hide the pause menu while the user report screen is showing (when this screen is first on the layer, there is none)
+            pauseMenuPanelTransform = pauseScreen != this ? pauseScreen.gameObject.transform : null;
             if(pauseMenuPanelTransform != null)
             {
                 pauseMenuPanelTransform.gameObject.SetActive(false);

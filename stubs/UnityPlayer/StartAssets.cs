@@ -234,13 +234,7 @@ namespace UnityPlayer
             System<CommonUiBhv>((s, go) =>
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
-                // The user report screen (the F8 hotkey's push) with its report form.
-                Set(s, "m_userReportingPrefab", Player.CreatePrefab("UserReport", go =>
-                {
-                    go.AddComponent<RectTransform>();
-                    go.AddComponent<UserReportingUiBhv>().UserReportForm = Child(go, "Form").AddComponent<UserReportScreenWidgetBhv>();
-                    Loaded(go);
-                }));
+                Set(s, "m_userReportingPrefab", UserReportPrefab());
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
@@ -282,6 +276,25 @@ namespace UnityPlayer
                     System(library, (s, go) => DatabaseField(library).SetValue(s, TextDatabase(library.Name.Substring("Library".Length))));
             }
         }
+
+        // ---- User report ----
+        // The user report screen (the F8 hotkey's push) with its report form: the summary and description inputs, the attach
+        // toggles (on, as the form is cleared to) and the submit button, whose click calls the screen's SubmitUserReport.
+        private static GameObject UserReportPrefab() => Player.CreatePrefab("UserReport", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UserReportingUiBhv screen = go.AddComponent<UserReportingUiBhv>();
+            GameObject form = Child(go, "Form");
+            screen.UserReportForm = form.AddComponent<UserReportScreenWidgetBhv>();
+            screen.SummaryInput = Child(form, "SummaryInput").AddComponent<InputField>();
+            screen.DescriptionInput = Child(form, "DescriptionInput").AddComponent<InputField>();
+            screen.AttachSaveFilesToggle = Child(form, "AttachSaveFilesToggle").AddComponent<Toggle>();
+            screen.AttachLogFilesToggle = Child(form, "AttachLogFilesToggle").AddComponent<Toggle>();
+            screen.AttachSaveFilesToggle.isOn = screen.AttachLogFilesToggle.isOn = true;
+            screen.SubmitButton = Child(form, "SubmitButton").AddComponent<Button>();
+            Player.AddPersistentListener(screen.SubmitButton.onClick, screen.SubmitUserReport);
+            Loaded(go);
+        });
 
         // A system prefab under the address the installer loads it from (MonoBehaviourInstaller.CreateMonoBehaviourSystem).
         private static void System<T>(Action<T, GameObject> fill) where T : MonoBehaviour => System(typeof(T), (s, go) => fill((T)s, go));
