@@ -165,7 +165,7 @@ namespace Assets.Code.Loading
 
             if (!SingletonMonoBehaviour<VideoPlayerControllerBhv>.Instance.Play("Intro",
                                                                                 () => m_VideoPlaybackComplete = true,
-                                                                                false, CinematicGameModeChangeType.NO_GAME_MODE_CHANGE))
+                                                                                false, CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT))
             {
                 Debug.LogError($"Couldn't play intro movie \"Intro\" during initial load.", gameObject);
                 // A failed Play counts as completed, so the boot sequence is not stuck waiting for

@@ -247,7 +247,7 @@ namespace Assets.Code.Video
             if (m_playbackErrorDetected)
             {
                 m_videoPlaybackState = PlaybackState.Idle;
-                if (changeGameModeType != CinematicGameModeChangeType.NO_GAME_MODE_CHANGE && segwayGameMode != null)
+                if (changeGameModeType != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT && segwayGameMode != null)
                 {
                     Singleton<GameModeMgr>.Instance.SetMode(segwayGameMode, false, SceneTransition.SKIP);
                 }
@@ -273,7 +273,7 @@ namespace Assets.Code.Video
                     if (!eventRef.IsNull)
                     {
                         // If GameModeType.CINEMATIC is required and not yet entered; enter it first.
-                        if (m_ChangeGameMode != CinematicGameModeChangeType.NO_GAME_MODE_CHANGE)
+                        if (m_ChangeGameMode != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT)
                         {
                             InputSystemBhv.AddListener("AnyKeyOrButton", HandleAnyKeyAction);
                             InputSystemBhv.AddListener(INPUT_ACTION_SKIP_CINEMATIC, HandleSkipAction);
@@ -376,7 +376,7 @@ namespace Assets.Code.Video
                 return;
             }
 
-            if (m_ChangeGameMode != CinematicGameModeChangeType.NO_GAME_MODE_CHANGE)
+            if (m_ChangeGameMode != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT)
             {
                 // Don't do anything until we've changed to the GameModeType.CINEMATIC state
                 if (Singleton<GameModeMgr>.Instance.IsChangingState() || GameModeMgr.CurrentMode != GameModeType.CINEMATIC)
@@ -460,7 +460,7 @@ namespace Assets.Code.Video
                     // Reached when the video stops on its own, the hold-to-skip completes or an
                     // error is reported.
                     m_videoPlayer.Stop();
-                    if (m_ChangeGameMode != CinematicGameModeChangeType.NO_GAME_MODE_CHANGE)
+                    if (m_ChangeGameMode != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT)
                     {
                         AudioMgr.Instance.Stop(m_eventInstance, true);
                         AudioMgr.Instance.Stop(DuckingSnapshotRef, true);
