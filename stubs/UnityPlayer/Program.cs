@@ -10,6 +10,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")] // tests fill fields and build the input system's prefab as the start does (StartAssets)
+
 namespace UnityPlayer
 {
     public static class Program
@@ -107,16 +109,16 @@ namespace UnityPlayer
 
                 Component loading = AddGameComponent(new GameObject("Loading"), game, "Assets.Code.Loading.LoadingSceneBhv");
                 if (loading == null) return;
-                SetField(loading, "nextScene", "main_menu");
-                SetField(loading, "m_gameInstallerAsset", new AssetReferenceGameObject(GameInstallerKey));
-                SetField(loading, "m_loadingCamera", new GameObject("LoadingCamera").AddComponent<Camera>());
+                StartAssets.Set(loading, "nextScene", "main_menu");
+                StartAssets.Set(loading, "m_gameInstallerAsset", new AssetReferenceGameObject(GameInstallerKey));
+                StartAssets.Set(loading, "m_loadingCamera", new GameObject("LoadingCamera").AddComponent<Camera>());
                 foreach (string card in new[] { "m_FECard1", "m_FECard2" })
                 {
                     GameObject cardObject = new GameObject(card.Substring(2));
                     cardObject.AddComponent<CanvasRenderer>();
                     cardObject.SetActive(false);
-                    SetField(loading, card + "GameObject", cardObject);
-                    SetField(loading, card + "Image", cardObject.AddComponent<RawImage>());
+                    StartAssets.Set(loading, card + "GameObject", cardObject);
+                    StartAssets.Set(loading, card + "Image", cardObject.AddComponent<RawImage>());
                 }
             });
         }
@@ -130,12 +132,6 @@ namespace UnityPlayer
                 return null;
             }
             return go.AddComponent(type);
-        }
-
-        // What the engine's scene loading does with a serialized field.
-        private static void SetField(Component target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

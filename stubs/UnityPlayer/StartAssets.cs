@@ -5,8 +5,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
@@ -264,23 +262,27 @@ namespace UnityPlayer
                         { m_Name = name, m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/" + sound) });
                 }
             });
-            System<InputSystemBhv>((s, go) =>
-            {
-                var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
-                foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
-                    Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
-                Set(s, "m_iconMap", prompts);
-                InputActionAsset actions = InputActions();
-                var player = go.AddComponent<PlayerInput>();
-                player.actions = actions;
-                Set(s, "m_unityInput", player);
-                Set(s, "m_defaultInputActions", actions);
-            });
+            System<InputSystemBhv>(FillInputSystem);
             foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
             {
                 if (library.Name.StartsWith("Library") && !library.IsAbstract && !library.ContainsGenericParameters && typeof(MonoBehaviour).IsAssignableFrom(library) && DatabaseField(library) != null)
                     System(library, (s, go) => DatabaseField(library).SetValue(s, TextDatabase(library.Name.Substring("Library".Length))));
             }
+        }
+
+        // The input system's prefab: an empty prompt map, and a PlayerInput over the input actions (also built by tests that
+        // install the input system outside a start).
+        internal static void FillInputSystem(InputSystemBhv s, GameObject go)
+        {
+            var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
+            Set(s, "m_iconMap", prompts);
+            InputActionAsset actions = InputActions();
+            var player = go.AddComponent<PlayerInput>();
+            player.actions = actions;
+            Set(s, "m_unityInput", player);
+            Set(s, "m_defaultInputActions", actions);
         }
 
         // A system prefab under the address the installer loads it from (MonoBehaviourInstaller.CreateMonoBehaviourSystem).
@@ -401,8 +403,8 @@ namespace UnityPlayer
         }
 
         // A reference to an event of the shipped banks: FMOD Studio gives each path its GUID (the FMOD stand-in's banks
-        // give the MD5 of the path).
-        private static EventReference Event(string path) => new EventReference { Guid = new FMOD.GUID(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path)))) };
+        // give it by their own rule).
+        private static EventReference Event(string path) => new EventReference { Guid = FMOD.Studio.BankState.MakeGuid(path) };
 
         private static object Get(object target, string name) =>
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Assets.Code.Item;
+using Assets.Code.Library;
 using Assets.Code.Locale;
 using Assets.Code.Resource;
 using Assets.Code.Utils.Attributes;
@@ -54,6 +55,17 @@ namespace Game.Tests.Actors
             {
                 ResourceGroupCsvDatabase.ResetForExpPlayMode();
             }
+        }
+
+        // A game library the installer would start: a concrete type deriving from Library<,>.
+        internal static bool IsLibrary(Type type)
+        {
+            if (type.IsAbstract || type.ContainsGenericParameters) return false;
+            for (Type b = type.BaseType; b != null; b = b.BaseType)
+            {
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Library<,>)) return true;
+            }
+            return false;
         }
 
         internal static void Run(LoadSequencer sequencer, string group)

@@ -29,9 +29,11 @@ using Assets.Code.Source;
 using Assets.Code.Stress;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Interfaces;
+using Game.Tests.Actors;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Combat
 {
@@ -56,34 +58,24 @@ namespace Game.Tests.Combat
         public BattleScope(string combatRules)
         {
             m_Rules = new InstalledRules(RulesType.GetInstances().Select(type => type.m_CreateRulesLambda(type == RulesType.COMBAT ? combatRules : "")).ToArray());
-            foreach (Type type in typeof(ActorInstance).Assembly.GetTypes().Where(IsLibrary))
+            foreach (Type type in typeof(ActorInstance).Assembly.GetTypes().Where(ActorSystems.IsLibrary))
             {
                 Component library = m_Systems.AddComponent(type);
                 type.GetMethod("PreInit").Invoke(library, null);
             }
             CampaignBhv campaign = m_Systems.AddComponent<CampaignBhv>();
             typeof(SingletonMonoBehaviour<CampaignBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, campaign);
-            typeof(CampaignBhv).GetField("m_Roster", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(campaign, new Roster());
+            Set(campaign, "m_Roster", new Roster());
             // A run that has not started yet: its manager exists, as the run system holds it.
             RunBhv run = m_Systems.AddComponent<RunBhv>();
             typeof(SingletonMonoBehaviour<RunBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, run);
-            typeof(RunBhv).GetField("m_RunManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new RunManager());
-            typeof(RunBhv).GetField("m_AffinityManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(run, new Assets.Code.Affinity.AffinityManager());
-            SetField(run, "m_RunValues", new RunValues());
+            Set(run, "m_RunManager", new RunManager());
+            Set(run, "m_AffinityManager", new Assets.Code.Affinity.AffinityManager());
+            Set(run, "m_RunValues", new RunValues());
             // The run starts its stress manager at PreLoad.
             var stress = new StressManager();
             stress.InitPreLoad();
-            SetField(run, "m_StressManager", stress);
-        }
-
-        private static bool IsLibrary(Type type)
-        {
-            if (type.IsAbstract || type.ContainsGenericParameters) return false;
-            for (Type b = type.BaseType; b != null; b = b.BaseType)
-            {
-                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Library<,>)) return true;
-            }
-            return false;
+            Set(run, "m_StressManager", stress);
         }
 
         /// <summary>Adds a class with the given stats sheet and class sheet, and its resource.</summary>
@@ -201,20 +193,20 @@ namespace Game.Tests.Combat
         {
             RunBhv run = SingletonMonoBehaviour<RunBhv>.Instance;
             m_GameManager = new GameManager();
-            SetField(run, "m_GameManager", m_GameManager);
-            SetField(run, "m_BarkManager", new BarkManager());
-            SetField(run, "m_LootManager", new LootManager());
-            SetField(run, "m_ActOutManager", new ActOutManager());
+            Set(run, "m_GameManager", m_GameManager);
+            Set(run, "m_BarkManager", new BarkManager());
+            Set(run, "m_LootManager", new LootManager());
+            Set(run, "m_ActOutManager", new ActOutManager());
             var scenario = new CombatScenarioData(new[] { new BattleConfigurationDefinition("fight", configuration) }, 0, null, "", new uint[0], CombatSource.DEBUG);
-            SetField(scenario, "m_IsLoadStarted", true);
-            SetField(run, "m_CurrentCombatScenarioData", scenario);
+            Set(scenario, "m_IsLoadStarted", true);
+            Set(run, "m_CurrentCombatScenarioData", scenario);
             TalbeVikSceneManagerBhv scenes = m_Systems.AddComponent<TalbeVikSceneManagerBhv>();
             typeof(SingletonMonoBehaviour<TalbeVikSceneManagerBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, scenes);
-            SetField(scenes, "<StartingSceneName>k__BackingField", "combat");
+            Set(scenes, "<StartingSceneName>k__BackingField", "combat");
             // The actor resources as the addressable database finds them once its locations are loaded.
             Singleton<AddressableReferencesManager>.Create();
             var locations = m_Resources.ToDictionary(resource => resource.name, resource => StandInCatalog.Register(resource.name, resource));
-            typeof(ResourceDatabaseAddressable<ResourceDatabaseActors, ResourceActor>).GetField("m_ResourceLocationDictionary", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Singleton<ResourceDatabaseActors>.Create(), locations);
+            Set(Singleton<ResourceDatabaseActors>.Create(), "m_ResourceLocationDictionary", locations);
 
             var parameters = new BattleTeams.Parameters { m_TeamParameters = new List<BattleTeams.Parameters.TeamParameters>() };
             foreach (uint[] guids in new[] { heroes, enemies })
@@ -267,9 +259,6 @@ namespace Game.Tests.Combat
             }
             return actors;
         }
-
-        private static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         public void Dispose()
         {
@@ -493,15 +482,7 @@ namespace Game.Tests.Combat
         {
             var node = (Assets.Code.RedNodes.RedNode)ScriptableObject.CreateInstance(nodeType);
             node.name = nodeType.Name + graph.m_Nodes.Count;
-            foreach (var (field, value) in fields)
-            {
-                FieldInfo info = null;
-                for (Type type = nodeType; info == null && type != null; type = type.BaseType)
-                {
-                    info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
-                }
-                info.SetValue(node, value);
-            }
+            foreach (var (field, value) in fields) Set(node, field, value);
             graph.m_Nodes.Add(node);
             m_Assets.Add(node);
             return node;
@@ -509,7 +490,7 @@ namespace Game.Tests.Combat
 
         private static void Connect(Assets.Code.RedNodes.RedNode from, string port, Assets.Code.RedNodes.RedNode to)
         {
-            typeof(Assets.Code.RedNodes.RedPort).GetField("m_ConnectedNodes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(from.GetPort(port), new[] { to });
+            Set(from.GetPort(port), "m_ConnectedNodes", new[] { to });
         }
 
         private ResourceZoomInSkill Skill(string id)

@@ -25,6 +25,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Core
 {
@@ -165,9 +166,8 @@ namespace Game.Tests.Core
             InstallerObject = new GameObject(typeof(T).Name);
             T installer = InstallerObject.AddComponent<T>();
             if (HeldSystem != null) HeldSystem.transform.SetParent(InstallerObject.transform);
-            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
-            typeof(GameInstaller).GetField("m_cameraObject", field).SetValue(installer, Camera);
-            typeof(MonoBehaviourInstaller).GetField("m_dependencyMap", field).SetValue(installer, new TextAsset(dependencyJson));
+            Set(installer, "m_cameraObject", Camera);
+            Set(installer, "m_dependencyMap", new TextAsset(dependencyJson));
             installer.Install();
             return installer;
         }
@@ -342,7 +342,7 @@ namespace Game.Tests.Core
             // The installer prefab holds the library with its serialized resource database.
             var libraryObject = new GameObject("LibraryAffinityLeaningLevel");
             var library = libraryObject.AddComponent<LibraryAffinityLeaningLevel>();
-            typeof(LibraryAffinityLeaningLevel).GetField("m_ResourceDatabase", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(library, m_database);
+            Set(library, "m_ResourceDatabase", m_database);
             m_fixture.HeldSystem = libraryObject;
 
             GameInstaller installer = m_fixture.Install<AffinityDataInstaller>("{ \"LibraryAffinityLeaningLevel\": [\"ResourceGroupCsvDatabase\"] }");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
@@ -18,6 +17,7 @@ using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using static UnityPlayer.StartAssets;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests.Flow
@@ -63,8 +63,6 @@ namespace Game.Tests.Flow
         private const string StartScene = "flow_start";
 
         private readonly InstallerFixture m_fixture = new InstallerFixture();
-        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
-        private readonly UnityEngine.InputSystem.InputActionAsset m_inputActions = ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>();
         private readonly SceneCategorizationData m_categories = ScriptableObject.CreateInstance<SceneCategorizationData>();
         private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
         private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
@@ -104,14 +102,7 @@ namespace Game.Tests.Flow
             scenes.m_dependencyData = m_sceneDependencies;
             Set(m_sceneDependencies, "m_data", new List<SceneDependancyData.SceneDependency>());
 
-            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
-                Set(m_prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
-            var input = m_prefabObjects.AddComponent<InputSystemBhv>();
-            var unityInput = m_prefabObjects.AddComponent<UnityEngine.InputSystem.PlayerInput>();
-            unityInput.actions = m_inputActions;
-            Set(input, "m_iconMap", m_prompts);
-            Set(input, "m_unityInput", unityInput);
-            Set(input, "m_defaultInputActions", m_inputActions);
+            FillInputSystem(m_prefabObjects.AddComponent<InputSystemBhv>(), m_prefabObjects);
 
             m_fixture.HeldSystem = m_prefabObjects;
             FlowInstaller installer = m_fixture.Install<FlowInstaller>(Dependencies);
@@ -131,17 +122,12 @@ namespace Game.Tests.Flow
             InstallerFixture.RunFrames(2);
             m_fixture.Dispose();
             if (m_prefabObjects != null) Object.DestroyImmediate(m_prefabObjects);
-            Object.DestroyImmediate(m_prompts);
-            Object.DestroyImmediate(m_inputActions);
             Object.DestroyImmediate(m_categories);
             Object.DestroyImmediate(m_sceneDependencies);
             m_platform.Dispose();
             StandInCatalog.Clear();
             FlowListener.Log.Clear();
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         private void RunUntilSettled()
         {

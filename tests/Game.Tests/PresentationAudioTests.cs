@@ -19,6 +19,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Presentation
 {
@@ -186,8 +187,8 @@ namespace Game.Tests.Presentation
             MusicMgrBhv music = m_systems.Start<MusicMgrBhv>();
             EventReference inn = AudioEventUtils.MakeEventReference("event:/music/inn");
             EventReference menu = AudioEventUtils.MakeEventReference("event:/music/menu");
-            SetField(music, "m_innEventRef", inn);
-            SetField(music, "m_mainMenuEventRef", menu);
+            Set(music, "m_innEventRef", inn);
+            Set(music, "m_mainMenuEventRef", menu);
 
             music.OnGameModeEnterStart(GameModeType.INN, false);
             Player.RunFrame(0.02f);
@@ -201,11 +202,6 @@ namespace Game.Tests.Presentation
             Assert.True(music.IsCurrentEventPlaying());
         }
 
-        private static void SetField(object target, string name, object value, BindingFlags visibility = BindingFlags.NonPublic)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | visibility).SetValue(target, value);
-        }
-
         [Fact]
         public void ClickingATabButtonShowsOnlyItsPageAndPlaysTheTabClick()
         {
@@ -215,7 +211,7 @@ namespace Game.Tests.Presentation
             {
                 FieldInfo inputPathsField = typeof(AudioPathsBhv).GetField("m_inputPaths", BindingFlags.Instance | BindingFlags.NonPublic);
                 object inputPaths = Activator.CreateInstance(inputPathsField.FieldType, true);
-                SetField(inputPaths, "m_tabClickEventRef", tabClick, BindingFlags.Public);
+                Set(inputPaths, "m_tabClickEventRef", tabClick);
                 inputPathsField.SetValue(paths, inputPaths);
             });
             var eventSystem = new GameObject("EventSystem", typeof(EventSystem));
@@ -232,14 +228,14 @@ namespace Game.Tests.Presentation
                     button.transform.SetParent(group.transform);
                     page.transform.SetParent(group.transform);
                     object tab = Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0], true);
-                    SetField(tab, "button", button.GetComponent<Button>(), BindingFlags.Public);
-                    SetField(tab, "page", page, BindingFlags.Public);
+                    Set(tab, "button", button.GetComponent<Button>());
+                    Set(tab, "page", page);
                     tabs.Add(tab);
                     buttons.Add(button);
                     pages.Add(page);
                 }
                 var tabGroup = group.AddComponent<TabGroupBhv>();
-                SetField(tabGroup, "m_tabs", tabs);
+                Set(tabGroup, "m_tabs", tabs);
                 Player.RunFrame(0.02f);
                 Assert.True(pages[0].activeSelf);
                 Assert.False(pages[1].activeSelf);

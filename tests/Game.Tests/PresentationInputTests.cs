@@ -2,34 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Assets.Code.Inputs;
-using System.Reflection;
 using Assets.Code.Options;
 using Assets.Code.Platform;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Presentation
 {
     internal static class InputSystemStart
     {
         /// <summary>
-        /// InputSystemBhv started as the installer does in a player not started with -batchmode, with an empty prompt map and a
-        /// PlayerInput (by default on the system's object, over an empty action asset) as its prefab holds them.
+        /// InputSystemBhv started as the installer does in a player not started with -batchmode, with what the start's prefab
+        /// holds (an empty prompt map, a PlayerInput over the start's input actions).
         /// </summary>
-        public static InputSystemBhv StartInput(SystemsUnderTest systems, ButtonPromptMap prompts, PlayerInput unityInput = null)
-        {
-            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
-                typeof(ButtonPromptMap).GetField(icons, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prompts, new ButtonPromptMap.InputIconEntry[0]);
-            return systems.Start<InputSystemBhv>(input =>
-            {
-                unityInput ??= input.gameObject.AddComponent<PlayerInput>();
-                unityInput.actions ??= ScriptableObject.CreateInstance<InputActionAsset>();
-                typeof(InputSystemBhv).GetField("m_iconMap", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, prompts);
-                typeof(InputSystemBhv).GetField("m_unityInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput);
-                typeof(InputSystemBhv).GetField("m_defaultInputActions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(input, unityInput.actions);
-            });
-        }
+        public static InputSystemBhv StartInput(SystemsUnderTest systems) => systems.Start<InputSystemBhv>(input => FillInputSystem(input, input.gameObject));
     }
 
     /// <summary>
@@ -106,21 +94,19 @@ namespace Game.Tests.Presentation
     {
         private readonly SteamBehindLicenceCheck m_platform;
         private readonly SystemsUnderTest m_systems = new SystemsUnderTest();
-        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
 
         public PresentationInputSystemTests() { m_platform = new SteamBehindLicenceCheck(); }
 
         public void Dispose()
         {
             m_systems.Dispose();
-            UnityEngine.Object.DestroyImmediate(m_prompts);
             m_platform.Dispose();
         }
 
         [Fact]
         public void FocusStartsUnfocusedOnThePlatformsDeviceAndFollowsFocusEvents()
         {
-            InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts);
+            InputSystemBhv input = InputSystemStart.StartInput(m_systems);
             Assert.Equal(InputSystemBhv.InputFocus.NO_FOCUS, input.Focus);
             Assert.Equal(PlatformMgr.Instance.PreferredInputDeviceType, input.ActiveInputDevice);
 
@@ -132,31 +118,19 @@ namespace Game.Tests.Presentation
         public void ARebindingSavedToTheProfileFolderIsRestoredByLoading()
         {
             using var folder = new TempWorkingFolder();
-            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
-            InputAction confirm = asset.AddActionMap(InputSystemBhv.MAP_UI).AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
-            var player = new GameObject("PlayerInput");
-            try
-            {
-                var playerInput = player.AddComponent<PlayerInput>();
-                playerInput.actions = asset;
-                InputSystemBhv input = InputSystemStart.StartInput(m_systems, m_prompts, playerInput);
+            InputSystemBhv input = InputSystemStart.StartInput(m_systems);
+            InputAction submit = input.GetComponent<PlayerInput>().actions.FindAction("Submit");
 
-                input.LoadBindingsFromJson(folder.Root);
-                Assert.Equal("<Keyboard>/enter", confirm.bindings[0].effectivePath);
+            input.LoadBindingsFromJson(folder.Root);
+            Assert.Equal("<Keyboard>/enter", submit.bindings[0].effectivePath);
 
-                confirm.ApplyBindingOverride(0, "<Keyboard>/space");
-                input.SaveBindingsToJson(folder.Root);
-                confirm.RemoveAllBindingOverrides();
-                input.LoadBindingsFromJson(folder.Root);
+            submit.ApplyBindingOverride(0, "<Keyboard>/space");
+            input.SaveBindingsToJson(folder.Root);
+            submit.RemoveAllBindingOverrides();
+            input.LoadBindingsFromJson(folder.Root);
 
-                Assert.True(File.Exists(Path.Combine(folder.Root, InputSystemBhv.GetSaveFilename())));
-                Assert.Equal("<Keyboard>/space", confirm.bindings[0].effectivePath);
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(player);
-                UnityEngine.Object.DestroyImmediate(asset);
-            }
+            Assert.True(File.Exists(Path.Combine(folder.Root, InputSystemBhv.GetSaveFilename())));
+            Assert.Equal("<Keyboard>/space", submit.bindings[0].effectivePath);
         }
     }
 }

@@ -1,11 +1,11 @@
 using System;
-using System.Reflection;
 using Assets.Code.Inputs;
 using Assets.Code.UI.Screens;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Presentation
 {
@@ -18,13 +18,12 @@ namespace Game.Tests.Presentation
         private readonly GameObject m_layerPrefab;
         private readonly GameObject m_screenPrefab;
         private readonly ScreenStackBhv m_stack;
-        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
 
         public PresentationScreenTests()
         {
             m_eventSystem.AddComponent<EventSystem>();
             m_platform = new SteamBehindLicenceCheck();
-            InputSystemStart.StartInput(m_systems, m_prompts);
+            InputSystemStart.StartInput(m_systems);
             m_layerPrefab = Player.CreatePrefab("Layer", go => { go.AddComponent<RectTransform>(); go.AddComponent<Canvas>(); });
             m_screenPrefab = Player.CreatePrefab("TestScreen", go => { go.AddComponent<RectTransform>(); go.AddComponent<UiScreenBhv>(); });
             m_stack = m_systems.Start<ScreenStackBhv>(stack =>
@@ -46,12 +45,8 @@ namespace Game.Tests.Presentation
             UnityEngine.Object.DestroyImmediate(m_eventSystem);
             UnityEngine.Object.DestroyImmediate(m_screenPrefab);
             UnityEngine.Object.DestroyImmediate(m_layerPrefab);
-            UnityEngine.Object.DestroyImmediate(m_prompts);
             m_platform.Dispose();
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void ASceneScreenPushedOnALayerOpensAndARightClickClosesIt()

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.StandIn;
 using UnityEngine.Timeline;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.Presentation
 {
@@ -43,9 +43,6 @@ namespace Game.Tests.Presentation
         {
             for (int i = 0; i < count; i++) Player.RunFrame(0.1f);
         }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void HoveringPlaysTheIntroThenTheIdleAndLeavingMidwayPlaysTheOutro()

@@ -34,6 +34,7 @@ using Assets.Code.Utils.Serialization;
 using Game.Tests.Actors;
 using Game.Tests.Combat;
 using Game.Tests.Presentation;
+using Game.Tests.Start;
 using LoadingSequencer.Src;
 using Newtonsoft.Json.Linq;
 using Steamworks;
@@ -42,6 +43,7 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
+using static UnityPlayer.StartAssets;
 
 namespace Game.Tests.World
 {
@@ -60,8 +62,6 @@ namespace Game.Tests.World
         private readonly LoadSequencer m_starts = new LoadSequencer();
 
         private readonly SystemsUnderTest m_input = new SystemsUnderTest();
-        private readonly ButtonPromptMap m_prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
-        private readonly InputActionAsset m_actions = ScriptableObject.CreateInstance<InputActionAsset>();
 
         public SaveVersionTests()
         {
@@ -70,19 +70,15 @@ namespace Game.Tests.World
             SteamLocalClient.DataPath = m_folder.Root;
             PlatformMgr.Initialize();
 
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Game.slnx"))) root = Path.GetDirectoryName(root);
-            m_shipped = Path.Combine(root, "Data", "AddressableResources");
+            m_shipped = Path.Combine(StartHarness.RepoRoot, "Data", "AddressableResources");
             StandInCatalog.RegisterTextFiles(m_shipped, "Data/");
             // What the scene manager records once the first scene is up: its name (the start's launch scene).
             m_scenes = new GameObject("scenes").AddComponent<TalbeVikSceneManagerBhv>();
             typeof(SingletonMonoBehaviour<TalbeVikSceneManagerBhv>).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, m_scenes);
             typeof(TalbeVikSceneManagerBhv).GetProperty("StartingSceneName").SetValue(m_scenes, "rh_launch");
 
-            var playerInput = m_input.Start<PlayerInput>();
-            playerInput.actions = m_actions;
-            InputSystemStart.StartInput(m_input, m_prompts, playerInput);
-            m_systems = new ActorSystems(typeof(InnBhv).Assembly.GetTypes().Where(IsLibrary).Select(t => t.FullName).ToArray());
+            InputSystemStart.StartInput(m_input);
+            m_systems = new ActorSystems(typeof(InnBhv).Assembly.GetTypes().Where(ActorSystems.IsLibrary).Select(t => t.FullName).ToArray());
             m_rules = new InstalledRules(RulesType.GetInstances().Select(type => type.m_CreateRulesLambda(type == RulesType.INVENTORY ? "m_goldId,gold\nm_defaultSize,8" : "")).ToArray());
             // The libraries load what their text databases find: no data files in this working folder.
             var libraryStarts = new LoadSequencer();
@@ -115,19 +111,6 @@ namespace Game.Tests.World
             m_systems.Get<LibraryInnTables>().AddLibraryElement(new Table<InnDefinitionOption, string>("default", "m_chances,1\nm_ids,inn\nm_types,inn"));
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
-        private static bool IsLibrary(Type type)
-        {
-            if (type.IsAbstract || type.ContainsGenericParameters) return false;
-            for (Type b = type.BaseType; b != null; b = b.BaseType)
-            {
-                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Library<,>)) return true;
-            }
-            return false;
-        }
-
         public void Dispose()
         {
             // The game's update finishes the inn's save, so the next test's save is not queued behind it.
@@ -139,8 +122,6 @@ namespace Game.Tests.World
             UnityEngine.Object.DestroyImmediate(m_run);
             m_systems.Dispose();
             m_input.Dispose();
-            UnityEngine.Object.DestroyImmediate(m_prompts);
-            UnityEngine.Object.DestroyImmediate(m_actions);
             m_rules.Dispose();
             GameModeMgr.Instance.TeardownSingleton();
             m_scenes.TeardownSingleton();
@@ -164,11 +145,13 @@ namespace Game.Tests.World
             for (DateTime deadline = DateTime.UtcNow.AddSeconds(10); !done() && DateTime.UtcNow < deadline; Thread.Sleep(1)) Player.RunFrame(0.02f);
         }
 
-        /// <summary>The game, in the inn mode in a run of a started campaign, visits the inn to its SAVE state; answers the run file written.</summary>
-        private static string VisitTheInnInARun()
+        // An inn visit in a run of a started campaign, in the inn mode, to its SAVE state: the run's party is empty when the inn
+        // opens, so the run log ends the run as a party wipe; the inn's save writes the run with the shipped version number and
+        // that entry, which reads back as the same entry.
+        [Fact]
+        public void TheInnSavesTheRunWithTheShippedVersionNumberAndTheRunLogsPartyWipeEnd()
         {
-            string[] earlierRuns = RunFiles();
-            typeof(GameModeMgr).GetField("m_CurrentMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameModeMgr.Create(), GameModeType.INN);
+            Set(GameModeMgr.Create(), "m_CurrentMode", GameModeType.INN);
             CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
             RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
 
@@ -178,35 +161,20 @@ namespace Game.Tests.World
             InnBhv.Instance.NextState(); // the inn's screen, once loaded
             RunFramesUntil(() => InnBhv.Instance.GetInnState() == InnState.WAIT_TO_CLOSE_RESULTS);
             Assert.Equal(InnState.WAIT_TO_CLOSE_RESULTS, InnBhv.Instance.GetInnState());
-
             InnBhv.Instance.NextState();
             RunFramesUntil(() => InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER);
             Assert.Equal(InnState.WAIT_ON_PLAYER, InnBhv.Instance.GetInnState());
 
-            return RunFiles().Except(earlierRuns).Single();
-        }
-
-        [Fact]
-        public void TheInnSavesTheRunWithTheShippedVersionNumberAndWaitsOnThePlayer()
-        {
-            string run = VisitTheInnInARun();
+            string run = Assert.Single(RunFiles());
             Assert.True(File.Exists(Path.GetDirectoryName(run) + RunSaveFile.INN.m_FilePath));
+            JObject saved = JObject.Parse(File.ReadAllText(run));
             int shipped = int.Parse(File.ReadAllText(Path.Combine(m_shipped, "Version", "changeset_text.txt")));
-            Assert.Equal(shipped, (int)JObject.Parse(File.ReadAllText(run))[RunSaveFile.VERSION.GetName()]["BuildVersion"]);
-        }
-
-        // Run end: the run's party is empty when the inn opens, so the run log ends the run as a party wipe;
-        // the inn's save writes the entry and it reads back as the same entry.
-        [Fact]
-        public void AnInnReachedWithAWipedPartyEndsTheRunLogAndTheRunSaveKeepsIt()
-        {
-            string run = VisitTheInnInARun();
-
+            Assert.Equal(shipped, (int)saved[RunSaveFile.VERSION.GetName()]["BuildVersion"]);
             RunLogEntryBase end = Assert.Single(QueryRunLogChapter.Trigger(null, true).DisplayedLogEntries);
             Assert.Equal(RunLogEntryType.END_RUN, end.m_RunLogEntryType);
             Assert.Equal("inn_end_run_travelogue_entry_party_wipe", (string)end.ToJson()["m_entryLocId"]);
-            JToken saved = JObject.Parse(File.ReadAllText(run))[RunSaveFile.RUN_LOG_MANAGER.GetName()].SelectToken("m_Chapters[0].m_Phases[0].entries[0]");
-            Assert.True(JToken.DeepEquals(end.ToJson(), RunLogEntryBase.FromJson(saved).ToJson()));
+            JToken savedEnd = saved[RunSaveFile.RUN_LOG_MANAGER.GetName()].SelectToken("m_Chapters[0].m_Phases[0].entries[0]");
+            Assert.True(JToken.DeepEquals(end.ToJson(), RunLogEntryBase.FromJson(savedEnd).ToJson()));
         }
     }
 }

@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("UnityPlayer")] // the start's event references use MakeGuid
+
 namespace FMOD.Studio
 {
     internal sealed class StudioState
@@ -154,7 +156,7 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        private static GUID MakeGuid(string path) => new GUID(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path))));
+        internal static GUID MakeGuid(string path) => new GUID(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(path))));
 
         /// <summary>Destroys the bank's instances, telling their callbacks unless the whole system is going away.</summary>
         public void Unload(bool notify = true)
