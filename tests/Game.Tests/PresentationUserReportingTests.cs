@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
+using Assets.Code.Events;
+using Assets.Code.Game.Events;
+using Assets.Code.Utils;
 using Assets.Code.Utils.Behaviors;
+using Game.Tests.Core;
 using RedExternal;
 using Unity.Cloud.UserReporting;
 using Unity.Cloud.UserReporting.Plugin;
@@ -13,13 +16,31 @@ using Xunit;
 
 namespace Game.Tests.Presentation
 {
+    // The game's installer with the run log's system alone, in place of the whole game's.
+    public class RunLogInstaller : GameInstaller
+    {
+        public override void SetupSystemResolvers()
+        {
+            m_systems.RegisterSingleton<EventManager>();
+            SetupMonoBehaviourSystemResolver<RedDebugBhv>();
+        }
+    }
+
     /// <summary>What the user-report screen attaches to a report from the files the run wrote (no upload is made here).</summary>
     public sealed class PresentationUserReportingTests : IDisposable
     {
         private readonly TempWorkingFolder m_folder = new TempWorkingFolder();
+        private readonly InstallerFixture m_fixture;
+
+        public PresentationUserReportingTests()
+        {
+            File.WriteAllText(Application.consoleLogPath, "last run"); // the engine keeps it until this run's first line
+            m_fixture = new InstallerFixture();
+        }
 
         public void Dispose()
         {
+            m_fixture.Dispose();
             RedDebug.Shutdown();
             m_folder.Dispose();
         }
@@ -27,14 +48,17 @@ namespace Game.Tests.Presentation
         [Fact]
         public void AReportAfterARunThatLoggedCarriesThePlayerLogAndTheNewestRunLog()
         {
-            File.WriteAllText(Application.consoleLogPath, "last run"); // the engine keeps it until this run's first line
-            // RedDebugBhv opens the file source on Windows players only; elsewhere the test opens that same source.
-            if (Application.platform == RuntimePlatform.WindowsPlayer) RedDebugBhv.DoRedDebugInitialization();
-            else RedDebug.Initialize(new FileExternalLogSource(), false, null, null);
-            RedDebug.Log("Run", "older run");
-            Thread.Sleep(50);
-            RedDebug.StartNewLog(); // what RedDebugBhv does after a game over
-            RedDebug.Log("Run", "newest run");
+            // RedDebugBhv, installed as the game installs it, opens the run log's file source on Windows players only;
+            // elsewhere the test opens that same source.
+            GameInstaller installer = m_fixture.Install<RunLogInstaller>("{ \"RedDebugBhv\": [\"EventManager\"] }");
+            InstallerFixture.RunFrames(2);
+            Assert.Equal(InstallerState.Loaded, installer.State);
+            if (Application.platform != RuntimePlatform.WindowsPlayer) RedDebug.Initialize(new FileExternalLogSource(), false, null, null);
+            RedDebug.Log(TextBasedEditorPrefsBaseType.RUN_TAG, "older run");
+            string[] olderLogs = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "TalbeVikGameLogs"));
+            EventGameOver.Trigger(null, null, new List<uint>()); // out of combat, RedDebugBhv starts the next run's log at once
+            foreach (string log in olderLogs) File.SetLastWriteTime(log, DateTime.Now.AddMinutes(-1));
+            RedDebug.Log(TextBasedEditorPrefsBaseType.RUN_TAG, "newest run");
             UserReport report = null;
             UnityUserReporting.CurrentClient.CreateUserReport(r => report = r);
             var jira = new List<JIRAReportAttachment>();
