@@ -403,7 +403,7 @@ namespace UnityPlayer
         }
 
         // A reference to an event of the shipped banks: FMOD Studio gives each path its GUID (the FMOD stand-in's banks
-        // give it by their own rule).
+        // give the one BankState.MakeGuid makes).
         private static EventReference Event(string path) => new EventReference { Guid = FMOD.Studio.BankState.MakeGuid(path) };
 
         private static object Get(object target, string name) =>

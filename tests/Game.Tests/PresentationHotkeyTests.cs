@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Code.Management;
 using Game.Tests.Core;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -6,12 +6,8 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using Assets.Code.Video;
-using Game.Tests.Core;
 using LoadingSequencer.Src;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Start
