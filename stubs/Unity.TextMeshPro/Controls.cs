@@ -1,4 +1,4 @@
-// Stand-in for Unity.TextMeshPro: TMP_InputField and TMP_Dropdown keep their state and raise their events.
+// Stand-in for Unity.TextMeshPro: TMP_InputField and TMP_Dropdown keep their state and raise their events (a field turned off ends its edit).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -55,6 +55,7 @@ namespace TMPro
             onEndEdit.Invoke(m_Text);
         }
 
+        protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); onDeselect.Invoke(m_Text); base.OnDeselect(eventData); }
         public virtual void OnSubmit(BaseEventData eventData)
@@ -95,6 +96,7 @@ namespace TMPro
 
         public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => SetValue(value); }
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
 

@@ -23,6 +23,8 @@ using Assets.Code.Inputs;
 using Assets.Code.Resource;
 using Assets.Code.Rules;
 using Assets.Code.Tutorial;
+using Assets.Code.UI.Options;
+using UnityEngine.Events;
 using Assets.Code.UI;
 using Assets.Code.UI.Canvases;
 using Assets.Code.UI.Dragging;
@@ -77,6 +79,10 @@ namespace UnityPlayer
             Player.RegisterScene("main_menu", BuildMainMenu);
         }
 
+        // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
+        // the scene wires them (the first-profile panel, profile select, the cinematics panel), and the options menu and
+        // patch notes prefabs the menu's common UI opens. ----
+
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
         private static void BuildMainMenu()
         {
@@ -89,14 +95,17 @@ namespace UnityPlayer
             MainMenuUiScreenBhv screen = screenObject.AddComponent<MainMenuUiScreenBhv>();
             Set(menu, "m_mainMenuBhv", screen);
             Set(screen, "m_DataContextBhv", screenObject.AddComponent<DataContextBhv>());
-            foreach (string button in new[] { "m_continueButton", "m_newGameButton", "m_playWithEditorPrefsButton", "m_profileSelectButton" })
+            var selectables = new List<Selectable>();
+            foreach (var (field, handler) in new (string, UnityAction)[] { ("m_continueButton", screen.OnContinueGameClick), ("m_newGameButton", screen.OnNewGameClick),
+                ("m_playWithEditorPrefsButton", screen.OnPlayWithEditorPrefsClicked), ("m_profileSelectButton", screen.OnProfileNameButtonPressed) })
             {
-                Button b = Child(screenObject, button.Substring(2)).AddComponent<Button>();
+                Button b = PersistentButton(screenObject, field.Substring(2), handler);
                 b.gameObject.AddComponent<CanvasGroup>();
-                Set(screen, button, b);
+                Set(screen, field, b);
+                if (field != "m_profileSelectButton") selectables.Add(b);
             }
             screen.transform.Find("profileSelectButton").gameObject.AddComponent<LocalizedTextTooltipBhv>();
-            foreach (string go in new[] { "m_buttonsGO", "m_inputBlocker", "m_viewBlocker", "m_selectOnEmptyFallback", "m_cinematicButton", "m_endCinematicButton" })
+            foreach (string go in new[] { "m_buttonsGO", "m_inputBlocker", "m_viewBlocker", "m_selectOnEmptyFallback" })
                 Set(screen, go, Child(screenObject, go.Substring(2)));
             Set(screen, "m_bottomLeftButtonGroup", Child(screenObject, "BottomLeftButtons").AddComponent<CanvasGroup>());
             foreach (string timeline in new[] { "m_openTimeline", "m_revealTimeline", "m_closeTimeline", "m_skipTimeline", "m_disclaimerShowTimeline", "m_disclaimerCloseTimeline", "m_cinematicOpen", "m_cinematicClose" })
@@ -104,25 +113,197 @@ namespace UnityPlayer
             foreach (string director in new[] { "m_disclaimerDirector", "m_gdprDirector", "m_cinematicDirector" })
                 Set(screen, director, Director(screenObject, director.Substring(2)));
             Set(screen, "m_mainCamera", MainCamera);
-            // The buttons wired to the screen's handlers in the scene: the first-profile panel's continue, the disclaimer
-            // (any press dismisses it) and quit.
-            Player.AddPersistentListener(Child(screen.transform.Find("gdprDirector").gameObject, "ContinueButton").AddComponent<Button>().onClick, screen.OnGDPRContinue);
-            Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
-            Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
-            Player.AddPersistentListener(screen.transform.Find("newGameButton").GetComponent<Button>().onClick, screen.OnNewGameClick);
-
-            ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
-            Set(screen, "m_profileSelectBhv", profiles);
-            Set(profiles, "m_mainMenuScreenBhv", screen);
-            Set(profiles, "m_profileSelectPanel", Director(profiles.gameObject));
-            foreach (string timeline in new[] { "m_profileSelectIn", "m_profileSelectOut", "m_createProfileIn", "m_createProfileOut" })
-                Set(profiles, timeline, Timeline(timeline.Substring(2)));
-            Set(profiles, "m_profileItemPool", Pool(Child(profiles.gameObject, "ProfileItems"), "ProfileItem"));
-            Set(profiles, "m_creationWidgetBhv", ProfileCreation(profiles.gameObject));
-            Set(screen, "m_firstTimeProfileCreationBhv", ProfileCreation(screenObject));
+            // The menu's row of buttons (turned off while a panel is open, but the cinematics button, which also closes its
+            // panel), and the disclaimer (any press dismisses it).
+            foreach (var (name, handler) in new (string, UnityAction)[] { ("ExitButton", screen.OnExitGameClicked), ("SettingsButton", screen.OnSettingsPressed),
+                ("PatchNotesButton", screen.OnPatchNotesBtnClicked), ("MailingListButton", screen.HandleMailingListButton) })
+                selectables.Add(PersistentButton(screen.transform.Find("buttonsGO").gameObject, name, handler));
+            Set(screen, "m_mainMenuSelectables", selectables);
+            PersistentButton(screen.transform.Find("buttonsGO").gameObject, "CinematicsButton", screen.OnCinematicsBtnPressed);
+            PersistentButton(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton", screen.OnMainMenuPress);
+            // The cinematics panel, hidden until its button opens it: the intro (shown once seen) and the ending (once won).
+            GameObject cinematics = screen.transform.Find("cinematicDirector").gameObject;
+            cinematics.SetActive(false);
+            Set(screen, "m_cinematicButton", PersistentButton(cinematics, "IntroCinematicButton", screen.OnIntroCinematicPress).gameObject);
+            Set(screen, "m_endCinematicButton", PersistentButton(cinematics, "EndCinematicButton", screen.OnEndCinematicPress).gameObject);
+            // The first-profile panel, hidden until the screen shows it for a new profile: its create button continues past it.
+            GameObject gdpr = screen.transform.Find("gdprDirector").gameObject;
+            gdpr.SetActive(false);
+            ProfileCreationWidgetBhv firstProfile = ProfileCreation(gdpr, "ContinueButton");
+            Player.AddPersistentListener(((Button)Get(firstProfile, "m_createButton")).onClick, screen.OnGDPRContinue);
+            Set(screen, "m_firstTimeProfileCreationBhv", firstProfile);
+            ProfileSelect(screen);
             Loaded(installer);
             Loaded(screenObject);
         }
+
+        // Profile select, hidden until shown: a pooled slot per profile up to the profile rules' maximum, its close button,
+        // and the window that names a new profile.
+        private static void ProfileSelect(MainMenuUiScreenBhv screen)
+        {
+            ProfileSelectBhv profiles = Child(screen.gameObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
+            Set(screen, "m_profileSelectBhv", profiles);
+            Set(profiles, "m_mainMenuScreenBhv", screen);
+            PlayableDirector panel = Director(profiles.gameObject, "Panel");
+            panel.gameObject.SetActive(false);
+            Set(profiles, "m_profileSelectPanel", panel);
+            foreach (string timeline in new[] { "m_profileSelectIn", "m_profileSelectOut", "m_createProfileIn", "m_createProfileOut" })
+                Set(profiles, timeline, Timeline(timeline.Substring(2)));
+            PersistentButton(panel.gameObject, "CloseButton", profiles.OnExitProfileSelectButton);
+            ScrollRect scroll = UiChild(panel.gameObject, "Scroll").AddComponent<ScrollRect>();
+            Set(profiles, "m_profilesScroll", scroll);
+            GameObjectPoolBhv pool = UiChild(scroll.gameObject, "ProfileItems").AddComponent<GameObjectPoolBhv>();
+            scroll.content = pool.GetComponent<RectTransform>();
+            pool.prefab = ProfileItem(profiles, scroll);
+            Set(profiles, "m_profileItemPool", pool);
+            GameObject window = Director(profiles.gameObject, "ProfileCreation").gameObject;
+            window.SetActive(false);
+            ProfileCreationWidgetBhv creation = ProfileCreation(window, "CreateButton");
+            Player.AddPersistentListener(((Button)Get(creation, "m_createButton")).onClick, profiles.OnProfileCreated);
+            PersistentButton(window, "CancelButton", profiles.OnCreateNewProfileCancel);
+            Set(profiles, "m_creationWidgetBhv", creation);
+        }
+
+        // A profile slot (the pool's hidden template): pressing it selects its profile, or names a new one when empty; its
+        // name field, edit and delete buttons rename and remove the profile.
+        private static GameObject ProfileItem(ProfileSelectBhv profiles, ScrollRect scroll)
+        {
+            GameObject item = UiChild(profiles.gameObject, "ProfileItem");
+            item.SetActive(false);
+            ProfileSelectItemBhv slot = item.AddComponent<ProfileSelectItemBhv>();
+            Player.AddPersistentListener(item.AddComponent<Button>().onClick, profiles.OnProfileSelected, slot);
+            Set(slot, "m_selectedOutline", item.AddComponent<Outline>());
+            Set(slot, "m_dataContextBhv", item.AddComponent<DataContextBhv>());
+            Set(slot, "m_selectOnEmptyNavBhv", item.AddComponent<SelectOnEmptyFallbackBhv>());
+            Set(slot, "m_selectedSeal", Child(item, "SelectedSeal"));
+            Set(slot, "m_createdBG", Child(item, "CreatedBG"));
+            Set(slot, "m_scrollRect", scroll);
+            TMP_InputField name = Child(item, "Name").AddComponent<TMP_InputField>();
+            Player.AddPersistentListener(name.onEndEdit, slot.OnEditNameComplete);
+            Set(slot, "m_nameInputField", name);
+            PersistentButton(item, "EditNameButton", slot.OnEditNameButtonPressed);
+            PersistentButton(item, "DeleteButton", slot.OnDeleteProfilePressed);
+            return item;
+        }
+
+        // The profile naming widget: its name field and edit button, language choice, analytics toggle, and the create
+        // button that saves the name.
+        private static ProfileCreationWidgetBhv ProfileCreation(GameObject widget, string createButton)
+        {
+            ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
+            TMP_InputField name = Child(widget, "Name").AddComponent<TMP_InputField>();
+            Player.AddPersistentListener(name.onEndEdit, creation.OnEditNameComplete);
+            Player.AddPersistentListener(name.onDeselect, creation.OnNameDeselect);
+            Set(creation, "m_nameInputLabel", name);
+            PersistentButton(widget, "EditNameButton", creation.OnEditNameButtonPressed);
+            Set(creation, "m_languageDropdownBhv", LanguageWidget(widget));
+            Toggle analytics = Child(widget, "Analytics").AddComponent<Toggle>();
+            Player.AddPersistentListener(analytics.onValueChanged, creation.OnGDPRAnalyticsToggle);
+            Set(creation, "m_analyticsToggle", analytics);
+            Set(creation, "m_analyticsCheckLabel", Child(widget, "AnalyticsLabel").AddComponent<TextMeshProUGUI>());
+            Set(creation, "m_createButton", PersistentButton(widget, createButton, creation.OnAddProfileContinue));
+            return creation;
+        }
+
+        // The language dropdown: its template list, and each choice sent to the widget.
+        private static LanguageWidgetBhv LanguageWidget(GameObject parent)
+        {
+            LanguageWidgetBhv language = Child(parent, "Language").AddComponent<LanguageWidgetBhv>();
+            TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
+            dropdown.template = UiChild(language.gameObject, "Template").GetComponent<RectTransform>();
+            Player.AddPersistentListener(dropdown.onValueChanged, language.OnLanguageSelectionChanged);
+            Set(language, "m_dropdown", dropdown);
+            return language;
+        }
+
+        // The screens the common UI opens from the main menu.
+        private static void MainMenuScreens(CommonUiBhv common)
+        {
+            Set(common, "m_optionsMenuPrefab", OptionsMenu());
+            Set(common, "m_patchNotesPrefab", PatchNotes());
+        }
+
+        // The options menu: a tab per option group (button, page, layout), the slider and toggle rows the screen spawns for
+        // each option (wired to its handlers), the graphics quality slider and the language choice; its back button closes it.
+        private static GameObject OptionsMenu() => Player.CreatePrefab("OptionsMenu", go =>
+        {
+            go.AddComponent<RectTransform>();
+            OptionsMenuUiBhv options = go.AddComponent<OptionsMenuUiBhv>();
+            Set(options, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            GameObject tabsParent = UiChild(go, "Tabs");
+            Set(options, "m_tabsParent", tabsParent.transform);
+            var tabs = new List<OptionsMenuUiBhv.OptionsTab>();
+            foreach (OptionsValue.OptionGroup group in new[] { OptionsValue.OptionGroup.GAME, OptionsValue.OptionGroup.AUDIO, OptionsValue.OptionGroup.GRAPHICS, OptionsValue.OptionGroup.CONTROL })
+            {
+                Button button = Child(tabsParent, group + "Tab").AddComponent<Button>();
+                OptionsTabBtnBhv tab = button.gameObject.AddComponent<OptionsTabBtnBhv>();
+                CanvasGroup highlight = Child(button.gameObject, "Highlight").AddComponent<CanvasGroup>();
+                Set(tab, "m_button", button);
+                Set(tab, "m_highlightCanvasGroup", highlight);
+                // The group's page (shown while its tab is chosen), and the layout its rows are spawned into (kept active,
+                // as the rows read their controls when spawned).
+                GameObject page = UiChild(go, group + "Page");
+                tabs.Add(new OptionsMenuUiBhv.OptionsTab { m_group = group, m_button = button, m_page = page, m_layout = UiChild(go, group + "Layout").transform, m_highlightCanvasGroup = highlight });
+            }
+            Set(options, "m_tabs", tabs);
+            Set(options, "m_optionsSliderPool", OptionRows(go, "SliderRow", row => Player.AddPersistentListener(UiChild(row, "Slider").AddComponent<Slider>().onValueChanged, options.OnSliderValueChanged, row)));
+            Set(options, "m_optionsTogglePool", OptionRows(go, "ToggleRow", row => Player.AddPersistentListener(Child(row, "Toggle").AddComponent<Toggle>().onValueChanged, options.OnOptionsToggle, row)));
+            LanguageWidget(tabs[0].m_layout.gameObject);
+            Slider quality = UiChild(tabs[2].m_layout.gameObject, "Quality").AddComponent<Slider>();
+            Set(quality, "m_WholeNumbers", true);
+            QualityLevelSliderBhv qualityLevel = quality.gameObject.AddComponent<QualityLevelSliderBhv>();
+            Set(qualityLevel, "m_dataContextBhv", quality.gameObject.AddComponent<DataContextBhv>());
+            Player.AddPersistentListener(quality.onValueChanged, qualityLevel.HandleValueChanged);
+            PersistentButton(go, "BackButton", options.TryCloseScreen);
+            Loaded(go);
+        });
+
+        // A pool of option rows whose template is a hidden row of the screen: its label data, tooltip and control.
+        private static GameObjectPoolBhv OptionRows(GameObject screen, string name, Action<GameObject> control)
+        {
+            GameObject row = UiChild(screen, name);
+            row.SetActive(false);
+            OptionsPoolItemBhv item = row.AddComponent<OptionsPoolItemBhv>();
+            Set(item, "m_dataContextBhv", row.AddComponent<DataContextBhv>());
+            Set(item, "m_tooltipObject", Child(row, "Tooltip"));
+            control(row);
+            GameObjectPoolBhv pool = UiChild(screen, name + "s").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = row;
+            return pool;
+        }
+
+        // The patch notes: their text (a page per header) in a scroll view, the page buttons, feedback, and close.
+        private static GameObject PatchNotes() => Player.CreatePrefab("PatchNotes", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            PatchNotesWidgetBhv notes = go.AddComponent<PatchNotesWidgetBhv>();
+            Set(notes, "m_uiBhv", screen);
+            ScrollRect scroll = UiChild(go, "Scroll").AddComponent<ScrollRect>();
+            Set(notes, "m_scroll", scroll);
+            GameObject text = UiChild(scroll.gameObject, "Text");
+            scroll.content = text.GetComponent<RectTransform>();
+            Set(notes, "m_patchNotesText", text.AddComponent<TextMeshProUGUI>());
+            Set(notes, "m_patchNotesTextFile", new TextAsset("<style=\"Header\">#{patch_notes_title}\n#{patch_notes_text}") { name = "patch_notes" });
+            foreach (var (name, handler) in new (string, UnityAction)[] { ("PreviousButton", notes.TryPreviousPage), ("NextButton", notes.TryNextPage), ("FeedbackButton", notes.OnFeedbackPressed), ("CloseButton", screen.TryCloseScreen) })
+                PersistentButton(go, name, handler);
+            Loaded(go);
+        });
+
+        private static Button PersistentButton(GameObject parent, string name, UnityAction handler)
+        {
+            Button button = Child(parent, name).AddComponent<Button>();
+            Player.AddPersistentListener(button.onClick, handler);
+            return button;
+        }
+
+        private static GameObject UiChild(GameObject parent, string name)
+        {
+            GameObject child = Child(parent, name);
+            child.AddComponent<RectTransform>();
+            return child;
+        }
+        // ---- end of main menu ----
 
         // A confirmation dialog screen: its text, and its buttons wired to the dialog's handlers.
         private static GameObject ConfirmationDialog() => Player.CreatePrefab("ConfirmationDialog", go =>
@@ -141,24 +322,6 @@ namespace UnityPlayer
             }
             Loaded(go);
         });
-
-        private static ProfileCreationWidgetBhv ProfileCreation(GameObject parent)
-        {
-            GameObject widget = Child(parent, "ProfileCreation");
-            widget.AddComponent<PlayableDirector>();
-            ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
-            Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
-            LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
-            TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
-            dropdown.template = new GameObject("Template", typeof(RectTransform)).GetComponent<RectTransform>();
-            dropdown.template.SetParent(language.transform, false);
-            Set(language, "m_dropdown", dropdown);
-            Set(creation, "m_languageDropdownBhv", language);
-            Set(creation, "m_analyticsToggle", Child(widget, "Analytics").AddComponent<Toggle>());
-            Set(creation, "m_createButton", Child(widget, "Create").AddComponent<Button>());
-            Set(creation, "m_analyticsCheckLabel", Child(widget, "AnalyticsLabel").AddComponent<TextMeshProUGUI>());
-            return creation;
-        }
 
         // The main camera, set by the GameInstaller prefab's camera when it is turned on.
         private static readonly ScriptableGameObjectParameter MainCamera = Named(ScriptableObject.CreateInstance<ScriptableGameObjectParameter>(), "MainCamera");
@@ -242,6 +405,7 @@ namespace UnityPlayer
                     Loaded(go);
                 }));
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
+                MainMenuScreens(s);
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
             System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());

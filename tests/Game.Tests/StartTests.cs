@@ -92,7 +92,12 @@ namespace Game.Tests.Start
                     Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
                     if (ProfileBhv.Instance.GetCurrentProfile() != null) Seen.Add("current profile");
                     break;
-                case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                case 1:
+                    // The first-profile panel's create button continues once a name is typed.
+                    var name = screen.transform.Find("gdprDirector/Name").GetComponent<TMPro.TMP_InputField>();
+                    if (name.text == "") { name.text = "Darkest"; m_step--; break; }
+                    Click(screen.transform.Find("gdprDirector/ContinueButton"));
+                    break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
                 case 3 when m_newRun: Click(screen.transform.Find("newGameButton")); break;
                 case 3: Key(UnityEngine.InputSystem.Key.F8, true); break;

@@ -14,13 +14,23 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_calls = new List<Delegate>();
 
         // Persistent listeners are those set in the inspector on a scene or prefab object (the start sets them through
-        // Player.AddPersistentListener): a method of an object, which Instantiate points at the copy of that object.
-        internal readonly List<(Object target, System.Reflection.MethodInfo method)> m_persistent = new List<(Object, System.Reflection.MethodInfo)>();
+        // Player.AddPersistentListener): a method of an object, with no argument, an object argument, or the event's own
+        // value; Instantiate points the object and the argument at their copies.
+        internal readonly List<(Object target, System.Reflection.MethodInfo method, Object argument)> m_persistent = new List<(Object, System.Reflection.MethodInfo, Object)>();
         public int GetPersistentEventCount() => m_persistent.Count;
         public void RemoveAllListeners() => m_calls.Clear();
         public override string ToString() => base.ToString() + " " + GetType().FullName;
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() { }
+
+        protected void InvokePersistent(object[] eventArgs)
+        {
+            foreach (var (target, method, argument) in m_persistent.ToArray())
+            {
+                try { if (target) method.Invoke(target, method.GetParameters().Length == 0 ? null : argument != null ? new object[] { argument } : eventArgs); }
+                catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            }
+        }
 
         protected void AddCall(Delegate d) { if (d != null) m_calls.Add(d); }
         protected void RemoveCall(Delegate d)
@@ -47,11 +57,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke()
         {
-            foreach (var (target, method) in m_persistent.ToArray())
-            {
-                try { if (target) method.Invoke(target, null); }
-                catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
-            }
+            InvokePersistent(null);
             InvokeAll(d => ((UnityAction)d)());
         }
     }
@@ -61,7 +67,11 @@ namespace UnityEngine.Events
         public UnityEvent() { }
         public void AddListener(UnityAction<T0> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-        public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
+        public void Invoke(T0 arg0)
+        {
+            InvokePersistent(new object[] { arg0 });
+            InvokeAll(d => ((UnityAction<T0>)d)(arg0));
+        }
     }
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase

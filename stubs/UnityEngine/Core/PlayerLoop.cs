@@ -33,7 +33,11 @@ namespace UnityEngine.StandIn
         // The displays the machine has (Screen.GetDisplayLayout), in the system's order; the window is put on the first.
         public static void SetDisplays(params DisplayInfo[] displays) => Screen.SetDisplays(displays);
         // What the editor's inspector sets on a scene or prefab object's event: a listener that copies of it keep.
-        public static void AddPersistentListener(Events.UnityEvent unityEvent, Events.UnityAction call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method));
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Events.UnityAction call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, null));
+        // The same with the object the inspector gives as the method's argument.
+        public static void AddPersistentListener<T>(Events.UnityEventBase unityEvent, Events.UnityAction<T> call, T argument) where T : Object => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, argument));
+        // The same with a method given the event's own value.
+        public static void AddPersistentListener<T>(Events.UnityEvent<T> unityEvent, Events.UnityAction<T> call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, null));
     }
 
     internal static class Loop

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Code.Game;
+using Assets.Code.Profile;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Options;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// The main menu's buttons and the screens they open, pressed as a player does from the start behind the licence check:
+    /// the first-profile panel, profile select, the options menu, the patch notes and the cinematics panel. A restart
+    /// runs the start again in the same folder.
+    /// </summary>
+    public class MainMenuStartTests
+    {
+        private static void Restarted(Action<string> runs)
+        {
+            string folder = StartHarness.NewFolder();
+            try { runs(folder); }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void AFirstProfileNamedAtTheFirstProfilePanelIsLoadedByNameAfterARestart() => Restarted(folder =>
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "profile Alice" }, StartHarness.Run<FirstProfilePlayer>(folder));
+            Assert.Equal(new[] { "exit code 0", "quit", "no first-profile panel", "profile Alice" }, StartHarness.Run<FirstProfilePlayer>(folder, option: "restart"));
+        });
+
+        [Fact]
+        public void ProfileSelectCreatesASecondProfileSelectsTheFirstAndRenamesIt()
+        {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "profiles First, Second; current Second", "profiles First, Second; current First",
+                "profiles Renamed, Second; current Renamed",
+            }, StartHarness.Run<ProfileSelectPlayer>());
+        }
+
+        [Fact]
+        public void MusicVolumeAndQualityChangedOnTheOptionsScreenAreKeptAfterARestart() => Restarted(folder =>
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "music 1", "quality 2" }, StartHarness.Run<OptionsPlayer>(folder));
+            Assert.Equal(new[] { "exit code 0", "quit", "music 0.25", "quality 0" }, StartHarness.Run<OptionsPlayer>(folder, option: "restart"));
+        });
+
+        [Fact]
+        public void PatchNotesAndTheCinematicsPanelOpenAndClose()
+        {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "patch notes: <style=\"Header\">Patch notes\nFixes and changes.", "patch notes closed", "cinematics panel open", "cinematics panel closed",
+            }, StartHarness.Run<PatchNotesAndCinematicsPlayer>());
+        }
+    }
+
+    // A player at the main menu: runs its steps in order, one a frame once MAIN_MENU is entered and settled; an action step
+    // is done at once, a wait step when it returns true.
+    public abstract class MainMenuPlayer : StartedPlayer
+    {
+        private readonly List<Func<bool>> m_steps = new List<Func<bool>>();
+        private int m_next;
+
+        protected static MainMenuUiScreenBhv Menu => FindObjectOfType<MainMenuUiScreenBhv>();
+        protected static ProfileInstance Current => ProfileBhv.Instance.GetCurrentProfile();
+
+        protected void Then(Action action) => m_steps.Add(() => { action(); return true; });
+        protected void When(Func<bool> done) => m_steps.Add(done);
+        protected static Transform At(string path) => Menu.transform.Find(path);
+
+        // What typing leaves in a text field.
+        protected static void TypeInto(Transform field, string text) => field.GetComponent<TMP_InputField>().text = text;
+
+        // Names the profile at the first-profile panel a new player sees, and dismisses the disclaimer.
+        protected void NameFirstProfile(string name)
+        {
+            Then(() => TypeInto(At("gdprDirector/Name"), name));
+            Then(() => Click(At("gdprDirector/ContinueButton")));
+            Then(() => Click(At("disclaimerDirector/DisclaimerButton")));
+        }
+
+        // The menu's quit button, confirmed.
+        protected void QuitGame()
+        {
+            Then(() => Click(At("buttonsGO/ExitButton")));
+            When(() => FindObjectOfType<ConfirmationDialogBhv>() != null);
+            Then(() => Click(FindObjectOfType<ConfirmationDialogBhv>().transform.Find("ConfirmButton")));
+        }
+
+        private void Update()
+        {
+            if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState() || m_next == m_steps.Count) return;
+            if (m_steps[m_next]()) m_next++;
+        }
+    }
+
+    // Names the first profile and quits; after a restart, notes whether the first-profile panel shows again and the
+    // profile's name, and quits past the disclaimer.
+    public class FirstProfilePlayer : MainMenuPlayer
+    {
+        private void Awake()
+        {
+            if (Option == "restart")
+            {
+                Then(() => Seen.Add(At("gdprDirector").gameObject.activeSelf ? "first-profile panel" : "no first-profile panel"));
+                Then(() => Click(At("disclaimerDirector/DisclaimerButton")));
+            }
+            else NameFirstProfile("Alice");
+            Then(() => Seen.Add("profile " + Current.GetName()));
+            QuitGame();
+        }
+    }
+
+    // From profile select: presses the empty slot and names a second profile, selects the first, renames it with its edit
+    // button (Enter ends the edit), closes the list and quits.
+    public class ProfileSelectPlayer : MainMenuPlayer
+    {
+        private static ProfileSelectItemBhv Slot(string name) => FindObjectsOfType<ProfileSelectItemBhv>().First(s => name == null ? s.IsEmpty : !s.IsEmpty && s.GetProfileInstance().GetName() == name);
+
+        private static void NoteProfiles()
+        {
+            var names = Enumerable.Range(0, ProfileBhv.Instance.GetNumberOfProfiles()).Select(i => ProfileBhv.Instance.GetProfileAtIndex(i).GetName());
+            Seen.Add($"profiles {string.Join(", ", names)}; current {Current.GetName()}");
+        }
+
+        private void Awake()
+        {
+            NameFirstProfile("First");
+            Then(() => Click(At("profileSelectButton")));
+            Then(() => Click(Slot(null).transform));
+            Then(() => TypeInto(At("ProfileSelect/ProfileCreation/Name"), "Second"));
+            Then(() => Click(At("ProfileSelect/ProfileCreation/CreateButton")));
+            Then(NoteProfiles);
+            Then(() => Click(Slot("First").transform));
+            Then(NoteProfiles);
+            Then(() => Click(Slot("First").transform.Find("EditNameButton")));
+            Then(() =>
+            {
+                Transform name = Slot("First").transform.Find("Name");
+                TypeInto(name, "Renamed");
+                ExecuteEvents.Execute(name.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            });
+            Then(NoteProfiles);
+            Then(() => Click(At("ProfileSelect/Panel/CloseButton")));
+            When(() => !At("ProfileSelect/Panel").gameObject.activeSelf);
+            QuitGame();
+        }
+    }
+
+    // Opens the options from the menu, notes the music volume (audio tab) and the quality (graphics tab), sets them to
+    // 0.25 and the lowest level, closes the options with its back button and quits; after a restart only notes them.
+    public class OptionsPlayer : MainMenuPlayer
+    {
+        private static OptionsMenuUiBhv Options => FindObjectOfType<OptionsMenuUiBhv>();
+        private static Slider Music => FindObjectsOfType<OptionsPoolItemBhv>().First(row => row.GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue("option_name") == OptionsValue.MUSIC_VOLUME.m_locKey).GetComponentInChildren<Slider>();
+        private static Slider Quality => Options.transform.Find("GRAPHICSLayout/Quality").GetComponent<Slider>();
+
+        private void Awake()
+        {
+            bool restart = Option == "restart";
+            if (restart) Then(() => Click(At("disclaimerDirector/DisclaimerButton")));
+            else NameFirstProfile("Player");
+            Then(() => Click(At("buttonsGO/SettingsButton")));
+            When(() => Options != null && Options.ScreenState == UiScreenState.Open);
+            Then(() => Click(Options.transform.Find("Tabs/AUDIOTab")));
+            Then(() => Seen.Add($"music {Music.value}"));
+            Then(() => Click(Options.transform.Find("Tabs/GRAPHICSTab")));
+            Then(() => Seen.Add($"quality {Quality.value}"));
+            if (!restart) Then(() => { Music.value = 0.25f; Quality.value = 0f; });
+            Then(() => Click(Options.transform.Find("BackButton")));
+            When(() => !CommonUiBhv.Instance.IsOptionsMenuActive());
+            QuitGame();
+        }
+    }
+
+    // Opens the patch notes and closes them, then opens the cinematics panel and closes it with Escape.
+    public class PatchNotesAndCinematicsPlayer : MainMenuPlayer
+    {
+        private static PatchNotesWidgetBhv Notes => FindObjectOfType<PatchNotesWidgetBhv>();
+
+        private void Awake()
+        {
+            NameFirstProfile("Player");
+            Then(() => Click(At("buttonsGO/PatchNotesButton")));
+            When(() => Notes != null && Notes.GetComponent<UiScreenBhv>().ScreenState == UiScreenState.Open);
+            Then(() => Seen.Add("patch notes: " + Notes.GetComponentInChildren<TextMeshProUGUI>().text));
+            Then(() => Click(Notes.transform.Find("CloseButton")));
+            When(() => Notes == null);
+            Then(() => Seen.Add("patch notes closed"));
+            Then(() => Click(At("buttonsGO/CinematicsButton")));
+            Then(() => { if (Menu.IsCinematicPanelActive() && At("cinematicDirector").gameObject.activeSelf) Seen.Add("cinematics panel open"); });
+            Then(() => Key(UnityEngine.InputSystem.Key.Escape, true));
+            Then(() => Key(UnityEngine.InputSystem.Key.Escape, false));
+            When(() => !At("cinematicDirector").gameObject.activeSelf);
+            Then(() => Seen.Add("cinematics panel closed"));
+            QuitGame();
+        }
+    }
+}
