@@ -116,7 +116,7 @@ namespace UnityPlayer
             // The menu's row of buttons (turned off while a panel is open, but the cinematics button, which also closes its
             // panel), and the disclaimer (any press dismisses it).
             foreach (var (name, handler) in new (string, UnityAction)[] { ("ExitButton", screen.OnExitGameClicked), ("SettingsButton", screen.OnSettingsPressed),
-                ("PatchNotesButton", screen.OnPatchNotesBtnClicked), ("MailingListButton", screen.HandleMailingListButton) })
+                ("PatchNotesButton", screen.OnPatchNotesBtnClicked), ("ProfileButton", screen.OnProfileButtonPressed), ("MailingListButton", screen.HandleMailingListButton) })
                 selectables.Add(PersistentButton(screen.transform.Find("buttonsGO").gameObject, name, handler));
             Set(screen, "m_mainMenuSelectables", selectables);
             PersistentButton(screen.transform.Find("buttonsGO").gameObject, "CinematicsButton", screen.OnCinematicsBtnPressed);
@@ -221,7 +221,28 @@ namespace UnityPlayer
         {
             Set(common, "m_optionsMenuPrefab", OptionsMenu());
             Set(common, "m_patchNotesPrefab", PatchNotes());
+            StandInCatalog.Register(ProfileSummaryAddress, ProfileSummary());
+            Set(common, "m_profileSummaryPrefab", new AssetReferenceGameObject(ProfileSummaryAddress));
         }
+
+        private const string ProfileSummaryAddress = "AddressableResources/UI/ProfileSummary.prefab";
+
+        // The profile summary (the profile button, or Tab): the profile's totals, its achievement list, and close.
+        private static GameObject ProfileSummary() => Player.CreatePrefab("ProfileSummary", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            ProfileSummaryWidgetBhv summary = go.AddComponent<ProfileSummaryWidgetBhv>();
+            Set(summary, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            GameObject achievement = UiChild(go, "Achievement");
+            achievement.SetActive(false);
+            achievement.AddComponent<DataContextBhv>();
+            GameObjectPoolBhv achievements = UiChild(go, "Achievements").AddComponent<GameObjectPoolBhv>();
+            achievements.prefab = achievement;
+            Set(summary, "m_achievementPoolBhv", achievements);
+            PersistentButton(go, "CloseButton", screen.TryCloseScreen);
+            Loaded(go);
+        });
 
         // The options menu: a tab per option group (button, page, layout), the slider and toggle rows the screen spawns for
         // each option (wired to its handlers), the graphics quality slider and the language choice; its back button closes it.

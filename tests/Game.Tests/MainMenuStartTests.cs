@@ -57,11 +57,11 @@ namespace Game.Tests.Start
         });
 
         [Fact]
-        public void PatchNotesAndTheCinematicsPanelOpenAndClose()
+        public void PatchNotesTheProfileSummaryOnTabAndTheCinematicsPanelOpenAndClose()
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "patch notes: <style=\"Header\">Patch notes\nFixes and changes.", "patch notes closed", "cinematics panel open", "cinematics panel closed",
+                "exit code 0", "quit", "patch notes: <style=\"Header\">Patch notes\nFixes and changes.", "patch notes closed", "profile summary open", "profile summary closed", "cinematics panel open", "cinematics panel closed",
             }, StartHarness.Run<PatchNotesAndCinematicsPlayer>());
         }
     }
@@ -185,10 +185,12 @@ namespace Game.Tests.Start
         }
     }
 
-    // Opens the patch notes and closes them, then opens the cinematics panel and closes it with Escape.
+    // Opens the patch notes and closes them, opens the profile summary with Tab and closes it, then opens the cinematics
+    // panel and closes it with Escape.
     public class PatchNotesAndCinematicsPlayer : MainMenuPlayer
     {
         private static PatchNotesWidgetBhv Notes => FindObjectOfType<PatchNotesWidgetBhv>();
+        private static ProfileSummaryWidgetBhv Summary => FindObjectOfType<ProfileSummaryWidgetBhv>();
 
         private void Awake()
         {
@@ -199,6 +201,12 @@ namespace Game.Tests.Start
             Then(() => Click(Notes.transform.Find("CloseButton")));
             When(() => Notes == null);
             Then(() => Seen.Add("patch notes closed"));
+            Then(() => Key(UnityEngine.InputSystem.Key.Tab, true));
+            When(() => Summary != null && Summary.GetComponent<UiScreenBhv>().ScreenState == UiScreenState.Open);
+            Then(() => { Key(UnityEngine.InputSystem.Key.Tab, false); Seen.Add("profile summary open"); });
+            Then(() => Click(Summary.transform.Find("CloseButton")));
+            When(() => Summary == null);
+            Then(() => Seen.Add("profile summary closed"));
             Then(() => Click(At("buttonsGO/CinematicsButton")));
             Then(() => { if (Menu.IsCinematicPanelActive() && At("cinematicDirector").gameObject.activeSelf) Seen.Add("cinematics panel open"); });
             Then(() => Key(UnityEngine.InputSystem.Key.Escape, true));
