@@ -221,6 +221,7 @@ namespace UnityPlayer
         {
             Set(common, "m_optionsMenuPrefab", OptionsMenu());
             Set(common, "m_patchNotesPrefab", PatchNotes());
+            Set(common, "m_confirmationPrefab", ConfirmationDialog());
             StandInCatalog.Register(ProfileSummaryAddress, ProfileSummary());
             Set(common, "m_profileSummaryPrefab", new AssetReferenceGameObject(ProfileSummaryAddress));
         }
@@ -270,14 +271,49 @@ namespace UnityPlayer
             Set(options, "m_optionsSliderPool", OptionRows(go, "SliderRow", row => Player.AddPersistentListener(UiChild(row, "Slider").AddComponent<Slider>().onValueChanged, options.OnSliderValueChanged, row)));
             Set(options, "m_optionsTogglePool", OptionRows(go, "ToggleRow", row => Player.AddPersistentListener(Child(row, "Toggle").AddComponent<Toggle>().onValueChanged, options.OnOptionsToggle, row)));
             LanguageWidget(tabs[0].m_layout.gameObject);
-            Slider quality = UiChild(tabs[2].m_layout.gameObject, "Quality").AddComponent<Slider>();
+            GraphicsWidgets(tabs[2].m_layout.gameObject);
+            TMP_Dropdown handling = Dropdown(tabs[3].m_layout.gameObject, "InputDeviceHandling");
+            InputDeviceHandlingWidgetBhv handlingWidget = handling.gameObject.AddComponent<InputDeviceHandlingWidgetBhv>();
+            Set(handlingWidget, "m_dropdown", handling);
+            Player.AddPersistentListener(handling.onValueChanged, handlingWidget.OnSelectionChanged);
+            PersistentButton(go, "BackButton", options.TryCloseScreen);
+            Loaded(go);
+        });
+
+        // The graphics page's widgets: window mode, resolution (applied by its button), vsync with the frame rate choice,
+        // and quality.
+        private static void GraphicsWidgets(GameObject page)
+        {
+            TMP_Dropdown windowMode = Dropdown(page, "WindowMode", "Exclusive fullscreen", "Fullscreen window", "Window");
+            WindowModeWidgetBhv windowModeWidget = windowMode.gameObject.AddComponent<WindowModeWidgetBhv>();
+            Set(windowModeWidget, "m_dropdown", windowMode);
+            Player.AddPersistentListener(windowMode.onValueChanged, windowModeWidget.OnDropdownValueChanged);
+            TMP_Dropdown resolution = Dropdown(page, "Resolution");
+            ScreenResolutionWidgetBhv resolutionWidget = resolution.gameObject.AddComponent<ScreenResolutionWidgetBhv>();
+            Set(resolutionWidget, "m_resolutionDropdown", resolution);
+            Player.AddPersistentListener(resolution.onValueChanged, resolutionWidget.OnResolutionSelectionChanged);
+            Set(resolutionWidget, "m_resolutionUpdateButton", PersistentButton(page, "ApplyResolutionButton", resolutionWidget.UpdateResolution));
+            TMP_Dropdown frameRate = Dropdown(page, "MaxFPS");
+            MaxFPSDropdownBhv frameRateWidget = frameRate.gameObject.AddComponent<MaxFPSDropdownBhv>();
+            Set(frameRateWidget, "m_noVsyncTargetFPSOptions", new List<int> { 30, 60 });
+            Player.AddPersistentListener(frameRate.onValueChanged, frameRateWidget.OnDropdownChanged);
+            Toggle vSync = Child(page, "VSync").AddComponent<Toggle>();
+            VSyncToggleBhv vSyncWidget = vSync.gameObject.AddComponent<VSyncToggleBhv>();
+            Set(vSyncWidget, "m_toggle", vSync);
+            Set(vSyncWidget, "m_fpsDropdownBhv", frameRateWidget);
+            Slider quality = UiChild(page, "Quality").AddComponent<Slider>();
             Set(quality, "m_WholeNumbers", true);
             QualityLevelSliderBhv qualityLevel = quality.gameObject.AddComponent<QualityLevelSliderBhv>();
             Set(qualityLevel, "m_dataContextBhv", quality.gameObject.AddComponent<DataContextBhv>());
             Player.AddPersistentListener(quality.onValueChanged, qualityLevel.HandleValueChanged);
-            PersistentButton(go, "BackButton", options.TryCloseScreen);
-            Loaded(go);
-        });
+        }
+
+        private static TMP_Dropdown Dropdown(GameObject parent, string name, params string[] options)
+        {
+            TMP_Dropdown dropdown = Child(parent, name).AddComponent<TMP_Dropdown>();
+            foreach (string option in options) dropdown.options.Add(new TMP_Dropdown.OptionData(option));
+            return dropdown;
+        }
 
         // A pool of option rows whose template is a hidden row of the screen: its label data, tooltip and control.
         private static GameObjectPoolBhv OptionRows(GameObject screen, string name, Action<GameObject> control)
