@@ -238,9 +238,7 @@ namespace UnityPlayer
             GameObject achievement = UiChild(go, "Achievement");
             achievement.SetActive(false);
             achievement.AddComponent<DataContextBhv>();
-            GameObjectPoolBhv achievements = UiChild(go, "Achievements").AddComponent<GameObjectPoolBhv>();
-            achievements.prefab = achievement;
-            Set(summary, "m_achievementPoolBhv", achievements);
+            Set(summary, "m_achievementPoolBhv", TemplatePool(go, achievement));
             PersistentButton(go, "CloseButton", screen.TryCloseScreen);
             Loaded(go);
         });
@@ -276,6 +274,7 @@ namespace UnityPlayer
             InputDeviceHandlingWidgetBhv handlingWidget = handling.gameObject.AddComponent<InputDeviceHandlingWidgetBhv>();
             Set(handlingWidget, "m_dropdown", handling);
             Player.AddPersistentListener(handling.onValueChanged, handlingWidget.OnSelectionChanged);
+            KeyBindings(options, go, tabs[3].m_layout.gameObject);
             PersistentButton(go, "BackButton", options.TryCloseScreen);
             Loaded(go);
         });
@@ -308,6 +307,51 @@ namespace UnityPlayer
             Player.AddPersistentListener(quality.onValueChanged, qualityLevel.HandleValueChanged);
         }
 
+        // The key bindings panel (opened and closed by the control page's button): a header per action map and a row per
+        // action the player may rebind (the profile button), each with two key slots and their clear buttons; and reset.
+        private static void KeyBindings(OptionsMenuUiBhv options, GameObject screen, GameObject page)
+        {
+            PlayableDirector panel = Director(screen, "KeybindingPanel");
+            Set(options, "m_panelDirector", panel);
+            Set(options, "m_keybindingOpen", Timeline("KeybindingOpen"));
+            Set(options, "m_keybindingClose", Timeline("KeybindingClose"));
+            InputBindingsWidgetBhv bindings = Child(page, "InputBindings").AddComponent<InputBindingsWidgetBhv>();
+            Set(bindings, "m_optionsMenu", options);
+            Set(bindings, "m_validControlsList", new List<string> { "profilebutton" });
+            GameObject container = UiChild(panel.gameObject, "Keybindings");
+            container.SetActive(false);
+            Set(bindings, "m_keybindingContainer", container);
+            ScrollRect scroll = UiChild(container, "Scroll").AddComponent<ScrollRect>();
+            Set(bindings, "m_scrollRect", scroll);
+            scroll.content = UiChild(scroll.gameObject, "Content").GetComponent<RectTransform>();
+            Set(bindings, "m_contentContainer", scroll.content);
+            GameObject header = UiChild(container, "Header");
+            header.SetActive(false);
+            header.AddComponent<DataContextBhv>();
+            Set(bindings, "m_headerPoolBhv", TemplatePool(container, header));
+            GameObject row = UiChild(container, "Binding");
+            row.SetActive(false);
+            RebindInputActionBhv rebind = row.AddComponent<RebindInputActionBhv>();
+            Set(rebind, "m_widgetParent", bindings);
+            Set(rebind, "m_dataContextBhv", row.AddComponent<DataContextBhv>());
+            for (int slot = 0; slot < 2; slot++)
+            {
+                Player.AddPersistentListener(Child(row, "Key" + slot).AddComponent<Button>().onClick, rebind.OnInputActionSelected, slot);
+                Player.AddPersistentListener(Child(row, "Clear" + slot).AddComponent<Button>().onClick, rebind.ClearBinding, slot);
+            }
+            Set(bindings, "m_inputActionPoolBhv", TemplatePool(container, row));
+            PersistentButton(page, "KeybindingsButton", bindings.ToggleKeybindingContainer);
+            PersistentButton(container, "CloseButton", bindings.ToggleKeybindingContainer);
+            PersistentButton(container, "ResetButton", bindings.ResetAllBindings);
+        }
+
+        private static GameObjectPoolBhv TemplatePool(GameObject parent, GameObject template)
+        {
+            GameObjectPoolBhv pool = UiChild(parent, template.name + "Pool").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = template;
+            return pool;
+        }
+
         private static TMP_Dropdown Dropdown(GameObject parent, string name, params string[] options)
         {
             TMP_Dropdown dropdown = Child(parent, name).AddComponent<TMP_Dropdown>();
@@ -324,9 +368,7 @@ namespace UnityPlayer
             Set(item, "m_dataContextBhv", row.AddComponent<DataContextBhv>());
             Set(item, "m_tooltipObject", Child(row, "Tooltip"));
             control(row);
-            GameObjectPoolBhv pool = UiChild(screen, name + "s").AddComponent<GameObjectPoolBhv>();
-            pool.prefab = row;
-            return pool;
+            return TemplatePool(screen, row);
         }
 
         // The patch notes: their text (a page per header) in a scroll view, the page buttons, feedback, and close.
@@ -579,7 +621,8 @@ namespace UnityPlayer
             defaults.AddAction(CommonUiBhv.INPUT_ACTION_ANY_KEY, InputActionType.Button, "<Keyboard>/anyKey");
             defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
             defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
-            defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
+            // The binding the key bindings panel lets the player change, with the id the asset keeps for it across starts.
+            defaults.AddAction("ProfileButton", InputActionType.Button).AddBinding(new InputBinding("<Keyboard>/tab") { id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("ProfileButton"))) });
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             return asset;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Profile;
 using Assets.Code.UI;
@@ -50,10 +51,10 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void MusicVolumeAndQualityChangedOnTheOptionsScreenAreKeptAfterARestart() => Restarted(folder =>
+        public void MusicVolumeQualityAndAKeyBindingChangedOnTheOptionsScreenAreKeptAfterARestart() => Restarted(folder =>
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "music 1", "quality 2" }, StartHarness.Run<OptionsPlayer>(folder));
-            Assert.Equal(new[] { "exit code 0", "quit", "music 0.25", "quality 0" }, StartHarness.Run<OptionsPlayer>(folder, option: "restart"));
+            Assert.Equal(new[] { "exit code 0", "quit", "music 1", "quality 2", "profile button key Tab" }, StartHarness.Run<OptionsPlayer>(folder));
+            Assert.Equal(new[] { "exit code 0", "quit", "music 0.25", "quality 0", "profile button key H" }, StartHarness.Run<OptionsPlayer>(folder, option: "restart"));
         });
 
         [Fact]
@@ -159,13 +160,15 @@ namespace Game.Tests.Start
         }
     }
 
-    // Opens the options from the menu, notes the music volume (audio tab) and the quality (graphics tab), sets them to
-    // 0.25 and the lowest level, closes the options with its back button and quits; after a restart only notes them.
+    // Opens the options from the menu and notes the music volume (audio tab), the quality (graphics tab) and the profile
+    // button's key (control tab, key bindings); sets them to 0.25, the lowest level and H (pressed after choosing the
+    // key's slot), closes the options with its back button and quits. After a restart only notes them.
     public class OptionsPlayer : MainMenuPlayer
     {
         private static OptionsMenuUiBhv Options => FindObjectOfType<OptionsMenuUiBhv>();
-        private static Slider Music => FindObjectsOfType<OptionsPoolItemBhv>().First(row => row.GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue("option_name") == OptionsValue.MUSIC_VOLUME.m_locKey).GetComponentInChildren<Slider>();
+        private static Slider Music => FindObjectsOfType<OptionsPoolItemBhv>().First(row => row.GetComponent<DataContextBhv>().GetStringValue("option_name") == OptionsValue.MUSIC_VOLUME.m_locKey).GetComponentInChildren<Slider>();
         private static Slider Quality => Options.transform.Find("GRAPHICSLayout/Quality").GetComponent<Slider>();
+        private static RebindInputActionBhv ProfileKey => FindObjectOfType<RebindInputActionBhv>();
 
         private void Awake()
         {
@@ -178,7 +181,18 @@ namespace Game.Tests.Start
             Then(() => Seen.Add($"music {Music.value}"));
             Then(() => Click(Options.transform.Find("Tabs/GRAPHICSTab")));
             Then(() => Seen.Add($"quality {Quality.value}"));
-            if (!restart) Then(() => { Music.value = 0.25f; Quality.value = 0f; });
+            Then(() => Click(Options.transform.Find("Tabs/CONTROLTab")));
+            Then(() => Click(Options.transform.Find("CONTROLLayout/KeybindingsButton")));
+            Then(() => Seen.Add("profile button key " + ProfileKey.GetComponent<DataContextBhv>().GetStringValue("first_key_label")));
+            if (!restart)
+            {
+                Then(() => { Music.value = 0.25f; Quality.value = 0f; });
+                Then(() => Click(ProfileKey.transform.Find("Key0")));
+                Then(() => Key(UnityEngine.InputSystem.Key.H, true));
+                Then(() => Key(UnityEngine.InputSystem.Key.H, false));
+                When(() => !FindObjectOfType<InputBindingsWidgetBhv>().IsBinding());
+            }
+            Then(() => Click(Options.transform.Find("KeybindingPanel/Keybindings/CloseButton")));
             Then(() => Click(Options.transform.Find("BackButton")));
             When(() => !CommonUiBhv.Instance.IsOptionsMenuActive());
             QuitGame();

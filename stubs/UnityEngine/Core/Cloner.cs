@@ -139,7 +139,7 @@ namespace UnityEngine
             }
             if (dst is ISerializationCallbackReceiver rd && !(dst is UnityEventBase)) Guard(rd.OnAfterDeserialize);
         }
-        Object Copied(Object o) => o != null && m_map.TryGetValue(o, out var copied) ? copied : o;
+        object Copied(object o) => o is Object u && u != null && m_map.TryGetValue(u, out var copied) ? copied : o;
         static void Guard(Action a) { try { a(); } catch (Exception ex) { Debug.LogException(ex); } }
 
         object CopyValue(object v, Type declared, bool serializedOnly, out bool ok)
@@ -164,7 +164,7 @@ namespace UnityEngine
                 // Runtime listeners are not copied by the engine; persistent ones are, pointed at the copied objects.
                 var copyEvent = (UnityEventBase)Activator.CreateInstance(t, true);
                 foreach (var (target, method, argument) in ue.m_persistent)
-                    copyEvent.m_persistent.Add((Copied(target), method, Copied(argument)));
+                    copyEvent.m_persistent.Add(((Object)Copied(target), method, Copied(argument)));
                 return m_plain[v] = copyEvent;
             }
             if (v is Array a)

@@ -14,9 +14,10 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_calls = new List<Delegate>();
 
         // Persistent listeners are those set in the inspector on a scene or prefab object (the start sets them through
-        // Player.AddPersistentListener): a method of an object, with no argument, an object argument, or the event's own
-        // value; Instantiate points the object and the argument at their copies.
-        internal readonly List<(Object target, System.Reflection.MethodInfo method, Object argument)> m_persistent = new List<(Object, System.Reflection.MethodInfo, Object)>();
+        // Player.AddPersistentListener): a method of an object, with no argument, the argument the inspector gives (an
+        // object, number, string or bool), or the event's own value; Instantiate points the object and an object argument
+        // at their copies.
+        internal readonly List<(Object target, System.Reflection.MethodInfo method, object argument)> m_persistent = new List<(Object, System.Reflection.MethodInfo, object)>();
         public int GetPersistentEventCount() => m_persistent.Count;
         public void RemoveAllListeners() => m_calls.Clear();
         public override string ToString() => base.ToString() + " " + GetType().FullName;

@@ -34,8 +34,8 @@ namespace UnityEngine.StandIn
         public static void SetDisplays(params DisplayInfo[] displays) => Screen.SetDisplays(displays);
         // What the editor's inspector sets on a scene or prefab object's event: a listener that copies of it keep.
         public static void AddPersistentListener(Events.UnityEventBase unityEvent, Events.UnityAction call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, null));
-        // The same with the object the inspector gives as the method's argument.
-        public static void AddPersistentListener<T>(Events.UnityEventBase unityEvent, Events.UnityAction<T> call, T argument) where T : Object => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, argument));
+        // The same with the argument the inspector gives the method.
+        public static void AddPersistentListener<T>(Events.UnityEventBase unityEvent, Events.UnityAction<T> call, T argument) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, argument));
         // The same with a method given the event's own value.
         public static void AddPersistentListener<T>(Events.UnityEvent<T> unityEvent, Events.UnityAction<T> call) => unityEvent.m_persistent.Add(((Object)call.Target, call.Method, null));
     }
