@@ -221,12 +221,33 @@ namespace UnityPlayer
         {
             Set(common, "m_optionsMenuPrefab", OptionsMenu());
             Set(common, "m_patchNotesPrefab", PatchNotes());
-            Set(common, "m_confirmationPrefab", ConfirmationDialog());
+            // The dialogs the menu and its screens ask for: notices, those the back key closes, and abandoning a run.
+            foreach (string dialog in new[] { "m_confirmationPrefab", "m_hotkeyCloseableConfirmationPrefab", "m_abandonRunMainMenuConfirmationPrefab" })
+                Set(common, dialog, ConfirmationDialog());
+            StandInCatalog.Register(CreditsAddress, Credits());
+            Set(common, "m_creditsRef", new AssetReferenceGameObject(CreditsAddress));
             StandInCatalog.Register(ProfileSummaryAddress, ProfileSummary());
             Set(common, "m_profileSummaryPrefab", new AssetReferenceGameObject(ProfileSummaryAddress));
         }
 
         private const string ProfileSummaryAddress = "AddressableResources/UI/ProfileSummary.prefab";
+        private const string CreditsAddress = "AddressableResources/UI/Credits.prefab";
+
+        // The credits (the options' credits button): their scroll view, the owners' line, and the bar that fills while a
+        // key is held to leave them.
+        private static GameObject Credits() => Player.CreatePrefab("Credits", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            CreditsScreenWidgetBhv credits = go.AddComponent<CreditsScreenWidgetBhv>();
+            Set(credits, "m_screenBhv", screen);
+            ScrollRect scroll = UiChild(go, "Scroll").AddComponent<ScrollRect>();
+            scroll.content = UiChild(scroll.gameObject, "Content").GetComponent<RectTransform>();
+            Set(credits, "m_creditsScroll", scroll);
+            Set(credits, "m_ownersLabel", UiChild(scroll.content.gameObject, "Owners").AddComponent<TextMeshProUGUI>());
+            Set(credits, "m_exitProgressBar", UiChild(go, "ExitProgress").AddComponent<Image>());
+            Loaded(go);
+        });
 
         // The profile summary (the profile button, or Tab): the profile's totals, its achievement list, and close.
         private static GameObject ProfileSummary() => Player.CreatePrefab("ProfileSummary", go =>
@@ -275,6 +296,8 @@ namespace UnityPlayer
             Set(handlingWidget, "m_dropdown", handling);
             Player.AddPersistentListener(handling.onValueChanged, handlingWidget.OnSelectionChanged);
             KeyBindings(options, go, tabs[3].m_layout.gameObject);
+            PersistentButton(go, "CreditsButton", options.ButtonCredits);
+            PersistentButton(go, "FeedbackButton", options.ButtonFeedback);
             PersistentButton(go, "BackButton", options.TryCloseScreen);
             Loaded(go);
         });
