@@ -80,8 +80,8 @@ namespace UnityPlayer
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
-        // the scene wires them (the first-profile panel, profile select, the cinematics panel), and the options menu and
-        // patch notes prefabs the menu's common UI opens. ----
+        // the scene wires them (the first-profile panel, profile select, the cinematics panel), and the screens the menu's
+        // common UI opens from it (options, patch notes, profile summary, credits, dialogs). ----
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
         private static void BuildMainMenu()
