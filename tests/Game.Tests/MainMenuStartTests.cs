@@ -21,8 +21,8 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// The main menu's buttons and the screens they open, pressed as a player does from the start behind the licence check:
-    /// the first-profile panel, profile select, the options menu, the patch notes and the cinematics panel. A restart
-    /// runs the start again in the same folder.
+    /// the first-profile panel, profile select, the options menu, the patch notes, the profile summary and the cinematics
+    /// panel. A restart runs the start again in the same folder.
     /// </summary>
     public class MainMenuStartTests
     {
