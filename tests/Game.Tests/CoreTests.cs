@@ -241,8 +241,9 @@ namespace Game.Tests.Core
         [Fact]
         public void NameLookupFindsTheSpellingDataFilesUseAndNotAnUnknownName()
         {
+            OptionsValue masterVolume = OptionsValue.MASTER_VOLUME; // the values exist once their class is first used
             Assert.True(CustomEnum<OptionsValue>.TryToCast("MasterVolume", out OptionsValue found));
-            Assert.Same(OptionsValue.MASTER_VOLUME, found);
+            Assert.Same(masterVolume, found);
             Assert.False(CustomEnum<OptionsValue>.TryToCast("master_volumes", out OptionsValue none));
             Assert.Null(none);
         }

@@ -104,7 +104,7 @@ namespace Game.Tests.Start
                     if (ProfileBhv.Instance.GetCurrentProfile() != null) Seen.Add("current profile");
                     Application.Quit();
                     break;
-                case 0: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                case 0: if (!CreateFirstProfile(screen.transform)) m_step--; break;
                 case 1 when Option != "analytics": Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
                 case 2 when Option == "new run": Click(screen.transform.Find("newGameButton")); break;
                 case 2 when Option == "quit": Click(screen.transform.Find("buttonsGO/ExitButton")); break;

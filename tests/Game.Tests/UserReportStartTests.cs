@@ -57,7 +57,7 @@ namespace Game.Tests.Start
             var menu = FindObjectOfType<MainMenuUiScreenBhv>();
             switch (m_step++)
             {
-                case 0: Click(menu.transform.Find("gdprDirector/ContinueButton")); break;
+                case 0: if (!CreateFirstProfile(menu.transform)) m_step--; break;
                 case 1: Click(menu.transform.Find("disclaimerDirector/DisclaimerButton")); break;
                 case 2: Key(UnityEngine.InputSystem.Key.F8, true); break;
                 case 3:
