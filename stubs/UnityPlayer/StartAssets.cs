@@ -34,6 +34,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Assets.Code.Loading;
+using Assets.Code.Map.Generation.Biome;
+using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Rendering;
 using Assets.Code.Subtitles;
 using UnityEngine;
@@ -75,6 +77,7 @@ namespace UnityPlayer
             Player.RegisterScene("Loading", () => { });
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
+            RegisterDrivingScene();
         }
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
@@ -176,6 +179,7 @@ namespace UnityPlayer
                 s.m_categoryData = ScriptableObject.CreateInstance<SceneCategorizationData>();
                 s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
+                DrivingSceneData(s.m_categoryData, s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -227,6 +231,7 @@ namespace UnityPlayer
                 Set(input, "m_clickConfirmEventRef", Event("event:/ui/click_confirm"));
                 Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
+                DrivingAudioPaths(mainMenu);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
@@ -276,6 +281,7 @@ namespace UnityPlayer
                 Set(s, "m_unityInput", player);
                 Set(s, "m_defaultInputActions", actions);
             });
+            RegisterDrivingSystems();
             foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
             {
                 if (library.Name.StartsWith("Library") && !library.IsAbstract && !library.ContainsGenericParameters && typeof(MonoBehaviour).IsAssignableFrom(library) && DatabaseField(library) != null)
@@ -416,6 +422,179 @@ namespace UnityPlayer
                 if (field != null) { field.SetValue(target, value); return; }
             }
             throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        // ---- Driving (a new run from the main menu to DRIVING): the run's systems, MainScene and the region's tiles ----
+
+        // The main menu's new game and continue sounds.
+        private static void DrivingAudioPaths(object mainMenu)
+        {
+            Set(mainMenu, "m_mainMenuNewGameEventRef", Event("event:/ui/main_menu/new_game"));
+            Set(mainMenu, "m_mainMenuContinueGameEventRef", Event("event:/ui/main_menu/continue_game"));
+        }
+
+        // The systems installed once the main menu is left.
+        private static void RegisterDrivingSystems()
+        {
+            System<PopTextManager>((s, go) =>
+            {
+                PopTextInstanceBhv text = Player.CreatePrefab("PopText", p => { p.AddComponent<PopTextInstanceBhv>(); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
+                foreach (string prefab in new[] { "m_DefaultPrefab", "m_DefaultDotPrefab", "m_DefaultResistPrefab", "m_DefaultImmunePrefab" }) Set(s, prefab, text);
+                Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
+                Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
+                // The dots' database, with the bleed dot (its pop text the default one).
+                var dots = ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDatabaseDots>();
+                StandInCatalog.Register("Dots/bleed.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed"), "dot-bleed");
+                Set(dots, "m_Resources", new List<AssetReferenceT<Assets.Code.Dot.ResourceDot>> { new AssetReferenceT<Assets.Code.Dot.ResourceDot>("dot-bleed") });
+                Set(dots, "assetNames", new List<string> { "bleed" });
+                Set(s, "m_DotResourceDatabase", dots);
+                Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            });
+            // The regions the map generates: the first run's, and a later run's.
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
+            // The road under the stagecoach in each region with no override: stone.
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
+                biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
+        }
+
+        // The scene manager's data: the main menu loads with MainScene (the map the run drives on, whose mode takes over from
+        // the menu's when it is set), each in its category.
+        private static void DrivingSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
+        {
+            var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+            Set(together, "m_scenesToLoad", new List<string> { "main_menu", "MainScene" });
+            Set(together, "m_conditionalScenes", new List<string>());
+            ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            var data = new List<SceneCategorizationData.SceneCategory>();
+            foreach (var (category, scene) in new[] { (SceneCategories.Loading, "Loading"), (SceneCategories.FrontEnd, "main_menu"), (SceneCategories.Driving, "MainScene") })
+            {
+                var entry = new SceneCategorizationData.SceneCategory();
+                Set(entry, "m_category", category);
+                Set(entry, "m_scenes", new List<string> { scene });
+                data.Add(entry);
+            }
+            Set(categories, "m_data", data);
+            typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
+        }
+
+        private static void RegisterDrivingScene()
+        {
+            StandInCatalog.RegisterScene("MainScene");
+            Player.RegisterScene("MainScene", BuildMainScene);
+        }
+
+        // MainScene: the driving installer with the map and its systems, the camera the map culls from.
+        private static void BuildMainScene()
+        {
+            GameObject installer = new GameObject("DrivingSystemsInstaller");
+            installer.AddComponent<Assets.Systems.Installers.DrivingSystemsInstaller>();
+            GameObject camera = Child(installer, "DrivingCamera");
+            camera.AddComponent<Camera>();
+            GameObject mapObject = Child(installer, "MapMgr");
+            mapObject.AddComponent<Assets.Code.Game.DrivingSimulationBhv>();
+            Minimap(mapObject.AddComponent<Assets.Code.Map.Minimap.MinimapMgrBhv>());
+            Assets.Code.Map.MapMgrBhv map = mapObject.AddComponent<Assets.Code.Map.MapMgrBhv>();
+            Set(map, "m_camGameObj", camera);
+            Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
+            GameUi(Child(installer, "GameUI"));
+            Loaded(installer);
+        }
+
+        // The driving HUD: its widgets as blank scene objects.
+        private static void GameUi(GameObject go)
+        {
+            var ui = go.AddComponent<Assets.Code.Game.GameUIBhv>();
+            Set(ui, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            Objects(ui, "m_heroRibbonContainer", "m_drivingPetIcon", "m_toastContainer", "m_doomMeterWidget", "m_stageCoachStatsBhv", "m_biomePanelDirector",
+                "m_lastChanceTrophyDirector", "m_objectiveCompleteToast", "m_labelContainer", "m_regionProgressLabel", "m_autosaveThrobberObj", "m_stageCoachTorch",
+                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification");
+            Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
+            // The ribbons' places for a party of one to four heroes.
+            var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
+            Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
+                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+            Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
+            Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
+            Component torch = (Component)Get(ui, "m_stageCoachTorch");
+            torch.gameObject.AddComponent<RectTransform>();
+            Objects(torch, "m_DataContextBhv", "m_hoverState", "m_tooltipDataContext", "m_rootCanvas", "m_coachPopTextDirector");
+            Objects((Component)Get(ui, "m_coachClickToDrive"), "m_rootCanvas", "m_mouseDrivingClickObj", "m_nonMouseDrivingClickObj");
+            Objects((Component)Get(ui, "m_doomMeterWidget"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
+            Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
+            Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+        }
+
+        // Scene objects for the named serialized fields: a child holding the field's component (a blank object for a GameObject or
+        // Transform, a director with an empty timeline, a timeline for a playable asset).
+        private static void Objects(Component owner, params string[] fields)
+        {
+            foreach (string name in fields)
+            {
+                Type type = null;
+                for (Type t = owner.GetType(); type == null && t != null; t = t.BaseType)
+                    type = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.FieldType;
+                string child = name.Substring(2);
+                Set(owner, name, type == typeof(GameObject) ? Child(owner.gameObject, child) : type == typeof(Transform) ? Child(owner.gameObject, child).transform
+                    : typeof(PlayableAsset).IsAssignableFrom(type) ? Timeline(child) : type == typeof(PlayableDirector) ? Director(owner.gameObject, child)
+                    : (object)Child(owner.gameObject, child).AddComponent(type));
+            }
+        }
+
+        // A region's generation data: its type, the labels its tiles are found under, and its stops' generation (rows, stops a
+        // row, the stop it ends at).
+        private static BiomeData Biome(BiomeType type)
+        {
+            var biome = Named(ScriptableObject.CreateInstance<BiomeData>(), type.GetName());
+            Set(biome, "m_type", new SelectionBiomeType(type));
+            Set(biome, "m_addressableLabels", new Assets.Code.Resource.AddressableLabelsValue(new[] { "ENV_" + type.GetName() }));
+            var nodes = Named(ScriptableObject.CreateInstance<NodeGenData>(), type.GetName() + "NodeGen");
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            Set(nodes, "m_numberOfNodesPerRowRandomizer", new Assets.Code.Math.Randomizer.CustomRandomizerInt(Assets.Code.Math.Randomizer.RandomizationType.DICE,
+                new List<Assets.Code.Math.Randomizer.ValueWeightInt> { new Assets.Code.Math.Randomizer.ValueWeightInt(1, 1f) }));
+            Set(biome, "m_RunLengthNodeGenDatas", new List<NodeGenData> { nodes });
+            // Its tiles' rows: every tile of no variation fits every row.
+            BiomeRowSet AllRows() { var set = Named(ScriptableObject.CreateInstance<BiomeRowSet>(), "AllRows"); set.rows.Add(new Assets.Code.Math.RangeI(0, 1000)); return set; }
+            var rowSets = Named(ScriptableObject.CreateInstance<BiomeRowSetConfiguration>(), type.GetName() + "RowSets");
+            rowSets.roadTileRowSets = new List<BiomeRowSet> { AllRows() };
+            rowSets.decorTileRowSets = new List<BiomeRowSet> { AllRows() };
+            rowSets.skirtTileRowSets = new List<BiomeRowSet> { AllRows() };
+            Set(biome, "m_rowSetConfigurations", new List<BiomeRowSetConfiguration> { rowSets });
+            Serialized(biome);
+            return biome;
+        }
+
+        // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank
+        // icon: an image with a tooltip, and two child images, the second with its own tooltip).
+        private static void Minimap(Assets.Code.Map.Minimap.MinimapMgrBhv minimap)
+        {
+            PlayableDirector director = Director(minimap.gameObject, "MinimapDirector");
+            director.gameObject.AddComponent<Canvas>();
+            Set(minimap, "m_minimapDirector", director);
+            Set(minimap, "m_openTimeline", Timeline("MinimapOpen"));
+            Set(minimap, "m_closeTimeline", Timeline("MinimapClose"));
+            GameObject scroll = Child(director.gameObject, "Scroll");
+            Set(minimap, "m_contentScrollRect", scroll.AddComponent<ScrollRect>());
+            GameObject content = Child(scroll, "Content");
+            content.AddComponent<RectTransform>();
+            Set(minimap, "m_contentContainerObj", content);
+            Set(minimap, "m_biomePerimeterContainer", Child(director.gameObject, "Perimeters").transform);
+            GameObject icon = Player.CreatePrefab("MinimapIcon", go =>
+            {
+                go.AddComponent<RectTransform>();
+                go.AddComponent<Image>();
+                go.AddComponent<LocalizedTextTooltipBhv>();
+                Child(go, "Image").AddComponent<Image>();
+                Child(go, "Label").AddComponent<Image>().gameObject.AddComponent<LocalizedTextTooltipBhv>();
+                Loaded(go);
+            });
+            foreach (string prefab in new[] { "m_biomePerimeterPrefab", "m_inkfirePrefab", "m_wagonIcon", "m_pulsePrefab", "m_revealEffectPrefab" }) Set(minimap, prefab, icon);
+            var icons = new Assets.Code.Map.Minimap.MinimapIconData();
+            foreach (string one in new[] { "m_unknownIcon", "m_knownIcon", "m_candleIcon", "m_doomIcon" }) Set(icons, one, icon);
+            foreach (string list in new[] { "m_connectionLines", "m_dangerousLines", "m_routeTypeSafeIcons", "m_routeTypeRoughPatchIcons", "m_routeTypeHazardIcons",
+                "m_routeTypeCombatIcons", "m_routeTypeOblivionTearIcons", "m_routeTypeUnknownIcon" }) Set(icons, list, new List<GameObject> { icon });
+            Set(minimap, "m_minimapIconData", icons);
         }
     }
 }
