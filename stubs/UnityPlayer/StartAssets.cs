@@ -4,6 +4,7 @@
 // Files the game reads from disk ship under Data/StreamingAssets.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -452,6 +453,7 @@ namespace UnityPlayer
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY);
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -497,6 +499,8 @@ namespace UnityPlayer
             Set(map, "m_camGameObj", camera);
             Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
             GameUi(Child(installer, "GameUI"));
+            // The lighting stack the regions push their lighting on while driving.
+            Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             Loaded(installer);
         }
 
@@ -551,6 +555,11 @@ namespace UnityPlayer
             Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            // Between its first and last stop, caches only.
+            var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
+            foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.FieldType == typeof(Assets.Code.Math.RangeI)) field.SetValue(limits, new Assets.Code.Math.RangeI(field.Name == "m_caches" ? 1 : 0, field.Name == "m_caches" ? 1 : 0));
+            Set(nodes, "m_biomeNodeLimits", limits);
             Set(nodes, "m_numberOfNodesPerRowRandomizer", new Assets.Code.Math.Randomizer.CustomRandomizerInt(Assets.Code.Math.Randomizer.RandomizationType.DICE,
                 new List<Assets.Code.Math.Randomizer.ValueWeightInt> { new Assets.Code.Math.Randomizer.ValueWeightInt(1, 1f) }));
             Set(biome, "m_RunLengthNodeGenDatas", new List<NodeGenData> { nodes });
@@ -561,6 +570,11 @@ namespace UnityPlayer
             rowSets.decorTileRowSets = new List<BiomeRowSet> { AllRows() };
             rowSets.skirtTileRowSets = new List<BiomeRowSet> { AllRows() };
             Set(biome, "m_rowSetConfigurations", new List<BiomeRowSetConfiguration> { rowSets });
+            // Its lighting: the plainest lighting data.
+            var lighting = Named(ScriptableObject.CreateInstance<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(), type.GetName() + "Lighting");
+            Serialized(Get(lighting, "m_Data"));
+            StandInCatalog.Register($"Lighting/{lighting.name}.asset", lighting, lighting.name);
+            Set(biome, "m_lightingContainerRef", new[] { new AssetReferenceT<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(lighting.name) });
             Serialized(biome);
             return biome;
         }
@@ -595,6 +609,52 @@ namespace UnityPlayer
             foreach (string list in new[] { "m_connectionLines", "m_dangerousLines", "m_routeTypeSafeIcons", "m_routeTypeRoughPatchIcons", "m_routeTypeHazardIcons",
                 "m_routeTypeCombatIcons", "m_routeTypeOblivionTearIcons", "m_routeTypeUnknownIcon" }) Set(icons, list, new List<GameObject> { icon });
             Set(minimap, "m_minimapIconData", icons);
+        }
+
+        // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
+        // (a stop of each type it generates, a straight road and a bend, decor, a low and a high skirt), with the Tile component
+        // the generation evaluates.
+        private static void RegisterTiles(params BiomeType[] biomes)
+        {
+            string[] labels = Array.ConvertAll(biomes, b => "ENV_" + b.GetName());
+            void Tile<T>(string name, Action<T> fill) where T : Assets.Code.Map.Generation.Tile
+            {
+                GameObject prefab = Player.CreatePrefab(name, go =>
+                {
+                    fill(go.AddComponent<T>());
+                    Loaded(go);
+                });
+                StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
+            }
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.INN })
+                Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
+                {
+                    tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+                    Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                });
+            // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
+            // (the generation mirrors and reverses them).
+            var down = Assets.Code.Grid.ConnectionDirection.DOWN;
+            var downRight = Assets.Code.Grid.ConnectionDirection.DOWN_RIGHT;
+            foreach (var (name, from, to) in new[] { ("RoadStraight", down, Assets.Code.Grid.ConnectionDirection.UP), ("RoadBendIn", down, Assets.Code.Grid.ConnectionDirection.UP_LEFT),
+                ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
+                ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
+                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
+            // Decor and skirts fit beside road (or decor) on any side.
+            var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
+            Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));
+            foreach (var skirt in new[] { Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.Low, Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.High })
+                Tile<Assets.Code.Map.Generation.TileSkirtBhv>("Skirt" + skirt, tile => { Set(tile, "m_skirtType", skirt); Set(tile, "m_wildCardPositions", new List<Vector2Int>(anySide)); });
+        }
+
+        // A road across one tile from one side to another.
+        private static Assets.Code.Map.Generation.Row.RoadDefinition RoadAcross(Assets.Code.Grid.ConnectionDirection from, Assets.Code.Grid.ConnectionDirection to)
+        {
+            var road = new Assets.Code.Map.Generation.Row.RoadDefinition();
+            road.SetInDir(from);
+            road.SetOutDir(to);
+            road.SetupDefaultRoad();
+            return road;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace Assets.Code.Map.Generation
                 // This assumes every coordinate from the permutation has a cell. GetCell is not
                 // null-checked here, unlike the decor and skirt code.
                 MapObject obj = cell.GetGridObject();
-                if (obj != null && obj.GetMapObjType() == MapObjectType.ROAD)
+                if (obj != null && obj.GetMapObjType() == MapObjectType.SCAFFOLD)
                 {
                     MapObjectRoadScaffold roadObj = obj as MapObjectRoadScaffold;
                     IReadOnlyList<ConnectionDirection> inConnDirs = roadObj.GetInConnectionDirections();

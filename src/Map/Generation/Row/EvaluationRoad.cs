@@ -268,7 +268,7 @@ namespace Assets.Code.Map.Generation.Row
 
         /// <summary>
         /// Stock is checked against the simulation when one is given, otherwise against MapMgrBhv.
-        /// Every covered cell must also be empty or hold an object of type NONE.
+        /// Every covered cell must also be empty or hold only road scaffold.
         /// </summary>
         private bool IsBuildable(TilePermutationRoad permutation, MapGenerationSimulation mapSimulation)
         {
@@ -294,7 +294,7 @@ namespace Assets.Code.Map.Generation.Row
                     Vector2Int coord = Coords[j];
                     Cell<MapObject> cell = m_gridRef.GetCell(coord);
                     MapObject gridObject = cell.GetGridObject();
-                    if (gridObject != null && gridObject.GetMapObjType() != MapObjectType.NONE)
+                    if (gridObject != null && gridObject.GetMapObjType() != MapObjectType.SCAFFOLD)
                     {
                         isTileFullyEmpty = false;
                         break;
