@@ -497,8 +497,10 @@ namespace UnityPlayer
             Minimap(mapObject.AddComponent<Assets.Code.Map.Minimap.MinimapMgrBhv>());
             Assets.Code.Map.MapMgrBhv map = mapObject.AddComponent<Assets.Code.Map.MapMgrBhv>();
             Set(map, "m_camGameObj", camera);
+            Set(map, "m_stageCoachPrefab", Stagecoach());
             Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
             GameUi(Child(installer, "GameUI"));
+            Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
             // The lighting stack the regions push their lighting on while driving.
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             Loaded(installer);
@@ -509,10 +511,18 @@ namespace UnityPlayer
         {
             var ui = go.AddComponent<Assets.Code.Game.GameUIBhv>();
             Set(ui, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            go.AddComponent<CanvasGroup>();
             Objects(ui, "m_heroRibbonContainer", "m_drivingPetIcon", "m_toastContainer", "m_doomMeterWidget", "m_stageCoachStatsBhv", "m_biomePanelDirector",
                 "m_lastChanceTrophyDirector", "m_objectiveCompleteToast", "m_labelContainer", "m_regionProgressLabel", "m_autosaveThrobberObj", "m_stageCoachTorch",
-                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification");
+                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification",
+                "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
+                "m_stageCoachBtn");
+            foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
+            GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
+            biomePanel.AddComponent<RectTransform>();
+            biomePanel.AddComponent<VerticalLayoutGroup>();
+            Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
             // The ribbons' places for a party of one to four heroes.
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
@@ -570,6 +580,11 @@ namespace UnityPlayer
             rowSets.decorTileRowSets = new List<BiomeRowSet> { AllRows() };
             rowSets.skirtTileRowSets = new List<BiomeRowSet> { AllRows() };
             Set(biome, "m_rowSetConfigurations", new List<BiomeRowSetConfiguration> { rowSets });
+            // The map around the stagecoach that is kept active: a circle.
+            foreach (string shape in new[] { "m_stageCoachActiveShape", "m_drivingActiveShape", "m_executeNodeActiveShape" }) Set(biome, shape, Circle(200f));
+            // No road events on its roads (no event, banter, route or ambush density).
+            foreach (string events in new[] { "m_objectGenData", "m_banterGenData", "m_routeGenData", "m_ambushGenData" })
+                Set(biome, events, new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f));
             // Its lighting: the plainest lighting data.
             var lighting = Named(ScriptableObject.CreateInstance<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(), type.GetName() + "Lighting");
             Serialized(Get(lighting, "m_Data"));
@@ -586,6 +601,7 @@ namespace UnityPlayer
             PlayableDirector director = Director(minimap.gameObject, "MinimapDirector");
             director.gameObject.AddComponent<Canvas>();
             Set(minimap, "m_minimapDirector", director);
+            Set(minimap, "m_DataContextBhv", minimap.gameObject.AddComponent<DataContextBhv>());
             Set(minimap, "m_openTimeline", Timeline("MinimapOpen"));
             Set(minimap, "m_closeTimeline", Timeline("MinimapClose"));
             GameObject scroll = Child(director.gameObject, "Scroll");
@@ -655,6 +671,30 @@ namespace UnityPlayer
             road.SetOutDir(to);
             road.SetupDefaultRoad();
             return road;
+        }
+
+        // The stagecoach the map places at its start: its vehicle control with the coach, its two horses and the camera's targets.
+        private static GameObject Stagecoach() => Player.CreatePrefab("Stagecoach", go =>
+        {
+            var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
+            Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
+            go.AddComponent<Rigidbody>();
+            Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
+                Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
+            Loaded(go);
+        });
+
+        // A circle of the given radius, as the engine loads a custom shape (its shape built after it is read).
+        private static Assets.Code.Math.CustomShape Circle(float radius)
+        {
+            var shape = new Assets.Code.Math.CustomShape();
+            FieldInfo circle = typeof(Assets.Code.Math.CustomShape).GetField("m_circleDef", BindingFlags.Instance | BindingFlags.NonPublic);
+            object definition = Activator.CreateInstance(circle.FieldType, true);
+            Set(definition, "m_radius", radius);
+            circle.SetValue(shape, definition);
+            shape.OnAfterDeserialize();
+            return shape;
         }
     }
 }
