@@ -114,6 +114,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
             Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
             Player.AddPersistentListener(screen.transform.Find("newGameButton").GetComponent<Button>().onClick, screen.OnNewGameClick);
+            Player.AddPersistentListener(screen.transform.Find("continueButton").GetComponent<Button>().onClick, screen.OnContinueGameClick);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -151,7 +152,10 @@ namespace UnityPlayer
             GameObject widget = Child(parent, "ProfileCreation");
             widget.AddComponent<PlayableDirector>();
             ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
-            Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
+            TMP_InputField name = Child(widget, "Name").AddComponent<TMP_InputField>();
+            name.onEndEdit.AddListener(_ => creation.OnEditNameComplete()); // the scene's listeners: editing the name ends with the field
+            name.onDeselect.AddListener(_ => creation.OnNameDeselect());
+            Set(creation, "m_nameInputLabel", name);
             LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
             TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
             dropdown.template = new GameObject("Template", typeof(RectTransform)).GetComponent<RectTransform>();
@@ -247,6 +251,7 @@ namespace UnityPlayer
                     go.AddComponent<UserReportingUiBhv>().UserReportForm = Child(go, "Form").AddComponent<UserReportScreenWidgetBhv>();
                     Loaded(go);
                 }));
+                DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
@@ -366,6 +371,7 @@ namespace UnityPlayer
             defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
             defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
             defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
+            defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             return asset;
@@ -696,5 +702,18 @@ namespace UnityPlayer
             shape.OnAfterDeserialize();
             return shape;
         }
+
+        // The pause menu the common UI opens in a run: its screen, and its main menu button wired to the controller (it asks to confirm).
+        private static void DrivingCommonUi(CommonUiBhv commonUi) => Set(commonUi, "m_pauseMenuPrefab", Player.CreatePrefab("PauseMenu", go =>
+        {
+            go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            var pause = go.AddComponent<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>();
+            Set(pause, "m_screenBhv", go.GetComponent<UiScreenBhv>());
+            Set(pause, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
+            Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
+            Loaded(go);
+        }));
     }
 }

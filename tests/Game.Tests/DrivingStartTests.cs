@@ -1,0 +1,106 @@
+using System.Linq;
+using Assets.Code.Game;
+using Assets.Code.Map;
+using Assets.Code.Map.Generation;
+using Assets.Code.Run;
+using Assets.Code.UI.Controllers;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// A run from the main menu: new game enters DRIVING on a region the game generates itself, and the pause menu's return
+    /// to the main menu ends the run.
+    /// </summary>
+    public class DrivingStartTests
+    {
+        [Fact]
+        public void NewGameEntersDrivingOnAGeneratedRegionAndThePauseMenuReturnsToTheMainMenu()
+        {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "mode DRIVING", "region ValleyIntro: 4 rows, stops BossSelect Cache Inn Dummy, 3 links", "road tiles placed", "stagecoach at the BossSelect stop",
+                "pause menu open", "mode MAIN_MENU", "run ended",
+            }, StartHarness.Run<DrivingPlayer>());
+        }
+    }
+
+    // A player who starts a new game from the main menu, looks at the region once driving, opens the pause menu and returns
+    // to the main menu. Any error or exception the game logs is noted.
+    public class DrivingPlayer : StartedPlayer
+    {
+        private int m_step;
+
+        private void Awake()
+        {
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Seen.Add(type + ": " + message);
+            };
+        }
+
+        // A pointer press on a button: it takes the selection (the first-profile panel's name field loses it), then is clicked.
+        private static void Press(Transform button)
+        {
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button.gameObject);
+            Click(button);
+        }
+
+        private void Update()
+        {
+            if (Singleton<GameModeMgr>.Instance == null || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            if (mode == GameModeType.MAIN_MENU)
+            {
+                var screen = FindObjectOfType<MainMenuUiScreenBhv>();
+                switch (m_step++)
+                {
+                    case 0: Press(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                    case 1: Press(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                    case 2: Press(screen.transform.Find("newGameButton")); break;
+                    case 6:
+                        Seen.Add("mode MAIN_MENU");
+                        if (!SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run ended");
+                        Application.Quit();
+                        break;
+                    default: m_step--; break;
+                }
+            }
+            else if (mode == GameModeType.DRIVING)
+            {
+                switch (m_step++)
+                {
+                    case 3:
+                        Seen.Add("mode DRIVING");
+                        Map map = MapMgrBhv.Instance.GetMap();
+                        var rows = map.GetCurrentBiomeScaffold().GetRowScaffolds();
+                        Seen.Add($"region {map.GetCurrentBiomeType().GetName()}: {rows.Count} rows, stops " +
+                            string.Join(" ", rows.SelectMany(r => r.GetNodeInstances()).Select(n => n.NodeType.GetName())) + $", {rows.Sum(r => r.GetNodeLinks().Count)} links");
+                        if (FindObjectsOfType<TileRoadBhv>().Length > 0) Seen.Add("road tiles placed");
+                        TileNodeBhv start = FindObjectsOfType<TileNodeBhv>().First(t => t.GetNodeType() == NodeType.BOSS_SELECT);
+                        Vector3 coach = MapMgrBhv.Instance.GetVehicleControl().gameObject.transform.position;
+                        if (Vector3.Distance(coach, start.transform.position) < GameConstants.TILE_SIZE) Seen.Add("stagecoach at the BossSelect stop");
+                        Key(UnityEngine.InputSystem.Key.Escape, true);
+                        break;
+                    case 4:
+                        Key(UnityEngine.InputSystem.Key.Escape, false);
+                        var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
+                        if (pause == null) { m_step--; break; }
+                        Seen.Add("pause menu open");
+                        Click(pause.transform.Find("MainMenuButton"));
+                        break;
+                    case 5:
+                        var dialog = FindObjectOfType<ConfirmationDialogBhv>();
+                        if (dialog == null) { m_step--; break; }
+                        Click(dialog.transform.Find("ConfirmButton"));
+                        break;
+                }
+            }
+        }
+    }
+}
