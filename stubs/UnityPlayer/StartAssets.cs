@@ -450,11 +450,7 @@ namespace UnityPlayer
                 Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
-                var dots = ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDatabaseDots>();
-                StandInCatalog.Register("Dots/bleed.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed"), "dot-bleed");
-                Set(dots, "m_Resources", new List<AssetReferenceT<Assets.Code.Dot.ResourceDot>> { new AssetReferenceT<Assets.Code.Dot.ResourceDot>("dot-bleed") });
-                Set(dots, "assetNames", new List<string> { "bleed" });
-                Set(s, "m_DotResourceDatabase", dots);
+                Set(s, "m_DotResourceDatabase", Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed")));
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
@@ -685,6 +681,13 @@ namespace UnityPlayer
             var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
             Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
             go.AddComponent<Rigidbody>();
+            // The coach's skin spawner, with the wagon skin (a blank driving prefab).
+            var wagon = Named(ScriptableObject.CreateInstance<Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(), "wagon");
+            StandInCatalog.Register("StageCoach/wagon_driving.prefab", Player.CreatePrefab("WagonDriving", null), "wagon_driving");
+            Set(wagon, "m_DrivingPrefab", new AssetReferenceGameObject("wagon_driving"));
+            var spawner = ((GameObject)Get(coach, "m_coachGObj")).AddComponent<Assets.Code.Game.StageCoach.StageCoachSkinSpawnerBhv>();
+            Set(spawner, "m_prefabType", Assets.Code.Game.StageCoach.StageCoachSkinPrefabType.DRIVING);
+            Set(spawner, "m_resourceDatabaseStageCoachSkin", Database<Assets.Code.Game.StageCoach.ResourceDatabaseStageCoachSkin, Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(wagon));
             Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
             foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
                 Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
@@ -715,5 +718,21 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
             Loaded(go);
         }));
+
+        // A resource database asset listing the given resources by name, each served by address, as the engine enables it.
+        private static TDatabase Database<TDatabase, TResource>(params TResource[] resources) where TDatabase : ScriptableObject where TResource : UnityEngine.Object
+        {
+            var database = ScriptableObject.CreateInstance<TDatabase>();
+            var references = new List<AssetReferenceT<TResource>>();
+            foreach (TResource resource in resources)
+            {
+                StandInCatalog.Register($"{typeof(TResource).Name}/{resource.name}.asset", resource, typeof(TResource).Name + "-" + resource.name);
+                references.Add(new AssetReferenceT<TResource>(typeof(TResource).Name + "-" + resource.name));
+            }
+            Set(database, "m_Resources", references);
+            Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
+            typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
+            return database;
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// A run from the main menu: new game enters DRIVING on a region the game generates itself, and the pause menu's return
-    /// to the main menu ends the run.
+    /// to the main menu ends the run; continue enters the mode the run's save names.
     /// </summary>
     public class DrivingStartTests
     {
@@ -28,19 +28,37 @@ namespace Game.Tests.Start
                 "pause menu open", "mode MAIN_MENU", "run ended",
             }, StartHarness.Run<DrivingPlayer>());
         }
+
+        // A run saved while driving is continued from the main menu after a restart.
+        [Fact]
+        public void ContinueEntersTheModeTheSavedRunNames()
+        {
+            string folder = StartHarness.NewFolder();
+            try
+            {
+                Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "run saved in DRIVING" }, StartHarness.Run<DrivingPlayer>(folder, option: "save"));
+                Assert.Equal(new[] { "exit code 0", "quit", "continue offered, the save names DRIVING", "mode DRIVING", "run started", "stagecoach on the map" },
+                    StartHarness.Run<DrivingPlayer>(folder, option: "continue"));
+            }
+            finally { System.IO.Directory.Delete(folder, true); }
+        }
     }
 
-    // A player who starts a new game from the main menu, looks at the region once driving, opens the pause menu and returns
-    // to the main menu. Any error or exception the game logs is noted.
+    // A player at the main menu. By default: starts a new game, looks at the region once driving, opens the pause menu and
+    // returns to the main menu. With "save": starts a new game and, once driving, the run is saved as its first stop saves it
+    // when the stagecoach arrives, then quits. With "continue" (after a restart): continues the saved run. Any error or
+    // exception the game logs is noted.
     public class DrivingPlayer : StartedPlayer
     {
         private int m_step;
+        private bool m_saved;
 
         private void Awake()
         {
             Application.logMessageReceived += (message, stack, type) =>
             {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Seen.Add(type + ": " + message);
+                if (message.StartsWith("Save finished")) m_saved = true;
             };
         }
 
@@ -54,52 +72,77 @@ namespace Game.Tests.Start
         private void Update()
         {
             if (Singleton<GameModeMgr>.Instance == null || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
-            GameModeType mode = GameModeMgr.CurrentMode;
-            if (mode == GameModeType.MAIN_MENU)
+            if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU) AtMainMenu(FindObjectOfType<MainMenuUiScreenBhv>());
+            else if (GameModeMgr.CurrentMode == GameModeType.DRIVING) Driving();
+        }
+
+        private void AtMainMenu(MainMenuUiScreenBhv screen)
+        {
+            switch (m_step++)
             {
-                var screen = FindObjectOfType<MainMenuUiScreenBhv>();
-                switch (m_step++)
-                {
-                    case 0: Press(screen.transform.Find("gdprDirector/ContinueButton")); break;
-                    case 1: Press(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
-                    case 2: Press(screen.transform.Find("newGameButton")); break;
-                    case 6:
-                        Seen.Add("mode MAIN_MENU");
-                        if (!SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run ended");
-                        Application.Quit();
-                        break;
-                    default: m_step--; break;
-                }
+                case 0: Press(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                case 1: Press(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                case 2 when Option == "continue":
+                    // Pressed until the menu takes it (once the disclaimer has closed).
+                    Transform continueButton = screen.transform.Find("continueButton");
+                    string offered = "continue offered, the save names " + Assets.Code.Utils.Serialization.SaveUtils.GetGameModeTypeFromSave().GetName();
+                    if (continueButton.gameObject.activeInHierarchy && !Seen.Contains(offered)) Seen.Add(offered);
+                    Press(continueButton);
+                    m_step--;
+                    break;
+                case 2: Press(screen.transform.Find("newGameButton")); break;
+                case 6:
+                    Seen.Add("mode MAIN_MENU");
+                    if (!SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run ended");
+                    Application.Quit();
+                    break;
+                default: m_step--; break;
             }
-            else if (mode == GameModeType.DRIVING)
+        }
+
+        private void Driving()
+        {
+            switch (m_step++)
             {
-                switch (m_step++)
-                {
-                    case 3:
-                        Seen.Add("mode DRIVING");
-                        Map map = MapMgrBhv.Instance.GetMap();
-                        var rows = map.GetCurrentBiomeScaffold().GetRowScaffolds();
-                        Seen.Add($"region {map.GetCurrentBiomeType().GetName()}: {rows.Count} rows, stops " +
-                            string.Join(" ", rows.SelectMany(r => r.GetNodeInstances()).Select(n => n.NodeType.GetName())) + $", {rows.Sum(r => r.GetNodeLinks().Count)} links");
-                        if (FindObjectsOfType<TileRoadBhv>().Length > 0) Seen.Add("road tiles placed");
-                        TileNodeBhv start = FindObjectsOfType<TileNodeBhv>().First(t => t.GetNodeType() == NodeType.BOSS_SELECT);
-                        Vector3 coach = MapMgrBhv.Instance.GetVehicleControl().gameObject.transform.position;
-                        if (Vector3.Distance(coach, start.transform.position) < GameConstants.TILE_SIZE) Seen.Add("stagecoach at the BossSelect stop");
-                        Key(UnityEngine.InputSystem.Key.Escape, true);
-                        break;
-                    case 4:
-                        Key(UnityEngine.InputSystem.Key.Escape, false);
-                        var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
-                        if (pause == null) { m_step--; break; }
-                        Seen.Add("pause menu open");
-                        Click(pause.transform.Find("MainMenuButton"));
-                        break;
-                    case 5:
-                        var dialog = FindObjectOfType<ConfirmationDialogBhv>();
-                        if (dialog == null) { m_step--; break; }
-                        Click(dialog.transform.Find("ConfirmButton"));
-                        break;
-                }
+                case 3 when Option == "continue":
+                    Seen.Add("mode DRIVING");
+                    if (SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run started");
+                    if (MapMgrBhv.Instance.IsPlayable()) Seen.Add("stagecoach on the map");
+                    Application.Quit();
+                    break;
+                case 3 when Option == "save":
+                    Seen.Add("mode DRIVING");
+                    Assets.Code.Utils.Serialization.SaveUtils.SaveCurrentGameMode(NodeType.BOSS_SELECT.GetName());
+                    break;
+                case 4 when Option == "save":
+                    if (!m_saved) { m_step--; break; }
+                    Seen.Add("run saved in " + GameModeMgr.CurrentMode.GetName());
+                    Application.Quit();
+                    break;
+                case 3:
+                    Seen.Add("mode DRIVING");
+                    Map map = MapMgrBhv.Instance.GetMap();
+                    var rows = map.GetCurrentBiomeScaffold().GetRowScaffolds();
+                    Seen.Add($"region {map.GetCurrentBiomeType().GetName()}: {rows.Count} rows, stops " +
+                        string.Join(" ", rows.SelectMany(r => r.GetNodeInstances()).Select(n => n.NodeType.GetName())) + $", {rows.Sum(r => r.GetNodeLinks().Count)} links");
+                    if (FindObjectsOfType<TileRoadBhv>().Length > 0) Seen.Add("road tiles placed");
+                    TileNodeBhv start = FindObjectsOfType<TileNodeBhv>().First(t => t.GetNodeType() == NodeType.BOSS_SELECT);
+                    Vector3 coach = MapMgrBhv.Instance.GetVehicleControl().gameObject.transform.position;
+                    if (Vector3.Distance(coach, start.transform.position) < GameConstants.TILE_SIZE) Seen.Add("stagecoach at the BossSelect stop");
+                    Key(UnityEngine.InputSystem.Key.Escape, true);
+                    break;
+                case 4:
+                    Key(UnityEngine.InputSystem.Key.Escape, false);
+                    var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
+                    if (pause == null) { m_step--; break; }
+                    Seen.Add("pause menu open");
+                    Click(pause.transform.Find("MainMenuButton"));
+                    break;
+                case 5:
+                    var dialog = FindObjectOfType<ConfirmationDialogBhv>();
+                    if (dialog == null) { m_step--; break; }
+                    Click(dialog.transform.Find("ConfirmButton"));
+                    break;
             }
         }
     }
