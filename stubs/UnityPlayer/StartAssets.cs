@@ -4,6 +4,7 @@
 // Files the game reads from disk ship under Data/StreamingAssets.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -36,6 +37,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Assets.Code.Loading;
+using Assets.Code.Map.Generation.Biome;
+using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Rendering;
 using Assets.Code.Subtitles;
 using UnityEngine;
@@ -77,6 +80,7 @@ namespace UnityPlayer
             Player.RegisterScene("Loading", () => { });
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
+            RegisterDrivingScene();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -461,6 +465,7 @@ namespace UnityPlayer
                 s.m_categoryData = ScriptableObject.CreateInstance<SceneCategorizationData>();
                 s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
+                DrivingSceneData(s.m_categoryData, s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -512,6 +517,7 @@ namespace UnityPlayer
                 Set(input, "m_clickConfirmEventRef", Event("event:/ui/click_confirm"));
                 Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
+                DrivingAudioPaths(mainMenu);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
@@ -520,6 +526,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
+                DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
                 MainMenuScreens(s);
             });
@@ -545,6 +552,7 @@ namespace UnityPlayer
                 }
             });
             System<InputSystemBhv>(FillInputSystem);
+            RegisterDrivingSystems();
             foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
             {
                 if (library.Name.StartsWith("Library") && !library.IsAbstract && !library.ContainsGenericParameters && typeof(MonoBehaviour).IsAssignableFrom(library) && DatabaseField(library) != null)
@@ -660,9 +668,11 @@ namespace UnityPlayer
             InputActionMap defaults = asset.AddActionMap(InputSystemBhv.MAP_DEFAULT);
             defaults.AddAction(CommonUiBhv.INPUT_ACTION_ANY_KEY, InputActionType.Button, "<Keyboard>/anyKey");
             defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
-            defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
+            // Escape pauses (the pause handler goes back first); one key for both would go back twice.
+            defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/backspace");
             // The binding the key bindings panel lets the player change, with the id the asset keeps for it across starts.
             defaults.AddAction("ProfileButton", InputActionType.Button).AddBinding(new InputBinding("<Keyboard>/tab") { id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("ProfileButton"))) });
+            defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             return asset;
@@ -720,6 +730,310 @@ namespace UnityPlayer
                 if (field != null) { field.SetValue(target, value); return; }
             }
             throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        // ---- Driving (a new run from the main menu to DRIVING): the run's systems, MainScene and the region's tiles ----
+
+        // The main menu's new game and continue sounds.
+        private static void DrivingAudioPaths(object mainMenu)
+        {
+            Set(mainMenu, "m_mainMenuNewGameEventRef", Event("event:/ui/main_menu/new_game"));
+            Set(mainMenu, "m_mainMenuContinueGameEventRef", Event("event:/ui/main_menu/continue_game"));
+        }
+
+        // The systems installed once the main menu is left.
+        private static void RegisterDrivingSystems()
+        {
+            System<PopTextManager>((s, go) =>
+            {
+                PopTextInstanceBhv text = Player.CreatePrefab("PopText", p => { p.AddComponent<PopTextInstanceBhv>(); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
+                foreach (string prefab in new[] { "m_DefaultPrefab", "m_DefaultDotPrefab", "m_DefaultResistPrefab", "m_DefaultImmunePrefab" }) Set(s, prefab, text);
+                Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
+                Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
+                // The dots' database, with the bleed dot (its pop text the default one).
+                Set(s, "m_DotResourceDatabase", Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed")));
+                Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            });
+            // The regions the map generates: the first run's, and a later run's.
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY);
+            // The road under the stagecoach in each region with no override: stone.
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
+                biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
+        }
+
+        // The scene manager's data: the main menu loads with MainScene (the map the run drives on, whose mode takes over from
+        // the menu's when it is set), each in its category.
+        private static void DrivingSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
+        {
+            var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+            Set(together, "m_scenesToLoad", new List<string> { "main_menu", "MainScene" });
+            Set(together, "m_conditionalScenes", new List<string>());
+            ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            var data = new List<SceneCategorizationData.SceneCategory>();
+            foreach (var (category, scene) in new[] { (SceneCategories.Loading, "Loading"), (SceneCategories.FrontEnd, "main_menu"), (SceneCategories.Driving, "MainScene") })
+            {
+                var entry = new SceneCategorizationData.SceneCategory();
+                Set(entry, "m_category", category);
+                Set(entry, "m_scenes", new List<string> { scene });
+                data.Add(entry);
+            }
+            Set(categories, "m_data", data);
+            typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
+        }
+
+        private static void RegisterDrivingScene()
+        {
+            StandInCatalog.RegisterScene("MainScene");
+            Player.RegisterScene("MainScene", BuildMainScene);
+        }
+
+        // MainScene: the driving installer with the map and its systems, the camera the map culls from.
+        private static void BuildMainScene()
+        {
+            GameObject installer = new GameObject("DrivingSystemsInstaller");
+            installer.AddComponent<Assets.Systems.Installers.DrivingSystemsInstaller>();
+            GameObject camera = Child(installer, "DrivingCamera");
+            camera.AddComponent<Camera>();
+            GameObject mapObject = Child(installer, "MapMgr");
+            mapObject.AddComponent<Assets.Code.Game.DrivingSimulationBhv>();
+            Minimap(mapObject.AddComponent<Assets.Code.Map.Minimap.MinimapMgrBhv>());
+            Assets.Code.Map.MapMgrBhv map = mapObject.AddComponent<Assets.Code.Map.MapMgrBhv>();
+            Set(map, "m_camGameObj", camera);
+            Set(map, "m_stageCoachPrefab", Stagecoach());
+            Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
+            GameUi(Child(installer, "GameUI"));
+            Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
+            // The lighting stack the regions push their lighting on while driving.
+            Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
+            Loaded(installer);
+        }
+
+        // The driving HUD: its widgets as blank scene objects.
+        private static void GameUi(GameObject go)
+        {
+            var ui = go.AddComponent<Assets.Code.Game.GameUIBhv>();
+            Set(ui, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            go.AddComponent<CanvasGroup>();
+            Objects(ui, "m_heroRibbonContainer", "m_drivingPetIcon", "m_toastContainer", "m_doomMeterWidget", "m_stageCoachStatsBhv", "m_biomePanelDirector",
+                "m_lastChanceTrophyDirector", "m_objectiveCompleteToast", "m_labelContainer", "m_regionProgressLabel", "m_autosaveThrobberObj", "m_stageCoachTorch",
+                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification",
+                "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
+                "m_stageCoachBtn");
+            foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
+            Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
+            GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
+            biomePanel.AddComponent<RectTransform>();
+            biomePanel.AddComponent<VerticalLayoutGroup>();
+            Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
+            // The ribbons' places for a party of one to four heroes.
+            var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
+            Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
+                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+            Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
+            Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
+            Component torch = (Component)Get(ui, "m_stageCoachTorch");
+            torch.gameObject.AddComponent<RectTransform>();
+            Objects(torch, "m_DataContextBhv", "m_hoverState", "m_tooltipDataContext", "m_rootCanvas", "m_coachPopTextDirector");
+            Objects((Component)Get(ui, "m_coachClickToDrive"), "m_rootCanvas", "m_mouseDrivingClickObj", "m_nonMouseDrivingClickObj");
+            Objects((Component)Get(ui, "m_doomMeterWidget"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
+            Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
+            Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+        }
+
+        // Scene objects for the named serialized fields: a child holding the field's component (a blank object for a GameObject or
+        // Transform, a director with an empty timeline, a timeline for a playable asset).
+        private static void Objects(Component owner, params string[] fields)
+        {
+            foreach (string name in fields)
+            {
+                Type type = null;
+                for (Type t = owner.GetType(); type == null && t != null; t = t.BaseType)
+                    type = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.FieldType;
+                string child = name.Substring(2);
+                Set(owner, name, type == typeof(GameObject) ? Child(owner.gameObject, child) : type == typeof(Transform) ? Child(owner.gameObject, child).transform
+                    : typeof(PlayableAsset).IsAssignableFrom(type) ? Timeline(child) : type == typeof(PlayableDirector) ? Director(owner.gameObject, child)
+                    : (object)Child(owner.gameObject, child).AddComponent(type));
+            }
+        }
+
+        // A region's generation data: its type, the labels its tiles are found under, and its stops' generation (rows, stops a
+        // row, the stop it ends at).
+        private static BiomeData Biome(BiomeType type)
+        {
+            var biome = Named(ScriptableObject.CreateInstance<BiomeData>(), type.GetName());
+            Set(biome, "m_type", new SelectionBiomeType(type));
+            Set(biome, "m_addressableLabels", new Assets.Code.Resource.AddressableLabelsValue(new[] { "ENV_" + type.GetName() }));
+            var nodes = Named(ScriptableObject.CreateInstance<NodeGenData>(), type.GetName() + "NodeGen");
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            // Between its first and last stop, caches only.
+            var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
+            foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.FieldType == typeof(Assets.Code.Math.RangeI)) field.SetValue(limits, new Assets.Code.Math.RangeI(field.Name == "m_caches" ? 1 : 0, field.Name == "m_caches" ? 1 : 0));
+            Set(nodes, "m_biomeNodeLimits", limits);
+            Set(nodes, "m_numberOfNodesPerRowRandomizer", new Assets.Code.Math.Randomizer.CustomRandomizerInt(Assets.Code.Math.Randomizer.RandomizationType.DICE,
+                new List<Assets.Code.Math.Randomizer.ValueWeightInt> { new Assets.Code.Math.Randomizer.ValueWeightInt(1, 1f) }));
+            Set(biome, "m_RunLengthNodeGenDatas", new List<NodeGenData> { nodes });
+            // Its tiles' rows: every tile of no variation fits every row.
+            BiomeRowSet AllRows() { var set = Named(ScriptableObject.CreateInstance<BiomeRowSet>(), "AllRows"); set.rows.Add(new Assets.Code.Math.RangeI(0, 1000)); return set; }
+            var rowSets = Named(ScriptableObject.CreateInstance<BiomeRowSetConfiguration>(), type.GetName() + "RowSets");
+            rowSets.roadTileRowSets = new List<BiomeRowSet> { AllRows() };
+            rowSets.decorTileRowSets = new List<BiomeRowSet> { AllRows() };
+            rowSets.skirtTileRowSets = new List<BiomeRowSet> { AllRows() };
+            Set(biome, "m_rowSetConfigurations", new List<BiomeRowSetConfiguration> { rowSets });
+            // The map around the stagecoach that is kept active: a circle.
+            foreach (string shape in new[] { "m_stageCoachActiveShape", "m_drivingActiveShape", "m_executeNodeActiveShape" }) Set(biome, shape, Circle(200f));
+            // No road events on its roads (no event, banter, route or ambush density).
+            foreach (string events in new[] { "m_objectGenData", "m_banterGenData", "m_routeGenData", "m_ambushGenData" })
+                Set(biome, events, new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f));
+            // Its lighting: the plainest lighting data.
+            var lighting = Named(ScriptableObject.CreateInstance<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(), type.GetName() + "Lighting");
+            Serialized(Get(lighting, "m_Data"));
+            StandInCatalog.Register($"Lighting/{lighting.name}.asset", lighting, lighting.name);
+            Set(biome, "m_lightingContainerRef", new[] { new AssetReferenceT<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(lighting.name) });
+            Serialized(biome);
+            return biome;
+        }
+
+        // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank
+        // icon: an image with a tooltip, and two child images, the second with its own tooltip).
+        private static void Minimap(Assets.Code.Map.Minimap.MinimapMgrBhv minimap)
+        {
+            PlayableDirector director = Director(minimap.gameObject, "MinimapDirector");
+            director.gameObject.AddComponent<Canvas>();
+            Set(minimap, "m_minimapDirector", director);
+            Set(minimap, "m_DataContextBhv", minimap.gameObject.AddComponent<DataContextBhv>());
+            Set(minimap, "m_openTimeline", Timeline("MinimapOpen"));
+            Set(minimap, "m_closeTimeline", Timeline("MinimapClose"));
+            GameObject scroll = Child(director.gameObject, "Scroll");
+            Set(minimap, "m_contentScrollRect", scroll.AddComponent<ScrollRect>());
+            GameObject content = Child(scroll, "Content");
+            content.AddComponent<RectTransform>();
+            Set(minimap, "m_contentContainerObj", content);
+            Set(minimap, "m_biomePerimeterContainer", Child(director.gameObject, "Perimeters").transform);
+            GameObject icon = Player.CreatePrefab("MinimapIcon", go =>
+            {
+                go.AddComponent<RectTransform>();
+                go.AddComponent<Image>();
+                go.AddComponent<LocalizedTextTooltipBhv>();
+                Child(go, "Image").AddComponent<Image>();
+                Child(go, "Label").AddComponent<Image>().gameObject.AddComponent<LocalizedTextTooltipBhv>();
+                Loaded(go);
+            });
+            foreach (string prefab in new[] { "m_biomePerimeterPrefab", "m_inkfirePrefab", "m_wagonIcon", "m_pulsePrefab", "m_revealEffectPrefab" }) Set(minimap, prefab, icon);
+            var icons = new Assets.Code.Map.Minimap.MinimapIconData();
+            foreach (string one in new[] { "m_unknownIcon", "m_knownIcon", "m_candleIcon", "m_doomIcon" }) Set(icons, one, icon);
+            foreach (string list in new[] { "m_connectionLines", "m_dangerousLines", "m_routeTypeSafeIcons", "m_routeTypeRoughPatchIcons", "m_routeTypeHazardIcons",
+                "m_routeTypeCombatIcons", "m_routeTypeOblivionTearIcons", "m_routeTypeUnknownIcon" }) Set(icons, list, new List<GameObject> { icon });
+            Set(minimap, "m_minimapIconData", icons);
+        }
+
+        // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
+        // (a stop of each type it generates, a straight road and a bend, decor, a low and a high skirt), with the Tile component
+        // the generation evaluates.
+        private static void RegisterTiles(params BiomeType[] biomes)
+        {
+            string[] labels = Array.ConvertAll(biomes, b => "ENV_" + b.GetName());
+            void Tile<T>(string name, Action<T> fill) where T : Assets.Code.Map.Generation.Tile
+            {
+                GameObject prefab = Player.CreatePrefab(name, go =>
+                {
+                    fill(go.AddComponent<T>());
+                    Loaded(go);
+                });
+                StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
+            }
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.INN })
+                Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
+                {
+                    tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+                    Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                });
+            // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
+            // (the generation mirrors and reverses them).
+            var down = Assets.Code.Grid.ConnectionDirection.DOWN;
+            var downRight = Assets.Code.Grid.ConnectionDirection.DOWN_RIGHT;
+            foreach (var (name, from, to) in new[] { ("RoadStraight", down, Assets.Code.Grid.ConnectionDirection.UP), ("RoadBendIn", down, Assets.Code.Grid.ConnectionDirection.UP_LEFT),
+                ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
+                ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
+                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
+            // Decor and skirts fit beside road (or decor) on any side.
+            var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
+            Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));
+            foreach (var skirt in new[] { Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.Low, Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.High })
+                Tile<Assets.Code.Map.Generation.TileSkirtBhv>("Skirt" + skirt, tile => { Set(tile, "m_skirtType", skirt); Set(tile, "m_wildCardPositions", new List<Vector2Int>(anySide)); });
+        }
+
+        // A road across one tile from one side to another.
+        private static Assets.Code.Map.Generation.Row.RoadDefinition RoadAcross(Assets.Code.Grid.ConnectionDirection from, Assets.Code.Grid.ConnectionDirection to)
+        {
+            var road = new Assets.Code.Map.Generation.Row.RoadDefinition();
+            road.SetInDir(from);
+            road.SetOutDir(to);
+            road.SetupDefaultRoad();
+            return road;
+        }
+
+        // The stagecoach the map places at its start: its vehicle control with the coach, its two horses and the camera's targets.
+        private static GameObject Stagecoach() => Player.CreatePrefab("Stagecoach", go =>
+        {
+            var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
+            Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
+            go.AddComponent<Rigidbody>();
+            // The coach's skin spawner, with the wagon skin (a blank driving prefab).
+            var wagon = Named(ScriptableObject.CreateInstance<Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(), "wagon");
+            StandInCatalog.Register("StageCoach/wagon_driving.prefab", Player.CreatePrefab("WagonDriving", null), "wagon_driving");
+            Set(wagon, "m_DrivingPrefab", new AssetReferenceGameObject("wagon_driving"));
+            var spawner = ((GameObject)Get(coach, "m_coachGObj")).AddComponent<Assets.Code.Game.StageCoach.StageCoachSkinSpawnerBhv>();
+            Set(spawner, "m_prefabType", Assets.Code.Game.StageCoach.StageCoachSkinPrefabType.DRIVING);
+            Set(spawner, "m_resourceDatabaseStageCoachSkin", Database<Assets.Code.Game.StageCoach.ResourceDatabaseStageCoachSkin, Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(wagon));
+            Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
+                Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
+            Loaded(go);
+        });
+
+        // A circle of the given radius, as the engine loads a custom shape (its shape built after it is read).
+        private static Assets.Code.Math.CustomShape Circle(float radius)
+        {
+            var shape = new Assets.Code.Math.CustomShape();
+            FieldInfo circle = typeof(Assets.Code.Math.CustomShape).GetField("m_circleDef", BindingFlags.Instance | BindingFlags.NonPublic);
+            object definition = Activator.CreateInstance(circle.FieldType, true);
+            Set(definition, "m_radius", radius);
+            circle.SetValue(shape, definition);
+            shape.OnAfterDeserialize();
+            return shape;
+        }
+
+        // The pause menu the common UI opens in a run: its screen, and its main menu button wired to the controller (it asks to confirm).
+        private static void DrivingCommonUi(CommonUiBhv commonUi) => Set(commonUi, "m_pauseMenuPrefab", Player.CreatePrefab("PauseMenu", go =>
+        {
+            go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            var pause = go.AddComponent<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>();
+            Set(pause, "m_screenBhv", go.GetComponent<UiScreenBhv>());
+            Set(pause, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
+            Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
+            Loaded(go);
+        }));
+
+        // A resource database asset listing the given resources by name, each served by address, as the engine enables it.
+        private static TDatabase Database<TDatabase, TResource>(params TResource[] resources) where TDatabase : ScriptableObject where TResource : UnityEngine.Object
+        {
+            var database = ScriptableObject.CreateInstance<TDatabase>();
+            var references = new List<AssetReferenceT<TResource>>();
+            foreach (TResource resource in resources)
+            {
+                StandInCatalog.Register($"{typeof(TResource).Name}/{resource.name}.asset", resource, typeof(TResource).Name + "-" + resource.name);
+                references.Add(new AssetReferenceT<TResource>(typeof(TResource).Name + "-" + resource.name));
+            }
+            Set(database, "m_Resources", references);
+            Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
+            typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
+            return database;
         }
     }
 }
