@@ -36,7 +36,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Assets.Code.Loading;
 using Assets.Code.Map.Generation.Biome;
-using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Rendering;
 using Assets.Code.Subtitles;
 using UnityEngine;
@@ -630,8 +629,8 @@ namespace UnityPlayer
         }
 
         // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
-        // (a stop of each type it generates, a straight road and a bend, decor, a low and a high skirt), with the Tile component
-        // the generation evaluates.
+        // (a stop of each type it generates, roads, decor, a low and a high skirt), with the Tile component the generation
+        // evaluates.
         private static void RegisterTiles(params BiomeType[] biomes)
         {
             string[] labels = Array.ConvertAll(biomes, b => "ENV_" + b.GetName());
