@@ -361,7 +361,20 @@ namespace UnityPlayer
             defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
+            DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
             return asset;
+        }
+
+        // ---- Roads (issue 28): driving to the map's stops, boss choice, hero select, the tutorial ----
+
+        // The Driving map's actions the stagecoach and the intersection choice read by name: throttle (W/S) and steering
+        // (A/D) as axes, and a route picked left, forward or right at an intersection (the arrow keys).
+        private static void DrivingActions(InputActionMap driving)
+        {
+            driving.AddAction("Move").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/s").With("Positive", "<Keyboard>/w");
+            driving.AddAction("Steering").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
+            foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow") })
+                driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
         }
 
         private static TimelineAsset Timeline(string name)

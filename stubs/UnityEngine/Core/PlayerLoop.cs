@@ -1,4 +1,4 @@
-// Stand-in for the Unity player: the frame loop (Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, end of frame, destroys) and the host API.
+// Stand-in for the Unity player: the frame loop (Start, FixedUpdate, the trigger step, Update, coroutines, Invoke, LateUpdate, end of frame, destroys) and the host API.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -154,6 +154,7 @@ namespace UnityEngine.StandIn
                 Time.s_fixedTime += Time.fixedDeltaTime;
                 Time.s_inFixed = true;
                 Broadcast("FixedUpdate", true);
+                Physics.TriggerStep();
                 Time.s_inFixed = false;
                 s_fixedStep++;
                 ResumeCoroutines(Coroutine.Wait.FixedUpdate);

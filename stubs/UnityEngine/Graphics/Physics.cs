@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine (PhysicsModule): colliders, rigidbodies and joints that keep their values; raycasts test box and sphere colliders geometrically; there is no simulation.
+// Stand-in for UnityEngine (PhysicsModule): colliders, rigidbodies and joints that keep their values; raycasts test box and sphere colliders geometrically; of the simulation only the trigger rule (OnTriggerEnter/OnTriggerExit at the fixed step).
 using System;
 using System.Collections.Generic;
+using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -220,6 +221,44 @@ namespace UnityEngine
         public static bool autoSimulation { get; set; } = true;
         public static bool queriesHitTriggers { get; set; } = true;
         public static void SyncTransforms() { }
+
+        // The trigger rule, run by the player loop at each fixed step after FixedUpdate: two enabled colliders on active objects,
+        // one a trigger and one of them with a Rigidbody (not the same one), whose bounds begin to overlap each get OnTriggerEnter
+        // with the other; when they stop overlapping, OnTriggerExit. A pair ended by a collider disabled, deactivated or
+        // destroyed gets no exit, as in the engine.
+        static List<(Collider, Collider)> s_overlaps = new List<(Collider, Collider)>();
+        internal static void TriggerStep()
+        {
+            Collider.s_All.RemoveAll(c => c == null);
+            var live = Collider.s_All.FindAll(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy);
+            var bounds = live.ConvertAll(c => c.bounds);
+            var now = new List<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider a = live[i], b = live[j];
+                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    if (!(a.isTrigger || b.isTrigger) || (ra == null && rb == null) || ra == rb) continue;
+                    Vector3 amin = bounds[i].min, amax = bounds[i].max, bmin = bounds[j].min, bmax = bounds[j].max;
+                    if (amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z) now.Add((a, b));
+                }
+            foreach (var (a, b) in now)
+                if (!s_overlaps.Contains((a, b))) { Send(a, "OnTriggerEnter", b); Send(b, "OnTriggerEnter", a); }
+            foreach (var (a, b) in s_overlaps)
+                if (!now.Contains((a, b)) && live.Contains(a) && live.Contains(b)) { Send(a, "OnTriggerExit", b); Send(b, "OnTriggerExit", a); }
+            s_overlaps = now;
+        }
+        // The message goes to every script on the collider's object (disabled ones too) and on its Rigidbody's object.
+        static void Send(Collider self, string message, Collider other)
+        {
+            Rigidbody body = self.attachedRigidbody;
+            foreach (GameObject go in body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject })
+                foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>())
+                {
+                    var m = Messages.Find(script.GetType(), message, 1);
+                    if (m != null && script && script.m_awoken) Messages.Invoke(script, m, new object[] { other });
+                }
+        }
 
         static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
