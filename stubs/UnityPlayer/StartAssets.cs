@@ -10,6 +10,9 @@ using System.Text;
 using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.UI.HeroSelect;
+using Cinemachine;
 using Assets.Code.Audio;
 using Assets.Code.Audio.Music;
 using FMODUnity;
@@ -75,6 +78,7 @@ namespace UnityPlayer
             Player.RegisterScene("Loading", () => { });
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
+            RegisterRoads();
         }
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
@@ -170,7 +174,7 @@ namespace UnityPlayer
             System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
-            System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", Player.CreatePrefab("Actor", actor => actor.AddComponent<ActorBhv>())));
+            System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));
             System<TalbeVikSceneManagerBhv>((s, go) =>
             {
                 s.m_categoryData = ScriptableObject.CreateInstance<SceneCategorizationData>();
@@ -234,6 +238,7 @@ namespace UnityPlayer
             System<CommonUiBhv>((s, go) =>
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                RoadScreens(s);
                 // The user report screen (the F8 hotkey's push) with its report form.
                 Set(s, "m_userReportingPrefab", Player.CreatePrefab("UserReport", go =>
                 {
@@ -375,6 +380,171 @@ namespace UnityPlayer
             driving.AddAction("Steering").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
             foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow") })
                 driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
+        }
+
+        // The roster's heroes (their data ships in Excel/heroes.Group.csv): an actor resource for each class, with a blank art
+        // prefab, its default path's resource and its starting skill, under the base game's label; and the hero_select scene.
+        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d" };
+        private const string BaseGameLabel = "BaseGame";
+
+        private static void RegisterRoads()
+        {
+            var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
+            StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
+            foreach (string hero in Heroes)
+            {
+                string art = "Actors/" + hero + "_art.prefab";
+                StandInCatalog.Register(art, Player.CreatePrefab(hero + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
+                Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
+                actor.m_StartingCombatSkills.Add(strike);
+                StandInCatalog.Register($"Assets/Resources/Actors/{hero}.asset", actor, BaseGameLabel);
+                StandInCatalog.Register($"Assets/Resources/Paths/{hero}.asset", Named(ScriptableObject.CreateInstance<ResourceActorPath>(), hero), BaseGameLabel);
+            }
+            StandInCatalog.RegisterScene("hero_select");
+            Player.RegisterScene("hero_select", BuildHeroSelect);
+        }
+
+        // The actor every model is built on: its default collider, and its character root where the art is placed.
+        private static GameObject ActorPrefab() => Player.CreatePrefab("Actor", actor =>
+        {
+            actor.AddComponent<BoxCollider>();
+            Set(actor.AddComponent<ActorBhv>(), "m_CharacterRoot", Child(actor, "CharacterRoot").transform);
+        });
+
+        // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
+        private static void BuildHeroSelect()
+        {
+            GameObject root = new GameObject("HeroSelect");
+            root.SetActive(false);
+            HeroSelectBhv select = root.AddComponent<HeroSelectBhv>();
+            GameObject camera = Child(root, "Camera");
+            Set(select, "m_DefaultCamera", camera.AddComponent<CinemachineVirtualCamera>());
+            Set(select, "m_SpawnPosition", Child(root, "SpawnPosition").transform);
+            DragRotatingModelBhv rotation = Child(root, "ModelRotation").AddComponent<DragRotatingModelBhv>();
+            Set(rotation, "m_rotatingModel", select.transform.Find("SpawnPosition"));
+            Set(select, "m_actorDragRotation", rotation);
+            Set(select, "m_DataContextBhv", root.AddComponent<DataContextBhv>());
+            Set(select, "m_HeroSelectTopActorPrefab", HeroEntry("HeroEntry", false).GetComponent<HeroSelectActorUIBhv>());
+            Set(select, "m_HeroSelectContainer", Child(root, "Heroes").transform);
+            var slots = new List<HeroSelectActorUIBhv>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject slot = UnityEngine.Object.Instantiate(HeroEntry("RosterSlot", true), root.transform);
+                slot.name = "RosterSlot" + i;
+                slots.Add(slot.GetComponent<HeroSelectActorUIBhv>());
+            }
+            Set(select, "m_HeroSelectRosterObjects", slots);
+            Set(select, "m_textInput", Child(root, "Name").AddComponent<TMP_InputField>());
+            foreach (string pips in new[] { "m_skillsLaunchPip", "m_skillsTargetPip" })
+            {
+                GameObjectPoolBhv pool = Child(root, pips.Substring(2)).AddComponent<GameObjectPoolBhv>();
+                pool.prefab = Player.CreatePrefab("Pip", pip => pip.AddComponent<SkillAveragePositionPipBhv>());
+                Set(select, pips + "PoolBhv", pool);
+            }
+            Set(select, "m_launchPipParent", Child(root, "LaunchPips").transform);
+            Set(select, "m_targetPipParent", Child(root, "TargetPips").transform);
+            foreach (string label in new[] { "m_actorDescriptionLabel", "m_actorDescriptorLabel" }) Set(select, label, Child(root, label.Substring(2)).AddComponent<TextMeshProUGUI>());
+            Set(select, "m_actorDescriptionScroll", Child(root, "Description").AddComponent<ScrollRect>());
+            foreach (string tooltip in new[] { "m_heroSealTooltip", "m_weaponKitTooltip", "m_heroPaletteTooltip" }) Set(select, tooltip, Child(root, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
+            GameObject objective = Child(root, "Objective");
+            Child(objective, "Text").AddComponent<TextMeshProUGUI>();
+            Child(objective, "Tooltip").AddComponent<TextTooltipBhv>();
+            Set(select, "m_objectiveObj", objective);
+            foreach (string button in new[] { "m_resetButton", "m_randomButton" }) Set(select, button, Child(root, button.Substring(2)).AddComponent<Button>().gameObject);
+            foreach (string go in new[] { "m_editNameButton", "m_randomNameButton", "m_classNameMemoryObj", "m_controllerButtonLegend", "m_pathRibbonButtonPrompt", "m_weaponKitBtnNotification", "m_heroPaletteBtnNotification", "m_droppableRemoveHeroObj" })
+                Set(select, go, Child(root, go.Substring(2)));
+            foreach (string director in new[] { "m_pathSelectedDirector", "m_partyLoadoutPanelDirector", "m_pathSelectionPanelDirector", "m_sealDirector" })
+                Set(select, director, Director(root, director.Substring(2)));
+            GameObjectPoolBhv loadouts = Child(root, "Loadouts").AddComponent<GameObjectPoolBhv>();
+            loadouts.prefab = Player.CreatePrefab("Loadout", loadout => loadout.AddComponent<LoadoutSelectBhv>());
+            Set(select, "m_partyLoadoutPoolBhv", loadouts);
+            GameObjectPoolBhv paths = Child(root, "Paths").AddComponent<GameObjectPoolBhv>();
+            paths.prefab = Player.CreatePrefab("Path", path =>
+            {
+                HighlightableIconButtonBhv button = path.AddComponent<HighlightableIconButtonBhv>();
+                Set(button, "m_button", path.AddComponent<Button>());
+                Set(button, "m_highlightCanvasGroup", Child(path, "Highlight").AddComponent<CanvasGroup>());
+                path.AddComponent<TextTooltipBhv>();
+                Child(path, "Name").AddComponent<TextMeshProUGUI>();
+                Set(path.AddComponent<ActorPathSelectBhv>(), "m_notificationObj", Child(path, "Notification"));
+                Loaded(path);
+            });
+            Set(select, "m_pathPoolBhv", paths);
+            foreach (string button in new[] { "m_saveLoadoutButton", "m_pathSelectCloseButton", "m_partyLoadoutButton" }) Set(select, button, Child(root, button.Substring(2)).AddComponent<Button>());
+            // The confirm button, wired to the party's confirmation, and its appear and press timelines.
+            Button confirm = Child(root, "ConfirmButton").AddComponent<Button>();
+            confirm.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Player.AddPersistentListener(confirm.onClick, select.ConfirmRosterSelection);
+            Set(select, "m_ConfirmButton", confirm);
+            Set(select, "m_confirmBtnAppearTimeline", Timeline("ConfirmAppear"));
+            Set(select, "m_confirmBtnPressedTimeline", Timeline("ConfirmPressed"));
+            Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
+            Loaded(root);
+            root.SetActive(true);
+        }
+
+        // A hero's entry in the list (or a party slot): its button, portrait and outlines, its tooltips.
+        private static GameObject HeroEntry(string name, bool rosterSlot) => Player.CreatePrefab(name, go =>
+        {
+            go.SetActive(false);
+            go.AddComponent<Button>();
+            HeroSelectActorUIBhv entry = go.AddComponent<HeroSelectActorUIBhv>();
+            Set(entry, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            Set(entry, "m_IsRosterSlot", rosterSlot);
+            foreach (string image in new[] { "m_HeroIcon", "m_backgroundDiamond" }) Set(entry, image, Child(go, image.Substring(2)).AddComponent<Image>());
+            foreach (string child in new[] { "m_SelectedOutline", "m_RosteredOutline", "m_blankRosterPortrait", "m_memoriedObject" }) Set(entry, child, Child(go, child.Substring(2)));
+            Set(entry, "m_tooltipBhv", go.AddComponent<LocalizedTextTooltipBhv>());
+            Set(entry, "m_lockedClassTooltip", Child(go, "LockedTooltip").AddComponent<TextTooltipBhv>());
+            Loaded(go);
+        });
+
+        // The screens the stops open: the enter-node prompt and the boss choice with one option template.
+        private static void RoadScreens(CommonUiBhv common)
+        {
+            Set(common, "m_enterNodeScreenPrefab", Player.CreatePrefab("EnterNodeScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                EnterNodeScreenWidgetBhv widget = go.AddComponent<EnterNodeScreenWidgetBhv>();
+                Set(widget, "m_screenBhv", screen);
+                Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Button enter = Child(go, "EnterButton").AddComponent<Button>();
+                Player.AddPersistentListener(enter.onClick, widget.OnInteractButton);
+                Set(widget, "m_interactBtn", enter);
+                Loaded(go);
+            }));
+            Set(common, "m_bossSelectPrefab", Player.CreatePrefab("BossSelectScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                BossSelectWidgetBhv widget = go.AddComponent<BossSelectWidgetBhv>();
+                Set(widget, "m_screenBhv", screen);
+                Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Button confirm = Child(go, "ContinueButton").AddComponent<Button>();
+                Player.AddPersistentListener(confirm.onClick, widget.OnConfirm);
+                Set(widget, "m_continueButton", confirm);
+                GameObject layout = Child(go, "Options");
+                layout.AddComponent<ContentSizeFitter>();
+                Set(widget, "m_bossOptionLayout", layout.transform);
+                GameObject option = Child(layout, "Option");
+                option.AddComponent<SelectOnEmptyFallbackBhv>();
+                SelectBossOptionBhv optionBhv = option.AddComponent<SelectBossOptionBhv>();
+                Button pick = option.AddComponent<Button>();
+                Player.AddPersistentListener(pick.onClick, optionBhv.OnSelected);
+                Set(optionBhv, "m_buttonComponent", pick);
+                Set(optionBhv, "m_parentBhv", widget);
+                Set(optionBhv, "m_dataContextBhv", option.AddComponent<DataContextBhv>());
+                Set(optionBhv, "m_selectedCanvasGroup", Child(option, "Selected").AddComponent<CanvasGroup>());
+                Set(optionBhv, "m_textMask", Child(option, "Mask").AddComponent<Mask>());
+                Set(optionBhv, "m_playableDirector", Director(option));
+                Set(widget, "m_bossOptionPrefab", option);
+                Set(widget, "m_whiteSignature", Child(go, "Signature").AddComponent<Image>());
+                Set(widget, "m_goldSignatureUiShiny", Child(go, "GoldSignature").AddComponent<Coffee.UIEffects.UIShiny>());
+                Set(widget, "m_signatureDirector", Director(go, "SignatureDirector"));
+                Set(widget, "m_signatureClickTimeline", Timeline("SignatureClick"));
+                Loaded(go);
+            }));
         }
 
         private static TimelineAsset Timeline(string name)
