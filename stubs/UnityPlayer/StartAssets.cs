@@ -11,6 +11,11 @@ using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
 using Assets.Code.Campaign;
+using Assets.Code.Combat;
+using Assets.Code.Combat.Presentation;
+using Assets.Code.Combat.Presentation.ScriptableObjects;
+using Assets.Code.Animation.Tweens;
+using Assets.Systems.Installers;
 using Assets.Code.UI.HeroSelect;
 using Cinemachine;
 using Assets.Code.Audio;
@@ -79,6 +84,7 @@ namespace UnityPlayer
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
             RegisterRoads();
+            RegisterCombat();
         }
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
@@ -558,6 +564,127 @@ namespace UnityPlayer
                 Set(widget, "m_signatureClickTimeline", Timeline("SignatureClick"));
                 Loaded(go);
             }));
+        }
+
+        // ---- Combat (issue 29): a battle on the road, its results, back to DRIVING ----
+
+        // The enemy of the road's battle (its data ships in Excel/combat.Group.csv): its actor resource with a blank art prefab
+        // and its one skill; the combat scene, the arena the battle configuration is fought in, and the results scene.
+        private static void RegisterCombat()
+        {
+            var claw = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "claw");
+            StandInCatalog.Register("Assets/Resources/Skills/claw.asset", claw, BaseGameLabel);
+            string art = "Actors/enemy_a_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("enemy_a_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "enemy_a");
+            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+            enemy.m_StartingCombatSkills.Add(claw);
+            StandInCatalog.Register("Assets/Resources/Actors/enemy_a.asset", enemy, BaseGameLabel);
+            foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
+            Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
+            Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
+            Player.RegisterScene("combat_results", BuildCombatResults);
+        }
+
+        // The combat scene: its installer with the systems it installs, the arena's two team layouts, the presentation and the
+        // combat screen under it.
+        private static void BuildCombat()
+        {
+            GameObject installer = new GameObject("CombatSystemsInstaller");
+            installer.AddComponent<CombatSystemsInstaller>();
+            Child(installer, "BeatMgr").AddComponent<BeatMgr>();
+            GameObject arena = Child(installer, "Arena");
+            arena.AddComponent<Assets.Code.CommonLogic.ParametersBhv>();
+            arena.AddComponent<ArenaBhv>();
+            for (int team = 0; team < 2; team++)
+            {
+                GameObject layoutObject = Child(arena, "Team" + team);
+                layoutObject.AddComponent<TweenGroup>();
+                TeamLayout layout = layoutObject.AddComponent<TeamLayout>();
+                Set(layout, "m_TeamIndex", team);
+                Set(layout, "m_lineLayoutParent", Child(layoutObject, "InLine").AddComponent<ActorSpacingLayout>());
+                Set(layout, "m_zoomInLayoutParent", Child(layoutObject, "ZoomIn").AddComponent<ActorSpacingLayout>());
+            }
+            GameObject presentationObject = Child(arena, "CombatPresentation");
+            presentationObject.AddComponent<PlayableDirector>();
+            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
+            CombatBhv combat = Child(presentationObject, "CombatBhv").AddComponent<CombatBhv>();
+            Set(presentation, "m_CombatBhv", combat);
+            Set(presentation, "m_CombatResultsScene", "combat_results");
+            Set(presentation, "m_RefreshSortingBeat", Beat("RefreshSorting"));
+            GameObject ui = Child(presentationObject, "CombatUi");
+            CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
+            Set(combatUi, "m_combatBhv", combat);
+            BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
+            Set(combatUi, "m_battleInfoBhv", battleInfo);
+            Parts(battleInfo, "m_DataContextBhv", "m_actorInfoPrefab", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector");
+            Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
+            GameObject torch = Child(battleInfo.gameObject, "Torch");
+            torch.SetActive(false);
+            CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
+            Parts(torchBhv, "m_DataContextBhv", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
+                "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+            Set(battleInfo, "m_torchBhv", torchBhv);
+            CombatInterfaceBarUiBhv bar = Child(ui, "InterfaceBar").AddComponent<CombatInterfaceBarUiBhv>();
+            Set(combatUi, "m_combatInterfaceBarBhv", bar);
+            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions");
+            // The skill bar: a button for each skill the current hero can use, a click selecting it.
+            GameObject skills = Child(bar.gameObject, "SkillSelection");
+            skills.SetActive(false);
+            SkillSelectionBhv skillSelection = skills.AddComponent<SkillSelectionBhv>();
+            Set(skillSelection, "m_SkillButtonPrefab", Player.CreatePrefab("SkillButton", button =>
+            {
+                SelectableSkillButton skill = button.AddComponent<SelectableSkillButton>();
+                Parts(skill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_SkillImage", "m_bgImage", "m_cooldownImage", "m_canvasGroup");
+                Loaded(button);
+            }));
+            Set(bar, "m_skillSelectionBhv", skillSelection);
+            Loaded(installer);
+        }
+
+        // The combat beats (each a wait of no length) in the one beat group the presentation loads by label.
+        private static CombatBeatGroup s_beats;
+
+        private static CombatBeat Beat(string name)
+        {
+            if (s_beats == null)
+            {
+                s_beats = Named(ScriptableObject.CreateInstance<CombatBeatGroup>(), "Beats");
+                StandInCatalog.Register("CombatBeats/Beats.asset", s_beats, "CombatBeats");
+            }
+            var beat = Named(ScriptableObject.CreateInstance<CombatBeatWait>(), name);
+            Set(beat, "m_BeatGroup", s_beats);
+            ((List<CombatBeat>)Get(s_beats, "m_Beats")).Add(beat);
+            return beat;
+        }
+
+        // The named serialized references of a scene script, each a blank placeholder of the field's type under it: a child
+        // object, a component on a child of its own, a director, a timeline or a beat.
+        private static void Parts(Component target, params string[] fields)
+        {
+            foreach (string field in fields)
+            {
+                FieldInfo info = null;
+                for (Type t = target.GetType(); info == null && t != null; t = t.BaseType) info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                Type type = info.FieldType;
+                string name = field.Substring(2);
+                object value;
+                if (type == typeof(GameObject)) value = Child(target.gameObject, name);
+                else if (type == typeof(PlayableDirector)) value = Director(target.gameObject, name);
+                else if (typeof(PlayableAsset).IsAssignableFrom(type)) value = Timeline(name);
+                else if (typeof(CombatBeat).IsAssignableFrom(type)) value = Beat(name);
+                else if (type == typeof(Transform)) value = Child(target.gameObject, name).transform;
+                else value = Child(target.gameObject, name).AddComponent(type);
+                info.SetValue(target, value);
+            }
+        }
+
+        // The results scene: the results presentation that registers itself with the combat presentation.
+        private static void BuildCombatResults()
+        {
+            GameObject root = new GameObject("CombatResults");
+            root.AddComponent<CombatResultsPresentationBhv>();
+            Loaded(root);
         }
 
         private static TimelineAsset Timeline(string name)
