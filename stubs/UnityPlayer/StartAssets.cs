@@ -409,6 +409,7 @@ namespace UnityPlayer
         private static void RegisterRoads()
         {
             var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
+            Set(strike, "m_ZoomIn", false); // presented in line
             StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
             foreach (string hero in Heroes)
             {
@@ -429,6 +430,10 @@ namespace UnityPlayer
         {
             actor.AddComponent<BoxCollider>();
             Set(actor.AddComponent<ActorBhv>(), "m_CharacterRoot", Child(actor, "CharacterRoot").transform);
+            Set(actor.GetComponent<ActorBhv>(), "m_PlaceholderMesh", Child(actor, "Placeholder")); // shown until the art has loaded
+            actor.AddComponent<PlayableDirector>(); // plays the actor's skill timelines
+            actor.AddComponent<TweenPosition>();
+            actor.AddComponent<CombatActorBhv>(); // its part in a battle, with the move its zoom in tweens
         });
 
         // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
@@ -573,6 +578,7 @@ namespace UnityPlayer
         private static void RegisterCombat()
         {
             var claw = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "claw");
+            Set(claw, "m_ZoomIn", false); // presented in line
             StandInCatalog.Register("Assets/Resources/Skills/claw.asset", claw, BaseGameLabel);
             string art = "Actors/enemy_a_art.prefab";
             StandInCatalog.Register(art, Player.CreatePrefab("enemy_a_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
@@ -593,21 +599,25 @@ namespace UnityPlayer
             GameObject installer = new GameObject("CombatSystemsInstaller");
             installer.AddComponent<CombatSystemsInstaller>();
             Child(installer, "BeatMgr").AddComponent<BeatMgr>();
+            GameObject camera = Child(installer, "Camera"); // the battle's camera, that the actors' screen positions are read through
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
             GameObject arena = Child(installer, "Arena");
             arena.AddComponent<Assets.Code.CommonLogic.ParametersBhv>();
             arena.AddComponent<ArenaBhv>();
+            GameObject presentationObject = Child(arena, "CombatPresentation");
+            presentationObject.AddComponent<PlayableDirector>();
+            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
+            presentationObject.AddComponent<DepthSorterBhv>(); // sorts the actors below it
             for (int team = 0; team < 2; team++)
             {
-                GameObject layoutObject = Child(arena, "Team" + team);
+                GameObject layoutObject = Child(presentationObject, "Team" + team);
                 layoutObject.AddComponent<TweenGroup>();
                 TeamLayout layout = layoutObject.AddComponent<TeamLayout>();
                 Set(layout, "m_TeamIndex", team);
                 Set(layout, "m_lineLayoutParent", Child(layoutObject, "InLine").AddComponent<ActorSpacingLayout>());
                 Set(layout, "m_zoomInLayoutParent", Child(layoutObject, "ZoomIn").AddComponent<ActorSpacingLayout>());
             }
-            GameObject presentationObject = Child(arena, "CombatPresentation");
-            presentationObject.AddComponent<PlayableDirector>();
-            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
             CombatBhv combat = Child(presentationObject, "CombatBhv").AddComponent<CombatBhv>();
             Set(presentation, "m_CombatBhv", combat);
             Set(presentation, "m_CombatResultsScene", "combat_results");
@@ -615,31 +625,71 @@ namespace UnityPlayer
             GameObject ui = Child(presentationObject, "CombatUi");
             CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
             Set(combatUi, "m_combatBhv", combat);
+            Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer");
             BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
             Set(combatUi, "m_battleInfoBhv", battleInfo);
-            Parts(battleInfo, "m_DataContextBhv", "m_actorInfoPrefab", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector");
+            Set(battleInfo, "m_actorInfoPrefab", ActorInfo(battleInfo.gameObject));
+            Parts(battleInfo, "m_DataContextBhv", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector", "m_battleModifierIconGO",
+                "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
+                "m_TransitionTimeline", "m_actorInfosCanvasGroup", "m_battleInfoCanvasGroup", "m_moreInfoButtonPrompts", "m_RoundTooltipBhv", "m_RetreatSpawnPosition");
             Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
             GameObject torch = Child(battleInfo.gameObject, "Torch");
             torch.SetActive(false);
+            torch.AddComponent<CanvasGroup>();
             CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
-            Parts(torchBhv, "m_DataContextBhv", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
+            Parts(torchBhv, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
                 "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
             Set(battleInfo, "m_torchBhv", torchBhv);
             CombatInterfaceBarUiBhv bar = Child(ui, "InterfaceBar").AddComponent<CombatInterfaceBarUiBhv>();
             Set(combatUi, "m_combatInterfaceBarBhv", bar);
-            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions");
+            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions", "m_skillNameGO", "m_skillTypeGO", "m_skillInfoGO", "m_HeroDisplay", "m_attackStatsParent", "m_attackStatsHitChanceGO",
+                "m_attackStatsDamageGO", "m_attackStatsCritChanceGO", "m_attackStatDirector", "m_EnemyDisplay", "m_enemyNameText", "m_enemyHealthBar", "m_resistancesGO", "m_enemyDataContext",
+                "m_EnemyStatsDisplayTimeline", "m_SkillBackground", "m_SkillBarPlayableDirector", "m_ShowSkillBarTimeline", "m_ActivateSkillBarTimeline", "m_StartTurnShowUIBeat", "m_ReshowSkillBarBeat",
+                "m_ActivateSkillBarBeat", "m_combatSkillBanner", "m_TopBarTooltip", "m_skillDistanceText", "m_academicViewButtonPrompt", "m_enemyBlessingObj", "m_enemyNameVfxContainer", "m_blessedEnemyNameVfx", "m_enemyResistHighlighter");
+            ((Component)Get(bar, "m_enemyNameText")).gameObject.AddComponent<LayoutElement>();
+            Set(bar, "m_skillTargetLabelPool", Pool(Child(bar.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            Parts((Component)Get(bar, "m_combatSkillBanner"), "m_dataContextBhv", "m_activeObject", "m_alwaysInputControllerLegendObj", "m_HideNoZoomBeat");
+            // The skill's launch and target ranks: a group of four rank icons with the links between them.
+            SkillPositionUiBhv positions = bar.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
             // The skill bar: a button for each skill the current hero can use, a click selecting it.
             GameObject skills = Child(bar.gameObject, "SkillSelection");
-            skills.SetActive(false);
+            skills.AddComponent<RectTransform>();
             SkillSelectionBhv skillSelection = skills.AddComponent<SkillSelectionBhv>();
+            Set(skillSelection, "m_Type", SkillSelectionType.EQUIPPED_COMBAT);
             Set(skillSelection, "m_SkillButtonPrefab", Player.CreatePrefab("SkillButton", button =>
             {
+                button.AddComponent<RectTransform>();
                 SelectableSkillButton skill = button.AddComponent<SelectableSkillButton>();
                 Parts(skill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_SkillImage", "m_bgImage", "m_cooldownImage", "m_canvasGroup");
                 Loaded(button);
             }));
             Set(bar, "m_skillSelectionBhv", skillSelection);
             Loaded(installer);
+        }
+
+        // The bar shown over each actor in battle (the template of the battle info's pool): its health and stress bars, token,
+        // dot and turn indicator pools, its hitbox.
+        private static GameObject ActorInfo(GameObject parent)
+        {
+            GameObject info = Child(parent, "ActorInfo");
+            info.AddComponent<RectTransform>();
+            ActorInfoUiBhv infoBhv = info.AddComponent<ActorInfoUiBhv>();
+            Parts(infoBhv, "m_DataContextBhv", "m_LivingPanelGO", "m_characterHitboxBhv", "m_healthNotch", "m_HealthBar", "m_HealthBarObj", "m_StressBar", "m_DotPanel", "m_hoverInfoPanel", "m_modelHighlightGroup", "m_affinityChangeBhv");
+            Parts((Component)Get(infoBhv, "m_HealthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+            Component stress = (Component)Get(infoBhv, "m_StressBar");
+            Parts(stress, "m_root", "m_stressPipContainer");
+            Set(stress, "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+            // The hitbox the player clicks to pick the actor as a skill's target.
+            Component hitbox = (Component)Get(infoBhv, "m_characterHitboxBhv");
+            hitbox.gameObject.AddComponent<Button>();
+            Parts(hitbox, "m_hitboxImage", "m_highlight");
+            foreach (string pool in new[] { "m_TokenPoolBhv", "m_turnRemainingIndicatorPool", "m_dotPoolBhv" }) Set(infoBhv, pool, Pool(Child(info, pool.Substring(2)), pool.Substring(2) + "Item"));
+            foreach (string sizes in new[] { "m_hitboxSizes", "m_healthBarSizes", "m_modelHighlightSizes" }) Set(infoBhv, sizes, new List<Vector2> { Vector2.one, Vector2.one, Vector2.one, Vector2.one });
+            return info;
         }
 
         // The combat beats (each a wait of no length) in the one beat group the presentation loads by label.
@@ -674,7 +724,12 @@ namespace UnityPlayer
                 else if (typeof(PlayableAsset).IsAssignableFrom(type)) value = Timeline(name);
                 else if (typeof(CombatBeat).IsAssignableFrom(type)) value = Beat(name);
                 else if (type == typeof(Transform)) value = Child(target.gameObject, name).transform;
-                else value = Child(target.gameObject, name).AddComponent(type);
+                else
+                {
+                    GameObject part = Child(target.gameObject, name);
+                    if ((type.Namespace ?? "").StartsWith("Assets.Code.UI") || type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup)) part.AddComponent<RectTransform>(); // a UI element
+                    value = part.AddComponent(type);
+                }
                 info.SetValue(target, value);
             }
         }

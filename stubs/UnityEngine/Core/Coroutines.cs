@@ -50,6 +50,7 @@ namespace UnityEngine
         {
             if (m_done || m_running) return;
             m_running = true;
+            IEnumerator startedNow = null;
             try
             {
                 while (!m_done)
@@ -60,7 +61,8 @@ namespace UnityEngine
                     try { more = top.MoveNext(); }
                     catch (Exception ex) { Debug.LogException(ex, m_owner); Finish(); return; }
                     if (m_done) return;
-                    if (!more) { m_stack.Pop(); continue; }
+                    // A nested routine that ends in the step that started it resumes its caller on the next frame.
+                    if (!more) { m_stack.Pop(); if (top == startedNow && m_stack.Count > 0) { m_wait = Wait.Frame; return; } continue; }
                     object y = top.Current;
                     m_frame = Time.frameCount;
                     switch (y)
@@ -77,7 +79,7 @@ namespace UnityEngine
                         case AsyncOperation op:
                             if (op.isDone) { m_wait = Wait.Frame; return; }
                             m_wait = Wait.Operation; m_op = op; return;
-                        case IEnumerator e: m_stack.Push(e); continue;
+                        case IEnumerator e: m_stack.Push(e); startedNow = e; continue;
                         default: m_wait = Wait.Frame; return;
                     }
                 }
