@@ -245,6 +245,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
                 RoadScreens(s);
+                CombatScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
@@ -622,6 +623,8 @@ namespace UnityPlayer
             Set(presentation, "m_CombatBhv", combat);
             Set(presentation, "m_CombatResultsScene", "combat_results");
             Set(presentation, "m_RefreshSortingBeat", Beat("RefreshSorting"));
+            // The intro: it ends at once (the director holds its last frame, so the timeline's signal stops it).
+            Set(presentation, "m_DefaultIntroTimeline", SignalTimeline(presentationObject, "Intro", (0, presentationObject.GetComponent<PlayableDirector>().Stop)));
             GameObject ui = Child(presentationObject, "CombatUi");
             CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
             Set(combatUi, "m_combatBhv", combat);
@@ -734,12 +737,83 @@ namespace UnityPlayer
             }
         }
 
-        // The results scene: the results presentation that registers itself with the combat presentation.
+        // The loot screen the results show: the looted items in their container, the take all button (into the player's
+        // inventory, then onward) and the onward button.
+        private static void CombatScreens(CommonUiBhv common) => Set(common, "m_lootPrefab", Player.CreatePrefab("LootScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            GameObject container = Child(go, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.LootInventoryItemContainerBhv>();
+            Parts(items, "m_containerRect", "m_filtersParent", "m_pooledListBhv");
+            Set(items, "m_gameObjectPoolBhv", Pool(Child(container, "Slots"), "Slot"));
+            var inventory = go.AddComponent<LootInventoryWidgetBhv>();
+            Set(inventory, "m_screenBhv", screen);
+            Set(inventory, "m_itemContainerBhv", items);
+            var loot = go.AddComponent<LootScreenWidgetBhv>();
+            Set(loot, "m_screenBhv", screen);
+            Set(loot, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Set(loot, "m_itemContainerBhv", items);
+            Set(loot, "m_playableDirector", go.GetComponent<PlayableDirector>());
+            Parts(loot, "m_inventoryInTimeline", "m_inventoryInOnOpenTimeline", "m_inventoryOutTimeline", "m_loopingTimeline", "m_masteryPointTextObj", "m_torchGainTextObj", "m_coachStatGainTextObj",
+                "m_hudButtons", "m_questCenterImage", "m_titleCanvas", "m_titleText", "m_takeAllBtnMask", "m_takeAllBtnSheen");
+            Set(loot, "m_unlockedSkillsPool", Pool(Child(go, "UnlockedSkills"), "UnlockedSkill"));
+            var controller = go.AddComponent<Assets.Code.UI.Controllers.LootUiControllerBhv>();
+            Set(loot, "m_lootController", controller);
+            Set(controller, "m_screenBhv", screen);
+            Set(controller, "m_itemContainerBhv", items);
+            Set(controller, "m_lootScreenWidget", loot);
+            foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[] { ("m_takeAllBtn", "TakeAllButton", controller.ButtonTakeAll), ("m_onwardBtn", "OnwardButton", controller.ButtonClose) })
+            {
+                Button button = Child(go, name).AddComponent<Button>();
+                Player.AddPersistentListener(button.onClick, handler);
+                Set(controller, field, button);
+            }
+            Parts(controller, "m_inventoryFullTooltip");
+            Loaded(go);
+        }));
+
+        // The results scene: the results presentation that registers itself with the combat presentation, the party shown at
+        // its spawn positions, and its timeline, held at the loot display until the loot is shown, then ended.
         private static void BuildCombatResults()
         {
             GameObject root = new GameObject("CombatResults");
-            root.AddComponent<CombatResultsPresentationBhv>();
+            PlayableDirector director = root.AddComponent<PlayableDirector>();
+            CombatResultsPresentationBhv results = root.AddComponent<CombatResultsPresentationBhv>();
+            root.AddComponent<Assets.Code.Presentation.PartyPresentationBhv>();
+            GameObject positions = Child(root, "SpawnPositions");
+            var spots = new Transform[4];
+            for (int i = 0; i < spots.Length; i++) spots[i] = Child(positions, "Spawn" + i).transform;
+            Set(positions.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", spots);
+            director.playableAsset = SignalTimeline(root, "Results", (0, results.PauseTimeline), (1, director.Stop));
             Loaded(root);
+        }
+
+        // A timeline whose marker track emits a signal at each time, and the signal receiver on the director's object that
+        // invokes the signal's reaction.
+        private static TimelineAsset SignalTimeline(GameObject directorObject, string name, params (double time, UnityEngine.Events.UnityAction reaction)[] signals)
+        {
+            TimelineAsset timeline = Timeline(name);
+            var track = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(track, "m_Parent", timeline);
+            Set(timeline, "m_MarkerTrack", track);
+            SignalReceiver receiver = directorObject.GetComponent<SignalReceiver>() ?? directorObject.AddComponent<SignalReceiver>();
+            var markers = new List<Marker>();
+            foreach (var (time, reaction) in signals)
+            {
+                var emitter = ScriptableObject.CreateInstance<SignalEmitter>();
+                emitter.time = time;
+                emitter.asset = Named(ScriptableObject.CreateInstance<SignalAsset>(), name + time);
+                markers.Add(emitter);
+                var unityEvent = new UnityEngine.Events.UnityEvent();
+                Player.AddPersistentListener(unityEvent, reaction);
+                receiver.AddReaction(emitter.asset, unityEvent);
+            }
+            Set(track, "m_Markers", markers);
+            return timeline;
         }
 
         private static TimelineAsset Timeline(string name)

@@ -1,5 +1,6 @@
-// Stand-in for Unity.Timeline: markers on tracks and the signals they emit to receivers on the bound object.
+// Stand-in for Unity.Timeline: markers on tracks, the signals they emit and the receivers on the bound object that react to them.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
@@ -41,5 +42,30 @@ namespace UnityEngine.Timeline
         PropertyName INotification.id => m_Asset != null ? new PropertyName(m_Asset.name) : new PropertyName(string.Empty);
         NotificationFlags INotificationOptionProvider.flags =>
             (m_Retroactive ? NotificationFlags.Retroactive : 0) | (m_EmitOnce ? NotificationFlags.TriggerOnce : 0);
+    }
+}
+
+namespace UnityEngine.Timeline
+{
+    // A signal's receiver on the bound object: the reaction set for the signal's asset is invoked when the signal fires.
+    public class SignalReceiver : MonoBehaviour, INotificationReceiver
+    {
+        [SerializeField] List<SignalAsset> m_Signals = new List<SignalAsset>();
+        [SerializeField] List<Events.UnityEvent> m_Reactions = new List<Events.UnityEvent>();
+
+        public void AddReaction(SignalAsset asset, Events.UnityEvent reaction)
+        {
+            m_Signals.Add(asset);
+            m_Reactions.Add(reaction);
+        }
+
+        public void OnNotify(Playable origin, INotification notification, object context)
+        {
+            if (notification is SignalEmitter emitter && emitter.asset != null)
+            {
+                int index = m_Signals.IndexOf(emitter.asset);
+                if (index >= 0) m_Reactions[index]?.Invoke();
+            }
+        }
     }
 }
