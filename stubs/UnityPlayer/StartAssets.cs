@@ -255,6 +255,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_tutorialToastPool", Pool(Child(go, "ToastPool"), "Toast"));
                 Set(s, "m_backupToastContainer", Child(go, "Toasts").transform);
+                Tutorial(s, go);
             });
             System<WaitForVideoCompletionBhv>((s, go) =>
             {
@@ -499,9 +500,11 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // The screens the stops open: the enter-node prompt and the boss choice with one option template.
+        // The screens the stops open: the enter-node prompt and the boss choice with one option template; and the tutorial screen.
         private static void RoadScreens(CommonUiBhv common)
         {
+            GameObject archive = TutorialArchive();
+            foreach (string field in new[] { "m_tutorialArchivePrefab", "m_tutorialArchiveFullScreenPrefab" }) Set(common, field, archive);
             Set(common, "m_enterNodeScreenPrefab", Player.CreatePrefab("EnterNodeScreen", go =>
             {
                 go.AddComponent<RectTransform>();
@@ -546,6 +549,62 @@ namespace UnityPlayer
                 Loaded(go);
             }));
         }
+
+        // The tutorial on the tutorial system's prefab: the script that turns the run's events into tutorial triggers, and the
+        // toast template (its director plays the toast, its prompt shows on the newest).
+        private static void Tutorial(TutorialMgr tutorial, GameObject go)
+        {
+            go.AddComponent<TutorialEventsBhv>();
+            ((GameObjectPoolBhv)Get(tutorial, "m_tutorialToastPool")).prefab = Player.CreatePrefab("Toast", toast =>
+            {
+                toast.SetActive(false);
+                toast.AddComponent<DataContextBhv>();
+                PlayableDirector director = toast.AddComponent<PlayableDirector>();
+                director.extrapolationMode = DirectorWrapMode.None;
+                director.playableAsset = Timeline("Toast");
+                TutorialToastUIBhv toastBhv = toast.AddComponent<TutorialToastUIBhv>();
+                Set(toastBhv, "m_toastDirector", director);
+                Set(toastBhv, "m_buttonPrompt", Child(toast, "ButtonPrompt"));
+                Loaded(toast);
+            });
+        }
+
+        // The tutorial screen a pop-up tutorial opens: the list of tutorials seen (an option template) and the one shown.
+        private static GameObject TutorialArchive() => Player.CreatePrefab("TutorialArchive", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            TutorialArchiveWidgetBhv archive = go.AddComponent<TutorialArchiveWidgetBhv>();
+            Set(archive, "m_screenBhv", screen);
+            Set(archive, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            ScrollRect options = Child(go, "Options").AddComponent<ScrollRect>();
+            GameObject container = Child(options.gameObject, "Container");
+            container.AddComponent<RectTransform>();
+            container.AddComponent<ContentSizeFitter>();
+            options.content = container.GetComponent<RectTransform>();
+            Set(archive, "m_tutorialOptionScroll", options);
+            Set(archive, "m_tutorialOptionContainer", container.transform);
+            GameObject option = Child(container, "Option");
+            option.AddComponent<RectTransform>();
+            option.AddComponent<DataContextBhv>();
+            option.AddComponent<HorizontalLayoutGroup>();
+            HighlightableIconButtonBhv button = option.AddComponent<HighlightableIconButtonBhv>();
+            Set(button, "m_button", option.AddComponent<Button>());
+            Set(button, "m_highlightCanvasGroup", Child(option, "Highlight").AddComponent<CanvasGroup>());
+            Child(option, "Notification");
+            Child(option, "Title").AddComponent<TextMeshProUGUI>();
+            Set(option.AddComponent<TutorialArchiveOptionBhv>(), "m_parentScreenBhv", archive);
+            Set(archive, "m_baseTutorialOption", option);
+            GameObject info = Child(go, "Info");
+            info.AddComponent<RectTransform>();
+            Set(archive, "m_infoContainer", info);
+            Set(archive, "m_infoScroll", Child(info, "Scroll").AddComponent<ScrollRect>());
+            Set(archive, "m_tutorialImage", Child(info, "Image").AddComponent<Image>());
+            Set(archive, "m_scrollLayoutElement", Child(info, "Layout").AddComponent<LayoutElement>());
+            Set(archive, "m_tutorialImageDatabase", ScriptableObject.CreateInstance<ResourceDatabaseTutorialTypeImage>());
+            Set(archive, "m_videoPlayer", Child(go, "Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            Loaded(go);
+        });
 
         private static TimelineAsset Timeline(string name)
         {

@@ -168,10 +168,9 @@ namespace UnityEngine
             }
             if (v is Array a)
             {
-                var na = Array.CreateInstance(t.GetElementType(), a.Length);
+                var na = a.Rank == 1 ? Array.CreateInstance(t.GetElementType(), a.Length) : (Array)a.Clone();
                 m_plain[v] = na;
                 if (a.Rank == 1) for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), t.GetElementType(), serializedOnly, out _), i);
-                else Array.Copy(a, na, a.Length);
                 return na;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
