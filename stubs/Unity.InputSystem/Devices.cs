@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8,
+        None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8, W, A, S, D, UpArrow,
     }
 
     public class InputDevice : InputControl
