@@ -258,8 +258,9 @@ namespace Assets.Code.Combat
             // Otherwise, defer combat start until the arena scene is eventually loaded
             if (TalbeVikSceneManagerBhv.LoadSceneAdditively(m_BackgroundSceneName, source))
             {
-                // The handler unsubscribes itself once the arena has loaded; the loading screen and
-                // the combat scene load before it.
+                // The handler unsubscribes itself after the first sceneLoaded event, even if that
+                // scene is a different one. In that case the loading flag is never cleared by this
+                // path.
                 SceneManager.sceneLoaded += SceneLoadedFunc;
 
                 void SceneLoadedFunc(UnityEngine.SceneManagement.Scene scene, LoadSceneMode loadSceneMode)
@@ -267,8 +268,9 @@ namespace Assets.Code.Combat
                     if (scene.name == m_BackgroundSceneName)
                     {
                         OnBackgroundSceneLoaded(scene);
-                        SceneManager.sceneLoaded -= SceneLoadedFunc;
                     }
+
+                    SceneManager.sceneLoaded -= SceneLoadedFunc;
                 }
             }
             else

@@ -190,6 +190,7 @@ namespace UnityPlayer
                 s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
                 DrivingSceneData(s.m_categoryData, s.m_dependencyData);
+                CombatSceneData(s.m_categoryData, s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -656,6 +657,21 @@ namespace UnityPlayer
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
             Player.RegisterScene("combat_results", BuildCombatResults);
+        }
+
+        // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
+        // arena), in the combat category with the arenas.
+        private static void CombatSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
+        {
+            var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+            Set(together, "m_scenesToLoad", new List<string> { "main_menu", CombatScenarioData.SCENE_NAME_COMBAT });
+            Set(together, "m_conditionalScenes", new List<string>());
+            ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            var combat = new SceneCategorizationData.SceneCategory();
+            Set(combat, "m_category", SceneCategories.Combat);
+            Set(combat, "m_scenes", new List<string> { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" });
+            ((List<SceneCategorizationData.SceneCategory>)Get(categories, "m_data")).Add(combat);
+            typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
         }
 
         // The combat scene: its installer with the systems it installs, the arena's two team layouts, the presentation and the
