@@ -653,6 +653,12 @@ namespace UnityPlayer
             Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
             enemy.m_StartingCombatSkills.Add(claw);
             StandInCatalog.Register("Assets/Resources/Actors/enemy_a.asset", enemy, BaseGameLabel);
+            // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background.
+            var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
+            gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => icon.AddComponent<RectTransform>()), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
+            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => background.AddComponent<RectTransform>()));
             foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
@@ -681,9 +687,12 @@ namespace UnityPlayer
             GameObject installer = new GameObject("CombatSystemsInstaller");
             installer.AddComponent<CombatSystemsInstaller>();
             Child(installer, "BeatMgr").AddComponent<BeatMgr>();
-            GameObject camera = Child(installer, "Camera"); // the battle's camera, that the actors' screen positions are read through
+            // The battle's camera, that the actors' screen positions are read through, and the virtual camera that drives it.
+            GameObject camera = Child(installer, "Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
+            camera.AddComponent<CinemachineBrain>();
+            Child(installer, "ArenaCamera").AddComponent<CinemachineVirtualCamera>();
             GameObject arena = Child(installer, "Arena");
             arena.AddComponent<Assets.Code.CommonLogic.ParametersBhv>();
             arena.AddComponent<ArenaBhv>();
@@ -709,7 +718,7 @@ namespace UnityPlayer
             GameObject ui = Child(presentationObject, "CombatUi");
             CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
             Set(combatUi, "m_combatBhv", combat);
-            Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer");
+            Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer", "m_toastContainer");
             BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
             Set(combatUi, "m_battleInfoBhv", battleInfo);
             Set(battleInfo, "m_actorInfoPrefab", ActorInfo(battleInfo.gameObject));
@@ -830,7 +839,18 @@ namespace UnityPlayer
             container.AddComponent<RectTransform>();
             var items = container.AddComponent<Assets.Code.UI.Items.LootInventoryItemContainerBhv>();
             Parts(items, "m_containerRect", "m_filtersParent", "m_pooledListBhv");
-            Set(items, "m_gameObjectPoolBhv", Pool(Child(container, "Slots"), "Slot"));
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("LootSlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.LootInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
             var inventory = go.AddComponent<LootInventoryWidgetBhv>();
             Set(inventory, "m_screenBhv", screen);
             Set(inventory, "m_itemContainerBhv", items);

@@ -15,6 +15,13 @@ namespace Game.Tests.Start
         public CombatStartTests(ITestOutputHelper output) => m_out = output;
 
         [Fact]
+        public void DevDrive()
+        {
+            string[] seen = StartHarness.Run<DevCombatPlayer>(frames: 3000, option: "drive");
+            foreach (string s in seen) m_out.WriteLine(s);
+        }
+
+        [Fact]
         public void DevCombat()
         {
             string[] seen = StartHarness.Run<DevCombatPlayer>(frames: 1500);
@@ -83,6 +90,7 @@ namespace Game.Tests.Start
                 case 0: break;
                 case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                case 3 when Option == "drive": Click(screen.transform.Find("newGameButton")); break;
                 case 3:
                     TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.RUN_TEST_GAME_MODE, "COMBAT");
                     TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.HERO_PARTY, "hero_a,hero_b");
