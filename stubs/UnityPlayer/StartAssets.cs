@@ -640,23 +640,26 @@ namespace UnityPlayer
 
         // ---- Combat (issue 29): a battle on the road, its results, back to DRIVING ----
 
-        // The enemy of the road's battle (its data ships in Excel/combat.Group.csv): its actor resource with a blank art prefab
-        // and its one skill; the combat scene, the arena the battle configuration is fought in, and the results scene.
+        // The enemies of the road's battles (their data ships in Excel/combat.Group.csv): each one's actor resource with a blank
+        // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            var claw = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "claw");
-            Set(claw, "m_ZoomIn", false); // presented in line
-            StandInCatalog.Register("Assets/Resources/Skills/claw.asset", claw, BaseGameLabel);
-            string art = "Actors/enemy_a_art.prefab";
-            StandInCatalog.Register(art, Player.CreatePrefab("enemy_a_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
-            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "enemy_a");
-            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
-            enemy.m_StartingCombatSkills.Add(claw);
-            StandInCatalog.Register("Assets/Resources/Actors/enemy_a.asset", enemy, BaseGameLabel);
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("enemy_b", "maul") })
+            {
+                var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
+                Set(skill, "m_ZoomIn", false); // presented in line
+                StandInCatalog.Register($"Assets/Resources/Skills/{skillId}.asset", skill, BaseGameLabel);
+                string art = $"Actors/{enemyId}_art.prefab";
+                StandInCatalog.Register(art, Player.CreatePrefab(enemyId + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), enemyId);
+                Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+                enemy.m_StartingCombatSkills.Add(skill);
+                StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
+            }
             // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background.
             var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
             gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
-            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => icon.AddComponent<RectTransform>()), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
             StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
             StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => background.AddComponent<RectTransform>()));
             foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
@@ -844,6 +847,7 @@ namespace UnityPlayer
             {
                 slot.AddComponent<RectTransform>();
                 slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
                 var item = slot.AddComponent<Assets.Code.UI.Items.LootInventoryItemBhv>();
                 Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
                 Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable");
@@ -862,6 +866,7 @@ namespace UnityPlayer
             Parts(loot, "m_inventoryInTimeline", "m_inventoryInOnOpenTimeline", "m_inventoryOutTimeline", "m_loopingTimeline", "m_masteryPointTextObj", "m_torchGainTextObj", "m_coachStatGainTextObj",
                 "m_hudButtons", "m_questCenterImage", "m_titleCanvas", "m_titleText", "m_takeAllBtnMask", "m_takeAllBtnSheen");
             Set(loot, "m_unlockedSkillsPool", Pool(Child(go, "UnlockedSkills"), "UnlockedSkill"));
+            foreach (string transition in new[] { "m_lootItemTransitionTimeline", "m_lootBackgroundTransitionTimeline" }) Set(loot, transition, new Assets.Code.Animation.TimelineReference("")); // none set
             var controller = go.AddComponent<Assets.Code.UI.Controllers.LootUiControllerBhv>();
             Set(loot, "m_lootController", controller);
             Set(controller, "m_screenBhv", screen);

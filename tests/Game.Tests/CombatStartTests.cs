@@ -1,104 +1,162 @@
-using System;
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Combat;
+using Assets.Code.Events;
 using Assets.Code.Game;
+using Assets.Code.Item;
+using Assets.Code.Library;
 using Assets.Code.Run;
+using Assets.Code.Run.Events;
+using Assets.Code.UI;
+using Assets.Code.UI.Controllers;
+using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests.Start
 {
+    /// <summary>
+    /// A battle through the start: the run's combat start (the game's debug start of a run in COMBAT, with the battle
+    /// configuration, arena and party its editor prefs name, until driving reaches a battle on the map), the combat scene's
+    /// systems and screen, the player choosing a skill and a target on it, the enemy through its AI, then the battle's end.
+    /// </summary>
+    public class Dbg : System.Collections.Generic.IEqualityComparer<string> { public bool Equals(string a, string b) { System.IO.File.AppendAllText("/tmp/hc_seen.txt", a + " || " + b + "\n"); return a == b; } public int GetHashCode(string s) => 0; }
     public class CombatStartTests
     {
-        private readonly ITestOutputHelper m_out;
-        public CombatStartTests(ITestOutputHelper output) => m_out = output;
-
         [Fact]
-        public void DevDrive()
+        public void TheBattleRunsInSpeedOrderWithTheRulesDamageIsWonAndItsResultsHandOutTheLootThenDrivingResumesWithThePartyAsItWas()
         {
-            string[] seen = StartHarness.Run<DevCombatPlayer>(frames: 3000, option: "drive");
-            foreach (string s in seen) m_out.WriteLine(s);
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "mode COMBAT", "claw: party 40 -> 36", "strike: enemy_a 5 -> 2", "enemy_a died", "turns enemy_a hero_a hero_b", "won",
+                "mode RESULTS", "loot taken: gold 0 -> 10", "mode DRIVING", "party hp 36",
+            }, StartHarness.Run<BattlePlayer>(frames: 1500, option: "road_fight hero_a,hero_b"));
         }
 
         [Fact]
-        public void DevCombat()
+        public void ThePartyFallsPastDeathsDoorTheRunEndsAndANewRunBegins()
         {
-            string[] seen = StartHarness.Run<DevCombatPlayer>(frames: 1500);
-            foreach (string s in seen) m_out.WriteLine(s);
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "mode COMBAT", "maul: hero_a 20 -> 0, at death's door", "strike: enemy_b 100 -> 97", "hero_a died",
+                "turns enemy_b hero_a", "lost", "mode DRIVING", "run ended", "new run after game over",
+            }, StartHarness.Run<BattlePlayer>(frames: 1500, option: "road_ambush hero_a"));
         }
     }
 
-    public class DevCombatPlayer : StartedPlayer
+    // A player at the main menu who starts the run's battle, then on each hero's turn clicks the skill's button on the
+    // combat screen and the enemy's hitbox, and on the results takes all the loot. It notes the turns, each skill's
+    // damage, the battle's end and the modes entered.
+    public class BattlePlayer : StartedPlayer
     {
-        private static object Get(object o, string f) => o?.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(o);
         private int m_step;
-        private GameModeType m_last;
-        private string m_lastState;
+        private GameModeType m_mode;
         private bool m_listening;
+        private string m_turns = "turns";
+        private BattleState m_state;
+        private float m_partyHp, m_enemyHp;
+        private int? m_gold;
 
-        private void Awake()
-        {
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Seen.Add("loaded " + scene.name + " frame " + Time.frameCount);
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message + (type == LogType.Exception ? "\n" + stack : ""));
-            };
-        }
+        private static ActorInstance[] Team(int team) =>
+            LibraryActors.LibraryActorsInstance.GetLibraryElements().Where(a => a.TeamIndex == team).ToArray();
 
         private void Update()
         {
-            if (m_last != GameModeMgr.CurrentMode) { m_last = GameModeMgr.CurrentMode; Seen.Add("mode " + m_last?.GetName()); }
-            if (Time.frameCount % 100 == 0) Seen.Add("frame " + Time.frameCount + " changing " + Singleton<GameModeMgr>.Instance.IsChangingState());
-            if (Assets.Code.Combat.CombatBhv.HasInstance())
+            // Each mode once entered (DRIVING as soon as it is set: the map it waits for is not driven here).
+            if (m_mode != GameModeMgr.CurrentMode && (!Singleton<GameModeMgr>.Instance.IsChangingState() || GameModeMgr.CurrentMode == GameModeType.DRIVING))
             {
-                if (!m_listening)
+                m_mode = GameModeMgr.CurrentMode;
+                if (m_mode != GameModeType.MAIN_MENU && m_mode != GameModeType.LOADING && m_mode != GameModeType.UNDETERMINED) Seen.Add("mode " + m_mode.GetName());
+                if (m_mode == GameModeType.DRIVING)
                 {
-                    m_listening = true;
-            Assets.Code.Events.EventManager.AddListener<Assets.Code.Skill.Events.EventSkillFinalizeResults>(e => Seen.Add("skill results " + e.m_ActorResults.Count));
-            Assets.Code.Events.EventManager.AddListener<Assets.Code.Actor.Events.EventSkillSelectionChanged>(e => Seen.Add("skill selected " + e.m_SkillId + " by " + e.m_ActorGuid + " " + e.m_IsSelected));
-            Assets.Code.Events.EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Seen.Add("result complete " + e.m_BattleResult.IsFightComplete));
-                }
-                var cb = Assets.Code.Combat.CombatBhv.Instance;
-                var cp = FindObjectOfType<Assets.Code.Combat.Presentation.CombatPresentationBhv>();
-                string st = "battle " + cb.CurrentBattleState + " actor " + cb.GetCurrentActor()?.ActorDataId + " round " + cb.CurrentRound + " hp " + string.Join(",", System.Linq.Enumerable.Select(Assets.Code.Actor.LibraryActors.LibraryActorsInstance.GetLibraryElements(), a => a.ActorDataId + ":" + a.HpRaw));
-                var current = cb.GetCurrentActor();
-                if (cb.CurrentBattleState == Assets.Code.Combat.BattleState.IN_TURN_SELECT && current != null && current.TeamIndex == 0)
-                {
-                    if (current.SelectedSkillId != "strike")
+                    if (Option.StartsWith("road_fight"))
                     {
-                        foreach (var b in FindObjectsOfType<Assets.Code.UI.SelectableSkillButton>())
-                            if (b.SkillId == "strike") { Click(b.transform); Seen.Add("clicked strike"); }
-                    }
-                    else
-                    {
-                        foreach (var a in Assets.Code.Actor.LibraryActors.LibraryActorsInstance.GetLibraryElements())
-                            if (a.TeamIndex == 1 && Assets.Code.UI.Managers.CombatUiBhv.Instance.GetActorInfo(a.ActorGuid) != null) { Click(Assets.Code.UI.Managers.CombatUiBhv.Instance.GetActorInfo(a.ActorGuid).GetHitboxObj().transform); Seen.Add("clicked " + a.ActorDataId); }
+                        Seen.Add("party hp " + Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().Sum(a => a.HpRaw));
+                        Application.Quit();
                     }
                 }
-                if (st != m_lastState) { m_lastState = st; Seen.Add("f" + Time.frameCount + " " + st); foreach (var ca in FindObjectsOfType<Assets.Code.Combat.CombatActorBhv>()) { var m = ca.GetActiveMesh(); Seen.Add("  " + ca.name + " mesh " + m?.name + " scene " + m?.scene.name + " roots " + (m == null ? -1 : m.scene.rootCount) + " sorter " + (ca.DepthSorter != null)); } }
             }
-            if (GameModeMgr.CurrentMode == GameModeType.RESULTS)
+            if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU && !Singleton<GameModeMgr>.Instance.IsChangingState()) StartBattle();
+            if (GameModeMgr.CurrentMode == GameModeType.COMBAT && CombatBhv.HasInstance()) Fight();
+            if (GameModeMgr.CurrentMode == GameModeType.RESULTS && Time.frameCount % 10 == 0)
             {
-                var lootScreen = FindObjectOfType<Assets.Code.UI.Controllers.LootUiControllerBhv>();
-                if (lootScreen != null && Time.frameCount % 10 == 0) { Click(lootScreen.transform.Find("TakeAllButton")); Seen.Add("take all, gold " + Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetItemQty(Assets.Code.Library.Library<string, Assets.Code.Item.ItemDefinition>.Instance.GetLibraryElement("gold"))); }
+                var loot = FindObjectOfType<LootUiControllerBhv>();
+                int gold = RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("gold"));
+                if (loot != null) { m_gold ??= gold; Click(loot.transform.Find("TakeAllButton")); }
+                else if (m_gold != null) { Seen.Add($"loot taken: gold {m_gold} -> {gold}"); m_gold = null; }
             }
-            if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+        }
+
+        private void StartBattle()
+        {
             var screen = FindObjectOfType<MainMenuUiScreenBhv>();
             switch (m_step++)
             {
-                case 0: break;
                 case 1: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
                 case 2: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
-                case 3 when Option == "drive": Click(screen.transform.Find("newGameButton")); break;
                 case 3:
-                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.RUN_TEST_GAME_MODE, "COMBAT");
-                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.HERO_PARTY, "hero_a,hero_b");
-                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.BATTLE_TEST_BATTLE_CONFIGURATION, "road_fight");
+                    string[] battle = Option.Split(' ');
+                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.RUN_TEST_GAME_MODE, GameModeType.COMBAT.GetName());
+                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.BATTLE_TEST_BATTLE_CONFIGURATION, battle[0]);
                     TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.BATTLE_TEST_COMBAT_ARENA, "combat_arena_road");
+                    TextBasedEditorPrefs.SetString(TextBasedEditorPrefsBaseType.HERO_PARTY, battle[1]);
                     SingletonMonoBehaviour<RunBhv>.Instance.SetNextRunStartType(RunStartType.MAIN_MENU_NEW_RUN);
                     Singleton<GameModeMgr>.Instance.SetMode(GameModeType.COMBAT);
                     break;
+            }
+        }
+
+        private void Fight()
+        {
+            CombatBhv combat = CombatBhv.Instance;
+            if (!m_listening)
+            {
+                m_listening = true;
+                EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => { Seen.Add(m_turns); Seen.Add(e.m_BattleResult.IsFightComplete ? "won" : "lost"); });
+                EventManager.AddListener<Assets.Code.Actor.Events.EventActorDeath>(e => Seen.Add(LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_DyingActorGuid)?.ActorDataId + " died"));
+                EventManager.AddListener<EventRunEnded>(e => Seen.Add("run ended"));
+                EventManager.AddListener<EventRunStarted>(e => { if (e.m_RunStartType == RunStartType.IN_CAMPAIGN_GAME_OVER) { Seen.Add("new run after game over"); Application.Quit(); } });
+            }
+            BattleState state = combat.CurrentBattleState;
+            ActorInstance current = combat.GetCurrentActor();
+            if (state != m_state)
+            {
+                // Each skill's damage, as the actors' health stands before and after its turn.
+                if (state == BattleState.START_TURN && current != null)
+                {
+                    if (combat.CurrentRound == 1) m_turns += " " + current.ActorDataId;
+                    m_partyHp = Team(0).Sum(a => a.HpRaw);
+                    m_enemyHp = Team(1).Sum(a => a.HpRaw);
+                }
+                if (state == BattleState.END_TURN && current != null)
+                {
+                    if (current.TeamIndex == 1)
+                    {
+                        ActorInstance[] party = Team(0);
+                        string skill = current.GetSelectedSkillId();
+                        if (party.Length == 0) { }
+                        else if (party.Length == 1) Seen.Add($"{skill}: {party[0].ActorDataId} {m_partyHp} -> {party[0].HpRaw}" + (party[0].GetIsStatusActive(ActorStatusType.DEATHS_DOOR) ? ", at death's door" : ""));
+                        else Seen.Add($"{skill}: party {m_partyHp} -> {party.Sum(a => a.HpRaw)}");
+                    }
+                    else if (Team(1).Sum(a => a.HpRaw) != m_enemyHp) Seen.Add($"strike: {Team(1)[0].ActorDataId} {m_enemyHp} -> {Team(1).Sum(a => a.HpRaw)}");
+                }
+                m_state = state;
+            }
+            // A hero's turn: the skill's button on the skill bar, then the enemy's hitbox over it.
+            if (state == BattleState.IN_TURN_SELECT && current != null && current.TeamIndex == 0)
+            {
+                if (current.SelectedSkillId != "strike")
+                {
+                    SelectableSkillButton button = FindObjectsOfType<SelectableSkillButton>().FirstOrDefault(b => b.SkillId == "strike");
+                    if (button != null) Click(button.transform);
+                }
+                else
+                {
+                    var info = CombatUiBhv.Instance.GetActorInfo(Team(1)[0].ActorGuid);
+                    if (info != null) Click(info.GetHitboxObj().transform);
+                }
             }
         }
     }
