@@ -22,7 +22,6 @@ namespace Game.Tests.Start
     /// configuration, arena and party its editor prefs name, until driving reaches a battle on the map), the combat scene's
     /// systems and screen, the player choosing a skill and a target on it, the enemy through its AI, then the battle's end.
     /// </summary>
-    public class Dbg : System.Collections.Generic.IEqualityComparer<string> { public bool Equals(string a, string b) { System.IO.File.AppendAllText("/tmp/hc_seen.txt", a + " || " + b + "\n"); return a == b; } public int GetHashCode(string s) => 0; }
     public class CombatStartTests
     {
         [Fact]
