@@ -4,6 +4,7 @@
 // Files the game reads from disk ship under Data/StreamingAssets.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -1004,6 +1005,7 @@ namespace UnityPlayer
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY);
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -1047,8 +1049,12 @@ namespace UnityPlayer
             Minimap(mapObject.AddComponent<Assets.Code.Map.Minimap.MinimapMgrBhv>());
             Assets.Code.Map.MapMgrBhv map = mapObject.AddComponent<Assets.Code.Map.MapMgrBhv>();
             Set(map, "m_camGameObj", camera);
+            Set(map, "m_stageCoachPrefab", Stagecoach());
             Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
             GameUi(Child(installer, "GameUI"));
+            Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
+            // The lighting stack the regions push their lighting on while driving.
+            Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             Loaded(installer);
         }
 
@@ -1057,10 +1063,18 @@ namespace UnityPlayer
         {
             var ui = go.AddComponent<Assets.Code.Game.GameUIBhv>();
             Set(ui, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            go.AddComponent<CanvasGroup>();
             Objects(ui, "m_heroRibbonContainer", "m_drivingPetIcon", "m_toastContainer", "m_doomMeterWidget", "m_stageCoachStatsBhv", "m_biomePanelDirector",
                 "m_lastChanceTrophyDirector", "m_objectiveCompleteToast", "m_labelContainer", "m_regionProgressLabel", "m_autosaveThrobberObj", "m_stageCoachTorch",
-                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification");
+                "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification",
+                "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
+                "m_stageCoachBtn");
+            foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
+            GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
+            biomePanel.AddComponent<RectTransform>();
+            biomePanel.AddComponent<VerticalLayoutGroup>();
+            Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
             // The ribbons' places for a party of one to four heroes.
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
@@ -1103,6 +1117,11 @@ namespace UnityPlayer
             Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            // Between its first and last stop, caches only.
+            var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
+            foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.FieldType == typeof(Assets.Code.Math.RangeI)) field.SetValue(limits, new Assets.Code.Math.RangeI(field.Name == "m_caches" ? 1 : 0, field.Name == "m_caches" ? 1 : 0));
+            Set(nodes, "m_biomeNodeLimits", limits);
             Set(nodes, "m_numberOfNodesPerRowRandomizer", new Assets.Code.Math.Randomizer.CustomRandomizerInt(Assets.Code.Math.Randomizer.RandomizationType.DICE,
                 new List<Assets.Code.Math.Randomizer.ValueWeightInt> { new Assets.Code.Math.Randomizer.ValueWeightInt(1, 1f) }));
             Set(biome, "m_RunLengthNodeGenDatas", new List<NodeGenData> { nodes });
@@ -1113,6 +1132,16 @@ namespace UnityPlayer
             rowSets.decorTileRowSets = new List<BiomeRowSet> { AllRows() };
             rowSets.skirtTileRowSets = new List<BiomeRowSet> { AllRows() };
             Set(biome, "m_rowSetConfigurations", new List<BiomeRowSetConfiguration> { rowSets });
+            // The map around the stagecoach that is kept active: a circle.
+            foreach (string shape in new[] { "m_stageCoachActiveShape", "m_drivingActiveShape", "m_executeNodeActiveShape" }) Set(biome, shape, Circle(200f));
+            // No road events on its roads (no event, banter, route or ambush density).
+            foreach (string events in new[] { "m_objectGenData", "m_banterGenData", "m_routeGenData", "m_ambushGenData" })
+                Set(biome, events, new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f));
+            // Its lighting: the plainest lighting data.
+            var lighting = Named(ScriptableObject.CreateInstance<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(), type.GetName() + "Lighting");
+            Serialized(Get(lighting, "m_Data"));
+            StandInCatalog.Register($"Lighting/{lighting.name}.asset", lighting, lighting.name);
+            Set(biome, "m_lightingContainerRef", new[] { new AssetReferenceT<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(lighting.name) });
             Serialized(biome);
             return biome;
         }
@@ -1124,6 +1153,7 @@ namespace UnityPlayer
             PlayableDirector director = Director(minimap.gameObject, "MinimapDirector");
             director.gameObject.AddComponent<Canvas>();
             Set(minimap, "m_minimapDirector", director);
+            Set(minimap, "m_DataContextBhv", minimap.gameObject.AddComponent<DataContextBhv>());
             Set(minimap, "m_openTimeline", Timeline("MinimapOpen"));
             Set(minimap, "m_closeTimeline", Timeline("MinimapClose"));
             GameObject scroll = Child(director.gameObject, "Scroll");
@@ -1147,6 +1177,76 @@ namespace UnityPlayer
             foreach (string list in new[] { "m_connectionLines", "m_dangerousLines", "m_routeTypeSafeIcons", "m_routeTypeRoughPatchIcons", "m_routeTypeHazardIcons",
                 "m_routeTypeCombatIcons", "m_routeTypeOblivionTearIcons", "m_routeTypeUnknownIcon" }) Set(icons, list, new List<GameObject> { icon });
             Set(minimap, "m_minimapIconData", icons);
+        }
+
+        // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
+        // (a stop of each type it generates, a straight road and a bend, decor, a low and a high skirt), with the Tile component
+        // the generation evaluates.
+        private static void RegisterTiles(params BiomeType[] biomes)
+        {
+            string[] labels = Array.ConvertAll(biomes, b => "ENV_" + b.GetName());
+            void Tile<T>(string name, Action<T> fill) where T : Assets.Code.Map.Generation.Tile
+            {
+                GameObject prefab = Player.CreatePrefab(name, go =>
+                {
+                    fill(go.AddComponent<T>());
+                    Loaded(go);
+                });
+                StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
+            }
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.INN })
+                Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
+                {
+                    tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+                    Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                });
+            // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
+            // (the generation mirrors and reverses them).
+            var down = Assets.Code.Grid.ConnectionDirection.DOWN;
+            var downRight = Assets.Code.Grid.ConnectionDirection.DOWN_RIGHT;
+            foreach (var (name, from, to) in new[] { ("RoadStraight", down, Assets.Code.Grid.ConnectionDirection.UP), ("RoadBendIn", down, Assets.Code.Grid.ConnectionDirection.UP_LEFT),
+                ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
+                ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
+                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
+            // Decor and skirts fit beside road (or decor) on any side.
+            var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
+            Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));
+            foreach (var skirt in new[] { Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.Low, Assets.Code.Map.Generation.TileSkirtBhv.SkirtType.High })
+                Tile<Assets.Code.Map.Generation.TileSkirtBhv>("Skirt" + skirt, tile => { Set(tile, "m_skirtType", skirt); Set(tile, "m_wildCardPositions", new List<Vector2Int>(anySide)); });
+        }
+
+        // A road across one tile from one side to another.
+        private static Assets.Code.Map.Generation.Row.RoadDefinition RoadAcross(Assets.Code.Grid.ConnectionDirection from, Assets.Code.Grid.ConnectionDirection to)
+        {
+            var road = new Assets.Code.Map.Generation.Row.RoadDefinition();
+            road.SetInDir(from);
+            road.SetOutDir(to);
+            road.SetupDefaultRoad();
+            return road;
+        }
+
+        // The stagecoach the map places at its start: its vehicle control with the coach, its two horses and the camera's targets.
+        private static GameObject Stagecoach() => Player.CreatePrefab("Stagecoach", go =>
+        {
+            var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
+            Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
+            go.AddComponent<Rigidbody>();
+            Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
+                Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
+            Loaded(go);
+        });
+
+        // A circle of the given radius, as the engine loads a custom shape (its shape built after it is read).
+        private static Assets.Code.Math.CustomShape Circle(float radius)
+        {
+            var shape = new Assets.Code.Math.CustomShape();
+            FieldInfo circle = typeof(Assets.Code.Math.CustomShape).GetField("m_circleDef", BindingFlags.Instance | BindingFlags.NonPublic);
+            object definition = Activator.CreateInstance(circle.FieldType, true);
+            Set(definition, "m_radius", radius);
+            circle.SetValue(shape, definition);
+            shape.OnAfterDeserialize();
+            return shape;
         }
     }
 }
