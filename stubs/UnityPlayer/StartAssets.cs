@@ -851,7 +851,7 @@ namespace UnityPlayer
                 slot.AddComponent<ItemTooltipBhv>();
                 var item = slot.AddComponent<Assets.Code.UI.Items.LootInventoryItemBhv>();
                 Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
-                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable");
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv");
                 item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
                 Loaded(slot);
             });

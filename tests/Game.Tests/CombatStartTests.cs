@@ -63,6 +63,7 @@ namespace Game.Tests.Start
 
         private void Update()
         {
+            if (GameModeMgr.CurrentMode == GameModeType.UNDETERMINED) return;
             // Each mode once entered (DRIVING as soon as it is set: the map it waits for is not driven here).
             if (m_mode != GameModeMgr.CurrentMode && (!Singleton<GameModeMgr>.Instance.IsChangingState() || GameModeMgr.CurrentMode == GameModeType.DRIVING))
             {
@@ -139,7 +140,7 @@ namespace Game.Tests.Start
                         else if (party.Length == 1) Seen.Add($"{skill}: {party[0].ActorDataId} {m_partyHp} -> {party[0].HpRaw}" + (party[0].GetIsStatusActive(ActorStatusType.DEATHS_DOOR) ? ", at death's door" : ""));
                         else Seen.Add($"{skill}: party {m_partyHp} -> {party.Sum(a => a.HpRaw)}");
                     }
-                    else if (Team(1).Sum(a => a.HpRaw) != m_enemyHp) Seen.Add($"strike: {Team(1)[0].ActorDataId} {m_enemyHp} -> {Team(1).Sum(a => a.HpRaw)}");
+                    else if (Team(1).Length > 0 && Team(1).Sum(a => a.HpRaw) != m_enemyHp) Seen.Add($"strike: {Team(1)[0].ActorDataId} {m_enemyHp} -> {Team(1).Sum(a => a.HpRaw)}");
                 }
                 m_state = state;
             }
@@ -153,7 +154,7 @@ namespace Game.Tests.Start
                 }
                 else
                 {
-                    var info = CombatUiBhv.Instance.GetActorInfo(Team(1)[0].ActorGuid);
+                    var info = Team(1).Length > 0 ? CombatUiBhv.Instance.GetActorInfo(Team(1)[0].ActorGuid) : null;
                     if (info != null) Click(info.GetHitboxObj().transform);
                 }
             }
