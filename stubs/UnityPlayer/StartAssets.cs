@@ -730,7 +730,7 @@ namespace UnityPlayer
                 "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
                 "m_TransitionTimeline", "m_actorInfosCanvasGroup", "m_battleInfoCanvasGroup", "m_moreInfoButtonPrompts", "m_RoundTooltipBhv", "m_RetreatSpawnPosition");
             Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
-            GameObject torch = Child(battleInfo.gameObject, "Torch");
+            GameObject torch = Child(battleInfo.gameObject, "Torch"); // hidden until a run shows it
             torch.SetActive(false);
             torch.AddComponent<CanvasGroup>();
             CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
