@@ -11,6 +11,14 @@ using System.Text;
 using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.Combat;
+using Assets.Code.Combat.Presentation;
+using Assets.Code.Combat.Presentation.ScriptableObjects;
+using Assets.Code.Animation.Tweens;
+using Assets.Systems.Installers;
+using Assets.Code.UI.HeroSelect;
+using Cinemachine;
 using Assets.Code.Audio;
 using Assets.Code.Audio.Music;
 using FMODUnity;
@@ -80,6 +88,8 @@ namespace UnityPlayer
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
             RegisterDrivingScene();
+            RegisterRoads();
+            RegisterCombat();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -458,13 +468,14 @@ namespace UnityPlayer
             System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
-            System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", Player.CreatePrefab("Actor", actor => actor.AddComponent<ActorBhv>())));
+            System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));
             System<TalbeVikSceneManagerBhv>((s, go) =>
             {
                 s.m_categoryData = ScriptableObject.CreateInstance<SceneCategorizationData>();
                 s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
                 DrivingSceneData(s.m_categoryData, s.m_dependencyData);
+                CombatSceneData(s.m_categoryData, s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -524,6 +535,8 @@ namespace UnityPlayer
             System<CommonUiBhv>((s, go) =>
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
+                RoadScreens(s);
+                CombatScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -536,6 +549,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_tutorialToastPool", Pool(Child(go, "ToastPool"), "Toast"));
                 Set(s, "m_backupToastContainer", Child(go, "Toasts").transform);
+                Tutorial(s, go);
             });
             System<WaitForVideoCompletionBhv>((s, go) =>
             {
@@ -674,7 +688,532 @@ namespace UnityPlayer
             defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
+            DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
             return asset;
+        }
+
+        // ---- Roads (issue 28): driving to the map's stops, boss choice, hero select, the tutorial ----
+
+        // The Driving map's actions the stagecoach and the intersection choice read by name: throttle (W/S) and steering
+        // (A/D) as axes, and a route picked left, forward or right at an intersection (the arrow keys).
+        private static void DrivingActions(InputActionMap driving)
+        {
+            driving.AddAction("Move").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/s").With("Positive", "<Keyboard>/w");
+            driving.AddAction("Steering").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
+            foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow") })
+                driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
+        }
+
+        // The roster's heroes (their data ships in Excel/heroes.Group.csv): an actor resource for each class, with a blank art
+        // prefab, its default path's resource and its starting skill, under the base game's label; and the hero_select scene.
+        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d" };
+        private const string BaseGameLabel = "BaseGame";
+
+        private static void RegisterRoads()
+        {
+            var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
+            Set(strike, "m_ZoomIn", false); // presented in line
+            StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
+            foreach (string hero in Heroes)
+            {
+                string art = "Actors/" + hero + "_art.prefab";
+                StandInCatalog.Register(art, Player.CreatePrefab(hero + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
+                Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
+                actor.m_StartingCombatSkills.Add(strike);
+                StandInCatalog.Register($"Assets/Resources/Actors/{hero}.asset", actor, BaseGameLabel);
+                StandInCatalog.Register($"Assets/Resources/Paths/{hero}.asset", Named(ScriptableObject.CreateInstance<ResourceActorPath>(), hero), BaseGameLabel);
+            }
+            StandInCatalog.RegisterScene("hero_select");
+            Player.RegisterScene("hero_select", BuildHeroSelect);
+        }
+
+        // The actor every model is built on: its default collider, and its character root where the art is placed.
+        private static GameObject ActorPrefab() => Player.CreatePrefab("Actor", actor =>
+        {
+            actor.AddComponent<BoxCollider>();
+            Set(actor.AddComponent<ActorBhv>(), "m_CharacterRoot", Child(actor, "CharacterRoot").transform);
+            Set(actor.GetComponent<ActorBhv>(), "m_PlaceholderMesh", Child(actor, "Placeholder")); // shown until the art has loaded
+            actor.AddComponent<PlayableDirector>(); // plays the actor's skill timelines
+            actor.AddComponent<TweenPosition>();
+            actor.AddComponent<CombatActorBhv>(); // its part in a battle, with the move its zoom in tweens
+        });
+
+        // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
+        private static void BuildHeroSelect()
+        {
+            GameObject root = new GameObject("HeroSelect");
+            root.SetActive(false);
+            HeroSelectBhv select = root.AddComponent<HeroSelectBhv>();
+            GameObject camera = Child(root, "Camera");
+            Set(select, "m_DefaultCamera", camera.AddComponent<CinemachineVirtualCamera>());
+            Set(select, "m_SpawnPosition", Child(root, "SpawnPosition").transform);
+            DragRotatingModelBhv rotation = Child(root, "ModelRotation").AddComponent<DragRotatingModelBhv>();
+            Set(rotation, "m_rotatingModel", select.transform.Find("SpawnPosition"));
+            Set(select, "m_actorDragRotation", rotation);
+            Set(select, "m_DataContextBhv", root.AddComponent<DataContextBhv>());
+            Set(select, "m_HeroSelectTopActorPrefab", HeroEntry("HeroEntry", false).GetComponent<HeroSelectActorUIBhv>());
+            Set(select, "m_HeroSelectContainer", Child(root, "Heroes").transform);
+            var slots = new List<HeroSelectActorUIBhv>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject slot = UnityEngine.Object.Instantiate(HeroEntry("RosterSlot", true), root.transform);
+                slot.name = "RosterSlot" + i;
+                slots.Add(slot.GetComponent<HeroSelectActorUIBhv>());
+            }
+            Set(select, "m_HeroSelectRosterObjects", slots);
+            Set(select, "m_textInput", Child(root, "Name").AddComponent<TMP_InputField>());
+            foreach (string pips in new[] { "m_skillsLaunchPip", "m_skillsTargetPip" })
+            {
+                GameObjectPoolBhv pool = Child(root, pips.Substring(2)).AddComponent<GameObjectPoolBhv>();
+                pool.prefab = Player.CreatePrefab("Pip", pip => pip.AddComponent<SkillAveragePositionPipBhv>());
+                Set(select, pips + "PoolBhv", pool);
+            }
+            Set(select, "m_launchPipParent", Child(root, "LaunchPips").transform);
+            Set(select, "m_targetPipParent", Child(root, "TargetPips").transform);
+            foreach (string label in new[] { "m_actorDescriptionLabel", "m_actorDescriptorLabel" }) Set(select, label, Child(root, label.Substring(2)).AddComponent<TextMeshProUGUI>());
+            Set(select, "m_actorDescriptionScroll", Child(root, "Description").AddComponent<ScrollRect>());
+            foreach (string tooltip in new[] { "m_heroSealTooltip", "m_weaponKitTooltip", "m_heroPaletteTooltip" }) Set(select, tooltip, Child(root, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
+            GameObject objective = Child(root, "Objective");
+            Child(objective, "Text").AddComponent<TextMeshProUGUI>();
+            Child(objective, "Tooltip").AddComponent<TextTooltipBhv>();
+            Set(select, "m_objectiveObj", objective);
+            foreach (string button in new[] { "m_resetButton", "m_randomButton" }) Set(select, button, Child(root, button.Substring(2)).AddComponent<Button>().gameObject);
+            foreach (string go in new[] { "m_editNameButton", "m_randomNameButton", "m_classNameMemoryObj", "m_controllerButtonLegend", "m_pathRibbonButtonPrompt", "m_weaponKitBtnNotification", "m_heroPaletteBtnNotification", "m_droppableRemoveHeroObj" })
+                Set(select, go, Child(root, go.Substring(2)));
+            foreach (string director in new[] { "m_pathSelectedDirector", "m_partyLoadoutPanelDirector", "m_pathSelectionPanelDirector", "m_sealDirector" })
+                Set(select, director, Director(root, director.Substring(2)));
+            GameObjectPoolBhv loadouts = Child(root, "Loadouts").AddComponent<GameObjectPoolBhv>();
+            loadouts.prefab = Player.CreatePrefab("Loadout", loadout => loadout.AddComponent<LoadoutSelectBhv>());
+            Set(select, "m_partyLoadoutPoolBhv", loadouts);
+            GameObjectPoolBhv paths = Child(root, "Paths").AddComponent<GameObjectPoolBhv>();
+            paths.prefab = Player.CreatePrefab("Path", path =>
+            {
+                HighlightableIconButtonBhv button = path.AddComponent<HighlightableIconButtonBhv>();
+                Set(button, "m_button", path.AddComponent<Button>());
+                Set(button, "m_highlightCanvasGroup", Child(path, "Highlight").AddComponent<CanvasGroup>());
+                path.AddComponent<TextTooltipBhv>();
+                Child(path, "Name").AddComponent<TextMeshProUGUI>();
+                Set(path.AddComponent<ActorPathSelectBhv>(), "m_notificationObj", Child(path, "Notification"));
+                Loaded(path);
+            });
+            Set(select, "m_pathPoolBhv", paths);
+            foreach (string button in new[] { "m_saveLoadoutButton", "m_pathSelectCloseButton", "m_partyLoadoutButton" }) Set(select, button, Child(root, button.Substring(2)).AddComponent<Button>());
+            // The confirm button, wired to the party's confirmation, and its appear and press timelines.
+            Button confirm = Child(root, "ConfirmButton").AddComponent<Button>();
+            confirm.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Player.AddPersistentListener(confirm.onClick, select.ConfirmRosterSelection);
+            Set(select, "m_ConfirmButton", confirm);
+            Set(select, "m_confirmBtnAppearTimeline", Timeline("ConfirmAppear"));
+            Set(select, "m_confirmBtnPressedTimeline", Timeline("ConfirmPressed"));
+            Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
+            Loaded(root);
+            root.SetActive(true);
+        }
+
+        // A hero's entry in the list (or a party slot): its button, portrait and outlines, its tooltips.
+        private static GameObject HeroEntry(string name, bool rosterSlot) => Player.CreatePrefab(name, go =>
+        {
+            go.SetActive(false);
+            go.AddComponent<Button>();
+            HeroSelectActorUIBhv entry = go.AddComponent<HeroSelectActorUIBhv>();
+            Set(entry, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            Set(entry, "m_IsRosterSlot", rosterSlot);
+            foreach (string image in new[] { "m_HeroIcon", "m_backgroundDiamond" }) Set(entry, image, Child(go, image.Substring(2)).AddComponent<Image>());
+            foreach (string child in new[] { "m_SelectedOutline", "m_RosteredOutline", "m_blankRosterPortrait", "m_memoriedObject" }) Set(entry, child, Child(go, child.Substring(2)));
+            Set(entry, "m_tooltipBhv", go.AddComponent<LocalizedTextTooltipBhv>());
+            Set(entry, "m_lockedClassTooltip", Child(go, "LockedTooltip").AddComponent<TextTooltipBhv>());
+            Loaded(go);
+        });
+
+        // The screens the stops open: the enter-node prompt and the boss choice with one option template; and the tutorial screen.
+        private static void RoadScreens(CommonUiBhv common)
+        {
+            GameObject archive = TutorialArchive();
+            foreach (string field in new[] { "m_tutorialArchivePrefab", "m_tutorialArchiveFullScreenPrefab" }) Set(common, field, archive);
+            Set(common, "m_enterNodeScreenPrefab", Player.CreatePrefab("EnterNodeScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                EnterNodeScreenWidgetBhv widget = go.AddComponent<EnterNodeScreenWidgetBhv>();
+                Set(widget, "m_screenBhv", screen);
+                Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Button enter = Child(go, "EnterButton").AddComponent<Button>();
+                Player.AddPersistentListener(enter.onClick, widget.OnInteractButton);
+                Set(widget, "m_interactBtn", enter);
+                Loaded(go);
+            }));
+            Set(common, "m_bossSelectPrefab", Player.CreatePrefab("BossSelectScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                BossSelectWidgetBhv widget = go.AddComponent<BossSelectWidgetBhv>();
+                Set(widget, "m_screenBhv", screen);
+                Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Button confirm = Child(go, "ContinueButton").AddComponent<Button>();
+                Player.AddPersistentListener(confirm.onClick, widget.OnConfirm);
+                Set(widget, "m_continueButton", confirm);
+                GameObject layout = Child(go, "Options");
+                layout.AddComponent<ContentSizeFitter>();
+                Set(widget, "m_bossOptionLayout", layout.transform);
+                GameObject option = Child(layout, "Option");
+                option.AddComponent<SelectOnEmptyFallbackBhv>();
+                SelectBossOptionBhv optionBhv = option.AddComponent<SelectBossOptionBhv>();
+                Button pick = option.AddComponent<Button>();
+                Player.AddPersistentListener(pick.onClick, optionBhv.OnSelected);
+                Set(optionBhv, "m_buttonComponent", pick);
+                Set(optionBhv, "m_parentBhv", widget);
+                Set(optionBhv, "m_dataContextBhv", option.AddComponent<DataContextBhv>());
+                Set(optionBhv, "m_selectedCanvasGroup", Child(option, "Selected").AddComponent<CanvasGroup>());
+                Set(optionBhv, "m_textMask", Child(option, "Mask").AddComponent<Mask>());
+                Set(optionBhv, "m_playableDirector", Director(option));
+                Set(widget, "m_bossOptionPrefab", option);
+                Set(widget, "m_whiteSignature", Child(go, "Signature").AddComponent<Image>());
+                Set(widget, "m_goldSignatureUiShiny", Child(go, "GoldSignature").AddComponent<Coffee.UIEffects.UIShiny>());
+                Set(widget, "m_signatureDirector", Director(go, "SignatureDirector"));
+                Set(widget, "m_signatureClickTimeline", Timeline("SignatureClick"));
+                Loaded(go);
+            }));
+        }
+
+        // The tutorial on the tutorial system's prefab: the script that turns the run's events into tutorial triggers, and the
+        // toast template (its director plays the toast, its prompt shows on the newest).
+        private static void Tutorial(TutorialMgr tutorial, GameObject go)
+        {
+            go.AddComponent<TutorialEventsBhv>();
+            ((GameObjectPoolBhv)Get(tutorial, "m_tutorialToastPool")).prefab = Player.CreatePrefab("Toast", toast =>
+            {
+                toast.SetActive(false);
+                toast.AddComponent<DataContextBhv>();
+                PlayableDirector director = toast.AddComponent<PlayableDirector>();
+                director.extrapolationMode = DirectorWrapMode.None;
+                director.playableAsset = Timeline("Toast");
+                TutorialToastUIBhv toastBhv = toast.AddComponent<TutorialToastUIBhv>();
+                Set(toastBhv, "m_toastDirector", director);
+                Set(toastBhv, "m_buttonPrompt", Child(toast, "ButtonPrompt"));
+                Loaded(toast);
+            });
+        }
+
+        // The tutorial screen a pop-up tutorial opens: the list of tutorials seen (an option template) and the one shown.
+        private static GameObject TutorialArchive() => Player.CreatePrefab("TutorialArchive", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            TutorialArchiveWidgetBhv archive = go.AddComponent<TutorialArchiveWidgetBhv>();
+            Set(archive, "m_screenBhv", screen);
+            Set(archive, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            ScrollRect options = Child(go, "Options").AddComponent<ScrollRect>();
+            GameObject container = Child(options.gameObject, "Container");
+            container.AddComponent<RectTransform>();
+            container.AddComponent<ContentSizeFitter>();
+            options.content = container.GetComponent<RectTransform>();
+            Set(archive, "m_tutorialOptionScroll", options);
+            Set(archive, "m_tutorialOptionContainer", container.transform);
+            GameObject option = Child(container, "Option");
+            option.AddComponent<RectTransform>();
+            option.AddComponent<DataContextBhv>();
+            option.AddComponent<HorizontalLayoutGroup>();
+            HighlightableIconButtonBhv button = option.AddComponent<HighlightableIconButtonBhv>();
+            Set(button, "m_button", option.AddComponent<Button>());
+            Set(button, "m_highlightCanvasGroup", Child(option, "Highlight").AddComponent<CanvasGroup>());
+            Child(option, "Notification");
+            Child(option, "Title").AddComponent<TextMeshProUGUI>();
+            Set(option.AddComponent<TutorialArchiveOptionBhv>(), "m_parentScreenBhv", archive);
+            Set(archive, "m_baseTutorialOption", option);
+            GameObject info = Child(go, "Info");
+            info.AddComponent<RectTransform>();
+            Set(archive, "m_infoContainer", info);
+            Set(archive, "m_infoScroll", Child(info, "Scroll").AddComponent<ScrollRect>());
+            Set(archive, "m_tutorialImage", Child(info, "Image").AddComponent<Image>());
+            Set(archive, "m_scrollLayoutElement", Child(info, "Layout").AddComponent<LayoutElement>());
+            Set(archive, "m_tutorialImageDatabase", ScriptableObject.CreateInstance<ResourceDatabaseTutorialTypeImage>());
+            Set(archive, "m_videoPlayer", Child(go, "Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            Loaded(go);
+        });
+
+        // ---- Combat (issue 29): a battle on the road, its results, back to DRIVING ----
+
+        // The enemies of the road's battles (their data ships in Excel/combat.Group.csv): each one's actor resource with a blank
+        // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
+        private static void RegisterCombat()
+        {
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("enemy_b", "maul") })
+            {
+                var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
+                Set(skill, "m_ZoomIn", false); // presented in line
+                StandInCatalog.Register($"Assets/Resources/Skills/{skillId}.asset", skill, BaseGameLabel);
+                string art = $"Actors/{enemyId}_art.prefab";
+                StandInCatalog.Register(art, Player.CreatePrefab(enemyId + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), enemyId);
+                Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+                enemy.m_StartingCombatSkills.Add(skill);
+                StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
+            }
+            // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background.
+            var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
+            gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
+            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => background.AddComponent<RectTransform>()));
+            foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
+            Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
+            Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
+            Player.RegisterScene("combat_results", BuildCombatResults);
+        }
+
+        // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
+        // arena), in the combat category with the arenas.
+        private static void CombatSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
+        {
+            var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+            Set(together, "m_scenesToLoad", new List<string> { "main_menu", CombatScenarioData.SCENE_NAME_COMBAT });
+            Set(together, "m_conditionalScenes", new List<string>());
+            ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            var combat = new SceneCategorizationData.SceneCategory();
+            Set(combat, "m_category", SceneCategories.Combat);
+            Set(combat, "m_scenes", new List<string> { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" });
+            ((List<SceneCategorizationData.SceneCategory>)Get(categories, "m_data")).Add(combat);
+            typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
+        }
+
+        // The combat scene: its installer with the systems it installs, the arena's two team layouts, the presentation and the
+        // combat screen under it.
+        private static void BuildCombat()
+        {
+            GameObject installer = new GameObject("CombatSystemsInstaller");
+            installer.AddComponent<CombatSystemsInstaller>();
+            Child(installer, "BeatMgr").AddComponent<BeatMgr>();
+            // The battle's camera, that the actors' screen positions are read through, and the virtual camera that drives it.
+            GameObject camera = Child(installer, "Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<CinemachineBrain>();
+            Child(installer, "ArenaCamera").AddComponent<CinemachineVirtualCamera>();
+            GameObject arena = Child(installer, "Arena");
+            arena.AddComponent<Assets.Code.CommonLogic.ParametersBhv>();
+            arena.AddComponent<ArenaBhv>();
+            GameObject presentationObject = Child(arena, "CombatPresentation");
+            presentationObject.AddComponent<PlayableDirector>();
+            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
+            presentationObject.AddComponent<DepthSorterBhv>(); // sorts the actors below it
+            for (int team = 0; team < 2; team++)
+            {
+                GameObject layoutObject = Child(presentationObject, "Team" + team);
+                layoutObject.AddComponent<TweenGroup>();
+                TeamLayout layout = layoutObject.AddComponent<TeamLayout>();
+                Set(layout, "m_TeamIndex", team);
+                Set(layout, "m_lineLayoutParent", Child(layoutObject, "InLine").AddComponent<ActorSpacingLayout>());
+                Set(layout, "m_zoomInLayoutParent", Child(layoutObject, "ZoomIn").AddComponent<ActorSpacingLayout>());
+            }
+            CombatBhv combat = Child(presentationObject, "CombatBhv").AddComponent<CombatBhv>();
+            Set(presentation, "m_CombatBhv", combat);
+            Set(presentation, "m_CombatResultsScene", "combat_results");
+            Set(presentation, "m_RefreshSortingBeat", Beat("RefreshSorting"));
+            // The intro: it ends at once (the director holds its last frame, so the timeline's signal stops it).
+            Set(presentation, "m_DefaultIntroTimeline", SignalTimeline(presentationObject, "Intro", (0, presentationObject.GetComponent<PlayableDirector>().Stop)));
+            GameObject ui = Child(presentationObject, "CombatUi");
+            CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
+            Set(combatUi, "m_combatBhv", combat);
+            Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer", "m_toastContainer");
+            BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
+            Set(combatUi, "m_battleInfoBhv", battleInfo);
+            Set(battleInfo, "m_actorInfoPrefab", ActorInfo(battleInfo.gameObject));
+            Parts(battleInfo, "m_DataContextBhv", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector", "m_battleModifierIconGO",
+                "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
+                "m_TransitionTimeline", "m_actorInfosCanvasGroup", "m_battleInfoCanvasGroup", "m_moreInfoButtonPrompts", "m_RoundTooltipBhv", "m_RetreatSpawnPosition");
+            Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
+            GameObject torch = Child(battleInfo.gameObject, "Torch"); // hidden until a run shows it
+            torch.SetActive(false);
+            torch.AddComponent<CanvasGroup>();
+            CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
+            Parts(torchBhv, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
+                "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+            Set(battleInfo, "m_torchBhv", torchBhv);
+            CombatInterfaceBarUiBhv bar = Child(ui, "InterfaceBar").AddComponent<CombatInterfaceBarUiBhv>();
+            Set(combatUi, "m_combatInterfaceBarBhv", bar);
+            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions", "m_skillNameGO", "m_skillTypeGO", "m_skillInfoGO", "m_HeroDisplay", "m_attackStatsParent", "m_attackStatsHitChanceGO",
+                "m_attackStatsDamageGO", "m_attackStatsCritChanceGO", "m_attackStatDirector", "m_EnemyDisplay", "m_enemyNameText", "m_enemyHealthBar", "m_resistancesGO", "m_enemyDataContext",
+                "m_EnemyStatsDisplayTimeline", "m_SkillBackground", "m_SkillBarPlayableDirector", "m_ShowSkillBarTimeline", "m_ActivateSkillBarTimeline", "m_StartTurnShowUIBeat", "m_ReshowSkillBarBeat",
+                "m_ActivateSkillBarBeat", "m_combatSkillBanner", "m_TopBarTooltip", "m_skillDistanceText", "m_academicViewButtonPrompt", "m_enemyBlessingObj", "m_enemyNameVfxContainer", "m_blessedEnemyNameVfx", "m_enemyResistHighlighter");
+            ((Component)Get(bar, "m_enemyNameText")).gameObject.AddComponent<LayoutElement>();
+            Set(bar, "m_skillTargetLabelPool", Pool(Child(bar.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            Parts((Component)Get(bar, "m_combatSkillBanner"), "m_dataContextBhv", "m_activeObject", "m_alwaysInputControllerLegendObj", "m_HideNoZoomBeat");
+            // The skill's launch and target ranks: a group of four rank icons with the links between them.
+            SkillPositionUiBhv positions = bar.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
+            // The skill bar: a button for each skill the current hero can use, a click selecting it.
+            GameObject skills = Child(bar.gameObject, "SkillSelection");
+            skills.AddComponent<RectTransform>();
+            SkillSelectionBhv skillSelection = skills.AddComponent<SkillSelectionBhv>();
+            Set(skillSelection, "m_Type", SkillSelectionType.EQUIPPED_COMBAT);
+            Set(skillSelection, "m_SkillButtonPrefab", Player.CreatePrefab("SkillButton", button =>
+            {
+                button.AddComponent<RectTransform>();
+                SelectableSkillButton skill = button.AddComponent<SelectableSkillButton>();
+                Parts(skill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_SkillImage", "m_bgImage", "m_cooldownImage", "m_canvasGroup");
+                Loaded(button);
+            }));
+            Set(bar, "m_skillSelectionBhv", skillSelection);
+            Loaded(installer);
+        }
+
+        // The bar shown over each actor in battle (the template of the battle info's pool): its health and stress bars, token,
+        // dot and turn indicator pools, its hitbox.
+        private static GameObject ActorInfo(GameObject parent)
+        {
+            GameObject info = Child(parent, "ActorInfo");
+            info.AddComponent<RectTransform>();
+            ActorInfoUiBhv infoBhv = info.AddComponent<ActorInfoUiBhv>();
+            Parts(infoBhv, "m_DataContextBhv", "m_LivingPanelGO", "m_characterHitboxBhv", "m_healthNotch", "m_HealthBar", "m_HealthBarObj", "m_StressBar", "m_DotPanel", "m_hoverInfoPanel", "m_modelHighlightGroup", "m_affinityChangeBhv");
+            Parts((Component)Get(infoBhv, "m_HealthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+            Component stress = (Component)Get(infoBhv, "m_StressBar");
+            Parts(stress, "m_root", "m_stressPipContainer");
+            Set(stress, "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+            // The hitbox the player clicks to pick the actor as a skill's target.
+            Component hitbox = (Component)Get(infoBhv, "m_characterHitboxBhv");
+            hitbox.gameObject.AddComponent<Button>();
+            Parts(hitbox, "m_hitboxImage", "m_highlight");
+            foreach (string pool in new[] { "m_TokenPoolBhv", "m_turnRemainingIndicatorPool", "m_dotPoolBhv" }) Set(infoBhv, pool, Pool(Child(info, pool.Substring(2)), pool.Substring(2) + "Item"));
+            foreach (string sizes in new[] { "m_hitboxSizes", "m_healthBarSizes", "m_modelHighlightSizes" }) Set(infoBhv, sizes, new List<Vector2> { Vector2.one, Vector2.one, Vector2.one, Vector2.one });
+            return info;
+        }
+
+        // The combat beats (each a wait of no length) in the one beat group the presentation loads by label.
+        private static CombatBeatGroup s_beats;
+
+        private static CombatBeat Beat(string name)
+        {
+            if (s_beats == null)
+            {
+                s_beats = Named(ScriptableObject.CreateInstance<CombatBeatGroup>(), "Beats");
+                StandInCatalog.Register("CombatBeats/Beats.asset", s_beats, "CombatBeats");
+            }
+            var beat = Named(ScriptableObject.CreateInstance<CombatBeatWait>(), name);
+            Set(beat, "m_BeatGroup", s_beats);
+            ((List<CombatBeat>)Get(s_beats, "m_Beats")).Add(beat);
+            return beat;
+        }
+
+        // The named serialized references of a scene script, each a blank placeholder of the field's type under it: a child
+        // object, a component on a child of its own, a director, a timeline or a beat.
+        private static void Parts(Component target, params string[] fields)
+        {
+            foreach (string field in fields)
+            {
+                FieldInfo info = null;
+                for (Type t = target.GetType(); info == null && t != null; t = t.BaseType) info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                Type type = info.FieldType;
+                string name = field.Substring(2);
+                object value;
+                if (type == typeof(GameObject)) value = Child(target.gameObject, name);
+                else if (type == typeof(PlayableDirector)) value = Director(target.gameObject, name);
+                else if (typeof(PlayableAsset).IsAssignableFrom(type)) value = Timeline(name);
+                else if (typeof(CombatBeat).IsAssignableFrom(type)) value = Beat(name);
+                else if (type == typeof(Transform)) value = Child(target.gameObject, name).transform;
+                else
+                {
+                    GameObject part = Child(target.gameObject, name);
+                    if ((type.Namespace ?? "").StartsWith("Assets.Code.UI") || type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup)) part.AddComponent<RectTransform>(); // a UI element
+                    value = part.AddComponent(type);
+                }
+                info.SetValue(target, value);
+            }
+        }
+
+        // The loot screen the results show: the looted items in their container, the take all button (into the player's
+        // inventory, then onward) and the onward button.
+        private static void CombatScreens(CommonUiBhv common) => Set(common, "m_lootPrefab", Player.CreatePrefab("LootScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            GameObject container = Child(go, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.LootInventoryItemContainerBhv>();
+            Parts(items, "m_containerRect", "m_filtersParent", "m_pooledListBhv");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("LootSlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.LootInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            var inventory = go.AddComponent<LootInventoryWidgetBhv>();
+            Set(inventory, "m_screenBhv", screen);
+            Set(inventory, "m_itemContainerBhv", items);
+            var loot = go.AddComponent<LootScreenWidgetBhv>();
+            Set(loot, "m_screenBhv", screen);
+            Set(loot, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Set(loot, "m_itemContainerBhv", items);
+            Set(loot, "m_playableDirector", go.GetComponent<PlayableDirector>());
+            Parts(loot, "m_inventoryInTimeline", "m_inventoryInOnOpenTimeline", "m_inventoryOutTimeline", "m_loopingTimeline", "m_masteryPointTextObj", "m_torchGainTextObj", "m_coachStatGainTextObj",
+                "m_hudButtons", "m_questCenterImage", "m_titleCanvas", "m_titleText", "m_takeAllBtnMask", "m_takeAllBtnSheen");
+            Set(loot, "m_unlockedSkillsPool", Pool(Child(go, "UnlockedSkills"), "UnlockedSkill"));
+            foreach (string transition in new[] { "m_lootItemTransitionTimeline", "m_lootBackgroundTransitionTimeline" }) Set(loot, transition, new Assets.Code.Animation.TimelineReference("")); // none set
+            var controller = go.AddComponent<Assets.Code.UI.Controllers.LootUiControllerBhv>();
+            Set(loot, "m_lootController", controller);
+            Set(controller, "m_screenBhv", screen);
+            Set(controller, "m_itemContainerBhv", items);
+            Set(controller, "m_lootScreenWidget", loot);
+            foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[] { ("m_takeAllBtn", "TakeAllButton", controller.ButtonTakeAll), ("m_onwardBtn", "OnwardButton", controller.ButtonClose) })
+            {
+                Button button = Child(go, name).AddComponent<Button>();
+                Player.AddPersistentListener(button.onClick, handler);
+                Set(controller, field, button);
+            }
+            Parts(controller, "m_inventoryFullTooltip");
+            Loaded(go);
+        }));
+
+        // The results scene: the results presentation that registers itself with the combat presentation, the party shown at
+        // its spawn positions, and its timeline, held at the loot display until the loot is shown, then ended.
+        private static void BuildCombatResults()
+        {
+            GameObject root = new GameObject("CombatResults");
+            PlayableDirector director = root.AddComponent<PlayableDirector>();
+            CombatResultsPresentationBhv results = root.AddComponent<CombatResultsPresentationBhv>();
+            root.AddComponent<Assets.Code.Presentation.PartyPresentationBhv>();
+            GameObject positions = Child(root, "SpawnPositions");
+            var spots = new Transform[4];
+            for (int i = 0; i < spots.Length; i++) spots[i] = Child(positions, "Spawn" + i).transform;
+            Set(positions.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", spots);
+            director.playableAsset = SignalTimeline(root, "Results", (0, results.PauseTimeline), (1, director.Stop));
+            Loaded(root);
+        }
+
+        // A timeline whose marker track emits a signal at each time, and the signal receiver on the director's object that
+        // invokes the signal's reaction.
+        private static TimelineAsset SignalTimeline(GameObject directorObject, string name, params (double time, UnityEngine.Events.UnityAction reaction)[] signals)
+        {
+            TimelineAsset timeline = Timeline(name);
+            var track = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(track, "m_Parent", timeline);
+            Set(timeline, "m_MarkerTrack", track);
+            SignalReceiver receiver = directorObject.GetComponent<SignalReceiver>() ?? directorObject.AddComponent<SignalReceiver>();
+            var markers = new List<Marker>();
+            foreach (var (time, reaction) in signals)
+            {
+                var emitter = ScriptableObject.CreateInstance<SignalEmitter>();
+                emitter.time = time;
+                emitter.asset = Named(ScriptableObject.CreateInstance<SignalAsset>(), name + time);
+                markers.Add(emitter);
+                var unityEvent = new UnityEngine.Events.UnityEvent();
+                Player.AddPersistentListener(unityEvent, reaction);
+                receiver.AddReaction(emitter.asset, unityEvent);
+            }
+            Set(track, "m_Markers", markers);
+            return timeline;
         }
 
         private static TimelineAsset Timeline(string name)
