@@ -613,6 +613,46 @@ namespace UnityPlayer
             Loaded(go);
         });
 
+        // A stop's ground and what it does when the stagecoach reaches it: the boss select at the start stop, the enter-node
+        // screen and hero select at the hero select stop. Its trigger collider is the tile's ground box, so the horses' ground
+        // rays meet it at the ground's height.
+        private static void Stop(Assets.Code.Map.Generation.TileNodeBhv tile, Assets.Code.Map.Generation.NodeType node)
+        {
+            BoxCollider trigger = tile.GetComponent<BoxCollider>();
+            trigger.center = new Vector3(0f, -0.5f, 0f);
+            trigger.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
+            Ground(tile.gameObject);
+            if (node == Assets.Code.Map.Generation.NodeType.BOSS_SELECT)
+                Child(tile.gameObject, "BossSelect").AddComponent<Assets.Code.Map.Triggers.TriggerShowBossSelect>();
+            else if (node == Assets.Code.Map.Generation.NodeType.HERO_SELECT)
+                Set(Child(tile.gameObject, "HeroSelect").AddComponent<Assets.Code.Map.Triggers.TriggerGameModeBhv>(), "m_SetGameModeType", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.HERO_SELECT));
+        }
+
+        // The ground under a road or a stop: a box one tile wide whose top is the road's height, that the horses' rays land on.
+        private static void Ground(GameObject tile)
+        {
+            BoxCollider ground = Child(tile, "Ground").AddComponent<BoxCollider>();
+            ground.center = new Vector3(0f, -0.5f, 0f);
+            ground.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
+        }
+
+        // The coach's body, which enters the stops' triggers (the Rigidbody is on the stagecoach), on a layer the ground rays ignore.
+        private static void CoachBody(GameObject stagecoach)
+        {
+            GameObject body = Child(stagecoach, "Body");
+            body.layer = 2;
+            BoxCollider box = body.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, 0.5f, 0f);
+            box.size = new Vector3(2f, 2f, 4f);
+        }
+
+        // The first region's last stops: hero select, where the party is picked, then the inn.
+        private static Assets.Code.Map.Generation.SelectionNodeType[] FirstRegionEndStops() => new[]
+        {
+            new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.HERO_SELECT),
+            new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN),
+        };
+
         private static TimelineAsset Timeline(string name)
         {
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
@@ -807,6 +847,7 @@ namespace UnityPlayer
             Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            if (type == BiomeType.VALLEY_INTRO) Set(nodes, "m_endNodes", FirstRegionEndStops());
             // Between its first and last stop, caches only.
             var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
             foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -884,11 +925,12 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.INN })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                    Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
             // (the generation mirrors and reverses them).
@@ -897,7 +939,7 @@ namespace UnityPlayer
             foreach (var (name, from, to) in new[] { ("RoadStraight", down, Assets.Code.Grid.ConnectionDirection.UP), ("RoadBendIn", down, Assets.Code.Grid.ConnectionDirection.UP_LEFT),
                 ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
                 ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
-                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
+                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => { Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }); Ground(tile.gameObject); });
             // Decor and skirts fit beside road (or decor) on any side.
             var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
             Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));
@@ -921,6 +963,7 @@ namespace UnityPlayer
             var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
             Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
             go.AddComponent<Rigidbody>();
+            CoachBody(go);
             Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
             foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
                 Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
