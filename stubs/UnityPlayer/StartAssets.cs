@@ -610,6 +610,7 @@ namespace UnityPlayer
             Set(archive, "m_scrollLayoutElement", Child(info, "Layout").AddComponent<LayoutElement>());
             Set(archive, "m_tutorialImageDatabase", ScriptableObject.CreateInstance<ResourceDatabaseTutorialTypeImage>());
             Set(archive, "m_videoPlayer", Child(go, "Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, screen.TryCloseScreen);
             Loaded(go);
         });
 
@@ -925,7 +926,7 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;

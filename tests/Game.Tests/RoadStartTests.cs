@@ -32,6 +32,23 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "exit code 0", "quit", "reached BossSelect", "mode DRIVING", "boss select open", "boss boss_a", "boss select closed" },
                 StartHarness.Run<RoadPlayer>(option: "boss"));
         }
+
+        [Fact]
+        public void HeroSelectTakesThePartyPickedAndTheStagecoachDrivesOnToTheNextStop()
+        {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "reached BossSelect", "mode DRIVING", "boss select open", "boss boss_a", "boss select closed", "reached HeroSelect",
+                "enter node screen open", "mode HERO_SELECT", "mode DRIVING", "party hero_a,hero_b,hero_c,hero_d", "reached Inn",
+            }, StartHarness.Run<RoadPlayer>(option: "party", frames: 6000));
+        }
+
+        [Fact]
+        public void TheFirstRunShowsThePartyTutorialInHeroSelect()
+        {
+            string[] seen = StartHarness.Run<RoadPlayer>(option: "tutorial", frames: 6000);
+            Assert.Equal(new[] { "mode HERO_SELECT", "tutorial party_intro shown" }, seen[^2..]);
+        }
     }
 
     // A player on the first run: past the menu's first-profile panel and disclaimer, new game; in DRIVING it holds W to
@@ -134,8 +151,7 @@ namespace Game.Tests.Start
                     Application.Quit();
                     return;
                 }
-                Key(Keys.Escape, true);
-                Key(Keys.Escape, false);
+                Click(FindObjectOfType<Assets.Code.UI.Widgets.TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
                 m_wait = 10;
                 return;
             }
