@@ -47,7 +47,7 @@ namespace Game.Tests.Start
         public void TheFirstRunShowsThePartyTutorialInHeroSelect()
         {
             string[] seen = StartHarness.Run<RoadPlayer>(option: "tutorial", frames: 6000);
-            Assert.Equal(new[] { "mode HERO_SELECT", "tutorial party_intro shown" }, seen[^2..]);
+            Assert.Equal(new[] { "mode HERO_SELECT", "tutorial shown party_intro" }, seen[^2..]);
         }
     }
 
@@ -147,7 +147,8 @@ namespace Game.Tests.Start
             {
                 if (m_goal == "tutorial")
                 {
-                    Seen.Add("tutorial party_intro shown");
+                    // The tutorial the screen shows is marked viewed.
+                    foreach (var viewed in Assets.Code.Tutorial.TutorialMgr.Instance.SaveInstance.ViewedTutorials) Seen.Add("tutorial shown " + viewed.GetName());
                     Application.Quit();
                     return;
                 }
