@@ -118,6 +118,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(screen.transform.Find("disclaimerDirector").gameObject, "DisclaimerButton").AddComponent<Button>().onClick, screen.OnMainMenuPress);
             Player.AddPersistentListener(Child(screen.transform.Find("buttonsGO").gameObject, "ExitButton").AddComponent<Button>().onClick, screen.OnExitGameClicked);
             Player.AddPersistentListener(screen.transform.Find("newGameButton").GetComponent<Button>().onClick, screen.OnNewGameClick);
+            Player.AddPersistentListener(screen.transform.Find("continueButton").GetComponent<Button>().onClick, screen.OnContinueGameClick);
 
             ProfileSelectBhv profiles = Child(screenObject, "ProfileSelect").AddComponent<ProfileSelectBhv>();
             Set(screen, "m_profileSelectBhv", profiles);
@@ -155,7 +156,10 @@ namespace UnityPlayer
             GameObject widget = Child(parent, "ProfileCreation");
             widget.AddComponent<PlayableDirector>();
             ProfileCreationWidgetBhv creation = widget.AddComponent<ProfileCreationWidgetBhv>();
-            Set(creation, "m_nameInputLabel", Child(widget, "Name").AddComponent<TMP_InputField>());
+            TMP_InputField name = Child(widget, "Name").AddComponent<TMP_InputField>();
+            name.onEndEdit.AddListener(_ => creation.OnEditNameComplete()); // the scene's listeners: editing the name ends with the field
+            name.onDeselect.AddListener(_ => creation.OnNameDeselect());
+            Set(creation, "m_nameInputLabel", name);
             LanguageWidgetBhv language = Child(widget, "Language").AddComponent<LanguageWidgetBhv>();
             TMP_Dropdown dropdown = language.gameObject.AddComponent<TMP_Dropdown>();
             dropdown.template = new GameObject("Template", typeof(RectTransform)).GetComponent<RectTransform>();
@@ -252,6 +256,7 @@ namespace UnityPlayer
                     go.AddComponent<UserReportingUiBhv>().UserReportForm = Child(go, "Form").AddComponent<UserReportScreenWidgetBhv>();
                     Loaded(go);
                 }));
+                DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
@@ -372,6 +377,7 @@ namespace UnityPlayer
             defaults.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
             defaults.AddAction("ExitMenu", InputActionType.Button, "<Keyboard>/escape");
             defaults.AddAction("ProfileButton", InputActionType.Button, "<Keyboard>/tab");
+            defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
@@ -727,11 +733,7 @@ namespace UnityPlayer
                 Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
-                var dots = ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDatabaseDots>();
-                StandInCatalog.Register("Dots/bleed.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed"), "dot-bleed");
-                Set(dots, "m_Resources", new List<AssetReferenceT<Assets.Code.Dot.ResourceDot>> { new AssetReferenceT<Assets.Code.Dot.ResourceDot>("dot-bleed") });
-                Set(dots, "assetNames", new List<string> { "bleed" });
-                Set(s, "m_DotResourceDatabase", dots);
+                Set(s, "m_DotResourceDatabase", Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed")));
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
@@ -965,6 +967,13 @@ namespace UnityPlayer
             Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
             go.AddComponent<Rigidbody>();
             CoachBody(go);
+            // The coach's skin spawner, with the wagon skin (a blank driving prefab).
+            var wagon = Named(ScriptableObject.CreateInstance<Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(), "wagon");
+            StandInCatalog.Register("StageCoach/wagon_driving.prefab", Player.CreatePrefab("WagonDriving", null), "wagon_driving");
+            Set(wagon, "m_DrivingPrefab", new AssetReferenceGameObject("wagon_driving"));
+            var spawner = ((GameObject)Get(coach, "m_coachGObj")).AddComponent<Assets.Code.Game.StageCoach.StageCoachSkinSpawnerBhv>();
+            Set(spawner, "m_prefabType", Assets.Code.Game.StageCoach.StageCoachSkinPrefabType.DRIVING);
+            Set(spawner, "m_resourceDatabaseStageCoachSkin", Database<Assets.Code.Game.StageCoach.ResourceDatabaseStageCoachSkin, Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(wagon));
             Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
             foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
                 Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
@@ -981,6 +990,35 @@ namespace UnityPlayer
             circle.SetValue(shape, definition);
             shape.OnAfterDeserialize();
             return shape;
+        }
+
+        // The pause menu the common UI opens in a run: its screen, and its main menu button wired to the controller (it asks to confirm).
+        private static void DrivingCommonUi(CommonUiBhv commonUi) => Set(commonUi, "m_pauseMenuPrefab", Player.CreatePrefab("PauseMenu", go =>
+        {
+            go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            var pause = go.AddComponent<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>();
+            Set(pause, "m_screenBhv", go.GetComponent<UiScreenBhv>());
+            Set(pause, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
+            Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
+            Loaded(go);
+        }));
+
+        // A resource database asset listing the given resources by name, each served by address, as the engine enables it.
+        private static TDatabase Database<TDatabase, TResource>(params TResource[] resources) where TDatabase : ScriptableObject where TResource : UnityEngine.Object
+        {
+            var database = ScriptableObject.CreateInstance<TDatabase>();
+            var references = new List<AssetReferenceT<TResource>>();
+            foreach (TResource resource in resources)
+            {
+                StandInCatalog.Register($"{typeof(TResource).Name}/{resource.name}.asset", resource, typeof(TResource).Name + "-" + resource.name);
+                references.Add(new AssetReferenceT<TResource>(typeof(TResource).Name + "-" + resource.name));
+            }
+            Set(database, "m_Resources", references);
+            Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
+            typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
+            return database;
         }
     }
 }
