@@ -24,7 +24,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "region ValleyIntro: 4 rows, stops BossSelect Cache Inn Dummy, 3 links", "road tiles placed", "stagecoach at the BossSelect stop",
+                "exit code 0", "quit", "mode DRIVING", "region ValleyIntro: 4 rows, stops BossSelect HeroSelect Inn Dummy, 3 links", "road tiles placed", "stagecoach at the BossSelect stop",
                 "pause menu open", "mode MAIN_MENU", "run ended",
             }, StartHarness.Run<DrivingPlayer>());
         }
