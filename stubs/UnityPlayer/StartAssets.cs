@@ -620,22 +620,21 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // A stop's ground and what it does when the stagecoach reaches it: the boss select at the start stop, the enter-node
-        // screen and hero select at the hero select stop. Its trigger collider is the tile's ground box, so the horses' ground
-        // rays meet it at the ground's height.
+        // What a stop does when the stagecoach reaches it: the boss select at the start stop, the enter-node screen and hero
+        // select at the hero select stop. Its trigger collider is the shape of its ground, so the horses' ground rays meet it at
+        // the ground's height.
         private static void Stop(Assets.Code.Map.Generation.TileNodeBhv tile, Assets.Code.Map.Generation.NodeType node)
         {
             BoxCollider trigger = tile.GetComponent<BoxCollider>();
             trigger.center = new Vector3(0f, -0.5f, 0f);
             trigger.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
-            Ground(tile.gameObject);
             if (node == Assets.Code.Map.Generation.NodeType.BOSS_SELECT)
                 Child(tile.gameObject, "BossSelect").AddComponent<Assets.Code.Map.Triggers.TriggerShowBossSelect>();
             else if (node == Assets.Code.Map.Generation.NodeType.HERO_SELECT)
                 Set(Child(tile.gameObject, "HeroSelect").AddComponent<Assets.Code.Map.Triggers.TriggerGameModeBhv>(), "m_SetGameModeType", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.HERO_SELECT));
         }
 
-        // The ground under a road or a stop: a box one tile wide whose top is the road's height, that the horses' rays land on.
+        // A tile's ground: a box one tile wide whose top is the road's height, that the horses' rays land on.
         private static void Ground(GameObject tile)
         {
             BoxCollider ground = Child(tile, "Ground").AddComponent<BoxCollider>();
@@ -924,6 +923,7 @@ namespace UnityPlayer
                 GameObject prefab = Player.CreatePrefab(name, go =>
                 {
                     fill(go.AddComponent<T>());
+                    Ground(go);
                     Loaded(go);
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
@@ -942,7 +942,7 @@ namespace UnityPlayer
             foreach (var (name, from, to) in new[] { ("RoadStraight", down, Assets.Code.Grid.ConnectionDirection.UP), ("RoadBendIn", down, Assets.Code.Grid.ConnectionDirection.UP_LEFT),
                 ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
                 ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
-                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => { Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }); Ground(tile.gameObject); });
+                Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
             // Decor and skirts fit beside road (or decor) on any side.
             var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
             Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));

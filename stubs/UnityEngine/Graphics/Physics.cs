@@ -226,26 +226,35 @@ namespace UnityEngine
         // one a trigger and one of them with a Rigidbody (not the same one), whose bounds begin to overlap each get OnTriggerEnter
         // with the other; when they stop overlapping, OnTriggerExit. A pair ended by a collider disabled, deactivated or
         // destroyed gets no exit, as in the engine.
-        static List<(Collider, Collider)> s_overlaps = new List<(Collider, Collider)>();
+        static HashSet<(Collider, Collider)> s_overlaps = new HashSet<(Collider, Collider)>();
         internal static void TriggerStep()
         {
             Collider.s_All.RemoveAll(c => c == null);
             var live = Collider.s_All.FindAll(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy);
-            var bounds = live.ConvertAll(c => c.bounds);
-            var now = new List<(Collider, Collider)>();
+            var bodies = new Dictionary<Collider, Rigidbody>();
+            foreach (Collider c in live) bodies[c] = c.attachedRigidbody;
+            var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < live.Count; i++)
-                for (int j = i + 1; j < live.Count; j++)
+            {
+                Collider a = live[i];
+                Rigidbody ra = bodies[a];
+                if (ra == null) continue;
+                Bounds ba = a.bounds;
+                for (int j = 0; j < live.Count; j++)
                 {
-                    Collider a = live[i], b = live[j];
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-                    if (!(a.isTrigger || b.isTrigger) || (ra == null && rb == null) || ra == rb) continue;
-                    Vector3 amin = bounds[i].min, amax = bounds[i].max, bmin = bounds[j].min, bmax = bounds[j].max;
+                    Collider b = live[j];
+                    Rigidbody rb = bodies[b];
+                    // A pair of two bodies' colliders is taken once, from the first of them.
+                    if (!(a.isTrigger || b.isTrigger) || ra == rb || (rb != null && j < i)) continue;
+                    Bounds bb = b.bounds;
+                    Vector3 amin = ba.min, amax = ba.max, bmin = bb.min, bmax = bb.max;
                     if (amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z) now.Add((a, b));
                 }
+            }
             foreach (var (a, b) in now)
                 if (!s_overlaps.Contains((a, b))) { Send(a, "OnTriggerEnter", b); Send(b, "OnTriggerEnter", a); }
             foreach (var (a, b) in s_overlaps)
-                if (!now.Contains((a, b)) && live.Contains(a) && live.Contains(b)) { Send(a, "OnTriggerExit", b); Send(b, "OnTriggerExit", a); }
+                if (!now.Contains((a, b)) && bodies.ContainsKey(a) && bodies.ContainsKey(b)) { Send(a, "OnTriggerExit", b); Send(b, "OnTriggerExit", a); }
             s_overlaps = now;
         }
         // The message goes to every script on the collider's object (disabled ones too) and on its Rigidbody's object.
