@@ -929,6 +929,7 @@ namespace UnityPlayer
             Set(archive, "m_scrollLayoutElement", Child(info, "Layout").AddComponent<LayoutElement>());
             Set(archive, "m_tutorialImageDatabase", ScriptableObject.CreateInstance<ResourceDatabaseTutorialTypeImage>());
             Set(archive, "m_videoPlayer", Child(go, "Video").AddComponent<UnityEngine.Video.VideoPlayer>());
+            Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, screen.TryCloseScreen);
             Loaded(go);
         });
 
@@ -1216,6 +1217,45 @@ namespace UnityPlayer
             return timeline;
         }
 
+        // What a stop does when the stagecoach reaches it: the boss select at the start stop, the enter-node screen and hero
+        // select at the hero select stop. Its trigger collider is the shape of its ground, so the horses' ground rays meet it at
+        // the ground's height.
+        private static void Stop(Assets.Code.Map.Generation.TileNodeBhv tile, Assets.Code.Map.Generation.NodeType node)
+        {
+            BoxCollider trigger = tile.GetComponent<BoxCollider>();
+            trigger.center = new Vector3(0f, -0.5f, 0f);
+            trigger.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
+            if (node == Assets.Code.Map.Generation.NodeType.BOSS_SELECT)
+                Child(tile.gameObject, "BossSelect").AddComponent<Assets.Code.Map.Triggers.TriggerShowBossSelect>();
+            else if (node == Assets.Code.Map.Generation.NodeType.HERO_SELECT)
+                Set(Child(tile.gameObject, "HeroSelect").AddComponent<Assets.Code.Map.Triggers.TriggerGameModeBhv>(), "m_SetGameModeType", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.HERO_SELECT));
+        }
+
+        // A tile's ground: a box one tile wide whose top is the road's height, that the horses' rays land on.
+        private static void Ground(GameObject tile)
+        {
+            BoxCollider ground = Child(tile, "Ground").AddComponent<BoxCollider>();
+            ground.center = new Vector3(0f, -0.5f, 0f);
+            ground.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
+        }
+
+        // The coach's body, which enters the stops' triggers (the Rigidbody is on the stagecoach), on a layer the ground rays ignore.
+        private static void CoachBody(GameObject stagecoach)
+        {
+            GameObject body = Child(stagecoach, "Body");
+            body.layer = 2;
+            BoxCollider box = body.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, 0.5f, 0f);
+            box.size = new Vector3(2f, 2f, 4f);
+        }
+
+        // The first region's last stops: hero select, where the party is picked, then the inn.
+        private static Assets.Code.Map.Generation.SelectionNodeType[] FirstRegionEndStops() => new[]
+        {
+            new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.HERO_SELECT),
+            new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN),
+        };
+
         private static TimelineAsset Timeline(string name)
         {
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
@@ -1406,6 +1446,7 @@ namespace UnityPlayer
             Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(3, 3));
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            if (type == BiomeType.VALLEY_INTRO) Set(nodes, "m_endNodes", FirstRegionEndStops());
             // Between its first and last stop, caches only.
             var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
             foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -1479,15 +1520,17 @@ namespace UnityPlayer
                 GameObject prefab = Player.CreatePrefab(name, go =>
                 {
                     fill(go.AddComponent<T>());
+                    Ground(go);
                     Loaded(go);
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.INN })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                    Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
             // (the generation mirrors and reverses them).
@@ -1520,6 +1563,7 @@ namespace UnityPlayer
             var coach = go.AddComponent<Assets.Code.Game.StageCoach.StageCoachVehicleControlBhv>();
             Objects(coach, "m_VisualEffectTransformPosition", "m_CameraFollowTarget", "m_CameraLookAtTarget", "m_coachGObj", "m_horsesGObj", "m_torchStatesParent", "m_leftHorse", "m_rightHorse");
             go.AddComponent<Rigidbody>();
+            CoachBody(go);
             // The coach's skin spawner, with the wagon skin (a blank driving prefab).
             var wagon = Named(ScriptableObject.CreateInstance<Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(), "wagon");
             StandInCatalog.Register("StageCoach/wagon_driving.prefab", Player.CreatePrefab("WagonDriving", null), "wagon_driving");

@@ -24,7 +24,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "region ValleyIntro: 4 rows, stops BossSelect Cache Inn Dummy, 3 links", "road tiles placed", "stagecoach at the BossSelect stop",
+                "exit code 0", "quit", "mode DRIVING", "region ValleyIntro: 4 rows, stops BossSelect HeroSelect Inn Dummy, 3 links", "road tiles placed", "stagecoach at the BossSelect stop",
                 "pause menu open", "mode MAIN_MENU", "run ended",
             }, StartHarness.Run<DrivingPlayer>());
         }
@@ -91,7 +91,7 @@ namespace Game.Tests.Start
                     m_step--;
                     break;
                 case 2: Press(screen.transform.Find("newGameButton")); break;
-                case 6:
+                case 7:
                     Seen.Add("mode MAIN_MENU");
                     if (!SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run ended");
                     Application.Quit();
@@ -129,16 +129,17 @@ namespace Game.Tests.Start
                     TileNodeBhv start = FindObjectsOfType<TileNodeBhv>().First(t => t.GetNodeType() == NodeType.BOSS_SELECT);
                     Vector3 coach = MapMgrBhv.Instance.GetVehicleControl().gameObject.transform.position;
                     if (Vector3.Distance(coach, start.transform.position) < GameConstants.TILE_SIZE) Seen.Add("stagecoach at the BossSelect stop");
-                    Key(UnityEngine.InputSystem.Key.Escape, true);
                     break;
-                case 4:
+                case 4: Key(UnityEngine.InputSystem.Key.Escape, true); break;
+                case 5:
+                    // Escape goes back first (the stop's boss select screen), so it is pressed until the pause menu opens.
                     Key(UnityEngine.InputSystem.Key.Escape, false);
                     var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
-                    if (pause == null) { m_step--; break; }
+                    if (pause == null) { m_step = 4; break; }
                     Seen.Add("pause menu open");
                     Click(pause.transform.Find("MainMenuButton"));
                     break;
-                case 5:
+                case 6:
                     var dialog = FindObjectOfType<ConfirmationDialogBhv>();
                     if (dialog == null) { m_step--; break; }
                     Click(dialog.transform.Find("ConfirmButton"));
