@@ -78,8 +78,8 @@ namespace UnityPlayer
             Player.RegisterScene("Loading", () => { });
             Player.RegisterScene("cinematic", () => { }); // the CINEMATIC mode's scene: the video plays on the system's camera
             Player.RegisterScene("main_menu", BuildMainMenu);
-            RegisterRoads();
             RegisterDrivingScene();
+            RegisterRoads();
         }
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
