@@ -51,9 +51,11 @@ namespace Assets.Code.Inn
                 m_InnSystem.Update();
                 if (m_InnSystem.GetIsComplete())
                 {
+                    // The chosen region is embarked on; leaving the embark hands it to the map.
+                    SingletonMonoBehaviour<Embark.EmbarkBhv>.Instance.SetNextBiome(m_InnSystem.GetSelectedBiomeChoice(), false);
                     m_InnSystem.Destroy();
                     m_InnSystem = null;
-                    Singleton<GameModeMgr>.Instance.SetMode(GameModeType.DRIVING, false);
+                    Singleton<GameModeMgr>.Instance.SetMode(GameModeType.EMBARK, false);
                 }
             }
         }
@@ -106,6 +108,11 @@ namespace Assets.Code.Inn
         public bool HasSelectedBiomeChoice()
         {
             return GetSelectedBiomeChoice() != null;
+        }
+
+        public void SetSelectedBiomeChoiceIndex(int index)
+        {
+            m_InnSystem?.SetSelectedBiomeChoiceIndex(index);
         }
 
         public int GetInnKeeperIndex()

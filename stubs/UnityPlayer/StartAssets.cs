@@ -86,6 +86,7 @@ namespace UnityPlayer
             RegisterDrivingScene();
             RegisterRoads();
             RegisterCombat();
+            RegisterInnScenes();
         }
 
         // The main menu scene: its installer with the menu system, and the menu screen with what its handlers read.
@@ -835,9 +836,9 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
             // The road under the stagecoach in each region with no override: stone.
-            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
         }
 
@@ -979,6 +980,188 @@ namespace UnityPlayer
             foreach (string list in new[] { "m_connectionLines", "m_dangerousLines", "m_routeTypeSafeIcons", "m_routeTypeRoughPatchIcons", "m_routeTypeHazardIcons",
                 "m_routeTypeCombatIcons", "m_routeTypeOblivionTearIcons", "m_routeTypeUnknownIcon" }) Set(icons, list, new List<GameObject> { icon });
             Set(minimap, "m_minimapIconData", icons);
+        }
+
+        // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
+
+        private static void RegisterInnScenes()
+        {
+            StandInCatalog.RegisterScene("inn");
+            Player.RegisterScene("inn", BuildInn);
+            StandInCatalog.RegisterScene(NextRegionEmbark);
+            Player.RegisterScene(NextRegionEmbark, BuildEmbark);
+        }
+
+        // The region the inn offers next, and the embark scene its data names.
+        private const string NextRegionEmbark = "embark_farm";
+
+        private static BiomeData NextRegion(BiomeData biome)
+        {
+            Set(biome, "m_embarkScene", new AssetReference(NextRegionEmbark));
+            return biome;
+        }
+
+        // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
+        // embark) and its UI with the embark button.
+        private static void BuildEmbark()
+        {
+            GameObject root = new GameObject("Embark");
+            GameObject spawns = Child(root, "SpawnPositions");
+            var places = new Transform[4];
+            for (int i = 0; i < places.Length; i++) places[i] = Child(spawns, "Position" + i).transform;
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", places);
+            GameObject go = Child(root, "EmbarkController");
+            var controller = go.AddComponent<Assets.Code.Embark.EmbarkControllerBhv>();
+            go.GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Set(controller, "m_introTimeline", Timeline("EmbarkIntro"));
+            var endEmbark = Named(ScriptableObject.CreateInstance<SignalAsset>(), "EndEmbark");
+            Set(controller, "m_outroTimeline", SignalTimeline("EmbarkOutro", endEmbark));
+            var reaction = new UnityEngine.Events.UnityEvent();
+            Player.AddPersistentListener(reaction, controller.OnOutroSignalEndEmbark);
+            go.AddComponent<SignalReceiver>().AddReaction(endEmbark, reaction);
+            var ui = Child(root, "EmbarkUi").AddComponent<EmbarkUiBhv>();
+            Set(controller, "m_embarkUiBhv", ui);
+            Set(ui, "m_embarkController", controller);
+            Objects(ui, "m_embarkBtn", "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
+            foreach (string button in new[] { "m_embarkBtn", "m_mouseEmbarkBtn" })
+            {
+                GameObject b = (GameObject)Get(ui, button);
+                b.AddComponent<DataContextBhv>();
+                Button click = b.AddComponent<Button>();
+                if (button == "m_mouseEmbarkBtn") Player.AddPersistentListener(click.onClick, ui.OnEmbark);
+            }
+            Loaded(root);
+        }
+
+        // A timeline that emits the signal as it starts and ends a moment later.
+        private static TimelineAsset SignalTimeline(string name, SignalAsset signal)
+        {
+            TimelineAsset timeline = Timeline(name);
+            var markers = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(timeline, "m_MarkerTrack", markers);
+            var markerList = (List<Marker>)Get(markers, "m_Markers");
+            var emit = ScriptableObject.CreateInstance<SignalEmitter>();
+            emit.asset = signal;
+            markerList.Add(emit);
+            var end = ScriptableObject.CreateInstance<SignalEmitter>();
+            end.time = 0.5;
+            markerList.Add(end);
+            return timeline;
+        }
+
+        // The inn scene: its installer with the inn, its UI manager and its presentation (the party's spawn places, the embark
+        // buttons, the sub-screens: the region's results, the next region's choice and the stagecoach), blank art.
+        private static void BuildInn()
+        {
+            GameObject installer = new GameObject("InnSystemsInstaller");
+            installer.AddComponent<InnSystemsInstaller>();
+            Assets.Code.Inn.InnBhv inn = Child(installer, "InnBhv").AddComponent<Assets.Code.Inn.InnBhv>();
+            Child(installer, "InnUiBhv").AddComponent<InnUiBhv>();
+            GameObject spawns = Child(installer, "SpawnPositions");
+            var places = new Transform[4];
+            for (int i = 0; i < places.Length; i++) places[i] = Child(spawns, "Position" + i).transform;
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", places);
+
+            GameObject go = Child(installer, "InnPresentation");
+            Set(go.AddComponent<Assets.Code.Presentation.PartyPresentationBhv>(), "m_ActorInfosTransform", Child(go, "ActorInfos").transform);
+            DataContextBhv data = go.AddComponent<DataContextBhv>();
+            var presentation = go.AddComponent<Assets.Code.Inn.Presentation.InnPresentationBhv>();
+            Set(presentation, "m_innBhv", inn);
+            Set(presentation, "m_dataContextBhv", data);
+            Set(presentation, "m_innDatabase", ScriptableObject.CreateInstance<Assets.Code.Inn.ResourceDatabaseInns>());
+            Objects(presentation, "m_restWidgetBhv", "m_blurImage", "m_hunterPosterBhv", "m_selectOnEmptyFallbackBhv", "m_innTitleLabel", "m_embarkBtn", "m_mouseEmbarkBtn",
+                "m_selectRouteTooltip", "m_mouseSelectRouteTooltip", "m_hirePlayableDirector", "m_hireTimeline", "m_replacementPlayableDirector", "m_replacementTimeline");
+            Objects((Component)Get(presentation, "m_restWidgetBhv"), "m_selectItemObject", "m_selectItemLabel");
+            Objects((Component)Get(presentation, "m_hunterPosterBhv"), "m_posterDirector", "m_posterGameObject", "m_selectable");
+            Objects((Component)Get(presentation, "m_innTitleLabel"), "m_DataContextBhv", "m_TooltipBhv", "m_playableDirector", "m_hoverTimeline", "m_fadeInTimeline");
+            Player.AddPersistentListener(((Button)Get(presentation, "m_mouseEmbarkBtn")).onClick, presentation.OnEmbark);
+            var actors = new List<InnActorUiBhv>();
+            for (int i = 0; i < 4; i++) actors.Add(Child(go, "ActorUi" + i).AddComponent<InnActorUiBhv>());
+            Set(presentation, "m_actorUiBhv", actors);
+
+            // The sub-screens and their buttons.
+            GameObject results = SubScreen<SubScreenBiomeResultsBhv>("BiomeResults");
+            GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => BiomeChoiceCard(Child(screen.gameObject, "Choice0")));
+            GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
+            GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
+            Set(presentation, "m_biomeResultsPrefab", results);
+            Set(presentation, "m_biomeSelectPrefab", choice);
+            Set(presentation, "m_stageCoachPrefab", stageCoach);
+            Set(presentation, "m_endRunScreenPrefabs", new List<GameObject> { endRun });
+            GameObject screens = Child(go, "SubScreens");
+            screens.AddComponent<CanvasGroup>();
+            var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
+            Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.INN));
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun });
+            Set(presentation, "m_innSubScreenCollectionBhv", collection);
+            SubScreenButtons(collection);
+            Loaded(installer);
+        }
+
+        // A sub-screen prefab: a screen that opens over the inn, with its close button.
+        private static GameObject SubScreen<T>(string name, Action<T> fill = null) where T : Assets.Code.UI.Widgets.SubScreenElementBhv => Player.CreatePrefab(name, go =>
+        {
+            go.SetActive(false);
+            go.AddComponent<RectTransform>();
+            T screen = go.AddComponent<T>();
+            Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, screen.HandleCloseButton);
+            fill?.Invoke(screen);
+            Loaded(go);
+        });
+
+        // A next region's card on the choice screen: its art, labels, tooltips and timelines as blank objects.
+        private static void BiomeChoiceCard(GameObject go)
+        {
+            go.AddComponent<LayoutElement>();
+            var card = go.AddComponent<Assets.Code.Inn.Presentation.BiomeChoiceBhv>();
+            Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
+                "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
+            ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
+            ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+        }
+
+        // The inn's end-run screen: the run's score, one label a score line, and the end-run button.
+        private static void EndRunScreen(Assets.Code.UI.Widgets.SubScreenInnEndRunBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Set(screen, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            var score = Child(go, "Score").AddComponent<ResultsScoreUIWidgetBhv>();
+            Set(score, "m_dataContextBhv", score.gameObject.AddComponent<DataContextBhv>());
+            Set(score, "m_scoreScroll", score.gameObject.AddComponent<ScrollRect>());
+            GameObjectPoolBhv labels = Child(score.gameObject, "Labels").AddComponent<GameObjectPoolBhv>();
+            labels.gameObject.AddComponent<RectTransform>();
+            labels.gameObject.AddComponent<ContentSizeFitter>();
+            labels.prefab = Player.CreatePrefab("ScoreLabel", label =>
+            {
+                label.SetActive(false);
+                Objects(label.AddComponent<GameOverScoreLabelBhv>(), "m_dataContextBhv", "m_textTooltipBhv");
+                Loaded(label);
+            });
+            Set(score, "m_scoreLabelPool", labels);
+            Set(screen, "m_resultsScoreBhv", score);
+            Button end = Child(go, "EndRunButton").AddComponent<Button>();
+            Player.AddPersistentListener(end.onClick, screen.OnEndRun);
+            Set(screen, "m_EndRunButton", end.gameObject);
+        }
+
+        // A sub-screen collection's buttons: a pool of tab buttons (each opens its sub-screen), their container, its timelines.
+        private static void SubScreenButtons(Assets.Code.UI.Widgets.SubScreenCollectionBhv collection)
+        {
+            GameObject container = Child(collection.gameObject, "Buttons");
+            container.AddComponent<RectTransform>();
+            Set(collection, "m_ButtonContainer", container.transform);
+            GameObjectPoolBhv pool = Child(collection.gameObject, "ButtonPool").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab("SubScreenButton", button =>
+            {
+                button.SetActive(false);
+                var tab = button.AddComponent<Assets.Code.UI.Widgets.SubScreenButtonBhv>();
+                Objects(tab, "m_Button", "m_Icon", "m_Label", "m_NotificationIcon", "m_Highlight");
+                Loaded(button);
+            });
+            Set(collection, "m_ButtonsGameObjectPoolBhv", pool);
+            Set(collection, "m_PlayableDirector", Director(collection.gameObject));
+            Set(collection, "m_OpenTimeline", Timeline("Open"));
+            Set(collection, "m_CloseTimeline", Timeline("Close"));
         }
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for Unity.Timeline: markers on tracks and the signals they emit to receivers on the bound object.
 using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
@@ -41,5 +43,16 @@ namespace UnityEngine.Timeline
         PropertyName INotification.id => m_Asset != null ? new PropertyName(m_Asset.name) : new PropertyName(string.Empty);
         NotificationFlags INotificationOptionProvider.flags =>
             (m_Retroactive ? NotificationFlags.Retroactive : 0) | (m_EmitOnce ? NotificationFlags.TriggerOnce : 0);
+    }
+
+    // A component on a timeline's bound object that answers each signal it receives with the reaction set for its asset.
+    public class SignalReceiver : MonoBehaviour, INotificationReceiver
+    {
+        readonly Dictionary<SignalAsset, UnityEvent> m_Reactions = new Dictionary<SignalAsset, UnityEvent>();
+        public void AddReaction(SignalAsset asset, UnityEvent reaction) => m_Reactions[asset] = reaction;
+        public void OnNotify(Playable origin, INotification notification, object context)
+        {
+            if (notification is SignalEmitter emitter && emitter.asset != null && m_Reactions.TryGetValue(emitter.asset, out UnityEvent reaction)) reaction.Invoke();
+        }
     }
 }
