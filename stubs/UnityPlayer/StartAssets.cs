@@ -249,6 +249,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
                 RoadScreens(s);
+                InnDialogs(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
             });
@@ -990,6 +991,71 @@ namespace UnityPlayer
             Player.RegisterScene("inn", BuildInn);
             StandInCatalog.RegisterScene(NextRegionEmbark);
             Player.RegisterScene(NextRegionEmbark, BuildEmbark);
+            StandInCatalog.RegisterScene("altar_of_hope");
+            Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
+            StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
+        }
+
+        // The Altar of Hope: its installer with the altar and its UI (the candles, the embark buttons, the milestones' pool), and the
+        // upgrades sub-screen listing the stagecoach's unlock track, each milestone bought by holding it.
+        private static void BuildAltarOfHope()
+        {
+            GameObject installer = new GameObject("AltarOfHopeSystemsInstaller");
+            installer.AddComponent<AltarOfHopeSystemsInstaller>();
+            GameObjectPoolBhv milestones = Child(installer, "Milestones").AddComponent<GameObjectPoolBhv>();
+            milestones.prefab = Player.CreatePrefab("Milestone", go =>
+            {
+                go.SetActive(false);
+                var milestone = go.AddComponent<ProgressTrackMilestoneBhv>();
+                Set(milestone, "m_tooltipBhv", go.AddComponent<RewardLinkedTooltipBhv>());
+                Objects(milestone, "m_completionObj", "m_holdDirector", "m_holdEffectSpawnPosition", "m_completedEffectSpawnPosition", "m_completionDirector", "m_smallBurstAsset", "m_largeBurstAsset", "m_hoveredObj", "m_buttonPrompt");
+                Loaded(go);
+            });
+            var altar = Child(installer, "AltarOfHopeBhv").AddComponent<Assets.Code.AltarOfHope.AltarOfHopeBhv>();
+            var ui = Child(installer, "AltarOfHopeUiBhv").AddComponent<AltarOfHopeUiBhv>();
+            Set(altar, "m_MapCanvasGroup", Child(installer, "Map").AddComponent<CanvasGroup>());
+            Set(altar, "m_MilestonePool", milestones);
+            Set(altar, "m_AltarOfHopeUi", ui);
+            Set(ui, "m_milestonePool", milestones);
+            Objects(ui, "m_dataContextBhv", "m_embarkBtn", "m_mouseEmbarkBtn", "m_titleObj", "m_candleChangeDirector", "m_selectionDiamond");
+            Player.AddPersistentListener(((GameObject)Get(ui, "m_mouseEmbarkBtn")).AddComponent<Button>().onClick, ui.OnEmbark);
+            GameObject upgrades = SubScreen<Assets.Code.UI.Screens.AltarGeneralSubScreenBhv>("Upgrades", UpgradesScreen);
+            GameObject screens = Child(installer, "SubScreens");
+            var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
+            Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades });
+            SubScreenButtons(collection);
+            Set(ui, "m_altarSubScreenCollectionBhv", collection);
+            Loaded(installer);
+        }
+
+        // The upgrades sub-screen: a pool of track rows (each with its progress bar, its upgrade button, its icon's timelines), and
+        // the tracks it lists.
+        private static void UpgradesScreen(Assets.Code.UI.Screens.AltarGeneralSubScreenBhv screen)
+        {
+            GameObjectPoolBhv rows = Child(screen.gameObject, "Tracks").AddComponent<GameObjectPoolBhv>();
+            rows.prefab = Player.CreatePrefab("Track", go =>
+            {
+                go.SetActive(false);
+                var track = go.AddComponent<AltarGeneralObjectBhv>();
+                Objects(track, "m_dataContextBhv", "m_upgradeButton", "m_iconDirector", "m_iconClickAsset", "m_iconHoldAsset");
+                GameObject bar = Child(go, "Progress");
+                bar.AddComponent<RectTransform>();
+                Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
+                Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
+                Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+                Loaded(go);
+            });
+            Set(screen, "m_statObjectPool", rows);
+            var tracks = ScriptableObject.CreateInstance<Assets.Code.Data.StringValues>();
+            Set(tracks, "m_values", new List<string> { "stagecoach" });
+            Set(screen, "m_upgradeTrackValues", tracks);
+        }
+
+        // The dialogs the inn asks its questions with: embark, and end the run.
+        private static void InnDialogs(CommonUiBhv common)
+        {
+            foreach (string dialog in new[] { "m_innEmbarkConfirmationPrefab", "m_abandonRunConfirmationPrefab" }) Set(common, dialog, ConfirmationDialog());
         }
 
         // The region the inn offers next, and the embark scene its data names.
