@@ -993,7 +993,33 @@ namespace UnityPlayer
             Player.RegisterScene(NextRegionEmbark, BuildEmbark);
             StandInCatalog.RegisterScene("altar_of_hope");
             Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
+            StandInCatalog.RegisterScene("hero_story_intro");
+            Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
+        }
+
+        // The hero story's intro: the presentation (its director, the party's place, its open and close timelines, the chapter
+        // marks, the continue button).
+        private static void BuildHeroStoryIntro()
+        {
+            GameObject root = new GameObject("HeroStoryIntro");
+            GameObject spawns = Child(root, "SpawnPositions");
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", new[] { Child(spawns, "Position0").transform });
+            GameObject go = Child(root, "Presentation");
+            var intro = go.AddComponent<Assets.Code.Story.HeroStoryIntroPresentationBhv>();
+            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_openTimeline", "m_closeTimeline", "m_uiTransitionTimeline", "m_continueButton");
+            Player.AddPersistentListener(((Button)Get(intro, "m_continueButton")).onClick, intro.OnContinuePressed);
+            Component chapters = (Component)Get(intro, "m_chapterIndicatorBhv");
+            var outlines = new List<Image>();
+            var fills = new List<Image>();
+            for (int i = 0; i < 4; i++)
+            {
+                outlines.Add(Child(chapters.gameObject, "Outline" + i).AddComponent<Image>());
+                fills.Add(Child(chapters.gameObject, "Fill" + i).AddComponent<Image>());
+            }
+            Set(chapters, "m_chapterOutlines", outlines);
+            Set(chapters, "m_chapterFills", fills);
+            Loaded(root);
         }
 
         // The Altar of Hope: its installer with the altar and its UI (the candles, the embark buttons, the milestones' pool), and the
