@@ -1092,6 +1092,15 @@ namespace UnityPlayer
             Set(screen, "m_upgradeTrackValues", tracks);
         }
 
+        // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets
+        // ALTAR_OF_HOPE once its enter-node screen is confirmed.
+        private static void InnStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            var mode = type == Assets.Code.Map.Generation.NodeType.INN ? Assets.Code.Game.GameModeType.INN
+                : type == Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE ? Assets.Code.Game.GameModeType.ALTAR_OF_HOPE : null;
+            if (mode != null) Set(Child(tile, "Trigger").AddComponent<Assets.Code.Map.Triggers.TriggerGameModeBhv>(), "m_SetGameModeType", new Assets.Code.Game.SelectionGameModeType(mode));
+        }
+
         // The dialogs the inn asks its questions with: embark, and end the run.
         private static void InnDialogs(CommonUiBhv common)
         {
@@ -1290,6 +1299,7 @@ namespace UnityPlayer
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                    InnStop(node, tile.gameObject);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
             // (the generation mirrors and reverses them).
