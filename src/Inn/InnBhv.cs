@@ -10,15 +10,16 @@ namespace Assets.Code.Inn
 {
     /// <summary>
     /// Runs the inn system while the game is in the inn mode: creates it (or loads it) on entry,
-    /// updates it every frame and returns to driving once the inn is complete.
+    /// updates it every frame and embarks on the chosen next region once the inn is complete.
     /// </summary>
-    public class InnBhv : SingletonMonoBehaviour<InnBhv>, IGameModeEnterStart, IGameModeExitComplete
+    public class InnBhv : SingletonMonoBehaviour<InnBhv>, IGameModeEnterAsyncPreStart, IGameModeExitComplete
     {
         private InnSystem m_InnSystem;
 
-        public void OnGameModeEnterStart(GameModeType enteringGameMode, bool isLoad)
+        // Made while the mode change waits: the inn's presentation waits on the inn's first states (preload, start).
+        public bool GameModeEnterAsyncPreStart(GameModeType previousGameMode, GameModeType enteringGameMode, bool isLoad)
         {
-            if (enteringGameMode == GameModeType.INN)
+            if (enteringGameMode == GameModeType.INN && m_InnSystem == null)
             {
                 m_InnSystem = null;
                 if (isLoad)
@@ -33,6 +34,7 @@ namespace Assets.Code.Inn
                 }
                 m_InnSystem.PostCreate(isLoaded);
             }
+            return true;
         }
 
         public void OnGameModeExitComplete(GameModeType exitingGameMode)

@@ -153,7 +153,7 @@ namespace Game.Tests.World
             CampaignBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
             RunBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.MAIN_MENU, GameModeType.EMBARK, false);
 
-            InnBhv.Instance.OnGameModeEnterStart(GameModeType.INN, false);
+            InnBhv.Instance.GameModeEnterAsyncPreStart(GameModeType.DRIVING, GameModeType.INN, false);
             Player.RunFrame(0.02f);
             Assert.Equal(InnState.PRELOAD, InnBhv.Instance.GetInnState());
             InnBhv.Instance.NextState(); // the inn's screen, once loaded
