@@ -1153,7 +1153,9 @@ namespace UnityPlayer
             var ui = Child(root, "EmbarkUi").AddComponent<EmbarkUiBhv>();
             Set(controller, "m_embarkUiBhv", ui);
             Set(ui, "m_embarkController", controller);
-            Objects(ui, "m_embarkBtn", "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
+            Objects(ui, "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
+            ((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>();
+            Set(ui, "m_embarkBtn", Child(Child(ui.gameObject, "GamepadEmbark"), "embarkBtn")); // shown with its frame for a controller
             foreach (string button in new[] { "m_embarkBtn", "m_mouseEmbarkBtn" })
             {
                 GameObject b = (GameObject)Get(ui, button);
@@ -1170,7 +1172,7 @@ namespace UnityPlayer
             TimelineAsset timeline = Timeline(name);
             var markers = ScriptableObject.CreateInstance<MarkerTrack>();
             Set(timeline, "m_MarkerTrack", markers);
-            var markerList = (List<Marker>)Get(markers, "m_Markers");
+            var markerList = (List<Marker>)typeof(TrackAsset).GetField("m_Markers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(markers);
             var emit = ScriptableObject.CreateInstance<SignalEmitter>();
             emit.asset = signal;
             markerList.Add(emit);
@@ -1188,6 +1190,9 @@ namespace UnityPlayer
             installer.AddComponent<InnSystemsInstaller>();
             Assets.Code.Inn.InnBhv inn = Child(installer, "InnBhv").AddComponent<Assets.Code.Inn.InnBhv>();
             Child(installer, "InnUiBhv").AddComponent<InnUiBhv>();
+            GameObject camera = Child(installer, "InnCamera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
             GameObject spawns = Child(installer, "SpawnPositions");
             var places = new Transform[4];
             for (int i = 0; i < places.Length; i++) places[i] = Child(spawns, "Position" + i).transform;
@@ -1200,6 +1205,10 @@ namespace UnityPlayer
             Set(presentation, "m_innBhv", inn);
             Set(presentation, "m_dataContextBhv", data);
             Set(presentation, "m_innDatabase", ScriptableObject.CreateInstance<Assets.Code.Inn.ResourceDatabaseInns>());
+            // The innkeeper's portrait: a blank sprite.
+            var keeper = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), "Innkeeper");
+            StandInCatalog.Register("Inn/Innkeeper.png", keeper, "inn-keeper");
+            Set(presentation, "m_innkeeperSpriteRefs", new List<AssetReferenceSprite> { new AssetReferenceSprite("inn-keeper") });
             Objects(presentation, "m_restWidgetBhv", "m_blurImage", "m_hunterPosterBhv", "m_selectOnEmptyFallbackBhv", "m_innTitleLabel", "m_embarkBtn", "m_mouseEmbarkBtn",
                 "m_selectRouteTooltip", "m_mouseSelectRouteTooltip", "m_hirePlayableDirector", "m_hireTimeline", "m_replacementPlayableDirector", "m_replacementTimeline");
             Objects((Component)Get(presentation, "m_restWidgetBhv"), "m_selectItemObject", "m_selectItemLabel");
@@ -1248,6 +1257,7 @@ namespace UnityPlayer
             Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
                 "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
             ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
+            ((Component)Get(card, "m_windowParallax")).gameObject.AddComponent<RectTransform>();
             ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
         }
 

@@ -20,7 +20,7 @@ namespace Unity.Collections
         }
         T[] Buf => m_Buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated.");
         public bool IsCreated => m_Buffer != null;
-        public int Length => Buf.Length;
+        public int Length => m_Buffer?.Length ?? 0; // the engine keeps the length beside the buffer: 0 for a default or deallocated array
         public T this[int index] { get => Buf[index]; set => Buf[index] = value; }
         public void Dispose() => m_Buffer = null;
         public T[] ToArray() => (T[])Buf.Clone();
