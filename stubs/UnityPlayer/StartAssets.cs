@@ -6,6 +6,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Collections.Generic;
 using Assets.Code.Achievements;
 using Assets.Code.Actor;
@@ -190,6 +192,7 @@ namespace UnityPlayer
                 s.m_dependencyData = ScriptableObject.CreateInstance<SceneDependancyData>();
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
                 DrivingSceneData(s.m_categoryData, s.m_dependencyData);
+                CombatSceneData(s.m_categoryData, s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -250,6 +253,7 @@ namespace UnityPlayer
             {
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
                 RoadScreens(s);
+                CombatScreens(s);
                 InnDialogs(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -285,21 +289,6 @@ namespace UnityPlayer
             }
         }
 
-        // The input system's prefab: an empty prompt map, and a PlayerInput over the input actions (also built by tests that
-        // install the input system outside a start).
-        internal static void FillInputSystem(InputSystemBhv s, GameObject go)
-        {
-            var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
-            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
-                Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
-            Set(s, "m_iconMap", prompts);
-            InputActionAsset actions = InputActions();
-            var player = go.AddComponent<PlayerInput>();
-            player.actions = actions;
-            Set(s, "m_unityInput", player);
-            Set(s, "m_defaultInputActions", actions);
-        }
-
         // ---- User report ----
         // The user report screen (the F8 hotkey's push) with its report form: the summary and description inputs, the attach
         // toggles (on, as the form is cleared to) and the submit button, whose click calls the screen's SubmitUserReport.
@@ -318,6 +307,21 @@ namespace UnityPlayer
             Player.AddPersistentListener(screen.SubmitButton.onClick, screen.SubmitUserReport);
             Loaded(go);
         });
+
+        // The input system's prefab: an empty prompt map, and a PlayerInput over the input actions (also built by tests that
+        // install the input system outside a start).
+        internal static void FillInputSystem(InputSystemBhv s, GameObject go)
+        {
+            var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
+            Set(s, "m_iconMap", prompts);
+            InputActionAsset actions = InputActions();
+            var player = go.AddComponent<PlayerInput>();
+            player.actions = actions;
+            Set(s, "m_unityInput", player);
+            Set(s, "m_defaultInputActions", actions);
+        }
 
         // A system prefab under the address the installer loads it from (MonoBehaviourInstaller.CreateMonoBehaviourSystem).
         private static void System<T>(Action<T, GameObject> fill) where T : MonoBehaviour => System(typeof(T), (s, go) => fill((T)s, go));
@@ -421,6 +425,7 @@ namespace UnityPlayer
         private static void RegisterRoads()
         {
             var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
+            Set(strike, "m_ZoomIn", false); // presented in line
             StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
             foreach (string hero in Heroes)
             {
@@ -441,6 +446,10 @@ namespace UnityPlayer
         {
             actor.AddComponent<BoxCollider>();
             Set(actor.AddComponent<ActorBhv>(), "m_CharacterRoot", Child(actor, "CharacterRoot").transform);
+            Set(actor.GetComponent<ActorBhv>(), "m_PlaceholderMesh", Child(actor, "Placeholder")); // shown until the art has loaded
+            actor.AddComponent<PlayableDirector>(); // plays the actor's skill timelines
+            actor.AddComponent<TweenPosition>();
+            actor.AddComponent<CombatActorBhv>(); // its part in a battle, with the move its zoom in tweens
         });
 
         // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
@@ -638,22 +647,47 @@ namespace UnityPlayer
 
         // ---- Combat (issue 29): a battle on the road, its results, back to DRIVING ----
 
-        // The enemy of the road's battle (its data ships in Excel/combat.Group.csv): its actor resource with a blank art prefab
-        // and its one skill; the combat scene, the arena the battle configuration is fought in, and the results scene.
+        // The enemies of the road's battles (their data ships in Excel/combat.Group.csv): each one's actor resource with a blank
+        // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            var claw = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "claw");
-            StandInCatalog.Register("Assets/Resources/Skills/claw.asset", claw, BaseGameLabel);
-            string art = "Actors/enemy_a_art.prefab";
-            StandInCatalog.Register(art, Player.CreatePrefab("enemy_a_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
-            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "enemy_a");
-            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
-            enemy.m_StartingCombatSkills.Add(claw);
-            StandInCatalog.Register("Assets/Resources/Actors/enemy_a.asset", enemy, BaseGameLabel);
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("enemy_b", "maul") })
+            {
+                var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
+                Set(skill, "m_ZoomIn", false); // presented in line
+                StandInCatalog.Register($"Assets/Resources/Skills/{skillId}.asset", skill, BaseGameLabel);
+                string art = $"Actors/{enemyId}_art.prefab";
+                StandInCatalog.Register(art, Player.CreatePrefab(enemyId + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), enemyId);
+                Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+                enemy.m_StartingCombatSkills.Add(skill);
+                StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
+            }
+            // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background.
+            var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
+            gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
+            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => background.AddComponent<RectTransform>()));
             foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
             Player.RegisterScene("combat_results", BuildCombatResults);
+        }
+
+        // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
+        // arena), in the combat category with the arenas.
+        private static void CombatSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
+        {
+            var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+            Set(together, "m_scenesToLoad", new List<string> { "main_menu", CombatScenarioData.SCENE_NAME_COMBAT });
+            Set(together, "m_conditionalScenes", new List<string>());
+            ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            var combat = new SceneCategorizationData.SceneCategory();
+            Set(combat, "m_category", SceneCategories.Combat);
+            Set(combat, "m_scenes", new List<string> { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" });
+            ((List<SceneCategorizationData.SceneCategory>)Get(categories, "m_data")).Add(combat);
+            typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
         }
 
         // The combat scene: its installer with the systems it installs, the arena's two team layouts, the presentation and the
@@ -663,53 +697,102 @@ namespace UnityPlayer
             GameObject installer = new GameObject("CombatSystemsInstaller");
             installer.AddComponent<CombatSystemsInstaller>();
             Child(installer, "BeatMgr").AddComponent<BeatMgr>();
+            // The battle's camera, that the actors' screen positions are read through, and the virtual camera that drives it.
+            GameObject camera = Child(installer, "Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<CinemachineBrain>();
+            Child(installer, "ArenaCamera").AddComponent<CinemachineVirtualCamera>();
             GameObject arena = Child(installer, "Arena");
             arena.AddComponent<Assets.Code.CommonLogic.ParametersBhv>();
             arena.AddComponent<ArenaBhv>();
+            GameObject presentationObject = Child(arena, "CombatPresentation");
+            presentationObject.AddComponent<PlayableDirector>();
+            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
+            presentationObject.AddComponent<DepthSorterBhv>(); // sorts the actors below it
             for (int team = 0; team < 2; team++)
             {
-                GameObject layoutObject = Child(arena, "Team" + team);
+                GameObject layoutObject = Child(presentationObject, "Team" + team);
                 layoutObject.AddComponent<TweenGroup>();
                 TeamLayout layout = layoutObject.AddComponent<TeamLayout>();
                 Set(layout, "m_TeamIndex", team);
                 Set(layout, "m_lineLayoutParent", Child(layoutObject, "InLine").AddComponent<ActorSpacingLayout>());
                 Set(layout, "m_zoomInLayoutParent", Child(layoutObject, "ZoomIn").AddComponent<ActorSpacingLayout>());
             }
-            GameObject presentationObject = Child(arena, "CombatPresentation");
-            presentationObject.AddComponent<PlayableDirector>();
-            CombatPresentationBhv presentation = presentationObject.AddComponent<CombatPresentationBhv>();
             CombatBhv combat = Child(presentationObject, "CombatBhv").AddComponent<CombatBhv>();
             Set(presentation, "m_CombatBhv", combat);
             Set(presentation, "m_CombatResultsScene", "combat_results");
             Set(presentation, "m_RefreshSortingBeat", Beat("RefreshSorting"));
+            // The intro: it ends at once (the director holds its last frame, so the timeline's signal stops it).
+            Set(presentation, "m_DefaultIntroTimeline", SignalTimeline(presentationObject, "Intro", (0, presentationObject.GetComponent<PlayableDirector>().Stop)));
             GameObject ui = Child(presentationObject, "CombatUi");
             CombatUiBhv combatUi = ui.AddComponent<CombatUiBhv>();
             Set(combatUi, "m_combatBhv", combat);
+            Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer", "m_toastContainer");
             BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
             Set(combatUi, "m_battleInfoBhv", battleInfo);
-            Parts(battleInfo, "m_DataContextBhv", "m_actorInfoPrefab", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector");
+            Set(battleInfo, "m_actorInfoPrefab", ActorInfo(battleInfo.gameObject));
+            Parts(battleInfo, "m_DataContextBhv", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector", "m_battleModifierIconGO",
+                "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
+                "m_TransitionTimeline", "m_actorInfosCanvasGroup", "m_battleInfoCanvasGroup", "m_moreInfoButtonPrompts", "m_RoundTooltipBhv", "m_RetreatSpawnPosition");
             Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
-            GameObject torch = Child(battleInfo.gameObject, "Torch");
+            GameObject torch = Child(battleInfo.gameObject, "Torch"); // hidden until a run shows it
             torch.SetActive(false);
+            torch.AddComponent<CanvasGroup>();
             CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
-            Parts(torchBhv, "m_DataContextBhv", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
+            Parts(torchBhv, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
                 "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
             Set(battleInfo, "m_torchBhv", torchBhv);
             CombatInterfaceBarUiBhv bar = Child(ui, "InterfaceBar").AddComponent<CombatInterfaceBarUiBhv>();
             Set(combatUi, "m_combatInterfaceBarBhv", bar);
-            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions");
+            Parts(bar, "m_DataContextBhv", "m_combatSelectOnEmptyBhv", "m_skillPositions", "m_skillNameGO", "m_skillTypeGO", "m_skillInfoGO", "m_HeroDisplay", "m_attackStatsParent", "m_attackStatsHitChanceGO",
+                "m_attackStatsDamageGO", "m_attackStatsCritChanceGO", "m_attackStatDirector", "m_EnemyDisplay", "m_enemyNameText", "m_enemyHealthBar", "m_resistancesGO", "m_enemyDataContext",
+                "m_EnemyStatsDisplayTimeline", "m_SkillBackground", "m_SkillBarPlayableDirector", "m_ShowSkillBarTimeline", "m_ActivateSkillBarTimeline", "m_StartTurnShowUIBeat", "m_ReshowSkillBarBeat",
+                "m_ActivateSkillBarBeat", "m_combatSkillBanner", "m_TopBarTooltip", "m_skillDistanceText", "m_academicViewButtonPrompt", "m_enemyBlessingObj", "m_enemyNameVfxContainer", "m_blessedEnemyNameVfx", "m_enemyResistHighlighter");
+            ((Component)Get(bar, "m_enemyNameText")).gameObject.AddComponent<LayoutElement>();
+            Set(bar, "m_skillTargetLabelPool", Pool(Child(bar.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            Parts((Component)Get(bar, "m_combatSkillBanner"), "m_dataContextBhv", "m_activeObject", "m_alwaysInputControllerLegendObj", "m_HideNoZoomBeat");
+            // The skill's launch and target ranks: a group of four rank icons with the links between them.
+            SkillPositionUiBhv positions = bar.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
             // The skill bar: a button for each skill the current hero can use, a click selecting it.
             GameObject skills = Child(bar.gameObject, "SkillSelection");
-            skills.SetActive(false);
+            skills.AddComponent<RectTransform>();
             SkillSelectionBhv skillSelection = skills.AddComponent<SkillSelectionBhv>();
+            Set(skillSelection, "m_Type", SkillSelectionType.EQUIPPED_COMBAT);
             Set(skillSelection, "m_SkillButtonPrefab", Player.CreatePrefab("SkillButton", button =>
             {
+                button.AddComponent<RectTransform>();
                 SelectableSkillButton skill = button.AddComponent<SelectableSkillButton>();
                 Parts(skill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_SkillImage", "m_bgImage", "m_cooldownImage", "m_canvasGroup");
                 Loaded(button);
             }));
             Set(bar, "m_skillSelectionBhv", skillSelection);
             Loaded(installer);
+        }
+
+        // The bar shown over each actor in battle (the template of the battle info's pool): its health and stress bars, token,
+        // dot and turn indicator pools, its hitbox.
+        private static GameObject ActorInfo(GameObject parent)
+        {
+            GameObject info = Child(parent, "ActorInfo");
+            info.AddComponent<RectTransform>();
+            ActorInfoUiBhv infoBhv = info.AddComponent<ActorInfoUiBhv>();
+            Parts(infoBhv, "m_DataContextBhv", "m_LivingPanelGO", "m_characterHitboxBhv", "m_healthNotch", "m_HealthBar", "m_HealthBarObj", "m_StressBar", "m_DotPanel", "m_hoverInfoPanel", "m_modelHighlightGroup", "m_affinityChangeBhv");
+            Parts((Component)Get(infoBhv, "m_HealthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+            Component stress = (Component)Get(infoBhv, "m_StressBar");
+            Parts(stress, "m_root", "m_stressPipContainer");
+            Set(stress, "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+            // The hitbox the player clicks to pick the actor as a skill's target.
+            Component hitbox = (Component)Get(infoBhv, "m_characterHitboxBhv");
+            hitbox.gameObject.AddComponent<Button>();
+            Parts(hitbox, "m_hitboxImage", "m_highlight");
+            foreach (string pool in new[] { "m_TokenPoolBhv", "m_turnRemainingIndicatorPool", "m_dotPoolBhv" }) Set(infoBhv, pool, Pool(Child(info, pool.Substring(2)), pool.Substring(2) + "Item"));
+            foreach (string sizes in new[] { "m_hitboxSizes", "m_healthBarSizes", "m_modelHighlightSizes" }) Set(infoBhv, sizes, new List<Vector2> { Vector2.one, Vector2.one, Vector2.one, Vector2.one });
+            return info;
         }
 
         // The combat beats (each a wait of no length) in the one beat group the presentation loads by label.
@@ -744,18 +827,109 @@ namespace UnityPlayer
                 else if (typeof(PlayableAsset).IsAssignableFrom(type)) value = Timeline(name);
                 else if (typeof(CombatBeat).IsAssignableFrom(type)) value = Beat(name);
                 else if (type == typeof(Transform)) value = Child(target.gameObject, name).transform;
-                else value = Child(target.gameObject, name).AddComponent(type);
+                else
+                {
+                    GameObject part = Child(target.gameObject, name);
+                    if ((type.Namespace ?? "").StartsWith("Assets.Code.UI") || type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro" || type == typeof(CanvasGroup)) part.AddComponent<RectTransform>(); // a UI element
+                    value = part.AddComponent(type);
+                }
                 info.SetValue(target, value);
             }
         }
 
-        // The results scene: the results presentation that registers itself with the combat presentation.
+        // The loot screen the results show: the looted items in their container, the take all button (into the player's
+        // inventory, then onward) and the onward button.
+        private static void CombatScreens(CommonUiBhv common) => Set(common, "m_lootPrefab", Player.CreatePrefab("LootScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            go.AddComponent<DataContextBhv>();
+            GameObject container = Child(go, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.LootInventoryItemContainerBhv>();
+            Parts(items, "m_containerRect", "m_filtersParent", "m_pooledListBhv");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("LootSlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.LootInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            var inventory = go.AddComponent<LootInventoryWidgetBhv>();
+            Set(inventory, "m_screenBhv", screen);
+            Set(inventory, "m_itemContainerBhv", items);
+            var loot = go.AddComponent<LootScreenWidgetBhv>();
+            Set(loot, "m_screenBhv", screen);
+            Set(loot, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
+            Set(loot, "m_itemContainerBhv", items);
+            Set(loot, "m_playableDirector", go.GetComponent<PlayableDirector>());
+            Parts(loot, "m_inventoryInTimeline", "m_inventoryInOnOpenTimeline", "m_inventoryOutTimeline", "m_loopingTimeline", "m_masteryPointTextObj", "m_torchGainTextObj", "m_coachStatGainTextObj",
+                "m_hudButtons", "m_questCenterImage", "m_titleCanvas", "m_titleText", "m_takeAllBtnMask", "m_takeAllBtnSheen");
+            Set(loot, "m_unlockedSkillsPool", Pool(Child(go, "UnlockedSkills"), "UnlockedSkill"));
+            foreach (string transition in new[] { "m_lootItemTransitionTimeline", "m_lootBackgroundTransitionTimeline" }) Set(loot, transition, new Assets.Code.Animation.TimelineReference("")); // none set
+            var controller = go.AddComponent<Assets.Code.UI.Controllers.LootUiControllerBhv>();
+            Set(loot, "m_lootController", controller);
+            Set(controller, "m_screenBhv", screen);
+            Set(controller, "m_itemContainerBhv", items);
+            Set(controller, "m_lootScreenWidget", loot);
+            foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[] { ("m_takeAllBtn", "TakeAllButton", controller.ButtonTakeAll), ("m_onwardBtn", "OnwardButton", controller.ButtonClose) })
+            {
+                Button button = Child(go, name).AddComponent<Button>();
+                Player.AddPersistentListener(button.onClick, handler);
+                Set(controller, field, button);
+            }
+            Parts(controller, "m_inventoryFullTooltip");
+            Loaded(go);
+        }));
+
+        // The results scene: the results presentation that registers itself with the combat presentation, the party shown at
+        // its spawn positions, and its timeline, held at the loot display until the loot is shown, then ended.
         private static void BuildCombatResults()
         {
             GameObject root = new GameObject("CombatResults");
-            root.AddComponent<CombatResultsPresentationBhv>();
+            PlayableDirector director = root.AddComponent<PlayableDirector>();
+            CombatResultsPresentationBhv results = root.AddComponent<CombatResultsPresentationBhv>();
+            root.AddComponent<Assets.Code.Presentation.PartyPresentationBhv>();
+            GameObject positions = Child(root, "SpawnPositions");
+            var spots = new Transform[4];
+            for (int i = 0; i < spots.Length; i++) spots[i] = Child(positions, "Spawn" + i).transform;
+            Set(positions.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", spots);
+            director.playableAsset = SignalTimeline(root, "Results", (0, results.PauseTimeline), (1, director.Stop));
             Loaded(root);
         }
+
+        // A timeline whose marker track emits a signal at each time, and the signal receiver on the director's object that
+        // invokes the signal's reaction.
+        private static TimelineAsset SignalTimeline(GameObject directorObject, string name, params (double time, UnityEngine.Events.UnityAction reaction)[] signals)
+        {
+            TimelineAsset timeline = Timeline(name);
+            var track = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(track, "m_Parent", timeline);
+            Set(timeline, "m_MarkerTrack", track);
+            SignalReceiver receiver = directorObject.GetComponent<SignalReceiver>() ?? directorObject.AddComponent<SignalReceiver>();
+            var markers = new List<Marker>();
+            foreach (var (time, reaction) in signals)
+            {
+                var emitter = ScriptableObject.CreateInstance<SignalEmitter>();
+                emitter.time = time;
+                emitter.asset = Named(ScriptableObject.CreateInstance<SignalAsset>(), name + time);
+                markers.Add(emitter);
+                var unityEvent = new UnityEngine.Events.UnityEvent();
+                Player.AddPersistentListener(unityEvent, reaction);
+                receiver.AddReaction(emitter.asset, unityEvent);
+            }
+            Set(track, "m_Markers", markers);
+            return timeline;
+        }
+
+
         // A stop's ground and what it does when the stagecoach reaches it: the boss select at the start stop, the enter-node
         // screen and hero select at the hero select stop. Its trigger collider is the tile's ground box, so the horses' ground
         // rays meet it at the ground's height.
@@ -1185,16 +1359,12 @@ namespace UnityPlayer
             var controller = go.AddComponent<Assets.Code.Embark.EmbarkControllerBhv>();
             go.GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
             Set(controller, "m_introTimeline", Timeline("EmbarkIntro"));
-            var endEmbark = Named(ScriptableObject.CreateInstance<SignalAsset>(), "EndEmbark");
-            Set(controller, "m_outroTimeline", SignalTimeline("EmbarkOutro", endEmbark));
-            var reaction = new UnityEngine.Events.UnityEvent();
-            Player.AddPersistentListener(reaction, controller.OnOutroSignalEndEmbark);
-            go.AddComponent<SignalReceiver>().AddReaction(endEmbark, reaction);
+            Set(controller, "m_outroTimeline", SignalTimeline(go, "EmbarkOutro", (0, controller.OnOutroSignalEndEmbark)));
             var ui = Child(root, "EmbarkUi").AddComponent<EmbarkUiBhv>();
             Set(controller, "m_embarkUiBhv", ui);
             Set(ui, "m_embarkController", controller);
             Objects(ui, "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
-            ((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>();
+            ((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>().gameObject.AddComponent<Button>();
             Set(ui, "m_embarkBtn", Child(Child(ui.gameObject, "GamepadEmbark"), "embarkBtn")); // shown with its frame for a controller
             foreach (string button in new[] { "m_embarkBtn", "m_mouseEmbarkBtn" })
             {
@@ -1204,22 +1374,6 @@ namespace UnityPlayer
                 if (button == "m_mouseEmbarkBtn") Player.AddPersistentListener(click.onClick, ui.OnEmbark);
             }
             Loaded(root);
-        }
-
-        // A timeline that emits the signal as it starts and ends a moment later.
-        private static TimelineAsset SignalTimeline(string name, SignalAsset signal)
-        {
-            TimelineAsset timeline = Timeline(name);
-            var markers = ScriptableObject.CreateInstance<MarkerTrack>();
-            Set(timeline, "m_MarkerTrack", markers);
-            var markerList = (List<Marker>)typeof(TrackAsset).GetField("m_Markers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(markers);
-            var emit = ScriptableObject.CreateInstance<SignalEmitter>();
-            emit.asset = signal;
-            markerList.Add(emit);
-            var end = ScriptableObject.CreateInstance<SignalEmitter>();
-            end.time = 0.5;
-            markerList.Add(end);
-            return timeline;
         }
 
         // The inn scene: its installer with the inn, its UI manager and its presentation (the party's spawn places, the embark

@@ -1,7 +1,6 @@
-// Stand-in for Unity.Timeline: markers on tracks and the signals they emit to receivers on the bound object.
+// Stand-in for Unity.Timeline: markers on tracks, the signals they emit and the receivers on the bound object that react to them.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
@@ -44,15 +43,29 @@ namespace UnityEngine.Timeline
         NotificationFlags INotificationOptionProvider.flags =>
             (m_Retroactive ? NotificationFlags.Retroactive : 0) | (m_EmitOnce ? NotificationFlags.TriggerOnce : 0);
     }
+}
 
-    // A component on a timeline's bound object that answers each signal it receives with the reaction set for its asset.
+namespace UnityEngine.Timeline
+{
+    // A signal's receiver on the bound object: the reaction set for the signal's asset is invoked when the signal fires.
     public class SignalReceiver : MonoBehaviour, INotificationReceiver
     {
-        readonly Dictionary<SignalAsset, UnityEvent> m_Reactions = new Dictionary<SignalAsset, UnityEvent>();
-        public void AddReaction(SignalAsset asset, UnityEvent reaction) => m_Reactions[asset] = reaction;
+        [SerializeField] List<SignalAsset> m_Signals = new List<SignalAsset>();
+        [SerializeField] List<Events.UnityEvent> m_Reactions = new List<Events.UnityEvent>();
+
+        public void AddReaction(SignalAsset asset, Events.UnityEvent reaction)
+        {
+            m_Signals.Add(asset);
+            m_Reactions.Add(reaction);
+        }
+
         public void OnNotify(Playable origin, INotification notification, object context)
         {
-            if (notification is SignalEmitter emitter && emitter.asset != null && m_Reactions.TryGetValue(emitter.asset, out UnityEvent reaction)) reaction.Invoke();
+            if (notification is SignalEmitter emitter && emitter.asset != null)
+            {
+                int index = m_Signals.IndexOf(emitter.asset);
+                if (index >= 0) m_Reactions[index]?.Invoke();
+            }
         }
     }
 }
