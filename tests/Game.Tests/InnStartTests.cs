@@ -1,0 +1,258 @@
+using System.IO;
+using System.Linq;
+using Assets.Code.Campaign;
+using Assets.Code.Data;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Game.Events;
+using Assets.Code.Inn;
+using Assets.Code.Inn.Presentation;
+using Assets.Code.Profile;
+using Assets.Code.Run;
+using Assets.Code.Run.Queries;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
+using Assets.Code.Utils.Serialization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Keys = UnityEngine.InputSystem.Key;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// The first run's region ends at its inn, reached by driving: the inn buys its bonus, saves, and a continue comes back to
+    /// it; the next region is chosen there and embarked on; the run ends there with its score and candles; the next run starts
+    /// at the Altar of Hope, where an unlock is bought before hero select.
+    /// </summary>
+    public class InnStartTests
+    {
+        private const string Driving = "driving does not reach the inn stop yet (the first region's road after the boss select stop, issue 28)";
+
+        // The inn's bonus is bought with the party's gold, the inn saves itself, and the menu's continue enters the inn again.
+        [Fact(Skip = Driving)]
+        public void TheInnBuysItsBonusWithItsCostAndSavesAndAContinueComesBackToIt()
+        {
+            string folder = StartHarness.NewFolder();
+            try
+            {
+                Assert.Equal(new[] { "mode INN", "results shown", "inn waits on the player", "bonus warm_meal", "gold 0", "saved in INN" },
+                    StartHarness.Run<InnPlayer>(folder, 8000, "inn")[^6..]);
+                Assert.Equal(new[] { "mode INN", "inn waits on the player" }, StartHarness.Run<InnPlayer>(folder, 3000, "continue")[^2..]);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        // The region offered at the inn is chosen on its card, the inn left for it, its embark left, and DRIVING begins in it.
+        [Fact(Skip = Driving)]
+        public void TheNextRegionChosenAtTheInnIsEmbarkedOnAndDrivenIn()
+        {
+            Assert.Equal(new[] { "next region Farm", "mode EMBARK", "mode DRIVING", "driving in Farm" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "next region")[^4..]);
+        }
+
+        // The inn's end-run screen shows the run's score; ending the run there gives the profile that score in candles, and the
+        // run's log holds the inn and its bonus.
+        [Fact(Skip = Driving)]
+        public void ARunEndedAtTheInnShowsItsScoreWritesItsLogAndGivesTheProfileItsCandles()
+        {
+            Assert.Equal(new[] { "score 5", "run log inn, inn_bonus", "mode DRIVING", "candles 5" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
+        }
+
+        // With candles, the next run starts at the Altar of Hope: its upgrade is bought with a candle, and hero select follows.
+        [Fact(Skip = Driving)]
+        public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
+        {
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 5", "unlocked sturdy_wheels, candles 4", "mode HERO_SELECT" },
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^4..]);
+        }
+    }
+
+    // A player on the first run: new game, W held to drive, the boss picked at the start stop, four heroes at hero select, each
+    // enter-node screen entered; at the inn it closes the region's results, then as the option says: notes the bonus, gold and
+    // save ("inn"), waits for the continued inn ("continue"), picks the next region and embarks ("next region"), or ends the run
+    // ("run end", "altar"); at the altar it opens the upgrades, holds the milestone until it is bought, and embarks.
+    public class InnPlayer : StartedPlayer
+    {
+        private readonly string m_goal = Option;
+        private int m_menuStep, m_wait, m_innStep, m_altarStep;
+        private GameModeType m_mode;
+        private bool m_bossOpen, m_bossChosen, m_picked, m_embarked;
+
+        private void Update()
+        {
+            if (m_wait > 0) { m_wait--; return; }
+            if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            if (mode != m_mode && mode != GameModeType.MAIN_MENU && mode != GameModeType.CINEMATIC) Seen.Add("mode " + (m_mode = mode).GetName());
+            if (mode == GameModeType.MAIN_MENU) Menu();
+            else if (mode == GameModeType.DRIVING) Drive();
+            else if (mode == GameModeType.HERO_SELECT && m_altarStep > 0) Application.Quit();
+            else if (mode == GameModeType.HERO_SELECT) HeroSelect();
+            else if (mode == GameModeType.INN) Inn();
+            else if (mode == GameModeType.EMBARK && !m_embarked) { Click(FindObjectOfType<EmbarkUiBhv>().transform.Find("mouseEmbarkBtn")); m_embarked = true; }
+            else if (mode == GameModeType.ALTAR_OF_HOPE) Altar();
+        }
+
+        private void Menu()
+        {
+            var screen = FindObjectOfType<MainMenuUiScreenBhv>();
+            switch (m_menuStep++)
+            {
+                case 0: Click(screen.transform.Find("gdprDirector/ContinueButton")); break;
+                case 1: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
+                case 2: Click(screen.transform.Find(m_goal == "continue" ? "continueButton" : "newGameButton")); break;
+            }
+        }
+
+        private void Drive()
+        {
+            CommonUiBhv ui = CommonUiBhv.Instance;
+            if (m_embarked || m_innStep == 5)
+            {
+                if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());
+                else Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
+                if (m_goal != "altar") Application.Quit();
+                m_innStep = 6;
+                m_embarked = false;
+                m_bossOpen = m_bossChosen = false;
+            }
+            if (ui.IsBossSelectActive)
+            {
+                Key(Keys.W, false);
+                if (m_bossOpen) return;
+                m_bossOpen = true;
+                Transform boss = FindObjectOfType<BossSelectWidgetBhv>().transform;
+                foreach (Transform option in boss.Find("Options"))
+                    if (option.gameObject.activeSelf) Click(option);
+                Click(boss.Find("ContinueButton"));
+                return;
+            }
+            if (ui.IsEnterNodeScreenActive)
+            {
+                Key(Keys.W, false);
+                Click(FindObjectOfType<EnterNodeScreenWidgetBhv>().transform.Find("EnterButton"));
+                m_wait = 10;
+                return;
+            }
+            Key(Keys.W, true);
+        }
+
+        private void HeroSelect()
+        {
+            if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
+            {
+                Key(Keys.Escape, true);
+                Key(Keys.Escape, false);
+                m_wait = 10;
+                return;
+            }
+            if (m_picked) return;
+            HeroSelectBhv select = FindObjectOfType<HeroSelectBhv>();
+            foreach (Transform hero in select.transform.Find("Heroes"))
+            {
+                Click(hero);
+                Click(hero);
+            }
+            Click(select.transform.Find("ConfirmButton"));
+            m_picked = true;
+        }
+
+        private void Inn()
+        {
+            InnState state = InnBhv.Instance.GetInnState();
+            Transform inn = FindObjectOfType<InnPresentationBhv>().transform;
+            if (state == InnState.WAIT_TO_CLOSE_RESULTS && m_innStep == 0)
+            {
+                var results = FindObjectOfType<SubScreenBiomeResultsBhv>();
+                if (results == null || results.IsAnimating) return;
+                Seen.Add("results shown");
+                Click(results.transform.Find("CloseButton"));
+                m_innStep++;
+                return;
+            }
+            if (state != InnState.WAIT_ON_PLAYER) return;
+            switch (m_innStep)
+            {
+                case 0:
+                case 1:
+                    Seen.Add("inn waits on the player");
+                    m_innStep = 2;
+                    if (m_goal == "inn")
+                    {
+                        foreach (var bonus in InnPresentationBhv.Instance.ActiveBonusInnDefinitions) Seen.Add("bonus " + bonus.m_Id);
+                        Seen.Add("gold " + RunBhv.Instance.PlayerInventory.GetGoldQty());
+                        Seen.Add("saved in " + SaveUtils.GetGameModeTypeFromSave().GetName());
+                    }
+                    if (m_goal == "inn" || m_goal == "continue") Application.Quit();
+                    break;
+                case 2:
+                    // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run.
+                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : 3).Find("Button"));
+                    m_innStep++;
+                    break;
+                case 3 when m_goal == "next region":
+                    var choice = FindObjectOfType<SubScreenBiomeChoiceBhv>();
+                    if (choice == null || choice.IsAnimating) return;
+                    Click(choice.transform.Find("Choice0"));
+                    m_innStep++;
+                    break;
+                case 3:
+                    var endRun = FindObjectOfType<SubScreenInnEndRunBhv>();
+                    if (endRun == null || endRun.IsAnimating) return;
+                    Seen.Add("score " + endRun.GetComponent<DataContextBhv>().GetStringValue("total_score"));
+                    Seen.Add("run log " + string.Join(", ", QueryRunLogChapter.Trigger(null, true).DisplayedLogEntries.Select(e => e.m_RunLogEntryType.GetName()).Distinct()));
+                    Click(endRun.transform.Find("EndRunButton"));
+                    m_innStep++;
+                    break;
+                case 4 when m_goal == "next region":
+                    if (!InnBhv.Instance.HasSelectedBiomeChoice() || FindObjectOfType<SubScreenBiomeChoiceBhv>() != null) return;
+                    Seen.Add("next region " + InnBhv.Instance.GetSelectedBiomeChoice().m_BiomeGenerationData.GetBiomeType().GetName());
+                    Click(inn.Find("mouseEmbarkBtn"));
+                    m_innStep++;
+                    break;
+                case 4:
+                case 5:
+                    // The embark's or the end of the run's confirmation.
+                    var dialog = FindObjectOfType<ConfirmationDialogBhv>();
+                    if (dialog == null) return;
+                    Click(dialog.transform.Find("ConfirmButton"));
+                    m_innStep = 5;
+                    break;
+            }
+        }
+
+        private void Altar()
+        {
+            ProfileInstance profile = ProfileBhv.Instance.GetCurrentProfile();
+            switch (m_altarStep)
+            {
+                case 0:
+                    Seen.Add("candles " + profile.ProfileValues.GetValue(ProfileValueType.CANDLES));
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").GetChild(0).Find("Button"));
+                    m_altarStep++;
+                    break;
+                case 1:
+                    var milestone = FindObjectOfType<ProgressTrackMilestoneBhv>();
+                    if (milestone == null) return;
+                    ExecuteEvents.Execute(milestone.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                    m_altarStep++;
+                    break;
+                case 2:
+                    if (!profile.GetIsUnlocked("sturdy_wheels")) return;
+                    Seen.Add("unlocked sturdy_wheels, candles " + profile.ProfileValues.GetValue(ProfileValueType.CANDLES));
+                    ExecuteEvents.Execute(FindObjectOfType<ProgressTrackMilestoneBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                    Click(FindObjectOfType<AltarGeneralSubScreenBhv>().transform.Find("CloseButton"));
+                    m_altarStep++;
+                    break;
+                case 3:
+                    if (FindObjectOfType<AltarGeneralSubScreenBhv>() != null) return;
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    m_altarStep++;
+                    break;
+            }
+        }
+    }
+}
