@@ -30,7 +30,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode COMBAT", "claw: party 40 -> 36", "strike: enemy_a 5 -> 2", "enemy_a died", "turns enemy_a hero_a hero_b", "won",
-                "mode RESULTS", "loot taken: gold 0 -> 10", "mode DRIVING", "party hp 36",
+                "mode RESULTS", "loot taken: gold 5 -> 15", "mode DRIVING", "party hp 36",
             }, StartHarness.Run<BattlePlayer>(frames: 1500, option: "road_fight hero_a,hero_b"));
         }
 
