@@ -238,6 +238,9 @@ namespace Game.Tests.Core
     // CustomEnum: the names data files use to refer to the game's fixed values.
     public class CustomEnumTests
     {
+        // The data names exist once the start's AfterAssembliesLoaded pass has built the [StaticInitializer] values.
+        public CustomEnumTests() => RuntimeHelpers.RunClassConstructor(typeof(StaticInitializerAttribute).TypeHandle);
+
         [Fact]
         public void NameLookupFindsTheSpellingDataFilesUseAndNotAnUnknownName()
         {
