@@ -77,7 +77,7 @@ namespace Game.Tests.Start
     public class InnPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
-        private int m_menuStep, m_wait, m_innStep, m_altarStep;
+        private int m_menuStep, m_wait, m_innStep, m_altarStep, m_drivingFrames;
         private GameModeType m_mode;
         private bool m_bossOpen, m_bossChosen, m_picked, m_embarked;
 
@@ -118,6 +118,7 @@ namespace Game.Tests.Start
                 m_innStep = 6;
                 m_embarked = false;
                 m_bossOpen = m_bossChosen = false;
+                m_drivingFrames = 0;
             }
             if (ui.IsBossSelectActive)
             {
@@ -137,7 +138,8 @@ namespace Game.Tests.Start
                 m_wait = 10;
                 return;
             }
-            Key(Keys.W, true);
+            // The player looks before driving off: a stop the stagecoach stands at opens its screen first.
+            if (++m_drivingFrames > 60) Key(Keys.W, true);
         }
 
         private void HeroSelect()
