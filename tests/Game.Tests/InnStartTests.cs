@@ -30,10 +30,8 @@ namespace Game.Tests.Start
     /// </summary>
     public class InnStartTests
     {
-        private const string Driving = "driving does not reach the inn stop yet (the first region's road after the boss select stop, issue 28)";
-
         // The inn's bonus is bought with the party's gold, the inn saves itself, and the menu's continue enters the inn again.
-        [Fact(Skip = Driving)]
+        [Fact]
         public void TheInnBuysItsBonusWithItsCostAndSavesAndAContinueComesBackToIt()
         {
             string folder = StartHarness.NewFolder();
@@ -47,7 +45,7 @@ namespace Game.Tests.Start
         }
 
         // The region offered at the inn is chosen on its card, the inn left for it, its embark left, and DRIVING begins in it.
-        [Fact(Skip = Driving)]
+        [Fact]
         public void TheNextRegionChosenAtTheInnIsEmbarkedOnAndDrivenIn()
         {
             Assert.Equal(new[] { "next region Farm", "mode EMBARK", "mode DRIVING", "driving in Farm" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "next region")[^4..]);
@@ -55,14 +53,14 @@ namespace Game.Tests.Start
 
         // The inn's end-run screen shows the run's score; ending the run there gives the profile that score in candles, and the
         // run's log holds the inn and its bonus.
-        [Fact(Skip = Driving)]
+        [Fact]
         public void ARunEndedAtTheInnShowsItsScoreWritesItsLogAndGivesTheProfileItsCandles()
         {
             Assert.Equal(new[] { "score 5", "run log inn, inn_bonus", "mode DRIVING", "candles 5" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
         }
 
         // With candles, the next run starts at the Altar of Hope: its upgrade is bought with a candle, and hero select follows.
-        [Fact(Skip = Driving)]
+        [Fact(Skip = "the run begun after the inn's end does not drive to its altar stop yet")]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
             Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 5", "unlocked sturdy_wheels, candles 4", "mode HERO_SELECT" },
@@ -122,13 +120,18 @@ namespace Game.Tests.Start
             }
             if (ui.IsBossSelectActive)
             {
+                // Seen open one frame, the boss offered is picked and confirmed the next.
                 Key(Keys.W, false);
-                if (m_bossOpen) return;
+                if (m_bossChosen) return;
+                if (m_bossOpen)
+                {
+                    Transform boss = FindObjectOfType<BossSelectWidgetBhv>().transform;
+                    foreach (Transform option in boss.Find("Options"))
+                        if (option.gameObject.activeSelf) Click(option);
+                    Click(boss.Find("ContinueButton"));
+                    m_bossChosen = true;
+                }
                 m_bossOpen = true;
-                Transform boss = FindObjectOfType<BossSelectWidgetBhv>().transform;
-                foreach (Transform option in boss.Find("Options"))
-                    if (option.gameObject.activeSelf) Click(option);
-                Click(boss.Find("ContinueButton"));
                 return;
             }
             if (ui.IsEnterNodeScreenActive)
