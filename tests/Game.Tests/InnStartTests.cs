@@ -60,7 +60,7 @@ namespace Game.Tests.Start
         }
 
         // With candles, the next run starts at the Altar of Hope: its upgrade is bought with a candle, and hero select follows.
-        [Fact(Skip = "the run begun after the inn's end does not drive to its altar stop yet")]
+        [Fact(Skip = "the run begun after the inn's end starts at the boss select stop; the altar start needs a new game from the menu (not yet driven)")]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
             Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 5", "unlocked sturdy_wheels, candles 4", "mode HERO_SELECT" },
