@@ -90,6 +90,7 @@ namespace UnityPlayer
             RegisterDrivingScene();
             RegisterRoads();
             RegisterCombat();
+            RegisterInnScenes();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -537,6 +538,7 @@ namespace UnityPlayer
                 Set(s, "m_mainMenuExitGameConfirmationPrefab", ConfirmationDialog());
                 RoadScreens(s);
                 CombatScreens(s);
+                InnDialogs(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -573,21 +575,6 @@ namespace UnityPlayer
             }
         }
 
-        // The input system's prefab: an empty prompt map, and a PlayerInput over the input actions (also built by tests that
-        // install the input system outside a start).
-        internal static void FillInputSystem(InputSystemBhv s, GameObject go)
-        {
-            var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
-            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
-                Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
-            Set(s, "m_iconMap", prompts);
-            InputActionAsset actions = InputActions();
-            var player = go.AddComponent<PlayerInput>();
-            player.actions = actions;
-            Set(s, "m_unityInput", player);
-            Set(s, "m_defaultInputActions", actions);
-        }
-
         // ---- User report ----
         // The user report screen (the F8 hotkey's push) with its report form: the summary and description inputs, the attach
         // toggles (on, as the form is cleared to) and the submit button, whose click calls the screen's SubmitUserReport.
@@ -606,6 +593,21 @@ namespace UnityPlayer
             Player.AddPersistentListener(screen.SubmitButton.onClick, screen.SubmitUserReport);
             Loaded(go);
         });
+
+        // The input system's prefab: an empty prompt map, and a PlayerInput over the input actions (also built by tests that
+        // install the input system outside a start).
+        internal static void FillInputSystem(InputSystemBhv s, GameObject go)
+        {
+            var prompts = ScriptableObject.CreateInstance<ButtonPromptMap>();
+            foreach (string icons in new[] { "m_switchIconMap", "m_xboxControllerIconMap", "m_playstationControllerIconMap", "m_switchPCControllerIconMap" })
+                Set(prompts, icons, new ButtonPromptMap.InputIconEntry[0]);
+            Set(s, "m_iconMap", prompts);
+            InputActionAsset actions = InputActions();
+            var player = go.AddComponent<PlayerInput>();
+            player.actions = actions;
+            Set(s, "m_unityInput", player);
+            Set(s, "m_defaultInputActions", actions);
+        }
 
         // A system prefab under the address the installer loads it from (MonoBehaviourInstaller.CreateMonoBehaviourSystem).
         private static void System<T>(Action<T, GameObject> fill) where T : MonoBehaviour => System(typeof(T), (s, go) => fill((T)s, go));
@@ -1217,9 +1219,9 @@ namespace UnityPlayer
             return timeline;
         }
 
-        // What a stop does when the stagecoach reaches it: the boss select at the start stop, the enter-node screen and hero
-        // select at the hero select stop. Its trigger collider is the shape of its ground, so the horses' ground rays meet it at
-        // the ground's height.
+        // A stop's ground and what it does when the stagecoach reaches it: the boss select at the start stop, the enter-node
+        // screen and hero select at the hero select stop. Its trigger collider is the tile's ground box, so the horses' ground
+        // rays meet it at the ground's height.
         private static void Stop(Assets.Code.Map.Generation.TileNodeBhv tile, Assets.Code.Map.Generation.NodeType node)
         {
             BoxCollider trigger = tile.GetComponent<BoxCollider>();
@@ -1333,10 +1335,10 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY) }));
-            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY);
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
             // The road under the stagecoach in each region with no override: stone.
-            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY },
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
         }
 
@@ -1509,6 +1511,278 @@ namespace UnityPlayer
             Set(minimap, "m_minimapIconData", icons);
         }
 
+        // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
+
+        private static void RegisterInnScenes()
+        {
+            StandInCatalog.RegisterScene("inn");
+            Player.RegisterScene("inn", BuildInn);
+            StandInCatalog.RegisterScene(NextRegionEmbark);
+            Player.RegisterScene(NextRegionEmbark, BuildEmbark);
+            StandInCatalog.RegisterScene("altar_of_hope");
+            Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
+            StandInCatalog.RegisterScene("hero_story_intro");
+            Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
+            StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
+        }
+
+        // The hero story's intro: the presentation (its director, the party's place, its open and close timelines, the chapter
+        // marks, the continue button).
+        private static void BuildHeroStoryIntro()
+        {
+            GameObject root = new GameObject("HeroStoryIntro");
+            GameObject spawns = Child(root, "SpawnPositions");
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", new[] { Child(spawns, "Position0").transform });
+            GameObject go = Child(root, "Presentation");
+            var intro = go.AddComponent<Assets.Code.Story.HeroStoryIntroPresentationBhv>();
+            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_openTimeline", "m_closeTimeline", "m_uiTransitionTimeline", "m_continueButton");
+            Player.AddPersistentListener(((Button)Get(intro, "m_continueButton")).onClick, intro.OnContinuePressed);
+            Component chapters = (Component)Get(intro, "m_chapterIndicatorBhv");
+            var outlines = new List<Image>();
+            var fills = new List<Image>();
+            for (int i = 0; i < 4; i++)
+            {
+                outlines.Add(Child(chapters.gameObject, "Outline" + i).AddComponent<Image>());
+                fills.Add(Child(chapters.gameObject, "Fill" + i).AddComponent<Image>());
+            }
+            Set(chapters, "m_chapterOutlines", outlines);
+            Set(chapters, "m_chapterFills", fills);
+            Loaded(root);
+        }
+
+        // The Altar of Hope: its installer with the altar and its UI (the candles, the embark buttons, the milestones' pool), and the
+        // upgrades sub-screen listing the stagecoach's unlock track, each milestone bought by holding it.
+        private static void BuildAltarOfHope()
+        {
+            GameObject installer = new GameObject("AltarOfHopeSystemsInstaller");
+            installer.AddComponent<AltarOfHopeSystemsInstaller>();
+            GameObjectPoolBhv milestones = Child(installer, "Milestones").AddComponent<GameObjectPoolBhv>();
+            milestones.prefab = Player.CreatePrefab("Milestone", go =>
+            {
+                go.SetActive(false);
+                var milestone = go.AddComponent<ProgressTrackMilestoneBhv>();
+                Set(milestone, "m_tooltipBhv", go.AddComponent<RewardLinkedTooltipBhv>());
+                Objects(milestone, "m_completionObj", "m_holdDirector", "m_holdEffectSpawnPosition", "m_completedEffectSpawnPosition", "m_completionDirector", "m_smallBurstAsset", "m_largeBurstAsset", "m_hoveredObj", "m_buttonPrompt");
+                Loaded(go);
+            });
+            var altar = Child(installer, "AltarOfHopeBhv").AddComponent<Assets.Code.AltarOfHope.AltarOfHopeBhv>();
+            var ui = Child(installer, "AltarOfHopeUiBhv").AddComponent<AltarOfHopeUiBhv>();
+            Set(altar, "m_MapCanvasGroup", Child(installer, "Map").AddComponent<CanvasGroup>());
+            Set(altar, "m_MilestonePool", milestones);
+            Set(altar, "m_AltarOfHopeUi", ui);
+            Set(ui, "m_milestonePool", milestones);
+            Objects(ui, "m_dataContextBhv", "m_embarkBtn", "m_mouseEmbarkBtn", "m_titleObj", "m_candleChangeDirector", "m_selectionDiamond");
+            Player.AddPersistentListener(((GameObject)Get(ui, "m_mouseEmbarkBtn")).AddComponent<Button>().onClick, ui.OnEmbark);
+            GameObject upgrades = SubScreen<Assets.Code.UI.Screens.AltarGeneralSubScreenBhv>("Upgrades", UpgradesScreen);
+            GameObject screens = Child(installer, "SubScreens");
+            var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
+            Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades });
+            SubScreenButtons(collection);
+            Set(ui, "m_altarSubScreenCollectionBhv", collection);
+            Loaded(installer);
+        }
+
+        // The upgrades sub-screen: a pool of track rows (each with its progress bar, its upgrade button, its icon's timelines), and
+        // the tracks it lists.
+        private static void UpgradesScreen(Assets.Code.UI.Screens.AltarGeneralSubScreenBhv screen)
+        {
+            GameObjectPoolBhv rows = Child(screen.gameObject, "Tracks").AddComponent<GameObjectPoolBhv>();
+            rows.prefab = Player.CreatePrefab("Track", go =>
+            {
+                go.SetActive(false);
+                var track = go.AddComponent<AltarGeneralObjectBhv>();
+                Objects(track, "m_dataContextBhv", "m_upgradeButton", "m_iconDirector", "m_iconClickAsset", "m_iconHoldAsset");
+                GameObject bar = Child(go, "Progress");
+                bar.AddComponent<RectTransform>();
+                Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
+                Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
+                Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+                Loaded(go);
+            });
+            Set(screen, "m_statObjectPool", rows);
+            var tracks = ScriptableObject.CreateInstance<Assets.Code.Data.StringValues>();
+            Set(tracks, "m_values", new List<string> { "stagecoach" });
+            Set(screen, "m_upgradeTrackValues", tracks);
+        }
+
+        // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets
+        // ALTAR_OF_HOPE once its enter-node screen is confirmed.
+        private static void InnStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            var mode = type == Assets.Code.Map.Generation.NodeType.INN ? Assets.Code.Game.GameModeType.INN
+                : type == Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE ? Assets.Code.Game.GameModeType.ALTAR_OF_HOPE : null;
+            if (mode != null) Set(Child(tile, "Trigger").AddComponent<Assets.Code.Map.Triggers.TriggerGameModeBhv>(), "m_SetGameModeType", new Assets.Code.Game.SelectionGameModeType(mode));
+        }
+
+        // The dialogs the inn asks its questions with: embark, and end the run.
+        private static void InnDialogs(CommonUiBhv common)
+        {
+            foreach (string dialog in new[] { "m_innEmbarkConfirmationPrefab", "m_abandonRunConfirmationPrefab" }) Set(common, dialog, ConfirmationDialog());
+        }
+
+        // The region the inn offers next, and the embark scene its data names.
+        private const string NextRegionEmbark = "embark_farm";
+
+        private static BiomeData NextRegion(BiomeData biome)
+        {
+            Set(biome, "m_embarkScene", new AssetReference(NextRegionEmbark));
+            return biome;
+        }
+
+        // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
+        // embark) and its UI with the embark button.
+        private static void BuildEmbark()
+        {
+            GameObject root = new GameObject("Embark");
+            GameObject spawns = Child(root, "SpawnPositions");
+            var places = new Transform[4];
+            for (int i = 0; i < places.Length; i++) places[i] = Child(spawns, "Position" + i).transform;
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", places);
+            GameObject go = Child(root, "EmbarkController");
+            var controller = go.AddComponent<Assets.Code.Embark.EmbarkControllerBhv>();
+            go.GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Set(controller, "m_introTimeline", Timeline("EmbarkIntro"));
+            Set(controller, "m_outroTimeline", SignalTimeline(go, "EmbarkOutro", (0, controller.OnOutroSignalEndEmbark)));
+            var ui = Child(root, "EmbarkUi").AddComponent<EmbarkUiBhv>();
+            Set(controller, "m_embarkUiBhv", ui);
+            Set(ui, "m_embarkController", controller);
+            Objects(ui, "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
+            ((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>().gameObject.AddComponent<Button>();
+            Set(ui, "m_embarkBtn", Child(Child(ui.gameObject, "GamepadEmbark"), "embarkBtn")); // shown with its frame for a controller
+            foreach (string button in new[] { "m_embarkBtn", "m_mouseEmbarkBtn" })
+            {
+                GameObject b = (GameObject)Get(ui, button);
+                b.AddComponent<DataContextBhv>();
+                Button click = b.AddComponent<Button>();
+                if (button == "m_mouseEmbarkBtn") Player.AddPersistentListener(click.onClick, ui.OnEmbark);
+            }
+            Loaded(root);
+        }
+
+        // The inn scene: its installer with the inn, its UI manager and its presentation (the party's spawn places, the embark
+        // buttons, the sub-screens: the region's results, the next region's choice and the stagecoach), blank art.
+        private static void BuildInn()
+        {
+            GameObject installer = new GameObject("InnSystemsInstaller");
+            installer.AddComponent<InnSystemsInstaller>();
+            Assets.Code.Inn.InnBhv inn = Child(installer, "InnBhv").AddComponent<Assets.Code.Inn.InnBhv>();
+            Child(installer, "InnUiBhv").AddComponent<InnUiBhv>();
+            GameObject camera = Child(installer, "InnCamera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            GameObject spawns = Child(installer, "SpawnPositions");
+            var places = new Transform[4];
+            for (int i = 0; i < places.Length; i++) places[i] = Child(spawns, "Position" + i).transform;
+            Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", places);
+
+            GameObject go = Child(installer, "InnPresentation");
+            Set(go.AddComponent<Assets.Code.Presentation.PartyPresentationBhv>(), "m_ActorInfosTransform", Child(go, "ActorInfos").transform);
+            DataContextBhv data = go.AddComponent<DataContextBhv>();
+            var presentation = go.AddComponent<Assets.Code.Inn.Presentation.InnPresentationBhv>();
+            Set(presentation, "m_innBhv", inn);
+            Set(presentation, "m_dataContextBhv", data);
+            Set(presentation, "m_innDatabase", ScriptableObject.CreateInstance<Assets.Code.Inn.ResourceDatabaseInns>());
+            // The innkeeper's portrait: a blank sprite.
+            var keeper = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), "Innkeeper");
+            StandInCatalog.Register("Inn/Innkeeper.png", keeper, "inn-keeper");
+            Set(presentation, "m_innkeeperSpriteRefs", new List<AssetReferenceSprite> { new AssetReferenceSprite("inn-keeper") });
+            Objects(presentation, "m_restWidgetBhv", "m_blurImage", "m_hunterPosterBhv", "m_selectOnEmptyFallbackBhv", "m_innTitleLabel", "m_embarkBtn", "m_mouseEmbarkBtn",
+                "m_selectRouteTooltip", "m_mouseSelectRouteTooltip", "m_hirePlayableDirector", "m_hireTimeline", "m_replacementPlayableDirector", "m_replacementTimeline");
+            Objects((Component)Get(presentation, "m_restWidgetBhv"), "m_selectItemObject", "m_selectItemLabel");
+            Objects((Component)Get(presentation, "m_hunterPosterBhv"), "m_posterDirector", "m_posterGameObject", "m_selectable");
+            Objects((Component)Get(presentation, "m_innTitleLabel"), "m_DataContextBhv", "m_TooltipBhv", "m_playableDirector", "m_hoverTimeline", "m_fadeInTimeline");
+            Player.AddPersistentListener(((Button)Get(presentation, "m_mouseEmbarkBtn")).onClick, presentation.OnEmbark);
+            var actors = new List<InnActorUiBhv>();
+            for (int i = 0; i < 4; i++) actors.Add(Child(go, "ActorUi" + i).AddComponent<InnActorUiBhv>());
+            Set(presentation, "m_actorUiBhv", actors);
+
+            // The sub-screens and their buttons.
+            GameObject results = SubScreen<SubScreenBiomeResultsBhv>("BiomeResults");
+            GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => BiomeChoiceCard(Child(screen.gameObject, "Choice0")));
+            GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
+            GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
+            Set(presentation, "m_biomeResultsPrefab", results);
+            Set(presentation, "m_biomeSelectPrefab", choice);
+            Set(presentation, "m_stageCoachPrefab", stageCoach);
+            Set(presentation, "m_endRunScreenPrefabs", new List<GameObject> { endRun });
+            GameObject screens = Child(go, "SubScreens");
+            screens.AddComponent<CanvasGroup>();
+            var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
+            Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.INN));
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun });
+            Set(presentation, "m_innSubScreenCollectionBhv", collection);
+            SubScreenButtons(collection);
+            Loaded(installer);
+        }
+
+        // A sub-screen prefab: a screen that opens over the inn, with its close button.
+        private static GameObject SubScreen<T>(string name, Action<T> fill = null) where T : Assets.Code.UI.Widgets.SubScreenElementBhv => Player.CreatePrefab(name, go =>
+        {
+            go.SetActive(false);
+            go.AddComponent<RectTransform>();
+            T screen = go.AddComponent<T>();
+            Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, screen.HandleCloseButton);
+            fill?.Invoke(screen);
+            Loaded(go);
+        });
+
+        // A next region's card on the choice screen: its art, labels, tooltips and timelines as blank objects.
+        private static void BiomeChoiceCard(GameObject go)
+        {
+            go.AddComponent<LayoutElement>();
+            var card = go.AddComponent<Assets.Code.Inn.Presentation.BiomeChoiceBhv>();
+            Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
+                "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
+            ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
+            ((Component)Get(card, "m_windowParallax")).gameObject.AddComponent<RectTransform>();
+            ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+        }
+
+        // The inn's end-run screen: the run's score, one label a score line, and the end-run button.
+        private static void EndRunScreen(Assets.Code.UI.Widgets.SubScreenInnEndRunBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Set(screen, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            var score = Child(go, "Score").AddComponent<ResultsScoreUIWidgetBhv>();
+            Set(score, "m_dataContextBhv", score.gameObject.AddComponent<DataContextBhv>());
+            Set(score, "m_scoreScroll", score.gameObject.AddComponent<ScrollRect>());
+            GameObjectPoolBhv labels = Child(score.gameObject, "Labels").AddComponent<GameObjectPoolBhv>();
+            labels.gameObject.AddComponent<RectTransform>();
+            labels.gameObject.AddComponent<ContentSizeFitter>();
+            labels.prefab = Player.CreatePrefab("ScoreLabel", label =>
+            {
+                label.SetActive(false);
+                Objects(label.AddComponent<GameOverScoreLabelBhv>(), "m_dataContextBhv", "m_textTooltipBhv");
+                Loaded(label);
+            });
+            Set(score, "m_scoreLabelPool", labels);
+            Set(screen, "m_resultsScoreBhv", score);
+            Button end = Child(go, "EndRunButton").AddComponent<Button>();
+            Player.AddPersistentListener(end.onClick, screen.OnEndRun);
+            Set(screen, "m_EndRunButton", end.gameObject);
+        }
+
+        // A sub-screen collection's buttons: a pool of tab buttons (each opens its sub-screen), their container, its timelines.
+        private static void SubScreenButtons(Assets.Code.UI.Widgets.SubScreenCollectionBhv collection)
+        {
+            GameObject container = Child(collection.gameObject, "Buttons");
+            container.AddComponent<RectTransform>();
+            Set(collection, "m_ButtonContainer", container.transform);
+            GameObjectPoolBhv pool = Child(collection.gameObject, "ButtonPool").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab("SubScreenButton", button =>
+            {
+                button.SetActive(false);
+                var tab = button.AddComponent<Assets.Code.UI.Widgets.SubScreenButtonBhv>();
+                Objects(tab, "m_Button", "m_Icon", "m_Label", "m_NotificationIcon", "m_Highlight");
+                Loaded(button);
+            });
+            Set(collection, "m_ButtonsGameObjectPoolBhv", pool);
+            Set(collection, "m_PlayableDirector", Director(collection.gameObject));
+            Set(collection, "m_OpenTimeline", Timeline("Open"));
+            Set(collection, "m_CloseTimeline", Timeline("Close"));
+        }
+
         // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
         // (a stop of each type it generates, roads, decor, a low and a high skirt), with the Tile component the generation
         // evaluates.
@@ -1525,11 +1799,12 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
+                    InnStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal
