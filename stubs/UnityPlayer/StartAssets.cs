@@ -1449,6 +1449,8 @@ namespace UnityPlayer
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.BOSS_SELECT));
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
             if (type == BiomeType.VALLEY_INTRO) Set(nodes, "m_endNodes", FirstRegionEndStops());
+            // After the first run, the region starts at the Altar of Hope: a run begun with no candles skips it for boss select.
+            if (type == BiomeType.VALLEY) Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE));
             // Between its first and last stop, caches only.
             var limits = new Assets.Code.Map.Generation.NodeBankLimitsBiome();
             foreach (FieldInfo field in limits.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))

@@ -57,12 +57,22 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[] { "score 5", "run log inn, inn_bonus", "mode DRIVING", "candles 5" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
         }
+
+        // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, and
+        // hero select follows.
+        [Fact]
+        public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
+        {
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 5", "unlocked sturdy_wheels, candles 4", "mode HERO_SELECT" },
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^4..]);
+        }
     }
 
     // A player on the first run: new game, W held to drive, the boss picked at the start stop, four heroes at hero select, each
     // enter-node screen entered; at the inn it closes the region's results, then as the option says: notes the bonus, gold and
     // save ("inn"), waits for the continued inn ("continue"), picks the next region and embarks ("next region"), or ends the run
-    // ("run end", "altar"); at the altar it opens the upgrades, holds the milestone until it is bought, and embarks.
+    // ("run end", "altar"); at the altar it opens the upgrades, holds the milestone until it is bought, embarks and confirms
+    // leaving with candles left over.
     public class InnPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
@@ -246,6 +256,13 @@ namespace Game.Tests.Start
                 case 3:
                     if (FindObjectOfType<AltarGeneralSubScreenBhv>() != null) return;
                     Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    m_altarStep++;
+                    break;
+                case 4:
+                    // Every unlock bought: the candles left over are confirmed before leaving.
+                    var dialog = FindObjectOfType<ConfirmationDialogBhv>();
+                    if (dialog == null) return;
+                    Click(dialog.transform.Find("ConfirmButton"));
                     m_altarStep++;
                     break;
             }
