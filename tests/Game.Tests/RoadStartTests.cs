@@ -157,13 +157,7 @@ namespace Game.Tests.Start
                 return;
             }
             if (m_picked) return;
-            HeroSelectBhv select = FindObjectOfType<HeroSelectBhv>();
-            foreach (Transform hero in select.transform.Find("Heroes"))
-            {
-                Click(hero);
-                Click(hero);
-            }
-            Click(select.transform.Find("ConfirmButton"));
+            PickParty();
             m_picked = true;
         }
 
