@@ -415,6 +415,17 @@ namespace Assets.Code.Map {
                     }
                 }
 
+                // As GetNearOutgoingPaths does: beside a diagonal road the coach crosses a corner cell
+                // holding no road (a buffer zone), so the roads around it are looked at.
+                if (returnClosePathSegments.Count == 0) {
+                    AddNearTiles(pos, returnNearRoadTiles, returnNearNodeTiles, GridShape.THREE_BY_THREE_CENTERED);
+                    foreach (var roadTile in returnNearRoadTiles) {
+                        if (roadTile.IsNearRoad(pos)) {
+                            roadTile.CollectPathSegments(returnClosePathSegments);
+                        }
+                    }
+                }
+
                 return new ProgressInfo(m_biome, biomeRow, m_biome.GetRowCount() - m_biome.GetNumberOfRowsInAdvance(), returnClosePathSegments, pos);
             }
         }
@@ -720,6 +731,8 @@ namespace Assets.Code.Map {
                     m_rowLoader.Append(UnloadCurrentBiomeIterable(mapSimulation));
                 }
             }
+            // A new map still preloading its first region has no current one yet (index -1).
+            if (m_biomeIndex < 0) return;
             if (m_biomeIndex < m_biomeScaffolds.Count) {
                 if (m_biomeScaffolds[m_biomeIndex].IsUnloadable()) {
                     if (m_rowLoader == null) {

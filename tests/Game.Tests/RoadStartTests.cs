@@ -68,7 +68,7 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventReachedNode>(evt => Seen.Add("reached " + evt.m_NodeType.GetName()));
         }
 
-        private void Update()
+        protected virtual void Update()
         {
             if (m_wait > 0) { m_wait--; return; }
             if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
