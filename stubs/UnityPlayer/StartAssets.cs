@@ -495,9 +495,11 @@ namespace UnityPlayer
                     pool.prefab = Player.CreatePrefab(element.Name, panel =>
                     {
                         panel.SetActive(false);
+                        panel.AddComponent<RectTransform>();
                         Component e = panel.AddComponent(element);
                         Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
                         Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        if (e is SkillTooltipCanvasElementBhv skill) SkillTooltipPanel(skill);
                         Loaded(panel);
                     });
                     Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
@@ -1562,6 +1564,7 @@ namespace UnityPlayer
             milestones.prefab = Player.CreatePrefab("Milestone", go =>
             {
                 go.SetActive(false);
+                go.AddComponent<RectTransform>();
                 var milestone = go.AddComponent<ProgressTrackMilestoneBhv>();
                 Set(milestone, "m_tooltipBhv", go.AddComponent<RewardLinkedTooltipBhv>());
                 Objects(milestone, "m_completionObj", "m_holdDirector", "m_holdEffectSpawnPosition", "m_completedEffectSpawnPosition", "m_completionDirector", "m_smallBurstAsset", "m_largeBurstAsset", "m_hoveredObj", "m_buttonPrompt");
@@ -1583,6 +1586,21 @@ namespace UnityPlayer
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             Loaded(installer);
+        }
+
+        // A skill tooltip's panel (the milestones' reward-linked one among them): the skill's launch and target ranks (a group of
+        // four rank icons with the links between them), its target labels' pool, its distance mark and, on a reward-linked
+        // panel, its skill and reward parts.
+        private static void SkillTooltipPanel(SkillTooltipCanvasElementBhv panel)
+        {
+            Parts(panel, "m_skillPositions", "m_skillDistanceObj");
+            Set(panel, "m_skillTargetLabelPool", Pool(Child(panel.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            SkillPositionUiBhv positions = panel.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
+            if (panel is RewardLinkedTooltipCanvasElement) Parts(panel, "m_skillTooltipObj", "m_textRewardTooltipObj", "m_layoutContainer");
         }
 
         // The upgrades sub-screen: a pool of track rows (each with its progress bar, its upgrade button, its icon's timelines), and
