@@ -1525,6 +1525,7 @@ namespace UnityPlayer
             Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
             StandInCatalog.RegisterScene("hero_story_intro");
             Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
+            InnStoreItem("bandage");
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
         }
 
@@ -1621,6 +1622,102 @@ namespace UnityPlayer
         private static void InnDialogs(CommonUiBhv common)
         {
             foreach (string dialog in new[] { "m_innEmbarkConfirmationPrefab", "m_abandonRunConfirmationPrefab" }) Set(common, dialog, ConfirmationDialog());
+            Set(common, "m_innPlayerInventoryPrefab", InnPlayerInventory());
+        }
+
+        // -- Inn inventory --
+
+        // The player's inventory the inn keeps open: its screen with one item slot an inventory slot, the filter tabs (every item,
+        // the default; rest items, which the inn selects), the currency counts, the overfill warning, blank art.
+        private static GameObject InnPlayerInventory() => Player.CreatePrefab("InnPlayerInventory", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<CanvasGroup>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            GameObject filters = Child(go, "Filters");
+            InventoryFilter(filters, "All");
+            InventoryFilter(filters, "Rest", Assets.Code.Item.ItemType.REST);
+            GameObject container = Child(go, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.PlayerInventoryItemContainerBhv>();
+            Set(items, "m_filtersParent", filters);
+            Parts(items, "m_containerRect", "m_pooledListBhv");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("InventorySlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.PlayerInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv", "m_highlight", "m_newItemLoop", "m_buttonPrompt", "m_discardPrompt", "m_discardFill");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            var inventory = go.AddComponent<InventoryUiBhv>();
+            Set(inventory, "m_screenBhv", screen);
+            Set(inventory, "m_filtersGO", filters);
+            Set(inventory, "m_defaultFilterGO", filters.transform.Find("All").gameObject);
+            Set(inventory, "m_itemContainerBhv", items);
+            Set(inventory, "m_inkfireObjects", new List<GameObject>());
+            Parts(inventory, "m_closeButton", "m_currencyContainerBhv", "m_droppableCanvas", "m_dataContextBhv", "m_overfilledObj", "m_overfilledDirector", "m_sortButton");
+            Parts((Component)Get(inventory, "m_currencyContainerBhv"), "m_dataContextBhv");
+            Loaded(go);
+        });
+
+        // The rest item the inn's store sells, as the inventories show it: its resource with a blank icon, and the rest background.
+        private static void InnStoreItem(string id)
+        {
+            var item = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), id);
+            item.m_iconPrefab = new AssetReferenceGameObject($"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), $"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Assets/Resources/Items/{id}.asset", item, BaseGameLabel);
+            StandInCatalog.Register("Items/Backgrounds/rest.prefab", Player.CreatePrefab("rest_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+        }
+
+        // The inn's store: its items for sale in their container (one slot a store slot, each with its price), its one filter tab
+        // (every item), the discounts label, the innkeeper's art.
+        private static void InnStoreScreen(InnStoreUiBhv screen)
+        {
+            Parts(screen, "m_dataContextBhv", "m_insufficientFundsDirector", "m_discountsLabel", "m_itemScrollRect");
+            GameObject filters = Child(screen.gameObject, "Filters");
+            GameObject container = Child(screen.gameObject, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.StoreInventoryItemContainerBhv>();
+            Set(items, "m_filtersParent", filters);
+            Parts(items, "m_containerRect", "m_pooledListBhv", "m_outOfStockObj");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("StoreSlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.StoreInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv", "m_priceGO");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            Set(screen, "m_itemContainerBhv", items);
+            InventoryFilter<StoreInventoryFilterBhv>(filters, "All");
+            Set(filters.transform.Find("All").GetComponent<StoreInventoryFilterBhv>(), "itemContainerBhv", items);
+            Set(screen, "m_startingTab", filters.transform.Find("All").GetComponent<Button>());
+        }
+
+        // An inventory's filter tab: its button, and the item types it shows (none: every item).
+        private static void InventoryFilter(GameObject filters, string name, params Assets.Code.Item.ItemType[] types) => InventoryFilter<InventoryFilterBhv>(filters, name, types);
+
+        private static void InventoryFilter<T>(GameObject filters, string name, params Assets.Code.Item.ItemType[] types) where T : InventoryFilterBhv
+        {
+            GameObject tab = Child(filters, name);
+            tab.AddComponent<RectTransform>();
+            var filter = tab.AddComponent<T>();
+            Set(filter, "m_button", tab.AddComponent<Button>());
+            Set(filter, "m_locKey", "inventory_filter_" + name.ToLowerInvariant());
+            Set(filter, "m_ItemTypes", Array.ConvertAll(types, t => new Assets.Code.Item.SelectionItemType(t)));
+            Set(filter, "m_ItemSlotTypes", new Assets.Code.Item.SelectionItemSlotType[0]);
         }
 
         // The region the inn offers next, and the embark scene its data names.
@@ -1704,6 +1801,7 @@ namespace UnityPlayer
             GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => BiomeChoiceCard(Child(screen.gameObject, "Choice0")));
             GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
             GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
+            GameObject store = SubScreen<InnStoreUiBhv>("Store", InnStoreScreen);
             Set(presentation, "m_biomeResultsPrefab", results);
             Set(presentation, "m_biomeSelectPrefab", choice);
             Set(presentation, "m_stageCoachPrefab", stageCoach);
@@ -1712,7 +1810,7 @@ namespace UnityPlayer
             screens.AddComponent<CanvasGroup>();
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.INN));
-            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun });
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store });
             Set(presentation, "m_innSubScreenCollectionBhv", collection);
             SubScreenButtons(collection);
             Loaded(installer);

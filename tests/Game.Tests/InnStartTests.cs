@@ -7,6 +7,8 @@ using Assets.Code.Game;
 using Assets.Code.Game.Events;
 using Assets.Code.Inn;
 using Assets.Code.Inn.Presentation;
+using Assets.Code.Item;
+using Assets.Code.Library;
 using Assets.Code.Profile;
 using Assets.Code.Run;
 using Assets.Code.Run.Queries;
@@ -36,7 +38,7 @@ namespace Game.Tests.Start
             string folder = StartHarness.NewFolder();
             try
             {
-                Assert.Equal(new[] { "mode INN", "results shown", "inn waits on the player", "bonus warm_meal", "gold 0", "saved in INN" },
+                Assert.Equal(new[] { "mode INN", "results shown", "inn waits on the player", "bonus warm_meal", "gold 2", "saved in INN" },
                     StartHarness.Run<InnPlayer>(folder, 8000, "inn")[^6..]);
                 Assert.Equal(new[] { "mode INN", "inn waits on the player" }, StartHarness.Run<InnPlayer>(folder, 3000, "continue")[^2..]);
             }
@@ -58,6 +60,13 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "score 5", "run log inn, inn_bonus", "mode DRIVING", "candles 5" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
         }
 
+        // The inn keeps the party's inventory open on its rest items; its store sells a rest item for its gold.
+        [Fact]
+        public void TheInnShowsThePartysRestItemsAndItsStoreSellsOneForItsCost()
+        {
+            Assert.Equal(new[] { "inventory shows rest", "gold 2", "bandage 1, gold 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "store")[^3..]);
+        }
+
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, and
         // hero select follows.
         [Fact]
@@ -70,9 +79,9 @@ namespace Game.Tests.Start
 
     // A player on the first run: new game, W held to drive, the boss picked at the start stop, four heroes at hero select, each
     // enter-node screen entered; at the inn it closes the region's results, then as the option says: notes the bonus, gold and
-    // save ("inn"), waits for the continued inn ("continue"), picks the next region and embarks ("next region"), or ends the run
-    // ("run end", "altar"); at the altar it opens the upgrades, holds the milestone until it is bought, embarks and confirms
-    // leaving with candles left over.
+    // save ("inn"), waits for the continued inn ("continue"), picks the next region and embarks ("next region"), ends the run
+    // ("run end", "altar"), or opens the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at
+    // the altar it opens the upgrades, holds the milestone until it is bought, embarks and confirms leaving with candles left over.
     public class InnPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
@@ -190,7 +199,7 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run.
-                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : 3).Find("Button"));
+                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : m_goal == "store" ? 4 : 3).Find("Button"));
                     m_innStep++;
                     break;
                 case 3 when m_goal == "next region":
@@ -198,6 +207,20 @@ namespace Game.Tests.Start
                     if (choice == null || choice.IsAnimating) return;
                     Click(choice.transform.Find("Choice0"));
                     m_innStep++;
+                    break;
+                case 3 when m_goal == "store":
+                    var store = FindObjectOfType<InnStoreUiBhv>();
+                    if (store == null || store.IsAnimating || store.ItemContainerBhv.GetElementCount() == 0) return;
+                    Seen.Add("inventory shows " + string.Join(", ", CommonUiBhv.Instance.GetPlayerInventoryFilterTypes().Select(t => t.GetName())));
+                    Seen.Add("gold " + RunBhv.Instance.PlayerInventory.GetGoldQty());
+                    // A store item is bought with a double click.
+                    Click(store.ItemContainerBhv.GetElement(0).transform);
+                    Click(store.ItemContainerBhv.GetElement(0).transform);
+                    m_innStep++;
+                    break;
+                case 4 when m_goal == "store":
+                    Seen.Add($"bandage {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"))}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    Application.Quit();
                     break;
                 case 3:
                     var endRun = FindObjectOfType<SubScreenInnEndRunBhv>();
