@@ -196,6 +196,8 @@ namespace Game.Tests.Start
                         Seen.Add("saved in " + SaveUtils.GetGameModeTypeFromSave().GetName());
                     }
                     if (m_goal == "inn" || m_goal == "continue") Application.Quit();
+                    // The player looks around the inn before choosing (as before driving off): the region's rows unload meanwhile.
+                    m_wait = 60;
                     break;
                 case 2:
                     // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run.
