@@ -1760,7 +1760,7 @@ namespace UnityPlayer
         }
 
         // The inn scene: its installer with the inn, its UI manager and its presentation (the party's spawn places, the embark
-        // buttons, the sub-screens: the region's results, the next region's choice and the stagecoach), blank art.
+        // buttons, the sub-screens: the region's results, the next region's choice, the stagecoach, the run's end and the store), blank art.
         private static void BuildInn()
         {
             GameObject installer = new GameObject("InnSystemsInstaller");

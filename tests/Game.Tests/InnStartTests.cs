@@ -200,7 +200,7 @@ namespace Game.Tests.Start
                     m_wait = 60;
                     break;
                 case 2:
-                    // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run.
+                    // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run, the store.
                     Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : m_goal == "store" ? 4 : 3).Find("Button"));
                     m_innStep++;
                     break;
