@@ -91,6 +91,7 @@ namespace UnityPlayer
             RegisterRoads();
             RegisterCombat();
             RegisterInnScenes();
+            RegisterHeroStory();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -539,6 +540,7 @@ namespace UnityPlayer
                 RoadScreens(s);
                 CombatScreens(s);
                 InnDialogs(s);
+                StoryScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1335,7 +1337,7 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), HeroStoryRegion(NextRegion(Biome(BiomeType.FARM))) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
@@ -1513,6 +1515,83 @@ namespace UnityPlayer
             Set(minimap, "m_minimapIconData", icons);
         }
 
+        // ---- Hero story (issue 30): a story stop in the next region, the story screen, the story's results scene ----
+
+        // The hero story's results: the results presentation of combat_results, the story's choice spawned and its loot shown.
+        private static void RegisterHeroStory()
+        {
+            StandInCatalog.RegisterScene("combat_results_hero_story");
+            Player.RegisterScene("combat_results_hero_story", BuildCombatResults);
+        }
+
+        // The next region (generated once the party is picked) starts at a plain stop (the boss was chosen in the first region);
+        // its one row before the inn holds a hero story stop (as many as the party has stories left) instead of a cache.
+        private static BiomeData HeroStoryRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
+            object limits = Get(nodes, "m_biomeNodeLimits");
+            Set(limits, "m_caches", new Assets.Code.Math.RangeI(0, 0));
+            Set(limits, "m_heroStories", new Assets.Code.Math.RangeI(1, 1));
+            return biome;
+        }
+
+        // The hero story stop on its node tile: its enter-node screen, then a hero story drawn by the tag its rows carry.
+        private static void StoryStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type != Assets.Code.Map.Generation.NodeType.STORY_HERO) return;
+            var story = Child(tile, "Story").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+            Set(story, "m_StoryType", new Assets.Code.Story.SelectionStoryType(Assets.Code.Story.StoryType.HERO));
+            Set(story, "m_StoryTags", new List<string> { "hero_story" });
+        }
+
+        // The story screen: a choice button for each party slot (held to choose), the preview bar, and the torch and doom meter a
+        // hero story hides.
+        private static void StoryScreen(CommonUiBhv common) => Set(common, "m_storyPrefab", Player.CreatePrefab("StoryScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var story = go.AddComponent<StoryScreenBhv>();
+            Set(story, "m_screenBhv", screen);
+            Set(story, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            Objects(story, "m_TorchBhv", "m_doomMeterBhv", "m_CurioArt", "m_currencyContainerBhv", "m_previewBar", "m_moreInfoButtonPrompt",
+                "m_farmGlow", "m_caveGlow", "m_cityGlow", "m_forestGlow", "m_cultistGlow", "m_coastGlow");
+            foreach (string hidden in new[] { "m_TorchBhv", "m_doomMeterBhv" }) ((Component)Get(story, hidden)).gameObject.SetActive(false);
+            Component currency = (Component)Get(story, "m_currencyContainerBhv");
+            Set(currency, "m_dataContextBhv", currency.gameObject.AddComponent<DataContextBhv>());
+            Component bar = (Component)Get(story, "m_previewBar");
+            bar.gameObject.AddComponent<DataContextBhv>();
+            Objects(bar, "m_PlayerPreviewContainer", "m_EnemyPreviewContainer", "m_altDarkenObject", "m_holdToSelectLabel");
+            Set(bar, "m_StoryChoicePreviewPool", Pool(Child(bar.gameObject, "Previews"), "Preview"));
+            Set(bar, "m_storyScreenBhv", story);
+            var buttons = new List<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
+            for (int i = 0; i < 4; i++) buttons.Add(StoryChoiceButton(Child(go, "Choice" + i)));
+            Set(story, "m_StoryChoiceButtons", buttons);
+            Set(story, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            Loaded(go);
+        }));
+
+        // A hero's choice button: its portrait, bark (typed out), hold fill, hover state, status bars and affinity pop-up.
+        private static Assets.Code.UI.Story.StoryChoiceButtonBhv StoryChoiceButton(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<Button>();
+            var button = go.AddComponent<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
+            Objects(button, "m_dataContext", "m_popTextPosition", "m_PortraitOutline", "m_holdSelectFillImage", "m_barkIndicator", "m_barkCanvasGroup", "m_glowParticles",
+                "m_glowBg", "m_heroPortrait", "m_uiHoverStateBhv", "m_statusBars", "m_barkOutline", "m_relationshipCanvasGroup", "m_affinityChangeUI", "m_quirkObjectContainer",
+                "m_barkSizeLayoutGroup", "m_relationshipText");
+            ((GameObject)Get(button, "m_barkIndicator")).AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Child(((Component)Get(button, "m_barkSizeLayoutGroup")).gameObject, "Bark").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<Assets.Code.UI.TextEffects.TextTypewriterEffectBhv>();
+            Component status = (Component)Get(button, "m_statusBars");
+            Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+            Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+            Objects((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
+            Component affinity = (Component)Get(button, "m_affinityChangeUI");
+            affinity.gameObject.AddComponent<DataContextBhv>();
+            affinity.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            return button;
+        }
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -1537,7 +1616,10 @@ namespace UnityPlayer
             Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", new[] { Child(spawns, "Position0").transform });
             GameObject go = Child(root, "Presentation");
             var intro = go.AddComponent<Assets.Code.Story.HeroStoryIntroPresentationBhv>();
-            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_openTimeline", "m_closeTimeline", "m_uiTransitionTimeline", "m_continueButton");
+            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_uiTransitionTimeline", "m_continueButton");
+            // Its open and close timelines end through their signals (the presentation holds its director at a timeline's end).
+            PlayableDirector director = go.GetComponent<PlayableDirector>();
+            foreach (string timeline in new[] { "m_openTimeline", "m_closeTimeline" }) Set(intro, timeline, SignalTimeline(go, timeline.Substring(2), (1, director.Stop)));
             Player.AddPersistentListener(((Button)Get(intro, "m_continueButton")).onClick, intro.OnContinuePressed);
             Component chapters = (Component)Get(intro, "m_chapterIndicatorBhv");
             var outlines = new List<Image>();
@@ -1801,12 +1883,13 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
                     InnStop(node, tile.gameObject);
+                    StoryStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

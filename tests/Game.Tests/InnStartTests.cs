@@ -80,7 +80,10 @@ namespace Game.Tests.Start
         private GameModeType m_mode;
         private bool m_bossOpen, m_bossChosen, m_picked, m_embarked;
 
-        private void Update()
+        // The next region is embarked on to drive in it, or to drive on to its hero story stop.
+        private bool NextRegion => m_goal == "next region" || m_goal == "hero story";
+
+        protected virtual void Update()
         {
             if (m_wait > 0) { m_wait--; return; }
             if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
@@ -113,7 +116,7 @@ namespace Game.Tests.Start
             {
                 if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());
                 else Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
-                if (m_goal != "altar") Application.Quit();
+                if (m_goal != "altar" && m_goal != "hero story") Application.Quit();
                 m_innStep = 6;
                 m_embarked = false;
                 m_bossOpen = m_bossChosen = false;
@@ -190,10 +193,10 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run.
-                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : 3).Find("Button"));
+                    Click(inn.Find("SubScreens/Buttons").GetChild(NextRegion ? 1 : 3).Find("Button"));
                     m_innStep++;
                     break;
-                case 3 when m_goal == "next region":
+                case 3 when NextRegion:
                     var choice = FindObjectOfType<SubScreenBiomeChoiceBhv>();
                     if (choice == null || choice.IsAnimating) return;
                     Click(choice.transform.Find("Choice0"));
@@ -207,7 +210,7 @@ namespace Game.Tests.Start
                     Click(endRun.transform.Find("EndRunButton"));
                     m_innStep++;
                     break;
-                case 4 when m_goal == "next region":
+                case 4 when NextRegion:
                     if (!InnBhv.Instance.HasSelectedBiomeChoice() || FindObjectOfType<SubScreenBiomeChoiceBhv>() != null) return;
                     Seen.Add("next region " + InnBhv.Instance.GetSelectedBiomeChoice().m_BiomeGenerationData.GetBiomeType().GetName());
                     Click(inn.Find("mouseEmbarkBtn"));
