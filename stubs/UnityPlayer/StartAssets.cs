@@ -1337,7 +1337,7 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), HeroStoryRegion(NextRegion(Biome(BiomeType.FARM))) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
@@ -1545,8 +1545,8 @@ namespace UnityPlayer
             Set(story, "m_StoryTags", new List<string> { "hero_story" });
         }
 
-        // The story screen: a choice button for each party slot (held to choose), the preview bar, and the torch and doom meter a
-        // hero story hides.
+        // The story screen: a choice button for each party slot (held to choose), the preview bar, and the torch and doom meter
+        // (blank, left inactive: a hero story hides them).
         private static void StoryScreen(CommonUiBhv common) => Set(common, "m_storyPrefab", Player.CreatePrefab("StoryScreen", go =>
         {
             go.AddComponent<RectTransform>();
@@ -1577,15 +1577,14 @@ namespace UnityPlayer
             go.AddComponent<RectTransform>();
             go.AddComponent<Button>();
             var button = go.AddComponent<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
-            Objects(button, "m_dataContext", "m_popTextPosition", "m_PortraitOutline", "m_holdSelectFillImage", "m_barkIndicator", "m_barkCanvasGroup", "m_glowParticles",
+            Objects(button, "m_dataContext", "m_popTextPosition", "m_PortraitOutline", "m_holdSelectFillImage", "m_barkIndicator", "m_barkCanvasGroup",
                 "m_glowBg", "m_heroPortrait", "m_uiHoverStateBhv", "m_statusBars", "m_barkOutline", "m_relationshipCanvasGroup", "m_affinityChangeUI", "m_quirkObjectContainer",
                 "m_barkSizeLayoutGroup", "m_relationshipText");
             ((GameObject)Get(button, "m_barkIndicator")).AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
             Child(((Component)Get(button, "m_barkSizeLayoutGroup")).gameObject, "Bark").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<Assets.Code.UI.TextEffects.TextTypewriterEffectBhv>();
             Component status = (Component)Get(button, "m_statusBars");
             Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
-            Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
-            Objects((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
+            Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill");
             Component affinity = (Component)Get(button, "m_affinityChangeUI");
             affinity.gameObject.AddComponent<DataContextBhv>();
             affinity.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
@@ -1705,13 +1704,13 @@ namespace UnityPlayer
             foreach (string dialog in new[] { "m_innEmbarkConfirmationPrefab", "m_abandonRunConfirmationPrefab" }) Set(common, dialog, ConfirmationDialog());
         }
 
-        // The region the inn offers next, and the embark scene its data names.
+        // The region the inn offers next, the embark scene its data names, and its hero story stop.
         private const string NextRegionEmbark = "embark_farm";
 
         private static BiomeData NextRegion(BiomeData biome)
         {
             Set(biome, "m_embarkScene", new AssetReference(NextRegionEmbark));
-            return biome;
+            return HeroStoryRegion(biome);
         }
 
         // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
