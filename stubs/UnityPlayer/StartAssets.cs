@@ -76,6 +76,8 @@ namespace UnityPlayer
             events.AddComponent<EventSystem>();
             events.AddComponent<StandaloneInputModule>();
             Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
+            // The libraries' cross references resolved once the installer is done (the effects' attributes first).
+            installer.AddComponent<Assets.Code.Library.LibraryPostInitBhv>();
             // The system prefabs the installer loads by address.
             RegisterSystems();
         }
@@ -1669,6 +1671,7 @@ namespace UnityPlayer
                 var item = slot.AddComponent<Assets.Code.UI.Items.PlayerInventoryItemBhv>();
                 Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
                 Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv", "m_highlight", "m_newItemLoop", "m_buttonPrompt", "m_discardPrompt", "m_discardFill");
+                ((GameObject)Get(item, "m_highlight")).SetActive(false); // shown while the item is picked for a hero's rest slot
                 item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
                 Loaded(slot);
             });
@@ -1684,12 +1687,37 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // The rest item the inn's store sells, as the inventories show it: its resource with a blank icon, and the rest background.
+        // -- Inn rest --
+
+        // The rest widget's hero slots, one a party place: a slot the staged rest item is used through on its hero (clicked or
+        // dropped on), with the hero's health and stress bars, its affinity pop-up, nameplate and hover objects, blank art.
+        private static void RestHeroSlots(RestWidgetBhv rest)
+        {
+            var slots = new List<RestItemSlotBhv>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject go = Child(rest.gameObject, "HeroSlot" + i);
+                go.AddComponent<RectTransform>();
+                go.AddComponent<Selectable>();
+                var slot = go.AddComponent<RestItemSlotBhv>();
+                Parts(slot, "m_DataContextBhv", "m_previewItemGO", "m_imageHighlight", "m_nameplateSheen", "m_rosterAdditionHover", "m_indicatorHover", "m_actorStatusBhv", "m_AffinityChangeUi", "m_nameMask", "m_shineObject");
+                Component status = (Component)Get(slot, "m_actorStatusBhv");
+                Parts(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+                Parts((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+                Parts((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
+                Set(Get(status, "m_stressBar"), "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+                slots.Add(slot);
+            }
+            Set(rest, "m_heroItemSlots", slots);
+        }
+
+        // The rest item the inn's store sells, as the inventories show it: its resource with a blank icon (its image, the one a drag
+        // shows), and the rest background.
         private static void InnStoreItem(string id)
         {
             var item = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), id);
             item.m_iconPrefab = new AssetReferenceGameObject($"Items/Icons/{id}.prefab");
-            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), $"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); Set(icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(), "m_base", Child(icon, "Image").AddComponent<Image>().gameObject); }), $"Items/Icons/{id}.prefab");
             StandInCatalog.Register($"Assets/Resources/Items/{id}.asset", item, BaseGameLabel);
             StandInCatalog.Register("Items/Backgrounds/rest.prefab", Player.CreatePrefab("rest_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
         }
@@ -1807,6 +1835,7 @@ namespace UnityPlayer
             Objects(presentation, "m_restWidgetBhv", "m_blurImage", "m_hunterPosterBhv", "m_selectOnEmptyFallbackBhv", "m_innTitleLabel", "m_embarkBtn", "m_mouseEmbarkBtn",
                 "m_selectRouteTooltip", "m_mouseSelectRouteTooltip", "m_hirePlayableDirector", "m_hireTimeline", "m_replacementPlayableDirector", "m_replacementTimeline");
             Objects((Component)Get(presentation, "m_restWidgetBhv"), "m_selectItemObject", "m_selectItemLabel");
+            RestHeroSlots((RestWidgetBhv)Get(presentation, "m_restWidgetBhv"));
             Objects((Component)Get(presentation, "m_hunterPosterBhv"), "m_posterDirector", "m_posterGameObject", "m_selectable");
             Objects((Component)Get(presentation, "m_innTitleLabel"), "m_DataContextBhv", "m_TooltipBhv", "m_playableDirector", "m_hoverTimeline", "m_fadeInTimeline");
             Player.AddPersistentListener(((Button)Get(presentation, "m_mouseEmbarkBtn")).onClick, presentation.OnEmbark);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Assets.Code.Actor;
 using Assets.Code.Campaign;
 using Assets.Code.Data;
 using Assets.Code.Events;
@@ -13,6 +14,7 @@ using Assets.Code.Profile;
 using Assets.Code.Run;
 using Assets.Code.Run.Queries;
 using Assets.Code.UI;
+using Assets.Code.UI.Items;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Widgets;
@@ -65,6 +67,14 @@ namespace Game.Tests.Start
         public void TheInnShowsThePartysRestItemsAndItsStoreSellsOneForItsCost()
         {
             Assert.Equal(new[] { "inventory shows rest", "gold 2", "bandage 1, gold 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "store")[^3..]);
+        }
+
+        // A rest item bought at the inn's store is picked in the party's inventory and used on a hero through its rest slot: its
+        // buff (5 more max health, until the next inn) is the hero's at once, and the item is used up.
+        [Fact]
+        public void ARestItemBoughtAtTheInnIsUsedOnAHeroThroughItsRestSlot()
+        {
+            Assert.Equal(new[] { "hero_a max health 20", "hero_a max health 25, bandages 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "rest")[^2..]);
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, and
@@ -201,7 +211,7 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run, the store.
-                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : m_goal == "store" ? 4 : 3).Find("Button"));
+                    Click(inn.Find("SubScreens/Buttons").GetChild(m_goal == "next region" ? 1 : m_goal is "store" or "rest" ? 4 : 3).Find("Button"));
                     m_innStep++;
                     break;
                 case 3 when m_goal == "next region":
@@ -210,7 +220,7 @@ namespace Game.Tests.Start
                     Click(choice.transform.Find("Choice0"));
                     m_innStep++;
                     break;
-                case 3 when m_goal == "store":
+                case 3 when m_goal is "store" or "rest":
                     var store = FindObjectOfType<InnStoreUiBhv>();
                     if (store == null || store.IsAnimating || store.ItemContainerBhv.GetElementCount() == 0) return;
                     Seen.Add("inventory shows " + string.Join(", ", CommonUiBhv.Instance.GetPlayerInventoryFilterTypes().Select(t => t.GetName())));
@@ -220,8 +230,24 @@ namespace Game.Tests.Start
                     Click(store.ItemContainerBhv.GetElement(0).transform);
                     m_innStep++;
                     break;
-                case 4 when m_goal == "store":
+                case 4 when m_goal is "store" or "rest":
                     Seen.Add($"bandage {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"))}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    if (m_goal == "store") Application.Quit();
+                    else Click(FindObjectOfType<InnStoreUiBhv>().transform.Find("CloseButton"));
+                    m_innStep++;
+                    break;
+                // "rest": with the store closed, the bandage is picked in the inventory the inn keeps open, then the first hero's
+                // rest slot clicked; the hero noted before and after.
+                case 5 when m_goal == "rest":
+                    if (InnPresentationBhv.Instance.HasSubScreensActive()) return;
+                    Click(FindObjectsOfType<PlayerInventoryItemBhv>().First(i => ItemUtils.IsValid(i.Item) && i.Item.GetItemDefinition().m_id == "bandage").transform);
+                    m_innStep++;
+                    break;
+                case 6 when m_goal == "rest":
+                    var slot = FindObjectOfType<RestWidgetBhv>().transform.Find("HeroSlot0").GetComponent<RestItemSlotBhv>();
+                    Seen.Add(Hero(slot.GetTargetActor()));
+                    Click(slot.transform);
+                    Seen.Add(Hero(slot.GetTargetActor()) + ", bandages " + RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage")));
                     Application.Quit();
                     break;
                 case 3:
@@ -248,6 +274,8 @@ namespace Game.Tests.Start
                     break;
             }
         }
+
+        private static string Hero(ActorInstance hero) => $"{hero.ActorDataId} max health {hero.HpMax}";
 
         private void Altar()
         {
