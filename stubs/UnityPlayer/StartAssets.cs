@@ -1687,30 +1687,6 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // -- Inn rest --
-
-        // The rest widget's hero slots, one a party place: a slot the staged rest item is used through on its hero (clicked or
-        // dropped on), with the hero's health and stress bars, its affinity pop-up, nameplate and hover objects, blank art.
-        private static void RestHeroSlots(RestWidgetBhv rest)
-        {
-            var slots = new List<RestItemSlotBhv>();
-            for (int i = 0; i < 4; i++)
-            {
-                GameObject go = Child(rest.gameObject, "HeroSlot" + i);
-                go.AddComponent<RectTransform>();
-                go.AddComponent<Selectable>();
-                var slot = go.AddComponent<RestItemSlotBhv>();
-                Parts(slot, "m_DataContextBhv", "m_previewItemGO", "m_imageHighlight", "m_nameplateSheen", "m_rosterAdditionHover", "m_indicatorHover", "m_actorStatusBhv", "m_AffinityChangeUi", "m_nameMask", "m_shineObject");
-                Component status = (Component)Get(slot, "m_actorStatusBhv");
-                Parts(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
-                Parts((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
-                Parts((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
-                Set(Get(status, "m_stressBar"), "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
-                slots.Add(slot);
-            }
-            Set(rest, "m_heroItemSlots", slots);
-        }
-
         // The rest item the inn's store sells, as the inventories show it: its resource with a blank icon (its image, the one a drag
         // shows), and the rest background.
         private static void InnStoreItem(string id)
@@ -1765,6 +1741,32 @@ namespace UnityPlayer
             Set(filter, "m_ItemTypes", Array.ConvertAll(types, t => new Assets.Code.Item.SelectionItemType(t)));
             Set(filter, "m_ItemSlotTypes", new Assets.Code.Item.SelectionItemSlotType[0]);
         }
+
+        // -- Inn rest --
+
+        // The rest widget's hero slots, one a party place: a slot the staged rest item is used through on its hero (clicked or
+        // dropped on), with the hero's health and stress bars, its affinity pop-up, nameplate and hover objects, blank art.
+        private static void RestHeroSlots(RestWidgetBhv rest)
+        {
+            var slots = new List<RestItemSlotBhv>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject go = Child(rest.gameObject, "HeroSlot" + i);
+                go.AddComponent<RectTransform>();
+                go.AddComponent<Selectable>();
+                var slot = go.AddComponent<RestItemSlotBhv>();
+                Parts(slot, "m_DataContextBhv", "m_previewItemGO", "m_imageHighlight", "m_nameplateSheen", "m_rosterAdditionHover", "m_indicatorHover", "m_actorStatusBhv", "m_AffinityChangeUi", "m_nameMask", "m_shineObject");
+                Component status = (Component)Get(slot, "m_actorStatusBhv");
+                Parts(status, "m_DataContextBhv", "m_healthBar", "m_stressBar");
+                Parts((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+                Parts((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
+                Set(Get(status, "m_stressBar"), "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+                slots.Add(slot);
+            }
+            Set(rest, "m_heroItemSlots", slots);
+        }
+
+        // -- end of inn rest --
 
         // The region the inn offers next, and the embark scene its data names.
         private const string NextRegionEmbark = "embark_farm";
