@@ -76,6 +76,8 @@ namespace UnityPlayer
             events.AddComponent<EventSystem>();
             events.AddComponent<StandaloneInputModule>();
             Set(camera.AddComponent<InjectScriptableParameterBhv>(), "m_gameObjectPairs", new[] { new InjectScriptableParameterBhv.GameObjectPair { parameter = MainCamera, value = camera } });
+            // The libraries' cross references, linked once the installer is installed.
+            installer.AddComponent<Assets.Code.Library.LibraryPostInitBhv>();
             // The system prefabs the installer loads by address.
             RegisterSystems();
         }
@@ -543,6 +545,7 @@ namespace UnityPlayer
                 CombatScreens(s);
                 InnDialogs(s);
                 StoryScreen(s);
+                HospitalScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -847,6 +850,14 @@ namespace UnityPlayer
                 Button enter = Child(go, "EnterButton").AddComponent<Button>();
                 Player.AddPersistentListener(enter.onClick, widget.OnInteractButton);
                 Set(widget, "m_interactBtn", enter);
+                // It closes with a short timeline (a tenth of a second), so the stop's screen its button opens has started before it is gone.
+                Set(screen, "m_playableDirector", Director(go));
+                TimelineAsset close = Timeline("Close");
+                var end = ScriptableObject.CreateInstance<MarkerTrack>();
+                Set(end, "m_Parent", close);
+                Set(end, "m_Markers", new List<Marker> { new SignalEmitter { time = 0.1 } });
+                Set(close, "m_MarkerTrack", end);
+                Set(screen, "m_closeTimeline", close);
                 Loaded(go);
             }));
             Set(common, "m_bossSelectPrefab", Player.CreatePrefab("BossSelectScreen", go =>
@@ -957,12 +968,13 @@ namespace UnityPlayer
                 enemy.m_StartingCombatSkills.Add(skill);
                 StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
             }
-            // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background.
+            // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background (each with the
+            // director an inventory plays on a new item).
             var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
             gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
-            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
             StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
-            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => background.AddComponent<RectTransform>()));
+            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
             foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
@@ -1404,6 +1416,7 @@ namespace UnityPlayer
                 "m_coachClickToDrive", "m_biomeGoalMutatorName", "m_biomeGoalMutatorInfo", "m_biomePanelMutatorContainer", "m_biomePanelGoalContainer", "m_biomePanelNotification",
                 "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
                 "m_stageCoachBtn");
+            Objects(ui, "m_doomMeterContainerCanvas"); // raised above the player's inventory while it is open (the hospital opens it)
             foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
             GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
@@ -1591,6 +1604,75 @@ namespace UnityPlayer
             affinity.gameObject.AddComponent<DataContextBhv>();
             affinity.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
             return button;
+        }
+
+        // ---- Hospital: a hospital stop in the next region after its hero story stop, and the hospital screen ----
+
+        // The next region gets a second middle row and one hospital, which may stand only past 0.7 of the region: the generation
+        // moves it to the row after the hero story's, before the inn.
+        private static BiomeData HospitalRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(4, 4));
+            Set(Get(nodes, "m_biomeNodeLimits"), "m_hospitals", new Assets.Code.Math.RangeI(1, 1));
+            var late = new Assets.Code.Map.Generation.NodeRestriction();
+            Set(late, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.HOSPITAL));
+            Set(late, "m_compareType", Enum.Parse(typeof(Assets.Code.Map.Generation.NodeRestriction).GetField("m_compareType", BindingFlags.Instance | BindingFlags.NonPublic).FieldType, "AFTER"));
+            Set(late, "m_percentOfMap", 0.7f);
+            Set(Get(nodes, "m_nodeRestrictions"), "m_restrictions", new List<Assets.Code.Map.Generation.NodeRestriction> { late });
+            return biome;
+        }
+
+        // The hospital stop on its node tile: its enter-node screen, then the hospital (no pharmacy stock).
+        private static void HospitalStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type == Assets.Code.Map.Generation.NodeType.HOSPITAL) Child(tile, "Hospital").AddComponent<Assets.Code.Map.Triggers.TriggerHospitalBhv>();
+        }
+
+        // The hospital screen (with the player's inventory it opens beside it): its tabs (treatment, therapy, pharmacy), the party
+        // browser and the browsed hero's status bars, the heal and cure buttons with their timelines (a minor heal is a quarter of
+        // the hero's health), the quirk lists and buttons, the pharmacy (its store left closed) and the close button; blank art.
+        private static void HospitalScreen(CommonUiBhv common)
+        {
+            Set(common, "m_playerInventoryPrefab", InnPlayerInventory());
+            Set(common, "m_hospitalPrefab", Player.CreatePrefab("HospitalScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                var hospital = go.AddComponent<HospitalScreenBhv>();
+                Set(hospital, "m_screenBhv", screen);
+                Set(hospital, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Parts(hospital, "m_exitPrompt", "m_exitFill", "m_rosterParent", "m_statusBarsBhv", "m_actorHealthObject", "m_positiveQuirksParent", "m_negativeQuirksParent",
+                    "m_lockQuirksButton", "m_removeQuirksButton", "m_selectedQuirkPointer", "m_noTreatableQuirksObj", "m_minorHealBtn", "m_minorHealDirector", "m_minorHealHoverAsset",
+                    "m_minorHealClickAsset", "m_fullHealBtn", "m_fullHealDirector", "m_fullHealHoverAsset", "m_fullHealClickAsset", "m_cureDiseaseButton", "m_cureDiseaseDirector",
+                    "m_cureDiseaseHoverAsset", "m_cureDiseaseClickAsset", "m_diseaseCostGO");
+                Set(hospital, "m_minorHealPercent", 0.25f);
+                GameObject browser = Child(go, "PartyBrowser");
+                browser.AddComponent<DataContextBhv>();
+                Set(hospital, "m_partyBrowser", browser.AddComponent<PartyBrowserBhv>());
+                Component status = (Component)Get(hospital, "m_statusBarsBhv");
+                Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+                Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill");
+                var tabs = new[] { Child(go, "TreatmentTab").AddComponent<Button>(), Child(go, "TherapyTab").AddComponent<Button>(), Child(go, "PharmacyTab").AddComponent<Button>() };
+                Player.AddPersistentListener(tabs[0].onClick, hospital.OnHealingOpen);
+                Player.AddPersistentListener(tabs[1].onClick, hospital.OnQuirksOpen);
+                Set(hospital, "m_tabs", tabs);
+                Player.AddPersistentListener(((Button)Get(hospital, "m_minorHealBtn")).onClick, hospital.HandleOnClickedMinorHealButton);
+                Player.AddPersistentListener(((Button)Get(hospital, "m_fullHealBtn")).onClick, hospital.HandleOnClickedFullHealButton);
+                Player.AddPersistentListener(((Button)Get(hospital, "m_cureDiseaseButton")).onClick, hospital.HandleOnClickedDiseaseBuyButton);
+                Player.AddPersistentListener(((Button)Get(hospital, "m_lockQuirksButton")).onClick, hospital.HandleOnClickedQuirksLockButton);
+                Player.AddPersistentListener(((Button)Get(hospital, "m_removeQuirksButton")).onClick, hospital.HandleOnClickedQuirksRemoveButton);
+                Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, hospital.HandleCloseButton);
+                GameObject store = Child(go, "Pharmacy");
+                store.SetActive(false);
+                store.AddComponent<RectTransform>();
+                var pharmacy = store.AddComponent<StoreUiBhv>();
+                Parts(pharmacy, "m_itemContainerBhv");
+                Parts((Component)Get(pharmacy, "m_itemContainerBhv"), "m_pooledListBhv");
+                Set(hospital, "m_storeUI", pharmacy);
+                Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
+                Loaded(go);
+            }));
         }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
@@ -1825,7 +1907,7 @@ namespace UnityPlayer
         private static BiomeData NextRegion(BiomeData biome)
         {
             Set(biome, "m_embarkScene", new AssetReference(NextRegionEmbark));
-            return HeroStoryRegion(biome);
+            return HospitalRegion(HeroStoryRegion(biome));
         }
 
         // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
@@ -1998,13 +2080,14 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
                     InnStop(node, tile.gameObject);
                     StoryStop(node, tile.gameObject);
+                    HospitalStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

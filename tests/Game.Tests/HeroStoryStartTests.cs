@@ -37,7 +37,7 @@ namespace Game.Tests.Start
     public class HeroStoryPlayer : InnPlayer
     {
         private StoryChoiceButtonBhv m_held;
-        private bool m_released, m_continued;
+        private bool m_released, m_continued, m_done;
 
         private void Awake()
         {
@@ -71,11 +71,15 @@ namespace Game.Tests.Start
                 Seen.Add("intro continued");
                 m_continued = true;
             }
-            else if (m_continued && GameModeMgr.CurrentMode == GameModeType.DRIVING)
+            else if (m_continued && !m_done && GameModeMgr.CurrentMode == GameModeType.DRIVING)
             {
                 if (ProfileBhv.Instance.GetCurrentProfile().GetIsUnlocked("hero_a_story_0")) Seen.Add("unlocked hero_a_story_0");
-                Application.Quit();
+                m_done = true;
+                StoryDone();
             }
         }
+
+        // Back to DRIVING after the story: the run ends here (a subclass drives on).
+        protected virtual void StoryDone() => Application.Quit();
     }
 }

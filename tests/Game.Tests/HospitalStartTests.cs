@@ -1,0 +1,69 @@
+using Assets.Code.Actor;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Game.Events;
+using Assets.Code.Run;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// A hospital through the start: in the next region, after its hero story stop (whose story wounds the hero who chose it),
+    /// the stagecoach reaches the hospital stop; its enter-node screen entered, the hospital opens on its treatment tab with the
+    /// first hero browsed; a full heal is bought with its button for the cost the rules give (the driving rules' heal cost, 8,
+    /// times the share of health missing, 5 of 20), the hero's health is full, and the hospital closed, the stop completes in DRIVING.
+    /// </summary>
+    public class HospitalStartTests
+    {
+        [Fact]
+        public void TheHospitalStopSellsAFullHealForItsCostAndDrivingGoesOn()
+        {
+            Assert.Equal(new[] { "reached Hospital", "hospital open: hero_a 15/20, gold 2", "healed: hero_a 20/20, gold 0", "stop done in DRIVING" },
+                StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^4..]);
+        }
+    }
+
+    // The hero story's player, driving on after the story; at the hospital it notes the browsed hero's health and the gold, clicks
+    // the full heal, notes them again and closes the hospital; it quits once the stop completes.
+    public class HospitalPlayer : HeroStoryPlayer
+    {
+        private int m_step;
+
+        private void Start()
+        {
+            EventManager.AddListener<EventReachedNode>(evt => { if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.HOSPITAL) Seen.Add("reached Hospital"); });
+            EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
+            {
+                if (evt.m_NodeType != Assets.Code.Map.Generation.NodeType.HOSPITAL) return;
+                Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
+                Application.Quit();
+            });
+        }
+
+        protected override void StoryDone() { }
+
+        protected override void Update()
+        {
+            base.Update();
+            if (!CommonUiBhv.HasInstance() || !CommonUiBhv.Instance.IsHospitalActive) return;
+            UiScreenBhv screen = CommonUiBhv.Instance.GetActiveHospitalInstance();
+            if (screen.IsAnimating) return;
+            Transform hospital = screen.transform;
+            switch (m_step++)
+            {
+                case 0: Seen.Add("hospital open: " + Hero()); Click(hospital.Find("fullHealBtn")); break;
+                case 1: Seen.Add("healed: " + Hero()); Click(hospital.Find("CloseButton")); break;
+            }
+        }
+
+        // The first party hero (the one the hospital browses first): its health and the party's gold.
+        private static string Hero()
+        {
+            ActorInstance hero = Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()[0];
+            return $"{hero.ActorDataId} {hero.HpRounded}/{hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}";
+        }
+    }
+}
