@@ -1335,8 +1335,9 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
+            RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -1478,6 +1479,39 @@ namespace UnityPlayer
             Set(biome, "m_lightingContainerRef", new[] { new AssetReferenceT<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(lighting.name) });
             Serialized(biome);
             return biome;
+        }
+
+        // ---- Road ambush (issue 29): the battle the map places on the first region's road ----
+
+        // The first region's ambush: one on the road from hero select (its first row skipped, before the party is picked) to the inn.
+        private static BiomeData Ambushes(BiomeData biome)
+        {
+            var ambushes = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
+            Set(ambushes, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
+            Set(ambushes, "m_startingRowsToSkip", 1);
+            Set(biome, "m_ambushGenData", ambushes);
+            return biome;
+        }
+
+        // The ambush's road event (its row ships in Excel/roadside_ambush.RoadEvent.csv), under the first region's label: a trigger
+        // across the road whose top is the road's height, the road event the coach drives into, and the battle it starts, rolled
+        // from the road's battle table (Excel/combat.Group.csv) and fought in the road's arena.
+        private static void RegisterAmbush()
+        {
+            GameObject prefab = Player.CreatePrefab("roadside_ambush", go =>
+            {
+                BoxCollider trigger = go.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
+                trigger.center = new Vector3(0f, -0.5f, 0f);
+                trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
+                Set(go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>(), "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                var combat = go.AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
+                Set(combat, "m_battleConfigurationTableId", "road_fights");
+                Set(combat, "m_combatArenaBgOverride", "combat_arena_road");
+                Set(combat, "m_combatSource", new SelectionCombatSource(CombatSource.AMBUSH));
+                Loaded(go);
+            });
+            StandInCatalog.Register("RoadEvents/roadside_ambush.prefab", prefab, "ENV_" + BiomeType.VALLEY_INTRO.GetName(), "BaseGame");
         }
 
         // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank

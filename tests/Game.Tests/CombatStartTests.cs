@@ -18,20 +18,22 @@ using Xunit;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// A battle through the start: the run's combat start (the game's debug start of a run in COMBAT, with the battle
-    /// configuration, arena and party its editor prefs name, until driving reaches a battle on the map), the combat scene's
-    /// systems and screen, the player choosing a skill and a target on it, the enemy through its AI, then the battle's end.
+    /// A battle through the start: a new run driven (the road player's steps) past hero select into the ambush the map places
+    /// on the road to the inn, or for the lost battle the game's debug start of a run in COMBAT (the battle configuration,
+    /// arena and party its editor prefs name); the combat scene's systems and screen, the player choosing a skill and a
+    /// target on it, the enemy through its AI, then the battle's end (the won battle's coach drives on to the inn).
     /// </summary>
     public class CombatStartTests
     {
         [Fact]
-        public void TheBattleRunsInSpeedOrderWithTheRulesDamageIsWonAndItsResultsHandOutTheLootThenDrivingResumesWithThePartyAsItWas()
+        public void DrivingReachesTheRoadsAmbushWhoseBattleRunsInSpeedOrderIsWonItsResultsHandOutTheLootAndDrivingResumesWithThePartyAsItWas()
         {
+            string[] seen = StartHarness.Run<BattlePlayer>(frames: 8000, option: "road_fight");
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode COMBAT", "claw: party 40 -> 36", "strike: enemy_a 5 -> 2", "enemy_a died", "turns enemy_a hero_a hero_b", "won",
-                "mode RESULTS", "loot taken: gold 5 -> 15", "mode DRIVING", "party hp 36",
-            }, StartHarness.Run<BattlePlayer>(frames: 1500, option: "road_fight hero_a,hero_b"));
+                "party hero_a,hero_b,hero_c,hero_d", "mode COMBAT", "claw: party 80 -> 76", "strike: enemy_a 5 -> 2", "enemy_a died", "turns enemy_a hero_a hero_b", "won",
+                "mode RESULTS", "loot taken: gold 0 -> 10", "mode DRIVING", "party hp 76", "reached Inn",
+            }, seen.SkipWhile(s => !s.StartsWith("party ")));
         }
 
         [Fact]
@@ -45,11 +47,13 @@ namespace Game.Tests.Start
         }
     }
 
-    // A player at the main menu who starts the run's battle, then on each hero's turn clicks the skill's button on the
+    // A player who drives into the road's battle as the road player does (or, for "road_ambush", starts the run's battle from
+    // the main menu), then on each hero's turn clicks the skill's button on the
     // combat screen and the enemy's hitbox, and on the results takes all the loot. It notes the turns, each skill's
     // damage, the battle's end and the modes entered.
-    public class BattlePlayer : StartedPlayer
+    public class BattlePlayer : RoadPlayer
     {
+        private readonly bool m_debugStart = Option.StartsWith("road_ambush");
         private int m_step;
         private GameModeType m_mode;
         private bool m_listening;
@@ -61,24 +65,21 @@ namespace Game.Tests.Start
         private static ActorInstance[] Team(int team) =>
             LibraryActors.LibraryActorsInstance.GetLibraryElements().Where(a => a.TeamIndex == team).ToArray();
 
-        private void Update()
+        protected override void Update()
         {
             if (GameModeMgr.CurrentMode == GameModeType.UNDETERMINED) return;
-            // Each mode once entered (DRIVING as soon as it is set: the map it waits for is not driven here).
-            if (m_mode != GameModeMgr.CurrentMode && (!Singleton<GameModeMgr>.Instance.IsChangingState() || GameModeMgr.CurrentMode == GameModeType.DRIVING))
+            // Driven into the road's battle: the road player's steps until COMBAT is entered.
+            if (!m_debugStart && m_mode == null && GameModeMgr.CurrentMode != GameModeType.COMBAT) { base.Update(); return; }
+            // Each mode once entered (after the debug start, DRIVING as soon as it is set: the map it waits for is not driven then).
+            if (m_mode != GameModeMgr.CurrentMode && (!Singleton<GameModeMgr>.Instance.IsChangingState() || (m_debugStart && GameModeMgr.CurrentMode == GameModeType.DRIVING)))
             {
                 m_mode = GameModeMgr.CurrentMode;
                 if (m_mode != GameModeType.MAIN_MENU && m_mode != GameModeType.LOADING && m_mode != GameModeType.UNDETERMINED) Seen.Add("mode " + m_mode.GetName());
-                if (m_mode == GameModeType.DRIVING)
-                {
-                    if (Option.StartsWith("road_fight"))
-                    {
-                        Seen.Add("party hp " + Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().Sum(a => a.HpRaw));
-                        Application.Quit();
-                    }
-                }
+                if (m_mode == GameModeType.DRIVING && !m_debugStart) Seen.Add("party hp " + Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().Sum(a => a.HpRaw));
             }
-            if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU && !Singleton<GameModeMgr>.Instance.IsChangingState()) StartBattle();
+            // Back on the road after the driven battle: the road player drives on to the next stop.
+            if (!m_debugStart && m_mode == GameModeType.DRIVING) base.Update();
+            if (m_debugStart && GameModeMgr.CurrentMode == GameModeType.MAIN_MENU && !Singleton<GameModeMgr>.Instance.IsChangingState()) StartBattle();
             if (GameModeMgr.CurrentMode == GameModeType.COMBAT && CombatBhv.HasInstance()) Fight();
             if (GameModeMgr.CurrentMode == GameModeType.RESULTS && Time.frameCount % 10 == 0)
             {

@@ -15,7 +15,7 @@ namespace Game.Tests.Start
     /// <summary>
     /// The first run's road through the start: a new game enters DRIVING, the player drives the stagecoach into the start
     /// stop, whose boss select opens; a boss is chosen; the player drives on to the hero select stop, enters it, picks four
-    /// heroes and confirms them, and drives on with that party until the next stop fires. The first run's party tutorial
+    /// heroes and confirms them, and drives on with that party into the ambush on the road to the next stop. The first run's party tutorial
     /// is shown in hero select.
     /// </summary>
     public class RoadStartTests
@@ -34,12 +34,12 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void HeroSelectTakesThePartyPickedAndTheStagecoachDrivesOnToTheNextStop()
+        public void HeroSelectTakesThePartyPickedAndTheStagecoachDrivesOnIntoTheRoadsAmbush()
         {
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "reached BossSelect", "mode DRIVING", "boss select open", "boss boss_a", "boss select closed", "reached HeroSelect",
-                "enter node screen open", "mode HERO_SELECT", "mode DRIVING", "party hero_a,hero_b,hero_c,hero_d", "reached Inn",
+                "enter node screen open", "mode HERO_SELECT", "mode DRIVING", "party hero_a,hero_b,hero_c,hero_d", "mode COMBAT",
             }, StartHarness.Run<RoadPlayer>(option: "party", frames: 6000));
         }
 
@@ -53,7 +53,7 @@ namespace Game.Tests.Start
 
     // A player on the first run: past the menu's first-profile panel and disclaimer, new game; in DRIVING it holds W to
     // drive, picks the boss the boss select offers and continues, enters the hero select stop, double-clicks four heroes
-    // into the party and confirms it, then drives on. It notes each mode entered, each stop reached and what it sees.
+    // into the party and confirms it, then drives on (into the road's battle). It notes each mode entered, each stop reached and what it sees.
     public class RoadPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
@@ -68,14 +68,15 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventReachedNode>(evt => Seen.Add("reached " + evt.m_NodeType.GetName()));
         }
 
-        private void Update()
+        protected virtual void Update()
         {
             if (m_wait > 0) { m_wait--; return; }
             if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
-            if (GameModeMgr.CurrentMode != m_mode && (GameModeMgr.CurrentMode == GameModeType.DRIVING || GameModeMgr.CurrentMode == GameModeType.HERO_SELECT))
+            if (GameModeMgr.CurrentMode != m_mode && (GameModeMgr.CurrentMode == GameModeType.DRIVING || GameModeMgr.CurrentMode == GameModeType.HERO_SELECT || GameModeMgr.CurrentMode == GameModeType.COMBAT))
             {
                 m_mode = GameModeMgr.CurrentMode;
                 Seen.Add("mode " + m_mode.GetName());
+                if (m_mode == GameModeType.COMBAT) Application.Quit();
             }
             if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU) Menu();
             else if (GameModeMgr.CurrentMode == GameModeType.DRIVING) Drive();
