@@ -1483,12 +1483,13 @@ namespace UnityPlayer
 
         // ---- Road ambush (issue 29): the battle the map places on the first region's road ----
 
-        // The first region's ambush: one on the road from hero select (its first row skipped, before the party is picked) to the inn.
+        // The first region's ambush: one on the road from hero select to the inn (the boss select's row skipped: no party is picked yet).
         private static BiomeData Ambushes(BiomeData biome)
         {
             var ambushes = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
             Set(ambushes, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
             Set(ambushes, "m_startingRowsToSkip", 1);
+            Set(ambushes, "m_endingRowsToSkip", 1); // not the inn's road on to the region's end
             Set(biome, "m_ambushGenData", ambushes);
             return biome;
         }
