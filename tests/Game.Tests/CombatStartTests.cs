@@ -48,9 +48,8 @@ namespace Game.Tests.Start
     }
 
     // A player who drives into the road's battle as the road player does (or, for "road_ambush", starts the run's battle from
-    // the main menu), then on each hero's turn clicks the skill's button on the
-    // combat screen and the enemy's hitbox, and on the results takes all the loot. It notes the turns, each skill's
-    // damage, the battle's end and the modes entered.
+    // the main menu), then on each hero's turn clicks the skill's button on the combat screen and the enemy's hitbox, and on
+    // the results takes all the loot. It notes the turns, each skill's damage, the battle's end and the modes entered.
     public class BattlePlayer : RoadPlayer
     {
         private readonly bool m_debugStart = Option.StartsWith("road_ambush");

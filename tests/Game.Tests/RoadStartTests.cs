@@ -15,8 +15,8 @@ namespace Game.Tests.Start
     /// <summary>
     /// The first run's road through the start: a new game enters DRIVING, the player drives the stagecoach into the start
     /// stop, whose boss select opens; a boss is chosen; the player drives on to the hero select stop, enters it, picks four
-    /// heroes and confirms them, and drives on with that party into the ambush on the road to the next stop. The first run's party tutorial
-    /// is shown in hero select.
+    /// heroes and confirms them, and drives on with that party into the ambush on the road to the next stop. The first run's
+    /// party tutorial is shown in hero select.
     /// </summary>
     public class RoadStartTests
     {
@@ -53,7 +53,8 @@ namespace Game.Tests.Start
 
     // A player on the first run: past the menu's first-profile panel and disclaimer, new game; in DRIVING it holds W to
     // drive, picks the boss the boss select offers and continues, enters the hero select stop, double-clicks four heroes
-    // into the party and confirms it, then drives on (into the road's battle). It notes each mode entered, each stop reached and what it sees.
+    // into the party and confirms it, then drives on (into the road's battle). It notes each mode entered, each stop reached
+    // and what it sees.
     public class RoadPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
