@@ -941,7 +941,7 @@ namespace UnityPlayer
         // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("enemy_b", "maul") })
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw") })
             {
                 var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
                 Set(skill, "m_ZoomIn", false); // presented in line
@@ -1061,6 +1061,11 @@ namespace UnityPlayer
                 Loaded(button);
             }));
             Set(bar, "m_skillSelectionBhv", skillSelection);
+            // The pass button beside the skills, shown on a hero's turn: a click passes it.
+            GameObject pass = Child(bar.gameObject, "PassTurnButton");
+            pass.AddComponent<RectTransform>();
+            pass.AddComponent<Button>();
+            Set(skillSelection, "m_passTurnButtonBhv", pass.AddComponent<PassTurnButtonBhv>());
             Loaded(installer);
         }
 

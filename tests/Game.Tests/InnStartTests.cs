@@ -29,15 +29,16 @@ namespace Game.Tests.Start
     /// </summary>
     public class InnStartTests
     {
-        // The inn's bonus is bought with the party's gold, the inn saves itself, and the menu's continue enters the inn again.
+        // The inn's bonus is bought with the party's gold (the start's and the road ambush's loot) while it pays for another, the inn
+        // saves itself, and the menu's continue enters the inn again.
         [Fact]
         public void TheInnBuysItsBonusWithItsCostAndSavesAndAContinueComesBackToIt()
         {
             string folder = StartHarness.NewFolder();
             try
             {
-                Assert.Equal(new[] { "mode INN", "results shown", "inn waits on the player", "bonus warm_meal", "gold 0", "saved in INN" },
-                    StartHarness.Run<InnPlayer>(folder, 8000, "inn")[^6..]);
+                Assert.Equal(new[] { "mode INN", "results shown", "inn waits on the player", "bonus warm_meal", "bonus warm_meal", "bonus warm_meal", "gold 0", "saved in INN" },
+                    StartHarness.Run<InnPlayer>(folder, 8000, "inn")[^8..]);
                 Assert.Equal(new[] { "mode INN", "inn waits on the player" }, StartHarness.Run<InnPlayer>(folder, 3000, "continue")[^2..]);
             }
             finally { Directory.Delete(folder, true); }
@@ -55,7 +56,7 @@ namespace Game.Tests.Start
         [Fact]
         public void ARunEndedAtTheInnShowsItsScoreWritesItsLogAndGivesTheProfileItsCandles()
         {
-            Assert.Equal(new[] { "score 5", "run log inn, inn_bonus", "mode DRIVING", "candles 5" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
+            Assert.Equal(new[] { "score 15", "run log inn, inn_bonus", "mode DRIVING", "candles 15" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, and
@@ -63,16 +64,16 @@ namespace Game.Tests.Start
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
-            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 5", "unlocked sturdy_wheels, candles 4", "mode HERO_SELECT" },
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 15", "unlocked sturdy_wheels, candles 14", "mode HERO_SELECT" },
                 StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^4..]);
         }
     }
 
     // A player on the first run: new game, W held to drive, the boss picked at the start stop, four heroes at hero select, each
-    // enter-node screen entered; at the inn it closes the region's results, then as the option says: notes the bonus, gold and
-    // save ("inn"), waits for the continued inn ("continue"), picks the next region and embarks ("next region"), or ends the run
-    // ("run end", "altar"); at the altar it opens the upgrades, holds the milestone until it is bought, embarks and confirms
-    // leaving with candles left over.
+    // enter-node screen entered, the road's ambush fought and its loot taken; at the inn it closes the region's results, then as
+    // the option says: notes the bonus, gold and save ("inn"), waits for the continued inn ("continue"), picks the next region
+    // and embarks ("next region"), or ends the run ("run end", "altar"); at the altar it opens the upgrades, holds the milestone
+    // until it is bought, embarks and confirms leaving with candles left over.
     public class InnPlayer : StartedPlayer
     {
         private readonly string m_goal = Option;
@@ -93,6 +94,9 @@ namespace Game.Tests.Start
             else if (mode == GameModeType.INN) Inn();
             else if (mode == GameModeType.EMBARK && !m_embarked) { Click(FindObjectOfType<EmbarkUiBhv>().transform.Find("mouseEmbarkBtn")); m_embarked = true; }
             else if (mode == GameModeType.ALTAR_OF_HOPE) Altar();
+            // The ambush on the road to the inn: the battle fought through, its loot taken.
+            else if (mode == GameModeType.COMBAT && Assets.Code.Combat.CombatBhv.HasInstance()) TakeTurn("strike");
+            else if (mode == GameModeType.RESULTS && Time.frameCount % 10 == 0) TakeAllLoot();
         }
 
         private void Menu()
