@@ -1510,7 +1510,11 @@ namespace UnityPlayer
                 trigger.isTrigger = true;
                 trigger.center = new Vector3(0f, -0.5f, 0f);
                 trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
-                Set(go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>(), "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
+                Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                // Placed on the road's centre line (of the spawn locations, whose flags are bit i for location i), so its trigger
+                // spans the whole road wherever on it the coach drives: at a side, it would cover only that half of the road.
+                Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
                 var combat = go.AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
                 Set(combat, "m_battleConfigurationTableId", "road_fights");
                 Set(combat, "m_combatArenaBgOverride", "combat_arena_road");
