@@ -91,6 +91,7 @@ namespace UnityPlayer
             RegisterRoads();
             RegisterCombat();
             RegisterInnScenes();
+            RegisterHeroStory();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -495,9 +496,11 @@ namespace UnityPlayer
                     pool.prefab = Player.CreatePrefab(element.Name, panel =>
                     {
                         panel.SetActive(false);
+                        panel.AddComponent<RectTransform>();
                         Component e = panel.AddComponent(element);
                         Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
                         Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        if (e is SkillTooltipCanvasElementBhv skill) SkillTooltipPanel(skill);
                         Loaded(panel);
                     });
                     Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
@@ -539,6 +542,7 @@ namespace UnityPlayer
                 RoadScreens(s);
                 CombatScreens(s);
                 InnDialogs(s);
+                StoryScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1557,6 +1561,82 @@ namespace UnityPlayer
             Set(minimap, "m_minimapIconData", icons);
         }
 
+        // ---- Hero story (issue 30): a story stop in the next region, the story screen, the story's results scene ----
+
+        // The hero story's results: the results presentation of combat_results, the story's choice spawned and its loot shown.
+        private static void RegisterHeroStory()
+        {
+            StandInCatalog.RegisterScene("combat_results_hero_story");
+            Player.RegisterScene("combat_results_hero_story", BuildCombatResults);
+        }
+
+        // The next region (generated once the party is picked) starts at a plain stop (the boss was chosen in the first region);
+        // its one row before the inn holds a hero story stop (as many as the party has stories left) instead of a cache.
+        private static BiomeData HeroStoryRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
+            object limits = Get(nodes, "m_biomeNodeLimits");
+            Set(limits, "m_caches", new Assets.Code.Math.RangeI(0, 0));
+            Set(limits, "m_heroStories", new Assets.Code.Math.RangeI(1, 1));
+            return biome;
+        }
+
+        // The hero story stop on its node tile: its enter-node screen, then a hero story drawn by the tag its rows carry.
+        private static void StoryStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type != Assets.Code.Map.Generation.NodeType.STORY_HERO) return;
+            var story = Child(tile, "Story").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+            Set(story, "m_StoryType", new Assets.Code.Story.SelectionStoryType(Assets.Code.Story.StoryType.HERO));
+            Set(story, "m_StoryTags", new List<string> { "hero_story" });
+        }
+
+        // The story screen: a choice button for each party slot (held to choose), the preview bar, and the torch and doom meter
+        // (blank, left inactive: a hero story hides them).
+        private static void StoryScreen(CommonUiBhv common) => Set(common, "m_storyPrefab", Player.CreatePrefab("StoryScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var story = go.AddComponent<StoryScreenBhv>();
+            Set(story, "m_screenBhv", screen);
+            Set(story, "m_DataContextBhv", go.AddComponent<DataContextBhv>());
+            Objects(story, "m_TorchBhv", "m_doomMeterBhv", "m_CurioArt", "m_currencyContainerBhv", "m_previewBar", "m_moreInfoButtonPrompt",
+                "m_farmGlow", "m_caveGlow", "m_cityGlow", "m_forestGlow", "m_cultistGlow", "m_coastGlow");
+            foreach (string hidden in new[] { "m_TorchBhv", "m_doomMeterBhv" }) ((Component)Get(story, hidden)).gameObject.SetActive(false);
+            Component currency = (Component)Get(story, "m_currencyContainerBhv");
+            Set(currency, "m_dataContextBhv", currency.gameObject.AddComponent<DataContextBhv>());
+            Component bar = (Component)Get(story, "m_previewBar");
+            bar.gameObject.AddComponent<DataContextBhv>();
+            Objects(bar, "m_PlayerPreviewContainer", "m_EnemyPreviewContainer", "m_altDarkenObject", "m_holdToSelectLabel");
+            Set(bar, "m_StoryChoicePreviewPool", Pool(Child(bar.gameObject, "Previews"), "Preview"));
+            Set(bar, "m_storyScreenBhv", story);
+            var buttons = new List<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
+            for (int i = 0; i < 4; i++) buttons.Add(StoryChoiceButton(Child(go, "Choice" + i)));
+            Set(story, "m_StoryChoiceButtons", buttons);
+            Set(story, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            Loaded(go);
+        }));
+
+        // A hero's choice button: its portrait, bark (typed out), hold fill, hover state, status bars and affinity pop-up.
+        private static Assets.Code.UI.Story.StoryChoiceButtonBhv StoryChoiceButton(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<Button>();
+            var button = go.AddComponent<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
+            Objects(button, "m_dataContext", "m_popTextPosition", "m_PortraitOutline", "m_holdSelectFillImage", "m_barkIndicator", "m_barkCanvasGroup",
+                "m_glowBg", "m_heroPortrait", "m_uiHoverStateBhv", "m_statusBars", "m_barkOutline", "m_relationshipCanvasGroup", "m_affinityChangeUI", "m_quirkObjectContainer",
+                "m_barkSizeLayoutGroup", "m_relationshipText");
+            ((GameObject)Get(button, "m_barkIndicator")).AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            Child(((Component)Get(button, "m_barkSizeLayoutGroup")).gameObject, "Bark").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<Assets.Code.UI.TextEffects.TextTypewriterEffectBhv>();
+            Component status = (Component)Get(button, "m_statusBars");
+            Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+            Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill");
+            Component affinity = (Component)Get(button, "m_affinityChangeUI");
+            affinity.gameObject.AddComponent<DataContextBhv>();
+            affinity.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            return button;
+        }
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -1569,6 +1649,7 @@ namespace UnityPlayer
             Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
             StandInCatalog.RegisterScene("hero_story_intro");
             Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
+            InnStoreItem("bandage");
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
         }
 
@@ -1581,7 +1662,10 @@ namespace UnityPlayer
             Set(spawns.AddComponent<Assets.Code.Presentation.SpawnPositions>(), "m_SpawnPositions", new[] { Child(spawns, "Position0").transform });
             GameObject go = Child(root, "Presentation");
             var intro = go.AddComponent<Assets.Code.Story.HeroStoryIntroPresentationBhv>();
-            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_openTimeline", "m_closeTimeline", "m_uiTransitionTimeline", "m_continueButton");
+            Objects(intro, "m_dataContextBhv", "m_chapterIndicatorBhv", "m_uiTransitionTimeline", "m_continueButton");
+            // Its open and close timelines end through their signals (the presentation holds its director at a timeline's end).
+            PlayableDirector director = go.GetComponent<PlayableDirector>();
+            foreach (string timeline in new[] { "m_openTimeline", "m_closeTimeline" }) Set(intro, timeline, SignalTimeline(go, timeline.Substring(2), (1, director.Stop)));
             Player.AddPersistentListener(((Button)Get(intro, "m_continueButton")).onClick, intro.OnContinuePressed);
             Component chapters = (Component)Get(intro, "m_chapterIndicatorBhv");
             var outlines = new List<Image>();
@@ -1606,6 +1690,7 @@ namespace UnityPlayer
             milestones.prefab = Player.CreatePrefab("Milestone", go =>
             {
                 go.SetActive(false);
+                go.AddComponent<RectTransform>();
                 var milestone = go.AddComponent<ProgressTrackMilestoneBhv>();
                 Set(milestone, "m_tooltipBhv", go.AddComponent<RewardLinkedTooltipBhv>());
                 Objects(milestone, "m_completionObj", "m_holdDirector", "m_holdEffectSpawnPosition", "m_completedEffectSpawnPosition", "m_completionDirector", "m_smallBurstAsset", "m_largeBurstAsset", "m_hoveredObj", "m_buttonPrompt");
@@ -1627,6 +1712,21 @@ namespace UnityPlayer
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             Loaded(installer);
+        }
+
+        // A skill tooltip's panel (the milestones' reward-linked one among them): the skill's launch and target ranks (a group of
+        // four rank icons with the links between them), its target labels' pool, its distance mark and, on a reward-linked
+        // panel, its skill and reward parts.
+        private static void SkillTooltipPanel(SkillTooltipCanvasElementBhv panel)
+        {
+            Parts(panel, "m_skillPositions", "m_skillDistanceObj");
+            Set(panel, "m_skillTargetLabelPool", Pool(Child(panel.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            SkillPositionUiBhv positions = panel.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
+            if (panel is RewardLinkedTooltipCanvasElement) Parts(panel, "m_skillTooltipObj", "m_textRewardTooltipObj", "m_layoutContainer");
         }
 
         // The upgrades sub-screen: a pool of track rows (each with its progress bar, its upgrade button, its icon's timelines), and
@@ -1665,15 +1765,111 @@ namespace UnityPlayer
         private static void InnDialogs(CommonUiBhv common)
         {
             foreach (string dialog in new[] { "m_innEmbarkConfirmationPrefab", "m_abandonRunConfirmationPrefab" }) Set(common, dialog, ConfirmationDialog());
+            Set(common, "m_innPlayerInventoryPrefab", InnPlayerInventory());
         }
 
-        // The region the inn offers next, and the embark scene its data names.
+        // -- Inn inventory --
+
+        // The player's inventory the inn keeps open: its screen with one item slot an inventory slot, the filter tabs (every item,
+        // the default; rest items, which the inn selects), the currency counts, the overfill warning, blank art.
+        private static GameObject InnPlayerInventory() => Player.CreatePrefab("InnPlayerInventory", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<CanvasGroup>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            GameObject filters = Child(go, "Filters");
+            InventoryFilter(filters, "All");
+            InventoryFilter(filters, "Rest", Assets.Code.Item.ItemType.REST);
+            GameObject container = Child(go, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.PlayerInventoryItemContainerBhv>();
+            Set(items, "m_filtersParent", filters);
+            Parts(items, "m_containerRect", "m_pooledListBhv");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("InventorySlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.PlayerInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv", "m_highlight", "m_newItemLoop", "m_buttonPrompt", "m_discardPrompt", "m_discardFill");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            var inventory = go.AddComponent<InventoryUiBhv>();
+            Set(inventory, "m_screenBhv", screen);
+            Set(inventory, "m_filtersGO", filters);
+            Set(inventory, "m_defaultFilterGO", filters.transform.Find("All").gameObject);
+            Set(inventory, "m_itemContainerBhv", items);
+            Set(inventory, "m_inkfireObjects", new List<GameObject>());
+            Parts(inventory, "m_closeButton", "m_currencyContainerBhv", "m_droppableCanvas", "m_dataContextBhv", "m_overfilledObj", "m_overfilledDirector", "m_sortButton");
+            Parts((Component)Get(inventory, "m_currencyContainerBhv"), "m_dataContextBhv");
+            Loaded(go);
+        });
+
+        // The rest item the inn's store sells, as the inventories show it: its resource with a blank icon, and the rest background.
+        private static void InnStoreItem(string id)
+        {
+            var item = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), id);
+            item.m_iconPrefab = new AssetReferenceGameObject($"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), $"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Assets/Resources/Items/{id}.asset", item, BaseGameLabel);
+            StandInCatalog.Register("Items/Backgrounds/rest.prefab", Player.CreatePrefab("rest_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+        }
+
+        // The inn's store: its items for sale in their container (one slot a store slot, each with its price), its one filter tab
+        // (every item), the discounts label, the innkeeper's art.
+        private static void InnStoreScreen(InnStoreUiBhv screen)
+        {
+            Parts(screen, "m_dataContextBhv", "m_insufficientFundsDirector", "m_discountsLabel", "m_itemScrollRect");
+            GameObject filters = Child(screen.gameObject, "Filters");
+            GameObject container = Child(screen.gameObject, "Items");
+            container.AddComponent<RectTransform>();
+            var items = container.AddComponent<Assets.Code.UI.Items.StoreInventoryItemContainerBhv>();
+            Set(items, "m_filtersParent", filters);
+            Parts(items, "m_containerRect", "m_pooledListBhv", "m_outOfStockObj");
+            GameObjectPoolBhv slots = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+            slots.prefab = Player.CreatePrefab("StoreSlot", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<CanvasGroup>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var item = slot.AddComponent<Assets.Code.UI.Items.StoreInventoryItemBhv>();
+                Set(item, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(item, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_dataContextBhv", "m_priceGO");
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(slot);
+            });
+            Set(items, "m_gameObjectPoolBhv", slots);
+            Set(screen, "m_itemContainerBhv", items);
+            InventoryFilter<StoreInventoryFilterBhv>(filters, "All");
+            Set(filters.transform.Find("All").GetComponent<StoreInventoryFilterBhv>(), "itemContainerBhv", items);
+            Set(screen, "m_startingTab", filters.transform.Find("All").GetComponent<Button>());
+        }
+
+        // An inventory's filter tab: its button, and the item types it shows (none: every item).
+        private static void InventoryFilter(GameObject filters, string name, params Assets.Code.Item.ItemType[] types) => InventoryFilter<InventoryFilterBhv>(filters, name, types);
+
+        private static void InventoryFilter<T>(GameObject filters, string name, params Assets.Code.Item.ItemType[] types) where T : InventoryFilterBhv
+        {
+            GameObject tab = Child(filters, name);
+            tab.AddComponent<RectTransform>();
+            var filter = tab.AddComponent<T>();
+            Set(filter, "m_button", tab.AddComponent<Button>());
+            Set(filter, "m_locKey", "inventory_filter_" + name.ToLowerInvariant());
+            Set(filter, "m_ItemTypes", Array.ConvertAll(types, t => new Assets.Code.Item.SelectionItemType(t)));
+            Set(filter, "m_ItemSlotTypes", new Assets.Code.Item.SelectionItemSlotType[0]);
+        }
+
+        // The region the inn offers next, the embark scene its data names, and its hero story stop.
         private const string NextRegionEmbark = "embark_farm";
 
         private static BiomeData NextRegion(BiomeData biome)
         {
             Set(biome, "m_embarkScene", new AssetReference(NextRegionEmbark));
-            return biome;
+            return HeroStoryRegion(biome);
         }
 
         // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
@@ -1707,7 +1903,7 @@ namespace UnityPlayer
         }
 
         // The inn scene: its installer with the inn, its UI manager and its presentation (the party's spawn places, the embark
-        // buttons, the sub-screens: the region's results, the next region's choice and the stagecoach), blank art.
+        // buttons, the sub-screens: the region's results, the next region's choice, the stagecoach, the run's end and the store), blank art.
         private static void BuildInn()
         {
             GameObject installer = new GameObject("InnSystemsInstaller");
@@ -1748,6 +1944,7 @@ namespace UnityPlayer
             GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => BiomeChoiceCard(Child(screen.gameObject, "Choice0")));
             GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
             GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
+            GameObject store = SubScreen<InnStoreUiBhv>("Store", InnStoreScreen);
             Set(presentation, "m_biomeResultsPrefab", results);
             Set(presentation, "m_biomeSelectPrefab", choice);
             Set(presentation, "m_stageCoachPrefab", stageCoach);
@@ -1756,7 +1953,7 @@ namespace UnityPlayer
             screens.AddComponent<CanvasGroup>();
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.INN));
-            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun });
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store });
             Set(presentation, "m_innSubScreenCollectionBhv", collection);
             SubScreenButtons(collection);
             Loaded(installer);
@@ -1845,12 +2042,13 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                     Set(tile, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(node));
                     InnStop(node, tile.gameObject);
+                    StoryStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

@@ -28,7 +28,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "party hero_a,hero_b,hero_c,hero_d", "mode COMBAT", "claw: party 80 -> 76", "strike: enemy_a 5 -> 2", "enemy_a died", "turns enemy_a hero_a hero_b", "won",
-                "mode RESULTS", "loot taken: gold 5 -> 15", "mode DRIVING", "party hp 76", "reached Inn",
+                "mode RESULTS", "loot taken: gold 5 -> 8", "mode DRIVING", "party hp 76", "reached Inn",
             }, seen.SkipWhile(s => !s.StartsWith("party ")));
         }
 
