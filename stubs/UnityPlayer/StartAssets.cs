@@ -956,7 +956,7 @@ namespace UnityPlayer
         // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("enemy_b", "maul") })
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw") })
             {
                 var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
                 Set(skill, "m_ZoomIn", false); // presented in line
@@ -1077,6 +1077,11 @@ namespace UnityPlayer
                 Loaded(button);
             }));
             Set(bar, "m_skillSelectionBhv", skillSelection);
+            // The pass button beside the skills, shown on a hero's turn: a click passes it.
+            GameObject pass = Child(bar.gameObject, "PassTurnButton");
+            pass.AddComponent<RectTransform>();
+            pass.AddComponent<Button>();
+            Set(skillSelection, "m_passTurnButtonBhv", pass.AddComponent<PassTurnButtonBhv>());
             Loaded(installer);
         }
 
@@ -1351,8 +1356,9 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Biome(BiomeType.VALLEY_INTRO), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
+            RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -1495,6 +1501,44 @@ namespace UnityPlayer
             Set(biome, "m_lightingContainerRef", new[] { new AssetReferenceT<Assets.Code.Rendering.Lighting.EnvironmentLightingContainer>(lighting.name) });
             Serialized(biome);
             return biome;
+        }
+
+        // ---- Road ambush (issue 29): the battle the map places on the first region's road ----
+
+        // The first region's ambush: one on the road from hero select to the inn (the boss select's row skipped: no party is picked yet).
+        private static BiomeData Ambushes(BiomeData biome)
+        {
+            var ambushes = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
+            Set(ambushes, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
+            Set(ambushes, "m_startingRowsToSkip", 1);
+            Set(ambushes, "m_endingRowsToSkip", 1); // not the inn's road on to the region's end
+            Set(biome, "m_ambushGenData", ambushes);
+            return biome;
+        }
+
+        // The ambush's road event (its row ships in Excel/roadside_ambush.RoadEvent.csv), under the first region's label: a trigger
+        // across the road whose top is the road's height, the road event the coach drives into, and the battle it starts, rolled
+        // from the road's battle table (Excel/combat.Group.csv) and fought in the road's arena.
+        private static void RegisterAmbush()
+        {
+            GameObject prefab = Player.CreatePrefab("roadside_ambush", go =>
+            {
+                BoxCollider trigger = go.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
+                trigger.center = new Vector3(0f, -0.5f, 0f);
+                trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
+                var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
+                Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                // Placed on the road's centre line (of the spawn locations, whose flags are bit i for location i), so its trigger
+                // spans the whole road wherever on it the coach drives: at a side, it would cover only that half of the road.
+                Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
+                var combat = go.AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
+                Set(combat, "m_battleConfigurationTableId", "road_fights");
+                Set(combat, "m_combatArenaBgOverride", "combat_arena_road");
+                Set(combat, "m_combatSource", new SelectionCombatSource(CombatSource.AMBUSH));
+                Loaded(go);
+            });
+            StandInCatalog.Register("RoadEvents/roadside_ambush.prefab", prefab, "ENV_" + BiomeType.VALLEY_INTRO.GetName(), "BaseGame");
         }
 
         // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank
