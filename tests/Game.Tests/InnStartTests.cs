@@ -23,7 +23,6 @@ using Assets.Code.Utils.Serialization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
-using Keys = UnityEngine.InputSystem.Key;
 
 namespace Game.Tests.Start
 {
@@ -88,54 +87,31 @@ namespace Game.Tests.Start
         }
     }
 
-    // A player on the first run: new game, W held to drive, the boss picked at the start stop, four heroes at hero select, each
-    // enter-node screen entered, the road's ambush fought and its loot taken; at the inn it closes the region's results, then as
-    // the option says: notes the bonus, gold and save ("inn"), waits for the continued inn ("continue"), picks the next region and
-    // embarks ("next region"), ends the run ("run end", "altar"), or opens the store, notes the inventory's filter and the gold,
-    // and buys the store's item ("store"); at the altar it opens the upgrades, holds the milestone until it is bought, embarks and
-    // confirms leaving with candles left over.
-    public class InnPlayer : StartedPlayer
+    // The run player on the first run, through the road's ambush to the inn (or, with "continue", back into it from the menu);
+    // at the inn it closes the region's results, then as the option says: notes the bonus, gold and save ("inn"), waits for the
+    // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
+    // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
+    // upgrades, holds the milestone until it is bought, embarks and confirms leaving with candles left over.
+    public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
-        private int m_menuStep, m_wait, m_innStep, m_altarStep, m_drivingFrames;
-        private GameModeType m_mode;
-        private bool m_bossOpen, m_bossChosen, m_picked, m_embarked;
+        private int m_innStep, m_altarStep;
+        private bool m_embarked;
 
         // The next region is embarked on to drive in it, or to drive on to its hero story stop.
         private bool NextRegion => m_goal == "next region" || m_goal == "hero story";
 
-        protected virtual void Update()
+        protected override string MenuButton => m_goal == "continue" ? "continueButton" : "newGameButton";
+
+        protected override void InMode(GameModeType mode)
         {
-            if (m_wait > 0) { m_wait--; return; }
-            if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
-            GameModeType mode = GameModeMgr.CurrentMode;
-            if (mode != m_mode && mode != GameModeType.MAIN_MENU && mode != GameModeType.CINEMATIC) Seen.Add("mode " + (m_mode = mode).GetName());
-            if (mode == GameModeType.MAIN_MENU) Menu();
-            else if (mode == GameModeType.DRIVING) Drive();
-            else if (mode == GameModeType.HERO_SELECT && m_altarStep > 0) Application.Quit();
-            else if (mode == GameModeType.HERO_SELECT) HeroSelect();
-            else if (mode == GameModeType.INN) Inn();
+            if (mode == GameModeType.INN) Inn();
             else if (mode == GameModeType.EMBARK && !m_embarked) { Click(FindObjectOfType<EmbarkUiBhv>().transform.Find("mouseEmbarkBtn")); m_embarked = true; }
             else if (mode == GameModeType.ALTAR_OF_HOPE) Altar();
-            // The ambush on the road to the inn: the battle fought through, its loot taken.
-            else if (mode == GameModeType.COMBAT && Assets.Code.Combat.CombatBhv.HasInstance()) TakeTurn("strike");
-            else if (mode == GameModeType.RESULTS && Time.frameCount % 10 == 0) TakeAllLoot();
         }
 
-        private void Menu()
+        protected override void Drive()
         {
-            var screen = FindObjectOfType<MainMenuUiScreenBhv>();
-            switch (m_menuStep++)
-            {
-                case 0: if (!CreateFirstProfile(screen.transform)) m_menuStep--; break;
-                case 1: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
-                case 2: Click(screen.transform.Find(m_goal == "continue" ? "continueButton" : "newGameButton")); break;
-            }
-        }
-
-        private void Drive()
-        {
-            CommonUiBhv ui = CommonUiBhv.Instance;
             if (m_embarked || m_innStep == 5)
             {
                 if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());
@@ -143,48 +119,16 @@ namespace Game.Tests.Start
                 if (m_goal != "altar" && m_goal != "hero story") Application.Quit();
                 m_innStep = 6;
                 m_embarked = false;
-                m_bossOpen = m_bossChosen = false;
                 m_drivingFrames = 0;
             }
-            if (ui.IsBossSelectActive)
-            {
-                // Seen open one frame, the boss offered is picked and confirmed the next.
-                Key(Keys.W, false);
-                if (m_bossChosen) return;
-                if (m_bossOpen)
-                {
-                    Transform boss = FindObjectOfType<BossSelectWidgetBhv>().transform;
-                    foreach (Transform option in boss.Find("Options"))
-                        if (option.gameObject.activeSelf) Click(option);
-                    Click(boss.Find("ContinueButton"));
-                    m_bossChosen = true;
-                }
-                m_bossOpen = true;
-                return;
-            }
-            if (ui.IsEnterNodeScreenActive)
-            {
-                Key(Keys.W, false);
-                Click(FindObjectOfType<EnterNodeScreenWidgetBhv>().transform.Find("EnterButton"));
-                m_wait = 10;
-                return;
-            }
-            // The player looks before driving off: a stop the stagecoach stands at opens its screen first.
-            if (++m_drivingFrames > 60) Key(Keys.W, true);
+            base.Drive();
         }
 
-        private void HeroSelect()
+        // The next run's hero select, after the altar: the run ends there.
+        protected override void HeroSelect()
         {
-            if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
-            {
-                Key(Keys.Escape, true);
-                Key(Keys.Escape, false);
-                m_wait = 10;
-                return;
-            }
-            if (m_picked) return;
-            PickParty();
-            m_picked = true;
+            if (m_altarStep > 0) Application.Quit();
+            else base.HeroSelect();
         }
 
         private void Inn()

@@ -4,11 +4,9 @@ using Assets.Code.Game;
 using Assets.Code.Game.Events;
 using Assets.Code.Run;
 using Assets.Code.UI.Managers;
-using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
-using Keys = UnityEngine.InputSystem.Key;
 
 namespace Game.Tests.Start
 {
@@ -51,86 +49,28 @@ namespace Game.Tests.Start
         }
     }
 
-    // A player on the first run: past the menu's first-profile panel and disclaimer, new game; in DRIVING it holds W to
-    // drive, picks the boss the boss select offers and continues, enters the hero select stop, double-clicks four heroes
-    // into the party and confirms it, then drives on (into the road's battle). It notes each mode entered, each stop reached
-    // and what it sees.
-    public class RoadPlayer : StartedPlayer
+    // The run player on the first run, as far as the road's battle: it notes each stop reached, the boss select open, the boss
+    // chosen and the enter-node screen, and the party once driving on with it; it quits where the option says, at the next stop
+    // after hero select, or in COMBAT.
+    public class RoadPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
-        private int m_menuStep;
-        private int m_wait;
-        private GameModeType m_mode;
-        private bool m_bossOpen, m_bossChosen, m_enterOpen, m_picked;
-        private int m_drivingFrames;
 
         private void Awake()
         {
             EventManager.AddListener<EventReachedNode>(evt => Seen.Add("reached " + evt.m_NodeType.GetName()));
         }
 
-        protected virtual void Update()
+        protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING || mode == GameModeType.HERO_SELECT || mode == GameModeType.COMBAT;
+
+        protected override void Entered(GameModeType mode)
         {
-            if (m_wait > 0) { m_wait--; return; }
-            if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
-            if (GameModeMgr.CurrentMode != m_mode && (GameModeMgr.CurrentMode == GameModeType.DRIVING || GameModeMgr.CurrentMode == GameModeType.HERO_SELECT || GameModeMgr.CurrentMode == GameModeType.COMBAT))
-            {
-                m_mode = GameModeMgr.CurrentMode;
-                Seen.Add("mode " + m_mode.GetName());
-                if (m_mode == GameModeType.COMBAT) Application.Quit();
-            }
-            if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU) Menu();
-            else if (GameModeMgr.CurrentMode == GameModeType.DRIVING) Drive();
-            else if (GameModeMgr.CurrentMode == GameModeType.HERO_SELECT) HeroSelect();
+            base.Entered(mode);
+            if (mode == GameModeType.COMBAT) Application.Quit();
         }
 
-        private void Menu()
+        protected override void Drive()
         {
-            var screen = FindObjectOfType<MainMenuUiScreenBhv>();
-            switch (m_menuStep++)
-            {
-                case 0: if (!CreateFirstProfile(screen.transform)) m_menuStep--; break;
-                case 1: Click(screen.transform.Find("disclaimerDirector/DisclaimerButton")); break;
-                case 2: Click(screen.transform.Find("newGameButton")); break;
-            }
-        }
-
-        private void Drive()
-        {
-            CommonUiBhv ui = CommonUiBhv.Instance;
-            if (!m_bossOpen && ui.IsBossSelectActive)
-            {
-                m_bossOpen = true;
-                Key(Keys.W, false);
-                Seen.Add("boss select open");
-                if (m_goal == "start stop") Application.Quit();
-                return;
-            }
-            if (m_bossOpen && !m_bossChosen)
-            {
-                Transform boss = FindObjectOfType<Assets.Code.UI.Widgets.BossSelectWidgetBhv>().transform;
-                foreach (Transform option in boss.Find("Options"))
-                    if (option.gameObject.activeSelf) Click(option);
-                Click(boss.Find("ContinueButton"));
-                m_bossChosen = true;
-                return;
-            }
-            if (m_bossChosen && m_bossOpen)
-            {
-                if (ui.IsBossSelectActive) return;
-                m_bossOpen = false;
-                Seen.Add("boss " + RunBhv.Instance.RunManager.Boss.m_Id);
-                Seen.Add("boss select closed");
-                if (m_goal == "boss") { Application.Quit(); return; }
-            }
-            if (!m_enterOpen && ui.IsEnterNodeScreenActive)
-            {
-                m_enterOpen = true;
-                Key(Keys.W, false);
-                Seen.Add("enter node screen open");
-                Click(FindObjectOfType<Assets.Code.UI.Widgets.EnterNodeScreenWidgetBhv>().transform.Find("EnterButton"));
-                return;
-            }
             if (m_picked && Seen.Count > 0 && Seen[^1].StartsWith("reached ") && !Seen[^1].EndsWith("HeroSelect"))
             {
                 Application.Quit();
@@ -138,29 +78,37 @@ namespace Game.Tests.Start
             }
             if (m_picked && !Seen.Contains("party " + Party()))
                 Seen.Add("party " + Party());
-            // The player looks before driving off: a stop the stagecoach stands at opens its screen first.
-            if (!ui.IsBossSelectActive && !ui.IsEnterNodeScreenActive && ++m_drivingFrames > 60) Key(Keys.W, true);
+            base.Drive();
         }
 
-        private void HeroSelect()
+        protected override void BossSelectOpen()
         {
-            CommonUiBhv ui = CommonUiBhv.Instance;
-            if (ui.IsTutorialArchiveDisplaying)
+            Seen.Add("boss select open");
+            if (m_goal == "start stop") Application.Quit();
+        }
+
+        protected override bool BossChosen()
+        {
+            Seen.Add("boss " + RunBhv.Instance.RunManager.Boss.m_Id);
+            Seen.Add("boss select closed");
+            if (m_goal == "boss") Application.Quit();
+            return m_goal == "boss";
+        }
+
+        protected override void EnterNodeScreenOpen()
+        {
+            if (!Seen.Contains("enter node screen open")) Seen.Add("enter node screen open");
+        }
+
+        protected override void HeroSelect()
+        {
+            if (m_goal == "tutorial" && CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
             {
-                if (m_goal == "tutorial")
-                {
-                    // The tutorial the screen shows is marked viewed.
-                    foreach (var viewed in Assets.Code.Tutorial.TutorialMgr.Instance.SaveInstance.ViewedTutorials) Seen.Add("tutorial shown " + viewed.GetName());
-                    Application.Quit();
-                    return;
-                }
-                Click(FindObjectOfType<Assets.Code.UI.Widgets.TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
-                m_wait = 10;
-                return;
+                // The tutorial the screen shows is marked viewed.
+                foreach (var viewed in Assets.Code.Tutorial.TutorialMgr.Instance.SaveInstance.ViewedTutorials) Seen.Add("tutorial shown " + viewed.GetName());
+                Application.Quit();
             }
-            if (m_picked) return;
-            PickParty();
-            m_picked = true;
+            else base.HeroSelect();
         }
 
         private static string Party()
