@@ -82,7 +82,7 @@ namespace Game.Tests.Start
             }
         }
 
-        private void Fight()
+        protected override void Fight()
         {
             CombatBhv combat = CombatBhv.Instance;
             if (!m_listening)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Code.Campaign;
 using Assets.Code.Events;
 using Assets.Code.Game;
@@ -63,11 +64,8 @@ namespace Game.Tests.Start
 
         protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING || mode == GameModeType.HERO_SELECT || mode == GameModeType.COMBAT;
 
-        protected override void Entered(GameModeType mode)
-        {
-            base.Entered(mode);
-            if (mode == GameModeType.COMBAT) Application.Quit();
-        }
+        // The road's battle: the run stops there.
+        protected override void Fight() => Application.Quit();
 
         protected override void Drive()
         {
@@ -111,12 +109,6 @@ namespace Game.Tests.Start
             else base.HeroSelect();
         }
 
-        private static string Party()
-        {
-            var names = new System.Collections.Generic.List<string>();
-            foreach (var actor in CampaignBhv.Instance.Roster.GetPartyActors()) names.Add(actor.ActorDataId);
-            names.Sort();
-            return string.Join(",", names);
-        }
+        private static string Party() => string.Join(",", CampaignBhv.Instance.Roster.GetPartyActors().Select(a => a.ActorDataId).OrderBy(n => n));
     }
 }
