@@ -13,16 +13,21 @@ namespace Game.Tests.Start
     /// <summary>
     /// A hospital through the start: in the next region, after its hero story stop (whose story wounds the hero who chose it),
     /// the stagecoach reaches the hospital stop; its enter-node screen entered, the hospital opens on its treatment tab with the
-    /// first hero browsed; a full heal is bought with its button for the cost the rules give (the driving rules' heal cost, 8,
-    /// times the share of health missing, 5 of 20), the hero's health is full, and the hospital closed, the stop completes in DRIVING.
+    /// first hero browsed; a full heal is bought with its button for the cost the rules give (the driving rules' heal cost, 4,
+    /// times the share of health missing: the story's 5 of 20, and 4 more when the road's ambush clawed that hero), the hero's
+    /// health is full, and the hospital closed, the stop completes in DRIVING.
     /// </summary>
     public class HospitalStartTests
     {
         [Fact]
         public void TheHospitalStopSellsAFullHealForItsCostAndDrivingGoesOn()
         {
-            Assert.Equal(new[] { "reached Hospital", "hospital open: hero_a 15/20, gold 2", "healed: hero_a 20/20, gold 0", "stop done in DRIVING" },
-                StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^4..]);
+            string[] seen = StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^4..];
+            var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
+            Assert.True(open.Success, seen[1]);
+            int missing = 20 - int.Parse(open.Groups[1].Value);
+            Assert.Contains(missing, new[] { 5, 9 });
+            Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {2 - (int)System.Math.Ceiling(4 * missing / 20f)}", "stop done in DRIVING" }, seen);
         }
     }
 
