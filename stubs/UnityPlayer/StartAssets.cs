@@ -730,11 +730,43 @@ namespace UnityPlayer
                 var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
                 Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
                 actor.m_StartingCombatSkills.Add(strike);
+                StoryPortraits(actor, hero);
                 StandInCatalog.Register($"Assets/Resources/Actors/{hero}.asset", actor, BaseGameLabel);
                 StandInCatalog.Register($"Assets/Resources/Paths/{hero}.asset", Named(ScriptableObject.CreateInstance<ResourceActorPath>(), hero), BaseGameLabel);
             }
             StandInCatalog.RegisterScene("hero_select");
             Player.RegisterScene("hero_select", BuildHeroSelect);
+        }
+
+        // ---- Run logs: what the runs' logs show missing (story portraits, rank slides, the loot screen's transitions) ----
+
+        // A hero's portraits on the story screens (its story choices and its hero story's intro): blank sprites.
+        private static void StoryPortraits(ResourceActor actor, string hero)
+        {
+            foreach (string field in new[] { "m_StoryPortraitReferenceSprite", "m_StoryPortraitGlowReferenceSprite", "m_StoryPortraitHighlightReferenceSprite", "m_HeroStoryPortrait" })
+            {
+                string address = $"Actors/{hero}{field.Substring(1)}.png";
+                StandInCatalog.Register(address, Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), hero + field.Substring(1)), address);
+                Set(actor, field, new AssetReferenceSprite(address));
+            }
+        }
+
+        // An actor's slide to a new rank in a battle, forward or back: one plain curve each (its data asks for at least one).
+        private static void RankCurves(CombatActorBhv actor)
+        {
+            foreach (string curves in new[] { "m_ChangeRankForwardCurves", "m_ChangeRankBackCurves" })
+                Set(actor, curves, new List<AnimationCurve> { AnimationCurve.Linear(0, 0, 0.25f, 1) });
+        }
+
+        // The loot screen's transitions of a looted item's icon and background: blank timelines.
+        private static void LootTransitions(LootScreenWidgetBhv loot)
+        {
+            foreach (string transition in new[] { "m_lootItemTransitionTimeline", "m_lootBackgroundTransitionTimeline" })
+            {
+                string address = $"UI/Loot/{transition.Substring(2)}.playable";
+                StandInCatalog.Register(address, Timeline(transition.Substring(2)), address);
+                Set(loot, transition, new Assets.Code.Animation.TimelineReference(address));
+            }
         }
 
         // The actor every model is built on: its default collider, and its character root where the art is placed.
@@ -745,7 +777,7 @@ namespace UnityPlayer
             Set(actor.GetComponent<ActorBhv>(), "m_PlaceholderMesh", Child(actor, "Placeholder")); // shown until the art has loaded
             actor.AddComponent<PlayableDirector>(); // plays the actor's skill timelines
             actor.AddComponent<TweenPosition>();
-            actor.AddComponent<CombatActorBhv>(); // its part in a battle, with the move its zoom in tweens
+            RankCurves(actor.AddComponent<CombatActorBhv>()); // its part in a battle, with the move its zoom in tweens
         });
 
         // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
@@ -1184,7 +1216,7 @@ namespace UnityPlayer
             Parts(loot, "m_inventoryInTimeline", "m_inventoryInOnOpenTimeline", "m_inventoryOutTimeline", "m_loopingTimeline", "m_masteryPointTextObj", "m_torchGainTextObj", "m_coachStatGainTextObj",
                 "m_hudButtons", "m_questCenterImage", "m_titleCanvas", "m_titleText", "m_takeAllBtnMask", "m_takeAllBtnSheen");
             Set(loot, "m_unlockedSkillsPool", Pool(Child(go, "UnlockedSkills"), "UnlockedSkill"));
-            foreach (string transition in new[] { "m_lootItemTransitionTimeline", "m_lootBackgroundTransitionTimeline" }) Set(loot, transition, new Assets.Code.Animation.TimelineReference("")); // none set
+            LootTransitions(loot);
             var controller = go.AddComponent<Assets.Code.UI.Controllers.LootUiControllerBhv>();
             Set(loot, "m_lootController", controller);
             Set(controller, "m_screenBhv", screen);
