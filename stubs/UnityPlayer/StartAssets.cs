@@ -1388,11 +1388,12 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
-            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
+                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
-            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM },
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
         }
 
@@ -1757,8 +1758,11 @@ namespace UnityPlayer
         {
             StandInCatalog.RegisterScene("inn");
             Player.RegisterScene("inn", BuildInn);
-            StandInCatalog.RegisterScene(NextRegionEmbark);
-            Player.RegisterScene(NextRegionEmbark, BuildEmbark);
+            foreach (string embark in new[] { NextRegionEmbark, "embark_forest", "embark_city", "embark_coast" })
+            {
+                StandInCatalog.RegisterScene(embark);
+                Player.RegisterScene(embark, BuildEmbark);
+            }
             StandInCatalog.RegisterScene("altar_of_hope");
             Player.RegisterScene("altar_of_hope", BuildAltarOfHope);
             StandInCatalog.RegisterScene("hero_story_intro");
@@ -2014,6 +2018,16 @@ namespace UnityPlayer
             return HospitalRegion(HeroStoryRegion(biome));
         }
 
+        // The other typical regions the first inn offers beside Farm (each its own stops), started at a plain stop, each
+        // with its embark scene.
+        private static BiomeData TypicalRegion(BiomeData biome)
+        {
+            Set(biome, "m_embarkScene", new AssetReference("embark_" + biome.name.ToLowerInvariant()));
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
+            return biome;
+        }
+
         // The embark scene: the party's spawn places, the embark controller (its intro, and its outro whose signal ends the
         // embark) and its UI with the embark button.
         private static void BuildEmbark()
@@ -2084,7 +2098,7 @@ namespace UnityPlayer
 
             // The sub-screens and their buttons.
             GameObject results = SubScreen<SubScreenBiomeResultsBhv>("BiomeResults");
-            GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => BiomeChoiceCard(Child(screen.gameObject, "Choice0")));
+            GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => { for (int i = 0; i < 4; i++) BiomeChoiceCard(Child(screen.gameObject, "Choice" + i)); });
             GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
             GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
             GameObject store = SubScreen<InnStoreUiBhv>("Store", InnStoreScreen);

@@ -99,7 +99,11 @@ namespace Game.Tests.Start
         private bool m_embarked;
 
         // The next region is embarked on to drive in it, or to drive on to its hero story stop.
-        private bool NextRegion => m_goal == "next region" || m_goal == "hero story";
+        protected virtual bool NextRegion => m_goal == "next region" || m_goal == "hero story";
+
+        // The region picked among the inn's choices, and whether the player drives on in it.
+        protected virtual string Region => "Farm";
+        protected virtual bool DrivesOn => m_goal == "altar" || m_goal == "hero story";
 
         protected override string MenuButton => m_goal == "continue" ? "continueButton" : "newGameButton";
 
@@ -116,7 +120,7 @@ namespace Game.Tests.Start
             {
                 if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());
                 else Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
-                if (m_goal != "altar" && m_goal != "hero story") Application.Quit();
+                if (!DrivesOn) Application.Quit();
                 m_innStep = 6;
                 m_embarked = false;
                 m_drivingFrames = 0;
@@ -169,7 +173,8 @@ namespace Game.Tests.Start
                 case 3 when NextRegion:
                     var choice = FindObjectOfType<SubScreenBiomeChoiceBhv>();
                     if (choice == null || choice.IsAnimating) return;
-                    Click(choice.transform.Find("Choice0"));
+                    int card = InnBhv.Instance.GetBiomeChoices().ToList().FindIndex(c => c.m_BiomeGenerationData.GetBiomeType().GetName() == Region);
+                    Click(choice.transform.Find("Choice" + card));
                     m_innStep++;
                     break;
                 case 3 when m_goal is "store" or "rest":
