@@ -546,6 +546,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                StageCoachScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -695,6 +696,15 @@ namespace UnityPlayer
             // The binding the key bindings panel lets the player change, with the id the asset keeps for it across starts.
             defaults.AddAction("ProfileButton", InputActionType.Button).AddBinding(new InputBinding("<Keyboard>/tab") { id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("ProfileButton"))) });
             defaults.AddAction("PauseMenu", InputActionType.Button, "<Keyboard>/escape");
+            // What a keyboard player presses besides: the sheets, tabs, heroes and panels, the stops' and screens' actions, the
+            // combat skills by number, and the modifiers held (SplitStack takes one of a stack while shift is held).
+            foreach (var (action, key) in new[] { ("CharacterSheet", "c"), ("Inventory", "i"), ("Relationships", "r"), ("StageCoach", "v"), ("TokenReferenceView", "t"),
+                ("MoreInfo", "x"), ("Rename", "n"), ("NextTab", "e"), ("PrevTab", "q"), ("NextActor", "rightBracket"), ("PrevActor", "leftBracket"),
+                ("CycleLeftPanel", "comma"), ("CycleRightPanel", "period"), ("Interact", "f"), ("Embark", "g"), ("HeroSelectEmbark", "g"), ("PathPanel", "p"),
+                ("Discard", "delete"), ("SplitStack", "leftShift"), ("Skip", "space"), ("PatchNotesLeftPage", "leftArrow"), ("PatchNotesRightPage", "rightArrow"),
+                ("Minimap", "m"), ("BiomePanel", "b"), ("SkipTurn", "y"), ("TakeAllLoot", "o"), ("UIShiftModifier", "leftShift"), ("UIControlModifier", "leftCtrl"),
+                ("UIAltModifier", "leftAlt"), ("CombatSkill1", "1"), ("CombatSkill2", "2"), ("CombatSkill3", "3"), ("CombatSkill4", "4"), ("CombatSkill5", "5") })
+                defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
@@ -1751,6 +1761,68 @@ namespace UnityPlayer
             }));
         }
 
+        // ---- Stagecoach (issue 35): the stagecoach screen the StageCoach key opens in DRIVING, its slots and rename ----
+
+        // The driving stagecoach screen: a slot container for each slot type (general, trophy, pet, flame), one upgrade slot a coach
+        // slot, the coach's name field wired to its rename handlers, the stats' tooltips, the repair button template and its
+        // containers, the tabs and info section; blank art. Also the confirmation an unequippable item asks for.
+        private static void StageCoachScreens(CommonUiBhv common)
+        {
+            Set(common, "m_stagecoachUnequippableItemConfirmationPrefab", ConfirmationDialog());
+            // The coach's upgrade (Excel/stagecoach.Group.csv) as the inventories show it, and the upgrades' background.
+            InnStoreItem("iron_plating");
+            StandInCatalog.Register("Items/Backgrounds/stage_coach_upgrade.prefab", Player.CreatePrefab("stage_coach_upgrade_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+            Set(common, "m_stageCoachDrivingPrefab", Player.CreatePrefab("StageCoachDriving", go =>
+            {
+                go.AddComponent<RectTransform>();
+                var sheet = go.AddComponent<StageCoachConfigUiBhv>();
+                Parts(sheet, "m_DataContextBhv", "m_baseCanvasGroup", "m_scSkinButton", "m_cargoTooltip", "m_scoutChanceTooltip", "m_coachNameInputLabel", "m_coachSkinCycleButton",
+                    "m_repairButtonObj", "m_armorRepairBtnContainer", "m_wheelRepairBtnContainer", "m_infoSectionCanvasGroup", "m_tabGroup", "m_infoSectionContainer", "m_coachItemContainer",
+                    "m_repairTabNotification");
+                ((GameObject)Get(sheet, "m_repairButtonObj")).AddComponent<RunValueTransactionButtonBhv>();
+                // The controller's tabs at the inn: the coach's items, and its repairs.
+                Type tab = typeof(Assets.Code.UI.TabGroupBhv).GetNestedType("TabPageAssociation", BindingFlags.NonPublic);
+                var tabs = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(tab));
+                foreach (GameObject page in new[] { (GameObject)Get(sheet, "m_coachItemContainer"), Child(go, "Repairs") })
+                {
+                    object association = Activator.CreateInstance(tab, true);
+                    Set(association, "page", page);
+                    tabs.Add(association);
+                }
+                Set(Get(sheet, "m_tabGroup"), "m_tabs", tabs);
+                var name = (TMP_InputField)Get(sheet, "m_coachNameInputLabel");
+                Player.AddPersistentListener(name.onSelect, sheet.OnEdittingName);
+                Player.AddPersistentListener(name.onDeselect, sheet.OnNameDeselect);
+                Player.AddPersistentListener(name.onEndEdit, sheet.OnEditNameComplete);
+                foreach (var (field, slot) in new[] { ("m_generalSlots", Assets.Code.Item.ItemSlotType.GENERAL), ("m_trophySlots", Assets.Code.Item.ItemSlotType.TROPHY),
+                    ("m_petSlots", Assets.Code.Item.ItemSlotType.PET), ("m_flameSlot", Assets.Code.Item.ItemSlotType.FLAME) })
+                {
+                    GameObject container = UiChild(go, field.Substring(2));
+                    var slots = container.AddComponent<Assets.Code.UI.Items.InventoryItemContainerStageCoachUpgradeBhv>();
+                    Set(slots, "m_slotType", new Assets.Code.Item.SelectionItemSlotType(slot));
+                    Parts(slots, "m_containerRect", "m_pooledListBhv");
+                    GameObjectPoolBhv pool = Child(container, "Slots").AddComponent<GameObjectPoolBhv>();
+                    Set(slots, "m_gameObjectPoolBhv", pool);
+                    pool.prefab = Player.CreatePrefab("CoachSlot", item =>
+                    {
+                        item.AddComponent<RectTransform>();
+                        item.AddComponent<CanvasGroup>();
+                        item.AddComponent<ItemTooltipBhv>();
+                        var upgrade = item.AddComponent<Assets.Code.UI.Items.InventoryItemStageCoachUpgradeBhv>();
+                        Set(upgrade, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                        item.AddComponent<DataContextBhv>();
+                        Parts(upgrade, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable", "m_highlightImg", "m_emptyGlow",
+                            "m_emptyTooltipBhv", "m_unequippableTooltip", "m_equipNotification", "m_lockedTooltip");
+                        item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                        Loaded(item);
+                    });
+                    Set(sheet, field, slots);
+                }
+                Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, sheet.HandleCloseButton);
+                Loaded(go);
+            }));
+        }
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -2252,8 +2324,25 @@ namespace UnityPlayer
             return shape;
         }
 
-        // The pause menu the common UI opens in a run: its screen, and its main menu button wired to the controller (it asks to confirm).
-        private static void DrivingCommonUi(CommonUiBhv commonUi) => Set(commonUi, "m_pauseMenuPrefab", Player.CreatePrefab("PauseMenu", go =>
+        // The pause menu the common UI opens in a run: its screen, and its main menu and exit game buttons wired to the controller
+        // (each asks to confirm; the exit's dialog declined quits); and the language warning screen (its title, scrolled text).
+        private static void DrivingCommonUi(CommonUiBhv commonUi)
+        {
+            Set(commonUi, "m_abandonRunExitGameConfirmationPrefab", ConfirmationDialog());
+            Set(commonUi, "m_languageWarningPrefab", Player.CreatePrefab("LanguageWarning", go =>
+            {
+                go.AddComponent<UiScreenBhv>();
+                go.AddComponent<DataContextBhv>();
+                ScrollRect scroll = UiChild(go, "Scroll").AddComponent<ScrollRect>();
+                scroll.content = UiChild(scroll.gameObject, "Content").GetComponent<RectTransform>();
+                scroll.content.gameObject.AddComponent<TextMeshProUGUI>();
+                scroll.content.gameObject.AddComponent<ContentSizeFitter>();
+                Loaded(go);
+            }));
+            DrivingPauseMenu(commonUi);
+        }
+
+        private static void DrivingPauseMenu(CommonUiBhv commonUi) => Set(commonUi, "m_pauseMenuPrefab", Player.CreatePrefab("PauseMenu", go =>
         {
             go.AddComponent<UiScreenBhv>();
             go.AddComponent<DataContextBhv>();
@@ -2262,6 +2351,7 @@ namespace UnityPlayer
             Set(pause, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
             Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
             Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
+            Player.AddPersistentListener(((GameObject)Get(pause, "m_exitGameButton")).AddComponent<Button>().onClick, pause.ButtonExitApplication);
             Loaded(go);
         }));
 
