@@ -29,6 +29,35 @@ namespace Game.Tests.Start
             Assert.Contains(missing, new[] { 5, 9 });
             Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {2 - (int)System.Math.Ceiling(4 * missing / 20f)}", "stop done in DRIVING" }, seen);
         }
+
+        // The party browser moved on by its key: with hero_b first in the party, the hospital opens on hero_b; CycleLeftPanel browses
+        // to the second hero, hero_a (wounded by its story), whom the full heal then heals.
+        [Fact]
+        public void TheHospitalsPartyBrowserHealsTheSecondHeroBrowsedToByItsKey()
+        {
+            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story")[^4..];
+            var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
+            Assert.True(open.Success, seen[1]);
+            int missing = 20 - int.Parse(open.Groups[1].Value);
+            Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {2 - (int)System.Math.Ceiling(4 * missing / 20f)}", "stop done in DRIVING" }, seen);
+        }
+    }
+
+    // The hospital player with hero_b picked first, so hero_a (whom the story wounds) is the party's second hero: at the hospital
+    // it presses CycleLeftPanel (the comma), whose handler browses the party browser to the next hero, before the heal.
+    public class HospitalBrowsePlayer : HospitalPlayer
+    {
+        private int m_browse;
+
+        protected override int FirstPicked => 1;
+
+        protected override int Browsed => 1;
+
+        protected override bool Browse()
+        {
+            Key(UnityEngine.InputSystem.Key.Comma, m_browse == 0);
+            return m_browse++ < 2;
+        }
     }
 
     // The hero story's player, driving on after the story; at the hospital it notes the browsed hero's health and the gold, clicks
@@ -59,15 +88,25 @@ namespace Game.Tests.Start
             Transform hospital = screen.transform;
             switch (m_step++)
             {
-                case 0: Seen.Add("hospital open: " + Hero()); Click(hospital.Find("fullHealBtn")); break;
+                case 0:
+                    if (Browse()) { m_step--; break; }
+                    Seen.Add("hospital open: " + Hero());
+                    Click(hospital.Find("fullHealBtn"));
+                    break;
                 case 1: Seen.Add("healed: " + Hero()); Click(hospital.Find("CloseButton")); break;
             }
         }
 
-        // The first party hero (the one the hospital browses first): its health and the party's gold.
-        private static string Hero()
+        // True while the player browses the hospital's party on (none: the first party hero, whom the hospital browses first).
+        protected virtual bool Browse() => false;
+
+        // The party hero browsed to (its place in the party).
+        protected virtual int Browsed => 0;
+
+        // The browsed hero: its health and the party's gold.
+        private string Hero()
         {
-            ActorInstance hero = Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()[0];
+            ActorInstance hero = Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()[Browsed];
             return $"{hero.ActorDataId} {hero.HpRounded}/{hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}";
         }
     }
