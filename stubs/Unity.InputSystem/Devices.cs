@@ -8,6 +8,7 @@ namespace UnityEngine.InputSystem
     public enum Key
     {
         None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8, Tab, W, A, S, D, UpArrow,
+        G, T, V, J, Y, B, F, P, L, K, E, N, DownArrow, Backquote, Slash, Backslash, F9, F10,
     }
 
     public class InputDevice : InputControl

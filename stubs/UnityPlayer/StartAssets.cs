@@ -548,6 +548,7 @@ namespace UnityPlayer
                 HospitalScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
+                DebugScreens(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
                 MainMenuScreens(s);
             });
@@ -698,6 +699,7 @@ namespace UnityPlayer
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
+            ConsoleActions(defaults);
             return asset;
         }
 
@@ -1752,6 +1754,83 @@ namespace UnityPlayer
             }));
         }
 
+        // ---- Cheats, console, debug screens (issue 43): what -allowEditorPrefs (with enable_cheats in the editor prefs file) and
+        // -consoleEnabled reach: the console's keys, the pause menu's cheat buttons, cheat menu and debug achievement screen, and the
+        // debug screens the cheats open ----
+
+        // The developer console's actions, in the map that is always on: F9 shows or hides it, F10 clears it.
+        private static void ConsoleActions(InputActionMap defaults)
+        {
+            defaults.AddAction(CommonUiBhv.INPUT_ACTION_TOGGLE_CONSOLE, InputActionType.Button, "<Keyboard>/f9");
+            defaults.AddAction(CommonUiBhv.INPUT_ACTION_CONSOLE_CLEAR, InputActionType.Button, "<Keyboard>/f10");
+        }
+
+        // The pause menu's cheat buttons (shown while cheats are on), each wired to its handler; the cheat menu one opens (a button
+        // made from its template for each cheat hotkey) and the debug achievement screen.
+        private static void CheatButtons(Assets.Code.UI.Controllers.PauseMenuUiControllerBhv pause)
+        {
+            GameObject buttons = (GameObject)Get(pause, "m_cheatButtons");
+            foreach (var (name, handler) in new (string, UnityAction)[] { ("CheatMenuButton", pause.ButtonShowCheatMenu), ("AchievementsButton", pause.CheatButtonAchievementsScreen),
+                ("SkipToInnButton", pause.CheatButtonSkipToInn), ("SkipToAltarOfHopeButton", pause.CheatButtonSkipToAltarOfHope), ("SkipToHeroSelectButton", pause.CheatButtonSkipToHeroSelect),
+                ("AddTrophyButton", pause.CheatButtonAddTrophy), ("AddCandlesButton", pause.CheatAddCandles), ("RevealRegionButton", pause.CheatRevealRegionWatchtower),
+                ("GiveLotsOfStuffButton", pause.CheatButtonGiveLotsOfStuff), ("FrameTimingsButton", pause.CheatButtonFrameTimings) })
+                PersistentButton(buttons, name, handler);
+            foreach (var (name, handler, delta) in new (string, UnityAction<int>, int)[] { ("AddArmorButton", pause.CheatButtonChangeStageCoachArmor, 1), ("RemoveArmorButton", pause.CheatButtonChangeStageCoachArmor, -1),
+                ("AddWheelButton", pause.CheatButtonChangeStageCoachWheels, 1), ("RemoveWheelButton", pause.CheatButtonChangeStageCoachWheels, -1) })
+                Player.AddPersistentListener(Child(buttons, name).AddComponent<Button>().onClick, handler, delta);
+            Set(pause, "m_cheatMenuScreen", Player.CreatePrefab("DebugCheatMenu", go =>
+            {
+                go.AddComponent<RectTransform>();
+                go.AddComponent<UiScreenBhv>();
+                DebugCheatMenuUiBhv menu = go.AddComponent<DebugCheatMenuUiBhv>();
+                Set(menu, "m_Container", UiChild(go, "Container").GetComponent<RectTransform>());
+                Set(menu, "m_Template", Player.CreatePrefab("CheatButton", button => { button.AddComponent<RectTransform>(); button.AddComponent<Button>(); }));
+                Loaded(go);
+            }));
+            Set(pause, "m_debugAchievementScreenPrefab", DebugScreen<DebugAchievementsWidgetBhv>("DebugAchievements"));
+        }
+
+        // The common UI's debug screens: the audio player (its paged list of voice events), the actor editor (its dropdowns, its
+        // modifier labels and a row per affinity of a hero with the other three), the tooltip test screen and the party builder.
+        private static void DebugScreens(CommonUiBhv common)
+        {
+            Set(common, "m_debugAudioPlayerPrefab", DebugScreen<DebugAudioPlayerWidgetBhv>("DebugAudioPlayer", (player, go) =>
+            {
+                var list = go.AddComponent<PagedListWidgetBhv>();
+                GameObject layout = UiChild(go, "List");
+                layout.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 400);
+                Set(list, "m_layoutGroup", layout.AddComponent<VerticalLayoutGroup>());
+                Set(list, "m_gameObjectPoolBhv", Pool(go, "Event"));
+                ((GameObjectPoolBhv)Get(list, "m_gameObjectPoolBhv")).prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 40);
+                Set(list, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Set(player, "m_pagedListWidgetBhv", list);
+            }));
+            Set(common, "m_debugCombatActorEditorPrefab", DebugScreen<DebugCombatActorEditorWindowBhv>("DebugActorEditor", (editor, go) =>
+            {
+                foreach (string dropdown in new[] { "m_actorDropdown", "m_tokenDropdown", "m_dotDropdown", "m_buffDropdown", "m_quirkDropdown", "m_combatItemDropdown" })
+                    Set(editor, dropdown, Dropdown(go, dropdown.Substring(2)));
+                Objects(editor, "m_healthModLabel", "m_stressModLabel");
+                var affinities = new List<GameObject>();
+                for (int i = 0; i < 3; i++)
+                {
+                    var row = Child(go, "Affinity" + i).AddComponent<Assets.Code.UI.DebugActorEditorAffinityInputBhv>();
+                    Objects(row, "m_classLabel", "m_inputField");
+                    affinities.Add(row.gameObject);
+                }
+                Set(editor, "m_affinities", affinities);
+            }));
+        }
+
+        // A debug screen: its screen and widget, with what the widget reads.
+        private static GameObject DebugScreen<T>(string name, Action<T, GameObject> fill = null) where T : Component => Player.CreatePrefab(name, go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<UiScreenBhv>();
+            T widget = go.AddComponent<T>();
+            fill?.Invoke(widget, go);
+            Loaded(go);
+        });
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -2276,6 +2355,7 @@ namespace UnityPlayer
             Set(pause, "m_dataContextBhv", go.GetComponent<DataContextBhv>());
             Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
             Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
+            CheatButtons(pause);
             Loaded(go);
         }));
 
