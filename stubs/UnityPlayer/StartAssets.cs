@@ -316,6 +316,7 @@ namespace UnityPlayer
             PersistentButton(go, "CreditsButton", options.ButtonCredits);
             PersistentButton(go, "FeedbackButton", options.ButtonFeedback);
             PersistentButton(go, "BackButton", options.TryCloseScreen);
+            DebugOptionButtons(options, go);
             Loaded(go);
         });
 
@@ -491,7 +492,7 @@ namespace UnityPlayer
             System<TooltipCanvasUiBhv>((s, go) =>
             {
                 foreach (var (container, element) in new[] { ("m_tooltipContainer", typeof(TooltipCanvasElementBhv)), ("m_skillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)),
-                    ("m_upgradeSkillTooltipContainer", typeof(SkillTooltipCanvasElementBhv)), ("m_rewardLinkedTooltipContainer", typeof(RewardLinkedTooltipCanvasElement)) })
+                    ("m_upgradeSkillTooltipContainer", typeof(UpgradeSkillTooltipCanvasElementBhv)), ("m_rewardLinkedTooltipContainer", typeof(RewardLinkedTooltipCanvasElement)) })
                 {
                     Transform holder = Child(go, container.Substring(2)).transform;
                     GameObjectPoolBhv pool = holder.gameObject.AddComponent<GameObjectPoolBhv>();
@@ -1791,7 +1792,8 @@ namespace UnityPlayer
         }
 
         // The common UI's debug screens: the audio player (its paged list of voice events), the actor editor (its dropdowns, its
-        // modifier labels and a row per affinity of a hero with the other three), the tooltip test screen and the party builder.
+        // modifier labels and a row per affinity of a hero with the other three), and the tooltip test screen (an entry, with its
+        // tooltip, for each item and each roster hero's skill and path; the quirk columns and a blank sprite atlas).
         private static void DebugScreens(CommonUiBhv common)
         {
             Set(common, "m_debugAudioPlayerPrefab", DebugScreen<DebugAudioPlayerWidgetBhv>("DebugAudioPlayer", (player, go) =>
@@ -1819,7 +1821,21 @@ namespace UnityPlayer
                 }
                 Set(editor, "m_affinities", affinities);
             }));
+            Set(common, "m_debugTooltipScreenPrefab", DebugScreen<Assets.Code.UI.DebugTooltipTestScreenWidgetBhv>("DebugTooltipTest", (screen, go) =>
+            {
+                var test = go.AddComponent<TooltipAtlasTestScene>();
+                Set(screen, "m_tooltipTestComponent", test);
+                Objects(test, "m_pathParent", "m_quirkParentLeft", "m_quirkParentRight", "m_itemParent", "m_skillsParent", "m_spriteAtlasText");
+                Set(test, "m_spriteAtlas", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
+                Set(test, "m_itemObj", Player.CreatePrefab("Item", item => { Objects(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_itemIcon", "m_itemTooltipBhv", "m_hoverOverlay"); Loaded(item); }));
+                Set(test, "m_skillsObj", Player.CreatePrefab("Skill", skill => { skill.AddComponent<DataContextBhv>(); Objects(skill.AddComponent<CharacterSheetSkillButtonBhv>(), "m_notificationIcon", "m_upgradeTooltipBhv", "m_OverlaySelectedImage", "m_OverlayHoveredImage"); Loaded(skill); }));
+                Set(test, "m_pathObj", Player.CreatePrefab("Path", path => { path.AddComponent<DataContextBhv>(); path.AddComponent<TextTooltipBhv>(); Loaded(path); }));
+            }));
         }
+
+        // The options menu's debug buttons (shown with editor prefs on): the tooltip test screen's.
+        private static void DebugOptionButtons(OptionsMenuUiBhv options, GameObject go) =>
+            Set(options, "m_debugButtons", new List<GameObject> { PersistentButton(go, "TooltipTestButton", options.OnTooltipTestButton).gameObject });
 
         // A debug screen: its screen and widget, with what the widget reads.
         private static GameObject DebugScreen<T>(string name, Action<T, GameObject> fill = null) where T : Component => Player.CreatePrefab(name, go =>

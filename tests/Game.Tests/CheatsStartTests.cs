@@ -34,7 +34,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING", "shift+G: gold +10", "F9: console shown", "F9: console hidden",
+                    "exit code 0", "quit", "options: tooltip test screen, 9 items, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING", "shift+G: gold +10", "F9: console shown", "F9: console hidden",
                     "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
                 }, StartHarness.Run<CheatsPlayer>(folder));
             }
@@ -51,7 +51,30 @@ namespace Game.Tests.Start
     // cheat, opens the debug achievement screen and quits.
     public class CheatsPlayer : RunPlayer
     {
-        private int m_step, m_frames, m_gold;
+        private int m_step, m_frames, m_gold, m_menu;
+
+        // The main menu's settings first: its debug button opens the tooltip test screen; both are closed (Backspace) before new game.
+        protected override string MenuButton => "buttonsGO/SettingsButton";
+
+        protected override void Update()
+        {
+            base.Update();
+            if (m_menu > 3 || GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || FindObjectOfType<OptionsMenuUiBhv>() == null && m_menu == 0) return;
+            var tooltips = FindObjectOfType<Assets.Code.UI.DebugTooltipTestScreenWidgetBhv>();
+            switch (m_menu++)
+            {
+                case 0: Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("TooltipTestButton")); break;
+                case 1:
+                    if (tooltips != null) Seen.Add($"options: tooltip test screen, {tooltips.transform.Find("itemParent").childCount} items, {tooltips.transform.Find("skillsParent").childCount} skills, {tooltips.transform.Find("pathParent").childCount} paths");
+                    Key(Keys.Backspace, true);
+                    break;
+                case 2: Key(Keys.Backspace, false); break;
+                case 3:
+                    if (tooltips == null && FindObjectOfType<OptionsMenuUiBhv>() == null) Click(FindObjectOfType<MainMenuUiScreenBhv>().transform.Find("newGameButton"));
+                    else { Key(Keys.Backspace, true); m_menu = 2; }
+                    break;
+            }
+        }
 
         protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING || mode == GameModeType.HERO_SELECT;
 
