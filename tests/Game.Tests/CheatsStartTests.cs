@@ -17,7 +17,8 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Cheats and the developer console, as a player started with -allowEditorPrefs (an editor prefs file turning cheats on)
-    /// and -consoleEnabled reaches them: in DRIVING the cheat hotkeys and the console's key, and the pause menu's cheat buttons.
+    /// and -consoleEnabled reaches them: the options' debug button at the main menu, in DRIVING the cheat hotkeys and the
+    /// console's key, and the pause menu's cheat buttons.
     /// </summary>
     public class CheatsStartTests
     {
@@ -25,7 +26,7 @@ namespace Game.Tests.Start
         public void CheatHotkeysTheConsoleKeyAndThePauseMenusCheatsWorkInARunStartedWithEditorPrefsAndTheConsole()
         {
             string folder = StartHarness.NewFolder();
-            // The process's command line, as the game reads it (Environment.GetCommandLineArgs).
+            // The game reads its switches from the process's command line (Environment.GetCommandLineArgs): set for the run, then put back.
             FieldInfo commandLine = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic);
             object started = commandLine.GetValue(null);
             try
@@ -34,8 +35,8 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, 9 items, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING", "shift+G: gold +10", "F9: console shown", "F9: console hidden",
-                    "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
+                    "exit code 0", "quit", "options: tooltip test screen, 9 items, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
+                    "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
                 }, StartHarness.Run<CheatsPlayer>(folder));
             }
             finally
@@ -46,9 +47,10 @@ namespace Game.Tests.Start
         }
     }
 
-    // A run player who, once the party is picked and the run drives on, presses the cheat hotkeys and the console's key, then
-    // opens the pause menu (Escape, until the screens the cheats opened have gone back) and its cheat menu, clicks its AddGold
-    // cheat, opens the debug achievement screen and quits.
+    // A run player who first opens the main menu's settings and their tooltip test button, then starts a new game; once the party
+    // is picked and the run drives on, presses the cheat hotkeys (shift+G, P, alt+J) and the console's key (F9, twice), then opens
+    // the pause menu (Escape, until the screens the cheats opened have gone back), the debug achievement screen and the cheat menu,
+    // clicks its AddGold cheat and quits.
     public class CheatsPlayer : RunPlayer
     {
         private int m_step, m_frames, m_gold, m_menu;
