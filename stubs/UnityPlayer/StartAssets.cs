@@ -1389,7 +1389,7 @@ namespace UnityPlayer
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
-                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
+                TypicalRegion(Biome(BiomeType.FOREST)), CityRegion(TypicalRegion(Biome(BiomeType.CITY))), TypicalRegion(Biome(BiomeType.COAST)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
@@ -1660,6 +1660,7 @@ namespace UnityPlayer
             for (int i = 0; i < 4; i++) buttons.Add(StoryChoiceButton(Child(go, "Choice" + i)));
             Set(story, "m_StoryChoiceButtons", buttons);
             Set(story, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            StoryTorchAndDoom(story);
             Loaded(go);
         }));
 
@@ -1750,6 +1751,43 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // ---- City stories (issue 39): City's story stops (cultist, assist, resist, cosmic), one a row before its inn ----
+
+        // City's stops: a row for each of its four story stops (no caches), the order its generation rolls.
+        private static BiomeData CityRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(6, 6));
+            object limits = Get(nodes, "m_biomeNodeLimits");
+            Set(limits, "m_caches", new Assets.Code.Math.RangeI(0, 0));
+            foreach (string stories in new[] { "m_storiesCultist", "m_storiesAssist", "m_storiesResist", "m_storiesCosmic" }) Set(limits, stories, new Assets.Code.Math.RangeI(1, 1));
+            return biome;
+        }
+
+        // The story screen's torch (shown but in hero stories) and doom meter (shown in resist and cultist stories): their parts,
+        // blank art.
+        private static void StoryTorchAndDoom(StoryScreenBhv story)
+        {
+            Component torch = (Component)Get(story, "m_TorchBhv");
+            torch.gameObject.AddComponent<CanvasGroup>();
+            Parts(torch, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj",
+                "m_baseRunVfxLoop", "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+            Objects((Component)Get(story, "m_doomMeterBhv"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
+        }
+
+        // A City story stop on its node tile: its enter-node screen, then a story of its type drawn by the tag its rows carry.
+        private static void CityStoryStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            Assets.Code.Story.StoryType story = type == Assets.Code.Map.Generation.NodeType.STORY_CULTIST ? Assets.Code.Story.StoryType.CULTIST
+                : type == Assets.Code.Map.Generation.NodeType.STORY_ASSIST ? Assets.Code.Story.StoryType.ASSISTANCE
+                : type == Assets.Code.Map.Generation.NodeType.STORY_RESIST ? Assets.Code.Story.StoryType.RESISTANCE
+                : type == Assets.Code.Map.Generation.NodeType.STORY_COSMIC ? Assets.Code.Story.StoryType.COSMIC : null;
+            if (story == null) return;
+            var trigger = Child(tile, "Story").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+            Set(trigger, "m_StoryType", new Assets.Code.Story.SelectionStoryType(story));
+            Set(trigger, "m_StoryTags", new List<string> { "city_" + story.GetName().ToLowerInvariant() });
         }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
@@ -2199,7 +2237,8 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL,
+                Assets.Code.Map.Generation.NodeType.STORY_CULTIST, Assets.Code.Map.Generation.NodeType.STORY_ASSIST, Assets.Code.Map.Generation.NodeType.STORY_RESIST, Assets.Code.Map.Generation.NodeType.STORY_COSMIC })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -2207,6 +2246,7 @@ namespace UnityPlayer
                     InnStop(node, tile.gameObject);
                     StoryStop(node, tile.gameObject);
                     HospitalStop(node, tile.gameObject);
+                    CityStoryStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

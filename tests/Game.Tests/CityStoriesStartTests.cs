@@ -1,0 +1,129 @@
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Game.Events;
+using Assets.Code.Story.Events;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Story;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// City's story stops through the start: the first inn's City card embarks on City, whose rows hold a cultist, an assist,
+    /// a resist and a cosmic story stop (the order its generation rolls). At each the enter-node screen is entered, the story
+    /// screen offers one hero the story of the stop's type (city_stories.Group.csv), held to choose it; its effects fall as
+    /// the story data reads them, and the stop completes in DRIVING.
+    /// </summary>
+    public class CityStoriesStartTests
+    {
+        [Fact]
+        public void ACultistStoryWoundsTheHeroWhoChoosesIt()
+        {
+            var (hero, before, after) = Play("StoryCultist", "Cultist city_cultist");
+            Assert.Equal(before.Select(h => h.Name == hero ? h with { Hp = h.Hp - 3 } : h), after);
+        }
+
+        [Fact]
+        public void AnAssistStoryRaisesTheChoosersMaxHealth()
+        {
+            var (hero, before, after) = Play("StoryAssist", "Assist city_assist");
+            Assert.Equal(before.Select(h => h.Name == hero ? h with { HpMax = h.HpMax + 5 } : h), after);
+        }
+
+        [Fact]
+        public void AResistStoryStressesThePartyHeroes()
+        {
+            var (_, before, after) = Play("StoryResist", "Resist city_resist");
+            Assert.Equal(before.Select(h => h with { Stress = h.Stress + 2 }), after);
+        }
+
+        [Fact]
+        public void ACosmicStoryScorchesThePartyHeroes()
+        {
+            var (_, before, after) = Play("StoryCosmic", "Cosmic city_cosmic");
+            Assert.Equal(before.Select(h => h with { Hp = h.Hp - 1 }), after);
+        }
+
+        // Drives to the stop (the story of its type and tag triggered), chooses its story: the chooser, the party before and after.
+        private static (string, Hero[], Hero[]) Play(string stop, string story)
+        {
+            string[] seen = StartHarness.Run<CityStoryPlayer>(frames: 12000, option: stop);
+            int at = System.Array.IndexOf(seen, "reached " + stop);
+            Assert.True(at > 0 && seen[1] == "quit" && seen.Contains("driving in City"), string.Join("; ", seen));
+            Assert.Equal(new[] { "story " + story, "story screen open" }, seen[(at + 1)..(at + 3)]);
+            Assert.StartsWith("chosen by ", seen[at + 4]);
+            Assert.Equal("stop done in DRIVING", seen[at + 6]);
+            return (seen[at + 4]["chosen by ".Length..], Party(seen[at + 3]), Party(seen[at + 5]));
+        }
+
+        // A noted party: "hero_a 11/20 0, hero_b ...".
+        private static Hero[] Party(string noted) => noted.Split(", ").Select(h => h.Split(' ', '/'))
+            .Select(h => new Hero(h[0], float.Parse(h[1]), float.Parse(h[2]), float.Parse(h[3]))).ToArray();
+
+        private record Hero(string Name, float Hp, float HpMax, float Stress);
+    }
+
+    // The inn's player on to City, driving on through its story stops: at each story screen it notes the party and holds the
+    // button of the hero offered a story until it is chosen, then lets go; once the stop of the type it was given (Option)
+    // completes it notes the party again and quits.
+    public class CityStoryPlayer : InnPlayer
+    {
+        private readonly string m_stop = Option;
+        private StoryChoiceButtonBhv m_held;
+        private bool m_target;
+
+        protected override bool NextRegion => true;
+        protected override string Region => "City";
+        protected override bool DrivesOn => true;
+
+        private void Start()
+        {
+            EventManager.AddListener<EventReachedNode>(evt =>
+            {
+                m_target = evt.m_NodeType.GetName() == m_stop;
+                if (m_target) Seen.Add("reached " + m_stop);
+            });
+            EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
+            {
+                if (!m_target || evt.m_NodeType.GetName() != m_stop) return;
+                Seen.Add(Party());
+                Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
+                Application.Quit();
+            });
+            EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            if (!CommonUiBhv.HasInstance()) return;
+            if (m_held == null && CommonUiBhv.Instance.IsStoryScreenActive)
+            {
+                foreach (StoryChoiceButtonBhv button in FindObjectsOfType<StoryChoiceButtonBhv>())
+                    if (button.Hoverable) m_held = button;
+                if (m_held == null) return;
+                if (m_target)
+                {
+                    Seen.Add("story screen open");
+                    Seen.Add(Party());
+                }
+                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            }
+            else if (m_held != null && !m_held.Hoverable)
+            {
+                // Chosen: the button is let go.
+                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                if (m_target) Seen.Add("chosen by " + Assets.Code.Library.Library<uint, ActorInstance>.Instance.GetLibraryElement(m_held.ActorGuid).ActorDataId);
+                m_held = null;
+            }
+        }
+
+        // The party heroes: health, max health, stress.
+        private static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
+            .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)} {h.Stress}"));
+    }
+}
