@@ -28,17 +28,18 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void AnAssistStoryRaisesTheChoosersMaxHealth()
+        public void AnAssistStoryHealsThePartyHeroes()
         {
-            var (hero, before, after) = Play("StoryAssist", "Assist city_assist");
-            Assert.Equal(before.Select(h => h.Name == hero ? h with { HpMax = h.HpMax + 5 } : h), after);
+            var (_, before, after) = Play("StoryAssist", "Assist city_assist");
+            Assert.Equal(before.Select(h => h with { Hp = System.Math.Min(h.Hp + 2, h.HpMax) }), after);
         }
 
+        // The buff's 5 more max health: the hero's health keeps its share of it (rounded, ties up).
         [Fact]
-        public void AResistStoryStressesThePartyHeroes()
+        public void AResistStoryRaisesTheChoosersMaxHealth()
         {
-            var (_, before, after) = Play("StoryResist", "Resist city_resist");
-            Assert.Equal(before.Select(h => h with { Stress = h.Stress + 2 }), after);
+            var (hero, before, after) = Play("StoryResist", "Resist city_resist");
+            Assert.Equal(before.Select(h => h.Name == hero ? h with { Hp = System.MathF.Floor(h.Hp * (h.HpMax + 5) / h.HpMax + .5f), HpMax = h.HpMax + 5 } : h), after);
         }
 
         [Fact]
@@ -60,11 +61,11 @@ namespace Game.Tests.Start
             return (seen[at + 4]["chosen by ".Length..], Party(seen[at + 3]), Party(seen[at + 5]));
         }
 
-        // A noted party: "hero_a 11/20 0, hero_b ...".
+        // A noted party: "hero_a 11/20, hero_b ...".
         private static Hero[] Party(string noted) => noted.Split(", ").Select(h => h.Split(' ', '/'))
-            .Select(h => new Hero(h[0], float.Parse(h[1]), float.Parse(h[2]), float.Parse(h[3]))).ToArray();
+            .Select(h => new Hero(h[0], float.Parse(h[1]), float.Parse(h[2]))).ToArray();
 
-        private record Hero(string Name, float Hp, float HpMax, float Stress);
+        private record Hero(string Name, float Hp, float HpMax);
     }
 
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party and holds the
@@ -100,7 +101,14 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (!CommonUiBhv.HasInstance()) return;
+            if (m_wait > 0 || !CommonUiBhv.HasInstance()) return;
+            if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
+            {
+                // The encounter's tutorial, shown a second into the choice (it pauses the game): closed.
+                Click(FindObjectOfType<Assets.Code.UI.Widgets.TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
+                m_wait = 10;
+                return;
+            }
             if (m_held == null && CommonUiBhv.Instance.IsStoryScreenActive)
             {
                 foreach (StoryChoiceButtonBhv button in FindObjectsOfType<StoryChoiceButtonBhv>())
@@ -122,8 +130,8 @@ namespace Game.Tests.Start
             }
         }
 
-        // The party heroes: health, max health, stress.
+        // The party heroes: health, max health.
         private static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
-            .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)} {h.Stress}"));
+            .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)}"));
     }
 }
