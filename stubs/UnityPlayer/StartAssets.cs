@@ -546,6 +546,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                CoastScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1389,7 +1390,7 @@ namespace UnityPlayer
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
-                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
+                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), CoastRegion(TypicalRegion(Biome(BiomeType.COAST))) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
@@ -1751,6 +1752,68 @@ namespace UnityPlayer
                 Loaded(go);
             }));
         }
+
+        // ---- Coast battle stops (issue 38): dungeons, guardian, creature den and warlord in Coast's rows, their battles, the dungeon's confirmation ----
+
+        // Coast's rows between its plain start and its inn: two dungeons, a guardian, a creature den and a warlord, one a row (no cache).
+        private static BiomeData CoastRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(7, 7));
+            object limits = Get(nodes, "m_biomeNodeLimits");
+            foreach (var (field, count) in new[] { ("m_caches", 0), ("m_dungeon", 2), ("m_guardians", 1), ("m_creatureDen", 1), ("m_warlord", 1) })
+                Set(limits, field, new Assets.Code.Math.RangeI(count, count));
+            return biome;
+        }
+
+        // A battle stop on its node tile. The dungeon, guardian and warlord: the dungeon's enter-node screen, then the battle rolled
+        // from the stop's table (coast_dungeons, coast_guardians, coast_warlords) in the road's arena. The creature den: a story
+        // (drawn by the tag creature_den) whose choice starts its battle.
+        private static void CoastStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type == Assets.Code.Map.Generation.NodeType.CREATURE_DEN)
+            {
+                var den = Child(tile, "Den").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+                Set(den, "m_StoryType", new Assets.Code.Story.SelectionStoryType(Assets.Code.Story.StoryType.CREATURE_DEN));
+                Set(den, "m_StoryTags", new List<string> { "creature_den" });
+                Set(den, "m_combatArenaBgOverride", "combat_arena_road");
+                return;
+            }
+            CombatSource source = new[] { CombatSource.DUNGEON, CombatSource.GUARDIAN, CombatSource.WARLORD }.FirstOrDefault(s => s.m_NodeType == type);
+            if (source == null) return;
+            Child(tile, "Entrance").AddComponent<Assets.Code.Map.Triggers.TriggerDungeonBhv>();
+            var combat = Child(tile, "Battle").AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
+            Set(combat, "m_TriggerOrder", 1);
+            Set(combat, "m_battleConfigurationTableId", "coast_" + source.GetName() + "s");
+            Set(combat, "m_combatArenaBgOverride", "combat_arena_road");
+            Set(combat, "m_combatSource", new SelectionCombatSource(source));
+        }
+
+        // The dungeon's confirmation between a dungeon's battles: the party's ribbons, the looted and upcoming rewards, the
+        // continue and decline buttons.
+        private static void CoastScreens(CommonUiBhv common) => Set(common, "m_dungeonConfirmationPrefab", Player.CreatePrefab("DungeonConfirmation", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var dialog = go.AddComponent<DungeonConfirmationDialogBhv>();
+            Set(dialog, "m_screenBhv", screen);
+            Parts(dialog, "m_dataContextBhv", "m_lootedItemsContainer", "m_upcomingItemsContainer", "m_scrollRect", "m_titleText", "m_descText", "m_continueButton", "m_declineBtn", "m_heroRibbonContainer");
+            Player.AddPersistentListener(((GameObject)Get(dialog, "m_continueButton")).AddComponent<Button>().onClick, dialog.OnConfirm);
+            Player.AddPersistentListener(((GameObject)Get(dialog, "m_declineBtn")).AddComponent<Button>().onClick, dialog.OnDecline);
+            Objects((Component)Get(dialog, "m_heroRibbonContainer"), "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
+            Set(Get(dialog, "m_heroRibbonContainer"), "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
+                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+            GameObjectPoolBhv rewards = Child(go, "Rewards").AddComponent<GameObjectPoolBhv>();
+            rewards.prefab = Player.CreatePrefab("RewardItem", item =>
+            {
+                item.AddComponent<RectTransform>();
+                item.AddComponent<DataContextBhv>();
+                Parts(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_itemTooltipBhv", "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_qtyObj", "m_hoverOverlay");
+                Loaded(item);
+            });
+            Set(dialog, "m_rewardItemPool", rewards);
+            Loaded(go);
+        }));
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
@@ -2199,7 +2262,8 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL,
+                Assets.Code.Map.Generation.NodeType.DUNGEON, Assets.Code.Map.Generation.NodeType.GUARDIAN, Assets.Code.Map.Generation.NodeType.CREATURE_DEN, Assets.Code.Map.Generation.NodeType.WARLORD })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -2207,6 +2271,7 @@ namespace UnityPlayer
                     InnStop(node, tile.gameObject);
                     StoryStop(node, tile.gameObject);
                     HospitalStop(node, tile.gameObject);
+                    CoastStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

@@ -1,0 +1,152 @@
+using System.Linq;
+using Assets.Code.Combat;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Game.Events;
+using Assets.Code.Map.Generation;
+using Assets.Code.Run;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Story;
+using Assets.Code.Utils;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// Coast's battle stops through the start: a run driven from the menu through the first region to its inn, Coast chosen
+    /// there and driven in; its generation places two dungeons, a guardian, a creature den and a warlord in its rows. At each,
+    /// the stop's screen is entered, its battle (the stop's table, or the den's story choice) is fought and won, the results
+    /// hand out the stop's loot table and DRIVING returns. The first dungeon's confirmation to go deeper is declined (its
+    /// results follow, the party stays outside), the second's accepted (its deeper battle is fought, then the results).
+    /// One run serves the four tests; each checks its stop's lines.
+    /// </summary>
+    public class CoastBattlesStartTests : IClassFixture<CoastBattlesStartTests.CoastRun>
+    {
+        public class CoastRun
+        {
+            public readonly string[] Seen = StartHarness.Run<CoastPlayer>(frames: 30000);
+            public CoastRun() => System.IO.File.WriteAllLines("/tmp/h38_seen.txt", Seen); // DEBUG
+        }
+
+        private readonly CoastRun m_run;
+
+        public CoastBattlesStartTests(CoastRun run) => m_run = run;
+
+        private string[] Lines(string stop) => m_run.Seen.Where(s => s.StartsWith(stop + ":")).Select(s => s.Substring(stop.Length + 2)).ToArray();
+
+        [Fact]
+        public void TheFirstDungeonsConfirmationDeclinedEndsItAfterOneBattleTheSecondsAcceptedFightsTheDeeperOne()
+        {
+            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation declined", "mode RESULTS", "loot gold +1", "done in DRIVING" }, Lines("Dungeon 1"));
+            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation accepted", "battle coast_dungeon_deep", "won", "mode RESULTS", "loot gold +3", "done in DRIVING" }, Lines("Dungeon 2"));
+        }
+
+        [Fact]
+        public void TheGuardiansBattleIsWonAndItsLootTaken()
+        {
+            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +3", "done in DRIVING" }, Lines("Guardian"));
+        }
+
+        [Fact]
+        public void TheCreatureDensStoryChoiceStartsItsBattleWhoseStoryLootIsTaken()
+        {
+            Assert.Equal(new[] { "entered", "story chosen", "battle coast_den", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, Lines("CreatureDen"));
+        }
+
+        [Fact]
+        public void TheWarlordsBattleIsWonAndItsLootTaken()
+        {
+            Assert.Equal(new[] { "entered", "battle coast_warlord", "won", "mode RESULTS", "loot gold +5", "done in DRIVING" }, Lines("Warlord"));
+        }
+    }
+
+    // The inn's player on to Coast, driving on into its stops. At each battle stop it notes (prefixed by the stop) the enter-node
+    // screen entered, each battle, its end, the dungeon's confirmation (declined at the first dungeon, accepted at the second),
+    // the results with the gold the loot gave, and the stop's end; at the den's story screen it holds the first offered choice.
+    // It quits once Coast's five battle stops are done.
+    public class CoastPlayer : InnPlayer
+    {
+        protected override bool NextRegion => true;
+        protected override string Region => "Coast";
+        protected override bool DrivesOn => true;
+
+        private string m_stop, m_battle;
+        private int m_dungeons, m_done, m_gold = -1;
+        private StoryChoiceButtonBhv m_held;
+        private bool m_released, m_confirming;
+
+        private void Start()
+        {
+            EventManager.AddListener<EventReachedNode>(e =>
+            {
+                if (e.m_NodeType != NodeType.DUNGEON && e.m_NodeType != NodeType.GUARDIAN && e.m_NodeType != NodeType.CREATURE_DEN && e.m_NodeType != NodeType.WARLORD) return;
+                m_stop = e.m_NodeType == NodeType.DUNGEON ? "Dungeon " + ++m_dungeons : e.m_NodeType.GetName();
+                m_battle = null;
+                m_held = null;
+                m_released = false;
+            });
+            EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
+            EventManager.AddListener<EventExecuteNodeCompleted>(e =>
+            {
+                if (m_stop == null) return;
+                Note("done in " + GameModeMgr.CurrentMode.GetName());
+                m_stop = null;
+                if (++m_done == 5) Application.Quit();
+            });
+        }
+
+        private void Note(string line)
+        {
+            if (m_stop != null) Seen.Add(m_stop + ": " + line);
+        }
+
+        protected override void EnterNodeScreenOpen() => Note("entered");
+
+        protected override void Update()
+        {
+            base.Update();
+            if (m_stop == null || !Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            // Each battle of the stop as it begins (a dungeon's deeper battle in the same mode).
+            if (mode == GameModeType.COMBAT && CombatBhv.HasInstance())
+            {
+                CombatScenarioData scenario = RunBhv.Instance.CombatScenarioData;
+                string battle = scenario.CurrentBattleConfiguration.m_Id + scenario.CurrentBattleConfigurationIndex;
+                if (battle != m_battle) Note("battle " + scenario.CurrentBattleConfiguration.m_Id);
+                m_battle = battle;
+            }
+            // The results: the gold before the loot is taken, and the gold the loot gave once the loot screen is gone.
+            if (mode == GameModeType.RESULTS)
+            {
+                bool loot = FindObjectOfType<Assets.Code.UI.Controllers.LootUiControllerBhv>() != null;
+                if (loot && m_gold < 0) { Note("mode RESULTS"); m_gold = RunBhv.Instance.PlayerInventory.GetGoldQty(); }
+                if (!loot && m_gold >= 0) { Note("loot gold +" + (RunBhv.Instance.PlayerInventory.GetGoldQty() - m_gold)); m_gold = -1; }
+            }
+            // The dungeon's confirmation between its battles: declined at the first dungeon, accepted at the second.
+            if (mode == GameModeType.COMBAT && CommonUiBhv.Instance.IsDungeonConfirmationDialogActive())
+            {
+                if (m_confirming) return;
+                m_confirming = true;
+                bool accept = m_stop == "Dungeon 2";
+                Note(accept ? "confirmation accepted" : "confirmation declined");
+                Click(FindObjectOfType<DungeonConfirmationDialogBhv>().transform.Find(accept ? "continueButton" : "declineBtn"));
+            }
+            else m_confirming = false;
+            // The den's story screen: the first choice offered held until chosen, then let go.
+            if (m_held == null && CommonUiBhv.Instance.IsStoryScreenActive)
+            {
+                m_held = FindObjectsOfType<StoryChoiceButtonBhv>().FirstOrDefault(b => b.Hoverable);
+                if (m_held != null) ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            }
+            else if (m_held != null && !m_released && !m_held.Hoverable)
+            {
+                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                Note("story chosen");
+                m_released = true;
+            }
+        }
+    }
+}
