@@ -1074,7 +1074,7 @@ namespace UnityPlayer
             Parts(battleInfo, "m_DataContextBhv", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector", "m_battleModifierIconGO",
                 "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
                 "m_TransitionTimeline", "m_actorInfosCanvasGroup", "m_battleInfoCanvasGroup", "m_moreInfoButtonPrompts", "m_RoundTooltipBhv", "m_RetreatSpawnPosition");
-            Set(battleInfo, "m_combatsCompletePool", Pool(Child(battleInfo.gameObject, "CombatsComplete"), "CombatComplete"));
+            Set(battleInfo, "m_combatsCompletePool", CombatsComplete(battleInfo.gameObject));
             GameObject torch = Child(battleInfo.gameObject, "Torch"); // hidden until a run shows it
             torch.SetActive(false);
             torch.AddComponent<CanvasGroup>();
@@ -1789,9 +1789,27 @@ namespace UnityPlayer
             Set(combat, "m_combatSource", new SelectionCombatSource(source));
         }
 
+        // The battle info's map of a dungeon's battles: a marker for each (its background, done mark, current mark and icon).
+        private static GameObjectPoolBhv CombatsComplete(GameObject battleInfo)
+        {
+            GameObjectPoolBhv pool = Child(battleInfo, "CombatsComplete").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab("CombatComplete", marker =>
+            {
+                foreach (string part in new[] { "Background", "Done", "Current" }) Child(marker, part);
+                Child(marker, "Icon").AddComponent<Image>();
+            });
+            return pool;
+        }
+
         // The dungeon's confirmation between a dungeon's battles: the party's ribbons, the looted and upcoming rewards, the
-        // continue and decline buttons.
-        private static void CoastScreens(CommonUiBhv common) => Set(common, "m_dungeonConfirmationPrefab", Player.CreatePrefab("DungeonConfirmation", go =>
+        // continue and decline buttons. And the story screen's torch.
+        private static void CoastScreens(CommonUiBhv common)
+        {
+            StoryTorch(common);
+            Set(common, "m_dungeonConfirmationPrefab", DungeonConfirmation());
+        }
+
+        private static GameObject DungeonConfirmation() => Player.CreatePrefab("DungeonConfirmation", go =>
         {
             go.AddComponent<RectTransform>();
             UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
@@ -1813,7 +1831,16 @@ namespace UnityPlayer
             });
             Set(dialog, "m_rewardItemPool", rewards);
             Loaded(go);
-        }));
+        });
+
+        // The story screen's torch, which a creature den's story shows (a hero story hides it): its bars, tooltip and flames.
+        private static void StoryTorch(CommonUiBhv common)
+        {
+            Component torch = (Component)Get(((GameObject)Get(common, "m_storyPrefab")).GetComponent<StoryScreenBhv>(), "m_TorchBhv");
+            Parts(torch, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop",
+                "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+            Loaded(torch.gameObject);
+        }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 

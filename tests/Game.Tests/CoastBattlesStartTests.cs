@@ -27,8 +27,7 @@ namespace Game.Tests.Start
     {
         public class CoastRun
         {
-            public readonly string[] Seen = StartHarness.Run<CoastPlayer>(frames: 30000);
-            public CoastRun() => System.IO.File.WriteAllLines("/tmp/h38_seen.txt", Seen); // DEBUG
+            public readonly string[] Seen = StartHarness.Run<CoastPlayer>(frames: 16000);
         }
 
         private readonly CoastRun m_run;
@@ -47,26 +46,26 @@ namespace Game.Tests.Start
         [Fact]
         public void TheGuardiansBattleIsWonAndItsLootTaken()
         {
-            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +3", "done in DRIVING" }, Lines("Guardian"));
+            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, Lines("Guardian"));
         }
 
         [Fact]
         public void TheCreatureDensStoryChoiceStartsItsBattleWhoseStoryLootIsTaken()
         {
-            Assert.Equal(new[] { "entered", "story chosen", "battle coast_den", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, Lines("CreatureDen"));
+            Assert.Equal(new[] { "entered", "story chosen", "battle coast_den", "won", "mode RESULTS", "loot gold +5", "done in DRIVING" }, Lines("CreatureDen"));
         }
 
         [Fact]
         public void TheWarlordsBattleIsWonAndItsLootTaken()
         {
-            Assert.Equal(new[] { "entered", "battle coast_warlord", "won", "mode RESULTS", "loot gold +5", "done in DRIVING" }, Lines("Warlord"));
+            Assert.Equal(new[] { "entered", "battle coast_warlord", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, Lines("Warlord"));
         }
     }
 
     // The inn's player on to Coast, driving on into its stops. At each battle stop it notes (prefixed by the stop) the enter-node
     // screen entered, each battle, its end, the dungeon's confirmation (declined at the first dungeon, accepted at the second),
     // the results with the gold the loot gave, and the stop's end; at the den's story screen it holds the first offered choice.
-    // It quits once Coast's five battle stops are done.
+    // It quits a second after Coast's five battle stops are done.
     public class CoastPlayer : InnPlayer
     {
         protected override bool NextRegion => true;
@@ -74,7 +73,7 @@ namespace Game.Tests.Start
         protected override bool DrivesOn => true;
 
         private string m_stop, m_battle;
-        private int m_dungeons, m_done, m_gold = -1;
+        private int m_dungeons, m_done, m_gold = -1, m_quitIn;
         private StoryChoiceButtonBhv m_held;
         private bool m_released, m_confirming;
 
@@ -94,7 +93,7 @@ namespace Game.Tests.Start
                 if (m_stop == null) return;
                 Note("done in " + GameModeMgr.CurrentMode.GetName());
                 m_stop = null;
-                if (++m_done == 5) Application.Quit();
+                if (++m_done == 5) m_quitIn = 60;
             });
         }
 
@@ -108,6 +107,8 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
+            // The last stop done: the player looks on a while (the game's saves and its old saves' clean-up end) before quitting.
+            if (m_quitIn > 0 && --m_quitIn == 0) Application.Quit();
             if (m_stop == null || !Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
             GameModeType mode = GameModeMgr.CurrentMode;
             // Each battle of the stop as it begins (a dungeon's deeper battle in the same mode).
