@@ -1815,10 +1815,9 @@ namespace UnityPlayer
             UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
             var dialog = go.AddComponent<DungeonConfirmationDialogBhv>();
             Set(dialog, "m_screenBhv", screen);
-            Parts(dialog, "m_dataContextBhv", "m_lootedItemsContainer", "m_upcomingItemsContainer", "m_scrollRect", "m_titleText", "m_descText", "m_continueButton", "m_declineBtn", "m_heroRibbonContainer");
+            Parts(dialog, "m_lootedItemsContainer", "m_upcomingItemsContainer", "m_scrollRect", "m_titleText", "m_descText", "m_continueButton", "m_declineBtn", "m_heroRibbonContainer");
             Player.AddPersistentListener(((GameObject)Get(dialog, "m_continueButton")).AddComponent<Button>().onClick, dialog.OnConfirm);
             Player.AddPersistentListener(((GameObject)Get(dialog, "m_declineBtn")).AddComponent<Button>().onClick, dialog.OnDecline);
-            Objects((Component)Get(dialog, "m_heroRibbonContainer"), "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
             Set(Get(dialog, "m_heroRibbonContainer"), "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
                 n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
             GameObjectPoolBhv rewards = Child(go, "Rewards").AddComponent<GameObjectPoolBhv>();

@@ -65,7 +65,7 @@ namespace Game.Tests.Start
     // The inn's player on to Coast, driving on into its stops. At each battle stop it notes (prefixed by the stop) the enter-node
     // screen entered, each battle, its end, the dungeon's confirmation (declined at the first dungeon, accepted at the second),
     // the results with the gold the loot gave, and the stop's end; at the den's story screen it holds the first offered choice.
-    // It quits a second after Coast's five battle stops are done.
+    // Once Coast's five battle stops are done, it holds the coach and quits half a second later.
     public class CoastPlayer : InnPlayer
     {
         protected override bool NextRegion => true;
@@ -93,7 +93,7 @@ namespace Game.Tests.Start
                 if (m_stop == null) return;
                 Note("done in " + GameModeMgr.CurrentMode.GetName());
                 m_stop = null;
-                if (++m_done == 5) m_quitIn = 60;
+                if (++m_done == 5) m_quitIn = 30;
             });
         }
 
@@ -104,10 +104,17 @@ namespace Game.Tests.Start
 
         protected override void EnterNodeScreenOpen() => Note("entered");
 
+        // Once the last stop is done, the coach is held where it stands.
+        protected override void Drive()
+        {
+            if (m_quitIn > 0) Key(UnityEngine.InputSystem.Key.W, false);
+            else base.Drive();
+        }
+
         protected override void Update()
         {
             base.Update();
-            // The last stop done: the player looks on a while (the game's saves and its old saves' clean-up end) before quitting.
+            // The last stop done: the player waits a while (the game's save and its old saves' clean-up end) before quitting.
             if (m_quitIn > 0 && --m_quitIn == 0) Application.Quit();
             if (m_stop == null || !Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
             GameModeType mode = GameModeMgr.CurrentMode;
