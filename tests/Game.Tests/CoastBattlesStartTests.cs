@@ -39,8 +39,8 @@ namespace Game.Tests.Start
         [Fact]
         public void TheFirstDungeonsConfirmationDeclinedEndsItAfterOneBattleTheSecondsAcceptedFightsTheDeeperOne()
         {
-            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation declined", "mode RESULTS", "loot gold +1", "done in DRIVING" }, Lines("Dungeon 1"));
-            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation accepted", "battle coast_dungeon_deep", "won", "mode RESULTS", "loot gold +3", "done in DRIVING" }, Lines("Dungeon 2"));
+            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation declined (looted gold 1, upcoming gold 2)", "mode RESULTS", "loot gold +1", "done in DRIVING" }, Lines("Dungeon 1"));
+            Assert.Equal(new[] { "entered", "battle coast_dungeon", "won", "confirmation accepted (looted gold 1, upcoming gold 2)", "battle coast_dungeon_deep", "won", "mode RESULTS", "loot gold +3", "done in DRIVING" }, Lines("Dungeon 2"));
         }
 
         [Fact]
@@ -63,7 +63,8 @@ namespace Game.Tests.Start
     }
 
     // The inn's player on to Coast, driving on into its stops. At each battle stop it notes (prefixed by the stop) the enter-node
-    // screen entered, each battle, its end, the dungeon's confirmation (declined at the first dungeon, accepted at the second),
+    // screen entered, each battle, its end, the dungeon's confirmation with the rewards it lists (declined at the first dungeon,
+    // accepted at the second),
     // the results with the gold the loot gave, and the stop's end; at the den's story screen it holds the first offered choice.
     // Once Coast's five battle stops are done, it holds the coach and quits half a second later.
     public class CoastPlayer : InnPlayer
@@ -104,6 +105,10 @@ namespace Game.Tests.Start
 
         protected override void EnterNodeScreenOpen() => Note("entered");
 
+        // The rewards the dungeon's confirmation lists in one of its containers.
+        private static string Rewards(Transform dialog, string container) => string.Join(", ",
+            dialog.Find(container).GetComponentsInChildren<Assets.Code.UI.Items.UninteractableRewardItemBhv>().Select(r => r.Item.GetItemDefinition().m_id + " " + r.Item.GetQty()));
+
         // Once the last stop is done, the coach is held where it stands.
         protected override void Drive()
         {
@@ -139,8 +144,9 @@ namespace Game.Tests.Start
                 if (m_confirming) return;
                 m_confirming = true;
                 bool accept = m_stop == "Dungeon 2";
-                Note(accept ? "confirmation accepted" : "confirmation declined");
-                Click(FindObjectOfType<DungeonConfirmationDialogBhv>().transform.Find(accept ? "continueButton" : "declineBtn"));
+                Transform dialog = FindObjectOfType<DungeonConfirmationDialogBhv>().transform;
+                Note($"confirmation {(accept ? "accepted" : "declined")} (looted {Rewards(dialog, "lootedItemsContainer")}, upcoming {Rewards(dialog, "upcomingItemsContainer")})");
+                Click(dialog.Find(accept ? "continueButton" : "declineBtn"));
             }
             else m_confirming = false;
             // The den's story screen: the first choice offered held until chosen, then let go.
