@@ -35,7 +35,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, 9 items, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
+                    "exit code 0", "quit", "options: tooltip test screen, every item, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
                 }, StartHarness.Run<CheatsPlayer>(folder));
             }
@@ -67,7 +67,7 @@ namespace Game.Tests.Start
             {
                 case 0: Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("TooltipTestButton")); break;
                 case 1:
-                    if (tooltips != null) Seen.Add($"options: tooltip test screen, {tooltips.transform.Find("itemParent").childCount} items, {tooltips.transform.Find("skillsParent").childCount} skills, {tooltips.transform.Find("pathParent").childCount} paths");
+                    if (tooltips != null) Seen.Add($"options: tooltip test screen, {(tooltips.transform.Find("itemParent").childCount == Assets.Code.Library.Library<string, Assets.Code.Item.ItemDefinition>.Instance.GetLibraryElements().Count ? "every" : "not every")} item, {tooltips.transform.Find("skillsParent").childCount} skills, {tooltips.transform.Find("pathParent").childCount} paths");
                     Key(Keys.Backspace, true);
                     break;
                 case 2: Key(Keys.Backspace, false); break;
