@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8, Tab, W, A, S, D, UpArrow,
+        None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8, Tab, W, A, S, D, UpArrow, E,
     }
 
     public class InputDevice : InputControl

@@ -469,7 +469,8 @@ namespace UnityPlayer
 
         private static void RegisterSystems()
         {
-            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
+            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
+                Parts(s, "m_dataContextBhv", "m_subtitlesTransform", "m_defaultTransform", "m_storyTransform", "m_upperTransform", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); });
             System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));
@@ -553,7 +554,7 @@ namespace UnityPlayer
             });
             System<RulesManager>((s, go) => Set(s, "m_ResourceDatabase", TextDatabase("Rules")));
             System<ReplayDisplayBhv>((s, go) => go.AddComponent<TextMeshProUGUI>());
-            System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); bark.AddComponent<BarkInstanceBhv>(); }).GetComponent<BarkInstanceBhv>()));
+            System<BarkSpawnerSingleton>((s, go) => Set(s, "m_Prefab", Player.CreatePrefab("Bark", bark => { bark.SetActive(false); BarkParts(bark.AddComponent<BarkInstanceBhv>()); }).GetComponent<BarkInstanceBhv>()));
             System<TutorialMgr>((s, go) =>
             {
                 Set(s, "m_tutorialToastPool", Pool(Child(go, "ToastPool"), "Toast"));
@@ -709,7 +710,7 @@ namespace UnityPlayer
         {
             driving.AddAction("Move").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/s").With("Positive", "<Keyboard>/w");
             driving.AddAction("Steering").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
-            foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow") })
+            foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow"), ("Interact", "e") })
                 driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
         }
 
@@ -1129,6 +1130,7 @@ namespace UnityPlayer
             Component stress = (Component)Get(infoBhv, "m_StressBar");
             Parts(stress, "m_root", "m_stressPipContainer");
             Set(stress, "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+            StressPips(stress);
             // The hitbox the player clicks to pick the actor as a skill's target.
             Component hitbox = (Component)Get(infoBhv, "m_characterHitboxBhv");
             hitbox.gameObject.AddComponent<Button>();
@@ -1388,10 +1390,11 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), ValleyRoadEvents(Biome(BiomeType.VALLEY)), NextRegion(Biome(BiomeType.FARM)),
                 TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
             RegisterAmbush();
+            RegisterValleyRoadEvents();
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -1458,6 +1461,7 @@ namespace UnityPlayer
             Objects(ui, "m_doomMeterContainerCanvas"); // raised above the player's inventory while it is open (the hospital opens it)
             foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
+            LootToast((GameObjectPoolBhv)Get(ui, "m_lootToastPool"));
             GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
             biomePanel.AddComponent<RectTransform>();
             biomePanel.AddComponent<VerticalLayoutGroup>();
@@ -1467,6 +1471,7 @@ namespace UnityPlayer
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
                 n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
             Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
+            HeroRibbons(ui, ribbons);
             Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
             Component torch = (Component)Get(ui, "m_stageCoachTorch");
             torch.gameObject.AddComponent<RectTransform>();
@@ -1571,7 +1576,7 @@ namespace UnityPlayer
                 Set(combat, "m_combatSource", new SelectionCombatSource(CombatSource.AMBUSH));
                 Loaded(go);
             });
-            StandInCatalog.Register("RoadEvents/roadside_ambush.prefab", prefab, "ENV_" + BiomeType.VALLEY_INTRO.GetName(), "BaseGame");
+            StandInCatalog.Register("RoadEvents/roadside_ambush.prefab", prefab, "ENV_" + BiomeType.VALLEY_INTRO.GetName(), "ENV_" + BiomeType.VALLEY.GetName(), "BaseGame");
         }
 
         // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank
@@ -1676,6 +1681,7 @@ namespace UnityPlayer
             Child(((Component)Get(button, "m_barkSizeLayoutGroup")).gameObject, "Bark").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<Assets.Code.UI.TextEffects.TextTypewriterEffectBhv>();
             Component status = (Component)Get(button, "m_statusBars");
             Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+            StressPips((Component)Get(status, "m_stressBar"));
             Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill");
             Component affinity = (Component)Get(button, "m_affinityChangeUI");
             affinity.gameObject.AddComponent<DataContextBhv>();
@@ -1729,6 +1735,7 @@ namespace UnityPlayer
                 Set(hospital, "m_partyBrowser", browser.AddComponent<PartyBrowserBhv>());
                 Component status = (Component)Get(hospital, "m_statusBarsBhv");
                 Objects(status, "m_DataContextBhv", "m_healthLabelGO", "m_healthBar", "m_stressBar");
+                StressPips((Component)Get(status, "m_stressBar"));
                 Objects((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill");
                 var tabs = new[] { Child(go, "TreatmentTab").AddComponent<Button>(), Child(go, "TherapyTab").AddComponent<Button>(), Child(go, "PharmacyTab").AddComponent<Button>() };
                 Player.AddPersistentListener(tabs[0].onClick, hospital.OnHealingOpen);
@@ -1750,6 +1757,119 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // ---- Valley's road events (issue 41): a roadside shrine taken by its key, banter between the heroes, the heroes' ribbons ----
+
+        // Valley's roads (every run after the first, from its Altar of Hope stop to its inn): the road's ambush on the first road
+        // (after hero select the driving HUD, the heroes' ribbons among it, shows again once a battle's results are left), then on
+        // the road to the inn two banters and a shrine (an object road event).
+        private static BiomeData ValleyRoadEvents(BiomeData biome)
+        {
+            foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 0, 2), ("m_banterGenData", 2, 1, 1), ("m_objectGenData", 1, 1, 1) })
+            {
+                var data = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
+                Set(data, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
+                Set(data, "m_qtyConstant", qty);
+                Set(data, "m_startingRowsToSkip", startRowsToSkip);
+                Set(data, "m_endingRowsToSkip", endingRowsToSkip);
+                Set(biome, events, data);
+            }
+            return biome;
+        }
+
+        // Valley's road events (their rows ship in Excel/wayside_shrine.RoadEvent.csv and road_banter.RoadEvent.csv), under its
+        // label: each a trigger across the road on its centre line, as the ambush's. The shrine waits for the Interact key while the
+        // coach is in it, then gives its loot, hurts and stresses the party, burns the torch and queues Valley's lore narration;
+        // the banter rolls the heroes' banter (an affinity tick trigger or the next act-out).
+        private static void RegisterValleyRoadEvents()
+        {
+            foreach (string id in new[] { "wayside_shrine", "road_banter" })
+            {
+                GameObject prefab = Player.CreatePrefab(id, go =>
+                {
+                    BoxCollider trigger = go.AddComponent<BoxCollider>();
+                    trigger.isTrigger = true;
+                    trigger.center = new Vector3(0f, -0.5f, 0f);
+                    trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
+                    var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
+                    Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
+                    if (id == "road_banter")
+                    {
+                        Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                        go.AddComponent<Assets.Code.Map.Triggers.TriggerBanterBhv>();
+                        Loaded(go);
+                        return;
+                    }
+                    Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.OPT_IN);
+                    Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerItemBhv>(), "m_lootTableId", "wayside_shrine");
+                    Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerChangeHealthBhv>(), "m_quantity", new Assets.Code.Math.RangeI(2, 2));
+                    Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerChangeStressBhv>(), "m_quantity", new Assets.Code.Math.RangeI(3, 3));
+                    go.AddComponent<Assets.Code.Map.Triggers.TriggerChangeFlameBhv>().m_quantity = new Assets.Code.Math.RangeI(10, 10);
+                    Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerNarrationBhv>(), "m_narrationType", new Assets.Code.Audio.Narration.SelectionNarrationType(Assets.Code.Audio.Narration.NarrationType.VALLEY_LORE));
+                    Loaded(go);
+                });
+                StandInCatalog.Register($"RoadEvents/{id}.prefab", prefab, "ENV_" + BiomeType.VALLEY.GetName(), "BaseGame");
+            }
+        }
+
+        // The driving HUD's hero ribbons, one a party place, which raise the heroes' banter barks: each with the hero's portrait,
+        // name, status bars and affinity pop-up (its director and timelines), the place its pop text rises from, blank art.
+        private static void HeroRibbons(Component gameUi, Component container)
+        {
+            var ribbons = new List<Assets.Code.UI.Banter.HeroRibbonBhv>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject go = Child(container.gameObject, "HeroRibbon" + i);
+                go.AddComponent<RectTransform>();
+                var ribbon = go.AddComponent<Assets.Code.UI.Banter.HeroRibbonBhv>();
+                Parts(ribbon, "m_dataContextBhv", "m_portrait", "m_name", "m_nameMask", "m_nameSheenObj", "m_anchorObj", "m_portraitTransform", "m_playableDirector",
+                    "m_PopTextPosition", "m_notificationIcon", "m_diseaseTooltip", "m_actorStatus", "m_AffinityChangeUi", "m_routePreferenceDirector",
+                    "m_routePreferenceGlowDirector", "m_routePreferenceShowAsset", "m_routePreferenceHideAsset");
+                Set(ribbon, "m_heroRibbonContainerBhv", container);
+                ((PlayableDirector)Get(ribbon, "m_routePreferenceDirector")).gameObject.AddComponent<CanvasGroup>();
+                Component status = (Component)Get(ribbon, "m_actorStatus");
+                Parts(status, "m_DataContextBhv", "m_healthBar", "m_stressBar", "m_healthLabelGO");
+                Parts((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
+                StressPips((Component)Get(status, "m_stressBar"));
+                Component affinity = (Component)Get(ribbon, "m_AffinityChangeUi");
+                affinity.gameObject.AddComponent<PlayableDirector>();
+                affinity.gameObject.AddComponent<DataContextBhv>();
+                Parts(affinity, "m_positiveTelegraphTimeline", "m_normalPositiveTimeline", "m_critPositiveTimeline", "m_negativeTelegraphTimeline", "m_normalNegativeTimeline",
+                    "m_critNegativeTimeline");
+                ribbons.Add(Loaded(go).GetComponent<Assets.Code.UI.Banter.HeroRibbonBhv>());
+            }
+            Set(gameUi, "m_heroRibbons", ribbons);
+            Set(container, "m_heroRibbons", new List<Assets.Code.UI.Banter.HeroRibbonBhv>(ribbons));
+            // The slots' places, as its OnEnable sets them once the scene is enabled, before the HUD's Initialize gives each ribbon its slot.
+            ((Assets.Code.UI.Banter.HeroRibbonContainerBhv)container).ResetRibbonPositions();
+        }
+
+        // The driving HUD's loot toast (a road event's item, put straight into the inventory): the item's place, its quantity and
+        // tooltip, and a director whose short timeline despawns it.
+        private static void LootToast(GameObjectPoolBhv pool) => pool.prefab = Player.CreatePrefab("LootToast", go =>
+        {
+            go.AddComponent<RectTransform>();
+            var toast = go.AddComponent<Assets.Code.UI.LootToastItemBhv>();
+            Parts(toast, "m_objectContainer", "m_playableDirector", "m_dataContextBhv", "m_tooltipBhv", "m_trashedIcon");
+            Set(toast, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+            Loaded(go);
+        });
+
+        // A stress bar's pips, one a point of its hero's max stress (the heroes' stress_max, Excel/heroes.Group.csv): its root and
+        // pip container where it has none, a blank image for a pip, and the two blank sprites the pips are drawn from.
+        private static void StressPips(Component bar)
+        {
+            if (Get(bar, "m_stressPipContainer") == null) Parts(bar, "m_root", "m_stressPipContainer");
+            if (Get(bar, "m_stressPipPrefab") == null) Set(bar, "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+            Set(bar, "m_stressPipSprites", new List<Sprite> { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) });
+        }
+
+        // A bark's bubble (the heroes' banter): its left and right tails, its data context filled as loaded.
+        private static void BarkParts(BarkInstanceBhv bark)
+        {
+            Parts(bark, "m_leftTail", "m_rightTail");
+            Loaded(bark.gameObject);
         }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
@@ -2002,6 +2122,7 @@ namespace UnityPlayer
                 Parts((Component)Get(status, "m_healthBar"), "m_Slider", "m_BackSlider", "m_BackSliderFill", "m_healPreviewLabel");
                 Parts((Component)Get(status, "m_stressBar"), "m_root", "m_stressPipContainer");
                 Set(Get(status, "m_stressBar"), "m_stressPipPrefab", Player.CreatePrefab("StressPip", pip => { pip.AddComponent<RectTransform>(); pip.AddComponent<Image>(); }));
+                StressPips((Component)Get(status, "m_stressBar"));
                 slots.Add(slot);
             }
             Set(rest, "m_heroItemSlots", slots);
