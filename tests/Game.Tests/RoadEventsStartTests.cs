@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Text.RegularExpressions;
+using Assets.Code.ActOut.Events;
 using Assets.Code.Actor;
 using Assets.Code.Affinity.Events;
 using Assets.Code.Audio.Narration;
@@ -6,7 +8,6 @@ using Assets.Code.Bark;
 using Assets.Code.Campaign;
 using Assets.Code.Events;
 using Assets.Code.Game;
-using Assets.Code.Game.Events;
 using Assets.Code.Item;
 using Assets.Code.Library;
 using Assets.Code.Map.Events;
@@ -21,60 +22,84 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// Valley's road events through the start (the run after the first, from its Altar of Hope stop): its generation data
-    /// places a banter on each road and a wayside shrine on the road to its inn. The banter raises a hero's bark and changes the
-    /// leaning between two party heroes; the shrine waits for the Interact key (E), then gives its item, hurts and stresses the
-    /// party, burns the torch by its amounts and plays Valley's lore narration.
+    /// Valley's road events through the start, in the run after the first (from its Altar of Hope stop to its inn): its
+    /// generation data places the ambush on its first road (whose results bring back the driving HUD and the heroes' ribbons),
+    /// then on the road to the inn two banters and a wayside shrine. One run is shared by the tests.
     /// </summary>
-    public class RoadEventsStartTests
+    public class RoadEventsStartTests : IClassFixture<RoadEventsStartTests.ValleyRun>
     {
-        [Fact]
-        public void ValleysRoadEventsRaiseBanterAndTheShrineTakenByItsKeyGivesItsEffects()
+        public class ValleyRun
         {
-            string[] seen = StartHarness.Run<RoadEventsPlayer>(frames: 14000, option: "altar");
-            System.IO.File.WriteAllLines("/tmp/h41_seen.txt", seen);
-            Assert.Equal("", string.Join("\n", seen));
+            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 8000, option: "altar");
+        }
+
+        private readonly string[] m_valley;
+
+        public RoadEventsStartTests(ValleyRun run) => m_valley = run.Seen.SkipWhile(s => s != "mode HERO_SELECT").Skip(1).SkipWhile(s => s != "mode HERO_SELECT").ToArray();
+
+        // The shrine waits untaken while the coach stands in it; taken by the Interact key, it puts its item (a bandage) in the
+        // inventory, hurts every hero by 2 and stresses each by 3, burns the torch by 10 and plays Valley's lore narration.
+        [Fact]
+        public void TheShrineTakenByTheInteractKeyGivesItsItemHurtsAndStressesThePartyBurnsTheTorchAndNarrates()
+        {
+            Assert.Equal(new[]
+            {
+                "at wayside_shrine", "wayside_shrine waits for its key: None", "wayside_shrine taken: health -2,-2,-2,-2, stress +3,+3,+3,+3, torch -10, bandages +1",
+                "narration playing event:/narration/valley_lore_0",
+            }, m_valley.Where(s => s.Contains("shrine") || s.StartsWith("narration")));
+            Assert.Equal("mode INN", m_valley[^1]);
+        }
+
+        // The first banter of the road rolls the heroes' banter tick trigger: a hero of a pair barks and the pair's leaning rises
+        // by 1; the next banter selects the act-out queued when the last stop was reached, and its hero barks it.
+        [Fact]
+        public void TheBantersRaiseABarkThatChangesTheLeaningBetweenTwoHeroesThenAnActOut()
+        {
+            string[] banter = m_valley.Where(s => s.StartsWith("banter") || s.StartsWith("act-out")).ToArray();
+            Assert.Equal(2, banter.Length);
+            Match tick = Regex.Match(banter[0], @"^banter road_banter: (hero_\w) barks, leaning with (hero_\w) 0 to 1$");
+            Assert.True(tick.Success, banter[0]);
+            Assert.NotEqual(tick.Groups[1].Value, tick.Groups[2].Value);
+            Assert.Matches(@"^act-out road_musing: hero_\w barks$", banter[1]);
         }
     }
 
     // The inn's player through the first run's end and the altar into the next run: it picks the party at its hero select and
-    // drives Valley's roads. At each banter it notes the bark and the leaning of the pair it was between; at the shrine it stops,
-    // notes that it waits, presses E, and notes the party, torch and bandages before and after, and the narration played; it
-    // quits at Valley's inn.
+    // drives Valley's roads, through the ambush. At a banter it notes the hero that barks and the leaning of the pair before and
+    // after, and the hero that barks an act-out; at the shrine it stops, notes that it waits, presses E and lets go, and notes
+    // how the party's health and stress, the torch and the bandages changed, and the narration that plays. It quits at the inn.
     public class RoadEventsPlayer : InnPlayer
     {
         private bool m_nextRun, m_pickedAgain, m_narrationNoted;
         private int m_shrineStep, m_leaning;
         private RoadEventBhv m_shrine;
+        private float[] m_before;
 
         private void Start()
         {
             EventManager.AddListener<EventRoadEventEnter>(evt =>
             {
-                Seen.Add("DEBUG enter " + evt.m_category.GetName() + " ribbons " + FindObjectsOfType<Assets.Code.UI.Banter.HeroRibbonBhv>().Length + " connections " + RunBhv.Instance.AffinityManager.GetNumberOfConnections());
                 if (evt.m_category != RoadEventCategory.OBJECTS) return;
                 m_shrine = evt.m_roadEvent;
                 m_shrineStep = 1;
                 Seen.Add("at " + m_shrine.RoadEventId);
             });
-            EventManager.AddListener<EventExecuteRoadEventStarted>(evt =>
-            {
-                if (evt.m_RoadEventCategory == RoadEventCategory.OBJECTS) Seen.Add(evt.m_RoadEventId + " taken: " + State());
-            });
+            EventManager.AddListener<EventExecuteRoadEventStarted>(evt => { if (evt.m_RoadEventCategory == RoadEventCategory.OBJECTS) m_before = State(); });
             EventManager.AddListener<EventExecuteRoadEventCompleted>(evt =>
             {
-                if (evt.m_RoadEventCategory == RoadEventCategory.OBJECTS) { Seen.Add(evt.m_RoadEventId + " done: " + State()); m_shrineStep = 0; }
+                if (evt.m_RoadEventCategory != RoadEventCategory.OBJECTS) return;
+                float[] after = State();
+                string Change(int from, int to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => (after[i] - m_before[i]).ToString("+0;-0;0")));
+                Seen.Add($"{evt.m_RoadEventId} taken: health {Change(0, 4)}, stress {Change(4, 8)}, torch {Change(8, 9)}, bandages {Change(9, 10)}");
+                m_shrineStep = 0;
             });
-            EventManager.AddListener<EventAffinityTickTriggerSelected>(evt => Seen.Add("DEBUG selected"));
-            EventManager.AddListener<Assets.Code.ActOut.Events.EventActOutSelected>(evt => Seen.Add("DEBUG actout selected"));
-            EventManager.AddListener<Assets.Code.ActOut.Events.EventActOutApplied>(evt => Seen.Add($"act-out {evt.m_SourceActOut.Definition.m_Id}: {Hero(evt.m_PerformerActorGuid)} barks {BarkSpawnerSingleton.Instance.GetIsBarkSpawned()}"));
             EventManager.AddListener<EventAffinityTickTriggerSelected>(evt => m_leaning = evt.m_AffinityTickTriggerInstance.m_Connection.GetLeaning());
             EventManager.AddListener<EventAffinityTickTriggerApplied>(evt =>
             {
                 var tick = evt.m_AffinityTickTriggerInstance;
-                Seen.Add($"banter {tick.m_Definition.m_Id}: {Hero(tick.m_PerformerActorGuid)} barks {BarkSpawnerSingleton.Instance.GetIsBarkSpawned()}, " +
-                    $"leaning with {Hero(tick.m_TargetActorGuid)} {m_leaning} to {tick.m_Connection.GetLeaning()}");
+                Seen.Add($"banter {tick.m_Definition.m_Id}: {Barks(tick.m_PerformerActorGuid)}, leaning with {Hero(tick.m_TargetActorGuid)} {m_leaning} to {tick.m_Connection.GetLeaning()}");
             });
+            EventManager.AddListener<EventActOutApplied>(evt => Seen.Add($"act-out {evt.m_SourceActOut.Definition.m_Id}: {Barks(evt.m_PerformerActorGuid)}"));
         }
 
         protected override void InMode(GameModeType mode)
@@ -82,9 +107,10 @@ namespace Game.Tests.Start
             if (mode == GameModeType.ALTAR_OF_HOPE) m_nextRun = true;
             // Valley's inn: the run ends there.
             if (mode == GameModeType.INN && m_nextRun) Application.Quit();
-            base.InMode(mode);
+            else base.InMode(mode);
         }
 
+        // The next run's hero select picks the party again.
         protected override void HeroSelect()
         {
             if (!m_nextRun) base.HeroSelect();
@@ -111,20 +137,25 @@ namespace Game.Tests.Start
             // At the shrine: the coach stopped, it waits a while untaken, then E is pressed and let go.
             Key(Keys.W, false);
             m_shrineStep++;
-            if (m_shrineStep == 30) Seen.Add("shrine waits: " + m_shrine.GetTriggerState());
+            if (m_shrineStep == 30) Seen.Add(m_shrine.RoadEventId + " waits for its key: " + m_shrine.GetTriggerState());
             else if (m_shrineStep == 31) Key(Keys.E, true);
             else if (m_shrineStep == 32) Key(Keys.E, false);
         }
 
         private static string Hero(uint guid) => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId;
 
-        // The party's health and stress, the torch and the bandages carried.
-        private static string State()
+        // The hero, noted with "barks" if a bark is up.
+        private static string Barks(uint guid) => Hero(guid) + (BarkSpawnerSingleton.Instance.GetIsBarkSpawned() ? " barks" : " is silent");
+
+        // The party's health and stress (by hero), the torch and the bandages carried.
+        private static float[] State()
         {
-            var party = CampaignBhv.Instance.Roster.GetPartyActors().OrderBy(a => a.ActorDataId);
-            return "health " + string.Join(",", party.Select(a => a.HpRounded)) + ", stress " + string.Join(",", party.Select(a => a.Stress)) +
-                ", torch " + RunBhv.Instance.RunValues.GetValue(RunValueType.TORCH) +
-                ", bandages " + RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"));
+            var party = CampaignBhv.Instance.Roster.GetPartyActors().OrderBy(a => a.ActorDataId).ToArray();
+            return party.Select(a => (float)a.HpRounded).Concat(party.Select(a => a.Stress)).Concat(new[]
+            {
+                RunBhv.Instance.RunValues.GetValue(RunValueType.TORCH),
+                RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage")),
+            }).ToArray();
         }
     }
 }
