@@ -705,7 +705,8 @@ namespace UnityPlayer
         // ---- Roads (issue 28): driving to the map's stops, boss choice, hero select, the tutorial ----
 
         // The Driving map's actions the stagecoach and the intersection choice read by name: throttle (W/S) and steering
-        // (A/D) as axes, and a route picked left, forward or right at an intersection (the arrow keys).
+        // (A/D) as axes, a route picked left, forward or right at an intersection (the arrow keys), and Interact (E), the key a road
+        // interaction waits for.
         private static void DrivingActions(InputActionMap driving)
         {
             driving.AddAction("Move").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/s").With("Positive", "<Keyboard>/w");
@@ -1761,9 +1762,10 @@ namespace UnityPlayer
 
         // ---- Valley's road events (issue 41): a roadside shrine taken by its key, banter between the heroes, the heroes' ribbons ----
 
-        // Valley's roads (every run after the first, from its Altar of Hope stop to its inn): the road's ambush on the first road
-        // (after hero select the driving HUD, the heroes' ribbons among it, shows again once a battle's results are left), then on
-        // the road to the inn two banters and a shrine (an object road event).
+        // Valley's roads (every run after the first, from its Altar of Hope stop to its inn): the road's ambush on the first road,
+        // then on the road to the inn two banters and a shrine (an object road event). After hero select the driving HUD, whose
+        // heroes' ribbons raise the banter's barks, stays hidden until a region gate's title ends (no region has a gate yet) or a
+        // battle's results are left: the ambush brings it back.
         private static BiomeData ValleyRoadEvents(BiomeData biome)
         {
             foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 0, 2), ("m_banterGenData", 2, 1, 1), ("m_objectGenData", 1, 1, 1) })
@@ -1841,7 +1843,8 @@ namespace UnityPlayer
             }
             Set(gameUi, "m_heroRibbons", ribbons);
             Set(container, "m_heroRibbons", new List<Assets.Code.UI.Banter.HeroRibbonBhv>(ribbons));
-            // The slots' places, as its OnEnable sets them once the scene is enabled, before the HUD's Initialize gives each ribbon its slot.
+            // The slots' places, as its OnEnable sets them once the scene is enabled: here the installer starts the HUD's systems
+            // in its own Awake, before its children are enabled, and the HUD's Initialize gives each ribbon its slot's place.
             ((Assets.Code.UI.Banter.HeroRibbonContainerBhv)container).ResetRibbonPositions();
         }
 
