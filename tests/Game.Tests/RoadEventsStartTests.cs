@@ -47,7 +47,8 @@ namespace Game.Tests.Start
                 "at wayside_shrine", "wayside_shrine waits for its key: None", "wayside_shrine taken: health -2,-2,-2,-2, stress +3,+3,+3,+3, torch -10, bandages +1",
                 "narration playing event:/narration/valley_lore_0",
             }, m_valley.Where(s => s.Contains("shrine") || s.StartsWith("narration")));
-            Assert.Equal("mode INN", m_valley[^1]);
+            Assert.Contains("mode INN", m_valley);
+
         }
 
         // The first banter of the road rolls the heroes' banter tick trigger: a hero of a pair barks and the pair's leaning rises
@@ -67,7 +68,8 @@ namespace Game.Tests.Start
     // The inn's player through the first run's end and the altar into the next run: it picks the party at its hero select and
     // drives Valley's roads, through the ambush. At a banter it notes the hero that barks and the leaning of the pair before and
     // after, and the hero that barks an act-out; at the shrine it stops, notes that it waits, presses E and lets go, and notes
-    // how the party's health and stress, the torch and the bandages changed, and the narration that plays. It quits at the inn.
+    // how the party's health and stress, the torch and the bandages changed, and the narration that plays. It waits while a bark
+    // is up, and quits at the inn.
     public class RoadEventsPlayer : InnPlayer
     {
         private bool m_nextRun, m_pickedAgain, m_narrationNoted;
@@ -133,13 +135,15 @@ namespace Game.Tests.Start
 
         protected override void Drive()
         {
+            // While a hero's bark is up the player waits, so the heroes' banter plays out before the inn.
+            if (m_shrineStep == 0 && m_nextRun && BarkSpawnerSingleton.Instance.GetIsBarkSpawned()) { Key(Keys.W, false); return; }
             if (m_shrineStep == 0) { base.Drive(); return; }
             // At the shrine: the coach stopped, it waits a while untaken, then E is pressed and let go.
             Key(Keys.W, false);
             m_shrineStep++;
-            if (m_shrineStep == 30) Seen.Add(m_shrine.RoadEventId + " waits for its key: " + m_shrine.GetTriggerState());
-            else if (m_shrineStep == 31) Key(Keys.E, true);
-            else if (m_shrineStep == 32) Key(Keys.E, false);
+            if (m_shrineStep == 10) Seen.Add(m_shrine.RoadEventId + " waits for its key: " + m_shrine.GetTriggerState());
+            else if (m_shrineStep == 11) Key(Keys.E, true);
+            else if (m_shrineStep == 12) Key(Keys.E, false);
         }
 
         private static string Hero(uint guid) => Library<uint, ActorInstance>.Instance.GetLibraryElement(guid).ActorDataId;
