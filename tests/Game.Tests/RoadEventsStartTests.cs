@@ -48,7 +48,6 @@ namespace Game.Tests.Start
                 "narration playing event:/narration/valley_lore_0",
             }, m_valley.Where(s => s.Contains("shrine") || s.StartsWith("narration")));
             Assert.Contains("mode INN", m_valley);
-
         }
 
         // The first banter of the road rolls the heroes' banter tick trigger: a hero of a pair barks and the pair's leaning rises
