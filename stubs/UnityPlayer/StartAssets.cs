@@ -1767,9 +1767,9 @@ namespace UnityPlayer
             }));
         }
 
-        // ---- Stagecoach (issue 35): the stagecoach screen the StageCoach key opens in DRIVING, its slots and rename ----
+        // ---- Stagecoach (issue 35): the stagecoach screen (the inn's sub-screen, and what the StageCoach key opens in DRIVING), its slots and rename ----
 
-        // The driving stagecoach screen: a slot container for each slot type (general, trophy, pet, flame), one upgrade slot a coach
+        // The stagecoach screen: a slot container for each slot type (general, trophy, pet, flame), one upgrade slot a coach
         // slot, the coach's name field wired to its rename handlers, the stats' tooltips, the repair button template and its
         // containers, the tabs and info section; blank art. Also the confirmation an unequippable item asks for.
         private static void StageCoachScreens(CommonUiBhv common)
@@ -1778,7 +1778,10 @@ namespace UnityPlayer
             // The coach's upgrade (Excel/stagecoach.Group.csv) as the inventories show it, and the upgrades' background.
             InnStoreItem("iron_plating");
             StandInCatalog.Register("Items/Backgrounds/stage_coach_upgrade.prefab", Player.CreatePrefab("stage_coach_upgrade_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
-            Set(common, "m_stageCoachDrivingPrefab", Player.CreatePrefab("StageCoachDriving", go =>
+            // The inn's (its stagecoach sub-screen, the V key there) and the driving one, alike.
+            Set(common, "m_stageCoachPrefab", Player.CreatePrefab("StageCoach", Sheet));
+            Set(common, "m_stageCoachDrivingPrefab", Player.CreatePrefab("StageCoachDriving", Sheet));
+            void Sheet(GameObject go)
             {
                 go.AddComponent<RectTransform>();
                 var sheet = go.AddComponent<StageCoachConfigUiBhv>();
@@ -1826,7 +1829,7 @@ namespace UnityPlayer
                 }
                 Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, sheet.HandleCloseButton);
                 Loaded(go);
-            }));
+            }
         }
 
         // ---- Cheats, console, debug screens (issue 43): what -allowEditorPrefs (with enable_cheats in the editor prefs file) and
@@ -2383,7 +2386,7 @@ namespace UnityPlayer
             // The sub-screens and their buttons.
             GameObject results = SubScreen<SubScreenBiomeResultsBhv>("BiomeResults");
             GameObject choice = SubScreen<SubScreenBiomeChoiceBhv>("BiomeChoice", screen => { for (int i = 0; i < 4; i++) BiomeChoiceCard(Child(screen.gameObject, "Choice" + i)); });
-            GameObject stageCoach = SubScreen<Assets.Code.UI.Widgets.SubScreenElementBhv>("StageCoach");
+            GameObject stageCoach = (GameObject)Get(CommonUiBhv.Instance, "m_stageCoachPrefab");
             GameObject endRun = SubScreen<Assets.Code.UI.Widgets.SubScreenInnEndRunBhv>("EndRun", EndRunScreen);
             GameObject store = SubScreen<InnStoreUiBhv>("Store", InnStoreScreen);
             Set(presentation, "m_biomeResultsPrefab", results);

@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Code.Game;
+using Assets.Code.Inn;
+using Assets.Code.Inn.Presentation;
 using Assets.Code.Item;
 using Assets.Code.Run;
 using Assets.Code.UI.Controllers;
@@ -15,97 +17,109 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The stagecoach screen through the start: in DRIVING past the start stop's boss select, the StageCoach key (V) opens the
-    /// driving stagecoach screen on the coach's slots. Driving, the code opens it read-only unless the game's editor pref
-    /// `stage_coach_always_editable` is on, so this player's run sets it, with the coach starting with the `iron_plating`
-    /// upgrade (+5 armour maximum) equipped by `stage_coach_test_start_stage_coach_upgrades`. The upgrade is double-clicked
-    /// off to the player's inventory (the armour maximum falls to 0), the inventory opened by its key (I) and the upgrade
-    /// double-clicked back into the coach's general slot (5 again); the Rename key (N) clears the coach's name field, a name
-    /// typed is kept as the coach's name. And the pause menu's exit game button in a run asks to confirm; its exit button quits.
+    /// The stagecoach screen through the start: at the first inn, its store sells the `iron_plating` upgrade (+5 armour maximum)
+    /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
+    /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5);
+    /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
+    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm;
+    /// its exit button quits.
     /// </summary>
     public class StageCoachStartTests
     {
         [Fact]
-        public void TheStageCoachKeyOpensTheCoachWhoseUpgradeChangesItsArmourAndItsNameIsRenamed()
+        public void TheUpgradeBoughtAtTheInnIsEquippedOnTheCoachWhoseArmourRisesAndItsNameIsRenamed()
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: iron_plating in General, armour max 5", "unequipped: armour max 0, inventory iron_plating",
-                "inventory open", "equipped: armour max 5, inventory empty", "renamed Rattler",
-            }, StartHarness.Run<StageCoachPlayer>(frames: 2000));
+                "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating; gold 2", "bought iron_plating, gold 0",
+                "stagecoach screen open: editable, armour max 0",
+                "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
+            }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
         }
 
         [Fact]
-        public void ThePauseMenusExitGameButtonQuitsTheRunOnceConfirmed()
+        public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "pause menu open", "exit confirmation open" },
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
         }
     }
 
-    // A run's player that stops once the start stop's boss is chosen: with no option it works the stagecoach screen (above), then
-    // quits; with "exit" it opens the pause menu (Escape), clicks its exit game button and the dialog's exit button.
+    // A run's player: with no option it drives to the first inn and, once it waits on the player, buys the upgrade at the store,
+    // opens the stagecoach sub-screen, equips the upgrade from the inventory and renames the coach (above), then quits; with
+    // "exit" it stops once the start stop's boss is chosen, opens and closes the stagecoach screen (V), opens the pause menu
+    // (Escape), clicks its exit game button and the dialog's exit button.
     public class StageCoachPlayer : RunPlayer
     {
-        private bool m_stopped, m_prefs;
+        private bool m_stopped;
         private int m_step;
 
+        // The errors logged at the inn or once stopped (the road's fight logs its enemy's missing art).
         private void Awake()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message); };
-        }
-
-        // At the main menu, before the run is made: the editor prefs as a build started with them reads them.
-        protected override void Update()
-        {
-            if (!m_prefs && Option == null && Singleton<GameModeMgr>.HasInstance() && GameModeMgr.CurrentMode == GameModeType.MAIN_MENU)
-                Assets.Code.Utils.TextBasedEditorPrefs.SetEditorPrefsFromStringArray(new[] { "stage_coach_always_editable-True", "stage_coach_test_start_stage_coach_upgrades-iron_plating" }, m_prefs = true);
-            base.Update();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if ((type == LogType.Error || type == LogType.Exception) && (m_stopped || GameModeMgr.CurrentMode == GameModeType.INN)) Seen.Add(type + ": " + message);
+            };
         }
 
         protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING;
 
-        protected override bool BossChosen() => m_stopped = true;
+        protected override bool BossChosen() => m_stopped = Option == "exit";
 
         protected override void Drive()
         {
             if (!m_stopped) { base.Drive(); return; }
             Key(Keys.W, false);
-            if (Option == "exit") PauseExit();
-            else Coach();
+            PauseExit();
         }
 
-        private void Coach()
+        protected override void InMode(GameModeType mode)
         {
-            CommonUiBhv ui = CommonUiBhv.Instance;
-            StageCoachConfigUiBhv sheet = ui.FindStageCoachSheetInstance();
+            if (mode != GameModeType.INN) return;
+            Transform inn = FindObjectOfType<InnPresentationBhv>().transform;
+            if (InnBhv.Instance.GetInnState() == InnState.WAIT_TO_CLOSE_RESULTS)
+            {
+                var results = FindObjectOfType<SubScreenBiomeResultsBhv>();
+                if (results != null && !results.IsAnimating) Click(results.transform.Find("CloseButton"));
+                return;
+            }
+            if (InnBhv.Instance.GetInnState() != InnState.WAIT_ON_PLAYER) return;
+            StageCoachConfigUiBhv sheet = CommonUiBhv.Instance.FindStageCoachSheetInstance();
             switch (m_step++)
             {
-                case 0: Key(Keys.V, true); break;
-                case 1: Key(Keys.V, false); break;
+                // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run, the store.
+                case 0: Click(inn.Find("SubScreens/Buttons").GetChild(4).Find("Button")); break;
+                case 1:
+                    var store = FindObjectOfType<InnStoreUiBhv>();
+                    if (store == null || store.IsAnimating || store.ItemContainerBhv.GetElementCount() == 0) { m_step--; break; }
+                    var items = Enumerable.Range(0, store.ItemContainerBhv.GetElementCount()).Select(i => store.ItemContainerBhv.GetElement(i)).Where(i => ItemUtils.IsValid(i.Item)).ToList();
+                    Seen.Add($"store sells {string.Join(", ", items.Select(i => i.Item.GetItemDefinition().m_id))}; gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    // A store item is bought with a double click.
+                    var plating = items.First(i => i.Item.GetItemDefinition().m_id == "iron_plating").transform;
+                    Click(plating);
+                    Click(plating);
+                    break;
                 case 2:
-                    if (sheet == null || sheet.IsAnimating) { m_step--; break; }
-                    Seen.Add($"stagecoach screen open: {Slot(sheet).Item.GetItemDefinition().m_id} in General, armour max {ArmourMax()}");
-                    Click(Slot(sheet).transform);
-                    Click(Slot(sheet).transform);
+                    Seen.Add($"bought {Inventory()}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    Click(inn.Find("SubScreens/Buttons").GetChild(2).Find("Button"));
                     break;
-                case 3: Seen.Add($"unequipped: armour max {ArmourMax()}, inventory {Inventory()}"); Key(Keys.I, true); break;
-                case 4: Key(Keys.I, false); break;
-                case 5:
-                    var item = FindObjectsOfType<PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "iron_plating");
-                    if (item == null) { m_step--; break; }
-                    Seen.Add("inventory open");
+                case 3:
+                    if (sheet == null || sheet.IsAnimating || FindObjectOfType<InnStoreUiBhv>() != null) { m_step--; break; }
+                    Seen.Add($"stagecoach screen open: {(sheet.IsEditable ? "editable" : "read-only")}, armour max {ArmourMax()}");
+                    // The upgrade double-clicked in the party's inventory goes to the coach's slot.
+                    var item = FindObjectsOfType<PlayerInventoryItemBhv>().First(i => i.Item?.GetItemDefinition().m_id == "iron_plating");
                     Click(item.transform);
                     Click(item.transform);
                     break;
-                case 6:
-                    Seen.Add($"equipped: armour max {ArmourMax()}, inventory {Inventory()}");
+                case 4:
+                    Seen.Add($"equipped: {Slot(sheet).Item.GetItemDefinition().m_id} in General, armour max {ArmourMax()}, inventory {Inventory()}");
                     // Back on the coach's slot (the pointer selects it), the Rename key.
                     UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(Slot(sheet).gameObject);
                     Key(Keys.N, true);
                     break;
-                case 7: Key(Keys.N, false); break;
-                case 8:
+                case 5: Key(Keys.N, false); break;
+                case 6:
                     var name = sheet.transform.Find("coachNameInputLabel").GetComponent<TMPro.TMP_InputField>();
                     name.text = "Rattler";
                     name.DeactivateInputField();
@@ -117,17 +131,30 @@ namespace Game.Tests.Start
 
         private void PauseExit()
         {
+            StageCoachConfigUiBhv sheet = CommonUiBhv.Instance.FindStageCoachSheetInstance();
             switch (m_step++)
             {
-                case 0: Key(Keys.Escape, true); break;
-                case 1:
+                // The StageCoach key opens the driving stagecoach screen, and closes it.
+                case 0: Key(Keys.V, true); break;
+                case 1: Key(Keys.V, false); break;
+                case 2:
+                    if (sheet == null || sheet.IsAnimating) { m_step--; break; }
+                    Seen.Add($"stagecoach screen open: {(sheet.IsEditable ? "editable" : "read-only")}, armour max {ArmourMax()}");
+                    Key(Keys.V, true);
+                    break;
+                case 3: Key(Keys.V, false); break;
+                case 4:
+                    if (sheet != null) { m_step--; break; }
+                    Key(Keys.Escape, true);
+                    break;
+                case 5:
                     Key(Keys.Escape, false);
                     var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
-                    if (pause == null) { m_step = 0; break; }
+                    if (pause == null) { m_step = 4; break; }
                     Seen.Add("pause menu open");
                     Click(pause.transform.Find("exitGameButton"));
                     break;
-                case 2:
+                case 6:
                     var dialog = FindObjectOfType<ConfirmationDialogBhv>();
                     if (dialog == null) { m_step--; break; }
                     Seen.Add("exit confirmation open");
