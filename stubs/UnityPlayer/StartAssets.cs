@@ -549,6 +549,7 @@ namespace UnityPlayer
                 HospitalScreen(s);
                 StageCoachScreens(s);
                 CoastScreens(s);
+                InnReplacementScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 DebugScreens(s);
@@ -727,9 +728,10 @@ namespace UnityPlayer
                 driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
         }
 
-        // The roster's heroes (their data ships in Excel/heroes.Group.csv): an actor resource for each class, with a blank art
-        // prefab, its default path's resource and its starting skill, under the base game's label; and the hero_select scene.
-        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d" };
+        // The roster's heroes (their data ships in Excel/heroes.Group.csv, the reserve hero's in Excel/reserve_hero.Group.csv): an
+        // actor resource for each class, with a blank art prefab, its default path's resource and its starting skill, under the
+        // base game's label; and the hero_select scene.
+        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e" };
         private const string BaseGameLabel = "BaseGame";
 
         private static void RegisterRoads()
@@ -2035,6 +2037,28 @@ namespace UnityPlayer
             Set(dialog, "m_rewardItemPool", rewards);
             Loaded(go);
         });
+
+        // ---- Inn replacement (issue 39): the reserve hero (hero_e in Heroes, a fifth hero of hero select whom a party of four
+        // leaves in reserve) and the inn's replacement screen ----
+
+        // The replacement screen an empty party place of the inn's rest widget opens while a hero is in reserve: an entry for each
+        // reserve hero (its pool's template, hidden, on the screen), clicked to put the hero in the party; blank art.
+        private static void InnReplacementScreen(CommonUiBhv common) => Set(common, "m_innReplacementScreenPrefab", Player.CreatePrefab("InnReplacementScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<UiScreenBhv>();
+            var widget = go.AddComponent<InnReplacementScreenWidgetBhv>();
+            GameObject hero = Child(go, "Hero");
+            hero.AddComponent<RectTransform>();
+            var entry = hero.AddComponent<InnReplacementActorBhv>();
+            Set(entry, "m_parentBhv", widget);
+            Objects(entry, "m_dataContextBhv", "m_memoryObject", "m_randomObj", "m_buttonPromptObj");
+            GameObjectPoolBhv pool = Child(go, "Heroes").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = hero;
+            Set(pool, "m_PrefabBehaviours", GameObjectPoolBhv.PrefabBehaviours.Hide);
+            Set(widget, "m_replacementHeroPool", pool);
+            Loaded(go);
+        }));
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
