@@ -35,7 +35,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, 9 items, 4 skills, 4 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
+                    "exit code 0", "quit", "options: tooltip test screen, 10 items, 5 skills, 5 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
                 }, StartHarness.Run<CheatsPlayer>(folder));
             }

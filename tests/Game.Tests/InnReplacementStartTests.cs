@@ -25,10 +25,11 @@ namespace Game.Tests.Start
         [Fact]
         public void AHeroFallenOnTheRoadIsReplacedAtTheInnByTheReserveHeroThroughItsEmptyPlace()
         {
-            string[] seen = StartHarness.Run<ReplacementPlayer>(frames: 12000);
+            // The run quits once the hero has joined (about 7500 frames); who falls, and when, is the enemy's random choice.
+            string[] seen = StartHarness.Run<ReplacementPlayer>(frames: 15000);
             int at = System.Array.FindIndex(seen, s => s.StartsWith("inn party "));
             Assert.True(at > 0 && seen[1] == "quit", string.Join("; ", seen));
-            // Who falls is the enemy's random choice: the heroes left at the inn, and the first place past them empty.
+            // The heroes left at the inn; the first place past them is the empty one the reserve hero takes.
             string[] left = seen[at]["inn party ".Length..].Split(',');
             Assert.Equal(new[]
             {
