@@ -94,6 +94,7 @@ namespace UnityPlayer
             RegisterCombat();
             RegisterInnScenes();
             RegisterHeroStory();
+            RegisterRunEnd();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -546,6 +547,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                GameResultsScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -988,7 +990,7 @@ namespace UnityPlayer
         // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw") })
+            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("boss_a_actor", "crush") })
             {
                 var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
                 Set(skill, "m_ZoomIn", false); // presented in line
@@ -1023,7 +1025,7 @@ namespace UnityPlayer
             ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
             var combat = new SceneCategorizationData.SceneCategory();
             Set(combat, "m_category", SceneCategories.Combat);
-            Set(combat, "m_scenes", new List<string> { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" });
+            Set(combat, "m_scenes", new List<string> { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results", BossArena });
             ((List<SceneCategorizationData.SceneCategory>)Get(categories, "m_data")).Add(combat);
             typeof(SceneCategorizationData).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(categories, null); // as the engine enables a loaded asset
         }
@@ -1388,12 +1390,12 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
-                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
-            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), ResultsRegion(Biome(BiomeType.VALLEY)), NextRegion(Biome(BiomeType.FARM)),
+                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)), EndRegion(Biome(BiomeType.MOUNTAIN_BRAIN)) }));
+            RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
-            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST },
+            System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
         }
 
@@ -1751,6 +1753,71 @@ namespace UnityPlayer
                 Loaded(go);
             }));
         }
+
+        // ---- Run's end (issue 36): the boss's end region (its embark, a plain stop, then the mountain stop and the boss's battle in
+        // its arena), the game results stop the region after a run's end starts at, and the game results screen ----
+
+        private const string BossArena = "combat_arena_mountain";
+
+        private static void RegisterRunEnd()
+        {
+            foreach (string scene in new[] { "embark_mountainbrain", BossArena }) StandInCatalog.RegisterScene(scene);
+            Player.RegisterScene("embark_mountainbrain", BuildEmbark);
+            Player.RegisterScene(BossArena, () => { }); // the boss battle's backdrop: art only
+        }
+
+        // The boss's end region, offered by the inn once the run's typical regions are done: from its plain start stop to the
+        // mountain stop (no middle rows).
+        private static BiomeData EndRegion(BiomeData biome)
+        {
+            Set(biome, "m_embarkScene", new AssetReference("embark_" + biome.name.ToLowerInvariant()));
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(2, 2));
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.MOUNTAIN) });
+            return biome;
+        }
+
+        // The region a run begun after a run's end starts at its first row (a new journey skips to the Altar of Hope): the game
+        // results stop, then the Altar of Hope and the inn.
+        private static BiomeData ResultsRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.GAME_RESULTS));
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE), new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            return biome;
+        }
+
+        // The end region's mountain stop starts the boss's battle (rolled from its table, in its arena); the game results stop
+        // shows the last run's results.
+        private static void EndStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type == Assets.Code.Map.Generation.NodeType.GAME_RESULTS) Child(tile, "GameResults").AddComponent<Assets.Code.Map.Triggers.TriggerShowGameResults>();
+            if (type != Assets.Code.Map.Generation.NodeType.MOUNTAIN) return;
+            var combat = Child(tile, "Boss").AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
+            Set(combat, "m_battleConfigurationTableId", "boss_a_fights");
+            Set(combat, "m_combatArenaBgOverride", BossArena);
+            Set(combat, "m_combatSource", new SelectionCombatSource(CombatSource.UNSET));
+        }
+
+        // The game results screen: the last run's title, its score lines (or the no-score reason) and the continue button, which
+        // closes it.
+        private static void GameResultsScreen(CommonUiBhv common) => Set(common, "m_gameResultsPrefab", Player.CreatePrefab("GameResultsScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<PlayableDirector>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var results = go.AddComponent<GameOverScreenWidgetBhv>();
+            Set(results, "m_uiScreenBhv", screen);
+            Set(results, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            ResultsScoreUIWidgetBhv score = ScoreWidget(go);
+            Set(results, "m_resultsScoreBhv", score);
+            Set(results, "m_scoreScroll", score.GetComponent<ScrollRect>());
+            Set(results, "m_scoreLabelPool", Get(score, "m_scoreLabelPool"));
+            Parts(results, "m_nonScoringObj", "m_continueButton");
+            Player.AddPersistentListener(((GameObject)Get(results, "m_continueButton")).AddComponent<Button>().onClick, screen.TryCloseScreen);
+            Loaded(go);
+        }));
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
@@ -2144,6 +2211,15 @@ namespace UnityPlayer
         {
             GameObject go = screen.gameObject;
             Set(screen, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            Set(screen, "m_resultsScoreBhv", ScoreWidget(go));
+            Button end = Child(go, "EndRunButton").AddComponent<Button>();
+            Player.AddPersistentListener(end.onClick, screen.OnEndRun);
+            Set(screen, "m_EndRunButton", end.gameObject);
+        }
+
+        // A run's score: one label a score line, in its scroll.
+        private static ResultsScoreUIWidgetBhv ScoreWidget(GameObject go)
+        {
             var score = Child(go, "Score").AddComponent<ResultsScoreUIWidgetBhv>();
             Set(score, "m_dataContextBhv", score.gameObject.AddComponent<DataContextBhv>());
             Set(score, "m_scoreScroll", score.gameObject.AddComponent<ScrollRect>());
@@ -2157,10 +2233,7 @@ namespace UnityPlayer
                 Loaded(label);
             });
             Set(score, "m_scoreLabelPool", labels);
-            Set(screen, "m_resultsScoreBhv", score);
-            Button end = Child(go, "EndRunButton").AddComponent<Button>();
-            Player.AddPersistentListener(end.onClick, screen.OnEndRun);
-            Set(screen, "m_EndRunButton", end.gameObject);
+            return score;
         }
 
         // A sub-screen collection's buttons: a pool of tab buttons (each opens its sub-screen), their container, its timelines.
@@ -2199,7 +2272,7 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL, Assets.Code.Map.Generation.NodeType.MOUNTAIN, Assets.Code.Map.Generation.NodeType.GAME_RESULTS })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -2207,6 +2280,7 @@ namespace UnityPlayer
                     InnStop(node, tile.gameObject);
                     StoryStop(node, tile.gameObject);
                     HospitalStop(node, tile.gameObject);
+                    EndStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

@@ -121,7 +121,7 @@ namespace Game.Tests.Start
                 if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());
                 else Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
                 if (!DrivesOn) Application.Quit();
-                m_innStep = 6;
+                m_innStep = 0; // ready for the next region's inn
                 m_embarked = false;
                 m_drivingFrames = 0;
             }
