@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Code.Campaign;
+using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
@@ -7,7 +8,7 @@ using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Profile;
 using Assets.Code.Run;
 using Assets.Code.Run.Queries;
-using Assets.Code.Score;
+using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
@@ -30,14 +31,14 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "next region MountainBrain", "mode EMBARK", "mode DRIVING", "driving in MountainBrain", "mode COMBAT", "boss_a_actor fought",
-                "game over victory, run log inn, inn_bonus", "mode DRIVING", "results victory: victory 20, first_end_boss_victory 10", "candles 40",
+                "game over victory, run log inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
             }, StartHarness.Run<RunEndPlayer>(frames: 11500, option: "won")[^10..]);
         }
 
         [Fact]
         public void ARunLostAtTheBossEndsWithThePartyDead()
         {
-            Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead" },
+            Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead: inn_bonus 10" },
                 StartHarness.Run<RunEndPlayer>(frames: 13500, option: "lost")[^4..]);
         }
     }
@@ -76,13 +77,13 @@ namespace Game.Tests.Start
             TakeTurn(boss && m_goal == "lost" ? null : "strike");
         }
 
-        // The last run's results: its reason and its victory lines (each score type's points), and the profile's candles.
+        // The last run's results on the screen: its reason and its score lines (each scoring line's reason and points), and on a
+        // victory the profile's candles.
         protected override void GameResultsOpen()
         {
             ScoreInstance score = CampaignBhv.Instance.LastRunScore;
-            string lines = string.Join(", ", new[] { ScoreType.VICTORY, ScoreType.FIRST_END_BOSS_VICTORY }
-                .Where(t => score.GetScore(t, true) > 0).Select(t => $"{t.GetName()} {score.GetScore(t, true)}"));
-            Seen.Add($"results {score.GetGameOverReason().GetName()}" + (lines == "" ? "" : ": " + lines));
+            Seen.Add($"results {score.GetGameOverReason().GetName()}: " + string.Join(", ", FindObjectOfType<GameOverScreenWidgetBhv>().GetComponentsInChildren<GameOverScoreLabelBhv>()
+                .Select(l => l.GetComponentInChildren<DataContextBhv>()).Select(d => System.Text.RegularExpressions.Regex.Replace(d.GetStringValue("score_reason"), "<[^>]*>|results_scoring_", "") + " " + d.GetStringValue("score_value")).Where(line => !line.EndsWith(" 0"))));
             if (score.GetIsVictory()) Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
             Application.Quit();
         }
