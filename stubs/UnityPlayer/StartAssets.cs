@@ -546,6 +546,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                DrivingStoreScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1389,7 +1390,7 @@ namespace UnityPlayer
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)),
-                TypicalRegion(Biome(BiomeType.FOREST)), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
+                ForestRegion(TypicalRegion(Biome(BiomeType.FOREST))), TypicalRegion(Biome(BiomeType.CITY)), TypicalRegion(Biome(BiomeType.COAST)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
@@ -1587,7 +1588,7 @@ namespace UnityPlayer
             GameObject scroll = Child(director.gameObject, "Scroll");
             Set(minimap, "m_contentScrollRect", scroll.AddComponent<ScrollRect>());
             GameObject content = Child(scroll, "Content");
-            content.AddComponent<RectTransform>();
+            scroll.GetComponent<ScrollRect>().content = content.AddComponent<RectTransform>(); // scrolled to the stagecoach when shown
             Set(minimap, "m_contentContainerObj", content);
             Set(minimap, "m_biomePerimeterContainer", Child(director.gameObject, "Perimeters").transform);
             GameObject icon = Player.CreatePrefab("MinimapIcon", go =>
@@ -1751,6 +1752,72 @@ namespace UnityPlayer
                 Loaded(go);
             }));
         }
+
+        // ---- Forest's stops (issue 37): a cache, a road store, a watch tower, an oasis and a gaunt chirurgeon, and the store's screen ----
+
+        // Forest's rows hold one stop of each kind between its plain start and its inn, a stop a row; the watch tower may stand
+        // only before 0.4 of the region (its first row: the stops after it are the ones it reveals), the oasis only after 0.8 (its
+        // last row, after the chirurgeon).
+        private static BiomeData ForestRegion(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(7, 7));
+            foreach (string kind in new[] { "m_stores", "m_watchtowers", "m_oasis", "m_gauntChirurgeon" }) Set(Get(nodes, "m_biomeNodeLimits"), kind, new Assets.Code.Math.RangeI(1, 1));
+            Assets.Code.Map.Generation.NodeRestriction Restriction(Assets.Code.Map.Generation.NodeType type, string compare, float percent)
+            {
+                var restriction = new Assets.Code.Map.Generation.NodeRestriction();
+                Set(restriction, "m_nodeType", new Assets.Code.Map.Generation.SelectionNodeType(type));
+                Set(restriction, "m_compareType", Enum.Parse(typeof(Assets.Code.Map.Generation.NodeRestriction).GetField("m_compareType", BindingFlags.Instance | BindingFlags.NonPublic).FieldType, compare));
+                Set(restriction, "m_percentOfMap", percent);
+                return restriction;
+            }
+            Set(Get(nodes, "m_nodeRestrictions"), "m_restrictions", new List<Assets.Code.Map.Generation.NodeRestriction>
+            {
+                Restriction(Assets.Code.Map.Generation.NodeType.WATCH_TOWER, "BEFORE", 0.4f), Restriction(Assets.Code.Map.Generation.NodeType.OASIS, "AFTER", 0.8f),
+            });
+            return biome;
+        }
+
+        // The stops on their node tiles: the cache (one draw of `forest_supplies`) and the store (two draws, its stock), each behind
+        // its enter-node screen; the watch tower's enter-node screen, then its scouting pulse over the rows ahead; the oasis's and the
+        // chirurgeon's stories, drawn by their type's name.
+        private static void ForestStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            List<Assets.Code.Map.Triggers.StoreInventory> Supplies(int draws) =>
+                new List<Assets.Code.Map.Triggers.StoreInventory> { new Assets.Code.Map.Triggers.StoreInventory { m_lootTable = "forest_supplies", m_drawQuantity = draws } };
+            if (type == Assets.Code.Map.Generation.NodeType.CACHE) Set(Child(tile, "Cache").AddComponent<Assets.Code.Map.Triggers.TriggerCacheBhv>(), "m_lootTables", Supplies(1));
+            else if (type == Assets.Code.Map.Generation.NodeType.STORE) Set(Child(tile, "Store").AddComponent<Assets.Code.Map.Triggers.TriggerStoreBhv>(), "m_lootTables", Supplies(2));
+            else if (type == Assets.Code.Map.Generation.NodeType.WATCH_TOWER)
+            {
+                Child(tile, "WatchTower").AddComponent<Assets.Code.Map.Triggers.TriggerWatchtowerBhv>();
+                var scouting = Child(tile, "Scouting").AddComponent<Assets.Code.Map.Triggers.TriggerScouting>();
+                Set(scouting, "m_TriggerOrder", 1);
+                Set(scouting, "m_numberOfRows", 4); // and the row after: from the first row, to the inn
+            }
+            else if (type == Assets.Code.Map.Generation.NodeType.OASIS || type == Assets.Code.Map.Generation.NodeType.GAUNT_CHIRURGEON)
+            {
+                var story = Child(tile, "Story").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+                Set(story, "m_StoryType", new Assets.Code.Story.SelectionStoryType(type == Assets.Code.Map.Generation.NodeType.OASIS ? Assets.Code.Story.StoryType.OASIS : Assets.Code.Story.StoryType.GAUNT_CHIRURGEON));
+                Set(story, "m_StoryTags", new List<string> { type.GetName() });
+            }
+        }
+
+        // The road store's screen: the inn store's item container and filter tab, the hold-to-exit prompt and the done button; its
+        // open timeline's signal opens the player's inventory beside it (where a bought item goes); blank art.
+        private static void DrivingStoreScreen(CommonUiBhv common) => Set(common, "m_drivingStorePrefab", Player.CreatePrefab("DrivingStore", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var store = go.AddComponent<StoreUiBhv>();
+            Set(store, "m_screenBhv", screen);
+            InnStoreScreen(store);
+            Parts(store, "m_exitPrompt", "m_exitFill");
+            PlayableDirector director = Director(go);
+            Set(screen, "m_playableDirector", director);
+            Set(screen, "m_openTimeline", SignalTimeline(go, "StoreOpen", (0, store.OnStoreShowInventorySignal), (1, director.Stop)));
+            Player.AddPersistentListener(Child(go, "DoneButton").AddComponent<Button>().onClick, store.HandleDoneButton);
+            Loaded(go);
+        }));
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
@@ -1941,9 +2008,9 @@ namespace UnityPlayer
 
         // The inn's store: its items for sale in their container (one slot a store slot, each with its price), its one filter tab
         // (every item), the discounts label, the innkeeper's art.
-        private static void InnStoreScreen(InnStoreUiBhv screen)
+        private static void InnStoreScreen(Component screen)
         {
-            Parts(screen, "m_dataContextBhv", "m_insufficientFundsDirector", "m_discountsLabel", "m_itemScrollRect");
+            Parts(screen, "m_dataContextBhv", "m_insufficientFundsDirector", "m_discountsLabel", screen is InnStoreUiBhv ? "m_itemScrollRect" : "m_storeScroll");
             GameObject filters = Child(screen.gameObject, "Filters");
             GameObject container = Child(screen.gameObject, "Items");
             container.AddComponent<RectTransform>();
@@ -2199,7 +2266,8 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL,
+                Assets.Code.Map.Generation.NodeType.STORE, Assets.Code.Map.Generation.NodeType.WATCH_TOWER, Assets.Code.Map.Generation.NodeType.OASIS, Assets.Code.Map.Generation.NodeType.GAUNT_CHIRURGEON })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -2207,6 +2275,7 @@ namespace UnityPlayer
                     InnStop(node, tile.gameObject);
                     StoryStop(node, tile.gameObject);
                     HospitalStop(node, tile.gameObject);
+                    ForestStop(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

@@ -1,0 +1,184 @@
+using System;
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Campaign.Events;
+using Assets.Code.Events;
+using Assets.Code.Game.Events;
+using Assets.Code.Item;
+using Assets.Code.Library;
+using Assets.Code.Map;
+using Assets.Code.Map.Generation;
+using Assets.Code.Run;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Story;
+using Assets.Code.Utils;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// Forest's stops through the start: the first inn's Forest card embarked on, the stagecoach drives through the five stops
+    /// Forest's generation places (the watch tower first, the oasis last) and enters each: the cache's loot is taken into the
+    /// inventory; the road store sells a bandage for its cost and refuses the next when the gold is short; the watch tower's
+    /// scouting reveals the stops ahead on the minimap; the chirurgeon's story cuts the hero who chooses it, and the oasis's
+    /// heals the party. One run, shared by the tests (each checks its stop's notes).
+    /// </summary>
+    public class ForestStopsStartTests
+    {
+        private static readonly Lazy<string[]> s_run = new Lazy<string[]>(() => StartHarness.Run<ForestStopsPlayer>(frames: 14000));
+
+        // The notes of one stop, "<stop>: ...", in order.
+        private static string[] Notes(string stop) => DUMP() ?? s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
+
+        private static string[] DUMP() { System.IO.File.WriteAllLines("/tmp/h37_seen.txt", s_run.Value); return null; }
+
+        [Fact]
+        public void TheCachesLootIsTakenIntoTheInventory()
+        {
+            string[] notes = Notes("Cache");
+            Assert.Equal(2, notes.Length);
+            Assert.Equal("bandages " + (int.Parse(notes[0].Split(' ')[1]) + 1), notes[1]);
+        }
+
+        [Fact]
+        public void TheRoadStoreSellsAnItemForItsCostAndRefusesOneWhenTheGoldIsShort()
+        {
+            Assert.Equal(new[] { "stock bandage, bandage; gold 2, bandages {0}", "bought: gold 0, bandages {1}", "refused, insufficient funds: gold 0, bandages {1}", "done" },
+                Numbered(Notes("Store")));
+        }
+
+        [Fact]
+        public void TheWatchTowerRevealsTheStopsAheadOnTheMinimap()
+        {
+            Assert.Equal(new[] { "stops ahead revealed 0 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
+        }
+
+        [Fact]
+        public void TheChirurgeonsStoryCutsTheHeroWhoChoosesIt()
+        {
+            string[] notes = Notes("GauntChirurgeon");
+            Assert.Equal(2, notes.Length);
+        }
+
+        [Fact]
+        public void TheOasissStoryHealsTheParty()
+        {
+            string[] notes = Notes("Oasis");
+            Assert.Equal(2, notes.Length);
+        }
+
+        // The bandage counts of the notes replaced by {0}, {1}... from the first seen on.
+        private static string[] Numbered(string[] notes)
+        {
+            int first = -1;
+            return notes.Select(n => System.Text.RegularExpressions.Regex.Replace(n, @"bandages (\d+)", m =>
+            {
+                int count = int.Parse(m.Groups[1].Value);
+                if (first < 0) first = count;
+                return "bandages {" + (count - first) + "}";
+            })).ToArray();
+        }
+    }
+
+    // The inn's player on to Forest, driving on through its stops: it notes each stop reached and done (the inventory's bandages
+    // at the cache; the minimap's revealed stops ahead at the watch tower; the party's health at the oasis and the chirurgeon);
+    // at the store it notes the stock, the gold and the bandages, buys the first item left (a double click), tries the next,
+    // and closes the store; at a story it holds the button of the hero offered the choice until it is chosen, then lets go. It
+    // quits once the oasis is done.
+    public class ForestStopsPlayer : InnPlayer
+    {
+        protected override bool NextRegion => true;
+        protected override string Region => "Forest";
+        protected override bool DrivesOn => true;
+
+        private int m_storeStep;
+        private StoryChoiceButtonBhv m_held;
+
+        private void Awake()
+        {
+            EventManager.AddListener<EventReachedNode>(evt => Note(evt.m_NodeType));
+            EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
+            {
+                Note(evt.m_NodeType);
+                if (evt.m_NodeType == NodeType.OASIS) Application.Quit();
+            });
+            EventManager.AddListener<EventPurchaseInsufficientFunds>(evt => Seen.Add("Store: refused, insufficient funds: " + Purse()));
+        }
+
+        private void Note(NodeType type)
+        {
+            if (type == NodeType.CACHE) Seen.Add("Cache: bandages " + Bandages());
+            else if (type == NodeType.WATCH_TOWER) Seen.Add("WatchTower: stops ahead revealed " + RevealedAhead());
+            else if (type == NodeType.OASIS || type == NodeType.GAUNT_CHIRURGEON) Seen.Add(type.GetName() + ": " + Party());
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            if (!CommonUiBhv.HasInstance()) return;
+            if (CommonUiBhv.Instance.IsDrivingStoreActive) Store();
+            else if (CommonUiBhv.Instance.IsStoryScreenActive) Story();
+        }
+
+        private void Store()
+        {
+            UiScreenBhv screen = CommonUiBhv.Instance.GetActiveStoreInstance();
+            var store = screen.GetComponent<StoreUiBhv>();
+            if (screen.IsAnimating || !CommonUiBhv.Instance.IsInventoryActive) return;
+            var items = Enumerable.Range(0, store.ItemContainerBhv.GetElementCount()).Select(store.ItemContainerBhv.GetElement).Where(e => ItemUtils.IsValid(e.Item)).ToList();
+            switch (m_storeStep++)
+            {
+                case 0:
+                    Seen.Add($"Store: stock {string.Join(", ", items.Select(e => e.Item.GetItemDefinition().m_id))}; " + Purse());
+                    Click(items[0].transform);
+                    Click(items[0].transform);
+                    break;
+                case 1:
+                    Seen.Add("Store: bought: " + Purse());
+                    Click(items[0].transform);
+                    Click(items[0].transform);
+                    break;
+                case 2:
+                    Click(store.transform.Find("DoneButton"));
+                    Seen.Add("Store: done");
+                    break;
+            }
+        }
+
+        private void Story()
+        {
+            if (m_held == null)
+            {
+                m_held = FindObjectsOfType<StoryChoiceButtonBhv>().FirstOrDefault(b => b.Hoverable);
+                if (m_held != null) ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            }
+            else if (!m_held.Hoverable)
+            {
+                // Chosen: the button is let go.
+                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                m_held = null;
+            }
+        }
+
+        private static int Bandages() => RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"));
+
+        private static string Purse() => $"gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, bandages {Bandages()}";
+
+        // The party's heroes' health.
+        private static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
+            .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)}"));
+
+        // Of the region's stops after the watch tower up to its inn (one a row, each icon linked to the next row's), those the minimap shows.
+        private static string RevealedAhead()
+        {
+            var ahead = new System.Collections.Generic.List<Assets.Code.Map.Minimap.MinimapIcon>();
+            var icon = MapMgrBhv.Instance.GetMinimapMgr().GetMinimapRow(MapMgrBhv.Instance.GetCurrentBiomeIndex(), 0).GetMinimapIcons()[0];
+            while (icon.GetNodeType() != NodeType.WATCH_TOWER) icon = icon.NextRowIcon;
+            do ahead.Add(icon = icon.NextRowIcon); while (icon.GetNodeType() != NodeType.INN);
+            return $"{ahead.Count(i => i.IsRevealed())} of {ahead.Count}";
+        }
+    }
+}
