@@ -547,6 +547,7 @@ namespace UnityPlayer
                 StoryScreen(s);
                 HospitalScreen(s);
                 DrivingStoreScreen(s);
+                StoryTorch(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1802,6 +1803,17 @@ namespace UnityPlayer
             }
         }
 
+        // The story screen's torch, which the stops' stories show (a hero story hides it): its bars, tooltip, flame, glow and burn
+        // images, as the combat screen's torch; blank art.
+        private static void StoryTorch(CommonUiBhv common)
+        {
+            Component torch = (Component)Get(((GameObject)Get(common, "m_storyPrefab")).GetComponent<StoryScreenBhv>(), "m_TorchBhv");
+            torch.gameObject.AddComponent<CanvasGroup>();
+            Parts(torch, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop",
+                "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+            Loaded(torch.gameObject);
+        }
+
         // The road store's screen: the inn store's item container and filter tab, the hold-to-exit prompt and the done button; its
         // open timeline's signal opens the player's inventory beside it (where a bought item goes); blank art.
         private static void DrivingStoreScreen(CommonUiBhv common) => Set(common, "m_drivingStorePrefab", Player.CreatePrefab("DrivingStore", go =>
@@ -1814,7 +1826,7 @@ namespace UnityPlayer
             Parts(store, "m_exitPrompt", "m_exitFill");
             PlayableDirector director = Director(go);
             Set(screen, "m_playableDirector", director);
-            Set(screen, "m_openTimeline", SignalTimeline(go, "StoreOpen", (0, store.OnStoreShowInventorySignal), (1, director.Stop)));
+            Set(screen, "m_openTimeline", SignalTimeline(director.gameObject, "StoreOpen", (0, store.OnStoreShowInventorySignal), (1, director.Stop)));
             Player.AddPersistentListener(Child(go, "DoneButton").AddComponent<Button>().onClick, store.HandleDoneButton);
             Loaded(go);
         }));

@@ -31,18 +31,16 @@ namespace Game.Tests.Start
         private static readonly Lazy<string[]> s_run = new Lazy<string[]>(() => StartHarness.Run<ForestStopsPlayer>(frames: 14000));
 
         // The notes of one stop, "<stop>: ...", in order.
-        private static string[] Notes(string stop) => DUMP() ?? s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
+        private static string[] Notes(string stop) => s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
 
-        private static string[] DUMP() { System.IO.File.WriteAllLines("/tmp/h37_seen.txt", s_run.Value); return null; }
-
+        // The cache's loot (a bandage, one draw of forest_supplies) is taken into the inventory.
         [Fact]
         public void TheCachesLootIsTakenIntoTheInventory()
         {
-            string[] notes = Notes("Cache");
-            Assert.Equal(2, notes.Length);
-            Assert.Equal("bandages " + (int.Parse(notes[0].Split(' ')[1]) + 1), notes[1]);
+            Assert.Equal(new[] { "bandages {0}", "bandages {1}" }, Numbered(Notes("Cache")));
         }
 
+        // The store's stock is two draws of forest_supplies; a bandage costs 2 gold: the party's 2 buy one, and the next is refused.
         [Fact]
         public void TheRoadStoreSellsAnItemForItsCostAndRefusesOneWhenTheGoldIsShort()
         {
@@ -50,24 +48,41 @@ namespace Game.Tests.Start
                 Numbered(Notes("Store")));
         }
 
+        // Of the stops after the watch tower (its next row already shown as the stagecoach comes), its scouting reveals the rest.
         [Fact]
         public void TheWatchTowerRevealsTheStopsAheadOnTheMinimap()
         {
-            Assert.Equal(new[] { "stops ahead revealed 0 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
+            Assert.Equal(new[] { "stops ahead revealed 1 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
         }
 
+        // The chirurgeon's story cuts the hero who chooses it for 4 health; the others are as they were.
         [Fact]
         public void TheChirurgeonsStoryCutsTheHeroWhoChoosesIt()
         {
-            string[] notes = Notes("GauntChirurgeon");
-            Assert.Equal(2, notes.Length);
+            var (before, after) = Health("GauntChirurgeon");
+            Assert.Single(before.Keys.Where(h => after[h] != before[h]), h => after[h] == before[h] - 4);
         }
 
+        // The oasis's story heals every hero of the party for 4 health, up to their maximum (the chirurgeon, before it, cut one).
         [Fact]
         public void TheOasissStoryHealsTheParty()
         {
-            string[] notes = Notes("Oasis");
+            var (before, after) = Health("Oasis");
+            Assert.Contains(before.Keys, h => before[h] < 20);
+            Assert.All(before.Keys, h => Assert.Equal(Math.Min(20, before[h] + 4), after[h]));
+        }
+
+        // The party's health noted at a stop and once it is done: each hero's health (of 20).
+        private static (System.Collections.Generic.Dictionary<string, int>, System.Collections.Generic.Dictionary<string, int>) Health(string stop)
+        {
+            string[] notes = Notes(stop);
             Assert.Equal(2, notes.Length);
+            System.Collections.Generic.Dictionary<string, int> Party(string note) => note.Split(", ").Select(h => h.Split(' ')).ToDictionary(h => h[0], h =>
+            {
+                Assert.EndsWith("/20", h[1]);
+                return int.Parse(h[1].Split('/')[0]);
+            });
+            return (Party(notes[0]), Party(notes[1]));
         }
 
         // The bandage counts of the notes replaced by {0}, {1}... from the first seen on.
