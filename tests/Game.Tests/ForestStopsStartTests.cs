@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Actor;
 using Assets.Code.Campaign.Events;
@@ -21,10 +22,10 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Forest's stops through the start: the first inn's Forest card embarked on, the stagecoach drives through the five stops
-    /// Forest's generation places (the watch tower first, the oasis last) and enters each: the cache's loot is taken into the
+    /// Forest's generation places (the watch tower early, the oasis late) and enters each: the cache's loot is taken into the
     /// inventory; the road store sells a bandage for its cost and refuses the next when the gold is short; the watch tower's
     /// scouting reveals the stops ahead on the minimap; the chirurgeon's story cuts the hero who chooses it, and the oasis's
-    /// heals the party. One run, shared by the tests (each checks its stop's notes).
+    /// refreshes the party. One run, shared by the tests (each checks its stop's notes).
     /// </summary>
     public class ForestStopsStartTests
     {
@@ -33,10 +34,12 @@ namespace Game.Tests.Start
         // The notes of one stop, "<stop>: ...", in order.
         private static string[] Notes(string stop) => s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
 
-        // The cache's loot (a bandage, one draw of forest_supplies) is taken into the inventory.
+        // The cache's loot (a bandage, one draw of forest_supplies) is taken into the inventory; the run quits once the five stops
+        // are done.
         [Fact]
         public void TheCachesLootIsTakenIntoTheInventory()
         {
+            Assert.Equal("quit", s_run.Value[1]);
             Assert.Equal(new[] { "bandages {0}", "bandages {1}" }, Numbered(Notes("Cache")));
         }
 
@@ -48,11 +51,15 @@ namespace Game.Tests.Start
                 Numbered(Notes("Store")));
         }
 
-        // Of the stops after the watch tower (its next row already shown as the stagecoach comes), its scouting reveals the rest.
+        // Of the stops after the watch tower up to the inn (4 or 5: it stands in the first or second row; the next already shown
+        // as the stagecoach comes), its scouting reveals the rest.
         [Fact]
         public void TheWatchTowerRevealsTheStopsAheadOnTheMinimap()
         {
-            Assert.Equal(new[] { "stops ahead revealed 1 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
+            string[] notes = Notes("WatchTower");
+            string ahead = notes[0].Split(' ')[^1];
+            Assert.Contains(ahead, new[] { "4", "5" });
+            Assert.Equal(new[] { $"stops ahead revealed 1 of {ahead}", $"stops ahead revealed {ahead} of {ahead}" }, notes);
         }
 
         // The chirurgeon's story cuts the hero who chooses it for 4 health; the others are as they were.
@@ -60,28 +67,25 @@ namespace Game.Tests.Start
         public void TheChirurgeonsStoryCutsTheHeroWhoChoosesIt()
         {
             var (before, after) = Health("GauntChirurgeon");
-            Assert.Single(before.Keys.Where(h => after[h] != before[h]), h => after[h] == before[h] - 4);
+            string cut = Assert.Single(before.Keys.Where(h => after[h] != before[h]));
+            Assert.Equal((before[cut].health - 4, before[cut].max), after[cut]);
         }
 
-        // The oasis's story heals every hero of the party for 4 health, up to their maximum (the chirurgeon, before it, cut one).
+        // The oasis's story refreshes every hero of the party: 5 more max health (until the next inn), the health kept in proportion.
         [Fact]
-        public void TheOasissStoryHealsTheParty()
+        public void TheOasissStoryRaisesThePartysMaxHealth()
         {
             var (before, after) = Health("Oasis");
-            Assert.Contains(before.Keys, h => before[h] < 20);
-            Assert.All(before.Keys, h => Assert.Equal(Math.Min(20, before[h] + 4), after[h]));
+            Assert.All(before, hero => Assert.Equal(((int)Math.Round(hero.Value.health * (hero.Value.max + 5) / (double)hero.Value.max), hero.Value.max + 5), after[hero.Key]));
         }
 
-        // The party's health noted at a stop and once it is done: each hero's health (of 20).
-        private static (System.Collections.Generic.Dictionary<string, int>, System.Collections.Generic.Dictionary<string, int>) Health(string stop)
+        // The party's health noted at a stop and once it is done: each hero's health and max health.
+        private static (Dictionary<string, (int health, int max)>, Dictionary<string, (int health, int max)>) Health(string stop)
         {
             string[] notes = Notes(stop);
             Assert.Equal(2, notes.Length);
-            System.Collections.Generic.Dictionary<string, int> Party(string note) => note.Split(", ").Select(h => h.Split(' ')).ToDictionary(h => h[0], h =>
-            {
-                Assert.EndsWith("/20", h[1]);
-                return int.Parse(h[1].Split('/')[0]);
-            });
+            Dictionary<string, (int, int)> Party(string note) =>
+                note.Split(", ").Select(h => h.Split(' ', '/')).ToDictionary(h => h[0], h => (int.Parse(h[1]), int.Parse(h[2])));
             return (Party(notes[0]), Party(notes[1]));
         }
 
@@ -102,14 +106,14 @@ namespace Game.Tests.Start
     // at the cache; the minimap's revealed stops ahead at the watch tower; the party's health at the oasis and the chirurgeon);
     // at the store it notes the stock, the gold and the bandages, buys the first item left (a double click), tries the next,
     // and closes the store; at a story it holds the button of the hero offered the choice until it is chosen, then lets go. It
-    // quits once the oasis is done.
+    // quits once the five stops are done.
     public class ForestStopsPlayer : InnPlayer
     {
         protected override bool NextRegion => true;
         protected override string Region => "Forest";
         protected override bool DrivesOn => true;
 
-        private int m_storeStep;
+        private int m_storeStep, m_stopsDone;
         private StoryChoiceButtonBhv m_held;
 
         private void Awake()
@@ -118,7 +122,8 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
             {
                 Note(evt.m_NodeType);
-                if (evt.m_NodeType == NodeType.OASIS) Application.Quit();
+                if (new[] { NodeType.CACHE, NodeType.STORE, NodeType.WATCH_TOWER, NodeType.OASIS, NodeType.GAUNT_CHIRURGEON }.Contains(evt.m_NodeType) && ++m_stopsDone == 5)
+                    Application.Quit();
             });
             EventManager.AddListener<EventPurchaseInsufficientFunds>(evt => Seen.Add("Store: refused, insufficient funds: " + Purse()));
         }
@@ -189,7 +194,7 @@ namespace Game.Tests.Start
         // Of the region's stops after the watch tower up to its inn (one a row, each icon linked to the next row's), those the minimap shows.
         private static string RevealedAhead()
         {
-            var ahead = new System.Collections.Generic.List<Assets.Code.Map.Minimap.MinimapIcon>();
+            var ahead = new List<Assets.Code.Map.Minimap.MinimapIcon>();
             var icon = MapMgrBhv.Instance.GetMinimapMgr().GetMinimapRow(MapMgrBhv.Instance.GetCurrentBiomeIndex(), 0).GetMinimapIcons()[0];
             while (icon.GetNodeType() != NodeType.WATCH_TOWER) icon = icon.NextRowIcon;
             do ahead.Add(icon = icon.NextRowIcon); while (icon.GetNodeType() != NodeType.INN);
