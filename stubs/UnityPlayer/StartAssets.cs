@@ -1757,8 +1757,8 @@ namespace UnityPlayer
         // ---- Forest's stops (issue 37): a cache, a road store, a watch tower, an oasis and a gaunt chirurgeon, and the store's screen ----
 
         // Forest's rows hold one stop of each kind between its plain start and its inn, a stop a row; the watch tower may stand
-        // only before 0.55 of the region (its first two rows: the stops after it are the ones it reveals), the oasis only after 0.7
-        // (its last two).
+        // only before 0.4 of the region (its first row: the stops after it are the ones it reveals), the oasis only after 0.7 (its
+        // last two rows).
         private static BiomeData ForestRegion(BiomeData biome)
         {
             NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
@@ -1774,7 +1774,7 @@ namespace UnityPlayer
             }
             Set(Get(nodes, "m_nodeRestrictions"), "m_restrictions", new List<Assets.Code.Map.Generation.NodeRestriction>
             {
-                Restriction(Assets.Code.Map.Generation.NodeType.WATCH_TOWER, "BEFORE", 0.55f), Restriction(Assets.Code.Map.Generation.NodeType.OASIS, "AFTER", 0.7f),
+                Restriction(Assets.Code.Map.Generation.NodeType.WATCH_TOWER, "BEFORE", 0.4f), Restriction(Assets.Code.Map.Generation.NodeType.OASIS, "AFTER", 0.7f),
             });
             return biome;
         }
@@ -1793,7 +1793,7 @@ namespace UnityPlayer
                 Child(tile, "WatchTower").AddComponent<Assets.Code.Map.Triggers.TriggerWatchtowerBhv>();
                 var scouting = Child(tile, "Scouting").AddComponent<Assets.Code.Map.Triggers.TriggerScouting>();
                 Set(scouting, "m_TriggerOrder", 1);
-                Set(scouting, "m_numberOfRows", 4); // with the row after, which the pulse also reveals: every row ahead from the first to the inn
+                Set(scouting, "m_numberOfRows", 4); // with the row after, which the pulse also reveals: every row from the first to the inn
             }
             else if (type == Assets.Code.Map.Generation.NodeType.OASIS || type == Assets.Code.Map.Generation.NodeType.GAUNT_CHIRURGEON)
             {

@@ -22,14 +22,14 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Forest's stops through the start: the first inn's Forest card embarked on, the stagecoach drives through the five stops
-    /// Forest's generation places (the watch tower early, the oasis late) and enters each: the cache's loot is taken into the
+    /// Forest's generation places (the watch tower first, the oasis late) and enters each: the cache's loot is taken into the
     /// inventory; the road store sells a bandage for its cost and refuses the next when the gold is short; the watch tower's
     /// scouting reveals the stops ahead on the minimap; the chirurgeon's story cuts the hero who chooses it, and the oasis's
     /// refreshes the party. One run, shared by the tests (each checks its stop's notes).
     /// </summary>
     public class ForestStopsStartTests
     {
-        private static readonly Lazy<string[]> s_run = new Lazy<string[]>(() => StartHarness.Run<ForestStopsPlayer>(frames: 14000));
+        private static readonly Lazy<string[]> s_run = new Lazy<string[]>(() => StartHarness.Run<ForestStopsPlayer>(frames: 16000));
 
         // The notes of one stop, "<stop>: ...", in order.
         private static string[] Notes(string stop) => s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
@@ -51,15 +51,12 @@ namespace Game.Tests.Start
                 Numbered(Notes("Store")));
         }
 
-        // Of the stops after the watch tower up to the inn (4 or 5: it stands in the first or second row; the next already shown
-        // as the stagecoach comes), its scouting reveals the rest.
+        // Of the stops after the watch tower up to the inn (the next already shown as the stagecoach comes), its scouting reveals
+        // the rest.
         [Fact]
         public void TheWatchTowerRevealsTheStopsAheadOnTheMinimap()
         {
-            string[] notes = Notes("WatchTower");
-            string ahead = notes[0].Split(' ')[^1];
-            Assert.Contains(ahead, new[] { "4", "5" });
-            Assert.Equal(new[] { $"stops ahead revealed 1 of {ahead}", $"stops ahead revealed {ahead} of {ahead}" }, notes);
+            Assert.Equal(new[] { "stops ahead revealed 1 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
         }
 
         // The chirurgeon's story cuts the hero who chooses it for 4 health; the others are as they were.
