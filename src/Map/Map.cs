@@ -415,15 +415,10 @@ namespace Assets.Code.Map {
                     }
                 }
 
-                // As GetNearOutgoingPaths does: beside a diagonal road the coach crosses a corner cell
-                // holding no road (a buffer zone), so the roads around it are looked at.
+                // Beside a diagonal road (a corner cell, no road of its own) the roads around are looked at, as GetNearOutgoingPaths does.
                 if (returnClosePathSegments.Count == 0) {
                     AddNearTiles(pos, returnNearRoadTiles, returnNearNodeTiles, GridShape.THREE_BY_THREE_CENTERED);
-                    foreach (var roadTile in returnNearRoadTiles) {
-                        if (roadTile.IsNearRoad(pos)) {
-                            roadTile.CollectPathSegments(returnClosePathSegments);
-                        }
-                    }
+                    foreach (var roadTile in returnNearRoadTiles) if (roadTile.IsNearRoad(pos)) roadTile.CollectPathSegments(returnClosePathSegments);
                 }
 
                 return new ProgressInfo(m_biome, biomeRow, m_biome.GetRowCount() - m_biome.GetNumberOfRowsInAdvance(), returnClosePathSegments, pos);
@@ -731,8 +726,6 @@ namespace Assets.Code.Map {
                     m_rowLoader.Append(UnloadCurrentBiomeIterable(mapSimulation));
                 }
             }
-            // A new map still preloading its first region has no current one yet (index -1).
-            if (m_biomeIndex < 0) return;
             if (m_biomeIndex < m_biomeScaffolds.Count) {
                 if (m_biomeScaffolds[m_biomeIndex].IsUnloadable()) {
                     if (m_rowLoader == null) {

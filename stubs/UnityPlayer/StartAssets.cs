@@ -574,6 +574,7 @@ namespace UnityPlayer
                 }
             });
             System<InputSystemBhv>(FillInputSystem);
+            System<Assets.Code.Profile.ProfileBhv>((s, go) => Set(s, "m_NewNameLocKey", "profile_new_name")); // a new profile's default name
             RegisterDrivingSystems();
             foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
             {
@@ -1620,7 +1621,7 @@ namespace UnityPlayer
         private static BiomeData HeroStoryRegion(BiomeData biome)
         {
             NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
-            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.GATE));
             object limits = Get(nodes, "m_biomeNodeLimits");
             Set(limits, "m_caches", new Assets.Code.Math.RangeI(0, 0));
             Set(limits, "m_heroStories", new Assets.Code.Math.RangeI(1, 1));
@@ -2108,6 +2109,7 @@ namespace UnityPlayer
             go.SetActive(false);
             go.AddComponent<RectTransform>();
             T screen = go.AddComponent<T>();
+            Set(screen, "m_ScreenNameLocString", "sub_screen_" + Assets.Code.Utils.StringUtils.ToLowerUnderscore(name)); // its tab's label
             Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, screen.HandleCloseButton);
             fill?.Invoke(screen);
             Loaded(go);
@@ -2185,7 +2187,7 @@ namespace UnityPlayer
                 });
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
-            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
+            foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.GATE, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL })
                 Tile<Assets.Code.Map.Generation.TileNodeBhv>("Node" + node.GetName(), tile =>
                 {
                     tile.gameObject.AddComponent<BoxCollider>().isTrigger = true;

@@ -9,7 +9,6 @@ namespace Assets.Code.Map.Generation
 		OBSTACLE,
 		ROAD,
 		NODE,
-		DECOR,
-		NONE
+		DECOR
 	}
 }
