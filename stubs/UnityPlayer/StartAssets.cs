@@ -1389,7 +1389,7 @@ namespace UnityPlayer
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
-            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Biome(BiomeType.VALLEY), NextRegion(Biome(BiomeType.FARM)) }));
+            System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), Fork(Biome(BiomeType.VALLEY)), NextRegion(Biome(BiomeType.FARM)) }));
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM);
             RegisterAmbush();
             // The road under the stagecoach in each region with no override: stone.
@@ -1437,6 +1437,7 @@ namespace UnityPlayer
             Set(map, "m_camGameObj", camera);
             Set(map, "m_stageCoachPrefab", Stagecoach());
             Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
+            Set(map, "m_intersectionData", Intersections());
             GameUi(Child(installer, "GameUI"));
             Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
             // The lighting stack the regions push their lighting on while driving.
@@ -1456,6 +1457,7 @@ namespace UnityPlayer
                 "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
                 "m_stageCoachBtn");
             Objects(ui, "m_doomMeterContainerCanvas"); // raised above the player's inventory while it is open (the hospital opens it)
+            RouteIndicators(ui);
             foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
             GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
@@ -1750,6 +1752,124 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // ---- Fork (issue 42): a row of two stops, the intersection the road forks at, the route choice ----
+
+        // The later runs' region (Valley, after the Altar of Hope): its one middle row holds two caches, so the road forks there.
+        private static BiomeData Fork(BiomeData biome)
+        {
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            Set(Get(nodes, "m_biomeNodeLimits"), "m_caches", new Assets.Code.Math.RangeI(2, 2));
+            Set(nodes, "m_numberOfNodesPerRowRandomizer", new Assets.Code.Math.Randomizer.CustomRandomizerInt(Assets.Code.Math.Randomizer.RandomizationType.DICE,
+                new List<Assets.Code.Math.Randomizer.ValueWeightInt> { new Assets.Code.Math.Randomizer.ValueWeightInt(2, 1f) }));
+            return biome;
+        }
+
+        // The intersection event placed where the roads part: a road event whose trigger (two tiles across) starts the intersection;
+        // inside it, before the parting, the trigger that queues the slow-down (the coach slows toward the slow-down target, the
+        // route indicators wait for a choice) and, past it, the one that queues the choice's result (the coach turns onto the road
+        // chosen).
+        private static Assets.Code.Map.Generation.Row.RoadIntersectionData Intersections()
+        {
+            var data = new Assets.Code.Map.Generation.Row.RoadIntersectionData();
+            Set(data, "m_intersectionEvent", Player.CreatePrefab("Intersection", go =>
+            {
+                float tile = Assets.Code.Game.GameConstants.TILE_SIZE;
+                BoxCollider area = go.AddComponent<BoxCollider>();
+                area.isTrigger = true;
+                area.center = new Vector3(0f, -0.5f, 0f); // its top the road's height, under the horses' ground rays
+                area.size = new Vector3(2f * tile, 1f, 2f * tile);
+                Set(go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>(), "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                var intersection = go.AddComponent<Assets.Code.Map.Generation.Row.TriggerIntersectionBhv>();
+                Set(intersection, "m_SlowDownTarget", Child(go, "SlowDownTarget").transform);
+                Set(intersection, "m_RoadDistanceToAdvance", 3f * tile); // far enough along the chosen road that the coach keeps to it
+                foreach (var (state, z) in new[] { (Assets.Code.Map.IntersectionState.SLOW_DOWN, -0.5f), (Assets.Code.Map.IntersectionState.CHOICE_RESULT, 0.25f) })
+                {
+                    GameObject queue = Child(go, state.GetName());
+                    BoxCollider box = queue.AddComponent<BoxCollider>();
+                    box.isTrigger = true;
+                    box.center = new Vector3(0f, -0.5f, z * tile);
+                    box.size = new Vector3(tile, 1f, 0.5f * tile);
+                    Set(queue.AddComponent<Assets.Code.Map.Generation.IntersectionQueueStateBhv>(), "m_IntersectionState", new Assets.Code.Map.Generation.Row.SelectionIntersectionState(state));
+                }
+                Loaded(go);
+            }));
+            return data;
+        }
+
+        // A fork's and a join's road tiles (the roads run up the map; the generation mirrors them): one road parting to both sides,
+        // or two joining from both sides, on one tile; a road parting or joining straight on and off to a side on a tile two long
+        // (the generation gives the straight road's cell beside the side road's corner to the same tile).
+        private static void ForkTiles(Action<string, Action<Assets.Code.Map.Generation.TileRoadBhv>> tile)
+        {
+            var (down, up, upLeft, upRight, downLeft, downRight) = (Assets.Code.Grid.ConnectionDirection.DOWN, Assets.Code.Grid.ConnectionDirection.UP,
+                Assets.Code.Grid.ConnectionDirection.UP_LEFT, Assets.Code.Grid.ConnectionDirection.UP_RIGHT, Assets.Code.Grid.ConnectionDirection.DOWN_LEFT,
+                Assets.Code.Grid.ConnectionDirection.DOWN_RIGHT);
+            Vector2Int first = Vector2Int.zero, second = Vector2Int.up;
+            foreach (var (name, roads) in new[]
+            {
+                ("RoadFork", new[] { (down, first, upLeft, first), (down, first, upRight, first) }),
+                ("RoadJoin", new[] { (downLeft, first, up, first), (downRight, first, up, first) }),
+                ("RoadForkLong", new[] { (down, first, up, second), (down, first, upRight, first) }),
+                ("RoadForkLongDiagonal", new[] { (downLeft, first, up, second), (downLeft, first, upRight, first) }),
+                ("RoadJoinLong", new[] { (down, first, up, second), (downLeft, second, up, second) }),
+                ("RoadJoinLongDiagonal", new[] { (down, first, upRight, second), (downLeft, second, upRight, second) }),
+            })
+                tile(name, t =>
+                {
+                    var defs = new List<Assets.Code.Map.Generation.Row.RoadDefinition>();
+                    foreach (var (from, inCell, to, outCell) in roads)
+                    {
+                        var road = new Assets.Code.Map.Generation.Row.RoadDefinition();
+                        road.SetInDir(from);
+                        road.SetOutDir(to);
+                        road.SetInCoords(inCell);
+                        road.SetOutCoords(outCell);
+                        road.SetupDefaultRoad();
+                        defs.Add(road);
+                    }
+                    Set(t, "m_roads", defs);
+                    if (!name.Contains("Long")) return;
+                    Set(t, "m_shape", new Assets.Code.Grid.SelectionGridShape(Assets.Code.Grid.GridShape.ONE_BY_TWO));
+                    BoxCollider ground = Child(t.gameObject, "Ground2").AddComponent<BoxCollider>(); // the second cell's ground
+                    ground.center = new Vector3(0f, -0.5f, Assets.Code.Game.GameConstants.TILE_SIZE);
+                    ground.size = new Vector3(Assets.Code.Game.GameConstants.TILE_SIZE, 1f, Assets.Code.Game.GameConstants.TILE_SIZE);
+                });
+        }
+
+        // The driving HUD's route indicators, one for each road at an intersection (held to choose it: with the keyboard, steered
+        // toward, A or D): blank art, the fill timeline the hold runs for, its left, forward and right places.
+        private static void RouteIndicators(Assets.Code.Game.GameUIBhv ui)
+        {
+            GameObjectPoolBhv pool = Child(ui.gameObject, "RouteIndicators").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab("RouteIndicator", RouteIndicator);
+            Set(ui, "m_roadIntersectionPreviewPool", pool);
+        }
+
+        private static void RouteIndicator(GameObject go)
+        {
+            go.SetActive(false);
+            go.AddComponent<RectTransform>();
+            var indicator = go.AddComponent<RoadIndicatorUIBhv>();
+            Objects(indicator, "m_dataContextBhv", "m_rootCanvas", "m_indicatorBg", "m_revealedGObj", "m_hiddenGObj", "m_highlight", "m_candleObj", "m_doomObj",
+                "m_titleContainer", "m_descContentSizeFitter", "m_leftDirectionObj", "m_forwardDirectionObj", "m_rightDirectionObj", "m_playableDirector", "m_hoverTimeline",
+                "m_confirmTimeline", "m_fillPlayableDirector", "m_fillImage");
+            Set(indicator, "m_dataContext", Get(indicator, "m_dataContextBhv"));
+            Set(indicator, "m_routeImage", Child(Child(go, "Route"), "Image").AddComponent<Image>());
+            Set(indicator, "m_threeDirectionIntersectionPositions", new List<Vector3> { Vector3.left, Vector3.up, Vector3.right });
+            Set(indicator, "m_twoDirectionIntersectionPositions", new List<Vector3> { Vector3.left, Vector3.right });
+            // The fill the hold runs for: half a second (a marker at its end).
+            TimelineAsset fill = Timeline("Fill");
+            var track = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(track, "m_Parent", fill);
+            Set(fill, "m_MarkerTrack", track);
+            var end = ScriptableObject.CreateInstance<SignalEmitter>();
+            end.time = 0.5;
+            Set(track, "m_Markers", new List<Marker> { end });
+            ((PlayableDirector)Get(indicator, "m_fillPlayableDirector")).playableAsset = fill;
+            foreach (Transform part in go.GetComponentsInChildren<Transform>(true)) if (!(part is RectTransform)) part.gameObject.AddComponent<RectTransform>();
+            Loaded(go);
         }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
@@ -2205,6 +2325,7 @@ namespace UnityPlayer
                 ("RoadBendOut", Assets.Code.Grid.ConnectionDirection.DOWN_LEFT, Assets.Code.Grid.ConnectionDirection.UP),
                 ("RoadDiagonal", downRight, Assets.Code.Grid.ConnectionDirection.UP_LEFT) })
                 Tile<Assets.Code.Map.Generation.TileRoadBhv>(name, tile => Set(tile, "m_roads", new List<Assets.Code.Map.Generation.Row.RoadDefinition> { RoadAcross(from, to) }));
+            ForkTiles(Tile);
             // Decor and skirts fit beside road (or decor) on any side.
             var anySide = new List<Vector2Int> { new(-1, -1), new(0, -1), new(1, -1), new(-1, 0), new(1, 0), new(-1, 1), new(0, 1), new(1, 1) };
             Tile<Assets.Code.Map.Generation.TileDecorBhv>("Decor", tile => Set(tile, "m_wildCardRoadCellPositions", new List<Vector2Int>(anySide)));
