@@ -2295,7 +2295,7 @@ namespace UnityPlayer
                 Child(tile, "WatchTower").AddComponent<Assets.Code.Map.Triggers.TriggerWatchtowerBhv>();
                 var scouting = Child(tile, "Scouting").AddComponent<Assets.Code.Map.Triggers.TriggerScouting>();
                 Set(scouting, "m_TriggerOrder", 1);
-                Set(scouting, "m_numberOfRows", 4); // with the row after, which the pulse also reveals: every row from the first to the inn
+                Set(scouting, "m_numberOfRows", 5); // every row after it to the inn
             }
             else if (type == Assets.Code.Map.Generation.NodeType.OASIS || type == Assets.Code.Map.Generation.NodeType.GAUNT_CHIRURGEON)
             {

@@ -51,12 +51,11 @@ namespace Game.Tests.Start
                 Numbered(Notes("Store")));
         }
 
-        // Of the stops after the watch tower up to the inn (the next already shown as the stagecoach comes), its scouting reveals
-        // the rest.
+        // The stops after the watch tower up to the inn, none shown before, its scouting reveals.
         [Fact]
         public void TheWatchTowerRevealsTheStopsAheadOnTheMinimap()
         {
-            Assert.Equal(new[] { "stops ahead revealed 1 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
+            Assert.Equal(new[] { "stops ahead revealed 0 of 5", "stops ahead revealed 5 of 5" }, Notes("WatchTower"));
         }
 
         // The chirurgeon's story cuts the hero who chooses it for 4 health; the others are as they were.
