@@ -2056,13 +2056,19 @@ namespace UnityPlayer
 
         // ---- Valley's road events (issue 41): a roadside shrine taken by its key, banter between the heroes, the heroes' ribbons ----
 
-        // Valley's roads (every run after the first, from its Altar of Hope stop to its inn): the road's ambush on the first road,
-        // then on the road to the inn two banters and a shrine (an object road event). After hero select the driving HUD, whose
-        // heroes' ribbons raise the banter's barks, stays hidden until a region gate's title ends (no region has a gate yet) or a
-        // battle's results are left: the ambush brings it back.
+        // Valley's roads (every run after the first, from its Altar of Hope stop by a cache stop to its inn): the ambush on the
+        // first road, then on the road to the inn two banters and a shrine (an object road event); its rows before the altar (the
+        // game results stop and the fork's row) are skipped. After hero select the driving HUD, whose heroes' ribbons raise the
+        // banter's barks, stays hidden until a region gate's title ends (no region has a gate yet) or a battle's results are
+        // left: the ambush brings it back.
         private static BiomeData ValleyRoadEvents(BiomeData biome)
         {
-            foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 0, 2), ("m_banterGenData", 2, 1, 1), ("m_objectGenData", 1, 1, 1) })
+            NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
+            var rows = (Assets.Code.Math.RangeI)Get(nodes, "m_numberOfRows");
+            rows.m_min++;
+            rows.m_max++;
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.CACHE), new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 2, 2), ("m_banterGenData", 2, 3, 1), ("m_objectGenData", 1, 3, 1) })
             {
                 var data = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
                 Set(data, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
@@ -2216,12 +2222,15 @@ namespace UnityPlayer
         }
 
         // The region a run begun after a run's end starts at its first row (a new journey skips to the Altar of Hope): the game
-        // results stop, then the Altar of Hope and the inn.
+        // results stop, its middle rows, then the Altar of Hope (one row more) and the region's own last stops (its inn).
         private static BiomeData ResultsRegion(BiomeData biome)
         {
             NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
             Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.GAME_RESULTS));
-            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE), new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
+            var rows = (Assets.Code.Math.RangeI)Get(nodes, "m_numberOfRows");
+            rows.m_min++;
+            rows.m_max++;
+            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE) }.Concat((Assets.Code.Map.Generation.SelectionNodeType[])Get(nodes, "m_endNodes")).ToArray());
             return biome;
         }
 

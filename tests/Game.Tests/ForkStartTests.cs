@@ -13,10 +13,10 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// A fork through the start: the run after the first (begun at the Altar of Hope) drives into its region's row of two caches;
-    /// as the stagecoach slows down at the intersection, the player steers toward the road off the coach's heading (the one it
-    /// would not take by itself, driving on the road most in line), holding A or D until that road's indicator chooses it; the
-    /// intersection turns the coach onto that road, and it reaches that road's cache.
+    /// A fork through the start: the run after the first (begun at its game results stop) drives into its region's row of two
+    /// caches, before its Altar of Hope; as the stagecoach slows down at the intersection, the player steers toward the road off
+    /// the coach's heading (the one it would not take by itself, driving on the road most in line), holding A or D until that
+    /// road's indicator chooses it; the intersection turns the coach onto that road, and it reaches that road's cache.
     /// </summary>
     public class ForkStartTests
     {
@@ -30,14 +30,13 @@ namespace Game.Tests.Start
         }
     }
 
-    // The inn's player through the run's end and the Altar of Hope into the next run, whose party it picks again; at the
-    // intersection's slow-down it steers toward the cache lying farthest off the coach's heading (the keyboard's route choice:
-    // the left or right indicator is held while steering its way), lets go once the route is chosen, and quits at the cache
-    // reached (the one nearest the coach).
+    // The inn's player through the run's end into the next run: at the intersection's slow-down it steers toward the cache
+    // lying farthest off the coach's heading (the keyboard's route choice: the left or right indicator is held while steering
+    // its way), lets go once the route is chosen, and quits at the cache reached (the one nearest the coach).
     public class ForkPlayer : InnPlayer
     {
         private Keys m_steer = Keys.None;
-        private bool m_chosen, m_pickedAgain;
+        private bool m_chosen;
 
         private void Start()
         {
@@ -49,20 +48,6 @@ namespace Game.Tests.Start
                 Seen.Add("reached Cache " + Caches().OrderBy(n => (MapMgrBhv.Instance.GetCarriagePos2D() - Flat(n)).sqrMagnitude).First().GetIndexInRow());
                 Application.Quit();
             });
-        }
-
-        // The route choice's tutorial, shown as the coach first reaches an intersection, closed.
-        protected override void Drive()
-        {
-            if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying) Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
-            else base.Drive();
-        }
-
-        protected override void HeroSelect()
-        {
-            if (!Seen.Contains("mode ALTAR_OF_HOPE")) base.HeroSelect();
-            else if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying) Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
-            else if (!m_pickedAgain) { PickParty(); m_pickedAgain = true; }
         }
 
         // The fork's caches, and where each stands on the map.

@@ -116,6 +116,8 @@ namespace Game.Tests.Start
 
         protected override void Drive()
         {
+            // The route choice's tutorial, shown as the coach first reaches an intersection (Valley's fork), closed.
+            if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying) { Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton")); return; }
             if (m_embarked || m_innStep == 5)
             {
                 if (m_embarked) Seen.Add("driving in " + RunBhv.ActiveBiome.GetName());

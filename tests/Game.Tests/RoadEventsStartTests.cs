@@ -30,7 +30,7 @@ namespace Game.Tests.Start
     {
         public class ValleyRun
         {
-            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 8000, option: "altar");
+            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 11000, option: "altar");
         }
 
         private readonly string[] m_valley;
