@@ -2222,7 +2222,7 @@ namespace UnityPlayer
         }
 
         // The region a run begun after a run's end starts at its first row (a new journey skips to the Altar of Hope): the game
-        // results stop, its middle rows, then the Altar of Hope (one row more) and the region's own last stops (its inn).
+        // results stop, its middle rows, then the Altar of Hope (one row more) and the region's own last stops (Valley's cache and inn).
         private static BiomeData ResultsRegion(BiomeData biome)
         {
             NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
