@@ -1478,6 +1478,7 @@ namespace UnityPlayer
                 "m_SelectOnEmptyFallbackObject", "m_biomeGoalTextRewardObj", "m_biomeGoalRewardItem", "m_biomeGoalPanelCanvasGroup", "m_biomeGoalBtn", "m_minimapBtn", "m_inventoryBtn",
                 "m_stageCoachBtn");
             Objects(ui, "m_doomMeterContainerCanvas"); // raised above the player's inventory while it is open (the hospital opens it)
+            Objects(ui, "m_drivingVignette"); // the torch's vignette, put out under a region gate's title
             foreach (string tooltip in new[] { "m_loathing", "m_wheels", "m_shields", "m_pet" }) Set(ui, tooltip, Child(go, tooltip.Substring(2)).AddComponent<TextTooltipBhv>());
             Set(ui, "m_lootToastPool", Pool(Child(go, "LootToasts"), "LootToast"));
             LootToast((GameObjectPoolBhv)Get(ui, "m_lootToastPool"));
@@ -2200,15 +2201,17 @@ namespace UnityPlayer
             Player.RegisterScene(BossArena, () => { }); // the boss battle's backdrop: art only
         }
 
-        // The boss's end region, offered by the inn once the run's typical regions are done: from its plain start stop to the
-        // mountain stop (no middle rows).
+        // The boss's end region, offered by the inn once the run's typical regions are done: from its gate (the region's title) by
+        // its end stops, a row each (the ones the generation never rolls): the first cultist mountain story, the bridge, the second
+        // cultist mountain story and the mountain stop (no middle rows).
         private static BiomeData EndRegion(BiomeData biome)
         {
             Set(biome, "m_embarkScene", new AssetReference("embark_" + biome.name.ToLowerInvariant()));
             NodeGenData nodes = ((List<NodeGenData>)Get(biome, "m_RunLengthNodeGenDatas"))[0];
-            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(2, 2));
-            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.DUMMY));
-            Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.MOUNTAIN) });
+            Set(nodes, "m_numberOfRows", new Assets.Code.Math.RangeI(5, 5));
+            Set(nodes, "m_startNode", new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.GATE));
+            Set(nodes, "m_endNodes", Array.ConvertAll(new[] { Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_01, Assets.Code.Map.Generation.NodeType.BRIDGE,
+                Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_02, Assets.Code.Map.Generation.NodeType.MOUNTAIN }, t => new Assets.Code.Map.Generation.SelectionNodeType(t)));
             return biome;
         }
 
@@ -2227,11 +2230,32 @@ namespace UnityPlayer
         private static void EndStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
         {
             if (type == Assets.Code.Map.Generation.NodeType.GAME_RESULTS) Child(tile, "GameResults").AddComponent<Assets.Code.Map.Triggers.TriggerShowGameResults>();
+            MountainStop(type, tile);
             if (type != Assets.Code.Map.Generation.NodeType.MOUNTAIN) return;
             var combat = Child(tile, "Boss").AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
             Set(combat, "m_battleConfigurationTableId", "boss_a_fights");
             Set(combat, "m_combatArenaBgOverride", BossArena);
             Set(combat, "m_combatSource", new SelectionCombatSource(CombatSource.UNSET));
+        }
+
+        // The end region's gate, its region's title on the gate's camera (its director's blank timeline, letterboxed), which hides the
+        // driving HUD until the title ends; the cultist mountain stories, drawn by their stop's name (Excel/mountain_stops.Group.csv);
+        // the bridge, where the mountain's weather turns (a skybox the scene would hold).
+        private static void MountainStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type == Assets.Code.Map.Generation.NodeType.GATE)
+            {
+                var gate = Child(tile, "Gate").AddComponent<Assets.Code.Game.TriggerGateBhv>();
+                Objects(gate, "m_DataContextBhv", "m_nodeCamera", "m_PlayableDirector");
+                Set(gate, "m_letterboxObjects", new List<GameObject> { Child(gate.gameObject, "Letterbox") });
+            }
+            else if (type == Assets.Code.Map.Generation.NodeType.BRIDGE) Child(tile, "Weather").AddComponent<Assets.Code.Map.Triggers.TriggerTurnOffMountainWeatherBhv>();
+            else if (type == Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_01 || type == Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_02)
+            {
+                var story = Child(tile, "Story").AddComponent<Assets.Code.Map.Triggers.TriggerStoryBhv>();
+                Set(story, "m_StoryType", new Assets.Code.Story.SelectionStoryType(Assets.Code.Story.StoryType.CULTIST));
+                Set(story, "m_StoryTags", new List<string> { type.GetName() });
+            }
         }
 
         // The game results screen: the last run's title, its score lines (or the no-score reason) and the continue button, which
@@ -2774,6 +2798,7 @@ namespace UnityPlayer
                 StandInCatalog.Register($"Tiles/{name}.prefab", prefab, labels.Append("BaseGame").ToArray());
             }
             foreach (var node in new[] { Assets.Code.Map.Generation.NodeType.BOSS_SELECT, Assets.Code.Map.Generation.NodeType.CACHE, Assets.Code.Map.Generation.NodeType.HERO_SELECT, Assets.Code.Map.Generation.NodeType.INN, Assets.Code.Map.Generation.NodeType.DUMMY, Assets.Code.Map.Generation.NodeType.ALTAR_OF_HOPE, Assets.Code.Map.Generation.NodeType.STORY_HERO, Assets.Code.Map.Generation.NodeType.HOSPITAL, Assets.Code.Map.Generation.NodeType.MOUNTAIN, Assets.Code.Map.Generation.NodeType.GAME_RESULTS,
+                Assets.Code.Map.Generation.NodeType.GATE, Assets.Code.Map.Generation.NodeType.BRIDGE, Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_01, Assets.Code.Map.Generation.NodeType.STORY_CULTIST_MOUNTAIN_02,
                 Assets.Code.Map.Generation.NodeType.STORY_CULTIST, Assets.Code.Map.Generation.NodeType.STORY_ASSIST, Assets.Code.Map.Generation.NodeType.STORY_RESIST, Assets.Code.Map.Generation.NodeType.STORY_COSMIC,
                 Assets.Code.Map.Generation.NodeType.DUNGEON, Assets.Code.Map.Generation.NodeType.GUARDIAN, Assets.Code.Map.Generation.NodeType.CREATURE_DEN, Assets.Code.Map.Generation.NodeType.WARLORD,
                 Assets.Code.Map.Generation.NodeType.STORE, Assets.Code.Map.Generation.NodeType.WATCH_TOWER, Assets.Code.Map.Generation.NodeType.OASIS, Assets.Code.Map.Generation.NodeType.GAUNT_CHIRURGEON })

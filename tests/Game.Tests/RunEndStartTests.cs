@@ -10,9 +10,11 @@ using Assets.Code.Run;
 using Assets.Code.Run.Queries;
 using Assets.Code.UI;
 using Assets.Code.UI.Managers;
+using Assets.Code.UI.Story;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Start
@@ -28,18 +30,21 @@ namespace Game.Tests.Start
         [Fact]
         public void ARunWonAtTheBossEndsAsAVictoryWithItsScoreAndCandles()
         {
+            string[] seen = StartHarness.Run<RunEndPlayer>(frames: 16000, option: "won");
             Assert.Equal(new[]
             {
-                "next region MountainBrain", "mode EMBARK", "mode DRIVING", "driving in MountainBrain", "mode COMBAT", "boss_a_actor fought",
+                "next region MountainBrain", "mode EMBARK", "reached Gate", "mode DRIVING", "driving in MountainBrain", "title shown, driving HUD False", "title ended, driving HUD True",
+                "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
+                "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
                 "game over victory, run log inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
-            }, StartHarness.Run<RunEndPlayer>(frames: 11500, option: "won")[^10..]);
+            }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
         [Fact]
         public void ARunLostAtTheBossEndsWithThePartyDead()
         {
             Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead: inn_bonus 10" },
-                StartHarness.Run<RunEndPlayer>(frames: 13500, option: "lost")[^4..]);
+                StartHarness.Run<RunEndPlayer>(frames: 18000, option: "lost")[^4..]);
         }
     }
 
@@ -50,6 +55,9 @@ namespace Game.Tests.Start
     {
         private readonly string m_goal = Option;
         private bool m_fought;
+        private StoryChoiceButtonBhv m_storyHeld;
+        private string m_chooser;
+        private System.Collections.Generic.Dictionary<string, float> m_before;
 
         protected override bool NextRegion => true;
         protected override bool DrivesOn => true;
@@ -58,13 +66,49 @@ namespace Game.Tests.Start
         protected override void StoryDone() { }
 
         // The game over, as the run ends: its reason, and on a victory the run's log.
-        private void Start() => EventManager.AddListener<EventGameOver>(evt => Seen.Add("game over " + evt.m_score.GetGameOverReason().GetName() + (evt.m_score.GetIsVictory()
-            ? ", run log " + string.Join(", ", QueryRunLogChapter.Trigger(-1, true).DisplayedLogEntries.Select(e => e.m_RunLogEntryType.GetName()).Distinct())
-            : "")));
+        // In the end region: each stop reached, the gate's title shown and ended (and the driving HUD with it), each cultist
+        // mountain story's stop done: the health each hero lost or gained by it (its chooser's as "chooser"; "party" when alike).
+        private void Start()
+        {
+            EventManager.AddListener<EventGameOver>(evt => Seen.Add("game over " + evt.m_score.GetGameOverReason().GetName() + (evt.m_score.GetIsVictory()
+                ? ", run log " + string.Join(", ", QueryRunLogChapter.Trigger(-1, true).DisplayedLogEntries.Select(e => e.m_RunLogEntryType.GetName()).Distinct())
+                : "")));
+            EventManager.AddListener<EventReachedNode>(evt => { if (InEndRegion) Seen.Add("reached " + evt.m_NodeType.GetName()); });
+            EventManager.AddListener<Assets.Code.Map.Events.EventBiomeTitleStateChanged>(evt => { if (InEndRegion) Seen.Add("title " + (evt.m_isDisplaying ? "shown" : "ended") + ", driving HUD " + GameUIBhv.Instance.IsDrivingUIActive); });
+            EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
+            {
+                if (!InEndRegion || !evt.m_NodeType.GetName().StartsWith("StoryCultistMountain")) return;
+                var changes = Party().Where(h => h.Value != m_before[h.Key]).Select(h => (h.Key == m_chooser ? "chooser" : h.Key, h.Value - m_before[h.Key])).ToList();
+                Seen.Add(evt.m_NodeType.GetName() + ": " + (changes.Count == m_before.Count && changes.All(c => c.Item2 == changes[0].Item2) ? $"party {changes[0].Item2:+0;-0}"
+                    : string.Join(", ", changes.Select(c => $"{c.Item1} {c.Item2:+0;-0}"))));
+            });
+        }
+
+        private static bool InEndRegion => RunBhv.ActiveBiome.m_SubType == BiomeSubType.END;
+
+        private static System.Collections.Generic.Dictionary<string, float> Party() => CampaignBhv.Instance.Roster.GetPartyActors().ToDictionary(h => h.ActorDataId, h => h.HpRounded);
 
         protected override void Update()
         {
             base.Update();
+            // The encounter's tutorial, shown a second into a story's choice (it pauses the game): closed.
+            if (CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsTutorialArchiveDisplaying && GameModeMgr.CurrentMode == GameModeType.DRIVING)
+                Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
+            // A cultist mountain story: the button of the hero offered it held until chosen (the party's health and the chooser kept),
+            // then let go.
+            if (m_storyHeld == null && CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsStoryScreenActive && InEndRegion)
+            {
+                m_storyHeld = FindObjectsOfType<StoryChoiceButtonBhv>().FirstOrDefault(b => b.Hoverable);
+                if (m_storyHeld == null) return;
+                m_chooser = Assets.Code.Library.Library<uint, Assets.Code.Actor.ActorInstance>.Instance.GetLibraryElement(m_storyHeld.ActorGuid).ActorDataId;
+                m_before = Party();
+                ExecuteEvents.Execute(m_storyHeld.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            }
+            else if (m_storyHeld != null && !m_storyHeld.Hoverable)
+            {
+                ExecuteEvents.Execute(m_storyHeld.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                m_storyHeld = null;
+            }
             if (CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsHospitalActive && !CommonUiBhv.Instance.GetActiveHospitalInstance().IsAnimating)
                 Click(CommonUiBhv.Instance.GetActiveHospitalInstance().transform.Find("CloseButton"));
         }
