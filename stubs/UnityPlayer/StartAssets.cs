@@ -2056,7 +2056,7 @@ namespace UnityPlayer
 
         // Valley's roads (every run after the first, from its Altar of Hope stop to its inn): the road's ambush on the first road,
         // then on the road to the inn two banters and a shrine (an object road event). After hero select the driving HUD, whose
-        // heroes' ribbons raise the banter's barks, stays hidden until a region gate's title ends (no region has a gate yet) or a
+        // heroes' ribbons raise the banter's barks, stays hidden until a region gate's title ends (the end region's gate) or a
         // battle's results are left: the ambush brings it back.
         private static BiomeData ValleyRoadEvents(BiomeData biome)
         {
