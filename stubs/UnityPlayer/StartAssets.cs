@@ -547,6 +547,7 @@ namespace UnityPlayer
                 StoryScreen(s);
                 HospitalScreen(s);
                 StageCoachScreens(s);
+                HeroScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 foreach (string font in new[] { "m_titleFont", "m_descFont", "m_barkFont" }) Set(s, font, Named(ScriptableObject.CreateInstance<TMP_FontAsset>(), font.Substring(2)));
@@ -1823,6 +1824,173 @@ namespace UnityPlayer
                 Loaded(go);
             }));
         }
+
+        // ---- Hero screens (issue 40): the character sheet (its skills and relationships tabs), the token glossary ----
+
+        // The character sheet the CharacterSheet and Relationships keys open (the mirrored one a controller opens is the same
+        // prefab), and the token glossary the TokenReferenceView key holds open; blank art.
+        private static void HeroScreens(CommonUiBhv common)
+        {
+            GameObject sheet = CharacterSheet();
+            Set(common, "m_characterSheetPrefab", sheet);
+            Set(common, "m_mirroredCharacterSheetPrefab", sheet);
+            StandInCatalog.Register("UI/TokenGlossary.prefab", TokenGlossary());
+            Set(common, "m_tokenGlossaryRef", new AssetReferenceGameObject("UI/TokenGlossary.prefab"));
+        }
+
+        // The sheet: its top bar (the hero's name field, a tab a panel), the skills panel with the hero's stats (skill slots and
+        // rank pips, the combat item and trinket slots, quirks, tooltips) and the relationships panel (a teammate's affinity each).
+        private static GameObject CharacterSheet() => Player.CreatePrefab("CharacterSheet", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var data = go.AddComponent<DataContextBhv>();
+            var sheet = go.AddComponent<CharacterSheetUiBhv>();
+            Set(sheet, "m_screenBhv", screen);
+            Set(sheet, "m_dataContextBhv", data);
+            Parts(sheet, "m_canvasGroup", "m_heroSelectBackgroundObject", "m_characterSheetTopBarBhv", "m_characterSheetRotatingModelBhv", "m_heroSealTooltip",
+                "m_skillLoadoutButtonContainer", "m_skillLoadoutButton", "m_editNamePrompt", "m_tooltipViewOverlay", "m_tooltipPointerObj");
+            Objects((Component)Get(sheet, "m_characterSheetRotatingModelBhv"), "m_rotatingModel");
+            var bar = (CharacterSheetTopBarUiBhv)Get(sheet, "m_characterSheetTopBarBhv");
+            Parts(bar, "m_characterSheetActorTitleBhv", "m_tabsGO", "m_combatSkillNotification", "m_relationshipNotification", "m_conditionsNotification");
+            var title = (CharacterSheetActorTitleUiBhv)Get(bar, "m_characterSheetActorTitleBhv");
+            Parts(title, "m_dataContextBhv", "m_nameInputField", "m_editNameObj", "m_renameFill");
+            Set(title, "m_parentCharSheetBhv", sheet);
+            var name = (TMP_InputField)Get(title, "m_nameInputField");
+            Player.AddPersistentListener((UnityEventBase)name.onSelect, title.OnEdittingName);
+            Player.AddPersistentListener((UnityEventBase)name.onDeselect, title.OnDeselect);
+            Player.AddPersistentListener((UnityEventBase)name.onEndEdit, title.OnEditNameComplete);
+            Player.AddPersistentListener(Child(title.gameObject, "EditNameButton").AddComponent<Button>().onClick, title.OnEditNameButtonPressed);
+            var tabs = (GameObject)Get(bar, "m_tabsGO");
+            GameObject skills = SheetTab(tabs, CharacterSheetUiBhv.Tab.Skills), relationships = SheetTab(tabs, CharacterSheetUiBhv.Tab.Relationships);
+            var stats = UiChild(skills, "Stats").AddComponent<CharacterSheetStatsUiBhv>();
+            Set(sheet, "m_characterSheetStatsBhv", stats);
+            SheetStats(stats, sheet);
+            var display = UiChild(relationships, "Relationships").AddComponent<CharacterSheetRelationshipDisplay>();
+            Set(display, "m_Key", "actor_guid");
+            Parts(display, "m_defaultLighting", "m_positiveLighting", "m_negativeLighting", "m_arcImage");
+            Set(display, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            var mates = new List<DataContextBhv>();
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject mate = UiChild(display.gameObject, "TeamMate" + i);
+                mates.Add(mate.AddComponent<DataContextBhv>());
+                var actor = mate.AddComponent<CharacterSheetRelationshipActorUiBhv>();
+                Parts(actor, "m_PipContainer", "m_relationshipTooltip", "m_fullBand", "m_positiveBand", "m_veryPositiveBand", "m_negativeBand", "m_veryNegativeBand", "m_portraitBoarder");
+                Set(actor, "m_pipPool", Pool(Child(mate, "Pips"), "Pip"));
+            }
+            Set(display, "m_TeamMateDataContexts", mates);
+            Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, sheet.HandleCloseButton);
+            Loaded(go);
+        });
+
+        // A tab of the sheet's top bar and the panel it shows.
+        private static GameObject SheetTab(GameObject tabs, CharacterSheetUiBhv.Tab tab)
+        {
+            GameObject button = UiChild(tabs, tab + "Tab");
+            button.AddComponent<Button>();
+            var bhv = button.AddComponent<CharacterSheetTabBhv>();
+            Set(bhv, "m_tab", tab);
+            GameObject panel = UiChild(tabs.transform.parent.parent.gameObject, tab + "Panel");
+            Set(bhv, "m_charSheetPanelGO", panel);
+            return panel;
+        }
+
+        private static void SheetStats(CharacterSheetStatsUiBhv stats, CharacterSheetUiBhv sheet)
+        {
+            Set(stats, "m_parentBhv", sheet);
+            Set(stats, "m_dataContextBhv", stats.gameObject.AddComponent<DataContextBhv>());
+            Parts(stats, "m_arcImageCameraSpace", "m_combatSkillsAverageLaunchPipsPooledListBhv", "m_combatSkillsAverageTargetPipsPooledListBhv", "m_combatSkillsContainer",
+                "m_combatItemContainer", "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv", "m_trinketContainerBhv", "m_healthTooltip", "m_stressTooltip", "m_speedTooltip",
+                "m_resBleedTooltip", "m_resBlightTooltip", "m_resBurnTooltip", "m_resStunTooltip", "m_resMoveTooltip", "m_resDebuffTooltip", "m_resDiseaseTooltip",
+                "m_resDeathsDoorTooltip", "m_sealTooltip", "m_storiesContainer", "m_unlockStoriesObj");
+            // The disease quirk in a holder the sheet shows only for a diseased hero.
+            Set(stats, "m_DiseaseQuirk", UiChild(UiChild(stats.gameObject, "Disease"), "DiseaseQuirk").AddComponent<CharacterSheetQuirkBhv>());
+            // A rank pip: its fill and, fourth, the highlight a hovered skill's ranks light.
+            GameObject pip = Player.CreatePrefab("RankPip", p =>
+            {
+                p.AddComponent<RectTransform>();
+                var fill = UiChild(p, "Fill").GetComponent<RectTransform>();
+                Set(p.AddComponent<SkillAveragePositionPipBhv>(), "m_fillTransforms", new List<RectTransform> { fill });
+                for (int i = 1; i < 4; i++) UiChild(p, "Part" + i);
+                Loaded(p);
+            });
+            foreach (string field in new[] { "m_combatSkillsLaunchPipPoolBhv", "m_combatSkillsTargetPipPoolBhv" })
+            {
+                var pool = Child(stats.gameObject, field.Substring(2)).AddComponent<GameObjectPoolBhv>();
+                pool.prefab = pip;
+                Set(stats, field, pool);
+            }
+            var skillSlots = Child(stats.gameObject, "SkillSlots").AddComponent<GameObjectPoolBhv>();
+            skillSlots.prefab = Player.CreatePrefab("SheetSkill", button =>
+            {
+                button.AddComponent<RectTransform>();
+                button.AddComponent<Button>();
+                button.AddComponent<DataContextBhv>();
+                button.AddComponent<SkillTooltipBhv>();
+                var skill = button.AddComponent<CharacterSheetSkillButtonBhv>();
+                Parts(skill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_notificationIcon", "m_textTooltipBhv");
+                Loaded(button);
+            });
+            Set(stats, "m_combatSkillsPoolBhv", skillSlots);
+            var itemSlots = Child(stats.gameObject, "ItemSlots").AddComponent<GameObjectPoolBhv>();
+            itemSlots.prefab = Player.CreatePrefab("SheetCombatItem", slot =>
+            {
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<DataContextBhv>();
+                var container = slot.AddComponent<Assets.Code.UI.Items.CombatInventoryItemContainerBhv>();
+                ItemSlots<Assets.Code.UI.Items.CombatInventoryItemBhv>(container, "m_dataContextBhv", "m_emptyGlow", "m_equipNotification", "m_emptyTooltip");
+                Loaded(slot);
+            });
+            Set(stats, "m_combatItemSkillsPoolBhv", itemSlots);
+            ItemSlots<Assets.Code.UI.Items.TrinketInventoryItemBhv>((Component)Get(stats, "m_trinketContainerBhv"));
+            foreach (string field in new[] { "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv" }) Parts((Component)Get(stats, field), "m_background", "m_pooledListBhv");
+            foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
+                Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));
+        }
+
+        // An item container's slots: a slot a pooled item of the container's kind, blank art.
+        private static void ItemSlots<TItem>(Component container, params string[] parts) where TItem : Component
+        {
+            Parts(container, "m_containerRect", "m_pooledListBhv");
+            GameObjectPoolBhv pool = Child(container.gameObject, "Slots").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab(typeof(TItem).Name, item =>
+            {
+                item.AddComponent<RectTransform>();
+                item.AddComponent<CanvasGroup>();
+                item.AddComponent<ItemTooltipBhv>();
+                item.AddComponent<DataContextBhv>();
+                var bhv = item.AddComponent<TItem>();
+                Set(bhv, "m_emptyItemBackgroundPrefab", Player.CreatePrefab("EmptySlot", empty => empty.AddComponent<RectTransform>()));
+                Parts(bhv, "m_itemQtyGO", "m_itemInteractivityOverlayGO", "m_itemHoverOverlay", "m_selectable");
+                Parts(bhv, parts);
+                item.transform.Find("itemQtyGO").gameObject.AddComponent<TextMeshProUGUI>();
+                Loaded(item);
+            });
+            Set(container, "m_gameObjectPoolBhv", pool);
+        }
+
+        // The token glossary: one entry, an override of the buff token's name and detail, in its pooled container.
+        private static GameObject TokenGlossary() => Player.CreatePrefab("TokenGlossary", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var glossary = go.AddComponent<TokenGlossaryWidgetBhv>();
+            Set(glossary, "m_screenBhv", screen);
+            Parts(glossary, "m_highlight", "m_tokenContainerTransform");
+            var pool = Child(go, "Tokens").AddComponent<GameObjectPoolBhv>();
+            pool.prefab = Player.CreatePrefab("Token", token => { token.AddComponent<RectTransform>(); token.AddComponent<DataContextBhv>(); token.AddComponent<TextTooltipBhv>(); Loaded(token); });
+            Set(glossary, "m_tokenObjectPool", pool);
+            Type type = typeof(TokenGlossaryWidgetBhv).GetNestedType("TokenGlossaryGroup", BindingFlags.NonPublic);
+            object group = Activator.CreateInstance(type);
+            Set(group, "m_colorId", "token_glossary_colour");
+            Set(group, "m_tokenTag", "glossary");
+            Set(group, "m_tokenGlossaryOverrides", new[] { new TokenGlossaryWidgetBhv.TokenGlossaryOverride { m_tokenId = "buff" } });
+            var groups = Array.CreateInstance(type, 1);
+            groups.SetValue(group, 0);
+            Set(glossary, "m_tokenGlossaryGroups", groups);
+            Loaded(go);
+        });
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 

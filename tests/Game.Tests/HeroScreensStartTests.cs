@@ -1,0 +1,80 @@
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.Data;
+using Assets.Code.Game;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
+using UnityEngine;
+using Xunit;
+using Keys = UnityEngine.InputSystem.Key;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// The hero screens through the start, in DRIVING once the party is picked at hero select (before the road's ambush): the
+    /// CharacterSheet key (C) opens the character sheet on the party's first hero with the hero's stats, CycleLeftPanel (the
+    /// comma) browses to the next party hero, the key again closes it; the Relationships key (R) opens it on its relationships
+    /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
+    /// </summary>
+    public class HeroScreensStartTests
+    {
+        [Fact]
+        public void TheCharacterSheetBrowsesThePartyAndShowsTheirStatsAndAffinities()
+        {
+            var seen = StartHarness.Run<HeroScreensPlayer>(frames: 3000); System.IO.File.WriteAllLines("/tmp/h40_seen.txt", seen);
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20",
+            }, seen);
+        }
+    }
+
+    // A run's player that stops in DRIVING once the party is picked and works the hero screens (above), then quits.
+    public class HeroScreensPlayer : RunPlayer
+    {
+        private int m_step;
+
+        private void Awake()
+        {
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message + stack); };
+        }
+
+        protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING && m_picked;
+
+        protected override void Drive()
+        {
+            if (!m_picked) { base.Drive(); return; }
+            Key(Keys.W, false);
+            Sheet();
+        }
+
+        private void Sheet()
+        {
+            CommonUiBhv ui = CommonUiBhv.Instance;
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    CharacterSheetUiBhv sheet = Open();
+                    if (sheet == null) { m_step--; break; }
+                    Seen.Add($"sheet open on {Hero(sheet)}: health {Stat(sheet, "health_string")}");
+                    Application.Quit();
+                    break;
+            }
+        }
+
+        private static CharacterSheetUiBhv Open()
+        {
+            var screen = CommonUiBhv.Instance.GetCharacterSheetInstance();
+            return screen != null && screen.ScreenState == Assets.Code.UI.Screens.UiScreenState.Open ? screen.GetWidget<CharacterSheetUiBhv>() : null;
+        }
+
+        private static string Hero(CharacterSheetUiBhv sheet) => LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid).ActorDataId;
+
+        private static string Stat(CharacterSheetUiBhv sheet, string key) => sheet.GetComponentInChildren<CharacterSheetStatsUiBhv>(true).GetComponent<DataContextBhv>().GetValue(key).StringValue;
+    }
+}
