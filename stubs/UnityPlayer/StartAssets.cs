@@ -1860,7 +1860,7 @@ namespace UnityPlayer
             Player.AddPersistentListener((UnityEventBase)name.onSelect, title.OnEdittingName);
             Player.AddPersistentListener((UnityEventBase)name.onDeselect, title.OnDeselect);
             Player.AddPersistentListener((UnityEventBase)name.onEndEdit, title.OnEditNameComplete);
-            Player.AddPersistentListener(Child(title.gameObject, "EditNameButton").AddComponent<Button>().onClick, title.OnEditNameButtonPressed);
+            Player.AddPersistentListener(((GameObject)Get(title, "m_editNameObj")).AddComponent<Button>().onClick, title.OnEditNameButtonPressed);
             var tabs = (GameObject)Get(bar, "m_tabsGO");
             GameObject skills = SheetTab(tabs, CharacterSheetUiBhv.Tab.Skills), relationships = SheetTab(tabs, CharacterSheetUiBhv.Tab.Relationships);
             var stats = UiChild(skills, "Stats").AddComponent<CharacterSheetStatsUiBhv>();
@@ -1877,7 +1877,9 @@ namespace UnityPlayer
                 mates.Add(mate.AddComponent<DataContextBhv>());
                 var actor = mate.AddComponent<CharacterSheetRelationshipActorUiBhv>();
                 Parts(actor, "m_PipContainer", "m_relationshipTooltip", "m_fullBand", "m_positiveBand", "m_veryPositiveBand", "m_negativeBand", "m_veryNegativeBand", "m_portraitBoarder");
-                Set(actor, "m_pipPool", Pool(Child(mate, "Pips"), "Pip"));
+                var pips = Child(mate, "Pips").AddComponent<GameObjectPoolBhv>();
+                pips.prefab = Player.CreatePrefab("Pip", pip => { pip.AddComponent<RectTransform>(); UiChild(pip, "Fill").AddComponent<Image>(); });
+                Set(actor, "m_pipPool", pips);
             }
             Set(display, "m_TeamMateDataContexts", mates);
             Player.AddPersistentListener(Child(go, "CloseButton").AddComponent<Button>().onClick, sheet.HandleCloseButton);
@@ -1970,7 +1972,7 @@ namespace UnityPlayer
             Set(container, "m_gameObjectPoolBhv", pool);
         }
 
-        // The token glossary: one entry, an override of the buff token's name and detail, in its pooled container.
+        // The token glossary: one entry, an override of the buff token's name and detail (in the buff colour), in its pooled container.
         private static GameObject TokenGlossary() => Player.CreatePrefab("TokenGlossary", go =>
         {
             go.AddComponent<RectTransform>();
@@ -1983,7 +1985,7 @@ namespace UnityPlayer
             Set(glossary, "m_tokenObjectPool", pool);
             Type type = typeof(TokenGlossaryWidgetBhv).GetNestedType("TokenGlossaryGroup", BindingFlags.NonPublic);
             object group = Activator.CreateInstance(type);
-            Set(group, "m_colorId", "token_glossary_colour");
+            Set(group, "m_colorId", "stat_buff");
             Set(group, "m_tokenTag", "glossary");
             Set(group, "m_tokenGlossaryOverrides", new[] { new TokenGlossaryWidgetBhv.TokenGlossaryOverride { m_tokenId = "buff" } });
             var groups = Array.CreateInstance(type, 1);

@@ -24,11 +24,12 @@ namespace Game.Tests.Start
         [Fact]
         public void TheCharacterSheetBrowsesThePartyAndShowsTheirStatsAndAffinities()
         {
-            var seen = StartHarness.Run<HeroScreensPlayer>(frames: 3000); System.IO.File.WriteAllLines("/tmp/h40_seen.txt", seen);
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20",
-            }, seen);
+                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20, tab Skills", "next hero hero_b: health 20/20", "sheet closed",
+                "relationships of hero_a, tab Relationships: hero_b affinity_leaning_level_neutral 0, hero_c affinity_leaning_level_neutral 0, hero_d affinity_leaning_level_neutral 0",
+                "glossary held open: 1 token", "glossary closed",
+            }, StartHarness.Run<HeroScreensPlayer>(frames: 3000));
         }
     }
 
@@ -59,9 +60,42 @@ namespace Game.Tests.Start
                 case 0: Key(Keys.C, true); break;
                 case 1: Key(Keys.C, false); break;
                 case 2:
-                    CharacterSheetUiBhv sheet = Open();
-                    if (sheet == null) { m_step--; break; }
-                    Seen.Add($"sheet open on {Hero(sheet)}: health {Stat(sheet, "health_string")}");
+                    if (Open() == null) { m_step--; break; }
+                    Seen.Add($"sheet open on {Hero(Open())}: health {Stat(Open(), "health_string")}, tab {Open().ActiveTab}");
+                    Key(Keys.Comma, true);
+                    break;
+                case 3: Key(Keys.Comma, false); break;
+                case 4:
+                    Seen.Add($"next hero {Hero(Open())}: health {Stat(Open(), "health_string")}");
+                    Key(Keys.C, true);
+                    break;
+                case 5: Key(Keys.C, false); break;
+                case 6:
+                    if (ui.IsCharacterSheetActive) { m_step--; break; }
+                    Seen.Add("sheet closed");
+                    Key(Keys.R, true);
+                    break;
+                case 7: Key(Keys.R, false); break;
+                case 8:
+                    if (Open() == null) { m_step--; break; }
+                    var mates = Open().GetComponentsInChildren<CharacterSheetRelationshipActorUiBhv>().Select(m => m.GetComponent<DataContextBhv>())
+                        .Select(m => $"{LibraryActors.LibraryActorsInstance.GetLibraryElement((uint)m.GetValue("actor_guid").IntValue).ActorDataId} {m.GetValue("affinity_name").StringValue} {m.GetValue("affinity_leaning_ticks").IntValue}");
+                    Seen.Add($"relationships of {Hero(Open())}, tab {Open().ActiveTab}: {string.Join(", ", mates)}");
+                    Key(Keys.R, true);
+                    break;
+                case 9: Key(Keys.R, false); break;
+                case 10:
+                    if (ui.IsCharacterSheetActive) { m_step--; break; }
+                    Key(Keys.T, true);
+                    break;
+                case 11:
+                    if (!ui.IsTokenReferenceViewActive) { m_step--; break; }
+                    Seen.Add($"glossary held open: {FindObjectOfType<TokenGlossaryWidgetBhv>().GetComponentsInChildren<DataContextBhv>().Length} token");
+                    Key(Keys.T, false);
+                    break;
+                case 12:
+                    if (ui.IsTokenReferenceViewActive) { m_step--; break; }
+                    Seen.Add("glossary closed");
                     Application.Quit();
                     break;
             }
