@@ -31,6 +31,13 @@ namespace Game.Tests.Start
                 "glossary held open: 1 token", "glossary closed",
             }, StartHarness.Run<HeroScreensPlayer>(frames: 3000));
         }
+
+        [Fact]
+        public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
+        }
     }
 
     // A run's player that stops in DRIVING once the party is picked and works the hero screens (above), then quits.
@@ -40,16 +47,56 @@ namespace Game.Tests.Start
 
         private void Awake()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message + stack); };
+            // The errors logged until the screens are worked (the road battle's are the combat tests' own).
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if ((type == LogType.Error || type == LogType.Exception) && m_step >= 0) Seen.Add(type + ": " + message);
+            };
         }
 
-        protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING && m_picked;
+        protected override bool Notes(GameModeType mode) => m_picked && mode != GameModeType.CINEMATIC;
 
         protected override void Drive()
         {
-            if (!m_picked) { base.Drive(); return; }
+            if (!m_picked || m_step < 0) { base.Drive(); Saved(); return; }
             Key(Keys.W, false);
-            Sheet();
+            if (Option == "rename") Rename();
+            else Sheet();
+        }
+
+        // The sheet's name field: its edit button clears it, a name is typed and the field left; the sheet closed, the player drives
+        // on through the road's ambush, after which the game saves on the road.
+        private void Rename()
+        {
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (Open() == null) { m_step--; break; }
+                    Click(Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/editNameObj"));
+                    break;
+                case 3:
+                    var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
+                    name.text = "Rattler";
+                    name.DeactivateInputField();
+                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+                    Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
+                    Key(Keys.C, true);
+                    break;
+                case 4: Key(Keys.C, false); m_step = -1; break;
+            }
+        }
+
+        // Back on the road after the battle, the save's files that hold the name.
+        private void Saved()
+        {
+            if (Option != "rename" || Singleton<GameModeMgr>.Instance.GetPreviousMode() != GameModeType.RESULTS) return;
+            if (System.IO.Directory.GetFiles(Application.persistentDataPath, "*", System.IO.SearchOption.AllDirectories).Any(f => System.IO.File.ReadAllText(f).Contains("\"Rattler\"")))
+            {
+                Seen.Add("saved: Rattler");
+                Application.Quit();
+            }
         }
 
         private void Sheet()
