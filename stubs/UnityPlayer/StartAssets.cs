@@ -741,6 +741,7 @@ namespace UnityPlayer
                 var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
                 Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
                 actor.m_StartingCombatSkills.Add(strike);
+                actor.m_AdditionalCombatSkills.Add(SecondSkill());
                 StoryPortraits(actor, hero);
                 StandInCatalog.Register($"Assets/Resources/Actors/{hero}.asset", actor, BaseGameLabel);
                 StandInCatalog.Register($"Assets/Resources/Paths/{hero}.asset", Named(ScriptableObject.CreateInstance<ResourceActorPath>(), hero), BaseGameLabel);
@@ -1836,6 +1837,18 @@ namespace UnityPlayer
             Set(common, "m_mirroredCharacterSheetPrefab", sheet);
             StandInCatalog.Register("UI/TokenGlossary.prefab", TokenGlossary());
             Set(common, "m_tokenGlossaryRef", new AssetReferenceGameObject("UI/TokenGlossary.prefab"));
+        }
+
+        // The heroes' second skill (its data in Excel/hero_screens.Group.csv), which the sheet's skills swap in for their first.
+        private static ResourceSkillBase s_secondSkill;
+
+        private static ResourceSkillBase SecondSkill()
+        {
+            if (s_secondSkill != null) return s_secondSkill;
+            s_secondSkill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "jab");
+            Set(s_secondSkill, "m_ZoomIn", false); // presented in line
+            StandInCatalog.Register("Assets/Resources/Skills/jab.asset", s_secondSkill, BaseGameLabel);
+            return s_secondSkill;
         }
 
         // The sheet: its top bar (the hero's name field, a tab a panel), the skills panel with the hero's stats (skill slots and

@@ -33,6 +33,13 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void ASkillSwappedOnTheCharacterSheetIsTheOneTheHerosSkillBarOffersInTheNextBattle()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a equips jab", "mode COMBAT", "hero_a's skill bar: jab" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 6000, option: "skills"));
+        }
+
+        [Fact]
         public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
         {
             Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
@@ -61,6 +68,7 @@ namespace Game.Tests.Start
             if (!m_picked || m_step < 0) { base.Drive(); Saved(); return; }
             Key(Keys.W, false);
             if (Option == "rename") Rename();
+            else if (Option == "skills") Skills();
             else Sheet();
         }
 
@@ -86,6 +94,40 @@ namespace Game.Tests.Start
                     break;
                 case 4: Key(Keys.C, false); m_step = -1; break;
             }
+        }
+
+        // The sheet's skills: the hero's equipped skill clicked off, the other clicked on; the sheet closed, the player drives on.
+        private void Skills()
+        {
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (Open() == null) { m_step--; break; }
+                    foreach (string skill in new[] { "strike", "jab" })
+                        Click(Open().GetComponentsInChildren<CharacterSheetSkillButtonBhv>().First(b => b.SkillId == skill).transform);
+                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+                    Seen.Add($"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}");
+                    Key(Keys.C, true);
+                    break;
+                case 3: Key(Keys.C, false); m_step = -1; break;
+            }
+        }
+
+        // In the battle, the first hero's skill bar on its turn; each hero takes its turn with its equipped skill.
+        protected override void Fight()
+        {
+            ActorInstance hero = Assets.Code.Combat.CombatBhv.Instance.GetCurrentActor();
+            if (hero == null || hero.TeamIndex != 0 || Assets.Code.Combat.CombatBhv.Instance.CurrentBattleState != Assets.Code.Combat.BattleState.IN_TURN_SELECT) return;
+            var bar = FindObjectsOfType<SelectableSkillButton>().Select(b => b.SkillId).ToArray();
+            if (hero.ActorDataId == "hero_a" && bar.Length > 0 && Option == "skills")
+            {
+                Seen.Add($"hero_a's skill bar: {string.Join(",", bar)}");
+                Application.Quit();
+                return;
+            }
+            TakeTurn(hero.GetEquippedCombatSkillIds()[0]);
         }
 
         // Back on the road after the battle, the save's files that hold the name.
