@@ -1837,6 +1837,9 @@ namespace UnityPlayer
             Set(common, "m_mirroredCharacterSheetPrefab", sheet);
             StandInCatalog.Register("UI/TokenGlossary.prefab", TokenGlossary());
             Set(common, "m_tokenGlossaryRef", new AssetReferenceGameObject("UI/TokenGlossary.prefab"));
+            // The trinket (Excel/hero_screens.Group.csv) as the inventories show it, and its type and sub type's background.
+            InnStoreItem("lucky_charm");
+            StandInCatalog.Register("Items/Backgrounds/trinket_charm.prefab", Player.CreatePrefab("trinket_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
         }
 
         // The heroes' second skill (its data in Excel/hero_screens.Group.csv), which the sheet's skills swap in for their first.
@@ -1958,7 +1961,7 @@ namespace UnityPlayer
                 Loaded(slot);
             });
             Set(stats, "m_combatItemSkillsPoolBhv", itemSlots);
-            ItemSlots<Assets.Code.UI.Items.TrinketInventoryItemBhv>((Component)Get(stats, "m_trinketContainerBhv"));
+            ItemSlots<Assets.Code.UI.Items.TrinketInventoryItemBhv>((Component)Get(stats, "m_trinketContainerBhv"), "m_emptyGlow", "m_equipItemNotification", "m_emptyItemObj", "m_tooltipBhv", "m_emptyTooltipBhv");
             foreach (string field in new[] { "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv" }) Parts((Component)Get(stats, field), "m_background", "m_pooledListBhv");
             foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
                 Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));

@@ -18,6 +18,10 @@ namespace Game.Tests.Start
     /// CharacterSheet key (C) opens the character sheet on the party's first hero with the hero's stats, CycleLeftPanel (the
     /// comma) browses to the next party hero, the key again closes it; the Relationships key (R) opens it on its relationships
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
+    /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
+    /// looted at the run's start (the game's `run_test_loot` editor pref names its table) is double-clicked from the inventory (I)
+    /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field is in the save the game makes
+    /// on the road after the ambush.
     /// </summary>
     public class HeroScreensStartTests
     {
@@ -40,6 +44,13 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void ALootedTrinketEquippedFromTheInventoryRaisesItsHerosStat()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "looted lucky_charm", "hero_a health max 20", "lucky_charm equipped: hero_a health max 25", "inventory empty" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 3000, option: "trinket"));
+        }
+
+        [Fact]
         public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
         {
             Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
@@ -47,10 +58,12 @@ namespace Game.Tests.Start
         }
     }
 
-    // A run's player that stops in DRIVING once the party is picked and works the hero screens (above), then quits.
+    // A run's player that stops in DRIVING once the party is picked and works the hero screens as its option says (above); with
+    // "skills" and "rename" it then drives on through the ambush.
     public class HeroScreensPlayer : RunPlayer
     {
         private int m_step;
+        private bool m_prefs;
 
         private void Awake()
         {
@@ -61,6 +74,16 @@ namespace Game.Tests.Start
             };
         }
 
+        // At the main menu, before the run is made: the run's test loot (the trinket's table), as a build started with it reads it.
+        protected override void Update()
+        {
+            if (!m_prefs && Option == "trinket" && Singleton<GameModeMgr>.HasInstance() && GameModeMgr.CurrentMode == GameModeType.MAIN_MENU)
+                TextBasedEditorPrefs.SetEditorPrefsFromStringArray(new[] { "run_test_loot-hero_screens_loot" }, m_prefs = true);
+            // The test loot shown on the road at the run's start: all of it taken.
+            if (Option == "trinket" && !m_picked && GameModeMgr.CurrentMode == GameModeType.DRIVING && Time.frameCount % 10 == 0) TakeAllLoot();
+            base.Update();
+        }
+
         protected override bool Notes(GameModeType mode) => m_picked && mode != GameModeType.CINEMATIC;
 
         protected override void Drive()
@@ -69,6 +92,7 @@ namespace Game.Tests.Start
             Key(Keys.W, false);
             if (Option == "rename") Rename();
             else if (Option == "skills") Skills();
+            else if (Option == "trinket") Trinket();
             else Sheet();
         }
 
@@ -93,6 +117,37 @@ namespace Game.Tests.Start
                     Key(Keys.C, true);
                     break;
                 case 4: Key(Keys.C, false); m_step = -1; break;
+            }
+        }
+
+        // The sheet open on the first hero, the inventory opened by its key, the trinket double-clicked onto the sheet's hero.
+        private void Trinket()
+        {
+            ActorInstance hero = Open() == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+            switch (m_step++)
+            {
+                case 0:
+                    Seen.Add("looted " + string.Join(",", Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i != "gold")));
+                    Key(Keys.C, true);
+                    break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (hero == null) { m_step--; break; }
+                    Seen.Add($"{hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Key(Keys.I, true);
+                    break;
+                case 3: Key(Keys.I, false); break;
+                case 4:
+                    var item = FindObjectsOfType<Assets.Code.UI.Items.PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "lucky_charm");
+                    if (item == null) { m_step--; break; }
+                    Click(item.transform);
+                    Click(item.transform);
+                    break;
+                case 5:
+                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Seen.Add(Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Any(i => i.GetItemDefinition().m_id != "gold") ? "inventory not empty" : "inventory empty");
+                    Application.Quit();
+                    break;
             }
         }
 
