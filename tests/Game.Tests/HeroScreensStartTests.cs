@@ -1,0 +1,258 @@
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.Data;
+using Assets.Code.Game;
+using Assets.Code.UI;
+using Assets.Code.UI.Managers;
+using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
+using UnityEngine;
+using Xunit;
+using Keys = UnityEngine.InputSystem.Key;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// The hero screens through the start, in DRIVING once the party is picked at hero select (before the road's ambush): the
+    /// CharacterSheet key (C) opens the character sheet on the party's first hero with the hero's stats, CycleLeftPanel (the
+    /// comma) browses to the next party hero, the key again closes it; the Relationships key (R) opens it on its relationships
+    /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
+    /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
+    /// looted at the run's start (the game's `run_test_loot` editor pref names its table) is double-clicked from the inventory (I)
+    /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field is in the save the game makes
+    /// on the road after the ambush.
+    /// </summary>
+    public class HeroScreensStartTests
+    {
+        [Fact]
+        public void TheCharacterSheetBrowsesThePartyAndShowsTheirStatsAndAffinities()
+        {
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20, tab Skills", "next hero hero_b: health 20/20", "sheet closed",
+                "relationships of hero_a, tab Relationships: hero_b affinity_leaning_level_neutral 0, hero_c affinity_leaning_level_neutral 0, hero_d affinity_leaning_level_neutral 0",
+                "glossary held open: 1 token", "glossary closed",
+            }, StartHarness.Run<HeroScreensPlayer>(frames: 3000));
+        }
+
+        [Fact]
+        public void ASkillSwappedOnTheCharacterSheetIsTheOneTheHerosSkillBarOffersInTheNextBattle()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a equips jab", "mode COMBAT", "hero_a's skill bar: jab" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 6000, option: "skills"));
+        }
+
+        [Fact]
+        public void ALootedTrinketEquippedFromTheInventoryRaisesItsHerosStat()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "looted lucky_charm", "hero_a health max 20", "lucky_charm equipped: hero_a health max 25", "inventory empty" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 3000, option: "trinket"));
+        }
+
+        [Fact]
+        public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
+                StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
+        }
+    }
+
+    // A run's player that stops in DRIVING once the party is picked and works the hero screens as its option says (above); with
+    // "skills" and "rename" it then drives on through the ambush.
+    public class HeroScreensPlayer : RunPlayer
+    {
+        private int m_step;
+        private bool m_prefs;
+
+        private void Awake()
+        {
+            // The errors logged until the screens are worked (the road battle's are the combat tests' own).
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if ((type == LogType.Error || type == LogType.Exception) && m_step >= 0) Seen.Add(type + ": " + message);
+            };
+        }
+
+        // At the main menu, before the run is made: the run's test loot (the trinket's table), as a build started with it reads it.
+        protected override void Update()
+        {
+            if (!m_prefs && Option == "trinket" && Singleton<GameModeMgr>.HasInstance() && GameModeMgr.CurrentMode == GameModeType.MAIN_MENU)
+                TextBasedEditorPrefs.SetEditorPrefsFromStringArray(new[] { "run_test_loot-hero_screens_loot" }, m_prefs = true);
+            // The test loot shown on the road at the run's start: all of it taken.
+            if (Option == "trinket" && !m_picked && GameModeMgr.CurrentMode == GameModeType.DRIVING && Time.frameCount % 10 == 0) TakeAllLoot();
+            base.Update();
+        }
+
+        protected override bool Notes(GameModeType mode) => m_picked && mode != GameModeType.CINEMATIC;
+
+        protected override void Drive()
+        {
+            if (!m_picked || m_step < 0) { base.Drive(); Saved(); return; }
+            Key(Keys.W, false);
+            if (Option == "rename") Rename();
+            else if (Option == "skills") Skills();
+            else if (Option == "trinket") Trinket();
+            else Sheet();
+        }
+
+        // The sheet's name field: its edit button clears it, a name is typed and the field left; the sheet closed, the player drives
+        // on through the road's ambush, after which the game saves on the road.
+        private void Rename()
+        {
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (Open() == null) { m_step--; break; }
+                    Click(Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/editNameObj"));
+                    break;
+                case 3:
+                    var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
+                    name.text = "Rattler";
+                    name.DeactivateInputField();
+                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+                    Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
+                    Key(Keys.C, true);
+                    break;
+                case 4: Key(Keys.C, false); m_step = -1; break;
+            }
+        }
+
+        // The sheet open on the first hero, the inventory opened by its key, the trinket double-clicked onto the sheet's hero.
+        private void Trinket()
+        {
+            ActorInstance hero = Open() == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+            switch (m_step++)
+            {
+                case 0:
+                    Seen.Add("looted " + string.Join(",", Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i != "gold")));
+                    Key(Keys.C, true);
+                    break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (hero == null) { m_step--; break; }
+                    Seen.Add($"{hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Key(Keys.I, true);
+                    break;
+                case 3: Key(Keys.I, false); break;
+                case 4:
+                    var item = FindObjectsOfType<Assets.Code.UI.Items.PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "lucky_charm");
+                    if (item == null) { m_step--; break; }
+                    Click(item.transform);
+                    Click(item.transform);
+                    break;
+                case 5:
+                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Seen.Add(Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Any(i => i.GetItemDefinition().m_id != "gold") ? "inventory not empty" : "inventory empty");
+                    Application.Quit();
+                    break;
+            }
+        }
+
+        // The sheet's skills: the hero's equipped skill clicked off, the other clicked on; the sheet closed, the player drives on.
+        private void Skills()
+        {
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (Open() == null) { m_step--; break; }
+                    foreach (string skill in new[] { "strike", "jab" })
+                        Click(Open().GetComponentsInChildren<CharacterSheetSkillButtonBhv>().First(b => b.SkillId == skill).transform);
+                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+                    Seen.Add($"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}");
+                    Key(Keys.C, true);
+                    break;
+                case 3: Key(Keys.C, false); m_step = -1; break;
+            }
+        }
+
+        // In the battle, the first hero's skill bar on its turn; each hero takes its turn with its equipped skill.
+        protected override void Fight()
+        {
+            ActorInstance hero = Assets.Code.Combat.CombatBhv.Instance.GetCurrentActor();
+            if (hero == null || hero.TeamIndex != 0 || Assets.Code.Combat.CombatBhv.Instance.CurrentBattleState != Assets.Code.Combat.BattleState.IN_TURN_SELECT) return;
+            var bar = FindObjectsOfType<SelectableSkillButton>().Select(b => b.SkillId).ToArray();
+            if (hero.ActorDataId == "hero_a" && bar.Length > 0 && Option == "skills")
+            {
+                Seen.Add($"hero_a's skill bar: {string.Join(",", bar)}");
+                Application.Quit();
+                return;
+            }
+            TakeTurn(hero.GetEquippedCombatSkillIds()[0]);
+        }
+
+        // Back on the road after the battle, the save's files that hold the name.
+        private void Saved()
+        {
+            if (Option != "rename" || Singleton<GameModeMgr>.Instance.GetPreviousMode() != GameModeType.RESULTS) return;
+            if (System.IO.Directory.GetFiles(Application.persistentDataPath, "*", System.IO.SearchOption.AllDirectories).Any(f => System.IO.File.ReadAllText(f).Contains("\"Rattler\"")))
+            {
+                Seen.Add("saved: Rattler");
+                Application.Quit();
+            }
+        }
+
+        private void Sheet()
+        {
+            CommonUiBhv ui = CommonUiBhv.Instance;
+            switch (m_step++)
+            {
+                case 0: Key(Keys.C, true); break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (Open() == null) { m_step--; break; }
+                    Seen.Add($"sheet open on {Hero(Open())}: health {Stat(Open(), "health_string")}, tab {Open().ActiveTab}");
+                    Key(Keys.Comma, true);
+                    break;
+                case 3: Key(Keys.Comma, false); break;
+                case 4:
+                    Seen.Add($"next hero {Hero(Open())}: health {Stat(Open(), "health_string")}");
+                    Key(Keys.C, true);
+                    break;
+                case 5: Key(Keys.C, false); break;
+                case 6:
+                    if (ui.IsCharacterSheetActive) { m_step--; break; }
+                    Seen.Add("sheet closed");
+                    Key(Keys.R, true);
+                    break;
+                case 7: Key(Keys.R, false); break;
+                case 8:
+                    if (Open() == null) { m_step--; break; }
+                    var mates = Open().GetComponentsInChildren<CharacterSheetRelationshipActorUiBhv>().Select(m => m.GetComponent<DataContextBhv>())
+                        .Select(m => $"{LibraryActors.LibraryActorsInstance.GetLibraryElement((uint)m.GetValue("actor_guid").IntValue).ActorDataId} {m.GetValue("affinity_name").StringValue} {m.GetValue("affinity_leaning_ticks").IntValue}");
+                    Seen.Add($"relationships of {Hero(Open())}, tab {Open().ActiveTab}: {string.Join(", ", mates)}");
+                    Key(Keys.R, true);
+                    break;
+                case 9: Key(Keys.R, false); break;
+                case 10:
+                    if (ui.IsCharacterSheetActive) { m_step--; break; }
+                    Key(Keys.T, true);
+                    break;
+                case 11:
+                    if (!ui.IsTokenReferenceViewActive) { m_step--; break; }
+                    Seen.Add($"glossary held open: {FindObjectOfType<TokenGlossaryWidgetBhv>().GetComponentsInChildren<DataContextBhv>().Length} token");
+                    Key(Keys.T, false);
+                    break;
+                case 12:
+                    if (ui.IsTokenReferenceViewActive) { m_step--; break; }
+                    Seen.Add("glossary closed");
+                    Application.Quit();
+                    break;
+            }
+        }
+
+        private static CharacterSheetUiBhv Open()
+        {
+            var screen = CommonUiBhv.Instance.GetCharacterSheetInstance();
+            return screen != null && screen.ScreenState == Assets.Code.UI.Screens.UiScreenState.Open ? screen.GetWidget<CharacterSheetUiBhv>() : null;
+        }
+
+        private static string Hero(CharacterSheetUiBhv sheet) => LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid).ActorDataId;
+
+        private static string Stat(CharacterSheetUiBhv sheet, string key) => sheet.GetComponentInChildren<CharacterSheetStatsUiBhv>(true).GetComponent<DataContextBhv>().GetValue(key).StringValue;
+    }
+}
