@@ -713,10 +713,11 @@ namespace UnityPlayer
                 ("Minimap", "m"), ("BiomePanel", "b"), ("SkipTurn", "y"), ("TakeAllLoot", "o"), ("UIShiftModifier", "leftShift"), ("UIControlModifier", "leftCtrl"),
                 ("UIAltModifier", "leftAlt"), ("CombatSkill1", "1"), ("CombatSkill2", "2"), ("CombatSkill3", "3"), ("CombatSkill4", "4"), ("CombatSkill5", "5") })
                 defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
-            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC })
+            foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC, InputSystemBhv.MAP_COMBAT })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
             ConsoleActions(defaults);
+            CombatActions(asset.FindActionMap(InputSystemBhv.MAP_COMBAT));
             return asset;
         }
 
@@ -1855,6 +1856,14 @@ namespace UnityPlayer
             defaults.AddAction(CommonUiBhv.INPUT_ACTION_CONSOLE_CLEAR, InputActionType.Button, "<Keyboard>/f10");
         }
 
+        // The Combat map's actions (the map is on in battles; the combat debug cheats add theirs to it): the skill bar's and the
+        // targets' cycling, left and right arrows.
+        private static void CombatActions(InputActionMap combat)
+        {
+            combat.AddAction("SkillLeft", InputActionType.Button, "<Keyboard>/leftArrow");
+            combat.AddAction("SkillRight", InputActionType.Button, "<Keyboard>/rightArrow");
+        }
+
         // The pause menu's cheat buttons (shown while cheats are on), each wired to its handler; the cheat menu one opens (a button
         // made from its template for each cheat hotkey) and the debug achievement screen.
         private static void CheatButtons(Assets.Code.UI.Controllers.PauseMenuUiControllerBhv pause)
@@ -1910,6 +1919,7 @@ namespace UnityPlayer
                 }
                 Set(editor, "m_affinities", affinities);
             }));
+            Set(common, "m_debugPartyBuilderScreenPrefab", DebugScreen<DebugEditorPrefPartyBuilder>("DebugPartyBuilder", PartyBuilder));
             Set(common, "m_debugTooltipScreenPrefab", DebugScreen<Assets.Code.UI.DebugTooltipTestScreenWidgetBhv>("DebugTooltipTest", (screen, go) =>
             {
                 var test = go.AddComponent<TooltipAtlasTestScene>();
@@ -1922,9 +1932,44 @@ namespace UnityPlayer
             }));
         }
 
-        // The options menu's debug buttons (shown with editor prefs on): the tooltip test screen's.
-        private static void DebugOptionButtons(OptionsMenuUiBhv options, GameObject go) =>
-            Set(options, "m_debugButtons", new List<GameObject> { PersistentButton(go, "TooltipTestButton", options.OnTooltipTestButton).gameObject });
+        // The options menu's debug buttons (shown with editor prefs on): the tooltip test screen's and the party builder's.
+        private static void DebugOptionButtons(OptionsMenuUiBhv options, GameObject go) => Set(options, "m_debugButtons", new List<GameObject>
+            { PersistentButton(go, "TooltipTestButton", options.OnTooltipTestButton).gameObject, PersistentButton(go, "PartyBuilderButton", options.OnEditorPrefPartyBuilderButton).gameObject });
+
+        // The party builder: its combat panel (health and stress ranges, stage coach trophy, battle configuration and its error) and
+        // party panel (a dropdown a pick, each wired to its handler; the affinity ones each in a labelled row the builder shows or
+        // hides), the buttons between them and the export button.
+        private static void PartyBuilder(DebugEditorPrefPartyBuilder builder, GameObject go)
+        {
+            Objects(builder, "m_combatPanel", "m_partyConfigPanel", "m_healthLowerRange", "m_healthUpperRange", "m_StressLowerRange", "m_StressUpperRange", "m_stageCoachTrophy", "m_combatConfig");
+            Set(builder, "m_combatConfigError", Child(go, "CombatConfigError").AddComponent<TextMeshProUGUI>());
+            foreach (var (field, handler) in new (string, UnityAction<string>)[] { ("m_healthLowerRange", builder.OnStartingHealthLowerChanged), ("m_healthUpperRange", builder.OnStartingHealthUpperChaged),
+                ("m_StressLowerRange", builder.OnStartingStressLowerChanged), ("m_StressUpperRange", builder.OnStartingStressUpperChaged), ("m_combatConfig", builder.OnCombatConfigChanged) })
+                Player.AddPersistentListener(((TMP_InputField)Get(builder, field)).onEndEdit, handler);
+            foreach (var (field, handler) in new (string, UnityAction<int>)[] { ("m_rosterPositionDropdown", builder.OnRosterSelectionChange), ("m_heroClassDropdown", builder.OnHeroClassSelectionChange),
+                ("m_heroPathDropdown", builder.OnHeroPathSelectionChange), ("m_trinketSlotOne", builder.OnTrinketSlotOneSelectionChange), ("m_trinketSlotTwo", builder.OnTrinketSlotTwoSelectionChange),
+                ("m_combatItemSlot", builder.OnCombatItemSelectionChange), ("m_skillSlotOne", builder.OnSkillOneSelectionChange), ("m_skillSlotTwo", builder.OnSkillTwoSelectionChange),
+                ("m_skillSlotThree", builder.OnSkillThreeSelectionChange), ("m_skillSlotFour", builder.OnSkillFourSelectionChange), ("m_skillSlotFive", builder.OnSkillFiveSelectionChange),
+                ("m_relationshipSlotOne", builder.OnRelationshipOneSelectionChange), ("m_relationshipSlotTwo", builder.OnRelationshipTwoSelectionChange),
+                ("m_relationshipSlotThree", builder.OnRelationshipThreeSelectionChange), ("m_diseaseSlot", builder.OnDiseaseQuirkChanged) })
+            {
+                GameObject row = field.StartsWith("m_relationship") ? Child(go, field.Substring(2) + "Row") : go;
+                if (row != go) row.AddComponent<TextMeshProUGUI>();
+                TMP_Dropdown dropdown = Dropdown(row, field.Substring(2));
+                Set(builder, field, dropdown);
+                Player.AddPersistentListener(dropdown.onValueChanged, handler);
+            }
+            foreach (var (kind, handler) in new (string, UnityAction<int>)[] { ("positive", builder.OnPositiveQuirkChanged), ("negative", builder.OnNegativeQuirkChanged) })
+                for (int slot = 0; slot < 3; slot++)
+                {
+                    TMP_Dropdown dropdown = Dropdown(go, kind + "Quirk" + slot);
+                    Set(builder, $"m_{kind}QuirkSlot{new[] { "One", "Two", "Three" }[slot]}", dropdown);
+                    Player.AddPersistentListener(dropdown.onValueChanged, handler, slot);
+                }
+            PersistentButton(go, "PartyButton", builder.PushPartyConfigPanel);
+            PersistentButton(go, "BackButton", builder.PopPartyConfigPanel);
+            PersistentButton(go, "ExportButton", builder.ExportParty);
+        }
 
         // A debug screen: its screen and widget, with what the widget reads.
         private static GameObject DebugScreen<T>(string name, Action<T, GameObject> fill = null) where T : Component => Player.CreatePrefab(name, go =>

@@ -9,6 +9,7 @@ using Assets.Code.UI.Controllers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using Keys = UnityEngine.InputSystem.Key;
@@ -17,8 +18,9 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Cheats and the developer console, as a player started with -allowEditorPrefs (an editor prefs file turning cheats on)
-    /// and -consoleEnabled reaches them: the options' debug button at the main menu, in DRIVING the cheat hotkeys and the
-    /// console's key, and the pause menu's cheat buttons.
+    /// and -consoleEnabled reaches them: the options' debug buttons at the main menu (the tooltip test screen, the party builder
+    /// exporting a party and reading it back), in DRIVING the cheat hotkeys and the console's key, and the pause menu's cheat
+    /// buttons; with no error logged (the combat debug cheats' actions go into the Combat map).
     /// </summary>
     public class CheatsStartTests
     {
@@ -35,7 +37,9 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, every item, 5 skills, 5 paths", "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
+                    "exit code 0", "quit", "options: tooltip test screen, every item, 5 skills, 6 paths", "party builder: 5 heroes, 10 skills a hero",
+                    "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
+                    "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
                 }, StartHarness.Run<CheatsPlayer>(folder));
             }
@@ -47,7 +51,8 @@ namespace Game.Tests.Start
         }
     }
 
-    // A run player who first opens the main menu's settings and their tooltip test button, then starts a new game; once the party
+    // A run player who first opens the main menu's settings and their tooltip test button, then their party builder (makes the
+    // second of the party hero_c with a second skill, exports, closes and opens it again), then starts a new game; once the party
     // is picked and the run drives on, presses the cheat hotkeys (shift+G, P, alt+J) and the console's key (F9, twice), then opens
     // the pause menu (Escape, until the screens the cheats opened have gone back), the debug achievement screen and the cheat menu,
     // clicks its AddGold cheat and quits.
@@ -55,14 +60,19 @@ namespace Game.Tests.Start
     {
         private int m_step, m_frames, m_gold, m_menu;
 
-        // The main menu's settings first: its debug button opens the tooltip test screen; both are closed (Backspace) before new game.
+        // The main menu's settings first: its debug buttons open the tooltip test screen and the party builder; all are closed
+        // (Backspace) before new game.
         protected override string MenuButton => "buttonsGO/SettingsButton";
+
+        // Any error the game logs (the cheats' actions go into their maps as the start begins).
+        private void Awake() => Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message); };
 
         protected override void Update()
         {
             base.Update();
-            if (m_menu > 3 || GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || FindObjectOfType<OptionsMenuUiBhv>() == null && m_menu == 0) return;
+            if (m_menu > 9 || GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || FindObjectOfType<OptionsMenuUiBhv>() == null && m_menu == 0) return;
             var tooltips = FindObjectOfType<Assets.Code.UI.DebugTooltipTestScreenWidgetBhv>();
+            var builder = FindObjectOfType<DebugEditorPrefPartyBuilder>();
             switch (m_menu++)
             {
                 case 0: Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("TooltipTestButton")); break;
@@ -70,11 +80,62 @@ namespace Game.Tests.Start
                     if (tooltips != null) Seen.Add($"options: tooltip test screen, {(tooltips.transform.Find("itemParent").childCount == Assets.Code.Library.Library<string, Assets.Code.Item.ItemDefinition>.Instance.GetLibraryElements().Count ? "every" : "not every")} item, {tooltips.transform.Find("skillsParent").childCount} skills, {tooltips.transform.Find("pathParent").childCount} paths");
                     Key(Keys.Backspace, true);
                     break;
-                case 2: Key(Keys.Backspace, false); break;
+                case 2: case 5: case 8: Key(Keys.Backspace, false); break;
                 case 3:
-                    if (tooltips == null && FindObjectOfType<OptionsMenuUiBhv>() == null) Click(FindObjectOfType<MainMenuUiScreenBhv>().transform.Find("newGameButton"));
-                    else { Key(Keys.Backspace, true); m_menu = 2; }
+                    if (tooltips != null) { Key(Keys.Backspace, true); m_menu = 2; break; }
+                    LendSkills(true);
+                    Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("PartyBuilderButton"));
                     break;
+                case 4:
+                    // A party built: the second of the four hero_c, with the first lent skill in its second slot, and exported.
+                    var heroes = Get(builder, "m_heroClassDropdown");
+                    Click(builder.transform.Find("PartyButton"));
+                    Seen.Add($"party builder: {heroes.options.Count} heroes, {Get(builder, "m_skillSlotOne").options.Count} skills a hero");
+                    Get(builder, "m_rosterPositionDropdown").value = 1;
+                    heroes.value = 2;
+                    Get(builder, "m_skillSlotTwo").value = 2;
+                    Click(builder.transform.Find("ExportButton"));
+                    string[] lines = File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, "demo_editor_prefs.txt"));
+                    Seen.Add($"exported: {lines.First(l => l.StartsWith("battle_test_team_0"))}; the second's skills {string.Join(",", lines.First(l => l.StartsWith("hero_test_start_skills")).Split('-', ',')[6..11])}");
+                    Key(Keys.Backspace, true);
+                    break;
+                case 6:
+                    if (builder != null) { Key(Keys.Backspace, true); m_menu = 5; break; }
+                    Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("PartyBuilderButton"));
+                    break;
+                case 7:
+                    // Opened again, it reads the exported party back.
+                    Click(builder.transform.Find("PartyButton"));
+                    Get(builder, "m_rosterPositionDropdown").value = 1;
+                    TMP_Dropdown hero = Get(builder, "m_heroClassDropdown"), skill = Get(builder, "m_skillSlotTwo");
+                    Seen.Add($"reopened: the second {hero.options[hero.value].text}, {skill.options[skill.value].text}");
+                    LendSkills(false);
+                    Key(Keys.Backspace, true);
+                    break;
+                case 9:
+                    if (tooltips == null && builder == null && FindObjectOfType<OptionsMenuUiBhv>() == null) Click(FindObjectOfType<MainMenuUiScreenBhv>().transform.Find("newGameButton"));
+                    else { Key(Keys.Backspace, true); m_menu = 8; }
+                    break;
+            }
+        }
+
+        private static TMP_Dropdown Get(DebugEditorPrefPartyBuilder builder, string field) =>
+            (TMP_Dropdown)typeof(DebugEditorPrefPartyBuilder).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(builder);
+
+        // The builder lists five starting skills of each roster hero (the game's heroes start with five); the start's heroes have
+        // one, so while it is open each roster hero is lent four more (skill2 to skill5), taken back before the run.
+        private static void LendSkills(bool lend)
+        {
+            foreach (string hero in new[] { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e" })
+            {
+                var skills = Assets.Code.Actor.ResourceDatabaseActors.Instance.GetResource(hero, true, null).m_StartingCombatSkills;
+                if (!lend) { skills.RemoveRange(1, 4); continue; }
+                for (int i = 2; i <= 5; i++)
+                {
+                    var skill = ScriptableObject.CreateInstance<Assets.Code.Actor.ResourceZoomInSkill>();
+                    skill.name = "skill" + i;
+                    skills.Add(skill);
+                }
             }
         }
 
