@@ -555,6 +555,7 @@ namespace UnityPlayer
                 GameResultsScreen(s);
                 DrivingStoreScreen(s);
                 HeroScreens(s);
+                DiscardScreens(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 DebugScreens(s);
@@ -2705,6 +2706,26 @@ namespace UnityPlayer
             Loaded(go);
         });
 
+        // ---- Discard (issue 40): the inventory's discard drop area, the confirmation an item dropped on it asks for ----
+
+        // The confirmation an item dropped on the discard area asks for; blank art.
+        private static void DiscardScreens(CommonUiBhv common) => Set(common, "m_discardItemConfirmationPrefab", ConfirmationDialog());
+
+        // The inventory's droppable canvas, hidden until the screen shows it while a bag item is dragged: the discard area on it.
+        private static void DiscardArea(GameObject droppableCanvas)
+        {
+            droppableCanvas.SetActive(false);
+            UiChild(droppableCanvas, "DiscardArea").AddComponent<Assets.Code.UI.Items.DroppableRemovePlayerInventoryItemBhv>();
+        }
+
+        // An item icon's image with its blank sprite, the one a drag shows.
+        private static GameObject IconImage(GameObject icon, string id)
+        {
+            var image = Child(icon, "Image").AddComponent<Image>();
+            image.sprite = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), id);
+            return image.gameObject;
+        }
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -2878,6 +2899,7 @@ namespace UnityPlayer
             Set(inventory, "m_inkfireObjects", new List<GameObject>());
             Parts(inventory, "m_closeButton", "m_currencyContainerBhv", "m_droppableCanvas", "m_dataContextBhv", "m_overfilledObj", "m_overfilledDirector", "m_sortButton");
             Parts((Component)Get(inventory, "m_currencyContainerBhv"), "m_dataContextBhv");
+            DiscardArea((GameObject)Get(inventory, "m_droppableCanvas"));
             Loaded(go);
         });
 
@@ -2887,7 +2909,7 @@ namespace UnityPlayer
         {
             var item = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), id);
             item.m_iconPrefab = new AssetReferenceGameObject($"Items/Icons/{id}.prefab");
-            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); Set(icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(), "m_base", Child(icon, "Image").AddComponent<Image>().gameObject); }), $"Items/Icons/{id}.prefab");
+            StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); Set(icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(), "m_base", IconImage(icon, id)); }), $"Items/Icons/{id}.prefab");
             StandInCatalog.Register($"Assets/Resources/Items/{id}.asset", item, BaseGameLabel);
             StandInCatalog.Register("Items/Backgrounds/rest.prefab", Player.CreatePrefab("rest_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
         }
