@@ -555,6 +555,7 @@ namespace UnityPlayer
                 GameResultsScreen(s);
                 DrivingStoreScreen(s);
                 HeroScreens(s);
+                SkillLoadoutScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 DebugScreens(s);
@@ -2704,6 +2705,43 @@ namespace UnityPlayer
             Set(glossary, "m_tokenGlossaryGroups", groups);
             Loaded(go);
         });
+
+        // ---- Skill loadout (issue 40): the skill loadout screen the character sheet's loadout button toggles ----
+
+        // The screen: its save button (the hero's equipped skills saved as a new loadout of its class) and a row a saved loadout of
+        // the hero's class (its pool's template, hidden, on the screen): clicked, the row puts its skills on the hero; its name field
+        // (edited from its edit button) and delete button. Blank art. The sheet's loadout button, in the part the sheet shows only
+        // when editable, toggles it.
+        private static void SkillLoadoutScreen(CommonUiBhv common)
+        {
+            Set(common, "m_skillLoadoutScreenPrefab", Player.CreatePrefab("SkillLoadoutScreen", go =>
+            {
+                go.AddComponent<RectTransform>();
+                var widget = go.AddComponent<SkillLoadoutWidgetBhv>();
+                Set(widget, "m_screenBhv", go.AddComponent<UiScreenBhv>());
+                Set(widget, "m_saveLoadoutButton", PersistentButton(go, "SaveButton", widget.OnSaveLoadout));
+                GameObject row = UiChild(go, "Loadout");
+                var entry = row.AddComponent<LoadoutSelectBhv>();
+                Player.AddPersistentListener(row.AddComponent<Button>().onClick, entry.OnClickSubmit);
+                Parts(entry, "m_nameInputLabel", "m_dataContextBhv", "m_director");
+                var name = (TMP_InputField)Get(entry, "m_nameInputLabel");
+                name.textComponent = UiChild(name.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+                Player.AddPersistentListener((UnityEventBase)name.onSelect, entry.OnEdittingName);
+                Player.AddPersistentListener((UnityEventBase)name.onDeselect, entry.OnNameDeselect);
+                Player.AddPersistentListener((UnityEventBase)name.onEndEdit, entry.OnEditNameComplete);
+                PersistentButton(row, "EditNameButton", entry.OnEditNameButtonPressed);
+                Player.AddPersistentListener(Child(row, "DeleteButton").AddComponent<Button>().onClick, widget.OnDeleteLoadoutButton, entry);
+                GameObjectPoolBhv pool = Child(go, "Loadouts").AddComponent<GameObjectPoolBhv>();
+                pool.prefab = row;
+                Set(pool, "m_PrefabBehaviours", GameObjectPoolBhv.PrefabBehaviours.Hide);
+                Set(widget, "m_loadoutObjPool", pool);
+                Loaded(go);
+            }));
+            var sheet = ((GameObject)Get(common, "m_characterSheetPrefab")).GetComponent<CharacterSheetUiBhv>();
+            var button = (Button)Get(sheet, "m_skillLoadoutButton");
+            button.transform.SetParent(((GameObject)Get(sheet, "m_skillLoadoutButtonContainer")).transform, false);
+            Player.AddPersistentListener(button.onClick, ((CharacterSheetStatsUiBhv)Get(sheet, "m_characterSheetStatsBhv")).OnSkillLoadoutButtonPressed);
+        }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
