@@ -555,6 +555,7 @@ namespace UnityPlayer
                 GameResultsScreen(s);
                 DrivingStoreScreen(s);
                 HeroScreens(s);
+                PetNameDialog(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 DebugScreens(s);
@@ -2704,6 +2705,30 @@ namespace UnityPlayer
             Set(glossary, "m_tokenGlossaryGroups", groups);
             Loaded(go);
         });
+
+        // ---- Pet name (issue 40): the string input dialog a pet on the coach is renamed through ----
+
+        // The name input dialog (submitting on the coach's pet renames it): its title, its name field (the end of an edit kept by
+        // the dialog), its confirm and decline buttons; blank art. Also the pet (Excel/pet.Group.csv) as the inventories show it.
+        private static void PetNameDialog(CommonUiBhv common)
+        {
+            InnStoreItem("hound");
+            Set(common, "m_stringInputDialogPrefab", Player.CreatePrefab("NameInputDialog", go =>
+            {
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                go.AddComponent<DataContextBhv>();
+                var dialog = go.AddComponent<NameInputDialogBhv>();
+                Set(dialog, "m_screenBhv", screen);
+                Set(dialog, "m_TitleText", Child(go, "Title").AddComponent<TextMeshProUGUI>());
+                TMP_InputField name = Child(go, "Name").AddComponent<TMP_InputField>();
+                Player.AddPersistentListener(name.onEndEdit, dialog.OnEditNameComplete);
+                Player.AddPersistentListener(name.onDeselect, dialog.OnDeselect);
+                Set(dialog, "m_InputField", name);
+                Set(dialog, "m_AcceptBtn", PersistentButton(go, "ConfirmButton", dialog.OnConfirmPressed).gameObject);
+                Set(dialog, "m_DeclineBtn", PersistentButton(go, "DeclineButton", dialog.OnDeclinePressed).gameObject);
+                Loaded(go);
+            }));
+        }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 

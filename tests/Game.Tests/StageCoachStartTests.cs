@@ -31,7 +31,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating; gold 2", "bought iron_plating, gold 0",
+                "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
                 "stagecoach screen open: editable, armour max 0",
                 "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
             }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
@@ -52,7 +52,10 @@ namespace Game.Tests.Start
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
-        private int m_step;
+        protected int m_step;
+
+        // The upgrade bought at the inn's store and equipped from the inventory.
+        protected virtual string Upgrade => "iron_plating";
 
         // The errors logged at the inn or once stopped (the road's fight logs its enemy's missing art).
         private void Awake()
@@ -96,7 +99,7 @@ namespace Game.Tests.Start
                     var items = Enumerable.Range(0, store.ItemContainerBhv.GetElementCount()).Select(i => store.ItemContainerBhv.GetElement(i)).Where(i => ItemUtils.IsValid(i.Item)).ToList();
                     Seen.Add($"store sells {string.Join(", ", items.Select(i => i.Item.GetItemDefinition().m_id))}; gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
                     // A store item is bought with a double click.
-                    var plating = items.First(i => i.Item.GetItemDefinition().m_id == "iron_plating").transform;
+                    var plating = items.First(i => i.Item.GetItemDefinition().m_id == Upgrade).transform;
                     Click(plating);
                     Click(plating);
                     break;
@@ -108,7 +111,7 @@ namespace Game.Tests.Start
                     if (sheet == null || sheet.IsAnimating || FindObjectOfType<InnStoreUiBhv>() != null) { m_step--; break; }
                     Seen.Add($"stagecoach screen open: {(sheet.IsEditable ? "editable" : "read-only")}, armour max {ArmourMax()}");
                     // The upgrade double-clicked in the party's inventory goes to the coach's slot.
-                    var item = FindObjectsOfType<PlayerInventoryItemBhv>().First(i => i.Item?.GetItemDefinition().m_id == "iron_plating");
+                    var item = FindObjectsOfType<PlayerInventoryItemBhv>().First(i => i.Item?.GetItemDefinition().m_id == Upgrade);
                     Click(item.transform);
                     Click(item.transform);
                     break;
