@@ -1418,6 +1418,7 @@ namespace UnityPlayer
             RegisterTiles(BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN);
             RegisterAmbush();
             RegisterValleyRoadEvents();
+            RegisterRouteAudio();
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
@@ -2116,7 +2117,7 @@ namespace UnityPlayer
             rows.m_min++;
             rows.m_max++;
             Set(nodes, "m_endNodes", new[] { new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.CACHE), new Assets.Code.Map.Generation.SelectionNodeType(Assets.Code.Map.Generation.NodeType.INN) });
-            foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 2, 2), ("m_banterGenData", 2, 3, 1), ("m_objectGenData", 1, 3, 1) })
+            foreach (var (events, qty, startRowsToSkip, endingRowsToSkip) in new[] { ("m_ambushGenData", 1, 2, 2), ("m_banterGenData", 2, 3, 1), ("m_objectGenData", 1, 3, 1), ("m_routeGenData", 1, 2, 2) })
             {
                 var data = new Assets.Code.Map.RoadEvents.RoadEventGenerationData(5f, .2f, 0f, 1.5f, 1.5f);
                 Set(data, "m_eventQtyMode", Assets.Code.Map.RoadEvents.EventQtyMode.CONSTANT);
@@ -2704,6 +2705,31 @@ namespace UnityPlayer
             Set(glossary, "m_tokenGlossaryGroups", groups);
             Loaded(go);
         });
+
+        // ---- Faults and route audio (issue 41/42/43): Valley's rough road (a route road event with its audio) ----
+
+        // Valley's rough road (its route row ships in Excel/route_audio.Group.csv, valid in the row of the Altar of Hope, whose road
+        // gets it all but always and a route event by Valley's route generation data), under its label: a trigger across the road
+        // on its centre line, as the shrine's, whose route audio plays the route's no-combat sound, or its combat sound when the
+        // coach's wheels are gone.
+        private static void RegisterRouteAudio()
+        {
+            GameObject prefab = Player.CreatePrefab("rough_road", go =>
+            {
+                BoxCollider trigger = go.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
+                trigger.center = new Vector3(0f, -0.5f, 0f);
+                trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
+                var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
+                Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
+                var audio = go.AddComponent<Assets.Code.Map.Triggers.TriggerRouteAudioBhv>();
+                Set(audio, "m_noCombatEventRef", Event("event:/sfx/route/rough_road"));
+                Set(audio, "m_combatEventRef", Event("event:/sfx/route/rough_road_combat"));
+                Loaded(go);
+            });
+            StandInCatalog.Register("RoadEvents/rough_road.prefab", prefab, "ENV_" + BiomeType.VALLEY.GetName(), "BaseGame");
+        }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Code.ActOut.Events;
+using Assets.Code.Audio;
 using Assets.Code.Actor;
 using Assets.Code.Affinity.Events;
 using Assets.Code.Audio.Narration;
@@ -23,8 +24,8 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Valley's road events through the start, in the run after the first (from its Altar of Hope stop to its inn): its
-    /// generation data places the ambush on its first road (whose results bring back the driving HUD and the heroes' ribbons),
-    /// then on the road to the inn two banters and a wayside shrine. One run is shared by the tests.
+    /// generation data places the ambush and the rough road's route event on its first road (the ambush's results bring back the
+    /// driving HUD and the heroes' ribbons), then on the road to the inn two banters and a wayside shrine. One run is shared by the tests.
     /// </summary>
     public class RoadEventsStartTests : IClassFixture<RoadEventsStartTests.ValleyRun>
     {
@@ -62,12 +63,21 @@ namespace Game.Tests.Start
             Assert.NotEqual(tick.Groups[1].Value, tick.Groups[2].Value);
             Assert.Matches(@"^act-out road_musing: hero_\w barks$", banter[1]);
         }
+
+        // The road from the Altar of Hope is Valley's rough road (a rough patch route, whose road event its route generation data
+        // places): driven through with the coach's wheels gone, its route audio plays the route's combat sound, not its no-combat one.
+        [Fact]
+        public void TheRoughRoadsRouteAudioPlaysItsCombatSoundWithTheWheelsGone()
+        {
+            Assert.Equal(new[] { "route rough_road: wheels 0, playing event:/sfx/route/rough_road_combat" }, m_valley.Where(s => s.StartsWith("route")));
+        }
     }
 
     // The inn's player through the first run's end and the altar into the next run: it picks the party at its hero select and
     // drives Valley's roads, through the ambush. At a banter it notes the hero that barks and the leaning of the pair before and
     // after, and the hero that barks an act-out; at the shrine it stops, notes that it waits, presses F (Interact) and lets go, and notes
-    // how the party's health and stress, the torch and the bandages changed, and the narration that plays. It waits while a bark
+    // how the party's health and stress, the torch and the bandages changed, and the narration that plays; past the rough road, the
+    // coach's wheels and the route's sound playing. It waits while a bark
     // is up, and quits at the inn.
     public class RoadEventsPlayer : InnPlayer
     {
@@ -93,6 +103,12 @@ namespace Game.Tests.Start
                 string Change(int from, int to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => (after[i] - m_before[i]).ToString("+0;-0;0")));
                 Seen.Add($"{evt.m_RoadEventId} taken: health {Change(0, 4)}, stress {Change(4, 8)}, torch {Change(8, 9)}, bandages {Change(9, 10)}");
                 m_shrineStep = 0;
+            });
+            EventManager.AddListener<EventExecuteRoadEventCompleted>(evt =>
+            {
+                if (evt.m_RoadEventCategory != RoadEventCategory.ROUTE) return;
+                string[] sounds = { "event:/sfx/route/rough_road", "event:/sfx/route/rough_road_combat" };
+                Seen.Add($"route {evt.m_RoadEventId}: wheels {RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS)}, playing {string.Join(",", sounds.Where(AudioEventUtils.IsEventPlaying))}");
             });
             EventManager.AddListener<EventAffinityTickTriggerSelected>(evt => m_leaning = evt.m_AffinityTickTriggerInstance.m_Connection.GetLeaning());
             EventManager.AddListener<EventAffinityTickTriggerApplied>(evt =>
