@@ -1093,6 +1093,7 @@ namespace UnityPlayer
             Parts(combatUi, "m_dataContextBhv", "m_gradientTransform", "m_uiBlockerObj", "m_debugContainer", "m_toastContainer");
             BattleInfoUiBhv battleInfo = Child(ui, "BattleInfo").AddComponent<BattleInfoUiBhv>();
             Set(combatUi, "m_battleInfoBhv", battleInfo);
+            CombatDebug(combatUi, battleInfo);
             Set(battleInfo, "m_actorInfoPrefab", ActorInfo(battleInfo.gameObject));
             Parts(battleInfo, "m_DataContextBhv", "m_battleStateGO", "m_RetreatTooltip", "m_roundPlayableDirector", "m_TurnOrderDirector", "m_battleModifierIconGO",
                 "m_RetreatButton", "m_battleModifierTooltip", "m_StartTurnShowsDotsBeat", "m_TurnStartSfxBeat", "m_TurnUIUpdateBeat", "m_NewRoundUiBeat", "m_AfterTurnActorInfoBeat", "m_NewRoundTimeline",
@@ -2706,7 +2707,7 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // ---- Faults and route audio (issue 41/42/43): Valley's rough road (a route road event with its audio) ----
+        // ---- Faults and route audio (issue 41/42/43): Valley's rough road (a route road event with its audio), the combat debug screen ----
 
         // Valley's rough road (its route row ships in Excel/route_audio.Group.csv, valid in the row of the Altar of Hope, whose road
         // gets it all but always and a route event by Valley's route generation data), under its label: a trigger across the road
@@ -2729,6 +2730,17 @@ namespace UnityPlayer
                 Loaded(go);
             });
             StandInCatalog.Register("RoadEvents/rough_road.prefab", prefab, "ENV_" + BiomeType.VALLEY.GetName(), "BaseGame");
+        }
+
+        // The combat screen's debug container, which the Combat map's cheat (ctrl+J) shows and hides in a battle: hidden at first, its
+        // buttons win or lose the battle or open the actor editor, wired to the battle info's debug handlers.
+        private static void CombatDebug(CombatUiBhv combatUi, BattleInfoUiBhv battleInfo)
+        {
+            GameObject debug = (GameObject)Get(combatUi, "m_debugContainer");
+            debug.SetActive(false);
+            foreach (var (name, handler) in new (string, UnityAction)[] { ("WinButton", battleInfo.DebugWinCombat), ("LoseButton", battleInfo.DebugLoseCombat),
+                ("ActorEditorButton", battleInfo.DebugShowActorEditorWindow) })
+                PersistentButton(debug, name, handler);
         }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----

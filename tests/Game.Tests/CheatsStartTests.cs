@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Code.Audio;
+using Assets.Code.Combat;
 using Assets.Code.Game;
 using Assets.Code.Run;
 using Assets.Code.UI.Controllers;
+using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
@@ -20,7 +22,8 @@ namespace Game.Tests.Start
     /// Cheats and the developer console, as a player started with -allowEditorPrefs (an editor prefs file turning cheats on)
     /// and -consoleEnabled reaches them: the options' debug buttons at the main menu (the tooltip test screen, the party builder
     /// exporting a party and reading it back), in DRIVING the cheat hotkeys and the console's key, and the pause menu's cheat
-    /// buttons; with no error logged (the combat debug cheats' actions go into the Combat map).
+    /// buttons, then in the road's battle the combat debug screen (ctrl+J); with no error logged (the combat debug cheats' actions
+    /// go into the Combat map).
     /// </summary>
     public class CheatsStartTests
     {
@@ -41,7 +44,8 @@ namespace Game.Tests.Start
                     "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
                     "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
-                }, StartHarness.Run<CheatsPlayer>(folder));
+                    "ctrl+J: combat debug shown", "combat debug: won",
+                }, StartHarness.Run<CheatsPlayer>(folder, frames: 5000));
             }
             finally
             {
@@ -55,17 +59,28 @@ namespace Game.Tests.Start
     // second of the party hero_c with a second skill, exports, closes and opens it again), then starts a new game; once the party
     // is picked and the run drives on, presses the cheat hotkeys (shift+G, P, alt+J) and the console's key (F9, twice), then opens
     // the pause menu (Escape, until the screens the cheats opened have gone back), the debug achievement screen and the cheat menu,
-    // clicks its AddGold cheat and quits.
+    // clicks its AddGold cheat, closes the pause menu and drives on; in the road's ambush it opens the combat debug screen (ctrl+J),
+    // clicks its win button and quits at the battle's result.
     public class CheatsPlayer : RunPlayer
     {
-        private int m_step, m_frames, m_gold, m_menu;
+        private int m_step, m_frames, m_gold, m_menu, m_fight;
 
         // The main menu's settings first: its debug buttons open the tooltip test screen and the party builder; all are closed
         // (Backspace) before new game.
         protected override string MenuButton => "buttonsGO/SettingsButton";
 
-        // Any error the game logs (the cheats' actions go into their maps as the start begins).
-        private void Awake() => Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message); };
+        // Any error the game logs up to the battle (the cheats' actions go into their maps as the start begins; the battle's enemy
+        // has no skin or weapon kit art, which its lookups log), and any exception.
+        private void Awake()
+        {
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error && m_step < 15 || type == LogType.Exception) Seen.Add(type + ": " + message); };
+            // The battle the combat debug screen's win button ends.
+            Assets.Code.Events.EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e =>
+            {
+                Seen.Add("combat debug: " + (e.m_BattleResult.IsFightComplete ? "won" : "lost"));
+                Application.Quit();
+            });
+        }
 
         protected override void Update()
         {
@@ -182,9 +197,30 @@ namespace Game.Tests.Start
                     m_gold = Gold;
                     Click(FindObjectOfType<DebugCheatMenuUiBhv>().transform.Find("Container/AddGold"));
                     Seen.Add($"cheat menu: AddGold gold +{Gold - m_gold}");
-                    Application.Quit();
+                    break;
+                // The pause menu closed (Escape, until its screens have gone back), the coach drives on to the road's ambush.
+                case 15: Key(Keys.Escape, true); m_wait = 5; break;
+                case 16: Key(Keys.Escape, false); m_wait = 5; if (ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0) m_step = 15; break;
+                default: base.Drive(); break;
+            }
+        }
+
+        // The road's ambush: on the party's first turn, ctrl+J (the Combat map's cheat) shows the combat debug screen, whose win
+        // button ends the battle won.
+        protected override void Fight()
+        {
+            if (CombatBhv.Instance.CurrentBattleState != BattleState.IN_TURN_SELECT) return;
+            Transform debug = CombatUiBhv.Instance.transform.Find("debugContainer");
+            switch (m_fight++)
+            {
+                case 0: Key(Keys.LeftCtrl, true); Key(Keys.J, true); break;
+                case 1: Key(Keys.J, false); Key(Keys.LeftCtrl, false); break;
+                case 2:
+                    if (debug.gameObject.activeInHierarchy) Seen.Add("ctrl+J: combat debug shown");
+                    Click(debug.Find("WinButton"));
                     break;
             }
         }
+
     }
 }
