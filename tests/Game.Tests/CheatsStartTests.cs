@@ -221,6 +221,5 @@ namespace Game.Tests.Start
                     break;
             }
         }
-
     }
 }
