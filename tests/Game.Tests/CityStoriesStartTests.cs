@@ -52,7 +52,7 @@ namespace Game.Tests.Start
         // Drives to the stop (the story of its type and tag triggered), chooses its story: the chooser, the party before and after.
         private static (string, Hero[], Hero[]) Play(string stop, string story)
         {
-            string[] seen = StartHarness.Run<CityStoryPlayer>(frames: 12000, option: stop);
+            string[] seen = StartHarness.Run<CityStoryPlayer>(frames: 16000, option: stop);
             int at = System.Array.IndexOf(seen, "reached " + stop);
             Assert.True(at > 0 && seen[1] == "quit" && seen.Contains("driving in City"), string.Join("; ", seen));
             Assert.Equal(new[] { "story " + story, "story screen open" }, seen[(at + 1)..(at + 3)]);

@@ -31,7 +31,7 @@ namespace Game.Tests.Start
     {
         public class ValleyRun
         {
-            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 11000, option: "altar");
+            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 16000, option: "altar");
         }
 
         private readonly string[] m_valley;

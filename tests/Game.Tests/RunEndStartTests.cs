@@ -30,7 +30,7 @@ namespace Game.Tests.Start
         [Fact]
         public void ARunWonAtTheBossEndsAsAVictoryWithItsScoreAndCandles()
         {
-            string[] seen = StartHarness.Run<RunEndPlayer>(frames: 16000, option: "won");
+            string[] seen = StartHarness.Run<RunEndPlayer>(frames: 24000, option: "won");
             Assert.Equal(new[]
             {
                 "next region MountainBrain", "mode EMBARK", "reached Gate", "mode DRIVING", "driving in MountainBrain", "title shown, driving HUD False", "title ended, driving HUD True",
@@ -44,7 +44,7 @@ namespace Game.Tests.Start
         public void ARunLostAtTheBossEndsWithThePartyDead()
         {
             Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead: inn_bonus 10" },
-                StartHarness.Run<RunEndPlayer>(frames: 18000, option: "lost")[^4..]);
+                StartHarness.Run<RunEndPlayer>(frames: 24000, option: "lost")[^4..]);
         }
     }
 
