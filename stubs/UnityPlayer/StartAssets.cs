@@ -2705,6 +2705,16 @@ namespace UnityPlayer
             Loaded(go);
         });
 
+        // ---- Trinket loot (issue 40): a cache's second table, the trinket (Excel/hero_screens.Group.csv) ----
+
+        // A cache stop draws `cache_trinket` once after its own tables.
+        private static void TrinketLoot(Assets.Code.Map.Generation.NodeType type, GameObject tile)
+        {
+            if (type == Assets.Code.Map.Generation.NodeType.CACHE)
+                ((List<Assets.Code.Map.Triggers.StoreInventory>)Get(tile.GetComponentInChildren<Assets.Code.Map.Triggers.TriggerCacheBhv>(), "m_lootTables"))
+                    .Add(new Assets.Code.Map.Triggers.StoreInventory { m_lootTable = "cache_trinket", m_drawQuantity = 1 });
+        }
+
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
@@ -3176,6 +3186,7 @@ namespace UnityPlayer
                     CoastStop(node, tile.gameObject);
                     EndStop(node, tile.gameObject);
                     ForestStop(node, tile.gameObject);
+                    TrinketLoot(node, tile.gameObject);
                     Stop(tile, node);
                 });
             // Roads across one tile, in at one edge or corner and out at another: straight, bending onto and off a diagonal, and diagonal

@@ -10,7 +10,6 @@ using Assets.Code.UI.Managers;
 using Assets.Code.UI.Story;
 using Assets.Code.Utils;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Start
@@ -23,18 +22,9 @@ namespace Game.Tests.Start
     /// results follow, the party stays outside), the second's accepted (its deeper battle is fought, then the results).
     /// One run serves the four tests; each checks its stop's lines.
     /// </summary>
-    public class CoastBattlesStartTests : IClassFixture<CoastBattlesStartTests.CoastRun>
+    public class CoastBattlesStartTests
     {
-        public class CoastRun
-        {
-            public readonly string[] Seen = StartHarness.Run<CoastPlayer>(frames: 16000);
-        }
-
-        private readonly CoastRun m_run;
-
-        public CoastBattlesStartTests(CoastRun run) => m_run = run;
-
-        private string[] Lines(string stop) => m_run.Seen.Where(s => s.StartsWith(stop + ":")).Select(s => s.Substring(stop.Length + 2)).ToArray();
+        private static string[] Lines(string stop) => StartHarness.Shared<CoastPlayer>(16000).Where(s => s.StartsWith(stop + ":")).Select(s => s.Substring(stop.Length + 2)).ToArray();
 
         [Fact]
         public void TheFirstDungeonsConfirmationDeclinedEndsItAfterOneBattleTheSecondsAcceptedFightsTheDeeperOne()
@@ -76,7 +66,7 @@ namespace Game.Tests.Start
         private string m_stop, m_battle;
         private int m_dungeons, m_done, m_gold = -1, m_quitIn;
         private StoryChoiceButtonBhv m_held;
-        private bool m_released, m_confirming;
+        private bool m_confirming;
 
         private void Start()
         {
@@ -86,7 +76,6 @@ namespace Game.Tests.Start
                 m_stop = e.m_NodeType == NodeType.DUNGEON ? "Dungeon " + ++m_dungeons : e.m_NodeType.GetName();
                 m_battle = null;
                 m_held = null;
-                m_released = false;
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
@@ -150,17 +139,7 @@ namespace Game.Tests.Start
             }
             else m_confirming = false;
             // The den's story screen: the first choice offered held until chosen, then let go.
-            if (m_held == null && CommonUiBhv.Instance.IsStoryScreenActive)
-            {
-                m_held = FindObjectsOfType<StoryChoiceButtonBhv>().FirstOrDefault(b => b.Hoverable);
-                if (m_held != null) ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-            }
-            else if (m_held != null && !m_released && !m_held.Hoverable)
-            {
-                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
-                Note("story chosen");
-                m_released = true;
-            }
+            if ((m_held != null || CommonUiBhv.Instance.IsStoryScreenActive) && ChooseStory(ref m_held)) Note("story chosen");
         }
     }
 }

@@ -3,10 +3,7 @@ using Assets.Code.Game;
 using Assets.Code.Map;
 using Assets.Code.Map.Generation;
 using Assets.Code.Run;
-using Assets.Code.UI.Controllers;
-using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
-using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
@@ -50,7 +47,7 @@ namespace Game.Tests.Start
     // exception the game logs is noted.
     public class DrivingPlayer : StartedPlayer
     {
-        private int m_step;
+        private int m_step, m_pause;
         private bool m_saved;
 
         private void Awake()
@@ -91,7 +88,7 @@ namespace Game.Tests.Start
                     m_step--;
                     break;
                 case 2: Press(screen.transform.Find("newGameButton")); break;
-                case 7:
+                case 5:
                     Seen.Add("mode MAIN_MENU");
                     if (!SingletonMonoBehaviour<RunBhv>.Instance.IsRunStarted) Seen.Add("run ended");
                     Application.Quit();
@@ -130,19 +127,9 @@ namespace Game.Tests.Start
                     Vector3 coach = MapMgrBhv.Instance.GetVehicleControl().gameObject.transform.position;
                     if (Vector3.Distance(coach, start.transform.position) < GameConstants.TILE_SIZE) Seen.Add("stagecoach at the BossSelect stop");
                     break;
-                case 4: Key(UnityEngine.InputSystem.Key.Escape, true); break;
-                case 5:
-                    // Escape goes back first (the stop's boss select screen), so it is pressed until the pause menu opens.
-                    Key(UnityEngine.InputSystem.Key.Escape, false);
-                    var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
-                    if (pause == null) { m_step = 4; break; }
-                    Seen.Add("pause menu open");
-                    Click(pause.transform.Find("MainMenuButton"));
-                    break;
-                case 6:
-                    var dialog = FindObjectOfType<ConfirmationDialogBhv>();
-                    if (dialog == null) { m_step--; break; }
-                    Click(dialog.transform.Find("ConfirmButton"));
+                // Escape goes back first (the stop's boss select screen), so it is pressed until the pause menu opens.
+                case 4:
+                    if (!PauseMenu(ref m_pause, "MainMenuButton", "ConfirmButton")) m_step--;
                     break;
             }
         }

@@ -15,7 +15,6 @@ using Assets.Code.UI.Screens;
 using Assets.Code.UI.Story;
 using Assets.Code.Utils;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Start
@@ -29,17 +28,17 @@ namespace Game.Tests.Start
     /// </summary>
     public class ForestStopsStartTests
     {
-        private static readonly Lazy<string[]> s_run = new Lazy<string[]>(() => StartHarness.Run<ForestStopsPlayer>(frames: 16000));
+        private static string[] Run => StartHarness.Shared<ForestStopsPlayer>(16000);
 
         // The notes of one stop, "<stop>: ...", in order.
-        private static string[] Notes(string stop) => s_run.Value.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
+        private static string[] Notes(string stop) => Run.Where(n => n.StartsWith(stop + ": ")).Select(n => n.Substring(stop.Length + 2)).ToArray();
 
         // The cache's loot (a bandage, one draw of forest_supplies) is taken into the inventory; the run quits once the five stops
         // are done.
         [Fact]
         public void TheCachesLootIsTakenIntoTheInventory()
         {
-            Assert.Equal("quit", s_run.Value[1]);
+            Assert.Equal("quit", Run[1]);
             Assert.Equal(new[] { "bandages {0}", "bandages {1}" }, Numbered(Notes("Cache")));
         }
 
@@ -136,7 +135,7 @@ namespace Game.Tests.Start
             base.Update();
             if (!CommonUiBhv.HasInstance()) return;
             if (CommonUiBhv.Instance.IsDrivingStoreActive) Store();
-            else if (CommonUiBhv.Instance.IsStoryScreenActive) Story();
+            else if (CommonUiBhv.Instance.IsStoryScreenActive) ChooseStory(ref m_held);
         }
 
         private void Store()
@@ -161,21 +160,6 @@ namespace Game.Tests.Start
                     Click(store.transform.Find("DoneButton"));
                     Seen.Add("Store: done");
                     break;
-            }
-        }
-
-        private void Story()
-        {
-            if (m_held == null)
-            {
-                m_held = FindObjectsOfType<StoryChoiceButtonBhv>().FirstOrDefault(b => b.Hoverable);
-                if (m_held != null) ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-            }
-            else if (!m_held.Hoverable)
-            {
-                // Chosen: the button is let go.
-                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
-                m_held = null;
             }
         }
 

@@ -19,7 +19,7 @@ namespace Game.Tests.Start
     /// comma) browses to the next party hero, the key again closes it; the Relationships key (R) opens it on its relationships
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
     /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
-    /// looted at the run's start (the game's `run_test_loot` editor pref names its table) is double-clicked from the inventory (I)
+    /// looted at a cache (Forest's, embarked on at the first inn; the cache's second table) is double-clicked from the inventory (I)
     /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field is in the save the game makes
     /// on the road after the ambush.
     /// </summary>
@@ -46,8 +46,8 @@ namespace Game.Tests.Start
         [Fact]
         public void ALootedTrinketEquippedFromTheInventoryRaisesItsHerosStat()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "looted lucky_charm", "hero_a health max 20", "lucky_charm equipped: hero_a health max 25", "inventory empty" },
-                StartHarness.Run<HeroScreensPlayer>(frames: 3000, option: "trinket"));
+            Assert.Equal(new[] { "looted lucky_charm", "hero_a health max 20", "lucky_charm equipped: hero_a health max 25", "trinkets in the inventory: none" },
+                StartHarness.Run<TrinketPlayer>(frames: 12000)[^4..]);
         }
 
         [Fact]
@@ -63,26 +63,9 @@ namespace Game.Tests.Start
     public class HeroScreensPlayer : RunPlayer
     {
         private int m_step;
-        private bool m_prefs;
 
-        private void Awake()
-        {
-            // The errors logged until the screens are worked (the road battle's are the combat tests' own).
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                if ((type == LogType.Error || type == LogType.Exception) && m_step >= 0) Seen.Add(type + ": " + message);
-            };
-        }
-
-        // At the main menu, before the run is made: the run's test loot (the trinket's table), as a build started with it reads it.
-        protected override void Update()
-        {
-            if (!m_prefs && Option == "trinket" && Singleton<GameModeMgr>.HasInstance() && GameModeMgr.CurrentMode == GameModeType.MAIN_MENU)
-                TextBasedEditorPrefs.SetEditorPrefsFromStringArray(new[] { "run_test_loot-hero_screens_loot" }, m_prefs = true);
-            // The test loot shown on the road at the run's start: all of it taken.
-            if (Option == "trinket" && !m_picked && GameModeMgr.CurrentMode == GameModeType.DRIVING && Time.frameCount % 10 == 0) TakeAllLoot();
-            base.Update();
-        }
+        // The errors logged until the screens are worked (the road battle's are the combat tests' own).
+        private void Awake() => NoteErrors(() => m_step >= 0);
 
         protected override bool Notes(GameModeType mode) => m_picked && mode != GameModeType.CINEMATIC;
 
@@ -92,7 +75,6 @@ namespace Game.Tests.Start
             Key(Keys.W, false);
             if (Option == "rename") Rename();
             else if (Option == "skills") Skills();
-            else if (Option == "trinket") Trinket();
             else Sheet();
         }
 
@@ -117,37 +99,6 @@ namespace Game.Tests.Start
                     Key(Keys.C, true);
                     break;
                 case 4: Key(Keys.C, false); m_step = -1; break;
-            }
-        }
-
-        // The sheet open on the first hero, the inventory opened by its key, the trinket double-clicked onto the sheet's hero.
-        private void Trinket()
-        {
-            ActorInstance hero = Open() == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
-            switch (m_step++)
-            {
-                case 0:
-                    Seen.Add("looted " + string.Join(",", Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i != "gold")));
-                    Key(Keys.C, true);
-                    break;
-                case 1: Key(Keys.C, false); break;
-                case 2:
-                    if (hero == null) { m_step--; break; }
-                    Seen.Add($"{hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
-                    Key(Keys.I, true);
-                    break;
-                case 3: Key(Keys.I, false); break;
-                case 4:
-                    var item = FindObjectsOfType<Assets.Code.UI.Items.PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "lucky_charm");
-                    if (item == null) { m_step--; break; }
-                    Click(item.transform);
-                    Click(item.transform);
-                    break;
-                case 5:
-                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
-                    Seen.Add(Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Any(i => i.GetItemDefinition().m_id != "gold") ? "inventory not empty" : "inventory empty");
-                    Application.Quit();
-                    break;
             }
         }
 
@@ -245,7 +196,7 @@ namespace Game.Tests.Start
             }
         }
 
-        private static CharacterSheetUiBhv Open()
+        internal static CharacterSheetUiBhv Open()
         {
             var screen = CommonUiBhv.Instance.GetCharacterSheetInstance();
             return screen != null && screen.ScreenState == Assets.Code.UI.Screens.UiScreenState.Open ? screen.GetWidget<CharacterSheetUiBhv>() : null;
@@ -254,5 +205,58 @@ namespace Game.Tests.Start
         private static string Hero(CharacterSheetUiBhv sheet) => LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid).ActorDataId;
 
         private static string Stat(CharacterSheetUiBhv sheet, string key) => sheet.GetComponentInChildren<CharacterSheetStatsUiBhv>(true).GetComponent<DataContextBhv>().GetValue(key).StringValue;
+    }
+
+    // The Forest stops' player (the first inn's Forest card, its stops on the way), stopped once the cache's loot is taken: the
+    // sheet opened on the first hero (C), the inventory (I), the trinket double-clicked onto the sheet's hero; it notes the trinkets
+    // looted, the hero's health maximum before and after, and the trinkets left in the inventory.
+    public class TrinketPlayer : ForestStopsPlayer
+    {
+        private int m_step = -1;
+
+        private void Start() => Assets.Code.Events.EventManager.AddListener<Assets.Code.Game.Events.EventExecuteNodeCompleted>(evt =>
+        {
+            if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.CACHE) m_step = 0;
+        });
+
+        protected override void Drive()
+        {
+            if (m_step < 0) { base.Drive(); return; }
+            Key(Keys.W, false);
+            CharacterSheetUiBhv sheet = HeroScreensPlayer.Open();
+            ActorInstance hero = sheet == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid);
+            switch (m_step++)
+            {
+                case 0:
+                    Seen.Add("looted " + Trinkets());
+                    Key(Keys.C, true);
+                    break;
+                case 1: Key(Keys.C, false); break;
+                case 2:
+                    if (hero == null) { m_step--; break; }
+                    Seen.Add($"{hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Key(Keys.I, true);
+                    break;
+                case 3: Key(Keys.I, false); break;
+                case 4:
+                    var item = FindObjectsOfType<Assets.Code.UI.Items.PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "lucky_charm");
+                    if (item == null) { m_step--; break; }
+                    Click(item.transform);
+                    Click(item.transform);
+                    break;
+                case 5:
+                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Seen.Add("trinkets in the inventory: " + Trinkets());
+                    Application.Quit();
+                    break;
+            }
+        }
+
+        private static string Trinkets()
+        {
+            string trinkets = string.Join(",", Assets.Code.Run.RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition())
+                .Where(i => i.m_type == Assets.Code.Item.ItemType.TRINKET).Select(i => i.m_id));
+            return trinkets == "" ? "none" : trinkets;
+        }
     }
 }

@@ -4,11 +4,9 @@ using Assets.Code.Inn;
 using Assets.Code.Inn.Presentation;
 using Assets.Code.Item;
 using Assets.Code.Run;
-using Assets.Code.UI.Controllers;
 using Assets.Code.UI.Items;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
-using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
@@ -52,16 +50,10 @@ namespace Game.Tests.Start
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
-        private int m_step;
+        private int m_step, m_pause;
 
         // The errors logged at the inn or once stopped (the road's fight logs its enemy's missing art).
-        private void Awake()
-        {
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                if ((type == LogType.Error || type == LogType.Exception) && (m_stopped || GameModeMgr.CurrentMode == GameModeType.INN)) Seen.Add(type + ": " + message);
-            };
-        }
+        private void Awake() => NoteErrors(() => m_stopped || GameModeMgr.CurrentMode == GameModeType.INN);
 
         protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING;
 
@@ -143,22 +135,9 @@ namespace Game.Tests.Start
                     Key(Keys.V, true);
                     break;
                 case 3: Key(Keys.V, false); break;
+                // Once it is gone, the pause menu's exit game button, and the dialog's exit button.
                 case 4:
-                    if (sheet != null) { m_step--; break; }
-                    Key(Keys.Escape, true);
-                    break;
-                case 5:
-                    Key(Keys.Escape, false);
-                    var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<PauseMenuUiControllerBhv>() : null;
-                    if (pause == null) { m_step = 4; break; }
-                    Seen.Add("pause menu open");
-                    Click(pause.transform.Find("exitGameButton"));
-                    break;
-                case 6:
-                    var dialog = FindObjectOfType<ConfirmationDialogBhv>();
-                    if (dialog == null) { m_step--; break; }
-                    Seen.Add("exit confirmation open");
-                    Click(dialog.transform.Find("DeclineButton"));
+                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
                     break;
             }
         }
