@@ -118,10 +118,13 @@ namespace Game.Tests.Start
             {
                 Note(evt.m_NodeType);
                 if (new[] { NodeType.CACHE, NodeType.STORE, NodeType.WATCH_TOWER, NodeType.OASIS, NodeType.GAUNT_CHIRURGEON }.Contains(evt.m_NodeType) && ++m_stopsDone == 5)
-                    Application.Quit();
+                    StopsDone();
             });
             EventManager.AddListener<EventPurchaseInsufficientFunds>(evt => Seen.Add("Store: refused, insufficient funds: " + Purse()));
         }
+
+        // The five stops done: the run ends (a subclass goes on).
+        protected virtual void StopsDone() => Application.Quit();
 
         private void Note(NodeType type)
         {

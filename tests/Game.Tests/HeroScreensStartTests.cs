@@ -46,8 +46,8 @@ namespace Game.Tests.Start
         [Fact]
         public void ALootedTrinketEquippedFromTheInventoryRaisesItsHerosStat()
         {
-            Assert.Equal(new[] { "looted lucky_charm", "hero_a health max 20", "lucky_charm equipped: hero_a health max 25", "trinkets in the inventory: none" },
-                StartHarness.Run<TrinketPlayer>(frames: 12000)[^4..]);
+            Assert.Equal(new[] { "looted lucky_charm", "lucky_charm equipped: hero_a health max +5", "trinkets in the inventory: none" },
+                StartHarness.Run<TrinketPlayer>(frames: 16000)[^3..]);
         }
 
         [Fact]
@@ -209,15 +209,19 @@ namespace Game.Tests.Start
 
     // The Forest stops' player (the first inn's Forest card, its stops on the way), stopped once the cache's loot is taken: the
     // sheet opened on the first hero (C), the inventory (I), the trinket double-clicked onto the sheet's hero; it notes the trinkets
-    // looted, the hero's health maximum before and after, and the trinkets left in the inventory.
+    // looted, how the hero's health maximum changed (the oasis may have raised it before), and the trinkets left in the inventory.
     public class TrinketPlayer : ForestStopsPlayer
     {
         private int m_step = -1;
+        private float m_healthMax;
 
         private void Start() => Assets.Code.Events.EventManager.AddListener<Assets.Code.Game.Events.EventExecuteNodeCompleted>(evt =>
         {
             if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.CACHE) m_step = 0;
         });
+
+        // The cache may be the last of Forest's stops: the player goes on to the trinket.
+        protected override void StopsDone() { }
 
         protected override void Drive()
         {
@@ -234,7 +238,7 @@ namespace Game.Tests.Start
                 case 1: Key(Keys.C, false); break;
                 case 2:
                     if (hero == null) { m_step--; break; }
-                    Seen.Add($"{hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    m_healthMax = hero.GetClampedStatValue(ActorStatType.HEALTH_MAX);
                     Key(Keys.I, true);
                     break;
                 case 3: Key(Keys.I, false); break;
@@ -245,7 +249,7 @@ namespace Game.Tests.Start
                     Click(item.transform);
                     break;
                 case 5:
-                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX)}");
+                    Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX) - m_healthMax:+0;-0;0}");
                     Seen.Add("trinkets in the inventory: " + Trinkets());
                     Application.Quit();
                     break;
