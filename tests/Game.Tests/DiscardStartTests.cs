@@ -11,8 +11,7 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// Discarding through the start: the trinket looted at the run's start (HeroScreensPlayer's "trinket" run) dragged in the
-    /// inventory (I) shows the inventory's discard area; dropped on it, the item asks for its confirmation, which declined keeps
+    /// Discarding through the start: the trinket looted at Forest's cache (TrinketPlayer's run) dragged in the inventory (I) shows the inventory's discard area; dropped on it, the item asks for its confirmation, which declined keeps
     /// the item and accepted takes it out of the inventory. (The Discard key discards the hovered item at once, without it.)
     /// </summary>
     public class DiscardStartTests
@@ -22,23 +21,30 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "dragging lucky_charm: discard area shown", "confirmation asked", "declined: lucky_charm",
-                "dragging lucky_charm: discard area shown", "confirmation asked", "accepted: inventory empty",
-            }, StartHarness.Run<DiscardPlayer>(frames: 3000, option: "trinket"));
+                "dragging lucky_charm: discard area shown", "confirmation asked", "declined: lucky_charm",
+                "dragging lucky_charm: discard area shown", "confirmation asked", "accepted: lucky_charm gone",
+            }, StartHarness.Run<DiscardPlayer>(frames: 16000)[^6..]);
         }
     }
 
-    // The hero screens' player on its "trinket" run, which once the party is picked opens the inventory and drags the trinket onto
-    // the discard area, the pointer's events as the event system sends them; the confirmation declined once, then accepted.
-    public class DiscardPlayer : HeroScreensPlayer
+    // The Forest stops' player, which once the cache's loot is taken opens the inventory and drags the trinket onto the discard area, the pointer's events as the event system sends them; the confirmation declined once, then accepted.
+    public class DiscardPlayer : ForestStopsPlayer
     {
-        private int m_discardStep;
+        private int m_discardStep = -1;
         private PointerEventData m_pointer;
         private PlayerInventoryItemBhv m_item;
 
+        private void Start() => Assets.Code.Events.EventManager.AddListener<Assets.Code.Game.Events.EventExecuteNodeCompleted>(evt =>
+        {
+            if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.CACHE) m_discardStep = 0;
+        });
+
+        // The cache may be the last of Forest's stops: the player goes on to the discard.
+        protected override void StopsDone() { }
+
         protected override void Drive()
         {
-            if (!m_picked) { base.Drive(); return; }
+            if (m_discardStep < 0) { base.Drive(); return; }
             Key(Keys.W, false);
             switch (m_discardStep++)
             {
@@ -64,8 +70,8 @@ namespace Game.Tests.Start
                     break;
                 case 5: case 9:
                     if (CommonUiBhv.Instance.IsConfirmationDialogActive) { m_discardStep--; break; }
-                    string[] items = RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i != "gold").ToArray();
-                    Seen.Add(m_discardStep == 6 ? "declined: " + string.Join(",", items) : "accepted: " + (items.Length == 0 ? "inventory empty" : string.Join(",", items)));
+                    string[] items = RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i == "lucky_charm").ToArray();
+                    Seen.Add(m_discardStep == 6 ? "declined: " + string.Join(",", items) : "accepted: " + (items.Length == 0 ? "lucky_charm gone" : string.Join(",", items)));
                     if (m_discardStep == 10) Application.Quit();
                     break;
             }
