@@ -552,6 +552,7 @@ namespace UnityPlayer
                 StageCoachScreens(s);
                 CoastScreens(s);
                 InnReplacementScreen(s);
+                DoomResetScreen(s);
                 GameResultsScreen(s);
                 DrivingStoreScreen(s);
                 HeroScreens(s);
@@ -1504,6 +1505,7 @@ namespace UnityPlayer
             Objects(torch, "m_DataContextBhv", "m_hoverState", "m_tooltipDataContext", "m_rootCanvas", "m_coachPopTextDirector");
             Objects((Component)Get(ui, "m_coachClickToDrive"), "m_rootCanvas", "m_mouseDrivingClickObj", "m_nonMouseDrivingClickObj");
             Objects((Component)Get(ui, "m_doomMeterWidget"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
+            DoomMeter((Component)Get(ui, "m_doomMeterWidget"));
             Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
             Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
         }
@@ -2009,6 +2011,7 @@ namespace UnityPlayer
             Parts(torch, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj",
                 "m_baseRunVfxLoop", "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
             Objects((Component)Get(story, "m_doomMeterBhv"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
+            DoomMeter((Component)Get(story, "m_doomMeterBhv"));
         }
 
         // A City story stop on its node tile: its enter-node screen, then a story of its type drawn by the tag its rows carry.
@@ -2704,6 +2707,40 @@ namespace UnityPlayer
             Set(glossary, "m_tokenGlossaryGroups", groups);
             Loaded(go);
         });
+
+        // ---- Doom meter (issue 36): the doom meter's notches and boss database, the doom reset screen ----
+
+        // A doom meter (the driving HUD's, a story screen's): its notch template (a director and data context per notch), its fill
+        // timelines, and the boss database whose blessing sprites (blank) the notches show.
+        private static void DoomMeter(Component meter)
+        {
+            GameObject notch = (GameObject)Get(meter, "m_doomNotchObject");
+            notch.AddComponent<DataContextBhv>();
+            notch.AddComponent<PlayableDirector>();
+            Objects(meter, "m_fillAppearTimeline", "m_fillDisappearTimeline");
+            Set(meter, "m_bossDatabase", BossDatabase());
+        }
+
+        private static Assets.Code.Boss.ResourceDatabaseBoss s_bossDatabase;
+
+        // The bosses' resources (one, boss_a, its blessing sprites blank), by the boss's id.
+        private static Assets.Code.Boss.ResourceDatabaseBoss BossDatabase() => s_bossDatabase ??=
+            Database<Assets.Code.Boss.ResourceDatabaseBoss, Assets.Code.Boss.ResourceBoss>(Named(ScriptableObject.CreateInstance<Assets.Code.Boss.ResourceBoss>(), "boss_a"));
+
+        // The doom reset screen the meter pushes when the doom reaches its max: its text and icon, its title's parts and materials,
+        // and its continue button, which closes it; blank art.
+        private static void DoomResetScreen(CommonUiBhv common) => Set(common, "m_doomResetScreenPrefab", Player.CreatePrefab("DoomResetScreen", go =>
+        {
+            go.AddComponent<RectTransform>();
+            UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+            var widget = go.AddComponent<DoomResetScreenWidgetBhv>();
+            Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+            Set(widget, "m_bossDatabase", BossDatabase());
+            Parts(widget, "m_titleText", "m_titleMask", "m_titleShineObj");
+            foreach (string material in new[] { "m_defaultTitleTextMaterial", "m_cjkTitleTextMaterial" }) Set(widget, material, new Material((Shader)null));
+            PersistentButton(go, "ContinueButton", screen.TryCloseScreen);
+            Loaded(go);
+        }));
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
