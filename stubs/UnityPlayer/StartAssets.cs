@@ -2716,7 +2716,7 @@ namespace UnityPlayer
         {
             GameObject notch = (GameObject)Get(meter, "m_doomNotchObject");
             notch.AddComponent<DataContextBhv>();
-            notch.AddComponent<PlayableDirector>();
+            notch.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
             Objects(meter, "m_fillAppearTimeline", "m_fillDisappearTimeline");
             Set(meter, "m_bossDatabase", BossDatabase());
         }
