@@ -27,16 +27,9 @@ namespace Game.Tests.Start
     /// generation data places the ambush and the rough road's route event on its first road (the ambush's results bring back the
     /// driving HUD and the heroes' ribbons), then on the road to the inn two banters and a wayside shrine. One run is shared by the tests.
     /// </summary>
-    public class RoadEventsStartTests : IClassFixture<RoadEventsStartTests.ValleyRun>
+    public class RoadEventsStartTests
     {
-        public class ValleyRun
-        {
-            public readonly string[] Seen = StartHarness.Run<RoadEventsPlayer>(frames: 16000, option: "altar");
-        }
-
-        private readonly string[] m_valley;
-
-        public RoadEventsStartTests(ValleyRun run) => m_valley = run.Seen.SkipWhile(s => s != "mode HERO_SELECT").Skip(1).SkipWhile(s => s != "mode HERO_SELECT").ToArray();
+        private readonly string[] m_valley = StartHarness.Shared<RoadEventsPlayer>(16000, "altar").SkipWhile(s => s != "mode HERO_SELECT").Skip(1).SkipWhile(s => s != "mode HERO_SELECT").ToArray();
 
         // The shrine waits untaken while the coach stands in it; taken by the Interact key, it puts its item (a bandage) in the
         // inventory, hurts every hero by 2 and stresses each by 3, burns the torch by 10 and plays Valley's lore narration.
