@@ -28,31 +28,20 @@ namespace Game.Tests.Start
     }
 
     // The Forest stops' player, which once the cache's loot is taken opens the inventory and drags the trinket onto the discard area, the pointer's events as the event system sends them; the confirmation declined once, then accepted.
-    public class DiscardPlayer : ForestStopsPlayer
+    public class DiscardPlayer : CacheLootedPlayer
     {
-        private int m_discardStep = -1;
         private PointerEventData m_pointer;
         private PlayerInventoryItemBhv m_item;
 
-        private void Start() => Assets.Code.Events.EventManager.AddListener<Assets.Code.Game.Events.EventExecuteNodeCompleted>(evt =>
+        protected override void AfterCache()
         {
-            if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.CACHE) m_discardStep = 0;
-        });
-
-        // The cache may be the last of Forest's stops: the player goes on to the discard.
-        protected override void StopsDone() { }
-
-        protected override void Drive()
-        {
-            if (m_discardStep < 0) { base.Drive(); return; }
-            Key(Keys.W, false);
-            switch (m_discardStep++)
+            switch (m_step++)
             {
                 case 0: Key(Keys.I, true); break;
                 case 1: Key(Keys.I, false); break;
                 case 2: case 6:
                     m_item = FindObjectsOfType<PlayerInventoryItemBhv>().FirstOrDefault(i => i.Item?.GetItemDefinition().m_id == "lucky_charm");
-                    if (m_item == null || m_item.ItemImage == null) { m_discardStep--; break; }
+                    if (m_item == null || m_item.ItemImage == null) { m_step--; break; }
                     m_pointer = new PointerEventData(EventSystem.current) { pointerDrag = m_item.gameObject, dragging = true };
                     ExecuteEvents.Execute(m_item.gameObject, m_pointer, ExecuteEvents.beginDragHandler);
                     break;
@@ -64,15 +53,15 @@ namespace Game.Tests.Start
                     break;
                 case 4: case 8:
                     var dialog = FindObjectOfType<ConfirmationDialogBhv>();
-                    if (dialog == null) { m_discardStep--; break; }
+                    if (dialog == null) { m_step--; break; }
                     Seen.Add("confirmation asked");
-                    Click(dialog.transform.Find(m_discardStep == 5 ? "DeclineButton" : "ConfirmButton"));
+                    Click(dialog.transform.Find(m_step == 5 ? "DeclineButton" : "ConfirmButton"));
                     break;
                 case 5: case 9:
-                    if (CommonUiBhv.Instance.IsConfirmationDialogActive) { m_discardStep--; break; }
+                    if (CommonUiBhv.Instance.IsConfirmationDialogActive) { m_step--; break; }
                     string[] items = RunBhv.Instance.PlayerInventory.GetValidItems().Select(i => i.GetItemDefinition().m_id).Where(i => i == "lucky_charm").ToArray();
-                    Seen.Add(m_discardStep == 6 ? "declined: " + string.Join(",", items) : "accepted: " + (items.Length == 0 ? "lucky_charm gone" : string.Join(",", items)));
-                    if (m_discardStep == 10) Application.Quit();
+                    Seen.Add(m_step == 6 ? "declined: " + string.Join(",", items) : "accepted: " + (items.Length == 0 ? "lucky_charm gone" : string.Join(",", items)));
+                    if (m_step == 10) Application.Quit();
                     break;
             }
         }

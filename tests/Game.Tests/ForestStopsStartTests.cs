@@ -16,6 +16,7 @@ using Assets.Code.UI.Story;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
+using Keys = UnityEngine.InputSystem.Key;
 
 namespace Game.Tests.Start
 {
@@ -170,8 +171,8 @@ namespace Game.Tests.Start
 
         private static string Purse() => $"gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, bandages {Bandages()}";
 
-        // The party's heroes' health.
-        private static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
+        // The party's heroes: health, max health.
+        internal static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
             .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)}"));
 
         // Of the region's stops after the watch tower up to its inn (one a row, each icon linked to the next row's), those the minimap shows.
@@ -183,5 +184,25 @@ namespace Game.Tests.Start
             do ahead.Add(icon = icon.NextRowIcon); while (icon.GetNodeType() != NodeType.INN);
             return $"{ahead.Count(i => i.IsRevealed())} of {ahead.Count}";
         }
+    }
+
+    // The Forest stops' player stopped once the cache's loot is taken (the cache may be the last of Forest's stops: it goes on):
+    // from then on the coach stands and each frame is a step of AfterCache (m_step, from 0).
+    public abstract class CacheLootedPlayer : ForestStopsPlayer
+    {
+        protected int m_step = -1;
+
+        private void Start() => EventManager.AddListener<EventExecuteNodeCompleted>(evt => { if (evt.m_NodeType == NodeType.CACHE) m_step = 0; });
+
+        protected override void StopsDone() { }
+
+        protected override void Drive()
+        {
+            if (m_step < 0) { base.Drive(); return; }
+            Key(Keys.W, false);
+            AfterCache();
+        }
+
+        protected abstract void AfterCache();
     }
 }

@@ -210,23 +210,12 @@ namespace Game.Tests.Start
     // The Forest stops' player (the first inn's Forest card, its stops on the way), stopped once the cache's loot is taken: the
     // sheet opened on the first hero (C), the inventory (I), the trinket double-clicked onto the sheet's hero; it notes the trinkets
     // looted, how the hero's health maximum changed (the oasis may have raised it before), and the trinkets left in the inventory.
-    public class TrinketPlayer : ForestStopsPlayer
+    public class TrinketPlayer : CacheLootedPlayer
     {
-        private int m_step = -1;
         private float m_healthMax;
 
-        private void Start() => Assets.Code.Events.EventManager.AddListener<Assets.Code.Game.Events.EventExecuteNodeCompleted>(evt =>
+        protected override void AfterCache()
         {
-            if (evt.m_NodeType == Assets.Code.Map.Generation.NodeType.CACHE) m_step = 0;
-        });
-
-        // The cache may be the last of Forest's stops: the player goes on to the trinket.
-        protected override void StopsDone() { }
-
-        protected override void Drive()
-        {
-            if (m_step < 0) { base.Drive(); return; }
-            Key(Keys.W, false);
             CharacterSheetUiBhv sheet = HeroScreensPlayer.Open();
             ActorInstance hero = sheet == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid);
             switch (m_step++)
