@@ -91,7 +91,7 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
             {
                 if (!m_target || evt.m_NodeType.GetName() != m_stop) return;
-                Seen.Add(Party());
+                Seen.Add(ForestStopsPlayer.Party());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
                 Application.Quit();
             });
@@ -117,7 +117,7 @@ namespace Game.Tests.Start
                 if (m_target)
                 {
                     Seen.Add("story screen open");
-                    Seen.Add(Party());
+                    Seen.Add(ForestStopsPlayer.Party());
                 }
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
             }
@@ -129,9 +129,5 @@ namespace Game.Tests.Start
                 m_held = null;
             }
         }
-
-        // The party heroes: health, max health.
-        private static string Party() => string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()
-            .Select(h => $"{h.ActorDataId} {h.HpRounded}/{h.GetClampedStatValue(ActorStatType.HEALTH_MAX)}"));
     }
 }
