@@ -110,10 +110,10 @@ namespace Assets.Code.Utils
         /// </summary>
         private static T GetActorInterfaceById<T>(string actorDataId) where T : INamedResourceActor
         {
-            INamedResourceActor displayNameProvider = Singleton<ResourceDatabaseActorSkins>.Instance.GetResource(actorDataId);
+            INamedResourceActor displayNameProvider = Singleton<ResourceDatabaseActorSkins>.Instance.GetResource(actorDataId, false);
             if (displayNameProvider == null)
             {
-                displayNameProvider = Singleton<ResourceDatabaseActorWeaponKits>.Instance.GetResource(actorDataId);
+                displayNameProvider = Singleton<ResourceDatabaseActorWeaponKits>.Instance.GetResource(actorDataId, false);
             }
             if (displayNameProvider == null)
             {

@@ -3213,6 +3213,7 @@ namespace UnityPlayer
             Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
                 "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
             ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
+            Objects((Component)Get(card, "m_rewardItem"), "m_hoverOverlay"); // hidden as the reward item is disabled
             ((Component)Get(card, "m_windowParallax")).gameObject.AddComponent<RectTransform>();
             ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
         }

@@ -69,11 +69,10 @@ namespace Game.Tests.Start
         // (Backspace) before new game.
         protected override string MenuButton => "buttonsGO/SettingsButton";
 
-        // Any error the game logs up to the battle (the cheats' actions go into their maps as the start begins; the battle's enemy
-        // has no skin or weapon kit art, which its lookups log), and any exception.
+        // Any error the game logs (the cheats' actions go into their maps as the start begins), and any exception.
         private void Awake()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error && m_step < 15 || type == LogType.Exception) Seen.Add(type + ": " + message); };
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Seen.Add(type + ": " + message); };
             // The battle the combat debug screen's win button ends.
             Assets.Code.Events.EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e =>
             {
