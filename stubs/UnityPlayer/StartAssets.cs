@@ -1497,10 +1497,10 @@ namespace UnityPlayer
             biomePanel.AddComponent<RectTransform>();
             biomePanel.AddComponent<VerticalLayoutGroup>();
             Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
-            // The ribbons' places for a party of one to four heroes.
+            // The ribbons' places for a party of one to four heroes (each a place for every ribbon, as the code reads them).
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
-                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[4]) })));
             Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
             HeroRibbons(ui, ribbons);
             Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
