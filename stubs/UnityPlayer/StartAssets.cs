@@ -1498,10 +1498,10 @@ namespace UnityPlayer
             biomePanel.AddComponent<RectTransform>();
             biomePanel.AddComponent<VerticalLayoutGroup>();
             Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
-            // The ribbons' places for a party of one to four heroes.
+            // The ribbons' places for a party of one to four heroes (each a place for every ribbon, as the code reads them).
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
-                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[4]) })));
             Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
             HeroRibbons(ui, ribbons);
             Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
@@ -3260,6 +3260,7 @@ namespace UnityPlayer
             Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
                 "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
             ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
+            Objects((Component)Get(card, "m_rewardItem"), "m_hoverOverlay"); // hidden as the reward item is disabled
             ((Component)Get(card, "m_windowParallax")).gameObject.AddComponent<RectTransform>();
             ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
         }
