@@ -1501,7 +1501,7 @@ namespace UnityPlayer
             // The ribbons' places for a party of one to four heroes (each a place for every ribbon, as the code reads them).
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
-                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[4]) })));
+                _ => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[4]) })));
             Objects(ribbons, "m_heroRibbonCanvas", "m_ribbonPromptIndicator");
             HeroRibbons(ui, ribbons);
             Objects((Component)Get(ui, "m_objectiveCompleteToast"), "m_toastDirector", "m_buttonPrompt");
@@ -2097,7 +2097,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(((GameObject)Get(dialog, "m_continueButton")).AddComponent<Button>().onClick, dialog.OnConfirm);
             Player.AddPersistentListener(((GameObject)Get(dialog, "m_declineBtn")).AddComponent<Button>().onClick, dialog.OnDecline);
             Set(Get(dialog, "m_heroRibbonContainer"), "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
-                n => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[n]) })));
+                _ => new Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper { m_vectorList = new List<Vector2>(new Vector2[4]) })));
             GameObjectPoolBhv rewards = Child(go, "Rewards").AddComponent<GameObjectPoolBhv>();
             rewards.prefab = Player.CreatePrefab("RewardItem", item =>
             {
