@@ -1594,15 +1594,7 @@ namespace UnityPlayer
         {
             GameObject prefab = Player.CreatePrefab("roadside_ambush", go =>
             {
-                BoxCollider trigger = go.AddComponent<BoxCollider>();
-                trigger.isTrigger = true;
-                trigger.center = new Vector3(0f, -0.5f, 0f);
-                trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
-                var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
-                Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
-                // Placed on the road's centre line (of the spawn locations, whose flags are bit i for location i), so its trigger
-                // spans the whole road wherever on it the coach drives: at a side, it would cover only that half of the road.
-                Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
+                RoadEventOnCentre(go, Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
                 var combat = go.AddComponent<Assets.Code.Map.Triggers.TriggerCombatBhv>();
                 Set(combat, "m_battleConfigurationTableId", "road_fights");
                 Set(combat, "m_combatArenaBgOverride", "combat_arena_road");
@@ -1610,6 +1602,20 @@ namespace UnityPlayer
                 Loaded(go);
             });
             StandInCatalog.Register("RoadEvents/roadside_ambush.prefab", prefab, "ENV_" + BiomeType.VALLEY_INTRO.GetName(), "ENV_" + BiomeType.VALLEY.GetName(), "BaseGame");
+        }
+
+        // A road event's trigger across the road (its top the road's height) and its road event of the interaction type, placed on
+        // the road's centre line (of the spawn locations, whose flags are bit i for location i), so its trigger spans the whole road
+        // wherever on it the coach drives: at a side, it would cover only that half of the road.
+        private static void RoadEventOnCentre(GameObject go, Assets.Code.Map.RoadEvents.RoadEventInteractionType interaction)
+        {
+            BoxCollider trigger = go.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.center = new Vector3(0f, -0.5f, 0f);
+            trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
+            var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
+            Set(roadEvent, "m_interactionType", interaction);
+            Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
         }
 
         // The minimap beside the map: its canvas and timelines, its scrolled content, and the icons and links it places (one blank
@@ -2146,20 +2152,14 @@ namespace UnityPlayer
             {
                 GameObject prefab = Player.CreatePrefab(id, go =>
                 {
-                    BoxCollider trigger = go.AddComponent<BoxCollider>();
-                    trigger.isTrigger = true;
-                    trigger.center = new Vector3(0f, -0.5f, 0f);
-                    trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
-                    var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
-                    Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
                     if (id == "road_banter")
                     {
-                        Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
+                        RoadEventOnCentre(go, Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
                         go.AddComponent<Assets.Code.Map.Triggers.TriggerBanterBhv>();
                         Loaded(go);
                         return;
                     }
-                    Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.OPT_IN);
+                    RoadEventOnCentre(go, Assets.Code.Map.RoadEvents.RoadEventInteractionType.OPT_IN);
                     Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerItemBhv>(), "m_lootTableId", "wayside_shrine");
                     Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerChangeHealthBhv>(), "m_quantity", new Assets.Code.Math.RangeI(2, 2));
                     Set(go.AddComponent<Assets.Code.Map.Triggers.TriggerChangeStressBhv>(), "m_quantity", new Assets.Code.Math.RangeI(3, 3));
@@ -2804,13 +2804,7 @@ namespace UnityPlayer
         {
             GameObject prefab = Player.CreatePrefab("rough_road", go =>
             {
-                BoxCollider trigger = go.AddComponent<BoxCollider>();
-                trigger.isTrigger = true;
-                trigger.center = new Vector3(0f, -0.5f, 0f);
-                trigger.size = new Vector3(Assets.Code.Game.GameConstants.ROAD_SIZE, 1f, 2f);
-                var roadEvent = go.AddComponent<Assets.Code.Map.RoadEvents.RoadEventBhv>();
-                Set(roadEvent, "m_interactionType", Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
-                Set(roadEvent, "m_spawnLocations", 1 << (int)Assets.Code.Map.RoadEvents.RoadEventSpawnLocation.CENTER);
+                RoadEventOnCentre(go, Assets.Code.Map.RoadEvents.RoadEventInteractionType.DRIVE_THROUGH);
                 var audio = go.AddComponent<Assets.Code.Map.Triggers.TriggerRouteAudioBhv>();
                 Set(audio, "m_noCombatEventRef", Event("event:/sfx/route/rough_road"));
                 Set(audio, "m_combatEventRef", Event("event:/sfx/route/rough_road_combat"));
