@@ -78,12 +78,18 @@ namespace Game.Tests.Combat
             Set(run, "m_StressManager", stress);
         }
 
+        // A stats sheet parsed and added under its id.
+        private static void AddStats(string id, string stats)
+        {
+            var actorDataStats = new ActorDataStats(id, stats);
+            actorDataStats.Init(id);
+            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+        }
+
         /// <summary>Adds a class with the given stats sheet and class sheet, and its resource.</summary>
         public ResourceActor AddClass(string classId, string stats, string classSheet = "")
         {
-            var actorDataStats = new ActorDataStats(classId, stats);
-            actorDataStats.Init(classId);
-            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            AddStats(classId, stats);
             var actorDataClass = new ActorDataClass(classId, classSheet);
             actorDataClass.Init(classId);
             Library<string, ActorDataClass>.Instance.AddLibraryElement(actorDataClass);
@@ -110,9 +116,7 @@ namespace Game.Tests.Combat
         /// <summary>Adds a buff parsed from its sheet, with its stats sheet under the same id.</summary>
         public BuffDefinition AddBuff(string id, string buffSheet, string stats)
         {
-            var actorDataStats = new ActorDataStats(id, stats);
-            actorDataStats.Init(id);
-            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            AddStats(id, stats);
             var buff = new BuffDefinition(id, buffSheet);
             buff.Init();
             buff.PostLibraryLoadInit();
@@ -136,9 +140,7 @@ namespace Game.Tests.Combat
         /// <summary>Adds a skill parsed from its sheet, with its stats sheet under the same id; returns its resource.</summary>
         public ResourceZoomInSkill AddSkill(string id, string skillSheet, string stats)
         {
-            var actorDataStats = new ActorDataStats(id, stats);
-            actorDataStats.Init(id);
-            Library<string, ActorDataStats>.Instance.AddLibraryElement(actorDataStats);
+            AddStats(id, stats);
             var skill = new ActorDataSkill(id, skillSheet);
             skill.Init(id);
             Library<string, ActorDataSkill>.Instance.AddLibraryElement(skill);

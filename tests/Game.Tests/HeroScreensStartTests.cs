@@ -94,7 +94,7 @@ namespace Game.Tests.Start
                     var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
                     name.text = "Rattler";
                     name.DeactivateInputField();
-                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
+                    ActorInstance hero = SheetHero(Open());
                     Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
                     Key(Keys.C, true);
                     break;
@@ -111,10 +111,8 @@ namespace Game.Tests.Start
                 case 1: Key(Keys.C, false); break;
                 case 2:
                     if (Open() == null) { m_step--; break; }
-                    foreach (string skill in new[] { "strike", "jab" })
-                        Click(Open().GetComponentsInChildren<CharacterSheetSkillButtonBhv>().First(b => b.SkillId == skill).transform);
-                    ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(Open().ActorGuid);
-                    Seen.Add($"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}");
+                    ClickSkills(Open(), "strike", "jab");
+                    Seen.Add(Equips(SheetHero(Open())));
                     Key(Keys.C, true);
                     break;
                 case 3: Key(Keys.C, false); m_step = -1; break;
@@ -202,7 +200,20 @@ namespace Game.Tests.Start
             return screen != null && screen.ScreenState == Assets.Code.UI.Screens.UiScreenState.Open ? screen.GetWidget<CharacterSheetUiBhv>() : null;
         }
 
-        private static string Hero(CharacterSheetUiBhv sheet) => LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid).ActorDataId;
+        // The hero the sheet shows (none without a sheet).
+        internal static ActorInstance SheetHero(CharacterSheetUiBhv sheet) => sheet == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid);
+
+        private static string Hero(CharacterSheetUiBhv sheet) => SheetHero(sheet).ActorDataId;
+
+        // The sheet's skill buttons clicked in turn: an equipped skill clicked goes off, another goes on.
+        protected static void ClickSkills(CharacterSheetUiBhv sheet, params string[] skills)
+        {
+            foreach (string skill in skills)
+                Click(sheet.GetComponentsInChildren<CharacterSheetSkillButtonBhv>().First(b => b.SkillId == skill).transform);
+        }
+
+        // The skills the hero equips, as noted.
+        protected static string Equips(ActorInstance hero) => $"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}";
 
         private static string Stat(CharacterSheetUiBhv sheet, string key) => sheet.GetComponentInChildren<CharacterSheetStatsUiBhv>(true).GetComponent<DataContextBhv>().GetValue(key).StringValue;
     }
@@ -216,8 +227,7 @@ namespace Game.Tests.Start
 
         protected override void AfterCache()
         {
-            CharacterSheetUiBhv sheet = HeroScreensPlayer.Open();
-            ActorInstance hero = sheet == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid);
+            ActorInstance hero = HeroScreensPlayer.SheetHero(HeroScreensPlayer.Open());
             switch (m_step++)
             {
                 case 0:

@@ -77,13 +77,7 @@ namespace Game.Tests.Start
         {
             if (mode != GameModeType.INN) return;
             InnState state = InnBhv.Instance.GetInnState();
-            if (state == InnState.WAIT_TO_CLOSE_RESULTS && m_innStep == 0)
-            {
-                var results = FindObjectOfType<SubScreenBiomeResultsBhv>();
-                if (results == null || results.IsAnimating) return;
-                Click(results.transform.Find("CloseButton"));
-                m_innStep++;
-            }
+            if (state == InnState.WAIT_TO_CLOSE_RESULTS && m_innStep == 0 && CloseInnResults()) m_innStep++;
             if (state != InnState.WAIT_ON_PLAYER) return;
             switch (m_innStep)
             {

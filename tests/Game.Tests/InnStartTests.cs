@@ -143,10 +143,8 @@ namespace Game.Tests.Start
             Transform inn = FindObjectOfType<InnPresentationBhv>().transform;
             if (state == InnState.WAIT_TO_CLOSE_RESULTS && m_innStep == 0)
             {
-                var results = FindObjectOfType<SubScreenBiomeResultsBhv>();
-                if (results == null || results.IsAnimating) return;
+                if (!CloseInnResults()) return;
                 Seen.Add("results shown");
-                Click(results.transform.Find("CloseButton"));
                 m_innStep++;
                 return;
             }

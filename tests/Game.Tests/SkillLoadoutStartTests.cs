@@ -48,7 +48,7 @@ namespace Game.Tests.Start
             var sheet = ui.GetCharacterSheetInstance()?.GetWidget<CharacterSheetUiBhv>();
             var loadouts = FindObjectOfType<SkillLoadoutWidgetBhv>();
             LoadoutSelectBhv[] rows = loadouts == null ? null : loadouts.GetComponentsInChildren<LoadoutSelectBhv>();
-            ActorInstance hero = sheet == null ? null : LibraryActors.LibraryActorsInstance.GetLibraryElement(sheet.ActorGuid);
+            ActorInstance hero = SheetHero(sheet);
             switch (m_step++)
             {
                 case 0: Key(Keys.C, false); if (ui.IsCharacterSheetActive) m_step--; break;
@@ -73,11 +73,10 @@ namespace Game.Tests.Start
                     Key(Keys.C, false);
                     Field(rows[0]).text = "Jabber";
                     Field(rows[0]).DeactivateInputField();
-                    foreach (string skill in new[] { "jab", "strike" })
-                        Click(sheet.GetComponentsInChildren<CharacterSheetSkillButtonBhv>().First(b => b.SkillId == skill).transform);
-                    Seen.Add($"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}");
+                    ClickSkills(sheet, "jab", "strike");
+                    Seen.Add(Equips(hero));
                     Click(rows[0].transform);
-                    Seen.Add($"loadout {Name(rows[0])} chosen: {hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}");
+                    Seen.Add($"loadout {Name(rows[0])} chosen: {Equips(hero)}");
                     Click(loadouts.transform.Find("SaveButton"));
                     break;
                 case 7:

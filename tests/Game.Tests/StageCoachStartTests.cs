@@ -76,8 +76,7 @@ namespace Game.Tests.Start
             Transform inn = FindObjectOfType<InnPresentationBhv>().transform;
             if (InnBhv.Instance.GetInnState() == InnState.WAIT_TO_CLOSE_RESULTS)
             {
-                var results = FindObjectOfType<SubScreenBiomeResultsBhv>();
-                if (results != null && !results.IsAnimating) Click(results.transform.Find("CloseButton"));
+                CloseInnResults();
                 return;
             }
             if (InnBhv.Instance.GetInnState() != InnState.WAIT_ON_PLAYER) return;
