@@ -559,6 +559,7 @@ namespace UnityPlayer
                 DiscardScreens(s);
                 SkillLoadoutScreen(s);
                 PetNameDialog(s);
+                HunterHireScreen(s);
                 Set(s, "m_userReportingPrefab", UserReportPrefab());
                 DrivingCommonUi(s);
                 DebugScreens(s);
@@ -742,7 +743,7 @@ namespace UnityPlayer
         // The roster's heroes (their data ships in Excel/heroes.Group.csv, the reserve hero's in Excel/reserve_hero.Group.csv): an
         // actor resource for each class, with a blank art prefab, its default path's resource and its starting skill, under the
         // base game's label; and the hero_select scene.
-        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e" };
+        private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e", "bounty_hunter" };
         private const string BaseGameLabel = "BaseGame";
 
         private static void RegisterRoads()
@@ -2867,6 +2868,43 @@ namespace UnityPlayer
             PersistentButton(go, "ContinueButton", screen.TryCloseScreen);
             Loaded(go);
         }));
+
+        // ---- Hunter hire (job 10): the bounty hunter (bounty_hunter in Heroes; its class, a HIRE roster entry, and the run level
+        // that offers it at the first inn ship in Excel/hunter.Group.csv and hunter_hire.RunLevel.csv), the inn's poster (its
+        // scene's m_hunterPosterBhv) and the hire screen it opens ----
+
+        // The hire screen the poster opens, by address: the party's four places a full party picks the replaced hero in (each
+        // clicked selects its hero), the hire button and the controller's confirm (both hire); blank art.
+        private static void HunterHireScreen(CommonUiBhv common)
+        {
+            StandInCatalog.Register("UI/HunterHire.prefab", Player.CreatePrefab("HunterHire", go =>
+            {
+                go.AddComponent<RectTransform>();
+                UiScreenBhv screen = go.AddComponent<UiScreenBhv>();
+                var widget = go.AddComponent<HunterHireScreenWidgetBhv>();
+                Set(widget, "m_screenBhv", screen);
+                Set(widget, "m_dataContextBhv", go.AddComponent<DataContextBhv>());
+                Set(widget, "m_controllerInputBtn", PersistentButton(go, "ControllerHireButton", widget.OnHirePressed));
+                PersistentButton(go, "HireButton", widget.OnHirePressed);
+                GameObject party = Child(go, "FullParty");
+                var places = new List<GameObject>();
+                for (int i = 0; i < 4; i++)
+                {
+                    GameObject place = Child(party, "Hero" + i);
+                    place.AddComponent<DataContextBhv>();
+                    Button button = place.AddComponent<Button>();
+                    Player.AddPersistentListener<int>(button.onClick, widget.SelectHero, i);
+                    var icon = place.AddComponent<HighlightableIconButtonBhv>();
+                    Set(icon, "m_button", button);
+                    Set(icon, "m_highlightCanvasGroup", place.AddComponent<CanvasGroup>());
+                    places.Add(place);
+                }
+                Set(widget, "m_fullPartySelectionContainer", party);
+                Set(widget, "m_fullPartyHeroObjects", places);
+                Loaded(go);
+            }));
+            Set(common, "m_hunterHirePrefab", new AssetReferenceGameObject("UI/HunterHire.prefab"));
+        }
 
         // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
 
