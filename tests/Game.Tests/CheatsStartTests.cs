@@ -40,7 +40,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, every item, 10 skills, 6 paths", "party builder: 5 heroes, 12 skills a hero",
+                    "exit code 0", "quit", "options: tooltip test screen, every item, 12 skills, 7 paths", "party builder: 6 heroes, 12 skills a hero",
                     "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
                     "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
@@ -141,7 +141,7 @@ namespace Game.Tests.Start
         // one, so while it is open each roster hero is lent four more (skill2 to skill5), taken back before the run.
         private static void LendSkills(bool lend)
         {
-            foreach (string hero in new[] { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e" })
+            foreach (string hero in new[] { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e", "bounty_hunter" })
             {
                 var skills = Assets.Code.Actor.ResourceDatabaseActors.Instance.GetResource(hero, true, null).m_StartingCombatSkills;
                 if (!lend) { skills.RemoveRange(1, 4); continue; }
