@@ -619,6 +619,9 @@ namespace Assets.Code.Run
 
         private void HandleEventGameOver(EventGameOver gameOverEvent)
         {
+            AnalyticsRunEndedEvent runEndedEvent = new AnalyticsRunEndedEvent();
+            gameOverEvent.m_score.AddAnalyticsData(runEndedEvent);
+            SingletonMonoBehaviour<AnalyticsBhv>.Instance.SendEvent(runEndedEvent);
             m_runStartTimestamp = DateTime.UtcNow;
         }
 

@@ -95,6 +95,7 @@ namespace UnityPlayer
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
+            RegisterAchievements();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -1906,7 +1907,39 @@ namespace UnityPlayer
                 Set(menu, "m_Template", Player.CreatePrefab("CheatButton", button => { button.AddComponent<RectTransform>(); button.AddComponent<Button>(); }));
                 Loaded(go);
             }));
-            Set(pause, "m_debugAchievementScreenPrefab", DebugScreen<DebugAchievementsWidgetBhv>("DebugAchievements"));
+            Set(pause, "m_debugAchievementScreenPrefab", DebugScreen<DebugAchievementsWidgetBhv>("DebugAchievements", DebugAchievementsScreen));
+        }
+
+        // ---- Achievements (issue 50): each achievement's resource (blank icons, its loc keys) as the profile summary reads it, and
+        // the debug achievement screen's parts ----
+
+        // The achievements' resources under the base game's label, one for each row of the achievement library.
+        private static void RegisterAchievements()
+        {
+            foreach (string id in new[] { "boss_a_victory" })
+            {
+                var achievement = Named(ScriptableObject.CreateInstance<ResourceAchievement>(), id);
+                achievement.m_AchievementIcon = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), id);
+                achievement.m_AchievementIconGrey = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), id + "_grey");
+                achievement.m_locTitleKey = "achievement_title_" + id;
+                achievement.m_locDescriptionKey = "achievement_description_" + id;
+                StandInCatalog.Register($"Assets/Resources/Achievements/{id}.asset", achievement, BaseGameLabel);
+            }
+        }
+
+        // The debug achievement screen: its scroll rect (the list's content with its layout), and the pool of entries whose hidden
+        // template holds, in order, the name, progress and complete labels and the unlock button.
+        private static void DebugAchievementsScreen(DebugAchievementsWidgetBhv screen, GameObject go)
+        {
+            ScrollRect scroll = UiChild(go, "Scroll").AddComponent<ScrollRect>();
+            scroll.content = UiChild(scroll.gameObject, "Content").GetComponent<RectTransform>();
+            scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+            Set(screen, "m_scrollRect", scroll);
+            GameObject entry = UiChild(go, "Achievement");
+            entry.SetActive(false);
+            foreach (string label in new[] { "Name", "Progress", "Complete" }) UiChild(entry, label).AddComponent<TextMeshProUGUI>();
+            UiChild(entry, "UnlockButton").AddComponent<Button>();
+            Set(screen, "m_achievementPoolBhv", TemplatePool(go, entry));
         }
 
         // The common UI's debug screens: the audio player (its paged list of voice events), the actor editor (its dropdowns, its
@@ -3468,6 +3501,7 @@ namespace UnityPlayer
             Objects(pause, "m_tutorialNotificationIcon", "m_baseCanvasGroup", "m_cheatButtons", "m_exitGameButton", "m_exitToMainMenuButton");
             Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
             Player.AddPersistentListener(((GameObject)Get(pause, "m_exitGameButton")).AddComponent<Button>().onClick, pause.ButtonExitApplication);
+            PersistentButton(go, "ProfileButton", pause.OnProfileButtonPress);
             CheatButtons(pause);
             Loaded(go);
         }));

@@ -43,7 +43,8 @@ namespace Game.Tests.Start
                     "exit code 0", "quit", "options: tooltip test screen, every item, 12 skills, 7 paths", "party builder: 6 heroes, 12 skills a hero",
                     "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
                     "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
-                    "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
+                    "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown",
+                    "debug achievements shown: boss_a_victory Progress: n/a INCOMPLETE", "unlock clicked: boss_a_victory Progress: n/a COMPLETE", "steam boss_a_victory True", "cheat menu: AddGold gold +10",
                     "ctrl+J: combat debug shown", "combat debug: won",
                 }, StartHarness.Run<CheatsPlayer>(folder, frames: 5000));
             }
@@ -190,10 +191,16 @@ namespace Game.Tests.Start
                     Click(buttons.Find("AchievementsButton"));
                     break;
                 case 13:
-                    if (FindObjectOfType<DebugAchievementsWidgetBhv>() != null) Seen.Add("debug achievements shown");
+                    // The debug achievement screen's list (each entry's name, progress and complete labels); the first one's unlock clicked.
+                    Transform list = FindObjectOfType<DebugAchievementsWidgetBhv>().transform.Find("Scroll/Content");
+                    Func<string> entries = () => string.Join("; ", list.Cast<Transform>().Select(e => string.Join(" ", e.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))));
+                    Seen.Add("debug achievements shown: " + entries());
+                    Click(list.GetChild(0).Find("UnlockButton"));
+                    Seen.Add("unlock clicked: " + entries());
                     Click(FindObjectOfType<PauseMenuUiControllerBhv>().transform.Find("cheatButtons/CheatMenuButton"));
                     break;
                 case 14:
+                    Seen.Add("steam boss_a_victory " + (Steamworks.SteamUserStats.GetAchievement("boss_a_victory", out bool achieved) && achieved));
                     m_gold = Gold;
                     Click(FindObjectOfType<DebugCheatMenuUiBhv>().transform.Find("Container/AddGold"));
                     Seen.Add($"cheat menu: AddGold gold +{Gold - m_gold}");

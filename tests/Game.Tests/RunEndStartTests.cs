@@ -10,6 +10,7 @@ using Assets.Code.Run;
 using Assets.Code.Run.Queries;
 using Assets.Code.UI;
 using Assets.Code.UI.Managers;
+using Assets.Code.UI.Screens;
 using Assets.Code.UI.Story;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
@@ -37,6 +38,7 @@ namespace Game.Tests.Start
                 "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
                 "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
                 "game over victory, run log inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
+                "RunEnded victory, candles 40: first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
@@ -50,7 +52,8 @@ namespace Game.Tests.Start
 
     // The hero story's player driving on through Farm (the hospital closed unused) and its inn to the boss's end region: at the
     // boss it strikes ("won") or passes ("lost") each hero's turn; it notes the game over and the run's log while the battle
-    // ends, then the game results screen of the next run, and quits there.
+    // ends, then the game results screen of the next run, and quits there (after a won run, once it has noted the RunEnded event,
+    // the achievement on Steam and, through the pause menu, the profile summary's achievements).
     public class RunEndPlayer : HeroStoryPlayer
     {
         private readonly string m_goal = Option;
@@ -58,6 +61,7 @@ namespace Game.Tests.Start
         private StoryChoiceButtonBhv m_storyHeld;
         private string m_chooser;
         private System.Collections.Generic.Dictionary<string, float> m_before;
+        private int m_summaryStep;
 
         protected override bool NextRegion => true;
         protected override bool DrivesOn => true;
@@ -91,6 +95,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
+            if (m_summaryStep > 0 && !CommonUiBhv.Instance.IsGameResultsActive) ProfileSummary();
             // The encounter's tutorial, shown a second into a story's choice (it pauses the game): closed.
             if (CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsTutorialArchiveDisplaying && GameModeMgr.CurrentMode == GameModeType.DRIVING)
                 Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
@@ -129,7 +134,36 @@ namespace Game.Tests.Start
             Seen.Add($"results {score.GetGameOverReason().GetName()}: " + string.Join(", ", FindObjectOfType<GameOverScreenWidgetBhv>().GetComponentsInChildren<GameOverScoreLabelBhv>()
                 .Select(l => l.GetComponentInChildren<DataContextBhv>()).Select(d => System.Text.RegularExpressions.Regex.Replace(d.GetStringValue("score_reason"), "<[^>]*>|results_scoring_", "") + " " + d.GetStringValue("score_value")).Where(line => !line.EndsWith(" 0"))));
             if (score.GetIsVictory()) Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
-            Application.Quit();
+            if (!score.GetIsVictory()) { Application.Quit(); return; }
+            // A won run's end in the PlayFab stand-in's log (its RunEnded event's score lines and reason) and its achievement on Steam.
+            var data = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadLines(System.IO.Path.Combine(Application.persistentDataPath, "PlayFabLocal", "events.log"))
+                .Single(l => l.Contains("\"EventName\":\"RunEnded\"")))["Body"]["EventData"];
+            Seen.Add($"RunEnded {data["GameOverReason"]}, candles {data["CandlesAdded"]}: " + string.Join(", ", Assets.Code.Score.ScoreType.GetInstances().Where(t => score.GetScore(t) != 0).Select(t => $"{t.GetName()} {data[t.GetName()]}")));
+            Seen.Add("steam boss_a_victory " + (Steamworks.SteamUserStats.GetAchievement("boss_a_victory", out bool achieved) && achieved));
+            m_summaryStep = 1;
+        }
+
+        // After a won run's results: Escape opens the pause menu, whose profile button opens the profile summary; its achievements
+        // (title and icon) are noted, then the game quits.
+        private void ProfileSummary()
+        {
+            switch (m_summaryStep++)
+            {
+                case 1: Key(UnityEngine.InputSystem.Key.Escape, true); break;
+                case 2:
+                    Key(UnityEngine.InputSystem.Key.Escape, false);
+                    var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>() : null;
+                    if (pause == null) { m_summaryStep = 1; break; }
+                    Click(pause.transform.Find("ProfileButton"));
+                    break;
+                default:
+                    var summary = FindObjectOfType<ProfileSummaryWidgetBhv>();
+                    if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) break;
+                    Seen.Add("profile summary: " + string.Join(", ", summary.transform.Find("AchievementPool").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<DataContextBhv>())
+                        .Select(d => d.GetStringValue("achievement_title") + ", icon " + d.GetSpriteValue("achievement_icon").name)));
+                    Application.Quit();
+                    break;
+            }
         }
     }
 }

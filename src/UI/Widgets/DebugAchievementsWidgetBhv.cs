@@ -50,6 +50,8 @@ namespace Assets.Code.UI.Widgets
         public override void OnScreenOpenStart()
         {
             base.OnScreenOpenStart();
+            RecycleAllEntries();
+            Populate();
         }
 
         /// <summary>
