@@ -59,7 +59,8 @@ namespace Game.Tests.Start
     // A run player who first opens the main menu's settings and their tooltip test button, then their party builder (makes the
     // second of the party hero_c with a second skill, exports, closes and opens it again), then starts a new game; once the party
     // is picked and the run drives on, presses the cheat hotkeys (shift+G, P, alt+J) and the console's key (F9, twice), then opens
-    // the pause menu (Escape, until the screens the cheats opened have gone back), the debug achievement screen and the cheat menu,
+    // the pause menu (Escape, until the screens the cheats opened have gone back), the debug achievement screen (its first entry's
+    // unlock clicked) and the cheat menu,
     // clicks its AddGold cheat, closes the pause menu and drives on; in the road's ambush it opens the combat debug screen (ctrl+J),
     // clicks its win button and quits at the battle's result.
     public class CheatsPlayer : RunPlayer
