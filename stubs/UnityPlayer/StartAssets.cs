@@ -95,6 +95,7 @@ namespace UnityPlayer
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
+            RegisterShownItems();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -741,8 +742,8 @@ namespace UnityPlayer
         }
 
         // The roster's heroes (their data ships in Excel/heroes.Group.csv, the reserve hero's in Excel/reserve_hero.Group.csv): an
-        // actor resource for each class, with a blank art prefab, its default path's resource and its starting skill, under the
-        // base game's label; and the hero_select scene.
+        // actor resource for each class, with a blank art prefab, its default path's resource and its five starting skills (strike,
+        // then four always equipped that no battle offers), under the base game's label; and the hero_select scene.
         private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e", "bounty_hunter" };
         private const string BaseGameLabel = "BaseGame";
 
@@ -751,13 +752,19 @@ namespace UnityPlayer
             var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
             Set(strike, "m_ZoomIn", false); // presented in line
             StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
+            var starting = new List<ResourceSkillBase> { strike };
+            for (int i = 2; i <= 5; i++)
+            {
+                starting.Add(Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "skill" + i));
+                StandInCatalog.Register($"Assets/Resources/Skills/skill{i}.asset", starting[i - 1], BaseGameLabel);
+            }
             foreach (string hero in Heroes)
             {
                 string art = "Actors/" + hero + "_art.prefab";
                 StandInCatalog.Register(art, Player.CreatePrefab(hero + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
                 var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
                 Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
-                actor.m_StartingCombatSkills.Add(strike);
+                actor.m_StartingCombatSkills.AddRange(starting);
                 actor.m_AdditionalCombatSkills.Add(SecondSkill());
                 StoryPortraits(actor, hero);
                 StandInCatalog.Register($"Assets/Resources/Actors/{hero}.asset", actor, BaseGameLabel);
@@ -1033,9 +1040,9 @@ namespace UnityPlayer
             // director an inventory plays on a new item).
             var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
             gold.m_iconPrefab = new AssetReferenceGameObject("Items/Icons/gold.prefab");
-            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(); }), "Items/Icons/gold.prefab");
+            StandInCatalog.Register("Items/Icons/gold.prefab", Player.CreatePrefab("gold_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); Set(icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(), "m_base", IconImage(icon, "gold")); }), "Items/Icons/gold.prefab");
             StandInCatalog.Register("Assets/Resources/Items/gold.asset", gold, BaseGameLabel);
-            StandInCatalog.Register("Items/Backgrounds/currency.prefab", Player.CreatePrefab("currency_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+            StandInCatalog.Register("Items/Backgrounds/currency.prefab", ItemBackground("currency"));
             foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, "combat_arena_road", "combat_results" }) StandInCatalog.RegisterScene(scene);
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
@@ -1810,7 +1817,7 @@ namespace UnityPlayer
             Set(common, "m_stagecoachUnequippableItemConfirmationPrefab", ConfirmationDialog());
             // The coach's upgrade (Excel/stagecoach.Group.csv) as the inventories show it, and the upgrades' background.
             InnStoreItem("iron_plating");
-            StandInCatalog.Register("Items/Backgrounds/stage_coach_upgrade.prefab", Player.CreatePrefab("stage_coach_upgrade_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+            StandInCatalog.Register("Items/Backgrounds/stage_coach_upgrade.prefab", ItemBackground("stage_coach_upgrade"));
             // The inn's (its stagecoach sub-screen, the V key there) and the driving one, alike.
             Set(common, "m_stageCoachPrefab", Player.CreatePrefab("StageCoach", Sheet));
             Set(common, "m_stageCoachDrivingPrefab", Player.CreatePrefab("StageCoachDriving", Sheet));
@@ -1946,7 +1953,7 @@ namespace UnityPlayer
                 Set(screen, "m_tooltipTestComponent", test);
                 Objects(test, "m_pathParent", "m_quirkParentLeft", "m_quirkParentRight", "m_itemParent", "m_skillsParent", "m_spriteAtlasText");
                 Set(test, "m_spriteAtlas", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
-                Set(test, "m_itemObj", Player.CreatePrefab("Item", item => { Objects(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_itemIcon", "m_itemTooltipBhv", "m_hoverOverlay"); Loaded(item); }));
+                Set(test, "m_itemObj", Player.CreatePrefab("Item", item => { Objects(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_itemTooltipBhv", "m_hoverOverlay"); Loaded(item); }));
                 Set(test, "m_skillsObj", Player.CreatePrefab("Skill", skill => { skill.AddComponent<DataContextBhv>(); Objects(skill.AddComponent<CharacterSheetSkillButtonBhv>(), "m_notificationIcon", "m_upgradeTooltipBhv", "m_OverlaySelectedImage", "m_OverlayHoveredImage"); Loaded(skill); }));
                 Set(test, "m_pathObj", Player.CreatePrefab("Path", path => { path.AddComponent<DataContextBhv>(); path.AddComponent<TextTooltipBhv>(); Loaded(path); }));
             }));
@@ -2543,7 +2550,7 @@ namespace UnityPlayer
             Set(common, "m_tokenGlossaryRef", new AssetReferenceGameObject("UI/TokenGlossary.prefab"));
             // The trinket (Excel/hero_screens.Group.csv) as the inventories show it, and its type and sub type's background.
             InnStoreItem("lucky_charm");
-            StandInCatalog.Register("Items/Backgrounds/trinket_charm.prefab", Player.CreatePrefab("trinket_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+            StandInCatalog.Register("Items/Backgrounds/trinket_charm.prefab", ItemBackground("trinket"));
         }
 
         // The heroes' second skill (its data in Excel/hero_screens.Group.csv), which the sheet's skills swap in for their first.
@@ -3091,7 +3098,7 @@ namespace UnityPlayer
             item.m_iconPrefab = new AssetReferenceGameObject($"Items/Icons/{id}.prefab");
             StandInCatalog.Register($"Items/Icons/{id}.prefab", Player.CreatePrefab(id + "_icon", icon => { icon.AddComponent<RectTransform>(); icon.AddComponent<PlayableDirector>(); Set(icon.AddComponent<Assets.Code.Utils.Behaviors.VariableAppearanceBhv>(), "m_base", IconImage(icon, id)); }), $"Items/Icons/{id}.prefab");
             StandInCatalog.Register($"Assets/Resources/Items/{id}.asset", item, BaseGameLabel);
-            StandInCatalog.Register("Items/Backgrounds/rest.prefab", Player.CreatePrefab("rest_background", background => { background.AddComponent<RectTransform>(); background.AddComponent<PlayableDirector>(); }));
+            StandInCatalog.Register("Items/Backgrounds/rest.prefab", ItemBackground("rest"));
         }
 
         // The inn's store: its items for sale in their container (one slot a store slot, each with its price), its one filter tab
@@ -3487,5 +3494,24 @@ namespace UnityPlayer
             typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
             return database;
         }
+
+        // ---- Shown items (issue 51): what the item views (the tooltip test screen's, the dungeon confirmation's rewards) read ----
+
+        // The cheats' combat item (Excel/cheats.Group.csv) and the regions' currencies (Excel/currencies.Group.csv) as the item
+        // views show them (their resources with blank icons), and the combat items' background.
+        private static void RegisterShownItems()
+        {
+            foreach (string id in new[] { "flask", "cave_dirt", "forest_medals", "farm_spoons", "city_books", "coast_starfish", "valley_baubles" }) InnStoreItem(id);
+            StandInCatalog.Register("Items/Backgrounds/combat.prefab", ItemBackground("combat"));
+        }
+
+        // An item's background as the item views read it: its first child the background's image, its second the border's (blank
+        // art), with the director an inventory plays on a new item.
+        private static GameObject ItemBackground(string name) => Player.CreatePrefab(name + "_background", background =>
+        {
+            background.AddComponent<RectTransform>();
+            background.AddComponent<PlayableDirector>();
+            foreach (string part in new[] { "Background", "Border" }) Child(background, part).AddComponent<Image>();
+        });
     }
 }

@@ -40,7 +40,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, every item, 12 skills, 7 paths", "party builder: 6 heroes, 12 skills a hero",
+                    "exit code 0", "quit", "options: tooltip test screen, every item, 36 skills, 7 paths", "party builder: 6 heroes, 12 skills a hero",
                     "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
                     "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown", "debug achievements shown", "cheat menu: AddGold gold +10",
@@ -63,7 +63,7 @@ namespace Game.Tests.Start
     // clicks its win button and quits at the battle's result.
     public class CheatsPlayer : RunPlayer
     {
-        private int m_step, m_frames, m_gold, m_menu, m_fight;
+        private int m_step, m_frames, m_gold, m_menu, m_fight, m_open;
 
         // The main menu's settings first: its debug buttons open the tooltip test screen and the party builder; all are closed
         // (Backspace) before new game.
@@ -92,17 +92,18 @@ namespace Game.Tests.Start
             {
                 case 0: Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("TooltipTestButton")); break;
                 case 1:
+                    // Held open a while: its items' icons and backgrounds load and show.
+                    if (++m_open < 30) { m_menu--; break; }
                     if (tooltips != null) Seen.Add($"options: tooltip test screen, {(tooltips.transform.Find("itemParent").childCount == Assets.Code.Library.Library<string, Assets.Code.Item.ItemDefinition>.Instance.GetLibraryElements().Count ? "every" : "not every")} item, {tooltips.transform.Find("skillsParent").childCount} skills, {tooltips.transform.Find("pathParent").childCount} paths");
                     Key(Keys.Backspace, true);
                     break;
                 case 2: case 5: case 8: Key(Keys.Backspace, false); break;
                 case 3:
                     if (tooltips != null) { Key(Keys.Backspace, true); m_menu = 2; break; }
-                    LendSkills(true);
                     Click(FindObjectOfType<OptionsMenuUiBhv>().transform.Find("PartyBuilderButton"));
                     break;
                 case 4:
-                    // A party built: the second of the four hero_c, with the first lent skill in its second slot, and exported.
+                    // A party built: the second of the four hero_c, with its second starting skill in its second slot, and exported.
                     var heroes = Get(builder, "m_heroClassDropdown");
                     Click(builder.transform.Find("PartyButton"));
                     Seen.Add($"party builder: {heroes.options.Count} heroes, {Get(builder, "m_skillSlotOne").options.Count} skills a hero");
@@ -124,7 +125,6 @@ namespace Game.Tests.Start
                     Get(builder, "m_rosterPositionDropdown").value = 1;
                     TMP_Dropdown hero = Get(builder, "m_heroClassDropdown"), skill = Get(builder, "m_skillSlotTwo");
                     Seen.Add($"reopened: the second {hero.options[hero.value].text}, {skill.options[skill.value].text}");
-                    LendSkills(false);
                     Key(Keys.Backspace, true);
                     break;
                 case 9:
@@ -136,23 +136,6 @@ namespace Game.Tests.Start
 
         private static TMP_Dropdown Get(DebugEditorPrefPartyBuilder builder, string field) =>
             (TMP_Dropdown)typeof(DebugEditorPrefPartyBuilder).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(builder);
-
-        // The builder lists five starting skills of each roster hero (the game's heroes start with five); the start's heroes have
-        // one, so while it is open each roster hero is lent four more (skill2 to skill5), taken back before the run.
-        private static void LendSkills(bool lend)
-        {
-            foreach (string hero in new[] { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e", "bounty_hunter" })
-            {
-                var skills = Assets.Code.Actor.ResourceDatabaseActors.Instance.GetResource(hero, true, null).m_StartingCombatSkills;
-                if (!lend) { skills.RemoveRange(1, 4); continue; }
-                for (int i = 2; i <= 5; i++)
-                {
-                    var skill = ScriptableObject.CreateInstance<Assets.Code.Actor.ResourceZoomInSkill>();
-                    skill.name = "skill" + i;
-                    skills.Add(skill);
-                }
-            }
-        }
 
         protected override bool Notes(GameModeType mode) => mode == GameModeType.DRIVING || mode == GameModeType.HERO_SELECT;
 

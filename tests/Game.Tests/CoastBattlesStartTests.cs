@@ -64,12 +64,13 @@ namespace Game.Tests.Start
         protected override bool DrivesOn => true;
 
         private string m_stop, m_battle;
-        private int m_dungeons, m_done, m_gold = -1, m_quitIn;
+        private int m_dungeons, m_done, m_gold = -1, m_quitIn, m_confirming;
         private StoryChoiceButtonBhv m_held;
-        private bool m_confirming;
 
         private void Start()
         {
+            // Any exception the game logs at a stop.
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Note(type + ": " + message); };
             EventManager.AddListener<EventReachedNode>(e =>
             {
                 if (e.m_NodeType != NodeType.DUNGEON && e.m_NodeType != NodeType.GUARDIAN && e.m_NodeType != NodeType.CREATURE_DEN && e.m_NodeType != NodeType.WARLORD) return;
@@ -127,17 +128,17 @@ namespace Game.Tests.Start
                 if (loot && m_gold < 0) { Note("mode RESULTS"); m_gold = RunBhv.Instance.PlayerInventory.GetGoldQty(); }
                 if (!loot && m_gold >= 0) { Note("loot gold +" + (RunBhv.Instance.PlayerInventory.GetGoldQty() - m_gold)); m_gold = -1; }
             }
-            // The dungeon's confirmation between its battles: declined at the first dungeon, accepted at the second.
+            // The dungeon's confirmation between its battles, held open a while (its rewards' icons and backgrounds load and show):
+            // declined at the first dungeon, accepted at the second.
             if (mode == GameModeType.COMBAT && CommonUiBhv.Instance.IsDungeonConfirmationDialogActive())
             {
-                if (m_confirming) return;
-                m_confirming = true;
+                if (++m_confirming != 30) return;
                 bool accept = m_stop == "Dungeon 2";
                 Transform dialog = FindObjectOfType<DungeonConfirmationDialogBhv>().transform;
                 Note($"confirmation {(accept ? "accepted" : "declined")} (looted {Rewards(dialog, "lootedItemsContainer")}, upcoming {Rewards(dialog, "upcomingItemsContainer")})");
                 Click(dialog.Find(accept ? "continueButton" : "declineBtn"));
             }
-            else m_confirming = false;
+            else m_confirming = 0;
             // The den's story screen: the first choice offered held until chosen, then let go.
             if ((m_held != null || CommonUiBhv.Instance.IsStoryScreenActive) && ChooseStory(ref m_held)) Note("story chosen");
         }
