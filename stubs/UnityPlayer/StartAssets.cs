@@ -720,6 +720,7 @@ namespace UnityPlayer
                 ("Minimap", "m"), ("BiomePanel", "b"), ("SkipTurn", "y"), ("TakeAllLoot", "o"), ("UIShiftModifier", "leftShift"), ("UIControlModifier", "leftCtrl"),
                 ("UIAltModifier", "leftAlt"), ("CombatSkill1", "1"), ("CombatSkill2", "2"), ("CombatSkill3", "3"), ("CombatSkill4", "4"), ("CombatSkill5", "5") })
                 defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
+            defaults.AddAction("ResetSkills", InputActionType.Button, "<Keyboard>/z"); // the inn's skill upgrades: the queued upgrades reset
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC, InputSystemBhv.MAP_COMBAT })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
@@ -751,6 +752,7 @@ namespace UnityPlayer
             var strike = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "strike");
             Set(strike, "m_ZoomIn", false); // presented in line
             StandInCatalog.Register("Assets/Resources/Skills/strike.asset", strike, BaseGameLabel);
+            UpgradedSkill("strike_u");
             foreach (string hero in Heroes)
             {
                 string art = "Actors/" + hero + "_art.prefab";
@@ -3266,7 +3268,7 @@ namespace UnityPlayer
             screens.AddComponent<CanvasGroup>();
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.INN));
-            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store });
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store, SubScreen<InnUpgradeSkillsBhv>("UpgradeSkills", UpgradeSkillsScreen) });
             Set(presentation, "m_innSubScreenCollectionBhv", collection);
             SubScreenButtons(collection);
             Loaded(installer);
@@ -3486,6 +3488,66 @@ namespace UnityPlayer
             Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
             typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
             return database;
+        }
+
+        // ---- Skill upgrades (issue 47): the inn's upgrade sub-screen ----
+
+        // An upgraded skill (its unlock, cost and data in Excel/skill_upgrades.Group.csv), presented in line as the skill it upgrades.
+        private static void UpgradedSkill(string id)
+        {
+            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), id);
+            Set(skill, "m_ZoomIn", false);
+            StandInCatalog.Register($"Assets/Resources/Skills/{id}.asset", skill, BaseGameLabel);
+        }
+
+        // The inn's skill upgrade sub-screen: the party browser, an upgrade button a skill (held for the fill timeline's half second
+        // to queue its upgrade), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
+        // paths' pool, each path selecting itself, the purchase button); the close button is the sub-screen's own. Blank art.
+        private static void UpgradeSkillsScreen(InnUpgradeSkillsBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Parts(screen, "m_dataContextBhv", "m_confirmationDialog", "m_shinyArchObj", "m_confirmButton", "m_declineButton", "m_bountyHunterLabel", "m_heroSealTooltip", "m_upgradeFill",
+                "m_upgradePointDirector", "m_fillPlayableDirector", "m_partyBrowser", "m_pathSelectPanelDirector", "m_pathSelectPanelOpenTimeline", "m_pathSelectPanelCloseTimeline",
+                "m_pathPurchaseButton", "m_pathPanelBlocker", "m_pathPanelButton");
+            ((GameObject)Get(screen, "m_bountyHunterLabel")).SetActive(false);
+            var fill = Timeline("Fill");
+            fill.CreateTrack<ControlTrack>(null, "Fill").CreateClip<ControlPlayableAsset>().duration = 0.5;
+            ((PlayableDirector)Get(screen, "m_fillPlayableDirector")).playableAsset = fill;
+            Button apply = (Button)Get(screen, "m_confirmButton"), reset = (Button)Get(screen, "m_declineButton");
+            Player.AddPersistentListener(apply.onClick, screen.OnApplyPressed);
+            Player.AddPersistentListener(reset.onClick, screen.OnResetPressed);
+            Set(screen, "m_ResetButton", reset.gameObject);
+            GameObject dialog = (GameObject)Get(screen, "m_confirmationDialog");
+            dialog.SetActive(false);
+            PersistentButton(dialog, "ConfirmButton", screen.OnConfirmationApply);
+            PersistentButton(dialog, "CancelButton", screen.OnConfirmationCancel);
+            // The skills: the upgrade button's template, a hidden part of the screen (its copies keep the screen).
+            var skills = UiChild(go, "Skills").AddComponent<SkillSelectionBhv>();
+            Set(skills, "m_Type", SkillSelectionType.UPGRADE_COMBAT_SKILLS);
+            GameObject button = UiChild(go, "UpgradeSkillButton");
+            button.SetActive(false);
+            button.AddComponent<PlayableDirector>().playableAsset = Timeline("Upgrade");
+            button.AddComponent<UpgradeSkillTooltipBhv>();
+            var upgrade = button.AddComponent<UpgradeSkillButton>();
+            Parts(upgrade, "m_OverlaySelectedImage", "m_OverlayHoveredImage");
+            Set(upgrade, "m_upgradeScreen", screen);
+            Set(skills, "m_SkillButtonPrefab", button);
+            Set(screen, "m_skillSelectionBhv", skills);
+            // The path panel: its toggle, the purchase button, and the paths' template (a hidden part of the screen).
+            Player.AddPersistentListener(((Button)Get(screen, "m_pathPanelButton")).onClick, screen.TogglePathSwitchingPanel);
+            Button purchase = (Button)Get(screen, "m_pathPurchaseButton");
+            purchase.gameObject.AddComponent<HighlightableButtonBhv>();
+            Player.AddPersistentListener(purchase.onClick, screen.PurchasePathChange);
+            GameObject path = UiChild(go, "Path");
+            path.SetActive(false);
+            HighlightableIconButtonBhv pathButton = path.AddComponent<HighlightableIconButtonBhv>();
+            Set(pathButton, "m_button", path.AddComponent<Button>());
+            Set(pathButton, "m_highlightCanvasGroup", Child(path, "Highlight").AddComponent<CanvasGroup>());
+            Player.AddPersistentListener(((Button)Get(pathButton, "m_button")).onClick, screen.SelectPath, path);
+            path.AddComponent<TextTooltipBhv>();
+            Child(path, "Name").AddComponent<TextMeshProUGUI>();
+            Set(path.AddComponent<ActorPathSelectBhv>(), "m_notificationObj", Child(path, "Notification"));
+            Set(screen, "m_pathPoolBhv", TemplatePool(go, path));
         }
     }
 }
