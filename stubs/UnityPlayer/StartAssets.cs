@@ -3001,6 +3001,7 @@ namespace UnityPlayer
             foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
                 Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
             if (panel is RewardLinkedTooltipCanvasElement) Parts(panel, "m_skillTooltipObj", "m_textRewardTooltipObj", "m_layoutContainer");
+            if (panel is UpgradeSkillTooltipCanvasElementBhv) UpgradeTooltipPanel(panel);
         }
 
         // The upgrades sub-screen: a pool of track rows (each with its progress bar, its upgrade button, its icon's timelines), and
@@ -3500,6 +3501,21 @@ namespace UnityPlayer
             StandInCatalog.Register($"Assets/Resources/Skills/{id}.asset", skill, BaseGameLabel);
         }
 
+        // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text).
+        private static void UpgradeTooltipPanel(SkillTooltipCanvasElementBhv panel)
+        {
+            Parts(panel, "m_holdToExpandObj", "m_upgradeTitleObj");
+            GameObjectPoolBhv labels = UiChild(panel.gameObject, "UpgradeTargetLabels").AddComponent<GameObjectPoolBhv>();
+            labels.prefab = Player.CreatePrefab("UpgradeTargetLabel", label =>
+            {
+                label.AddComponent<RectTransform>();
+                label.AddComponent<DataContextBhv>();
+                Child(label, "Text").AddComponent<TextMeshProUGUI>();
+                Loaded(label);
+            });
+            Set(panel, "m_upgradeTargetLabelPool", labels);
+        }
+
         // The inn's skill upgrade sub-screen: the party browser, an upgrade button a skill (held for the fill timeline's half second
         // to queue its upgrade), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
         // paths' pool, each path selecting itself, the purchase button); the close button is the sub-screen's own. Blank art.
@@ -3536,14 +3552,17 @@ namespace UnityPlayer
             // The path panel: its toggle, the purchase button, and the paths' template (a hidden part of the screen).
             Player.AddPersistentListener(((Button)Get(screen, "m_pathPanelButton")).onClick, screen.TogglePathSwitchingPanel);
             Button purchase = (Button)Get(screen, "m_pathPurchaseButton");
-            purchase.gameObject.AddComponent<HighlightableButtonBhv>();
+            var highlight = purchase.gameObject.AddComponent<HighlightableButtonBhv>();
+            Set(highlight, "m_button", purchase);
+            Set(highlight, "m_highlightCanvasGroup", Child(purchase.gameObject, "Highlight").AddComponent<CanvasGroup>());
             Player.AddPersistentListener(purchase.onClick, screen.PurchasePathChange);
             GameObject path = UiChild(go, "Path");
             path.SetActive(false);
             HighlightableIconButtonBhv pathButton = path.AddComponent<HighlightableIconButtonBhv>();
-            Set(pathButton, "m_button", path.AddComponent<Button>());
+            Button select = path.AddComponent<Button>();
+            Set(pathButton, "m_button", select);
             Set(pathButton, "m_highlightCanvasGroup", Child(path, "Highlight").AddComponent<CanvasGroup>());
-            Player.AddPersistentListener(((Button)Get(pathButton, "m_button")).onClick, screen.SelectPath, path);
+            Player.AddPersistentListener(select.onClick, screen.SelectPath, path);
             path.AddComponent<TextTooltipBhv>();
             Child(path, "Name").AddComponent<TextMeshProUGUI>();
             Set(path.AddComponent<ActorPathSelectBhv>(), "m_notificationObj", Child(path, "Notification"));

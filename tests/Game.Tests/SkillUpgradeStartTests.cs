@@ -67,7 +67,7 @@ namespace Game.Tests.Start
         {
             var screen = FindObjectOfType<InnUpgradeSkillsBhv>();
             UpgradeSkillButton button = screen == null ? null : FindObjectsOfType<UpgradeSkillButton>().FirstOrDefault(b => b.ActorInstance == HeroA);
-            string left = screen == null ? null : "points left " + screen.GetComponent<DataContextBhv>().GetIntValue("hero_upgrade_points");
+            string left = screen == null ? null : "points left " + screen.transform.Find("dataContextBhv").GetComponent<DataContextBhv>().GetIntValue("hero_upgrade_points");
             switch (m_step)
             {
                 case 0:
