@@ -731,13 +731,17 @@ namespace UnityPlayer
         // ---- Roads (issue 28): driving to the map's stops, boss choice, hero select, the tutorial ----
 
         // The Driving map's actions the stagecoach and the intersection choice read by name: throttle (W/S) and steering
-        // (A/D) as axes, a route picked left, forward or right at an intersection (the arrow keys).
+        // (A/D or the left and right arrows) as axes; a route picked forward at an intersection (the up arrow). The keyboard picks
+        // a left or right route by the steering (the route indicators read it), so RouteSelectionLeft/Right have no key.
         private static void DrivingActions(InputActionMap driving)
         {
             driving.AddAction("Move").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/s").With("Positive", "<Keyboard>/w");
-            driving.AddAction("Steering").AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
-            foreach (var (action, key) in new[] { ("RouteSelectionLeft", "leftArrow"), ("RouteSelectionForward", "upArrow"), ("RouteSelectionRight", "rightArrow") })
-                driving.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
+            InputAction steering = driving.AddAction("Steering");
+            steering.AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/a").With("Positive", "<Keyboard>/d");
+            steering.AddCompositeBinding("1DAxis").With("Negative", "<Keyboard>/leftArrow").With("Positive", "<Keyboard>/rightArrow");
+            driving.AddAction("RouteSelectionLeft", InputActionType.Button);
+            driving.AddAction("RouteSelectionForward", InputActionType.Button, "<Keyboard>/upArrow");
+            driving.AddAction("RouteSelectionRight", InputActionType.Button);
         }
 
         // The roster's heroes (their data ships in Excel/heroes.Group.csv, the reserve hero's in Excel/reserve_hero.Group.csv): an

@@ -15,8 +15,8 @@ namespace Game.Tests.Start
     /// <summary>
     /// A fork through the start: the run after the first (begun at its game results stop) drives into its region's row of two
     /// caches, before its Altar of Hope; as the stagecoach slows down at the intersection, the player steers toward the road off
-    /// the coach's heading (the one it would not take by itself, driving on the road most in line), holding A or D until that
-    /// road's indicator chooses it; the intersection turns the coach onto that road, and it reaches that road's cache.
+    /// the coach's heading (the one it would not take by itself, driving on the road most in line), holding the left or right
+    /// arrow (the steering's, which the route indicators read) until that road's indicator chooses it; the intersection turns the coach onto that road, and it reaches that road's cache.
     /// </summary>
     public class ForkStartTests
     {
@@ -32,7 +32,7 @@ namespace Game.Tests.Start
 
     // The inn's player through the run's end into the next run: at the intersection's slow-down it steers toward the cache
     // lying farthest off the coach's heading (the keyboard's route choice: the left or right indicator is held while steering
-    // its way), lets go once the route is chosen, and quits at the cache reached (the one nearest the coach).
+    // its way, by the arrow keys), lets go once the route is chosen, and quits at the cache reached (the one nearest the coach).
     public class ForkPlayer : InnPlayer
     {
         private Keys m_steer = Keys.None;
@@ -60,7 +60,7 @@ namespace Game.Tests.Start
             Vector2 coach = MapMgrBhv.Instance.GetCarriagePos2D(), left = Vector2.Perpendicular(MapMgrBhv.Instance.GetVehicleDir2D());
             TileNodeBhv cache = Caches().OrderByDescending(n => Mathf.Abs(Vector2.Dot(left, Flat(n) - coach))).First();
             bool toLeft = Vector2.Dot(left, Flat(cache) - coach) > 0f;
-            m_steer = toLeft ? Keys.A : Keys.D;
+            m_steer = toLeft ? Keys.LeftArrow : Keys.RightArrow;
             Seen.Add($"chose {(toLeft ? "left" : "right")}: cache {cache.GetIndexInRow()}");
             Key(m_steer, true);
             m_chosen = true;

@@ -20,8 +20,8 @@ namespace Game.Tests.Start
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
     /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
     /// looted at a cache (Forest's, embarked on at the first inn; the cache's second table) is double-clicked from the inventory (I)
-    /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field is in the save the game makes
-    /// on the road after the ambush.
+    /// onto the sheet's hero, whose health maximum rises; the sheet's name field left empty keeps the hero's default name (its
+    /// English text), and a name typed there is in the save the game makes on the road after the ambush.
     /// </summary>
     public class HeroScreensStartTests
     {
@@ -53,7 +53,7 @@ namespace Game.Tests.Start
         [Fact]
         public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed to nothing keeps Ada", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
                 StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
         }
     }
@@ -78,7 +78,8 @@ namespace Game.Tests.Start
             else Sheet();
         }
 
-        // The sheet's name field: its edit button clears it, a name is typed and the field left; the sheet closed, the player drives
+        // The sheet's name field: its edit button clears it, the field left empty (the hero keeps its default name), then a name is
+        // typed and the field left; the sheet closed, the player drives
         // on through the road's ambush, after which the game saves on the road.
         private void Rename()
         {
@@ -92,9 +93,12 @@ namespace Game.Tests.Start
                     break;
                 case 3:
                     var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
+                    ActorInstance hero = SheetHero(Open());
+                    name.text = "";
+                    name.DeactivateInputField();
+                    Seen.Add($"{hero.ActorDataId} renamed to nothing keeps {hero.ActorName}");
                     name.text = "Rattler";
                     name.DeactivateInputField();
-                    ActorInstance hero = SheetHero(Open());
                     Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
                     Key(Keys.C, true);
                     break;

@@ -32,13 +32,14 @@ namespace Game.Tests.Start
         private readonly string[] m_valley = StartHarness.Shared<RoadEventsPlayer>(16000, "altar").SkipWhile(s => s != "mode HERO_SELECT").Skip(1).SkipWhile(s => s != "mode HERO_SELECT").ToArray();
 
         // The shrine waits untaken while the coach stands in it; taken by the Interact key, it puts its item (a bandage) in the
-        // inventory, hurts every hero by 2 and stresses each by 3, burns the torch by 10 and plays Valley's lore narration.
+        // inventory, hurts every hero by 2 and stresses each by 3 (the reserve hero in the party too), burns the torch by 10 and plays Valley's lore narration.
         [Fact]
         public void TheShrineTakenByTheInteractKeyGivesItsItemHurtsAndStressesThePartyBurnsTheTorchAndNarrates()
         {
             Assert.Equal(new[]
             {
-                "at wayside_shrine", "wayside_shrine waits for its key: None", "wayside_shrine taken: health -2,-2,-2,-2, stress +3,+3,+3,+3, torch -10, bandages +1",
+                "at wayside_shrine", "wayside_shrine waits for its key: None",
+                "wayside_shrine taken by hero_a,hero_b,hero_c,hero_e: health -2,-2,-2,-2, stress +3,+3,+3,+3, torch -10, bandages +1",
                 "narration playing event:/narration/valley_lore_0",
             }, m_valley.Where(s => s.Contains("shrine") || s.StartsWith("narration")));
             Assert.Contains("mode INN", m_valley);
@@ -94,7 +95,7 @@ namespace Game.Tests.Start
                 if (evt.m_RoadEventCategory != RoadEventCategory.OBJECTS) return;
                 float[] after = State();
                 string Change(int from, int to) => string.Join(",", Enumerable.Range(from, to - from).Select(i => (after[i] - m_before[i]).ToString("+0;-0;0")));
-                Seen.Add($"{evt.m_RoadEventId} taken: health {Change(0, 4)}, stress {Change(4, 8)}, torch {Change(8, 9)}, bandages {Change(9, 10)}");
+                Seen.Add($"{evt.m_RoadEventId} taken by {string.Join(",", CampaignBhv.Instance.Roster.GetPartyActors().Select(a => a.ActorDataId).OrderBy(id => id))}: health {Change(0, 4)}, stress {Change(4, 8)}, torch {Change(8, 9)}, bandages {Change(9, 10)}");
                 m_shrineStep = 0;
             });
             EventManager.AddListener<EventExecuteRoadEventCompleted>(evt =>
@@ -120,13 +121,13 @@ namespace Game.Tests.Start
             else base.InMode(mode);
         }
 
-        // The next run's hero select picks the party again.
+        // The next run's hero select picks the party again, the reserve hero (hero_e, the roster's fifth) first.
         protected override void HeroSelect()
         {
             if (!m_nextRun) base.HeroSelect();
             else if (!m_pickedAgain && !CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
             {
-                PickParty();
+                PickParty(4);
                 m_pickedAgain = true;
             }
         }

@@ -36,7 +36,7 @@ namespace Game.Tests.Start
                 "next region MountainBrain", "mode EMBARK", "reached Gate", "mode DRIVING", "driving in MountainBrain", "title shown, driving HUD False", "title ended, driving HUD True",
                 "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
                 "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
-                "game over victory, run log inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
+                "game over victory, run log boss_kill, inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
