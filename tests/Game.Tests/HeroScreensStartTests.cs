@@ -78,31 +78,34 @@ namespace Game.Tests.Start
             else Sheet();
         }
 
-        // The sheet's name field: its edit button clears it, the field left empty (the hero keeps its default name), then a name is
-        // typed and the field left; the sheet closed, the player drives
-        // on through the road's ambush, after which the game saves on the road.
+        // The sheet's name field: its edit button clears it, the field is left empty (the hero keeps its default name), then
+        // edited again, a name is typed and the field left; the sheet closed, the player drives on through the road's ambush, after
+        // which the game saves on the road.
         private void Rename()
         {
+            var name = Open()?.transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
+            ActorInstance hero = SheetHero(Open());
             switch (m_step++)
             {
                 case 0: Key(Keys.C, true); break;
                 case 1: Key(Keys.C, false); break;
                 case 2:
+                case 4:
                     if (Open() == null) { m_step--; break; }
                     Click(Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/editNameObj"));
                     break;
                 case 3:
-                    var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
-                    ActorInstance hero = SheetHero(Open());
                     name.text = "";
                     name.DeactivateInputField();
                     Seen.Add($"{hero.ActorDataId} renamed to nothing keeps {hero.ActorName}");
+                    break;
+                case 5:
                     name.text = "Rattler";
                     name.DeactivateInputField();
                     Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
                     Key(Keys.C, true);
                     break;
-                case 4: Key(Keys.C, false); m_step = -1; break;
+                case 6: Key(Keys.C, false); m_step = -1; break;
             }
         }
 

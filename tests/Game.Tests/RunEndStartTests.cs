@@ -36,7 +36,7 @@ namespace Game.Tests.Start
                 "next region MountainBrain", "mode EMBARK", "reached Gate", "mode DRIVING", "driving in MountainBrain", "title shown, driving HUD False", "title ended, driving HUD True",
                 "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
                 "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
-                "game over victory, run log boss_kill, inn, inn_bonus", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
+                "game over victory, run log inn, inn_bonus, then boss_kill", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
@@ -65,14 +65,14 @@ namespace Game.Tests.Start
 
         protected override void StoryDone() { }
 
-        // The game over, as the run ends: its reason, and on a victory the run's log.
+        // The game over, as the run ends: its reason, and on a victory the run's log (the chapter before the end region's, then
+        // the end region's own, where the boss's kill is).
         // In the end region: each stop reached, the gate's title shown and ended (and the driving HUD with it), each cultist
         // mountain story's stop done: the health each hero lost or gained by it (its chooser's as "chooser"; "party" when alike).
         private void Start()
         {
             EventManager.AddListener<EventGameOver>(evt => Seen.Add("game over " + evt.m_score.GetGameOverReason().GetName() + (evt.m_score.GetIsVictory()
-                ? ", run log " + string.Join(", ", QueryRunLogChapter.Trigger(-1, true).DisplayedLogEntries.Select(e => e.m_RunLogEntryType.GetName()).Distinct())
-                : "")));
+                ? $", run log {Log(-1)}, then {Log(null)}" : "")));
             EventManager.AddListener<EventReachedNode>(evt => { if (InEndRegion) Seen.Add("reached " + evt.m_NodeType.GetName()); });
             EventManager.AddListener<Assets.Code.Map.Events.EventBiomeTitleStateChanged>(evt => { if (InEndRegion) Seen.Add("title " + (evt.m_isDisplaying ? "shown" : "ended") + ", driving HUD " + GameUIBhv.Instance.IsDrivingUIActive); });
             EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
@@ -83,6 +83,9 @@ namespace Game.Tests.Start
                     : string.Join(", ", changes.Select(c => $"{c.Item1} {c.Item2:+0;-0}"))));
             });
         }
+
+        // A chapter of the run's log (null the current one, -1 the one before): its entries' types.
+        private static string Log(int? chapter) => string.Join(", ", QueryRunLogChapter.Trigger(chapter, true).DisplayedLogEntries.Select(e => e.m_RunLogEntryType.GetName()).Distinct());
 
         private static bool InEndRegion => RunBhv.ActiveBiome.m_SubType == BiomeSubType.END;
 
