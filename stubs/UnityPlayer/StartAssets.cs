@@ -3427,6 +3427,9 @@ namespace UnityPlayer
             Set(spawner, "m_prefabType", Assets.Code.Game.StageCoach.StageCoachSkinPrefabType.DRIVING);
             Set(spawner, "m_resourceDatabaseStageCoachSkin", Database<Assets.Code.Game.StageCoach.ResourceDatabaseStageCoachSkin, Assets.Code.Game.StageCoach.ResourceStageCoachSkin>(wagon));
             Set(coach, "m_accelCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            var slowDown = new Assets.Code.Game.StageCoach.MovementVariables();
+            Set(slowDown, "m_maxSpd", 3f); // an intersection's slow-down: the coach stops in it until a route is chosen
+            Set(coach, "m_intersectionMoveVars", slowDown);
             foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
                 Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
             Loaded(go);

@@ -38,6 +38,8 @@ namespace Game.Tests.Start
         private Keys m_steer = Keys.None;
         private bool m_chosen;
 
+        protected override bool ChoosesRoute => false;
+
         private void Start()
         {
             EventManager.AddListener<EventIntersectionStateChanged>(evt => { if (evt.m_ToIntersectionState == IntersectionState.SLOW_DOWN) Choose(); });

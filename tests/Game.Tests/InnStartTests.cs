@@ -114,8 +114,35 @@ namespace Game.Tests.Start
             else if (mode == GameModeType.ALTAR_OF_HOPE) Altar();
         }
 
+        // At a fork (Valley's) the coach slows down and waits for a route: the player steers toward the stop most in line with the
+        // coach's heading (the road it keeps to by itself), holding that arrow until its route is chosen.
+        protected virtual bool ChoosesRoute => true;
+        private UnityEngine.InputSystem.Key m_routeKey = UnityEngine.InputSystem.Key.None;
+        private bool m_forkListened;
+
+        private void ChooseRouteAtForks()
+        {
+            m_forkListened = true;
+            EventManager.AddListener<Assets.Code.Map.Events.EventIntersectionStateChanged>(evt =>
+            {
+                if (!ChoosesRoute || evt.m_ToIntersectionState != Assets.Code.Map.IntersectionState.SLOW_DOWN) return;
+                Vector2 coach = Assets.Code.Map.MapMgrBhv.Instance.GetCarriagePos2D(), left = Vector2.Perpendicular(Assets.Code.Map.MapMgrBhv.Instance.GetVehicleDir2D());
+                Vector2 stop = FindObjectsOfType<Assets.Code.Map.Generation.TileNodeBhv>().Select(n => new Vector2(n.transform.position.x, n.transform.position.z))
+                    .Where(n => Vector2.Dot(n - coach, Assets.Code.Map.MapMgrBhv.Instance.GetVehicleDir2D()) > 0f).OrderBy(n => (n - coach).sqrMagnitude).Take(2)
+                    .OrderBy(n => Mathf.Abs(Vector2.Dot(left, n - coach))).First();
+                m_routeKey = Vector2.Dot(left, stop - coach) > 0f ? UnityEngine.InputSystem.Key.LeftArrow : UnityEngine.InputSystem.Key.RightArrow;
+                Key(m_routeKey, true);
+            });
+            EventManager.AddListener<Assets.Code.Map.Events.EventRoadIntersectionOptionSelected>(evt =>
+            {
+                if (m_routeKey != UnityEngine.InputSystem.Key.None) Key(m_routeKey, false);
+                m_routeKey = UnityEngine.InputSystem.Key.None;
+            });
+        }
+
         protected override void Drive()
         {
+            if (!m_forkListened) ChooseRouteAtForks();
             // The route choice's tutorial, shown as the coach first reaches an intersection (Valley's fork), closed.
             if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying) { Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton")); return; }
             if (m_embarked || m_innStep == 5)
