@@ -472,7 +472,7 @@ namespace UnityPlayer
         private static void RegisterSystems()
         {
             System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
-                Parts(s, "m_dataContextBhv", "m_subtitlesTransform", "m_defaultTransform", "m_storyTransform", "m_upperTransform", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); });
+                Parts(s, "m_dataContextBhv", "m_subtitlesTransform", "m_defaultTransform", "m_storyTransform", "m_upperTransform", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); SubtitleFades(s); });
             System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));
@@ -539,7 +539,8 @@ namespace UnityPlayer
                 DrivingAudioPaths(mainMenu);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
-            System<MusicMgrBhv>((s, go) => Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")));
+            System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
+            System<Assets.Code.Audio.Ambience.EmbarkAmbienceMgr>((s, go) => EmbarkAmbience(s));
             System<AchievementsMgr>((s, go) => { });
             System<CommonUiBhv>((s, go) =>
             {
@@ -877,6 +878,7 @@ namespace UnityPlayer
             Set(select, "m_confirmBtnAppearTimeline", Timeline("ConfirmAppear"));
             Set(select, "m_confirmBtnPressedTimeline", Timeline("ConfirmPressed"));
             Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
+            ModeAudio(root, (typeof(Assets.Code.Audio.Ambience.HeroSelectAmbienceBhv), "event:/ambience/hero_select"));
             Loaded(root);
             root.SetActive(true);
         }
@@ -1144,6 +1146,7 @@ namespace UnityPlayer
             pass.AddComponent<RectTransform>();
             pass.AddComponent<Button>();
             Set(skillSelection, "m_passTurnButtonBhv", pass.AddComponent<PassTurnButtonBhv>());
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.CombatNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.CombatAmbienceBhv), "event:/ambience/combat"), (typeof(Assets.Code.Audio.Ambience.CombatResultsAmbienceBhv), "event:/ambience/combat_results"));
             Loaded(installer);
         }
 
@@ -1475,6 +1478,7 @@ namespace UnityPlayer
             Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
             // The lighting stack the regions push their lighting on while driving.
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.DrivingNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.DrivingAmbienceBhv), "event:/ambience/driving"));
             Loaded(installer);
         }
 
@@ -2983,6 +2987,7 @@ namespace UnityPlayer
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades });
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
             Loaded(installer);
         }
 
@@ -3269,6 +3274,7 @@ namespace UnityPlayer
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store });
             Set(presentation, "m_innSubScreenCollectionBhv", collection);
             SubScreenButtons(collection);
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.InnNarrationBhv), null), (typeof(Assets.Code.Audio.Narration.CommonNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.InnAmbienceBhv), "event:/ambience/inn"));
             Loaded(installer);
         }
 
@@ -3486,6 +3492,64 @@ namespace UnityPlayer
             Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
             typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
             return database;
+        }
+
+        // ---- Audio in a run (issue 49): each mode's ambience and narration behaviours in its scene, the regions', inn's and
+        // altar's music, the embark's ambience. ----
+
+        // The Altar of Hope's progress (0 at the first milestone), read by its ambience and music.
+        private static readonly ScriptableFloatParameter AltarProgress = Named(ScriptableObject.CreateInstance<ScriptableFloatParameter>(), "AltarOfHopeProgress");
+
+        // The regions a run drives through, each with its driving and combat music.
+        private static readonly BiomeType[] MusicRegions = { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN };
+
+        // A scene's audio behaviours on one child of its root: each with its event (none for the narration behaviours).
+        private static void ModeAudio(GameObject root, params (Type behaviour, string eventPath)[] parts)
+        {
+            GameObject audio = Child(root, "Audio");
+            foreach (var (type, path) in parts)
+            {
+                Component part = audio.AddComponent(type);
+                if (path != null) Set(part, "m_eventRef", Event(path));
+                if (part is Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv) Set(part, "m_progressParam", AltarProgress);
+            }
+        }
+
+        // The music manager's run music: each region's driving and combat music, the inn's and the Altar of Hope's.
+        private static void RunMusic(MusicMgrBhv music)
+        {
+            Set(music, "m_biomeMusics", Array.ConvertAll(MusicRegions, region => new MusicMgrBhv.BiomeMusic
+            {
+                m_biomeType = new SelectionBiomeType(region),
+                m_drivingEventRef = Event($"event:/music/{region.GetName().ToLowerInvariant()}/driving"),
+                m_combatEventRef = Event($"event:/music/{region.GetName().ToLowerInvariant()}/combat"),
+            }));
+            Set(music, "m_innEventRef", Event("event:/music/inn"));
+            Set(music, "m_altarOfHopeEventRefs", new[] { Event("event:/music/altar_of_hope") });
+            Set(music, "m_altarOfHopeProgressParam", AltarProgress);
+        }
+
+        // The subtitles' fade in and fade out: a quarter of a second each (a blank clip, as long as a fade).
+        private static void SubtitleFades(SubtitlesMgr subtitles)
+        {
+            foreach (string fade in new[] { "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset" })
+                ((TimelineAsset)Get(subtitles, fade)).CreateTrack<ControlTrack>(null, "Fade").CreateClip<ControlPlayableAsset>().duration = 0.25;
+        }
+
+        // The embark's ambience, its region parameter for each region embarked on.
+        private static void EmbarkAmbience(Assets.Code.Audio.Ambience.EmbarkAmbienceMgr embark)
+        {
+            Set(embark, "m_eventRef", Event("event:/ambience/embark"));
+            Type mapping = embark.GetType().GetNestedType("BiomeMapping", BindingFlags.NonPublic);
+            Array mappings = Array.CreateInstance(mapping, MusicRegions.Length - 2);
+            for (int i = 2; i < MusicRegions.Length; i++)
+            {
+                object m = Activator.CreateInstance(mapping);
+                Set(m, "m_biomeType", new SelectionBiomeType(MusicRegions[i]));
+                Set(m, "m_eventParam", i - 2);
+                mappings.SetValue(m, i - 2);
+            }
+            Set(embark, "m_biomeMappings", mappings);
         }
     }
 }

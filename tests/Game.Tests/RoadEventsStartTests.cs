@@ -134,7 +134,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (!m_narrationNoted && m_nextRun && NarrationMgr.Instance.IsPlaying)
+            if (!m_narrationNoted && m_shrine != null && NarrationMgr.Instance.IsPlaying)
             {
                 Seen.Add("narration playing " + NarrationMgr.Instance.GetCurrentAudioEventId());
                 m_narrationNoted = true;

@@ -1,0 +1,102 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Code.Audio;
+using Assets.Code.Audio.Narration;
+using Assets.Code.Data;
+using Assets.Code.Game;
+using Assets.Code.Run;
+using Assets.Code.Subtitles;
+using Assets.Code.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Start
+{
+    /// <summary>
+    /// A run's audio through the start (the first run from hero select through the road's ambush and the inn into the next
+    /// region, Farm): each mode's ambience plays while in it and stops after it, the region's music while driving and the
+    /// inn's at the inn; the narrator speaks at the battle's kill and victory, at the inn's region choice and at the region's
+    /// start once its title ends, each line's subtitle shown. One run is shared by the tests.
+    /// </summary>
+    public class AudioRunStartTests
+    {
+        private static string[] Run => StartHarness.Shared<AudioPlayer>(9000, "next region");
+
+        // On each mode entered (the run's first stop, hero select, the ambush and its results, the inn, the embark, Farm), the
+        // music and ambience events playing: the mode's own, none of the last mode's.
+        [Fact]
+        public void EachModesAmbienceAndMusicPlayWhileInItAndStopAfterIt()
+        {
+            Assert.Equal(new[]
+            {
+                "DRIVING: music/valleyintro/driving, ambience/driving",
+                "HERO_SELECT: music/valleyintro/driving, ambience/hero_select",
+                "DRIVING: music/valleyintro/driving, ambience/driving",
+                "COMBAT: music/valleyintro/combat, ambience/combat",
+                "RESULTS: music/valleyintro/combat, ambience/combat_results",
+                "DRIVING: music/valleyintro/driving, ambience/driving",
+                "INN: music/inn, ambience/inn",
+                "EMBARK: music/inn, ambience/embark",
+                "DRIVING: music/farm/driving, ambience/driving",
+            }, Run.Where(s => s.StartsWith("audio ")).Select(s => s.Substring(6)));
+        }
+
+        // The narrator's lines, each with its subtitle shown: the battle's first kill and its victory, the region chosen at the
+        // inn, and Farm's start after its title.
+        [Fact]
+        public void TheNarratorSpeaksAtTheBattlesKillAndVictoryTheInnsRegionChoiceAndTheRegionsStartWithSubtitles()
+        {
+            Assert.Equal(new[]
+            {
+                "narration monster_kill_first_0 in COMBAT: shown \"The first of them falls, and the rest take note.\"",
+                "narration combat_victory_0 in RESULTS: shown \"The road is ours again, for now.\"",
+                "narration biome_select_0 in INN: shown \"The road ahead is chosen; there is no turning back.\"",
+                "narration biome_start_0 in DRIVING Farm: shown \"New ground beneath the wheels, and new dangers with it.\"",
+            }, Run.Where(s => s.StartsWith("narration ")));
+        }
+    }
+
+    // The inn player who picks Farm at the inn and drives on in it: on each mode entered it notes the ambience and music events
+    // playing (those the bank lists), and each narration line as it starts, with the mode, the subtitle's text and whether the
+    // subtitles' canvas shows it; it quits once Farm's start has been narrated.
+    public class AudioPlayer : InnPlayer
+    {
+        private string[] m_loops;
+        private GameModeType m_noted;
+        private string m_narration;
+
+        protected override bool DrivesOn => true;
+
+        // The embark waits while the narrator speaks (the region chosen), so the region's start is not spoken over.
+        protected override void InMode(GameModeType mode)
+        {
+            if (mode != GameModeType.EMBARK || !NarrationMgr.Instance.IsPlaying) base.InMode(mode);
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            if (!Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState() || !SingletonMonoBehaviour<NarrationMgr>.HasInstance()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            if (mode != m_noted && Notes(mode) && mode != GameModeType.UNDETERMINED && mode != GameModeType.LOADING)
+            {
+                m_loops ??= File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, "Banks/master.bank")).Select(l => l.Split(' ')[0])
+                    .Where(e => e.StartsWith("event:/ambience/") || e.StartsWith("event:/music/")).ToArray();
+                Seen.Add($"audio {mode.GetName()}: {string.Join(", ", m_loops.Where(AudioEventUtils.IsEventPlaying).Select(e => e.Substring(7)))}");
+            }
+            m_noted = mode;
+            string narration = NarrationMgr.Instance.IsPlaying ? NarrationMgr.Instance.GetCurrentAudioEventId() : null;
+            if (narration != null && narration != m_narration)
+            {
+                SubtitlesMgr subtitles = SubtitlesMgr.Instance;
+                var text = (DataContextBhv)typeof(SubtitlesMgr).GetField("m_dataContextBhv", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
+                var canvas = (Canvas)typeof(SubtitlesMgr).GetField("m_subtitlesCanvas", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
+                string where = mode == GameModeType.DRIVING ? "DRIVING " + RunBhv.ActiveBiome.GetName() : mode.GetName();
+                Seen.Add($"narration {narration.Substring("event:/narration/".Length)} in {where}: {(canvas.enabled ? "shown" : "hidden")} \"{text.GetStringValue(SubtitlesUtils.DATA_CONTEXT_KEY_SUBTITLES_TEXT)}\"");
+                if (narration.Contains("biome_start") && RunBhv.ActiveBiome.GetName() == Region) Application.Quit();
+            }
+            m_narration = narration;
+        }
+    }
+}
