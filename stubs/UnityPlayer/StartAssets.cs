@@ -537,6 +537,7 @@ namespace UnityPlayer
                 Set(mainMenu, "m_disclaimerClickEventRef", Event("event:/ui/main_menu/disclaimer_click"));
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
                 DrivingAudioPaths(mainMenu);
+                InnAudioPaths(Get(s, "m_innPaths"));
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -3274,7 +3275,7 @@ namespace UnityPlayer
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { results, choice, stageCoach, endRun, store });
             Set(presentation, "m_innSubScreenCollectionBhv", collection);
             SubScreenButtons(collection);
-            ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.InnNarrationBhv), null), (typeof(Assets.Code.Audio.Narration.CommonNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.InnAmbienceBhv), "event:/ambience/inn"));
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.InnNarrationBhv), null), (typeof(Assets.Code.Audio.Narration.CommonNarrationBhv), null), (typeof(Assets.Code.Audio.Sfx.InnSfxBhv), null), (typeof(Assets.Code.Audio.Ambience.InnAmbienceBhv), "event:/ambience/inn"));
             Loaded(installer);
         }
 
@@ -3534,6 +3535,13 @@ namespace UnityPlayer
         {
             foreach (string fade in new[] { "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset" })
                 ((TimelineAsset)Get(subtitles, fade)).CreateTrack<ControlTrack>(null, "Fade").CreateClip<ControlPlayableAsset>().duration = 0.25;
+        }
+
+        // The inn's sounds: the region card chosen, a rest item used (food, drink or another).
+        private static void InnAudioPaths(object inn)
+        {
+            Set(inn, "m_innBiomeSelectEventRef", Event("event:/ui/inn/biome_select"));
+            foreach (string use in new[] { "Food", "Drink", "General" }) Set(inn, $"m_restItemUse{use}EventRef", Event("event:/sfx/inn/rest_item_" + use.ToLowerInvariant()));
         }
 
         // The embark's ambience, its region parameter for each region embarked on.

@@ -43,7 +43,7 @@ namespace Game.Tests.Start
         }
 
         // The narrator's lines, each with its subtitle shown: the battle's first kill and its victory, the region chosen at the
-        // inn, and Farm's start after its title.
+        // inn (its card's sound first), and Farm's start after its title.
         [Fact]
         public void TheNarratorSpeaksAtTheBattlesKillAndVictoryTheInnsRegionChoiceAndTheRegionsStartWithSubtitles()
         {
@@ -51,9 +51,10 @@ namespace Game.Tests.Start
             {
                 "narration monster_kill_first_0 in COMBAT: shown \"The first of them falls, and the rest take note.\"",
                 "narration combat_victory_0 in RESULTS: shown \"The road is ours again, for now.\"",
+                "sfx ui/inn/biome_select in INN",
                 "narration biome_select_0 in INN: shown \"The road ahead is chosen; there is no turning back.\"",
                 "narration biome_start_0 in DRIVING Farm: shown \"New ground beneath the wheels, and new dangers with it.\"",
-            }, Run.Where(s => s.StartsWith("narration ")));
+            }, Run.Where(s => s.StartsWith("narration ") || s.StartsWith("sfx ")));
         }
     }
 
@@ -65,6 +66,7 @@ namespace Game.Tests.Start
         private string[] m_loops;
         private GameModeType m_noted;
         private string m_narration;
+        private bool m_cardSound;
 
         protected override bool DrivesOn => true;
 
@@ -86,6 +88,7 @@ namespace Game.Tests.Start
                 Seen.Add($"audio {mode.GetName()}: {string.Join(", ", m_loops.Where(AudioEventUtils.IsEventPlaying).Select(e => e.Substring(7)))}");
             }
             m_noted = mode;
+            if (!m_cardSound && AudioEventUtils.IsEventPlaying("event:/ui/inn/biome_select")) { Seen.Add("sfx ui/inn/biome_select in " + mode.GetName()); m_cardSound = true; }
             string narration = NarrationMgr.Instance.IsPlaying ? NarrationMgr.Instance.GetCurrentAudioEventId() : null;
             if (narration != null && narration != m_narration)
             {
