@@ -3498,7 +3498,7 @@ namespace UnityPlayer
         // ---- Audio in a run (issue 49): each mode's ambience and narration behaviours in its scene, the regions', inn's and
         // altar's music, the embark's ambience. ----
 
-        // The Altar of Hope's progress (0 at the first milestone), read by its ambience and music.
+        // The Altar of Hope's progress parameter (nothing in the start moves it from 0), read by its ambience and music.
         private static readonly ScriptableFloatParameter AltarProgress = Named(ScriptableObject.CreateInstance<ScriptableFloatParameter>(), "AltarOfHopeProgress");
 
         // The regions a run drives through, each with its driving and combat music.
@@ -3544,7 +3544,7 @@ namespace UnityPlayer
             foreach (string use in new[] { "Food", "Drink", "General" }) Set(inn, $"m_restItemUse{use}EventRef", Event("event:/sfx/inn/rest_item_" + use.ToLowerInvariant()));
         }
 
-        // The embark's ambience, its region parameter for each region embarked on.
+        // The embark's ambience, its region parameter for each region embarked on (the music regions but the two Valleys).
         private static void EmbarkAmbience(Assets.Code.Audio.Ambience.EmbarkAmbienceMgr embark)
         {
             Set(embark, "m_eventRef", Event("event:/ambience/embark"));
