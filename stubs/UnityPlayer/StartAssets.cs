@@ -3564,6 +3564,7 @@ namespace UnityPlayer
             background.AddComponent<PlayableDirector>();
             foreach (string part in new[] { "Background", "Border" }) Child(background, part).AddComponent<Image>();
         });
+
         // ---- Skill upgrades (issue 47): the inn's upgrade sub-screen ----
 
         // An upgraded skill (its unlock, cost and data in Excel/skill_upgrades.Group.csv), presented in line as the skill it upgrades.
@@ -3640,6 +3641,8 @@ namespace UnityPlayer
             Child(path, "Name").AddComponent<TextMeshProUGUI>();
             Set(path.AddComponent<ActorPathSelectBhv>(), "m_notificationObj", Child(path, "Notification"));
             Set(screen, "m_pathPoolBhv", TemplatePool(go, path));
+        }
+
         // ---- Audio in a run (issue 49): each mode's ambience and narration behaviours in its scene, the regions', inn's and
         // altar's music, the embark's ambience. ----
 
