@@ -45,6 +45,9 @@ namespace TMPro
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable() || m_Focused) return;
+            // The field is selected first (its onSelect is sent), as the event system selects a field that activates.
+            EventSystem system = EventSystem.current;
+            if (system != null && system.currentSelectedGameObject != gameObject && !system.alreadySelecting) { system.SetSelectedGameObject(gameObject); return; }
             m_Focused = true;
             m_Caret = m_Text.Length;
         }

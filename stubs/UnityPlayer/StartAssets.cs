@@ -455,7 +455,7 @@ namespace UnityPlayer
             Set(dialog, "m_screenBhv", screen);
             Set(dialog, "m_TitleText", Child(go, "Title").AddComponent<TextMeshProUGUI>());
             foreach (var (field, name, handler) in new (string, string, UnityEngine.Events.UnityAction)[]
-                { ("m_AcceptBtn", "ConfirmButton", dialog.OnConfirmPressed), ("m_DeclineBtn", "DeclineButton", dialog.OnDeclinePressed), ("m_CloseBtn", "CloseButton", dialog.OnDeclinePressed) })
+                { ("m_AcceptBtn", "ConfirmButton", dialog.OnConfirmPressed), ("m_DeclineBtn", "DeclineButton", dialog.OnDeclinePressed), ("m_CloseBtn", "CloseButton", dialog.ForceClose) })
             {
                 Button button = Child(go, name).AddComponent<Button>();
                 Player.AddPersistentListener(button.onClick, handler);
@@ -580,10 +580,11 @@ namespace UnityPlayer
                 GameObject camera = Child(go, "VideoCamera");
                 camera.AddComponent<Camera>();
                 Set(go.GetComponent<VideoPlayerControllerBhv>(), "m_Camera", camera.GetComponent<Camera>());
+                MovieScreen(go);
                 // The intro the loading scene plays and the cinematic a new run opens with: a blank clip at each resolution, and its sound.
                 foreach (var (name, sound) in new[] { ("Intro", "intro"), ("BossSelect", "boss_select") })
                 {
-                    var clip = Named(new UnityEngine.Video.VideoClip(), name);
+                    var clip = Named(new UnityEngine.Video.VideoClip { length = name == "BossSelect" ? CinematicLength : 0 }, name);
                     go.GetComponent<VideoPlayerControllerBhv>().m_VideoDictionary.Add(new VideoClipData
                         { m_Name = name, m_VideoClip = clip, m_MediumResVideoClip = clip, m_LowResVideoClip = clip, m_AudioEventRef = Event("event:/cinematics/" + sound) });
                 }
@@ -723,6 +724,7 @@ namespace UnityPlayer
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC, InputSystemBhv.MAP_COMBAT })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
+            ScreenKeys(defaults, asset.FindActionMap(InputSystemBhv.MAP_CINEMATIC));
             ConsoleActions(defaults);
             CombatActions(asset.FindActionMap(InputSystemBhv.MAP_COMBAT));
             return asset;
@@ -877,6 +879,7 @@ namespace UnityPlayer
             Set(select, "m_confirmBtnAppearTimeline", Timeline("ConfirmAppear"));
             Set(select, "m_confirmBtnPressedTimeline", Timeline("ConfirmPressed"));
             Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
+            HeroSelectRename(select);
             Loaded(root);
             root.SetActive(true);
         }
@@ -1818,6 +1821,7 @@ namespace UnityPlayer
             {
                 go.AddComponent<RectTransform>();
                 var sheet = go.AddComponent<StageCoachConfigUiBhv>();
+                Set(sheet, "m_ScreenNameLocString", "sub_screen_stage_coach"); // its tab's label at the inn
                 Parts(sheet, "m_DataContextBhv", "m_baseCanvasGroup", "m_scSkinButton", "m_cargoTooltip", "m_scoutChanceTooltip", "m_coachNameInputLabel", "m_coachSkinCycleButton",
                     "m_repairButtonObj", "m_armorRepairBtnContainer", "m_wheelRepairBtnContainer", "m_infoSectionCanvasGroup", "m_tabGroup", "m_infoSectionContainer", "m_coachItemContainer",
                     "m_repairTabNotification");
@@ -3080,6 +3084,7 @@ namespace UnityPlayer
             Parts(inventory, "m_closeButton", "m_currencyContainerBhv", "m_droppableCanvas", "m_dataContextBhv", "m_overfilledObj", "m_overfilledDirector", "m_sortButton");
             Parts((Component)Get(inventory, "m_currencyContainerBhv"), "m_dataContextBhv");
             DiscardArea((GameObject)Get(inventory, "m_droppableCanvas"));
+            Set(Child(go, "SlotCount").AddComponent<InventorySlotCountBhv>(), "m_dataContextBhv", go.transform.Find("SlotCount").gameObject.AddComponent<DataContextBhv>());
             Loaded(go);
         });
 
@@ -3202,7 +3207,7 @@ namespace UnityPlayer
             Set(controller, "m_embarkUiBhv", ui);
             Set(ui, "m_embarkController", controller);
             Objects(ui, "m_mouseEmbarkBtn", "m_embarkButtonDirector", "m_embarkButtonHoverAsset", "m_embarkButtonSelectAsset", "m_applyAllRelationshipsButton");
-            ((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>().gameObject.AddComponent<Button>();
+            Player.AddPersistentListener(((GameObject)Get(ui, "m_applyAllRelationshipsButton")).AddComponent<RectTransform>().gameObject.AddComponent<Button>().onClick, ui.OnApplyAllRelationshipsButton);
             Set(ui, "m_embarkBtn", Child(Child(ui.gameObject, "GamepadEmbark"), "embarkBtn")); // shown with its frame for a controller
             foreach (string button in new[] { "m_embarkBtn", "m_mouseEmbarkBtn" })
             {
@@ -3248,6 +3253,7 @@ namespace UnityPlayer
             Objects((Component)Get(presentation, "m_hunterPosterBhv"), "m_posterDirector", "m_posterGameObject", "m_selectable");
             Objects((Component)Get(presentation, "m_innTitleLabel"), "m_DataContextBhv", "m_TooltipBhv", "m_playableDirector", "m_hoverTimeline", "m_fadeInTimeline");
             Player.AddPersistentListener(((Button)Get(presentation, "m_mouseEmbarkBtn")).onClick, presentation.OnEmbark);
+            DisabledEmbarkClick(presentation);
             var actors = new List<InnActorUiBhv>();
             for (int i = 0; i < 4; i++) actors.Add(Child(go, "ActorUi" + i).AddComponent<InnActorUiBhv>());
             Set(presentation, "m_actorUiBhv", actors);
@@ -3486,6 +3492,55 @@ namespace UnityPlayer
             Set(database, "assetNames", Array.ConvertAll(resources, r => r.name).ToList());
             typeof(Assets.Code.Resource.ResourceDatabaseObject<TResource>).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(database, null);
             return database;
+        }
+
+        // ---- Screens' buttons and keys (issue 52): the inn's embark before a card, hero select's rename and party name, the
+        // cinematic's skip prompt and clip length, the keys the screens listen for ----
+
+        // The keys: RenamePet (H; hero select: held, the name edit; tapped, a random name), HoldExitMenu (Backspace held; leaves the
+        // hospital and the road store, which block the ordinary back); in the Cinematic map (on while a skippable cinematic plays)
+        // any key shows the skip prompt, Space held skips.
+        private static void ScreenKeys(InputActionMap defaults, InputActionMap cinematic)
+        {
+            defaults.AddAction("RenamePet", InputActionType.Button, "<Keyboard>/h");
+            defaults.AddAction(CommonUiBhv.INPUT_ACTION_HOLD_EXIT_MENU, InputActionType.Button, "<Keyboard>/backspace", "hold");
+            cinematic.AddAction(CommonUiBhv.INPUT_ACTION_ANY_KEY_OR_BUTTON, InputActionType.Button, "<Keyboard>/anyKey");
+            cinematic.AddAction("SkipCinematic", InputActionType.Button, "<Keyboard>/space");
+        }
+
+        // The new run's cinematic lasts long enough for its skip (the prompt, then the skip key held a second).
+        private const double CinematicLength = 1.5;
+
+        // The movie screen on the video system's canvas (found by the video player as a cinematic starts): its panel, shown in the
+        // CINEMATIC mode, with the skip prompt and its hold bar.
+        private static void MovieScreen(GameObject video)
+        {
+            var movie = Child(video, "MovieScreen").AddComponent<Assets.Code.Video.MovieScreenBhv>();
+            GameObject prompt = Child(Child(movie.gameObject, "Panel"), "SkipPrompt");
+            prompt.SetActive(false);
+            movie.m_skipDialog = prompt.AddComponent<Assets.Code.Video.VideoSkipScreenWidgetBhv>();
+            movie.m_skipDialog.m_loadingBar = Child(prompt, "HoldBar").AddComponent<Image>();
+        }
+
+        // The inn's mouse embark button, pressed before a region card is chosen (not interactable then): it shows the cards.
+        private static void DisabledEmbarkClick(Assets.Code.Inn.Presentation.InnPresentationBhv presentation)
+        {
+            var trigger = ((Button)Get(presentation, "m_mouseEmbarkBtn")).gameObject.AddComponent<EventTrigger>();
+            var click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+            Player.AddPersistentListener(click.callback, presentation.OnDisabledEmbarkClick);
+            trigger.triggers.Add(click);
+        }
+
+        // Hero select's name: its field ends the edit, the edit button starts one, the random button rolls a name; and the party's
+        // name, shown once a party that has one is picked.
+        private static void HeroSelectRename(HeroSelectBhv select)
+        {
+            Player.AddPersistentListener((UnityEventBase)((TMP_InputField)Get(select, "m_textInput")).onEndEdit, select.OnEditNameComplete);
+            Player.AddPersistentListener(((GameObject)Get(select, "m_editNameButton")).AddComponent<Button>().onClick, select.OnEditNameButtonPressed);
+            Player.AddPersistentListener(((GameObject)Get(select, "m_randomNameButton")).AddComponent<Button>().onClick, select.RollNewActorName);
+            var party = Child(select.gameObject, "PartyName").AddComponent<Assets.Code.UI.PartyNameBhv>();
+            Set(party, "m_textGO", Child(party.gameObject, "Text"));
+            Set(party, "m_dataContext", party.gameObject.AddComponent<DataContextBhv>());
         }
     }
 }

@@ -53,7 +53,11 @@ namespace Game.Tests.Start
         [Fact]
         public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "hero select: random name Wayfarer", "hero select: name edit held, named Brand", "party name The Lantern Bearers", "mode DRIVING",
+                "C held back while typing: sheet open", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler",
+            },
                 StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
         }
     }
@@ -62,7 +66,7 @@ namespace Game.Tests.Start
     // "skills" and "rename" it then drives on through the ambush.
     public class HeroScreensPlayer : RunPlayer
     {
-        private int m_step;
+        private int m_step, m_selectStep;
 
         // The errors logged until the screens are worked (the road battle's are the combat tests' own).
         private void Awake() => NoteErrors(() => m_step >= 0);
@@ -78,8 +82,43 @@ namespace Game.Tests.Start
             else Sheet();
         }
 
-        // The sheet's name field: its edit button clears it, a name is typed and the field left; the sheet closed, the player drives
-        // on through the road's ambush, after which the game saves on the road.
+        // "rename" at hero select, before the party is picked: the shown hero's random name button, then RenamePet (H) held until
+        // the name edit starts, a name typed and the field left; once the party is picked, its name.
+        protected override void HeroSelect()
+        {
+            if (Option != "rename" || m_selectStep < 0 || CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
+            {
+                base.HeroSelect();
+                return;
+            }
+            Transform select = FindObjectOfType<HeroSelectBhv>().transform;
+            var name = select.Find("Name").GetComponent<TMPro.TMP_InputField>();
+            switch (m_selectStep++)
+            {
+                case 0:
+                    Click(select.Find("randomNameButton"));
+                    Seen.Add("hero select: random name " + name.text);
+                    Key(Keys.H, true);
+                    break;
+                case 1:
+                    if (!CommonUiBhv.Instance.IsInputtingText) { m_selectStep--; break; }
+                    Key(Keys.H, false);
+                    name.text = "Brand";
+                    name.DeactivateInputField();
+                    Seen.Add("hero select: name edit held, named " + string.Join(",", LibraryActors.LibraryActorsInstance.GetLibraryElements().Where(a => a.ActorName == "Brand").Select(a => a.ActorName)));
+                    break;
+                case 2:
+                    base.HeroSelect();
+                    GameObject party = select.Find("PartyName/Text").gameObject;
+                    Seen.Add("party name " + (party.activeSelf ? select.Find("PartyName").GetComponent<DataContextBhv>().GetStringValue("party_name") : "hidden"));
+                    m_selectStep = -1;
+                    break;
+            }
+        }
+
+        // The sheet's name field: its edit button clears it (the field selected, the game's keys held back while typing: C pressed
+        // then leaves the sheet open), a name is typed and the field left; the sheet closed, the player drives on through the
+        // road's ambush, after which the game saves on the road.
         private void Rename()
         {
             switch (m_step++)
@@ -89,8 +128,12 @@ namespace Game.Tests.Start
                 case 2:
                     if (Open() == null) { m_step--; break; }
                     Click(Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/editNameObj"));
+                    Key(Keys.C, true);
                     break;
-                case 3:
+                case 3: Key(Keys.C, false); break;
+                case 4:
+                    if (Open() == null) { Seen.Add("C closed the sheet while typing"); Application.Quit(); break; }
+                    Seen.Add("C held back while typing: sheet open");
                     var name = Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
                     name.text = "Rattler";
                     name.DeactivateInputField();
@@ -98,7 +141,7 @@ namespace Game.Tests.Start
                     Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
                     Key(Keys.C, true);
                     break;
-                case 4: Key(Keys.C, false); m_step = -1; break;
+                case 5: Key(Keys.C, false); m_step = -1; break;
             }
         }
 

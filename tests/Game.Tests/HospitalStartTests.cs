@@ -31,7 +31,8 @@ namespace Game.Tests.Start
         }
 
         // The party browser moved on by its key: with hero_b first in the party, the hospital opens on hero_b; CycleLeftPanel browses
-        // to the second hero, hero_a (wounded by its story), whom the full heal then heals.
+        // to the second hero, hero_a (wounded by its story), whom the full heal then heals; the hospital is left by its hold key
+        // (HoldExitMenu, Backspace held: the hospital blocks the ordinary back), and the stop completes.
         [Fact]
         public void TheHospitalsPartyBrowserHealsTheSecondHeroBrowsedToByItsKey()
         {
@@ -58,6 +59,9 @@ namespace Game.Tests.Start
             Key(UnityEngine.InputSystem.Key.Comma, m_browse == 0);
             return m_browse++ < 2;
         }
+
+        // Backspace held (and kept held: the player quits once the stop completes).
+        protected override void Leave(Transform hospital) => Key(UnityEngine.InputSystem.Key.Backspace, true);
     }
 
     // The hero story's player, driving on after the story; at the hospital it notes the browsed hero's health and the gold, clicks
@@ -93,9 +97,12 @@ namespace Game.Tests.Start
                     Seen.Add("hospital open: " + Hero());
                     Click(hospital.Find("fullHealBtn"));
                     break;
-                case 1: Seen.Add("healed: " + Hero()); Click(hospital.Find("CloseButton")); break;
+                case 1: Seen.Add("healed: " + Hero()); Leave(hospital); break;
             }
         }
+
+        // The hospital left: its close button.
+        protected virtual void Leave(Transform hospital) => Click(hospital.Find("CloseButton"));
 
         // True while the player browses the hospital's party on (none: the first party hero, whom the hospital browses first).
         protected virtual bool Browse() => false;

@@ -47,11 +47,12 @@ namespace Game.Tests.Start
             finally { Directory.Delete(folder, true); }
         }
 
-        // The region offered at the inn is chosen on its card, the inn left for it, its embark left, and DRIVING begins in it.
+        // Embark pressed before a card is chosen shows the cards; the region offered at the inn is chosen on its card, the inn left for it, its embark left, and DRIVING begins in it.
         [Fact]
         public void TheNextRegionChosenAtTheInnIsEmbarkedOnAndDrivenIn()
         {
-            Assert.Equal(new[] { "next region Farm", "mode EMBARK", "mode DRIVING", "driving in Farm" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "next region")[^4..]);
+            Assert.Equal(new[] { "embark before a card: the cards shown", "next region Farm", "mode EMBARK", "mode DRIVING", "driving in Farm" },
+                StartHarness.Run<InnPlayer>(frames: 8000, option: "next region")[^5..]);
         }
 
         // The inn's end-run screen shows the run's score; ending the run there gives the profile that score in candles, and the
@@ -167,12 +168,15 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     // The sub-screens' tabs, in order: the region's results, the next region, the stagecoach, the end of the run, the store.
-                    Click(inn.Find("SubScreens/Buttons").GetChild(NextRegion ? 1 : m_goal is "store" or "rest" ? 4 : 3).Find("Button"));
+                    // ("next region": the embark button, pressed before a card is chosen, shows the next region's cards.)
+                    if (m_goal == "next region") Click(inn.Find("mouseEmbarkBtn"));
+                    else Click(inn.Find("SubScreens/Buttons").GetChild(NextRegion ? 1 : m_goal is "store" or "rest" ? 4 : 3).Find("Button"));
                     m_innStep++;
                     break;
                 case 3 when NextRegion:
                     var choice = FindObjectOfType<SubScreenBiomeChoiceBhv>();
                     if (choice == null || choice.IsAnimating) return;
+                    if (m_goal == "next region") Seen.Add("embark before a card: the cards shown");
                     int card = InnBhv.Instance.GetBiomeChoices().ToList().FindIndex(c => c.m_BiomeGenerationData.GetBiomeType().GetName() == Region);
                     Click(choice.transform.Find("Choice" + card));
                     m_innStep++;
@@ -188,7 +192,8 @@ namespace Game.Tests.Start
                     m_innStep++;
                     break;
                 case 4 when m_goal is "store" or "rest":
-                    Seen.Add($"bandage {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"))}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    Seen.Add($"bandage {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"))}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, " +
+                        $"slots {FindObjectOfType<InventorySlotCountBhv>().GetComponent<DataContextBhv>().GetStringValue("slot_count_string")}");
                     if (m_goal == "store") Application.Quit();
                     else Click(FindObjectOfType<InnStoreUiBhv>().transform.Find("CloseButton"));
                     m_innStep++;

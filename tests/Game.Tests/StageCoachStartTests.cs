@@ -30,7 +30,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
-                "stagecoach screen open: editable, armour max 0",
+                "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
                 "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
             }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
         }
@@ -38,7 +38,8 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open" },
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open",
+                "exit confirmation closed by its X, still in DRIVING", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
         }
     }
@@ -97,6 +98,8 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     Seen.Add($"bought {Inventory()}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    // The tab's label: its key (no English text ships for it), in the missing key's colour.
+                    Seen.Add("stagecoach tab: " + System.Text.RegularExpressions.Regex.Replace(inn.Find("SubScreens/Buttons").GetChild(2).Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text, "<[^>]+>", ""));
                     Click(inn.Find("SubScreens/Buttons").GetChild(2).Find("Button"));
                     break;
                 case 3:
@@ -138,9 +141,18 @@ namespace Game.Tests.Start
                     Key(Keys.V, true);
                     break;
                 case 3: Key(Keys.V, false); break;
-                // Once it is gone, the pause menu's exit game button, and the dialog's exit button.
+                // Once it is gone, the pause menu's exit game button, and the dialog's close button (X): it closes, the game goes on.
                 case 4:
-                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
+                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "CloseButton", "exit confirmation open")) m_step--;
+                    break;
+                case 5:
+                    if (FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>() != null) { m_step--; break; }
+                    Seen.Add($"exit confirmation closed by its X, still in {GameModeMgr.CurrentMode.GetName()}");
+                    m_pause = 0;
+                    break;
+                // Then the pause menu's exit game button again (Escape went back from the pause menu), and the dialog's exit button.
+                case 6:
+                    if (!PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
                     break;
             }
         }

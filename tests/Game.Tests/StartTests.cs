@@ -46,11 +46,12 @@ namespace Game.Tests.Start
         }
 
         // New game with no run to continue, on a profile that has not seen the intro: the game plays the intro cinematic
-        // in the CINEMATIC mode (driving follows it).
+        // in the CINEMATIC mode; a key pressed shows its skip prompt, Space held skips it before its end, and driving follows.
         [Fact]
         public void TheMainMenusNewGameButtonStartsTheRunWithItsIntroCinematic()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode CINEMATIC", "video BossSelect" }, StartHarness.Run<MenuPlayer>(option: "new run"));
+            Assert.Equal(new[] { "exit code 0", "quit", "mode CINEMATIC", "video BossSelect", "skip prompt shown", "skipped", "mode DRIVING" },
+                StartHarness.Run<MenuPlayer>(option: "new run"));
         }
     }
 
@@ -60,7 +61,7 @@ namespace Game.Tests.Start
     // "new run", continues past the disclaimer, presses new game and, once the cinematic mode is entered, notes it and closes the game.
     public class MenuPlayer : StartedPlayer
     {
-        private int m_step;
+        private int m_step, m_skip = -1;
         private bool m_intro;
         private readonly List<string> m_analytics = new List<string>();
 
@@ -84,11 +85,14 @@ namespace Game.Tests.Start
                 m_analytics.Clear();
                 Application.Quit();
             }
+            if (Option == "new run" && m_skip >= 0) { SkipTheCinematic(); return; }
             if (Option == "new run" && GameModeMgr.CurrentMode == GameModeType.CINEMATIC && !Singleton<GameModeMgr>.Instance.IsChangingState())
             {
                 Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
-                if (VideoPlayerControllerBhv.Instance.IsPlaying) Seen.Add("video " + VideoPlayerControllerBhv.Instance.GetComponent<UnityEngine.Video.VideoPlayer>().clip.name);
-                Application.Quit();
+                var video = VideoPlayerControllerBhv.Instance.GetComponent<UnityEngine.Video.VideoPlayer>();
+                if (VideoPlayerControllerBhv.Instance.IsPlaying) Seen.Add("video " + video.clip.name);
+                video.loopPointReached += _ => Seen.Add("played to its end");
+                m_skip = 0;
             }
             if (GameModeMgr.CurrentMode != GameModeType.MAIN_MENU || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
             var screen = FindObjectOfType<MainMenuUiScreenBhv>();
@@ -113,6 +117,31 @@ namespace Game.Tests.Start
                     if (dialog == null) { m_step--; break; }
                     Seen.Add("confirmation shown");
                     Click(dialog.transform.Find("ConfirmButton"));
+                    break;
+            }
+        }
+
+        // The cinematic: a key (X) pressed and let go shows the skip prompt, then Space held until the cinematic is left; quits in
+        // DRIVING.
+        private void SkipTheCinematic()
+        {
+            switch (m_skip++)
+            {
+                case 0: Key(UnityEngine.InputSystem.Key.X, true); break;
+                case 1: Key(UnityEngine.InputSystem.Key.X, false); break;
+                case 2:
+                    if (FindObjectOfType<VideoSkipScreenWidgetBhv>() != null) Seen.Add("skip prompt shown");
+                    Key(UnityEngine.InputSystem.Key.Space, true);
+                    break;
+                case 3:
+                    if (GameModeMgr.CurrentMode == GameModeType.CINEMATIC) { m_skip--; break; }
+                    Seen.Add("skipped");
+                    Key(UnityEngine.InputSystem.Key.Space, false);
+                    break;
+                case 4:
+                    if (GameModeMgr.CurrentMode != GameModeType.DRIVING || Singleton<GameModeMgr>.Instance.IsChangingState()) { m_skip--; break; }
+                    Seen.Add("mode DRIVING");
+                    Application.Quit();
                     break;
             }
         }
