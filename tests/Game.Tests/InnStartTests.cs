@@ -63,11 +63,11 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "score 10", "run log inn, inn_bonus", "mode DRIVING", "candles 10" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "run end")[^4..]);
         }
 
-        // The inn keeps the party's inventory open on its rest items; its store sells a rest item for its gold.
+        // The inn keeps the party's inventory open on its rest items (its slot count, filled / limit); its store sells a rest item for its gold.
         [Fact]
         public void TheInnShowsThePartysRestItemsAndItsStoreSellsOneForItsCost()
         {
-            Assert.Equal(new[] { "inventory shows rest", "gold 2", "bandage 1, gold 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "store")[^3..]);
+            Assert.Equal(new[] { "inventory shows rest", "gold 2", "bandage 1, gold 0, slots 1 / 8" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "store")[^3..]);
         }
 
         // A rest item bought at the inn's store is picked in the party's inventory and used on a hero through its rest slot: its
