@@ -1,4 +1,4 @@
-// Stand-in for Unity.InputSystem: actions that read their bound controls and fire started/performed/canceled.
+// Stand-in for Unity.InputSystem: actions that read their bound controls and fire started/performed/canceled (a hold interaction performs once held for its time).
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -135,6 +135,11 @@ namespace UnityEngine.InputSystem
 
             switch (m_Type)
             {
+                case InputActionType.Button when HoldTime() >= 0f:
+                    // A hold: started on press, performed once held for its time (TickHold), canceled on release.
+                    if (m_Phase == InputActionPhase.Waiting && isPressed) Fire(InputActionPhase.Started);
+                    else if ((m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed) && !isPressed) Fire(InputActionPhase.Canceled);
+                    break;
                 case InputActionType.Button:
                     if (m_Phase == InputActionPhase.Waiting && magnitude > 0f) Fire(InputActionPhase.Started);
                     if (m_Phase == InputActionPhase.Started && isPressed) Fire(InputActionPhase.Performed);
@@ -153,6 +158,26 @@ namespace UnityEngine.InputSystem
                     if (valueChanged) Fire(InputActionPhase.Performed);
                     break;
             }
+        }
+
+        // A binding's hold interaction ("hold", or "hold(duration=N)"): the time it must be held, or -1 with none.
+        private float HoldTime()
+        {
+            foreach (InputBinding b in m_Bindings)
+            {
+                string interactions = (b.overrideInteractions ?? b.interactions ?? "").ToLowerInvariant();
+                if (!interactions.StartsWith("hold")) continue;
+                var duration = System.Text.RegularExpressions.Regex.Match(interactions, @"duration\s*=\s*([0-9.]+)");
+                return duration.Success ? float.Parse(duration.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : InputSystem.settings.defaultHoldTime;
+            }
+            return -1f;
+        }
+
+        // Each input update: a hold started and still pressed is performed once its time has passed.
+        internal void TickHold()
+        {
+            if (m_Enabled && m_Phase == InputActionPhase.Started && m_Type == InputActionType.Button && HoldTime() >= 0f && Time.realtimeSinceStartup - m_StartTime >= HoldTime())
+                Fire(InputActionPhase.Performed);
         }
 
         private void Fire(InputActionPhase phase)

@@ -9,6 +9,7 @@ namespace UnityEngine.InputSystem
     public class InputSettings : ScriptableObject
     {
         public float defaultTapTime { get; set; } = 0.2f;
+        public float defaultHoldTime { get; set; } = 0.4f;
         public float defaultButtonPressPoint { get; set; } = 0.5f;
     }
 
@@ -77,6 +78,7 @@ namespace UnityEngine.InputSystem
                 var events = s_Queue.ToArray();
                 s_Queue.Clear();
                 foreach (var e in events) Apply(e.control, e.value);
+                foreach (InputAction action in s_EnabledActions.ToArray()) action.TickHold();
                 foreach (var r in s_Rebinds.ToArray()) r.Tick(null);
             }
             finally { s_Updating = false; }
