@@ -20,8 +20,9 @@ namespace Game.Tests.Start
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
     /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
     /// looted at a cache (Forest's, embarked on at the first inn; the cache's second table) is double-clicked from the inventory (I)
-    /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field is in the save the game makes
-    /// on the road after the ambush.
+    /// onto the sheet's hero, whose health maximum rises; a name typed in the sheet's name field (the game's keys held back
+    /// meanwhile) is in the save the game makes on the road after the ambush. At hero select, the shown hero's random name button
+    /// and RenamePet (H) held (the name edit) rename it, and the party picked shows its name.
     /// </summary>
     public class HeroScreensStartTests
     {

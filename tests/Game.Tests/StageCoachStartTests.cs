@@ -15,12 +15,12 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The stagecoach screen through the start: at the first inn, its store sells the `iron_plating` upgrade (+5 armour maximum)
+    /// The stagecoach screen through the start: at the first inn (its stagecoach tab labelled by its key), its store sells the `iron_plating` upgrade (+5 armour maximum)
     /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
     /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5);
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
-    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm;
-    /// its exit button quits.
+    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
+    /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
     /// </summary>
     public class StageCoachStartTests
     {
@@ -47,7 +47,7 @@ namespace Game.Tests.Start
     // A run's player: with no option it drives to the first inn and, once it waits on the player, buys the upgrade at the store,
     // opens the stagecoach sub-screen, equips the upgrade from the inventory and renames the coach (above), then quits; with
     // "exit" it stops once the start stop's boss is chosen, opens and closes the stagecoach screen (V), opens the pause menu
-    // (Escape), clicks its exit game button and the dialog's exit button.
+    // (Escape), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
