@@ -20,8 +20,10 @@ namespace Game.Tests.Start
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
     /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
     /// looted at a cache (Forest's, embarked on at the first inn; the cache's second table) is double-clicked from the inventory (I)
-    /// onto the sheet's hero, whose health maximum rises; the sheet's name field left empty keeps the hero's default name (its
-    /// English text), and a name typed there is in the save the game makes on the road after the ambush.
+    /// onto the sheet's hero, whose health maximum rises; the sheet's name field left empty keeps the hero's name (the one
+    /// given at hero select), and a name typed there (the game's keys held back meanwhile) is in the save the game makes on the road
+    /// after the ambush. At hero select, the shown hero's random name button and RenamePet (H) held (the name edit) rename it,
+    /// and the party picked shows its name.
     /// </summary>
     public class HeroScreensStartTests
     {
@@ -53,7 +55,11 @@ namespace Game.Tests.Start
         [Fact]
         public void AHeroRenamedOnTheCharacterSheetKeepsTheNameInTheSave()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "hero_a renamed to nothing keeps Ada", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler" },
+            Assert.Equal(new[]
+            {
+                "exit code 0", "quit", "hero select: random name Wayfarer", "hero select: name edit held, named Brand", "party name The Lantern Bearers", "mode DRIVING",
+                "hero_a renamed to nothing keeps Brand", "C held back while typing: sheet open", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler",
+            },
                 StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
         }
     }
@@ -62,7 +68,7 @@ namespace Game.Tests.Start
     // "skills" and "rename" it then drives on through the ambush.
     public class HeroScreensPlayer : RunPlayer
     {
-        private int m_step;
+        private int m_step, m_selectStep;
 
         // The errors logged until the screens are worked (the road battle's are the combat tests' own).
         private void Awake() => NoteErrors(() => m_step >= 0);
@@ -78,9 +84,44 @@ namespace Game.Tests.Start
             else Sheet();
         }
 
-        // The sheet's name field: its edit button clears it, the field is left empty (the hero keeps its default name), then
-        // edited again, a name is typed and the field left; the sheet closed, the player drives on through the road's ambush, after
-        // which the game saves on the road.
+        // "rename" at hero select, before the party is picked: the shown hero's random name button, then RenamePet (H) held until
+        // the name edit starts, a name typed and the field left; once the party is picked, its name.
+        protected override void HeroSelect()
+        {
+            if (Option != "rename" || m_selectStep < 0 || CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
+            {
+                base.HeroSelect();
+                return;
+            }
+            Transform select = FindObjectOfType<HeroSelectBhv>().transform;
+            var name = select.Find("Name").GetComponent<TMPro.TMP_InputField>();
+            switch (m_selectStep++)
+            {
+                case 0:
+                    Click(select.Find("randomNameButton"));
+                    Seen.Add("hero select: random name " + name.text);
+                    Key(Keys.H, true);
+                    break;
+                case 1:
+                    if (!CommonUiBhv.Instance.IsInputtingText) { m_selectStep--; break; }
+                    Key(Keys.H, false);
+                    name.text = "Brand";
+                    name.DeactivateInputField();
+                    Seen.Add("hero select: name edit held, named " + string.Join(",", LibraryActors.LibraryActorsInstance.GetLibraryElements().Where(a => a.ActorName == "Brand").Select(a => a.ActorName)));
+                    break;
+                case 2:
+                    base.HeroSelect();
+                    GameObject party = select.Find("PartyName/Text").gameObject;
+                    Seen.Add("party name " + (party.activeSelf ? select.Find("PartyName").GetComponent<DataContextBhv>().GetStringValue("party_name") : "hidden"));
+                    m_selectStep = -1;
+                    break;
+            }
+        }
+
+        // The sheet's name field: its edit button clears it, the field is left empty (the hero keeps its name), then
+        // edited again (the field selected, the game's keys held back while typing: C pressed then leaves the sheet open), a name
+        // is typed and the field left; the sheet closed, the player drives on through the road's ambush, after which the game
+        // saves on the road.
         private void Rename()
         {
             var name = Open()?.transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/nameInputField").GetComponent<TMPro.TMP_InputField>();
@@ -92,20 +133,25 @@ namespace Game.Tests.Start
                 case 2:
                 case 4:
                     if (Open() == null) { m_step--; break; }
+                    UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // the press deselects the field, as the mouse's does
                     Click(Open().transform.Find("characterSheetTopBarBhv/characterSheetActorTitleBhv/editNameObj"));
+                    if (m_step > 3) Key(Keys.C, true); // the second edit: C pressed while typing
                     break;
                 case 3:
                     name.text = "";
                     name.DeactivateInputField();
                     Seen.Add($"{hero.ActorDataId} renamed to nothing keeps {hero.ActorName}");
                     break;
-                case 5:
+                case 5: Key(Keys.C, false); break;
+                case 6:
+                    if (Open() == null) { Seen.Add("C closed the sheet while typing"); Application.Quit(); break; }
+                    Seen.Add("C held back while typing: sheet open");
                     name.text = "Rattler";
                     name.DeactivateInputField();
                     Seen.Add($"{hero.ActorDataId} renamed {hero.ActorName}");
                     Key(Keys.C, true);
                     break;
-                case 6: Key(Keys.C, false); m_step = -1; break;
+                case 7: Key(Keys.C, false); m_step = -1; break;
             }
         }
 

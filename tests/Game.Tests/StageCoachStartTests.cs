@@ -15,12 +15,12 @@ using Keys = UnityEngine.InputSystem.Key;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The stagecoach screen through the start: at the first inn, its store sells the `iron_plating` upgrade (+5 armour maximum)
+    /// The stagecoach screen through the start: at the first inn (its stagecoach tab labelled by its key), its store sells the `iron_plating` upgrade (+5 armour maximum)
     /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
     /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5);
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
-    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm;
-    /// its exit button quits.
+    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
+    /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
     /// </summary>
     public class StageCoachStartTests
     {
@@ -30,7 +30,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
-                "stagecoach screen open: editable, armour max 0",
+                "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
                 "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
             }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
         }
@@ -38,7 +38,8 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open" },
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open",
+                "exit confirmation closed by its X, still in DRIVING", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
         }
     }
@@ -46,7 +47,7 @@ namespace Game.Tests.Start
     // A run's player: with no option it drives to the first inn and, once it waits on the player, buys the upgrade at the store,
     // opens the stagecoach sub-screen, equips the upgrade from the inventory and renames the coach (above), then quits; with
     // "exit" it stops once the start stop's boss is chosen, opens and closes the stagecoach screen (V), opens the pause menu
-    // (Escape), clicks its exit game button and the dialog's exit button.
+    // (Escape), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
@@ -97,6 +98,8 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     Seen.Add($"bought {Inventory()}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    // The tab's label: its key (no English text ships for it), in the missing key's colour.
+                    Seen.Add("stagecoach tab: " + System.Text.RegularExpressions.Regex.Replace(inn.Find("SubScreens/Buttons").GetChild(2).Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text, "<[^>]+>", ""));
                     Click(inn.Find("SubScreens/Buttons").GetChild(2).Find("Button"));
                     break;
                 case 3:
@@ -138,9 +141,18 @@ namespace Game.Tests.Start
                     Key(Keys.V, true);
                     break;
                 case 3: Key(Keys.V, false); break;
-                // Once it is gone, the pause menu's exit game button, and the dialog's exit button.
+                // Once it is gone, the pause menu's exit game button, and the dialog's close button (X): it closes, the game goes on.
                 case 4:
-                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
+                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "CloseButton", "exit confirmation open")) m_step--;
+                    break;
+                case 5:
+                    if (FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>() != null) { m_step--; break; }
+                    Seen.Add($"exit confirmation closed by its X, still in {GameModeMgr.CurrentMode.GetName()}");
+                    m_pause = 0;
+                    break;
+                // Then the pause menu's exit game button again (Escape went back from the pause menu), and the dialog's exit button.
+                case 6:
+                    if (!PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
                     break;
             }
         }
