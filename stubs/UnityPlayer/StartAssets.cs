@@ -95,6 +95,7 @@ namespace UnityPlayer
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
+            RegisterRelationships();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -483,6 +484,7 @@ namespace UnityPlayer
                 Set(s.m_dependencyData, "m_data", new List<SceneDependancyData.SceneDependency>());
                 DrivingSceneData(s.m_categoryData, s.m_dependencyData);
                 CombatSceneData(s.m_categoryData, s.m_dependencyData);
+                RelationshipSceneData(s.m_dependencyData);
             });
             System<DragCanvasUiBhv>((s, go) =>
             {
@@ -1416,7 +1418,7 @@ namespace UnityPlayer
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
                 Set(s, "m_DotResourceDatabase", Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed")));
-                Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+                Set(s, "m_AffinityRelationshipDatabase", RelationshipDatabase());
             });
             // The regions the map generates: the first run's, and a later run's.
             System<Assets.Code.Map.BiomeDataMgr>((s, go) => Set(s, "m_biomeDatas", new List<BiomeData> { Ambushes(Biome(BiomeType.VALLEY_INTRO)), ResultsRegion(ValleyRoadEvents(Fork(Biome(BiomeType.VALLEY)))), NextRegion(Biome(BiomeType.FARM)),
@@ -1704,7 +1706,7 @@ namespace UnityPlayer
             var buttons = new List<Assets.Code.UI.Story.StoryChoiceButtonBhv>();
             for (int i = 0; i < 4; i++) buttons.Add(StoryChoiceButton(Child(go, "Choice" + i)));
             Set(story, "m_StoryChoiceButtons", buttons);
-            Set(story, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            Set(story, "m_AffinityRelationshipDatabase", RelationshipDatabase());
             StoryTorchAndDoom(story);
             Loaded(go);
         }));
@@ -2589,7 +2591,7 @@ namespace UnityPlayer
             var display = UiChild(relationships, "Relationships").AddComponent<CharacterSheetRelationshipDisplay>();
             Set(display, "m_Key", "actor_guid");
             Parts(display, "m_defaultLighting", "m_positiveLighting", "m_negativeLighting", "m_arcImage");
-            Set(display, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
+            Set(display, "m_AffinityRelationshipDatabase", RelationshipDatabase());
             var mates = new List<DataContextBhv>();
             for (int i = 0; i < 3; i++)
             {
@@ -3211,6 +3213,7 @@ namespace UnityPlayer
                 Button click = b.AddComponent<Button>();
                 if (button == "m_mouseEmbarkBtn") Player.AddPersistentListener(click.onClick, ui.OnEmbark);
             }
+            RelationshipButtons(ui);
             Loaded(root);
         }
 
@@ -3471,6 +3474,85 @@ namespace UnityPlayer
             CheatButtons(pause);
             Loaded(go);
         }));
+
+        // ---- Relationships at embark (issue 56): the embark screen's relationship buttons, the relationship test scene loaded
+        // with each embark scene (and unloaded by EmbarkBhv as the embark ends) and the relationships' resources ----
+
+        private const string RelationshipTestScene = "relationship_test";
+        private static Assets.Code.Affinity.ResourceDatabaseAffinityRelationship s_relationshipDatabase;
+
+        private static void RegisterRelationships()
+        {
+            StandInCatalog.RegisterScene(RelationshipTestScene);
+            Player.RegisterScene(RelationshipTestScene, BuildRelationshipTest);
+        }
+
+        // The relationships' resources (relationship.Group.csv's `bond`, a positive one), one database for every screen that reads them.
+        private static Assets.Code.Affinity.ResourceDatabaseAffinityRelationship RelationshipDatabase()
+        {
+            if (s_relationshipDatabase != null) return s_relationshipDatabase;
+            var bond = Named(ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceAffinityRelationship>(), "bond");
+            Set(bond, "m_isPositive", true);
+            return s_relationshipDatabase = Database<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship, Assets.Code.Affinity.ResourceAffinityRelationship>(bond);
+        }
+
+        // The scene manager's data: each embark scene loads with the relationship test scene.
+        private static void RelationshipSceneData(SceneDependancyData dependencies)
+        {
+            foreach (string embark in new[] { NextRegionEmbark, "embark_forest", "embark_city", "embark_coast", "embark_mountainbrain" })
+            {
+                var together = new SceneDependancyData.SceneDependency { loadCondition = SceneDependancyData.SceneDependency.LoadConditions.LoadScenesTogether };
+                Set(together, "m_scenesToLoad", new List<string> { embark, RelationshipTestScene });
+                Set(together, "m_conditionalScenes", new List<string>());
+                ((List<SceneDependancyData.SceneDependency>)Get(dependencies, "m_data")).Add(together);
+            }
+        }
+
+        // The relationship test scene: its installer with the presentation that plays a relationship as it is applied (its
+        // camera, the two heroes' places, the positive and negative timelines), blank art.
+        private static void BuildRelationshipTest()
+        {
+            GameObject installer = new GameObject("RelationshipTestSystemsInstaller");
+            installer.AddComponent<RelationshipTestSystemsInstaller>();
+            GameObject go = Child(installer, "RelationshipTestPresentation");
+            PlayableDirector director = go.AddComponent<PlayableDirector>();
+            var presentation = go.AddComponent<Assets.Code.Affinity.Presentation.RelationshipTestPresentation>();
+            Parts(presentation, "m_Camera", "m_DataContextBhv", "m_LeftCharacterPosition", "m_RightCharacterPosition", "m_IntroPlayableDirector", "m_textLabelMask");
+            // The outcome's timeline (played held on its last frame) ends with a signal that stops it.
+            foreach (string timeline in new[] { "m_PositiveTimeline", "m_NegativeTimeline" }) Set(presentation, timeline, SignalTimeline(go, timeline.Substring(2), (0, director.Stop)));
+            Set(presentation, "m_ResourceDatabaseAffinityRelationship", RelationshipDatabase());
+            Loaded(installer);
+        }
+
+        // The embark screen's relationship buttons, one for each pair of a party of four: the two heroes' portraits, the
+        // relationship's name, the modified skills of each, its timelines; a click applies it.
+        private static void RelationshipButtons(EmbarkUiBhv ui)
+        {
+            Set(ui, "m_AffinityRelationshipDatabase", RelationshipDatabase());
+            var buttons = new List<EmbarkRelationshipBtnBhv>();
+            for (int i = 0; i < 6; i++)
+            {
+                GameObject go = UiChild(ui.gameObject, "RelationshipButton" + i);
+                Button click = go.AddComponent<Button>();
+                var button = go.AddComponent<EmbarkRelationshipBtnBhv>();
+                Parts(button, "m_buttonDirector", "m_hoverAsset", "m_introAsset", "m_relationshipAppliedDirector", "m_DataContextBhv");
+                var skills = new List<CharacterSheetSkillButtonBhv>();
+                for (int j = 0; j < 2; j++)
+                {
+                    GameObject skill = UiChild(go, "ModifiedSkill" + j);
+                    skill.AddComponent<Button>();
+                    skill.AddComponent<DataContextBhv>();
+                    skill.AddComponent<SkillTooltipBhv>();
+                    var sheetSkill = skill.AddComponent<CharacterSheetSkillButtonBhv>();
+                    Parts(sheetSkill, "m_OverlaySelectedImage", "m_OverlayHoveredImage", "m_notificationIcon", "m_textTooltipBhv");
+                    skills.Add(sheetSkill);
+                }
+                Set(button, "m_skillModifiedButtons", skills);
+                Player.AddPersistentListener(click.onClick, button.OnRelationshipButtonPressed);
+                buttons.Add(button);
+            }
+            Set(ui, "m_relationshipButtons", buttons);
+        }
 
         // A resource database asset listing the given resources by name, each served by address, as the engine enables it.
         private static TDatabase Database<TDatabase, TResource>(params TResource[] resources) where TDatabase : ScriptableObject where TResource : UnityEngine.Object
