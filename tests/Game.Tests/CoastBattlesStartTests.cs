@@ -83,9 +83,12 @@ namespace Game.Tests.Start
                 if (m_stop == null) return;
                 Note("done in " + GameModeMgr.CurrentMode.GetName());
                 m_stop = null;
-                if (++m_done == 5) m_quitIn = 30;
+                if (++m_done == 5 && QuitsAfterStops) m_quitIn = 30;
             });
         }
+
+        // Whether the player quits once Coast's five battle stops are done.
+        protected virtual bool QuitsAfterStops => true;
 
         private void Note(string line)
         {

@@ -1,62 +1,95 @@
 using System.Linq;
+using Assets.Code.Actor;
 using Assets.Code.Affinity;
+using Assets.Code.Campaign;
 using Assets.Code.Game;
 using Assets.Code.Run;
 using Assets.Code.UI;
+using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Start
 {
+    /// <summary>
+    /// Relationships at embark through the start: on the embark to Coast each pair of the party's heroes rolls a relationship
+    /// (its leaning level's tag chances, relationship.Group.csv's `bond`); embark is refused while one is unapplied; each is
+    /// applied by its button (the relationship test scene plays it), then the party embarks. In Coast's first battle the two
+    /// heroes of each pair have its buff (their dots dealt last a turn longer, once a relationship); at Coast's inn the
+    /// relationships are cleared and the buffs gone.
+    /// </summary>
     public class RelationshipStartTests
     {
         [Fact]
-        public void Debug()
+        public void RelationshipsRolledAtEmbarkAreAppliedByTheirButtonsActInTheNextBattleAndClearAtTheNextInn()
         {
-            string[] seen = StartHarness.Run<RelationshipPlayer>(frames: 8000, option: "next region");
-            System.IO.File.WriteAllLines("/tmp/h56/seen.txt", seen);
-            Assert.Contains("driving in Farm", seen);
+            string[] seen = StartHarness.Run<RelationshipPlayer>(frames: 30000);
+            Assert.Equal(new[]
+            {
+                "embark: 6 relationships rolled", "embark refused", "applied: bond x6",
+                "battle: bond x6, dots dealt hero_a 3, hero_b 3, hero_c 3, hero_d 3",
+                "inn: relationships 0, dots dealt hero_a 0, hero_b 0, hero_c 0, hero_d 0",
+            }, seen.Where(s => new[] { "embark", "applied:", "battle:", "inn:" }.Any(s.StartsWith)));
         }
     }
 
-    public class RelationshipPlayer : InnPlayer
+    // Coast's player, noting the relationships at the embark (first the embark button clicked, and refused), in the
+    // first battle after it and at the next inn, where it quits.
+    public class RelationshipPlayer : CoastPlayer
     {
-        private int m_frames;
-        private void Start()
-        {
-            NoteErrors(() => GameModeMgr.CurrentMode == GameModeType.EMBARK);
-        }
+        private int m_step;
+        private bool m_battleSeen;
 
-        protected override void InMode(GameModeType mode)
-        {
-            if (mode == GameModeType.EMBARK) { var e = FindObjectOfType<EmbarkUiBhv>(); Seen.Add($"inmode applied {e.HasRelationshipsApplied} applying {e.IsApplying} exiting " + typeof(EmbarkUiBhv).GetField("m_exiting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e)); }
-            base.InMode(mode);
-        }
+        protected override bool QuitsAfterStops => false;
+
+        private static AffinityManager Affinity => RunBhv.Instance.AffinityManager;
+
+        // The party's heroes' dots dealt's extra duration (the bond's buff).
+        private static string Dots() => string.Join(", ", CampaignBhv.Instance.Roster.GetPartyActors().OrderBy(a => a.ActorDataId)
+            .Select(a => a.ActorDataId + " " + a.GetClampedStatValue(ActorStatType.DOT_EXTRA_DURATION_DEALT)));
 
         protected override bool RelationshipsApplied()
         {
-            if (++m_frames % 50 == 0)
+            var embark = FindObjectOfType<EmbarkUiBhv>();
+            switch (m_step)
             {
-                var embark = FindObjectOfType<EmbarkUiBhv>();
-                AffinityManager affinity = RunBhv.Instance.AffinityManager;
-                Seen.Add($"embark ui {embark != null} applied {embark?.HasRelationshipsApplied} applying {embark?.IsApplying} connections {affinity.GetNumberOfConnections()} buttons "
-                    + string.Join(",", FindObjectsOfType<EmbarkRelationshipBtnBhv>().Select(b => $"{b.HasAffinityRelationship()}/{b.GetComponent<UnityEngine.UI.Button>().interactable}"))
-                    + " pending " + affinity.GetHasConnectionWithPendingRelationship() + " test " + (Assets.Code.Affinity.Presentation.RelationshipTestPresentation.Instance != null)
-                    + " showing " + Assets.Code.Affinity.Presentation.RelationshipTestPresentation.Instance?.IsShowing
-                    + " co " + (typeof(Assets.Code.Affinity.Presentation.AffinityPresentationBhv).GetField("m_CoroutineAffinityTest", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Assets.Code.Affinity.Presentation.AffinityPresentationBhv.Instance) != null)
-                    + " pop " + Assets.Code.UI.PopTextManager.Instance.IsPopTextDisplaying(true) + " bark " + Assets.Code.Bark.BarkSpawnerSingleton.Instance.GetIsBarkSpawned()
-                    + " loading " + (typeof(Assets.Code.Affinity.Presentation.RelationshipTestPresentation).GetField("m_AreActorsLoading", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Assets.Code.Affinity.Presentation.RelationshipTestPresentation.Instance)));
+                case 0:
+                    var rolled = FindObjectsOfType<EmbarkRelationshipBtnBhv>().Where(b => b.HasAffinityRelationship() && !b.IsApplied()).ToArray();
+                    if (rolled.Length == 0 || rolled.Any(b => !b.GetComponent<UnityEngine.UI.Button>().interactable)) return false;
+                    Seen.Add($"embark: {rolled.Length} relationships rolled");
+                    Click(embark.transform.Find("mouseEmbarkBtn"));
+                    m_wait = 30;
+                    m_step++;
+                    return false;
+                case 1:
+                    // The embark button takes no click while a relationship is unapplied: the party is still at the embark.
+                    if (GameModeMgr.CurrentMode == GameModeType.EMBARK && !embark.transform.Find("mouseEmbarkBtn").GetComponent<UnityEngine.UI.Button>().interactable) Seen.Add("embark refused");
+                    m_step++;
+                    return false;
+                case 2:
+                    if (!base.RelationshipsApplied()) return false;
+                    Seen.Add("applied: " + string.Join(", ", Affinity.GetConnectionsWithRelationships().GroupBy(c => c.GetCurrentRelationship().m_Id).Select(g => g.Key + " x" + g.Count())));
+                    m_step++;
+                    return true;
             }
-            bool applied = base.RelationshipsApplied();
-            if (applied && m_frames % 50 == 0)
+            return base.RelationshipsApplied();
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            if (m_step < 3 || !Singleton<GameModeMgr>.HasInstance() || Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            if (GameModeMgr.CurrentMode == GameModeType.COMBAT && !m_battleSeen)
             {
-                var embark = FindObjectOfType<EmbarkUiBhv>();
-                Seen.Add("exiting " + typeof(EmbarkUiBhv).GetField("m_exiting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(embark)
-                    + " next " + Singleton<GameModeMgr>.Instance.GetNextMode() + " changing " + Singleton<GameModeMgr>.Instance.IsChangingState()
-                    + " mouse " + embark.transform.Find("mouseEmbarkBtn").gameObject.activeInHierarchy + "/" + embark.transform.Find("mouseEmbarkBtn").GetComponent<UnityEngine.UI.Button>().interactable);
+                m_battleSeen = true;
+                Seen.Add("battle: " + string.Join(", ", Affinity.GetConnectionsWithRelationships().GroupBy(c => c.GetCurrentRelationship().m_Id).Select(g => g.Key + " x" + g.Count())) + ", dots dealt " + Dots());
             }
-            return applied;
+            if (GameModeMgr.CurrentMode == GameModeType.INN)
+            {
+                Seen.Add($"inn: relationships {Affinity.GetConnectionsWithRelationships().Count}, dots dealt " + Dots());
+                Application.Quit();
+            }
         }
     }
 }
