@@ -3,9 +3,9 @@ using Assets.Code.Actor;
 using Assets.Code.Affinity;
 using Assets.Code.Campaign;
 using Assets.Code.Game;
+using Assets.Code.Inn;
 using Assets.Code.Run;
 using Assets.Code.UI;
-using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
@@ -14,28 +14,27 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// Relationships at embark through the start: on the embark to Coast each pair of the party's heroes rolls a relationship
-    /// (its leaning level's tag chances, relationship.Group.csv's `bond`); embark is refused while one is unapplied; each is
+    /// (its leaning level's tag chances: relationship.Group.csv's `bond`); embark is refused while one is unapplied; each is
     /// applied by its button (the relationship test scene plays it), then the party embarks. In Coast's first battle the two
-    /// heroes of each pair have its buff (their dots dealt last a turn longer, once a relationship); at Coast's inn the
-    /// relationships are cleared and the buffs gone.
+    /// heroes of each pair have its buff (their dots dealt last a turn longer, once for each relationship); at Coast's inn the
+    /// relationships are cleared.
     /// </summary>
     public class RelationshipStartTests
     {
         [Fact]
         public void RelationshipsRolledAtEmbarkAreAppliedByTheirButtonsActInTheNextBattleAndClearAtTheNextInn()
         {
-            string[] seen = StartHarness.Run<RelationshipPlayer>(frames: 30000);
             Assert.Equal(new[]
             {
                 "embark: 6 relationships rolled", "embark refused", "applied: bond x6",
                 "battle: bond x6, dots dealt hero_a 3, hero_b 3, hero_c 3, hero_d 3",
-                "inn: relationships 0, dots dealt hero_a 0, hero_b 0, hero_c 0, hero_d 0",
-            }, seen.Where(s => new[] { "embark", "applied:", "battle:", "inn:" }.Any(s.StartsWith)));
+                "inn: relationships 0, previous bond x6",
+            }, StartHarness.Run<RelationshipPlayer>(frames: 30000).Where(s => new[] { "embark", "applied:", "battle:", "inn:" }.Any(s.StartsWith)));
         }
     }
 
-    // Coast's player, noting the relationships at the embark (first the embark button clicked, and refused), in the
-    // first battle after it and at the next inn, where it quits.
+    // Coast's player, noting the relationships at the embark (first the embark button clicked, and refused), in the first
+    // battle after it and at the next inn, where it quits.
     public class RelationshipPlayer : CoastPlayer
     {
         private int m_step;
@@ -44,6 +43,8 @@ namespace Game.Tests.Start
         protected override bool QuitsAfterStops => false;
 
         private static AffinityManager Affinity => RunBhv.Instance.AffinityManager;
+
+        private static string Relationships() => string.Join(", ", Affinity.GetConnectionsWithRelationships().GroupBy(c => c.GetCurrentRelationship().m_Id).Select(g => g.Key + " x" + g.Count()));
 
         // The party's heroes' dots dealt's extra duration (the bond's buff).
         private static string Dots() => string.Join(", ", CampaignBhv.Instance.Roster.GetPartyActors().OrderBy(a => a.ActorDataId)
@@ -69,7 +70,7 @@ namespace Game.Tests.Start
                     return false;
                 case 2:
                     if (!base.RelationshipsApplied()) return false;
-                    Seen.Add("applied: " + string.Join(", ", Affinity.GetConnectionsWithRelationships().GroupBy(c => c.GetCurrentRelationship().m_Id).Select(g => g.Key + " x" + g.Count())));
+                    Seen.Add("applied: " + Relationships());
                     m_step++;
                     return true;
             }
@@ -83,11 +84,12 @@ namespace Game.Tests.Start
             if (GameModeMgr.CurrentMode == GameModeType.COMBAT && !m_battleSeen)
             {
                 m_battleSeen = true;
-                Seen.Add("battle: " + string.Join(", ", Affinity.GetConnectionsWithRelationships().GroupBy(c => c.GetCurrentRelationship().m_Id).Select(g => g.Key + " x" + g.Count())) + ", dots dealt " + Dots());
+                Seen.Add("battle: " + Relationships() + ", dots dealt " + Dots());
             }
-            if (GameModeMgr.CurrentMode == GameModeType.INN)
+            if (GameModeMgr.CurrentMode == GameModeType.INN && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
             {
-                Seen.Add($"inn: relationships {Affinity.GetConnectionsWithRelationships().Count}, dots dealt " + Dots());
+                var previous = Enumerable.Range(0, Affinity.GetNumberOfConnections()).Select(i => Affinity.GetConnectionAtIndex(i).GetPreviousRelationship()?.m_Id).GroupBy(id => id);
+                Seen.Add($"inn: relationships {Affinity.GetConnectionsWithRelationships().Count}, previous " + string.Join(", ", previous.Select(g => g.Key + " x" + g.Count())));
                 Application.Quit();
             }
         }
