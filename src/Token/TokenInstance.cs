@@ -40,8 +40,8 @@ namespace Assets.Code.Token
 		public TokenInstance() {}
 
 		/// <summary>
-		/// The base check runs first. Without a base reason, a token still in the COUNT state is
-		/// always removed, so any other consume state keeps it.
+		/// The base check runs first. Without a base reason, a token consumed INSTANT is removed;
+		/// any other consume state (COUNT, not consumed) keeps it.
 		/// </summary>
 		public override bool GetShouldRemove(ActorInstance actorInstance)
 		{
@@ -52,7 +52,7 @@ namespace Assets.Code.Token
 				shouldRemove = base.GetShouldRemove(actorInstance);
 			}
 
-			if (!shouldRemove && m_ConsumeType == TokenConsumeType.COUNT)
+			if (!shouldRemove && m_ConsumeType == TokenConsumeType.INSTANT)
 			{
 				shouldRemove = true;
 			}
@@ -108,15 +108,15 @@ namespace Assets.Code.Token
 		}
 
 		/// <summary>
-		/// COUNT and DELAYED always count as consumed. UNTRACKED counts only when the caller passes
-		/// true, and PREVIOUS_RESULT never does.
+		/// INSTANT and DELAYED always count as consumed. UNTRACKED counts only when the caller passes
+		/// true, and COUNT (not consumed) and PREVIOUS_RESULT never do.
 		/// </summary>
 		public bool GetIsCurrentConsumed( bool isUntracked )
 		{
 			bool isConsumed = false;
 			switch ( m_ConsumeType )
 			{
-				case TokenConsumeType.COUNT:
+				case TokenConsumeType.INSTANT:
 				case TokenConsumeType.DELAYED:
 					isConsumed = true;
 					break;

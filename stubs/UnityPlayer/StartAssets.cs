@@ -807,6 +807,7 @@ namespace UnityPlayer
             actor.AddComponent<PlayableDirector>(); // plays the actor's skill timelines
             actor.AddComponent<TweenPosition>();
             RankCurves(actor.AddComponent<CombatActorBhv>()); // its part in a battle, with the move its zoom in tweens
+            AcademicZoomCamera(actor.GetComponent<CombatActorBhv>());
         });
 
         // The hero select scene: HeroSelectBhv with the camera, the model's spawn point and every part of its screen it reads.
@@ -1040,6 +1041,7 @@ namespace UnityPlayer
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
             Player.RegisterScene("combat_results", BuildCombatResults);
+            RegisterTokens();
         }
 
         // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
@@ -1144,6 +1146,7 @@ namespace UnityPlayer
             pass.AddComponent<RectTransform>();
             pass.AddComponent<Button>();
             Set(skillSelection, "m_passTurnButtonBhv", pass.AddComponent<PassTurnButtonBhv>());
+            CombatViews(combatUi, battleInfo);
             Loaded(installer);
         }
 
@@ -1415,7 +1418,7 @@ namespace UnityPlayer
                 Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
-                Set(s, "m_DotResourceDatabase", Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed")));
+                Set(s, "m_DotResourceDatabase", DotDatabase());
                 Set(s, "m_AffinityRelationshipDatabase", ScriptableObject.CreateInstance<Assets.Code.Affinity.ResourceDatabaseAffinityRelationship>());
             });
             // The regions the map generates: the first run's, and a later run's.
@@ -1882,6 +1885,7 @@ namespace UnityPlayer
         {
             combat.AddAction("SkillLeft", InputActionType.Button, "<Keyboard>/leftArrow");
             combat.AddAction("SkillRight", InputActionType.Button, "<Keyboard>/rightArrow");
+            AcademicViewActions(combat);
         }
 
         // The pause menu's cheat buttons (shown while cheats are on), each wired to its handler; the cheat menu one opens (a button
@@ -3471,6 +3475,247 @@ namespace UnityPlayer
             CheatButtons(pause);
             Loaded(go);
         }));
+
+        // ---- Battle views (issue 46): the academic view, the actor indicators, the turn order, tokens and dots ----
+
+        // The dots' database (the bleed dot, blank art), read by the pop texts, the actor infos and the academic view.
+        private static Assets.Code.Dot.ResourceDatabaseDots s_dotDatabase;
+
+        private static Assets.Code.Dot.ResourceDatabaseDots DotDatabase() => s_dotDatabase ??=
+            Database<Assets.Code.Dot.ResourceDatabaseDots, Assets.Code.Dot.ResourceDot>(Named(ScriptableObject.CreateInstance<Assets.Code.Dot.ResourceDot>(), "bleed"));
+
+        // The academic view's keys in the Combat map: H held or Z shows it on a hero's turn, K and J step to the next and previous actor.
+        private static void AcademicViewActions(InputActionMap combat)
+        {
+            foreach (var (action, key) in new[] { (AcademicViewUiBhv.INPUT_ACTION_ID_HOLD, "h"), (AcademicViewUiBhv.INPUT_ACTION_ID_TOGGLE, "z"),
+                (AcademicViewUiBhv.INPUT_ACTION_NEXT_ACTOR, "k"), (AcademicViewUiBhv.INPUT_ACTION_PREV_ACTOR, "j") })
+                combat.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
+        }
+
+        // The camera the academic view zooms to on an actor: off until the view turns it on.
+        private static void AcademicZoomCamera(CombatActorBhv actor)
+        {
+            GameObject camera = Child(actor.gameObject, "CharacterZoomCamera");
+            camera.AddComponent<CinemachineVirtualCamera>();
+            camera.SetActive(false);
+            Set(actor, "m_CharacterZoomCamera", camera.GetComponent<CinemachineVirtualCamera>());
+        }
+
+        // The combat screen's views: the academic view and the actor indicator spawner under it, the battle info's turn order
+        // portraits, and the actor info's token and dot icons with the dots' database.
+        private static void CombatViews(CombatUiBhv combatUi, BattleInfoUiBhv battleInfo)
+        {
+            Set(combatUi, "m_academicViewBhv", AcademicView(combatUi.gameObject));
+            Set(combatUi, "m_actorIndicatorSpawnerBhv", IndicatorSpawner(combatUi.gameObject));
+            Set(combatUi, "m_bossDatabase", BossDatabase()); // the run's boss, whose blessing the academic view shows on a blessed enemy
+            GameObject turnOrder = Child(battleInfo.gameObject, "TurnOrder");
+            turnOrder.AddComponent<RectTransform>();
+            var portraits = new List<TurnOrderPortrait>();
+            for (int i = 0; i < 8; i++)
+            {
+                GameObject portrait = Child(turnOrder, "Portrait" + i);
+                portrait.AddComponent<RectTransform>();
+                portrait.SetActive(false);
+                var bhv = portrait.AddComponent<TurnOrderPortrait>();
+                Set(bhv, "m_DataContextBhv", portrait.AddComponent<DataContextBhv>());
+                Set(bhv, "m_selectable", portrait.AddComponent<Button>());
+                Parts(bhv, "m_tooltipBhv", "m_sheenDirector");
+                portraits.Add(bhv);
+            }
+            Set(battleInfo, "m_TurnOrderObjects", portraits);
+            Set(battleInfo, "m_NewRoundUiBeat", s_roundBeat ??= RoundBeat());
+            // The actor info's token and dot icons.
+            var info = ((GameObject)Get(battleInfo, "m_actorInfoPrefab")).GetComponent<ActorInfoUiBhv>();
+            Set(info, "m_DotResourceDatabase", DotDatabase());
+            ((GameObjectPoolBhv)Get(info, "m_TokenPoolBhv")).prefab = Player.CreatePrefab("TokenIcon", icon =>
+            {
+                icon.AddComponent<RectTransform>();
+                icon.AddComponent<CanvasGroup>();
+                icon.AddComponent<TokenTooltipBhv>();
+                var token = icon.AddComponent<TokenIconBhv>();
+                Set(token, "m_DataContextBhv", icon.AddComponent<DataContextBhv>());
+                Parts(token, "m_IconTransform", "m_TokenDirector", "m_SkillFadeInAnim", "m_fadeOutAnim", "m_loopingHighlightAnim");
+                Loaded(icon);
+            });
+            ((GameObjectPoolBhv)Get(info, "m_dotPoolBhv")).prefab = Player.CreatePrefab("DotIcon", icon =>
+            {
+                icon.AddComponent<RectTransform>();
+                var dot = icon.AddComponent<DotIconBhv>();
+                Set(dot, "m_DataContextBhv", icon.AddComponent<DataContextBhv>());
+                Parts(dot, "m_playableDirector", "m_addTimeline", "m_TickTimeline", "m_RemoveTimeline");
+                Loaded(icon);
+            });
+            // The skill's target labels on the skill bar (each its text and tooltip, a background and a separator shown between labels).
+            var bar = (CombatInterfaceBarUiBhv)Get(combatUi, "m_combatInterfaceBarBhv");
+            ((GameObjectPoolBhv)Get(bar, "m_skillTargetLabelPool")).prefab = Player.CreatePrefab("SkillTargetLabel", label =>
+            {
+                label.AddComponent<RectTransform>();
+                label.AddComponent<TextTooltipBhv>();
+                label.AddComponent<TextMeshProUGUI>();
+                Child(label, "Background").AddComponent<RectTransform>();
+                Child(label, "Separator").AddComponent<RectTransform>();
+                Loaded(label);
+            });
+        }
+
+        // The tokens' resources (blank art), looked up by the token's id: the mark a hero's strike puts on its target.
+        private static void RegisterTokens() =>
+            StandInCatalog.Register("Assets/Resources/Tokens/mark.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Token.ResourceToken>(), "mark"), BaseGameLabel);
+
+        // The battle info's round transition: a beat of a group run as a new round begins (the other beats run at each turn's start).
+        private static CombatBeat s_roundBeat;
+
+        private static CombatBeat RoundBeat()
+        {
+            var group = Named(ScriptableObject.CreateInstance<CombatBeatGroup>(), "RoundBeats");
+            Set(group, "m_CombatPresentationState", new SelectionCombatPresentationState(CombatPresentationState.NEW_ROUND));
+            StandInCatalog.Register("CombatBeats/RoundBeats.asset", group, "CombatBeats");
+            var beat = Named(ScriptableObject.CreateInstance<CombatBeatWait>(), "NewRoundUiBeat");
+            Set(beat, "m_BeatGroup", group);
+            ((List<CombatBeat>)Get(group, "m_Beats")).Add(beat);
+            return beat;
+        }
+
+        // The academic view (hidden until shown): the actor's name, health, stats and resistances, the hero's or the enemy's panel
+        // with its status container (tokens, dots, buffs, death's door) in a scroll view and its skills; blank art.
+        private static AcademicViewUiBhv AcademicView(GameObject parent)
+        {
+            GameObject go = Child(parent, "AcademicView");
+            go.AddComponent<RectTransform>();
+            var view = go.AddComponent<AcademicViewUiBhv>();
+            Set(view, "m_CharacterZoomBlend", ScriptableObject.CreateInstance<ScriptableFloatParameter>());
+            Parts(view, "m_UIRoot", "m_DataContextBhv", "m_DeathsDoorGO", "m_DeathsDoorDescription", "m_blessingTokenGO", "m_resistancesGO", "m_resBleedTooltip", "m_resBlightTooltip",
+                "m_resBurnTooltip", "m_resStunTooltip", "m_resMoveTooltip", "m_resDebuffTooltip", "m_resDiseaseTooltip", "m_resDeathsDoorTooltip", "m_diseaseResistGO", "m_uiDirector",
+                "m_uiEnterTimeline", "m_uiExitTimeline", "m_buttonPromptObj", "m_userDirector", "m_userFadeInTimeline", "m_userFadeOutTimeline", "m_userContainer", "m_userResistancePosition",
+                "m_userHealthBar", "m_enemyDirector", "m_enemyFadeInTimeline", "m_enemyFadeOutTimeline", "m_enemyNameText", "m_enemyContainer", "m_enemyResistancePosition",
+                "m_enemyNameVfxContainer", "m_enemyHealthBar", "m_gamepadOrdainmentTooltip", "m_tokenFadeInAnim", "m_tokenFadeOutAnim", "m_blendedMaterialPropertiesBhv", "m_ForegroundCamera");
+            ((GameObject)Get(view, "m_UIRoot")).SetActive(false);
+            ((Component)Get(view, "m_buttonPromptObj")).gameObject.AddComponent<VerticalLayoutGroup>();
+            Set(view, "m_heroButtonPrompts", new List<GameObject> { Child(go, "CharacterSheetPrompt") });
+            foreach (string token in new[] { "m_DeathsDoorGO", "m_blessingTokenGO" })
+            {
+                GameObject tokenObject = (GameObject)Get(view, token);
+                tokenObject.AddComponent<PlayableDirector>();
+                StateViewToken(tokenObject);
+                Child(tokenObject, "Tooltip").AddComponent<TextTooltipBhv>();
+            }
+            foreach (string properties in new[] { "m_buffProperties", "m_debuffProperties" })
+            {
+                var icon = Named(ScriptableObject.CreateInstance<Assets.Code.UI.Data.BuffIconProperties>(), properties.Substring(2));
+                Serialized(icon);
+                Set(view, properties, icon);
+            }
+            Set(view, "m_dotResourceDatabase", DotDatabase());
+            // The status containers, each in its scroll view.
+            foreach (var (container, scroll) in new[] { ("m_userStatusContainer", "UserStatus"), ("m_enemyStatusContainer", "EnemyStatus") })
+            {
+                GameObject scrollView = Child(go, scroll + "Scroll");
+                scrollView.AddComponent<RectTransform>();
+                scrollView.AddComponent<ScrollRect>();
+                GameObject status = Child(scrollView, scroll);
+                status.AddComponent<RectTransform>();
+                status.AddComponent<ContentSizeFitter>();
+                Set(view, container, status.transform);
+            }
+            // The token entries of the status containers.
+            GameObjectPoolBhv tokens = Child(go, "Tokens").AddComponent<GameObjectPoolBhv>();
+            tokens.prefab = Player.CreatePrefab("StateViewToken", token =>
+            {
+                token.AddComponent<RectTransform>();
+                token.AddComponent<PlayableDirector>();
+                StateViewToken(token);
+                Loaded(token);
+            });
+            Set(view, "m_tokenPoolBhv", tokens);
+            // A hero's skills.
+            GameObjectPoolBhv heroSkills = Child(go, "HeroSkills").AddComponent<GameObjectPoolBhv>();
+            heroSkills.prefab = Player.CreatePrefab("HeroSkill", skill =>
+            {
+                skill.AddComponent<RectTransform>();
+                var unlock = skill.AddComponent<LootSkillUnlockBhv>();
+                Parts(unlock, "m_dataContextBhv", "m_tooltipBhv", "m_backgroundDirector", "m_iconDirector", "m_selectedOverlay");
+                Loaded(skill);
+            });
+            Set(view, "m_heroSkillsPool", heroSkills);
+            // An enemy's skills, in their scroll view: each its name, description, type and ranks.
+            GameObject enemySkills = Child(go, "EnemySkillsScroll");
+            enemySkills.AddComponent<RectTransform>();
+            Set(view, "m_enemySkillsScroll", enemySkills.AddComponent<ScrollRect>());
+            GameObject enemySkillList = Child(enemySkills, "EnemySkills");
+            enemySkillList.AddComponent<RectTransform>();
+            enemySkillList.AddComponent<ContentSizeFitter>();
+            GameObjectPoolBhv enemySkillPool = enemySkillList.AddComponent<GameObjectPoolBhv>();
+            enemySkillPool.prefab = Player.CreatePrefab("EnemySkill", skill =>
+            {
+                skill.AddComponent<RectTransform>();
+                var entry = skill.AddComponent<Assets.Code.UI.TokenViewEnemySkillBhv>();
+                Parts(entry, "m_skillDistanceObj", "m_skillPositionsGO", "m_skillName", "m_skillDesc", "m_skillType", "m_typeIcon");
+                SkillPositions(((GameObject)Get(entry, "m_skillPositionsGO")).AddComponent<SkillPositionUiBhv>());
+                Loaded(skill);
+            });
+            Set(view, "m_enemySkillsPool", enemySkillPool);
+            return view;
+        }
+
+        // An entry of a status container: its title, description and icon.
+        private static void StateViewToken(GameObject token)
+        {
+            var entry = token.AddComponent<CharacterStateViewTokenBhv>();
+            Parts(entry, "m_TitleLabel", "m_DescLabel", "m_Icon");
+        }
+
+        // A skill's launch and target ranks: a group of four rank icons with the links between them.
+        private static void SkillPositions(SkillPositionUiBhv positions)
+        {
+            Set(positions, "m_skillPositionMaxIconCount", 4);
+            Parts(positions, "m_skillPositionGroups");
+            foreach (string prefab in new[] { "m_skillPositionGroupPrefab", "m_skillPositionIconPrefab", "m_skillPositionLinkPrefab" })
+                Set(positions, prefab, Player.CreatePrefab(prefab.Substring(2), go => { go.AddComponent<RectTransform>(); if (prefab != "m_skillPositionGroupPrefab") go.AddComponent<Image>(); }));
+        }
+
+        // The indicators over the actors in a battle (the performer's, and a skill's targets'), each following its actor: one
+        // per actor size of each kind (each an image, shown in the prefab: the indicator reads the enemy one's colour as it
+        // wakes, and hides all but the kind it shows), and the marker between two targets hit together.
+        private static Assets.Code.CommonLogic.Presentation.ActorIndicatorSpawnerBhv IndicatorSpawner(GameObject parent)
+        {
+            GameObject go = Child(parent, "ActorIndicators");
+            go.AddComponent<RectTransform>();
+            var spawner = go.AddComponent<Assets.Code.CommonLogic.Presentation.ActorIndicatorSpawnerBhv>();
+            Set(spawner, "m_ActorSelectionIndicatorPrefab", Player.CreatePrefab("ActorSelectionIndicator", indicator =>
+            {
+                indicator.AddComponent<RectTransform>();
+                Set(indicator.AddComponent<Assets.Code.CommonLogic.Presentation.ActorSelectionIndicatorBhv>(), "m_followWorldTargetBhv", indicator.AddComponent<UIFollowWorldTargetBhv>());
+                foreach (string kind in new[] { "m_performerIndicators", "m_friendlyIndicators", "m_enemyIndicators" })
+                {
+                    var sizes = new GameObject[4];
+                    for (int size = 0; size < sizes.Length; size++)
+                    {
+                        sizes[size] = Child(indicator, kind.Substring(2) + (size + 1));
+                        sizes[size].AddComponent<RectTransform>();
+                        sizes[size].AddComponent<Image>();
+                        Child(sizes[size], "Art").AddComponent<RectTransform>();
+                    }
+                    Set(indicator.GetComponent<Assets.Code.CommonLogic.Presentation.ActorSelectionIndicatorBhv>(), kind, sizes);
+                }
+                Loaded(indicator);
+            }));
+            Set(spawner, "m_ActorMultiHitIndicatorsPrefab", Player.CreatePrefab("ActorMultiHitIndicators", indicators =>
+            {
+                indicators.AddComponent<RectTransform>();
+                var markers = new GameObject[2];
+                for (int i = 0; i < markers.Length; i++)
+                {
+                    markers[i] = Child(indicators, "Marker" + i);
+                    markers[i].AddComponent<RectTransform>();
+                    markers[i].SetActive(false);
+                }
+                Set(indicators.AddComponent<Assets.Code.CommonLogic.Presentation.ActorMultiHitIndicatorBhv>(), "m_indicators", markers);
+                Loaded(indicators);
+            }));
+            Set(spawner, "m_BeginTurnBeat", Beat("IndicatorBeginTurn"));
+            Set(spawner, "m_SheenBeat", Beat("IndicatorSheen"));
+            return spawner;
+        }
 
         // A resource database asset listing the given resources by name, each served by address, as the engine enables it.
         private static TDatabase Database<TDatabase, TResource>(params TResource[] resources) where TDatabase : ScriptableObject where TResource : UnityEngine.Object

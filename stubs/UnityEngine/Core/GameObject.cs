@@ -170,17 +170,18 @@ namespace UnityEngine
                 for (int i = ch.Count - 1; i >= 0; i--) stack.Push(ch[i].m_gameObject);
             }
         }
+        // The object asked is searched first even while it is inactive (as the engine does); its inactive children only with includeInactive.
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            Component r = null;
-            Walk(this, includeInactive, g => (r = g.GetComponent(type)) != null);
+            Component r = GetComponent(type);
+            if (r == null) Walk(this, includeInactive, g => (r = g.GetComponent(type)) != null);
             return r;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            T r = default;
-            Walk(this, includeInactive, g => (r = g.GetComponent<T>()) != null);
+            T r = GetComponent<T>();
+            if (r == null) Walk(this, includeInactive, g => (r = g.GetComponent<T>()) != null);
             return r;
         }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
