@@ -136,8 +136,8 @@ namespace Game.Tests.Start
         // The actor the academic view shows, by the name it shows (a hero's name, or the enemy's id as its name's key).
         private static string Shown(Assets.Code.UI.Canvases.AcademicViewUiBhv view)
         {
-            string name = Text(view.transform.Find("DataContextBhv").GetComponent<DataContextBhv>().GetStringValue("actor_name"));
-            return Team(0).FirstOrDefault(a => a.ActorName == name)?.ActorDataId ?? name;
+            string name = view.transform.Find("DataContextBhv").GetComponent<DataContextBhv>().GetStringValue("actor_name");
+            return Team(0).FirstOrDefault(a => a.ActorName == name)?.ActorDataId ?? Text(name);
         }
     }
 }
