@@ -3031,7 +3031,7 @@ namespace UnityPlayer
             GameObject screens = Child(installer, "SubScreens");
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
-            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades });
+            Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades, SubScreen<Assets.Code.UI.Screens.AltarClassSubScreenBhv>("Classes", ClassesScreen) });
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
@@ -3075,6 +3075,32 @@ namespace UnityPlayer
             var tracks = ScriptableObject.CreateInstance<Assets.Code.Data.StringValues>();
             Set(tracks, "m_values", new List<string> { "stagecoach" });
             Set(screen, "m_upgradeTrackValues", tracks);
+        }
+
+        // The classes sub-screen (issue 48): a pool of class entries (each with its portrait's pointer, whose click spends a candle
+        // on the class's unlock track, its progress bar, its icon's timelines), in a scroll view.
+        private static void ClassesScreen(Assets.Code.UI.Screens.AltarClassSubScreenBhv screen)
+        {
+            GameObjectPoolBhv entries = Child(screen.gameObject, "Classes").AddComponent<GameObjectPoolBhv>();
+            entries.prefab = Player.CreatePrefab("Class", go =>
+            {
+                go.SetActive(false);
+                go.AddComponent<RectTransform>();
+                var track = go.AddComponent<AltarClassHeroBhv>();
+                Objects(track, "m_dataContextBhv", "m_upgradeButton", "m_spriteIcon", "m_iconDirector", "m_iconHoverAsset", "m_iconClickAsset", "m_characterUnlockAsset", "m_progressSliderObject");
+                var portrait = Child(go, "Portrait").AddComponent<Assets.Code.ui.UIPointerDownBhv>();
+                foreach (string pointerEvent in new[] { "m_pointerDownEvent", "m_pointerUpEvent", "m_pointerClickEvent", "m_pointerRightClickEvent" }) Set(portrait, pointerEvent, new UnityEngine.Events.UnityEvent());
+                Player.AddPersistentListener((UnityEngine.Events.UnityEvent)Get(portrait, "m_pointerClickEvent"), track.OnIconClick);
+                Set(track, "m_uiPointerBhv", portrait);
+                GameObject bar = Child(go, "Progress");
+                bar.AddComponent<RectTransform>();
+                Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
+                Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
+                Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+                Loaded(go);
+            });
+            Set(screen, "m_classObjectPool", entries);
+            Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
         }
 
         // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets

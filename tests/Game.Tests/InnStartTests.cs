@@ -77,13 +77,14 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "hero_a max health 20", "hero_a max health 25, bandages 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "rest")[^2..]);
         }
 
-        // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, and
-        // hero select follows.
+        // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
+        // the classes tab the first class's unlock (its track named after the class), and hero select follows, where the path
+        // that unlock gives is listed among the class's paths.
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
-            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "mode HERO_SELECT" },
-                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^4..]);
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8", "mode HERO_SELECT",
+                "hero select paths hero_a, hero_a_path" }, StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^6..]);
         }
     }
 
@@ -91,7 +92,8 @@ namespace Game.Tests.Start
     // at the inn it closes the region's results, then as the option says: notes the bonus, gold and save ("inn"), waits for the
     // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
     // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
-    // upgrades, holds the milestone until it is bought, embarks and confirms leaving with candles left over.
+    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, embarks and
+    // confirms leaving with candles left over; at the next hero select it notes the shown hero's paths.
     public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
@@ -160,8 +162,12 @@ namespace Game.Tests.Start
         // The next run's hero select, after the altar: the run ends there.
         protected override void HeroSelect()
         {
-            if (m_altarStep > 0) Application.Quit();
-            else base.HeroSelect();
+            if (m_altarStep == 0) { base.HeroSelect(); return; }
+            // The class's unlock at hero select: the path it unlocks is listed among the shown hero's paths.
+            var paths = FindObjectsOfType<ActorPathSelectBhv>().Select(p => p.PathId).ToList();
+            if (paths.Count == 0) return;
+            Seen.Add("hero select paths " + string.Join(", ", paths.OrderBy(p => p)));
+            Application.Quit();
         }
 
         private void Inn()
@@ -285,11 +291,29 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
                 case 3:
+                    // The classes tab: the first class's portrait clicked spends a candle on its track, named after the class.
                     if (FindObjectOfType<AltarGeneralSubScreenBhv>() != null) return;
-                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").GetChild(1).Find("Button"));
                     m_altarStep++;
                     break;
                 case 4:
+                    var hero = FindObjectOfType<AltarClassHeroBhv>();
+                    if (hero == null) return;
+                    ExecuteEvents.Execute(hero.transform.Find("Portrait").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                    m_altarStep++;
+                    break;
+                case 5:
+                    if (!profile.GetIsUnlocked("hero_a_path")) return;
+                    Seen.Add("unlocked hero_a_path, candles " + profile.ProfileValues.GetValue(ProfileValueType.CANDLES));
+                    Click(FindObjectOfType<AltarClassSubScreenBhv>().transform.Find("CloseButton"));
+                    m_altarStep++;
+                    break;
+                case 6:
+                    if (FindObjectOfType<AltarClassSubScreenBhv>() != null) return;
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    m_altarStep++;
+                    break;
+                case 7:
                     // Every unlock bought: the candles left over are confirmed before leaving.
                     var dialog = FindObjectOfType<ConfirmationDialogBhv>();
                     if (dialog == null) return;
