@@ -40,7 +40,7 @@ namespace Game.Tests.Start
                 commandLine.SetValue(null, new[] { Environment.GetCommandLineArgs()[0], "-allowEditorPrefs", "-consoleEnabled" });
                 Assert.Equal(new[]
                 {
-                    "exit code 0", "quit", "options: tooltip test screen, every item, 36 skills, 7 paths", "party builder: 6 heroes, 12 skills a hero",
+                    "exit code 0", "quit", "options: tooltip test screen, every item, 36 skills, 8 paths", "party builder: 6 heroes, 12 skills a hero",
                     "exported: battle_test_team_0-hero_a,hero_c,hero_a,hero_a; the second's skills strike,skill2,strike,strike,strike", "reopened: the second hero_c, skill2",
                     "mode DRIVING", "mode HERO_SELECT", "mode DRIVING",
                     "shift+G: gold +10", "F9: console shown", "F9: console hidden", "P: debug audio player", "alt+J: actor editor on 4 heroes, combat items flask", "pause menu: cheat buttons shown",
