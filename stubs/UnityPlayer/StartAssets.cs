@@ -1790,6 +1790,7 @@ namespace UnityPlayer
                     "m_minorHealClickAsset", "m_fullHealBtn", "m_fullHealDirector", "m_fullHealHoverAsset", "m_fullHealClickAsset", "m_cureDiseaseButton", "m_cureDiseaseDirector",
                     "m_cureDiseaseHoverAsset", "m_cureDiseaseClickAsset", "m_diseaseCostGO");
                 Set(hospital, "m_minorHealPercent", 0.25f);
+                HospitalQuirkRows(hospital);
                 GameObject browser = Child(go, "PartyBrowser");
                 browser.AddComponent<DataContextBhv>();
                 Set(hospital, "m_partyBrowser", browser.AddComponent<PartyBrowserBhv>());
@@ -1817,6 +1818,23 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // ---- Quirks (issue 55): the hospital's quirk rows ----
+
+        // The therapy tab's quirk lists: each list's first row, the template its further rows copy (a button that selects its quirk
+        // for the lock and remove buttons, the quirk's name, the lock mark shown while it is locked, its tooltip); blank art.
+        private static void HospitalQuirkRows(HospitalScreenBhv hospital)
+        {
+            foreach (string list in new[] { "m_positiveQuirksParent", "m_negativeQuirksParent" })
+            {
+                GameObject row = UiChild(((Transform)Get(hospital, list)).gameObject, "Quirk");
+                UiChild(row, "Name").AddComponent<TextMeshProUGUI>();
+                UiChild(row, "Locked");
+                row.AddComponent<TextTooltipBhv>();
+                row.AddComponent<ContentSizeFitter>();
+                Player.AddPersistentListener(row.AddComponent<Button>().onClick, hospital.HandleOnClickedQuirkToggle, (RectTransform)row.transform);
+            }
         }
 
         // ---- Stagecoach (issue 35): the stagecoach screen (the inn's sub-screen, and what the StageCoach key opens in DRIVING), its slots and rename ----

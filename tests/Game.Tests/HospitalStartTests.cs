@@ -22,12 +22,23 @@ namespace Game.Tests.Start
         [Fact]
         public void TheHospitalStopSellsAFullHealForItsCostAndDrivingGoesOn()
         {
-            string[] seen = StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^4..];
+            string[] seen = StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^9..];
             var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
             Assert.True(open.Success, seen[1]);
             int missing = 20 - int.Parse(open.Groups[1].Value);
             Assert.Contains(missing, new[] { 5, 9 });
-            Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {2 - (int)System.Math.Ceiling(4 * missing / 20f)}", "stop done in DRIVING" }, seen);
+            AssertHealedAndTreated(seen, missing);
+        }
+
+        // After the heal, the quirks generated at the party's pick (hero_a's rows: one of each tag) are treated for the costs
+        // hero.Rules.csv names: the disease's cure (4) refused for want of gold, then, with the gold cheat's 10 more, the positive
+        // quirk locked (2), the negative one removed (3) and the disease cured (4).
+        private static void AssertHealedAndTreated(string[] seen, int missing)
+        {
+            int gold = 2 - (int)System.Math.Ceiling(4 * missing / 20f);
+            Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {gold}", "quirks: steady clumsy cough",
+                $"cure refused: steady clumsy cough, gold {gold}", $"locked: steady (locked) clumsy cough, gold {gold + 8}",
+                $"removed: steady (locked) cough, gold {gold + 5}", $"cured: steady (locked), gold {gold + 1}", "stop done in DRIVING" }, seen);
         }
 
         // The party browser moved on by its key: with hero_b first in the party, the hospital opens on hero_b; CycleLeftPanel browses
@@ -35,11 +46,10 @@ namespace Game.Tests.Start
         [Fact]
         public void TheHospitalsPartyBrowserHealsTheSecondHeroBrowsedToByItsKey()
         {
-            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story")[^4..];
+            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story")[^9..];
             var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
             Assert.True(open.Success, seen[1]);
-            int missing = 20 - int.Parse(open.Groups[1].Value);
-            Assert.Equal(new[] { "reached Hospital", seen[1], $"healed: hero_a 20/20, gold {2 - (int)System.Math.Ceiling(4 * missing / 20f)}", "stop done in DRIVING" }, seen);
+            AssertHealedAndTreated(seen, 20 - int.Parse(open.Groups[1].Value));
         }
     }
 
@@ -93,9 +103,45 @@ namespace Game.Tests.Start
                     Seen.Add("hospital open: " + Hero());
                     Click(hospital.Find("fullHealBtn"));
                     break;
-                case 1: Seen.Add("healed: " + Hero()); Click(hospital.Find("CloseButton")); break;
+                case 1:
+                    Seen.Add("healed: " + Hero());
+                    Seen.Add("quirks: " + Quirks());
+                    Click(hospital.Find("cureDiseaseButton"));
+                    break;
+                case 2:
+                    Seen.Add("cure refused: " + Quirks() + ", gold " + Gold());
+                    Assets.Code.Game.Cheats.OnAddGold("AddGold", new Assets.Code.Inputs.InputActionDelegateValues(true, false, false, 1f));
+                    Click(hospital.Find("TherapyTab"));
+                    Click(hospital.Find("positiveQuirksParent/Quirk"));
+                    Click(hospital.Find("lockQuirksButton"));
+                    break;
+                case 3:
+                    Seen.Add("locked: " + Quirks() + ", gold " + Gold());
+                    Click(hospital.Find("negativeQuirksParent/Quirk"));
+                    Click(hospital.Find("removeQuirksButton"));
+                    break;
+                case 4:
+                    Seen.Add("removed: " + Quirks() + ", gold " + Gold());
+                    Click(hospital.Find("cureDiseaseButton"));
+                    break;
+                case 5: Seen.Add("cured: " + Quirks() + ", gold " + Gold()); Click(hospital.Find("CloseButton")); break;
             }
         }
+
+        // The browsed hero's quirks, each with its lock (as the hospital's rows show it).
+        private string Quirks()
+        {
+            ActorInstance hero = Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()[Browsed];
+            var quirks = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < hero.QuirkContainer.GetNumberOfInstances(); i++)
+            {
+                Assets.Code.Quirk.QuirkInstance quirk = hero.QuirkContainer.GetInstanceAtIndex(i);
+                quirks.Add(quirk.Definition.Id + (quirk.IsLocked() ? " (locked)" : ""));
+            }
+            return string.Join(" ", quirks);
+        }
+
+        private static int Gold() => RunBhv.Instance.PlayerInventory.GetGoldQty();
 
         // True while the player browses the hospital's party on (none: the first party hero, whom the hospital browses first).
         protected virtual bool Browse() => false;
