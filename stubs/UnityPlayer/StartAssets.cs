@@ -1837,6 +1837,32 @@ namespace UnityPlayer
             }
         }
 
+        // The sheet's quirks: the positive and negative containers (by their tags) spawn a quirk entry each from their pools, and
+        // the disease holder's entry is one too.
+        private static void SheetQuirks(CharacterSheetStatsUiBhv stats)
+        {
+            Set(Get(stats, "m_positiveQuirksContainerBhv"), "m_containerTag", "positive");
+            Set(Get(stats, "m_negativeQuirksContainerBhv"), "m_containerTag", "negative");
+            foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv" }) ((GameObjectPoolBhv)Get(stats, field)).prefab = SheetQuirk();
+            QuirkEntry(((Component)Get(stats, "m_DiseaseQuirk")).gameObject);
+        }
+
+        // A quirk entry (the sheet's, the tooltip test screen's): its name in its data context, its tooltip, no rarity glow; blank art.
+        private static GameObject SheetQuirk() => Player.CreatePrefab("SheetQuirk", go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<CharacterSheetQuirkBhv>();
+            QuirkEntry(go);
+            Loaded(go);
+        });
+
+        private static void QuirkEntry(GameObject go)
+        {
+            go.AddComponent<DataContextBhv>();
+            go.AddComponent<QuirkTooltipBhv>();
+            Set(go.GetComponent<CharacterSheetQuirkBhv>(), "m_rareGlowObjs", new List<GameObject>());
+        }
+
         // ---- Stagecoach (issue 35): the stagecoach screen (the inn's sub-screen, and what the StageCoach key opens in DRIVING), its slots and rename ----
 
         // The stagecoach screen: a slot container for each slot type (general, trophy, pet, flame), one upgrade slot a coach
@@ -2014,6 +2040,7 @@ namespace UnityPlayer
                 var test = go.AddComponent<TooltipAtlasTestScene>();
                 Set(screen, "m_tooltipTestComponent", test);
                 Objects(test, "m_pathParent", "m_quirkParentLeft", "m_quirkParentRight", "m_itemParent", "m_skillsParent", "m_spriteAtlasText");
+                Set(test, "m_quirkObj", SheetQuirk());
                 Set(test, "m_spriteAtlas", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
                 Set(test, "m_itemObj", Player.CreatePrefab("Item", item => { Objects(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_itemTooltipBhv", "m_hoverOverlay"); Loaded(item); }));
                 Set(test, "m_skillsObj", Player.CreatePrefab("Skill", skill => { skill.AddComponent<DataContextBhv>(); Objects(skill.AddComponent<CharacterSheetSkillButtonBhv>(), "m_notificationIcon", "m_upgradeTooltipBhv", "m_OverlaySelectedImage", "m_OverlayHoveredImage"); Loaded(skill); }));
@@ -2738,6 +2765,7 @@ namespace UnityPlayer
             foreach (string field in new[] { "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv" }) Parts((Component)Get(stats, field), "m_background", "m_pooledListBhv");
             foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
                 Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));
+            SheetQuirks(stats);
         }
 
         // An item container's slots: a slot a pooled item of the container's kind, blank art.

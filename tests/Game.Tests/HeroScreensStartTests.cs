@@ -30,7 +30,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20, tab Skills", "next hero hero_b: health 20/20", "sheet closed",
+                "exit code 0", "quit", "mode DRIVING", "sheet open on hero_a: health 20/20, tab Skills, quirks Steady Clumsy Cough", "next hero hero_b: health 20/20", "sheet closed",
                 "relationships of hero_a, tab Relationships: hero_b affinity_leaning_level_neutral 0, hero_c affinity_leaning_level_neutral 0, hero_d affinity_leaning_level_neutral 0",
                 "glossary held open: 1 token", "glossary closed",
             }, StartHarness.Run<HeroScreensPlayer>(frames: 3000));
@@ -161,7 +161,7 @@ namespace Game.Tests.Start
                 case 1: Key(Keys.C, false); break;
                 case 2:
                     if (Open() == null) { m_step--; break; }
-                    Seen.Add($"sheet open on {Hero(Open())}: health {Stat(Open(), "health_string")}, tab {Open().ActiveTab}");
+                    Seen.Add($"sheet open on {Hero(Open())}: health {Stat(Open(), "health_string")}, tab {Open().ActiveTab}, quirks {Quirks(Open())}");
                     Key(Keys.Comma, true);
                     break;
                 case 3: Key(Keys.Comma, false); break;
@@ -221,6 +221,11 @@ namespace Game.Tests.Start
 
         // The skills the hero equips, as noted.
         protected static string Equips(ActorInstance hero) => $"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}";
+
+        // The quirk entries the sheet shows (its positive and negative lists, the disease's holder): their names, colours left out.
+        private static string Quirks(CharacterSheetUiBhv sheet) => string.Join(" ", System.Linq.Enumerable.Select(
+            sheet.GetComponentsInChildren<Assets.Code.UI.CharacterSheetQuirkBhv>(false), quirk => System.Text.RegularExpressions.Regex.Replace(
+                quirk.GetComponent<DataContextBhv>().GetValue("quirk_name").StringValue, "<[^>]*>", "")));
 
         private static string Stat(CharacterSheetUiBhv sheet, string key) => sheet.GetComponentInChildren<CharacterSheetStatsUiBhv>(true).GetComponent<DataContextBhv>().GetValue(key).StringValue;
     }
