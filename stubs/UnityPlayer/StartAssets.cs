@@ -92,6 +92,7 @@ namespace UnityPlayer
             RegisterDrivingScene();
             RegisterRoads();
             RegisterCombat();
+            RegisterResistEnemy();
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
@@ -1057,6 +1058,21 @@ namespace UnityPlayer
             Player.RegisterScene(CombatScenarioData.SCENE_NAME_COMBAT, BuildCombat);
             Player.RegisterScene("combat_arena_road", () => { }); // the battle's backdrop: art only
             Player.RegisterScene("combat_results", BuildCombatResults);
+        }
+
+        // Coast's guardian (its data in Excel/coast_resist.Group.csv): its actor resource with a blank art prefab and its one skill,
+        // `pinch`, whose target effect's buff (`chill`) the `chill` resist always resists.
+        private static void RegisterResistEnemy()
+        {
+            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "pinch");
+            Set(skill, "m_ZoomIn", false); // presented in line
+            StandInCatalog.Register("Assets/Resources/Skills/pinch.asset", skill, BaseGameLabel);
+            const string art = "Actors/coast_crab_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("coast_crab_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_crab");
+            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+            enemy.m_StartingCombatSkills.Add(skill);
+            StandInCatalog.Register("Assets/Resources/Actors/coast_crab.asset", enemy, BaseGameLabel);
         }
 
         // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its

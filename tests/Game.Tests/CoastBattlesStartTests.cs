@@ -34,9 +34,13 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void TheGuardiansBattleIsWonAndItsLootTaken()
+        public void TheGuardiansBattleIsWonItsEnemysEffectResistedWithItsPopTextAndItsLootTaken()
         {
-            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, Lines("Guardian"));
+            // Its enemy's pinch gives its target the buff `chill`, which the `chill` resist (at least 1) always resists: RESIST shows.
+            string[] lines = Lines("Guardian");
+            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, lines.Where(l => !l.StartsWith("resisted ") && !l.StartsWith("pop text ")));
+            Assert.Contains("resisted chill", lines);
+            Assert.Contains("pop text resist resist_chill", lines);
         }
 
         [Fact]
@@ -77,6 +81,12 @@ namespace Game.Tests.Start
                 m_stop = e.m_NodeType == NodeType.DUNGEON ? "Dungeon " + ++m_dungeons : e.m_NodeType.GetName();
                 m_battle = null;
                 m_held = null;
+            });
+            // An effect resisted at a stop (the guardian's pinch's buff), and the pop text it shows.
+            EventManager.AddListener<Assets.Code.Actor.Events.EventActorResist>(e => Note("resisted " + e.m_ResistId));
+            EventManager.AddListener<Assets.Code.UI.Events.EventPopTextSpawned>(e =>
+            {
+                if (e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.RESIST || e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.IMMUNE) Note("pop text " + e.m_EffectDisplayType.GetName() + " " + e.m_Id);
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
