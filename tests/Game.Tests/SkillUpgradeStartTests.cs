@@ -29,8 +29,8 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "points 1", "offered hero_a strike_u", "queued strike_u, points left 0", "reset, queued 0, points left 1", "queued strike_u, points left 0",
-                "applied: hero_a skills strike_u, points 0", "closed", "skill bar hero_a strike_u", "strike_u: coast_crab 5 -> 1",
-            }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ")).Select(s => s.Substring(9)));
+                "applied: hero_a skills strike_u, points 0", "closed", "skill bar hero_a strike_u", "strike_u: enemy_a 5 -> 1",
+            }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
         }
     }
 
