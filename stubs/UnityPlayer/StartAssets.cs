@@ -3136,17 +3136,23 @@ namespace UnityPlayer
                 go.SetActive(false);
                 var track = go.AddComponent<AltarGeneralObjectBhv>();
                 Objects(track, "m_dataContextBhv", "m_upgradeButton", "m_iconDirector", "m_iconClickAsset", "m_iconHoldAsset");
-                GameObject bar = Child(go, "Progress");
-                bar.AddComponent<RectTransform>();
-                Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
-                Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
-                Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+                TrackProgress(go, track);
                 Loaded(go);
             });
             Set(screen, "m_statObjectPool", rows);
             var tracks = ScriptableObject.CreateInstance<Assets.Code.Data.StringValues>();
             Set(tracks, "m_values", new List<string> { "stagecoach" });
             Set(screen, "m_upgradeTrackValues", tracks);
+        }
+
+        // An altar track entry's progress bar and its hold and complete vfx pools.
+        private static void TrackProgress(GameObject go, MonoBehaviour track)
+        {
+            GameObject bar = Child(go, "Progress");
+            bar.AddComponent<RectTransform>();
+            Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
+            Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
+            Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
         }
 
         // The classes sub-screen (issue 48): a pool of class entries (each with its portrait's pointer, whose click spends a candle
@@ -3164,11 +3170,7 @@ namespace UnityPlayer
                 foreach (string pointerEvent in new[] { "m_pointerDownEvent", "m_pointerUpEvent", "m_pointerClickEvent", "m_pointerRightClickEvent" }) Set(portrait, pointerEvent, new UnityEngine.Events.UnityEvent());
                 Player.AddPersistentListener((UnityEngine.Events.UnityEvent)Get(portrait, "m_pointerClickEvent"), track.OnIconClick);
                 Set(track, "m_uiPointerBhv", portrait);
-                GameObject bar = Child(go, "Progress");
-                bar.AddComponent<RectTransform>();
-                Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
-                Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
-                Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+                TrackProgress(go, track);
                 Loaded(go);
             });
             Set(screen, "m_classObjectPool", entries);
