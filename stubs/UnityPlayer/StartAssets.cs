@@ -509,8 +509,9 @@ namespace UnityPlayer
                         panel.AddComponent<RectTransform>();
                         Component e = panel.AddComponent(element);
                         Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
-                        Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        panel.AddComponent<TextMeshProUGUI>(); // on the panel itself, found while the panel is still inactive
                         if (e is SkillTooltipCanvasElementBhv skill) SkillTooltipPanel(skill);
+                        foreach (Transform part in panel.GetComponentsInChildren<Transform>(true)) if (!(part is RectTransform)) part.gameObject.AddComponent<RectTransform>(); // the layout refresh reads each part as a UI element
                         Loaded(panel);
                     });
                     Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
@@ -3116,7 +3117,9 @@ namespace UnityPlayer
         private static void SkillTooltipPanel(SkillTooltipCanvasElementBhv panel)
         {
             Parts(panel, "m_skillPositions", "m_skillDistanceObj");
-            Set(panel, "m_skillTargetLabelPool", Pool(Child(panel.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            GameObjectPoolBhv targets = Child(panel.gameObject, "SkillTargetLabels").AddComponent<GameObjectPoolBhv>();
+            targets.prefab = Player.CreatePrefab("SkillTargetLabel", label => { label.AddComponent<RectTransform>(); label.AddComponent<DataContextBhv>(); label.AddComponent<TextMeshProUGUI>(); Loaded(label); });
+            Set(panel, "m_skillTargetLabelPool", targets);
             SkillPositionUiBhv positions = panel.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
             Set(positions, "m_skillPositionMaxIconCount", 4);
             Parts(positions, "m_skillPositionGroups");

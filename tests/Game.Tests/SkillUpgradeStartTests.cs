@@ -30,7 +30,7 @@ namespace Game.Tests.Start
             {
                 "points 1", "offered hero_a strike_u", "queued strike_u, points left 0", "reset, queued 0, points left 1", "queued strike_u, points left 0",
                 "applied: hero_a skills strike_u, points 0", "closed", "skill bar hero_a strike_u", "strike_u: enemy_a 5 -> 1",
-            }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
+            }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ") || s.StartsWith("Exception")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
         }
     }
 
@@ -46,6 +46,9 @@ namespace Game.Tests.Start
         private float m_enemyHp;
 
         private static void Note(string line) => Seen.Add("upgrade: " + line);
+
+        // The exceptions logged at the inn (hovering the upgrade button shows its tooltip).
+        private void Awake() => NoteErrors(() => GameModeMgr.CurrentMode == GameModeType.INN);
 
         private static ActorInstance HeroA => Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().First(a => a.ActorDataId == "hero_a");
 
