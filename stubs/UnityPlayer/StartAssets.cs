@@ -557,6 +557,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                StoreSfx(go);
                 StageCoachScreens(s);
                 CoastScreens(s);
                 InnReplacementScreen(s);
@@ -1843,6 +1844,15 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // The store and hospital sounds, heard for the common UI's whole life: a purchase (one or a whole stack), a partial or full
+        // heal, a disease or quirk treated, a purchase refused for want of funds.
+        private static void StoreSfx(GameObject common)
+        {
+            var sfx = Child(common, "StoreSfx").AddComponent<Assets.Code.Audio.Sfx.StoreSfxBhv>();
+            foreach (string sound in new[] { "purchase", "purchaseStack", "healPartial", "healTotal", "cureDisease", "cureQuirk", "insufficientFunds" })
+                Set(sfx, "m_" + sound + "EventRef", Event("event:/sfx/store/" + sound));
         }
 
         // ---- Quirks (issue 55): the hospital's quirk rows ----

@@ -43,11 +43,12 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "bandages {0}", "bandages {1}" }, Numbered(Notes("Cache")));
         }
 
-        // The store's stock is two draws of forest_supplies; a bandage costs 2 gold: the party's 2 buy one, and the next is refused.
+        // The store's stock is two draws of forest_supplies; a bandage costs 2 gold: the party's 2 buy one, and the next is refused;
+        // the store's sounds heard for each.
         [Fact]
         public void TheRoadStoreSellsAnItemForItsCostAndRefusesOneWhenTheGoldIsShort()
         {
-            Assert.Equal(new[] { "stock bandage, bandage; gold 2, bandages {0}", "bought: gold 0, bandages {1}", "refused, insufficient funds: gold 0, bandages {1}", "done" },
+            Assert.Equal(new[] { "stock bandage, bandage; gold 2, bandages {0}", "bought: gold 0, bandages {1}, heard purchase", "refused, insufficient funds: gold 0, bandages {1}", "done, heard insufficientFunds" },
                 Numbered(Notes("Store")));
         }
 
@@ -156,18 +157,21 @@ namespace Game.Tests.Start
                     Click(items[0].transform);
                     break;
                 case 1:
-                    Seen.Add("Store: bought: " + Purse());
+                    Seen.Add("Store: bought: " + Purse() + Heard("purchase"));
                     Click(items[0].transform);
                     Click(items[0].transform);
                     break;
                 case 2:
                     Click(store.transform.Find("DoneButton"));
-                    Seen.Add("Store: done");
+                    Seen.Add("Store: done" + Heard("insufficientFunds"));
                     break;
             }
         }
 
         private static int Bandages() => RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"));
+
+        // The store's sound, noted while it plays.
+        private static string Heard(string sound) => Assets.Code.Audio.AudioEventUtils.IsEventPlaying("event:/sfx/store/" + sound) ? ", heard " + sound : "";
 
         private static string Purse() => $"gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, bandages {Bandages()}";
 

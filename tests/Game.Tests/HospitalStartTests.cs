@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Code.Actor;
 using Assets.Code.Events;
 using Assets.Code.Game;
@@ -22,12 +23,13 @@ namespace Game.Tests.Start
         [Fact]
         public void TheHospitalStopSellsAFullHealForItsCostAndDrivingGoesOn()
         {
-            string[] seen = StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story")[^9..];
+            string[] all = StartHarness.Run<HospitalPlayer>(frames: 10000, option: "hero story"), seen = all.Where(s => !s.StartsWith("sfx ")).ToArray()[^9..];
             var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
             Assert.True(open.Success, seen[1]);
             int missing = 20 - int.Parse(open.Groups[1].Value);
             Assert.Contains(missing, new[] { 5, 9 });
             AssertHealedAndTreated(seen, missing);
+            Assert.Equal(new[] { "sfx healTotal", "sfx cureQuirk", "sfx cureDisease" }, all.Where(s => s.StartsWith("sfx "))); // the store sounds, each in its turn
         }
 
         // After the heal, the quirks generated at the party's pick (hero_a's rows: one of each tag) are treated for the costs
@@ -47,7 +49,7 @@ namespace Game.Tests.Start
         [Fact]
         public void TheHospitalsPartyBrowserHealsTheSecondHeroBrowsedToByItsKey()
         {
-            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story")[^9..];
+            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story").Where(s => !s.StartsWith("sfx ")).ToArray()[^9..];
             var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
             Assert.True(open.Success, seen[1]);
             AssertHealedAndTreated(seen, 20 - int.Parse(open.Groups[1].Value));
@@ -79,6 +81,7 @@ namespace Game.Tests.Start
     public class HospitalPlayer : HeroStoryPlayer
     {
         private int m_step;
+        private readonly System.Collections.Generic.HashSet<string> m_heard = new System.Collections.Generic.HashSet<string>();
 
         private void Start()
         {
@@ -97,6 +100,8 @@ namespace Game.Tests.Start
         {
             base.Update();
             if (!CommonUiBhv.HasInstance() || !CommonUiBhv.Instance.IsHospitalActive) return;
+            foreach (string sound in new[] { "healTotal", "cureQuirk", "cureDisease" })
+                if (Assets.Code.Audio.AudioEventUtils.IsEventPlaying("event:/sfx/store/" + sound) && m_heard.Add(sound)) Seen.Add("sfx " + sound);
             UiScreenBhv screen = CommonUiBhv.Instance.GetActiveHospitalInstance();
             if (screen.IsAnimating) return;
             Transform hospital = screen.transform;
