@@ -93,6 +93,7 @@ namespace UnityPlayer
             RegisterRoads();
             RegisterCombat();
             RegisterResistEnemy();
+            RegisterSummonedEnemy();
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
@@ -1082,6 +1083,21 @@ namespace UnityPlayer
             StandInCatalog.Register("Assets/Resources/Actors/coast_crab.asset", enemy, BaseGameLabel);
         }
 
+        // The actor Coast's warlord battle summons (its data in Excel/coast_summon.Group.csv): its actor resource with a blank art
+        // prefab and its one skill, `lash`, which always crits (a crit's stress trigger stresses its target hero).
+        private static void RegisterSummonedEnemy()
+        {
+            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "lash");
+            Set(skill, "m_ZoomIn", false); // presented in line
+            StandInCatalog.Register("Assets/Resources/Skills/lash.asset", skill, BaseGameLabel);
+            const string art = "Actors/coast_kraken_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("coast_kraken_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_kraken");
+            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+            enemy.m_StartingCombatSkills.Add(skill);
+            StandInCatalog.Register("Assets/Resources/Actors/coast_kraken.asset", enemy, BaseGameLabel);
+        }
+
         // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
         // arena), in the combat category with the arenas.
         private static void CombatSceneData(SceneCategorizationData categories, SceneDependancyData dependencies)
@@ -1454,6 +1470,7 @@ namespace UnityPlayer
             {
                 PopTextInstanceBhv text = Player.CreatePrefab("PopText", p => { p.AddComponent<PopTextInstanceBhv>(); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
                 foreach (string prefab in new[] { "m_DefaultPrefab", "m_DefaultDotPrefab", "m_DefaultResistPrefab", "m_DefaultImmunePrefab" }) Set(s, prefab, text);
+                StressPopTexts(s);
                 Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
@@ -1470,6 +1487,19 @@ namespace UnityPlayer
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
+        }
+
+        // The stress pop texts' prefab (its first child the part shown only while the story screen is), the static prefab of the
+        // stress damage and heal types.
+        private static void StressPopTexts(PopTextManager s)
+        {
+            PopTextInstanceBhv stress = Player.CreatePrefab("PopTextStress", p => { p.AddComponent<PopTextInstanceBhv>(); Child(p, "Comic"); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
+            var prefabs = (PopTextInstanceBhv[])Get(s, "m_StaticTypePrefabs");
+            for (int i = 0; i < prefabs.Length; i++)
+            {
+                EffectDisplayType type = EffectDisplayType.GetFilteredTypeFromIndex(EffectDisplayType.FILTER_PREDICATE_IS_STATIC, i);
+                if (type == EffectDisplayType.STRESS_DAMAGE || type == EffectDisplayType.STRESS_HEAL) prefabs[i] = stress;
+            }
         }
 
         // The scene manager's data: the main menu loads with MainScene (the map the run drives on, whose mode takes over from

@@ -20,6 +20,7 @@ namespace Game.Tests.Start
     /// the stop's screen is entered, its battle (the stop's table, or the den's story choice) is fought and won, the results
     /// hand out the stop's loot table and DRIVING returns. The first dungeon's confirmation to go deeper is declined (its
     /// results follow, the party stays outside), the second's accepted (its deeper battle is fought, then the results).
+    /// The warlord's battle summons an actor whose crits stress the hero they hit (a stress trigger).
     /// One run serves the four tests; each checks its stop's lines.
     /// </summary>
     public class CoastBattlesStartTests
@@ -50,9 +51,13 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void TheWarlordsBattleIsWonAndItsLootTaken()
+        public void TheWarlordsBattleSummonsAKrakenWhoseCritsStressTriggerStressesAHeroAndIsWonItsLootTaken()
         {
-            Assert.Equal(new[] { "entered", "battle coast_warlord", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, Lines("Warlord"));
+            // Its configuration summons the kraken beside its enemy; the kraken's lash always crits, and the crit's stress trigger
+            // stresses the hero it hits.
+            string[] lines = Lines("Warlord");
+            Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ")));
+            Assert.Contains(lines, l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$"));
         }
     }
 
@@ -87,6 +92,12 @@ namespace Game.Tests.Start
             EventManager.AddListener<Assets.Code.UI.Events.EventPopTextSpawned>(e =>
             {
                 if (e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.RESIST || e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.IMMUNE) Note("pop text " + e.m_EffectDisplayType.GetName() + " " + e.m_Id);
+            });
+            // An actor summoned at a stop (the warlord's battle's kraken), and the stress a hero takes (the kraken's crit's trigger).
+            EventManager.AddListener<Assets.Code.Actor.Events.EventSummonProcessed>(e => Note("summoned: enemies " + string.Join(", ", Team(1).Select(a => a.ActorDataId))));
+            EventManager.AddListener<Assets.Code.Combat.Events.EventStressDamage>(e =>
+            {
+                if (e.m_TeamIndex == 0) Note($"stress +{e.m_StressDamageAmount} from {e.m_SourceType.GetName()} on {Assets.Code.Actor.LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_ActorGuid).ActorDataId}");
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
