@@ -1557,6 +1557,29 @@ namespace UnityPlayer
             DoomMeter((Component)Get(ui, "m_doomMeterWidget"));
             Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
             Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+            HeroGoals(ui);
+        }
+
+        // ---- Heroes' run goals (issue 56) ----
+
+        // The region panel's hero goals: one entry a party place (its goal text, candle score and completed checkmark; blank art),
+        // the completed goal's toast (its portrait's data context) and the minimap's inkfire the panel hides.
+        private static void HeroGoals(Assets.Code.Game.GameUIBhv ui)
+        {
+            GameObject panel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
+            var goals = new List<GameObject>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject entry = Child(panel, "HeroGoal" + i);
+                var goal = entry.AddComponent<Assets.Code.UI.BiomePanelHeroGoalBhv>();
+                Set(goal, "m_dataContextBhv", entry.AddComponent<DataContextBhv>());
+                Objects(goal, "m_completedCheckmarkObj", "m_goalText");
+                entry.SetActive(false);
+                goals.Add(entry);
+            }
+            Set(ui, "m_heroObjectiveObjects", goals);
+            ((Component)Get(ui, "m_objectiveCompleteToast")).gameObject.AddComponent<DataContextBhv>();
+            if (Get(ui, "m_minmapInkfire") == null) Objects(ui, "m_minmapInkfire");
         }
 
         // Scene objects for the named serialized fields: a child holding the field's component (a blank object for a GameObject or

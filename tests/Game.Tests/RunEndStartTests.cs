@@ -24,7 +24,9 @@ namespace Game.Tests.Start
     /// A run to its end through the start: the first inn's Farm, its stops and its inn, whose only choice (the run's one typical
     /// region done) is the boss's end region; embarked on, its mountain stop starts the boss's battle. Won, the run ends as a
     /// victory (its log, its score's victory lines, its candles on the profile) and the next run starts at the game results stop,
-    /// whose screen shows it; lost, the run ends with the party dead and the next run's results show that.
+    /// whose screen shows it; lost, the run ends with the party dead and the next run's results show that. The boss rolls hero_a
+    /// its run goal (run_goals.Group.csv: reach the mountain stop), which the driving HUD's region panel shows; met at the
+    /// mountain stop, it is in the run's log, adds its score (run_goals_class) to the run's end and is counted on the profile.
     /// </summary>
     public class RunEndStartTests
     {
@@ -35,17 +37,19 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "next region MountainBrain", "mode EMBARK", "reached Gate", "mode DRIVING", "driving in MountainBrain", "title shown, driving HUD False", "title ended, driving HUD True",
+                "region panel: hero_a Reach the mountain (0/1), 5 candles",
                 "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
-                "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
-                "game over victory, run log inn, inn_bonus, then boss_kill", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
-                "RunEnded victory, candles 40: first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
+                "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "run goal reach_mountain met by hero_a, 5", "mode COMBAT", "boss_a_actor fought",
+                "game over victory, run log inn, inn_bonus, then run_goal, boss_kill", "mode DRIVING",
+                "results victory: run_goals_class 5, first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 45", "profile run goals: reach_mountain 1",
+                "RunEnded victory, candles 45: run_goals_class 5, first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
         [Fact]
         public void ARunLostAtTheBossEndsWithThePartyDead()
         {
-            Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead: inn_bonus 10" },
+            Assert.Equal(new[] { "boss_a_actor fought", "game over party_dead", "mode DRIVING", "results party_dead: run_goals_class 5, inn_bonus 10" },
                 StartHarness.Run<RunEndPlayer>(frames: 24000, option: "lost")[^4..]);
         }
     }
@@ -61,7 +65,7 @@ namespace Game.Tests.Start
         private StoryChoiceButtonBhv m_storyHeld;
         private string m_chooser;
         private System.Collections.Generic.Dictionary<string, float> m_before;
-        private int m_summaryStep;
+        private int m_summaryStep, m_panelStep;
 
         protected override bool NextRegion => true;
         protected override bool DrivesOn => true;
@@ -78,7 +82,14 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventGameOver>(evt => Seen.Add("game over " + evt.m_score.GetGameOverReason().GetName() + (evt.m_score.GetIsVictory()
                 ? $", run log {Log(-1)}, then {Log(null)}" : "")));
             EventManager.AddListener<EventReachedNode>(evt => { if (InEndRegion) Seen.Add("reached " + evt.m_NodeType.GetName()); });
-            EventManager.AddListener<Assets.Code.Map.Events.EventBiomeTitleStateChanged>(evt => { if (InEndRegion) Seen.Add("title " + (evt.m_isDisplaying ? "shown" : "ended") + ", driving HUD " + GameUIBhv.Instance.IsDrivingUIActive); });
+            EventManager.AddListener<Assets.Code.Map.Events.EventBiomeTitleStateChanged>(evt =>
+            {
+                if (!InEndRegion) return;
+                Seen.Add("title " + (evt.m_isDisplaying ? "shown" : "ended") + ", driving HUD " + GameUIBhv.Instance.IsDrivingUIActive);
+                if (!evt.m_isDisplaying && m_panelStep == 0) m_panelStep = 1;
+            });
+            EventManager.AddListener<Assets.Code.Run.Events.EventRunGoalCompleted>(evt => Seen.Add($"run goal {evt.m_RunGoalId} met by " +
+                Assets.Code.Library.Library<uint, Assets.Code.Actor.ActorInstance>.Instance.GetLibraryElement(evt.m_ActorGuid).ActorDataId + ", " + evt.m_Score));
             EventManager.AddListener<EventExecuteNodeCompleted>(evt =>
             {
                 if (!InEndRegion || !evt.m_NodeType.GetName().StartsWith("StoryCultistMountain")) return;
@@ -95,9 +106,28 @@ namespace Game.Tests.Start
 
         private static System.Collections.Generic.Dictionary<string, float> Party() => CampaignBhv.Instance.Roster.GetPartyActors().ToDictionary(h => h.ActorDataId, h => h.HpRounded);
 
+        // The region panel (B) opened once the end region's title has ended: each hero's goal it shows (its hero, text and candle
+        // score) noted, then closed.
+        private void RegionPanel()
+        {
+            switch (m_panelStep++)
+            {
+                case 1: Key(UnityEngine.InputSystem.Key.B, true); break;
+                case 2: Key(UnityEngine.InputSystem.Key.B, false); break;
+                case 3:
+                    if (!GameUIBhv.Instance.IsBiomePanelActive) { m_panelStep = 1; break; }
+                    Seen.Add("region panel: " + string.Join(", ", FindObjectsOfType<BiomePanelHeroGoalBhv>().Select(g => g.GetComponent<DataContextBhv>())
+                        .Select(d => $"{CampaignBhv.Instance.Roster.GetPartyActors()[d.name[^1] - '0'].ActorDataId} {d.GetStringValue("actor_goal")}, {d.GetStringValue("candle_score")} candles")));
+                    Key(UnityEngine.InputSystem.Key.B, true);
+                    break;
+                case 4: Key(UnityEngine.InputSystem.Key.B, false); break;
+            }
+        }
+
         protected override void Update()
         {
             base.Update();
+            if (m_panelStep > 0 && m_panelStep < 5) RegionPanel();
             if (m_summaryStep > 0 && !CommonUiBhv.Instance.IsGameResultsActive) ProfileSummary();
             // The encounter's tutorial, shown a second into a story's choice (it pauses the game): closed.
             if (CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsTutorialArchiveDisplaying && GameModeMgr.CurrentMode == GameModeType.DRIVING)
@@ -137,6 +167,7 @@ namespace Game.Tests.Start
             Seen.Add($"results {score.GetGameOverReason().GetName()}: " + string.Join(", ", FindObjectOfType<GameOverScreenWidgetBhv>().GetComponentsInChildren<GameOverScoreLabelBhv>()
                 .Select(l => l.GetComponentInChildren<DataContextBhv>()).Select(d => System.Text.RegularExpressions.Regex.Replace(d.GetStringValue("score_reason"), "<[^>]*>|results_scoring_", "") + " " + d.GetStringValue("score_value")).Where(line => !line.EndsWith(" 0"))));
             if (score.GetIsVictory()) Seen.Add("candles " + ProfileBhv.Instance.GetCurrentProfile().ProfileValues.GetValue(ProfileValueType.CANDLES));
+            if (score.GetIsVictory()) Seen.Add("profile run goals: reach_mountain " + PlayerCollectionMgr.Instance.SaveInstance.GetRunGoalCompletedCount("reach_mountain"));
             if (!score.GetIsVictory()) { Application.Quit(); return; }
             // A won run's end in the PlayFab stand-in's log (its RunEnded event's score lines and reason) and its achievement on Steam.
             var data = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadLines(System.IO.Path.Combine(Application.persistentDataPath, "PlayFabLocal", "events.log"))
