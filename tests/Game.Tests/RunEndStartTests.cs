@@ -40,7 +40,7 @@ namespace Game.Tests.Start
                 "region panel: hero_a Reach the mountain (0/1), 5 candles",
                 "reached StoryCultistMountain01", "story screen open", "StoryCultistMountain01: chooser -2", "reached Bridge",
                 "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "run goal reach_mountain met by hero_a, 5", "mode COMBAT", "boss_a_actor fought",
-                "game over victory, run log inn, inn_bonus, then run_goal, boss_kill", "mode DRIVING",
+                "game over victory, run log inn, inn_bonus, then boss_kill, run_goal", "mode DRIVING",
                 "results victory: run_goals_class 5, first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 45", "profile run goals: reach_mountain 1",
                 "RunEnded victory, candles 45: run_goals_class 5, first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
