@@ -2792,6 +2792,7 @@ namespace UnityPlayer
             foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
                 Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));
             SheetQuirks(stats);
+            ((GameObjectPoolBhv)Get(stats, "m_memoryPool")).prefab = RewardItem("SheetMemory"); // a memory the hero carries
         }
 
         // An item container's slots: a slot a pooled item of the container's kind, blank art.
@@ -3045,6 +3046,8 @@ namespace UnityPlayer
             StandInCatalog.RegisterScene("hero_story_intro");
             Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
             InnStoreItem("bandage");
+            InnStoreItem("boss_memory"); // the memory the altar sells (Excel/memory.Group.csv)
+            StandInCatalog.Register("Items/Backgrounds/memory.prefab", ItemBackground("memory"));
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
         }
 
@@ -3104,6 +3107,7 @@ namespace UnityPlayer
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades, SubScreen<Assets.Code.UI.Screens.AltarClassSubScreenBhv>("Classes", ClassesScreen) });
+            ((List<GameObject>)Get(collection, "m_SubScreenPrefabs")).AddRange(new[] { SubScreen<AltarCollectionSubscreenBhv>("Collection", CollectionScreen), SubScreen<Assets.Code.UI.Screens.AltarMemorySubScreenBhv>("Memories", MemoriesScreen) });
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
@@ -3175,6 +3179,94 @@ namespace UnityPlayer
             });
             Set(screen, "m_classObjectPool", entries);
             Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
+        }
+
+        // The collection sub-screen (issue 48): the items collected or unlocked, a reward item each (with its notification icon) in
+        // its scroll, and its filter tabs (currencies, the default; rest items), each clicked or stepped to with the tab keys.
+        private static void CollectionScreen(AltarCollectionSubscreenBhv screen)
+        {
+            GameObject filters = Child(screen.gameObject, "Filters");
+            InventoryFilter<CollectionInventoryFilterBhv>(filters, "Currency", Assets.Code.Item.ItemType.CURRENCY);
+            InventoryFilter<CollectionInventoryFilterBhv>(filters, "Rest", Assets.Code.Item.ItemType.REST);
+            InventoryFilterBhv[] tabs = filters.GetComponentsInChildren<InventoryFilterBhv>(true);
+            foreach (InventoryFilterBhv tab in tabs) Set(tab, "collectionSubscreenBhv", screen);
+            Set(screen, "m_filters", tabs);
+            Set(screen, "m_defaultFilter", tabs[0]);
+            Parts(screen, "m_itemScroll");
+            GameObjectPoolBhv items = Child(((Component)Get(screen, "m_itemScroll")).gameObject, "Items").AddComponent<GameObjectPoolBhv>();
+            items.gameObject.AddComponent<RectTransform>();
+            items.gameObject.AddComponent<ContentSizeFitter>();
+            items.prefab = RewardItem("CollectionItem");
+            Set(screen, "m_itemPool", items);
+            Set(screen, "m_itemContainer", items.transform);
+        }
+
+        // An item shown as it is, not taken (the collection's, the sheet's memories): its tooltip, background, border, icon, quantity,
+        // notification icon and hover overlay; blank art.
+        private static GameObject RewardItem(string name) => Player.CreatePrefab(name, item =>
+        {
+            item.SetActive(false);
+            item.AddComponent<RectTransform>();
+            item.AddComponent<DataContextBhv>();
+            Parts(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_itemTooltipBhv", "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_qtyObj", "m_notificationIcon", "m_hoverOverlay");
+            Loaded(item);
+        });
+
+        // The memories sub-screen (issue 48): the memory track (its milestones bought by holding them), a row a hero who survived a
+        // boss (its portrait, right-clicked for the sheet, and a slot a memory slot, clicked to choose), the panel listing the altar's
+        // memories for sale (each clicked to buy it for the slot), the memory button's timelines; blank art.
+        private static void MemoriesScreen(Assets.Code.UI.Screens.AltarMemorySubScreenBhv screen)
+        {
+            Objects(screen, "m_memoryButtonDirector", "m_hoverAsset", "m_clickAsset", "m_noMemoriedActorsObj");
+            GameObject trackObj = Child(screen.gameObject, "MemoryTrack");
+            trackObj.AddComponent<RectTransform>();
+            var track = trackObj.AddComponent<AltarProgressTrackBaseBhv>();
+            Objects(track, "m_dataContextBhv", "m_upgradeButton");
+            TrackProgress(trackObj, track);
+            Set(screen, "m_memoryProgressTrack", track);
+            GameObject panelObj = Child(screen.gameObject, "SelectionPanel");
+            panelObj.AddComponent<RectTransform>();
+            var panel = panelObj.AddComponent<AltarMemorySelectionPanelBhv>();
+            Objects(panel, "m_dataContextBhv", "m_scrollObj", "m_scrollContainer");
+            ((GameObject)Get(panel, "m_scrollObj")).AddComponent<ScrollRect>();
+            Set(panel, "m_activeObjects", new List<GameObject> { Child(panelObj, "Frame") });
+            GameObjectPoolBhv offers = Child(panelObj, "Memories").AddComponent<GameObjectPoolBhv>();
+            offers.gameObject.AddComponent<RectTransform>();
+            offers.prefab = Player.CreatePrefab("SelectMemory", go =>
+            {
+                go.SetActive(false);
+                go.AddComponent<RectTransform>();
+                go.AddComponent<ItemTooltipBhv>();
+                var offer = go.AddComponent<AltarSelectMemoryBhv>();
+                Objects(offer, "m_itemIcon", "m_dataContextBhv", "m_hoverImage");
+                Set(offer, "m_itemTooltip", go.GetComponent<ItemTooltipBhv>());
+                Player.AddPersistentListener(go.AddComponent<Button>().onClick, offer.SelectMemory);
+                Loaded(go);
+            });
+            Set(panel, "m_selectMemoryPool", offers);
+            Set(screen, "m_selectionPanel", panel);
+            GameObjectPoolBhv rows = Child(screen.gameObject, "Heroes").AddComponent<GameObjectPoolBhv>();
+            rows.prefab = Player.CreatePrefab("MemoryHero", go =>
+            {
+                go.SetActive(false);
+                go.AddComponent<RectTransform>();
+                var row = go.AddComponent<AltarMemoryActorBhv>();
+                Objects(row, "m_dataContextBhv", "m_memoryContainer");
+                var portrait = Child(go, "Portrait").AddComponent<Assets.Code.ui.UIPointerDownBhv>();
+                foreach (string pointerEvent in new[] { "m_pointerDownEvent", "m_pointerUpEvent", "m_pointerClickEvent", "m_pointerRightClickEvent" }) Set(portrait, pointerEvent, new UnityEngine.Events.UnityEvent());
+                Player.AddPersistentListener((UnityEngine.Events.UnityEvent)Get(portrait, "m_pointerRightClickEvent"), row.OnActorIconRightClick);
+                GameObject slot = Child(go, "MemorySlot");
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var memory = slot.AddComponent<AltarMemoryBhv>();
+                Objects(memory, "m_dataContextBhv", "m_director", "m_hoverAsset", "m_clickAsset", "m_lockedTooltipBhv");
+                Set(memory, "m_tooltipBhv", slot.GetComponent<ItemTooltipBhv>());
+                Set(memory, "m_bossSprites", new List<Sprite> { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) });
+                Player.AddPersistentListener(slot.AddComponent<Button>().onClick, memory.OnClick);
+                Set(row, "m_memoryObject", slot);
+                Loaded(go);
+            });
+            Set(screen, "m_actorMemoryPool", rows);
         }
 
         // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets

@@ -79,13 +79,15 @@ namespace Game.Tests.Start
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
-        // the classes tab the first class's unlock (its track named after the class), and hero select follows, where the path
-        // that unlock gives is listed among the class's paths.
+        // the classes tab the first class's unlock (its track named after the class); the collection tab shows the items collected
+        // so far by its default filter (currencies: the ambush's gold) and, a tab key on, by the next (rest items: the bandage); and
+        // hero select follows, where the path the class's unlock gives is listed among the class's paths.
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
-            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8", "mode HERO_SELECT",
-                "hero select paths hero_a, hero_a_path" }, StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^6..]);
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8",
+                "collection currency: gold", "collection rest: bandage", "mode HERO_SELECT", "hero select paths hero_a, hero_a_path" },
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^8..]);
         }
     }
 
@@ -93,8 +95,9 @@ namespace Game.Tests.Start
     // at the inn it closes the region's results, then as the option says: notes the bonus, gold and save ("inn"), waits for the
     // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
     // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
-    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, embarks and
-    // confirms leaving with candles left over; at the next hero select it notes the shown hero's paths.
+    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, notes the collection
+    // tab's items by two filters, embarks and confirms leaving with candles left over; at the next hero select it notes the shown
+    // hero's paths.
     public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
@@ -270,6 +273,32 @@ namespace Game.Tests.Start
             }
         }
 
+        // The altar's later sub-screens, one step a frame, true once done: the collection's.
+        protected virtual bool AltarSubScreens() => Collection();
+
+        // An altar sub-screen's tab (by its label, the screen's name).
+        protected static Transform AltarTab(string screen) => FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").Cast<Transform>()
+            .First(b => b.Find("Label").GetComponent<TMPro.TextMeshProUGUI>().text == Assets.Code.Locale.Localization.Instance.GetString("sub_screen_" + screen)).Find("Button");
+
+        // The collection tab: the items it shows (each item's icon, named after the item) by its default filter (currencies),
+        // then by the next (the NextTab key), then closed.
+        private int m_collectionStep;
+
+        private bool Collection()
+        {
+            var collection = FindObjectOfType<AltarCollectionSubscreenBhv>();
+            string Shown() => string.Join(", ", collection.GetComponentsInChildren<UninteractableRewardItemBhv>().Select(i => i.transform.Find("itemIcon").GetComponent<UnityEngine.UI.Image>().sprite?.name));
+            switch (m_collectionStep++)
+            {
+                case 0: Click(AltarTab("collection")); m_wait = 10; break;
+                case 1: Seen.Add("collection currency: " + Shown()); Key(UnityEngine.InputSystem.Key.E, true); break;
+                case 2: Key(UnityEngine.InputSystem.Key.E, false); m_wait = 10; break;
+                case 3: Seen.Add("collection rest: " + Shown()); Click(collection.transform.Find("CloseButton")); break;
+                default: return collection == null;
+            }
+            return false;
+        }
+
         private static string Hero(ActorInstance hero) => $"{hero.ActorDataId} max health {hero.HpMax}";
 
         private void Altar()
@@ -314,7 +343,7 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
                 case 6:
-                    if (FindObjectOfType<AltarClassSubScreenBhv>() != null) return;
+                    if (FindObjectOfType<AltarClassSubScreenBhv>() != null || !AltarSubScreens()) return;
                     Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
                     m_altarStep++;
                     break;
