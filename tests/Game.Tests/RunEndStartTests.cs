@@ -9,6 +9,7 @@ using Assets.Code.Profile;
 using Assets.Code.Run;
 using Assets.Code.Run.Queries;
 using Assets.Code.UI;
+using Assets.Code.UI.HeroSelect;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Story;
@@ -24,7 +25,8 @@ namespace Game.Tests.Start
     /// A run to its end through the start: the first inn's Farm, its stops and its inn, whose only choice (the run's one typical
     /// region done) is the boss's end region; embarked on, its mountain stop starts the boss's battle. Won, the run ends as a
     /// victory (its log, its score's victory lines, its candles on the profile) and the next run starts at the game results stop,
-    /// whose screen shows it; lost, the run ends with the party dead and the next run's results show that.
+    /// whose screen shows it, then reaches the Altar of Hope, where a memory is bought and placed on a hero who survived the boss
+    /// (the sheet and hero select's card show it); lost, the run ends with the party dead and the next run's results show that.
     /// </summary>
     public class RunEndStartTests
     {
@@ -39,6 +41,9 @@ namespace Game.Tests.Start
                 "reached StoryCultistMountain02", "story screen open", "StoryCultistMountain02: party -1", "reached Mountain", "mode COMBAT", "boss_a_actor fought",
                 "game over victory, run log inn, inn_bonus, then boss_kill", "mode DRIVING", "results victory: first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 40",
                 "RunEnded victory, candles 40: first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
+                "mode ALTAR_OF_HOPE", "candles 40", "unlocked sturdy_wheels, candles 39", "unlocked hero_a_path, candles 38", "collection currency: gold", "collection rest: bandage",
+                "memory heroes 4", "unlocked memory_pack, candles 37, the altar sells boss_memory", "memory boss_memory placed on hero_a, candles 35", "sheet of hero_a, memories boss_memory",
+                "mode HERO_SELECT", "hero select card of hero_a: memory shown True", "hero select paths hero_a, hero_a_path",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
 
@@ -52,8 +57,9 @@ namespace Game.Tests.Start
 
     // The hero story's player driving on through Farm (the hospital closed unused) and its inn to the boss's end region: at the
     // boss it strikes ("won") or passes ("lost") each hero's turn; it notes the game over and the run's log while the battle
-    // ends, then the game results screen of the next run, and quits there (after a won run, once it has noted the RunEnded event,
-    // the achievement on Steam and, through the pause menu, the profile summary's achievements).
+    // ends, then the game results screen of the next run, and quits there after a lost run; after a won run it notes the RunEnded
+    // event, the achievement on Steam and, through the pause menu, the profile summary's achievements, closes them, drives on to
+    // the altar (its tabs as the inn's player takes them, then the memories) and quits at hero select.
     public class RunEndPlayer : HeroStoryPlayer
     {
         private readonly string m_goal = Option;
@@ -61,7 +67,7 @@ namespace Game.Tests.Start
         private StoryChoiceButtonBhv m_storyHeld;
         private string m_chooser;
         private System.Collections.Generic.Dictionary<string, float> m_before;
-        private int m_summaryStep;
+        private int m_summaryStep, m_summaryWait;
 
         protected override bool NextRegion => true;
         protected override bool DrivesOn => true;
@@ -98,7 +104,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (m_summaryStep > 0 && !CommonUiBhv.Instance.IsGameResultsActive) ProfileSummary();
+            if (m_summaryStep > 0 && !CommonUiBhv.Instance.IsGameResultsActive && m_summaryWait-- <= 0) ProfileSummary();
             // The encounter's tutorial, shown a second into a story's choice (it pauses the game): closed.
             if (CommonUiBhv.HasInstance() && CommonUiBhv.Instance.IsTutorialArchiveDisplaying && GameModeMgr.CurrentMode == GameModeType.DRIVING)
                 Click(FindObjectOfType<TutorialArchiveWidgetBhv>().transform.Find("CloseButton"));
@@ -147,7 +153,7 @@ namespace Game.Tests.Start
         }
 
         // After a won run's results: Escape opens the pause menu, whose profile button opens the profile summary; its achievements
-        // (title and icon) are noted, then the game quits.
+        // (title and icon) are noted, then both are closed.
         private void ProfileSummary()
         {
             switch (m_summaryStep++)
@@ -159,14 +165,80 @@ namespace Game.Tests.Start
                     if (pause == null) { m_summaryStep = 1; break; }
                     Click(pause.transform.Find("ProfileButton"));
                     break;
-                default:
+                case 3:
                     var summary = FindObjectOfType<ProfileSummaryWidgetBhv>();
-                    if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) break;
+                    if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) { m_summaryStep = 3; break; }
                     Seen.Add("profile summary: " + string.Join(", ", summary.transform.Find("AchievementPool").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<DataContextBhv>())
                         .Select(d => d.GetStringValue("achievement_title") + ", icon " + d.GetSpriteValue("achievement_icon").name)));
-                    Application.Quit();
+                    m_summaryStep = 10;
+                    break;
+                // Escape pressed and let go until the summary and the pause menu are closed: the player drives on to the altar.
+                case 10: Key(UnityEngine.InputSystem.Key.Escape, true); break;
+                case 11: Key(UnityEngine.InputSystem.Key.Escape, false); m_summaryWait = 30; break;
+                case 12:
+                    bool open = FindObjectOfType<ProfileSummaryWidgetBhv>() != null || ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0;
+                    m_summaryStep = open ? 10 : 0;
                     break;
             }
+        }
+
+        // The altar after the won run: the collection, then the memories tab (issue 48): the memory track's milestone held until
+        // bought (the altar's store gets the memory its loot table gives), the first hero's memory slot clicked (the heroes listed
+        // are the boss's survivors) and the memory the panel offers clicked, bought for candles and placed on the hero; the hero's
+        // portrait right-clicked opens the sheet, which shows the memory; the sheet's key closes it, then the tab is closed.
+        private int m_memoryStep;
+        private Assets.Code.Actor.ActorInstance m_remembered;
+
+        protected override bool AltarSubScreens() => base.AltarSubScreens() && Memories();
+
+        private bool Memories()
+        {
+            var screen = FindObjectOfType<AltarMemorySubScreenBhv>();
+            ProfileInstance profile = ProfileBhv.Instance.GetCurrentProfile();
+            switch (m_memoryStep++)
+            {
+                case 0: Click(AltarTab("memories")); m_wait = 10; break;
+                case 1:
+                    Seen.Add("memory heroes " + screen.GetComponentsInChildren<AltarMemoryActorBhv>().Length);
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<ProgressTrackMilestoneBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                    break;
+                case 2:
+                    if (!profile.GetIsUnlocked("memory_pack")) { m_memoryStep--; break; }
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<ProgressTrackMilestoneBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                    Seen.Add($"unlocked memory_pack, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}, the altar sells " +
+                        string.Join(", ", Assets.Code.AltarOfHope.AltarOfHopeBhv.Instance.GetMemoryStoreInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id)));
+                    Click(screen.GetComponentInChildren<AltarMemoryBhv>().transform);
+                    m_wait = 5;
+                    break;
+                case 3: Click(screen.GetComponentInChildren<AltarSelectMemoryBhv>().transform); break;
+                case 4:
+                    m_remembered = Assets.Code.Library.Library<uint, Assets.Code.Actor.ActorInstance>.Instance.GetLibraryElements(a => a.GetMemoryInventory().GetNumberOfFilledSlots() > 0).Single();
+                    Seen.Add($"memory {m_remembered.GetMemoryInventory().GetValidItems().Single().GetItemDefinition().m_id} placed on {m_remembered.ActorDataId}, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}");
+                    // The first hero's row, whose slot was clicked: its portrait right-clicked.
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<AltarMemoryActorBhv>().transform.Find("Portrait").gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+                    m_wait = 20;
+                    break;
+                case 5:
+                    Seen.Add($"sheet of {Assets.Code.Library.Library<uint, Assets.Code.Actor.ActorInstance>.Instance.GetLibraryElement(CommonUiBhv.Instance.ActiveCharacterSheetActorGuid.Value).ActorDataId}, memories " +
+                        string.Join(", ", FindObjectOfType<CharacterSheetStatsUiBhv>().transform.Find("memoryPool").GetComponentsInChildren<Assets.Code.UI.Items.UninteractableRewardItemBhv>().Select(i => i.transform.Find("itemIcon").GetComponent<UnityEngine.UI.Image>().sprite?.name)));
+                    Key(UnityEngine.InputSystem.Key.C, true);
+                    break;
+                case 6: Key(UnityEngine.InputSystem.Key.C, false); m_wait = 20; break;
+                case 7: Click(screen.transform.Find("CloseButton")); break;
+                default: return screen == null;
+            }
+            return false;
+        }
+
+        // The next run's hero select: the remembered hero's card shows its memory.
+        protected override void HeroSelect()
+        {
+            if (m_remembered != null && FindObjectsOfType<HeroSelectActorUIBhv>().FirstOrDefault(e => e.ActorInstance == m_remembered) is HeroSelectActorUIBhv card)
+            {
+                Seen.Add($"hero select card of {m_remembered.ActorDataId}: memory shown {card.transform.Find("memoriedObject").gameObject.activeSelf}");
+                m_remembered = null;
+            }
+            base.HeroSelect();
         }
     }
 }
