@@ -9,6 +9,7 @@ namespace UnityEngine.InputSystem
     {
         None, Space, Enter, H, U, Z, LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, Backspace, F8, Tab, W, A, S, D, UpArrow,
         B, C, E, F, G, I, M, N, O, P, Q, R, T, V, X, Y, Delete, Comma, Period, LeftBracket, RightBracket, Digit1, Digit2, Digit3, Digit4, Digit5, J, L, K, DownArrow, Backquote, Slash, Backslash, F9, F10,
+        Minus, Equals, Semicolon, Quote,
     }
 
     public class InputDevice : InputControl

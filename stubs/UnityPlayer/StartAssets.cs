@@ -99,6 +99,7 @@ namespace UnityPlayer
             RegisterAchievements();
             RegisterShownItems();
             RegisterRelationships();
+            RegisterCosmetics();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -729,6 +730,8 @@ namespace UnityPlayer
                 ("UIAltModifier", "leftAlt"), ("CombatSkill1", "1"), ("CombatSkill2", "2"), ("CombatSkill3", "3"), ("CombatSkill4", "4"), ("CombatSkill5", "5") })
                 defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
             defaults.AddAction("ResetSkills", InputActionType.Button, "<Keyboard>/z"); // the inn's skill upgrades: the queued upgrades reset
+            foreach (var (action, key) in new[] { ("CycleWeaponSkinLeft", "semicolon"), ("CycleWeaponSkinRight", "quote"), ("CycleActorPaletteLeft", "minus"), ("CycleActorPaletteRight", "equals") })
+                defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key); // hero select's weapon kit and palette cycled
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC, InputSystemBhv.MAP_COMBAT })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
@@ -901,6 +904,7 @@ namespace UnityPlayer
             Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
             ModeAudio(root, (typeof(Assets.Code.Audio.Ambience.HeroSelectAmbienceBhv), "event:/ambience/hero_select"));
             HeroSelectRename(select);
+            HeroSelectCosmetics(select);
             Loaded(root);
             root.SetActive(true);
         }
@@ -3104,6 +3108,7 @@ namespace UnityPlayer
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades, SubScreen<Assets.Code.UI.Screens.AltarClassSubScreenBhv>("Classes", ClassesScreen) });
+            ((List<GameObject>)Get(collection, "m_SubScreenPrefabs")).Add(SubScreen<AltarCosmeticSubScreenBhv>("Cosmetics", CosmeticsScreen));
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
@@ -3175,6 +3180,75 @@ namespace UnityPlayer
             });
             Set(screen, "m_classObjectPool", entries);
             Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
+        }
+
+        // ---- The Altar of Hope's cosmetics (issue 48): hero_a's weapon kit and palette, rolled for candles, cycled at hero select ----
+
+        // hero_a's cosmetics (their unlocks and the table `hero_a_cosmetics` rolling them ship in Excel/altar.Group.csv): its weapon
+        // kit (a blank art prefab, with the material properties a palette sets) and its palette (no material overrides), each on
+        // the hero's actor, under the base game's label.
+        private static void RegisterCosmetics()
+        {
+            string art = "Actors/hero_a_kit_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("hero_a_kit_art", go => { go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>(); go.AddComponent<MaterialPropertyBhv>(); }), art);
+            var kit = Named(ScriptableObject.CreateInstance<ResourceActorWeaponKit>(), "hero_a_kit");
+            Set(kit, "m_PrefabReference", new AssetReferenceGameObject(art));
+            var palette = Named(ScriptableObject.CreateInstance<ResourceActorPalette>(), "hero_a_palette");
+            Set(palette, "m_PaletteShortName", "hero_a_palette");
+            Set(palette, "m_MaterialPropertySettings", ScriptableObject.CreateInstance<MaterialPropertySettings>());
+            foreach (ResourceActorCosmetic cosmetic in new ResourceActorCosmetic[] { kit, palette })
+            {
+                Set(cosmetic, "m_actorReference", new AssetReferenceT<ResourceActor>("Assets/Resources/Actors/hero_a.asset"));
+                StandInCatalog.Register($"Assets/Resources/Cosmetics/{cosmetic.name}.asset", cosmetic, BaseGameLabel);
+            }
+        }
+
+        // The cosmetics sub-screen: the rolled cosmetic's presentation (its first timeline starts the reward's, which starts the
+        // rarity's and pauses until Submit; its name, icon and description; blank art) and hero_a's reward button (its portrait,
+        // cost and progress), held for its click timeline's half second to roll one of the hero's cosmetics.
+        private static void CosmeticsScreen(AltarCosmeticSubScreenBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Objects(screen, "m_dataContextBhv", "m_rarityDirector", "m_itemNameText", "m_itemNameMask", "m_itemNameSheen");
+            foreach (string sprite in new[] { "m_weaponKitSprite", "m_colorPaletteSprite" }) Set(screen, sprite, Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), sprite.Substring(2)));
+            PlayableDirector initial = Director(go, "InitialReward"), reward = Director(go, "Reward");
+            initial.playableAsset = SignalTimeline(initial.gameObject, "InitialReward", (0.1, screen.OnInitialRewardTimelineSignal));
+            reward.playableAsset = SignalTimeline(reward.gameObject, "Reward", (0.1, screen.OnRewardDirectorTimelineSignal), (0.2, screen.OnTimelinePauseSignal), (0.3, reward.Stop));
+            initial.playOnAwake = reward.playOnAwake = false; // played by the purchase
+            Set(screen, "m_initialRewardDirector", initial);
+            Set(screen, "m_rewardDirector", reward);
+            GameObject button = Child(go, "hero_a");
+            button.AddComponent<RectTransform>();
+            button.AddComponent<CanvasGroup>();
+            var rewardButton = button.AddComponent<AltarItemRewardButtonBhv>();
+            TimelineAsset click = Timeline("Click");
+            var end = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(end, "m_Parent", click);
+            Set(end, "m_Markers", new List<Marker> { new SignalEmitter { time = 0.5 } });
+            Set(click, "m_MarkerTrack", end);
+            PlayableDirector hold = Director(button, "ButtonDirector");
+            hold.playableAsset = click;
+            hold.playOnAwake = false;
+            Set(rewardButton, "m_screenParent", go);
+            Set(rewardButton, "m_buttonDirector", hold);
+            Set(rewardButton, "m_clickAsset", click);
+            Objects(rewardButton, "m_hoverAsset", "m_dataContextBhv", "m_textTooltip", "m_costBackground");
+            Set(rewardButton, "m_unlockTableIds", new List<string> { "hero_a_cosmetics" });
+            Set(rewardButton, "m_unlockTrackID", "hero_a");
+        }
+
+        // Hero select's cosmetic buttons: under the weapon kit's and the palette's tooltips (shown once one of the shown hero's is
+        // unlocked), the previous and next buttons cycle them.
+        private static void HeroSelectCosmetics(HeroSelectBhv select)
+        {
+            foreach (var (tooltip, previous, next) in new (string, UnityAction, UnityAction)[] { ("m_weaponKitTooltip", select.PreviousWeaponKit, select.NextWeaponKit),
+                ("m_heroPaletteTooltip", select.PreviousActorPalette, select.NextActorPalette) })
+            {
+                GameObject parent = ((Component)Get(select, tooltip)).gameObject;
+                parent.AddComponent<RectTransform>(); // where the tooltip is shown as a key cycles
+                Player.AddPersistentListener(Child(parent, "PreviousButton").AddComponent<Button>().onClick, previous);
+                Player.AddPersistentListener(Child(parent, "NextButton").AddComponent<Button>().onClick, next);
+            }
         }
 
         // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets

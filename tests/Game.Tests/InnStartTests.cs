@@ -79,13 +79,16 @@ namespace Game.Tests.Start
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
-        // the classes tab the first class's unlock (its track named after the class), and hero select follows, where the path
-        // that unlock gives is listed among the class's paths.
+        // the classes tab the first class's unlock (its track named after the class), then on the cosmetics tab hero_a's two
+        // cosmetics, a candle each (the profile summary's cosmetic share moves from none to two of its three), and hero select
+        // follows, where the path that unlock gives is listed among the class's paths and the hero's weapon kit and palette cycle.
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
-            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8", "mode HERO_SELECT",
-                "hero select paths hero_a, hero_a_path" }, StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^6..]);
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8",
+                "profile summary cosmetics before 0%", "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "profile summary cosmetics after 67%",
+                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path", "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette" },
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^10..]);
         }
     }
 
@@ -93,8 +96,10 @@ namespace Game.Tests.Start
     // at the inn it closes the region's results, then as the option says: notes the bonus, gold and save ("inn"), waits for the
     // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
     // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
-    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, embarks and
-    // confirms leaving with candles left over; at the next hero select it notes the shown hero's paths.
+    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, holds hero_a's
+    // button on the cosmetics tab for each of its cosmetics (the profile summary noted before and after), embarks and confirms
+    // leaving with candles left over; at the next hero select it notes the shown hero's paths, then cycles its weapon kit and
+    // palette.
     public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
@@ -165,11 +170,32 @@ namespace Game.Tests.Start
         {
             if (m_altarStep == 0) { base.HeroSelect(); return; }
             // The class's unlock at hero select: the path it unlocks is listed among the shown hero's paths.
-            var paths = FindObjectsOfType<ActorPathSelectBhv>().Select(p => p.PathId).ToList();
-            if (paths.Count == 0) return;
-            Seen.Add("hero select paths " + string.Join(", ", paths.OrderBy(p => p)));
-            Application.Quit();
+            var select = FindObjectOfType<HeroSelectBhv>();
+            var shown = (ActorBhv)typeof(HeroSelectBhv).GetField("m_SpawnedActor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(select);
+            switch (m_cycleStep)
+            {
+                case 0:
+                    var paths = FindObjectsOfType<ActorPathSelectBhv>().Select(p => p.PathId).ToList();
+                    if (paths.Count == 0) return;
+                    Seen.Add("hero select paths " + string.Join(", ", paths.OrderBy(p => p)));
+                    // The cosmetics bought at the altar: the shown hero's weapon kit cycled by its key, its palette by its button.
+                    Key(UnityEngine.InputSystem.Key.Quote, true);
+                    m_cycleStep++;
+                    break;
+                case 1:
+                    Key(UnityEngine.InputSystem.Key.Quote, false);
+                    Click(select.transform.Find("heroPaletteTooltip/NextButton"));
+                    m_cycleStep++;
+                    break;
+                case 2:
+                    if (shown.IsLoading) return;
+                    Seen.Add($"hero select {shown.ActorInstance.ActorDataId}: weapon kit {shown.ActorInstance.ActorWeaponKitId} (art {shown.CurrentResourceActorArt.name}), palette {shown.CurrentPalette?.name}");
+                    Application.Quit();
+                    break;
+            }
         }
+
+        private int m_cycleStep;
 
         private void Inn()
         {
@@ -270,6 +296,98 @@ namespace Game.Tests.Start
             }
         }
 
+        // The cosmetics tab, between the profile summary's cosmetic share before and after: hero_a's reward button held until
+        // one of its cosmetics is rolled, the presentation's pause continued with Submit, then held again for the other. True once
+        // the summary is seen after.
+        private int m_cosmeticStep, m_summaryStep;
+        private readonly System.Collections.Generic.List<string> m_presented = new System.Collections.Generic.List<string>();
+
+        private bool Cosmetics()
+        {
+            ProfileInstance profile = ProfileBhv.Instance.GetCurrentProfile();
+            var screen = FindObjectOfType<AltarCosmeticSubScreenBhv>();
+            switch (m_cosmeticStep)
+            {
+                case 0:
+                    if (ProfileSummary("before")) m_cosmeticStep++;
+                    break;
+                case 1:
+                    var collection = FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens").GetComponent<SubScreenCollectionBhv>();
+                    var screens = (System.Collections.Generic.List<GameObject>)typeof(SubScreenCollectionBhv).GetField("m_SubScreenPrefabs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(collection);
+                    Click(collection.transform.Find("Buttons").GetChild(screens.FindIndex(s => s.GetComponent<AltarCosmeticSubScreenBhv>() != null)).Find("Button"));
+                    m_cosmeticStep++;
+                    break;
+                case 2:
+                    if (screen == null || screen.IsPresenting) return false;
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<AltarItemRewardButtonBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                    m_cosmeticStep++;
+                    break;
+                case 3:
+                    // The presentation waits on its pause: the cosmetic rolled is named, then Submit continues it.
+                    var reward = screen.transform.Find("Reward").GetComponent<UnityEngine.Playables.PlayableDirector>();
+                    if (reward.state != UnityEngine.Playables.PlayState.Paused || reward.time == 0) return false;
+                    m_presented.Add(screen.transform.Find("dataContextBhv").GetComponent<DataContextBhv>().GetStringValue("item_name"));
+                    Key(UnityEngine.InputSystem.Key.Enter, true);
+                    m_cosmeticStep++;
+                    break;
+                case 4:
+                    Key(UnityEngine.InputSystem.Key.Enter, false);
+                    m_cosmeticStep = m_presented.Count < 2 ? 2 : 5;
+                    break;
+                case 5:
+                    if (screen.IsPresenting) return false;
+                    Seen.Add($"presented {string.Join(", ", m_presented.OrderBy(p => p))}; unlocked hero_a_kit {profile.GetIsUnlocked("hero_a_kit")}, hero_a_palette {profile.GetIsUnlocked("hero_a_palette")}, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}");
+                    Click(screen.transform.Find("CloseButton"));
+                    m_cosmeticStep++;
+                    break;
+                case 6:
+                    if (screen != null) return false;
+                    m_summaryStep = 0;
+                    m_cosmeticStep++;
+                    break;
+                case 7:
+                    return ProfileSummary("after");
+            }
+            return false;
+        }
+
+        // The profile summary from the pause menu (one step a frame): its cosmetic share noted, the summary closed, then the pause
+        // menu. True once the menu is closed.
+        private bool ProfileSummary(string when)
+        {
+            var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>() : null;
+            var summary = FindObjectOfType<ProfileSummaryWidgetBhv>();
+            switch (m_summaryStep)
+            {
+                case 0: Key(UnityEngine.InputSystem.Key.Escape, true); m_summaryStep++; break;
+                case 1:
+                    Key(UnityEngine.InputSystem.Key.Escape, false);
+                    if (pause == null) { m_summaryStep = 0; break; }
+                    Click(pause.transform.Find("ProfileButton"));
+                    m_summaryStep++;
+                    break;
+                case 2:
+                    if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) break;
+                    Seen.Add($"profile summary cosmetics {when} {summary.GetComponent<DataContextBhv>().GetStringValue("cosmetic_value")}");
+                    Click(summary.transform.Find("CloseButton"));
+                    m_summaryStep++;
+                    break;
+                case 3:
+                    if (summary != null && summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Closed) break;
+                    Key(UnityEngine.InputSystem.Key.Escape, true);
+                    m_summaryStep++;
+                    break;
+                case 4:
+                    Key(UnityEngine.InputSystem.Key.Escape, false);
+                    m_summaryStep++;
+                    break;
+                case 5:
+                    if (pause != null) { m_summaryStep = 3; break; }
+                    return true;
+            }
+            return false;
+        }
+
         private static string Hero(ActorInstance hero) => $"{hero.ActorDataId} max health {hero.HpMax}";
 
         private void Altar()
@@ -314,7 +432,7 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
                 case 6:
-                    if (FindObjectOfType<AltarClassSubScreenBhv>() != null) return;
+                    if (FindObjectOfType<AltarClassSubScreenBhv>() != null || !Cosmetics()) return;
                     Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
                     m_altarStep++;
                     break;
