@@ -1987,7 +1987,7 @@ namespace Assets.Code.Campaign
             else
             {
                 tooltipString += Localization.Instance.GetString(actorPalette.name);
-                ProfileBhv.Instance.GetCurrentProfile().ViewWeaponKit(actorPalette.name);
+                ProfileBhv.Instance.GetCurrentProfile().ViewHeroPalette(actorPalette.name);
             }
 
             m_heroPaletteTooltip.AddPostStartCallback(() =>

@@ -87,7 +87,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8",
                 "profile summary cosmetics before 0%", "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "profile summary cosmetics after 67%",
-                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path", "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette" },
+                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path", "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette; marks False, False" },
                 StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^10..]);
         }
     }
@@ -189,7 +189,9 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     if (shown.IsLoading) return;
-                    Seen.Add($"hero select {shown.ActorInstance.ActorDataId}: weapon kit {shown.ActorInstance.ActorWeaponKitId} (art {shown.CurrentResourceActorArt.name}), palette {shown.CurrentPalette?.name}");
+                    // Each shown once, its button's new-cosmetic mark is off.
+                    Seen.Add($"hero select {shown.ActorInstance.ActorDataId}: weapon kit {shown.ActorInstance.ActorWeaponKitId} (art {shown.CurrentResourceActorArt.name}), palette {shown.CurrentPalette?.name}; " +
+                        $"marks {select.transform.Find("weaponKitBtnNotification").gameObject.activeSelf}, {select.transform.Find("heroPaletteBtnNotification").gameObject.activeSelf}");
                     Application.Quit();
                     break;
             }
