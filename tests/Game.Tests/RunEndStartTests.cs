@@ -221,7 +221,7 @@ namespace Game.Tests.Start
         private int m_memoryStep;
         private Assets.Code.Actor.ActorInstance m_remembered;
 
-        protected override bool AltarSubScreens() => base.AltarSubScreens() && Memories();
+        protected override bool AltarSubScreens() => Collection() && Memories();
 
         private bool Memories()
         {
