@@ -3045,6 +3045,7 @@ namespace UnityPlayer
             StandInCatalog.RegisterScene("hero_story_intro");
             Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
             InnStoreItem("bandage");
+            InnStoreItem("hope_charm");
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
         }
 
@@ -3104,6 +3105,7 @@ namespace UnityPlayer
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades, SubScreen<Assets.Code.UI.Screens.AltarClassSubScreenBhv>("Classes", ClassesScreen) });
+            ((List<GameObject>)Get(collection, "m_SubScreenPrefabs")).Add(SubScreen<Assets.Code.UI.Screens.AltarItemSubScreenBhv>("Items", ItemsScreen));
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
@@ -3175,6 +3177,35 @@ namespace UnityPlayer
             });
             Set(screen, "m_classObjectPool", entries);
             Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
+        }
+
+        // The items sub-screen (issue 48): its reward button (held for its click timeline's half second, it rolls the unlock table
+        // `altar_items` for its candle cost), the reward's presentation (the initial timeline signals the reward timeline, which
+        // signals the rarity's timeline, then holds until the continue button), the rarity objects and the item's title; blank art.
+        private static void ItemsScreen(Assets.Code.UI.Screens.AltarItemSubScreenBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Parts(screen, "m_initialRewardDirector", "m_rewardDirector", "m_rarityDirector", "m_dataContextBhv", "m_itemNameText", "m_itemNameMask", "m_itemNameSheen",
+                "m_coachRarityTimeline", "m_combatRarityTimeline", "m_restRarityTimeline", "m_commonRarityTimeline", "m_cultistRarityTimeline", "m_epicRarityTimeline", "m_rareRarityTimeline",
+                "m_coachRarityObj", "m_combatRarityObj", "m_restRarityObj", "m_commonRarityObj", "m_cultistRarityObj", "m_epicRarityObj", "m_rareRarityObj");
+            PlayableDirector initial = (PlayableDirector)Get(screen, "m_initialRewardDirector"), reward = (PlayableDirector)Get(screen, "m_rewardDirector");
+            initial.playOnAwake = reward.playOnAwake = false; // played by the purchase
+            initial.playableAsset = SignalTimeline(initial.gameObject, "InitialReward", (0.1, screen.OnInitialRewardTimelineSignal));
+            TimelineAsset rewardTimeline = SignalTimeline(reward.gameObject, "Reward", (0.1, screen.OnRewardDirectorTimelineSignal), (0.2, screen.OnTimelinePauseSignal));
+            rewardTimeline.CreateTrack<ControlTrack>(null, "Close").CreateClip<ControlPlayableAsset>().duration = 0.3;
+            reward.playableAsset = rewardTimeline;
+            Player.AddPersistentListener(Child(go, "ContinueButton").AddComponent<Button>().onClick, screen.OnTimelineResume);
+            GameObject button = Child(go, "RewardButton");
+            button.AddComponent<RectTransform>();
+            button.AddComponent<CanvasGroup>();
+            var rewardButton = button.AddComponent<AltarItemRewardButtonBhv>();
+            Set(rewardButton, "m_screenParent", go);
+            Set(rewardButton, "m_unlockTableIds", new List<string> { "altar_items" });
+            Objects(rewardButton, "m_buttonDirector", "m_hoverAsset", "m_dataContextBhv", "m_costBackground");
+            TimelineAsset click = Timeline("Click");
+            click.CreateTrack<ControlTrack>(null, "Fill").CreateClip<ControlPlayableAsset>().duration = 0.5;
+            Set(rewardButton, "m_clickAsset", click);
+            ((PlayableDirector)Get(rewardButton, "m_buttonDirector")).playableAsset = click; // the hold lasts the button timeline's length
         }
 
         // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets

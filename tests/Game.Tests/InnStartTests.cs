@@ -79,13 +79,15 @@ namespace Game.Tests.Start
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
-        // the classes tab the first class's unlock (its track named after the class), and hero select follows, where the path
-        // that unlock gives is listed among the class's paths.
+        // the classes tab the first class's unlock (its track named after the class), then on the items tab an item unlock rolled
+        // from its unlock table (the item given, and the cache's trinket table rolls it once unlocked; the profile summary's item
+        // share moves), and hero select follows, where the path that the class's unlock gives is listed among the class's paths.
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
-            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8", "mode HERO_SELECT",
-                "hero select paths hero_a, hero_a_path" }, StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^6..]);
+            Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "summary items 0%", "cache_trinket rolls lucky_charm", "unlocked sturdy_wheels, candles 9",
+                "unlocked hero_a_path, candles 8", "unlocked hope_charm, candles 7, inventory 1", "summary items 100%", "cache_trinket rolls lucky_charm, hope_charm",
+                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path" }, StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^11..]);
         }
     }
 
@@ -93,12 +95,13 @@ namespace Game.Tests.Start
     // at the inn it closes the region's results, then as the option says: notes the bonus, gold and save ("inn"), waits for the
     // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
     // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
-    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, embarks and
-    // confirms leaving with candles left over; at the next hero select it notes the shown hero's paths.
+    // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, holds the items
+    // tab's reward button until its item is rolled (the profile summary, opened from the pause menu, read before and after),
+    // embarks and confirms leaving with candles left over; at the next hero select it notes the shown hero's paths.
     public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
-        private int m_innStep, m_altarStep;
+        private int m_innStep, m_altarStep, m_summaryStep;
         private bool m_embarked;
 
         // The next region is embarked on to drive in it, or to drive on to its hero story stop.
@@ -279,8 +282,13 @@ namespace Game.Tests.Start
             {
                 case 0:
                     Seen.Add("candles " + profile.ProfileValues.GetValue(ProfileValueType.CANDLES));
+                    m_altarStep = 20;
+                    break;
+                case 20:
+                    if (!Summary()) return;
+                    Seen.Add("cache_trinket rolls " + CacheTrinkets());
                     Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").GetChild(0).Find("Button"));
-                    m_altarStep++;
+                    m_altarStep = 1;
                     break;
                 case 1:
                     var milestone = FindObjectOfType<ProgressTrackMilestoneBhv>();
@@ -314,9 +322,37 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
                 case 6:
+                    // The items tab: its reward button held until the roll's presentation holds for the player, then continued.
                     if (FindObjectOfType<AltarClassSubScreenBhv>() != null) return;
-                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").Cast<Transform>()
+                        .First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Contains("sub_screen_items")).Find("Button"));
+                    m_altarStep = 30;
+                    break;
+                case 30:
+                    var reward = FindObjectOfType<AltarItemRewardButtonBhv>();
+                    if (reward == null) return;
+                    ExecuteEvents.Execute(reward.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
                     m_altarStep++;
+                    break;
+                case 31:
+                    // The reward's presentation held for the player: its timeline paused partway.
+                    var presentation = FindObjectOfType<AltarItemSubScreenBhv>().transform.Find("rewardDirector").GetComponent<UnityEngine.Playables.PlayableDirector>();
+                    if (presentation.state != UnityEngine.Playables.PlayState.Paused || presentation.time == 0) return;
+                    Seen.Add($"unlocked hope_charm, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}, inventory {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("hope_charm"))}");
+                    ExecuteEvents.Execute(FindObjectOfType<AltarItemRewardButtonBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                    Click(FindObjectOfType<AltarItemSubScreenBhv>().transform.Find("ContinueButton"));
+                    m_altarStep++;
+                    break;
+                case 32:
+                    if (FindObjectOfType<AltarItemSubScreenBhv>().IsPresenting) return;
+                    Click(FindObjectOfType<AltarItemSubScreenBhv>().transform.Find("CloseButton"));
+                    m_altarStep++;
+                    break;
+                case 33:
+                    if (FindObjectOfType<AltarItemSubScreenBhv>() != null || !Summary()) return;
+                    Seen.Add("cache_trinket rolls " + CacheTrinkets());
+                    Click(FindObjectOfType<AltarOfHopeUiBhv>().transform.Find("mouseEmbarkBtn"));
+                    m_altarStep = 7;
                     break;
                 case 7:
                     // Every unlock bought: the candles left over are confirmed before leaving.
@@ -326,6 +362,45 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
             }
+        }
+
+        // The items a cache's trinket table can roll for the profile (its locked items left out).
+        private static string CacheTrinkets()
+        {
+            var rolls = new System.Collections.Generic.HashSet<Assets.Code.Loot.Reward<Assets.Code.Loot.LootType>>();
+            Assets.Code.Loot.LibraryLoot.CollectAllPossibleLoot("cache_trinket", true, rolls);
+            return string.Join(", ", rolls.Select(r => r.m_id));
+        }
+
+        // The profile summary, opened from the pause menu (Escape), read (its item share), closed, and the pause menu closed with
+        // Escape: true once done.
+        private bool Summary()
+        {
+            switch (m_summaryStep++)
+            {
+                case 0: Key(UnityEngine.InputSystem.Key.Escape, true); break;
+                case 1:
+                    Key(UnityEngine.InputSystem.Key.Escape, false);
+                    if (ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) == 0) { m_summaryStep = 0; break; }
+                    Click(FindObjectOfType<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>().transform.Find("ProfileButton"));
+                    break;
+                case 2:
+                    var summary = FindObjectOfType<ProfileSummaryWidgetBhv>();
+                    if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) { m_summaryStep = 2; break; }
+                    Seen.Add("summary items " + summary.GetComponent<DataContextBhv>().GetStringValue("items_value"));
+                    Click(summary.transform.Find("CloseButton"));
+                    break;
+                case 3:
+                    if (FindObjectOfType<ProfileSummaryWidgetBhv>() != null) { m_summaryStep = 3; break; }
+                    Key(UnityEngine.InputSystem.Key.Escape, true);
+                    break;
+                case 4: Key(UnityEngine.InputSystem.Key.Escape, false); break;
+                default:
+                    if (ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0) { m_summaryStep = 3; break; }
+                    m_summaryStep = 0;
+                    return true;
+            }
+            return false;
         }
     }
 }
