@@ -81,17 +81,19 @@ namespace Game.Tests.Start
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
         // the classes tab the first class's unlock (its track named after the class); the collection tab shows the items collected
         // so far by its default filter (currencies: the ambush's gold) and, a tab key on, by the next (rest items: the bandage);
-        // then on the cosmetics tab hero_a's two cosmetics, a candle each (the profile summary's cosmetic share moves from none to
-        // two of its three), and hero select follows, where the path the class's unlock gives is listed among the class's paths
-        // and the hero's weapon kit and palette cycle.
+        // then on the cosmetics tab hero_a's two cosmetics, a candle each, and on the items tab an item unlock rolled from its
+        // unlock table (the item given, and the cache's trinket table rolls it once unlocked); the profile summary's item share
+        // moves from none to all, its cosmetic share from none to two of its three; hero select follows, where the path the
+        // class's unlock gives is listed among the class's paths and the hero's weapon kit and palette cycle.
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
             Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8",
-                "collection currency: gold", "collection rest: bandage",
-                "profile summary cosmetics before 0%", "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "profile summary cosmetics after 67%",
+                "profile summary before: items 0%, cosmetics 0%", "cache_trinket rolls lucky_charm", "collection currency: gold", "collection rest: bandage",
+                "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "unlocked hope_charm, candles 5, inventory 1",
+                "profile summary after: items 100%, cosmetics 67%", "cache_trinket rolls lucky_charm, hope_charm",
                 "mode HERO_SELECT", "hero select paths hero_a, hero_a_path", "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette; marks False, False" },
-                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^12..]);
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^15..]);
         }
     }
 
@@ -100,9 +102,10 @@ namespace Game.Tests.Start
     // continued inn ("continue"), picks the next region and embarks ("next region"), ends the run ("run end", "altar"), or opens
     // the store, notes the inventory's filter and the gold, and buys the store's item ("store"); at the altar it opens the
     // upgrades, holds the milestone until it is bought, clicks the first class's portrait on the classes tab, notes the collection
-    // tab's items by two filters, holds hero_a's button on the cosmetics tab for each of its cosmetics (the profile summary noted
-    // before and after), embarks and confirms leaving with candles left over; at the next hero select it notes the shown hero's
-    // paths, then cycles its weapon kit and palette.
+    // tab's items by two filters, holds hero_a's button on the cosmetics tab for each of its cosmetics, holds the items tab's
+    // reward button until its item is rolled (the profile summary, opened from the pause menu, read before and after), embarks
+    // and confirms leaving with candles left over; at the next hero select it notes the shown hero's paths, then cycles its
+    // weapon kit and palette.
     public class InnPlayer : RunPlayer
     {
         private readonly string m_goal = Option;
@@ -303,8 +306,9 @@ namespace Game.Tests.Start
             }
         }
 
-        // The altar's later sub-screens, one step a frame, true once done: the collection's, then the cosmetics'.
-        protected virtual bool AltarSubScreens() => Collection() && Cosmetics();
+        // The altar's later sub-screens, one step a frame, true once done: the collection's, the cosmetics' and the items', between
+        // the profile summary read before and after.
+        protected virtual bool AltarSubScreens() => ProfileSummary("before") && Collection() && Cosmetics() && Items() && ProfileSummary("after");
 
         // An altar sub-screen's tab (by its label, the screen's name).
         protected static Transform AltarTab(string screen) => FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens/Buttons").Cast<Transform>()
@@ -329,10 +333,10 @@ namespace Game.Tests.Start
             return false;
         }
 
-        // The cosmetics tab, between the profile summary's cosmetic share before and after: hero_a's reward button held until
-        // one of its cosmetics is rolled, the presentation's pause continued with Submit, then held again for the other. True once
-        // the summary is seen after.
+        // The cosmetics tab: hero_a's reward button held until one of its cosmetics is rolled, the presentation's pause continued
+        // with Submit, then held again for the other. True once the tab is closed.
         private int m_cosmeticStep, m_summaryStep;
+        private readonly System.Collections.Generic.HashSet<string> m_summaries = new System.Collections.Generic.HashSet<string>();
         private readonly System.Collections.Generic.List<string> m_presented = new System.Collections.Generic.List<string>();
 
         private bool Cosmetics()
@@ -342,13 +346,9 @@ namespace Game.Tests.Start
             switch (m_cosmeticStep)
             {
                 case 0:
-                    if (ProfileSummary("before")) m_cosmeticStep++;
-                    break;
                 case 1:
-                    var collection = FindObjectOfType<AltarOfHopeUiBhv>().transform.parent.Find("SubScreens").GetComponent<SubScreenCollectionBhv>();
-                    var screens = (System.Collections.Generic.List<GameObject>)typeof(SubScreenCollectionBhv).GetField("m_SubScreenPrefabs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(collection);
-                    Click(collection.transform.Find("Buttons").GetChild(screens.FindIndex(s => s.GetComponent<AltarCosmeticSubScreenBhv>() != null)).Find("Button"));
-                    m_cosmeticStep++;
+                    Click(AltarTab("cosmetics"));
+                    m_cosmeticStep = 2;
                     break;
                 case 2:
                     if (screen == null || screen.IsPresenting) return false;
@@ -374,20 +374,56 @@ namespace Game.Tests.Start
                     m_cosmeticStep++;
                     break;
                 case 6:
-                    if (screen != null) return false;
-                    m_summaryStep = 0;
-                    m_cosmeticStep++;
-                    break;
-                case 7:
-                    return ProfileSummary("after");
+                    return screen == null;
             }
             return false;
         }
 
-        // The profile summary from the pause menu (one step a frame): its cosmetic share noted, the summary closed, then the pause
-        // menu. True once the menu is closed.
+        // The items tab: its reward button held until the roll's presentation holds for the player, then continued and closed.
+        private int m_itemStep;
+
+        private bool Items()
+        {
+            ProfileInstance profile = ProfileBhv.Instance.GetCurrentProfile();
+            var screen = FindObjectOfType<AltarItemSubScreenBhv>();
+            switch (m_itemStep)
+            {
+                case 0: Click(AltarTab("items")); break;
+                case 1:
+                    if (screen == null) return false;
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<AltarItemRewardButtonBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                    break;
+                case 2:
+                    // The reward's presentation held for the player: its timeline paused partway.
+                    var presentation = screen.transform.Find("rewardDirector").GetComponent<UnityEngine.Playables.PlayableDirector>();
+                    if (presentation.state != UnityEngine.Playables.PlayState.Paused || presentation.time == 0) return false;
+                    Seen.Add($"unlocked hope_charm, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}, inventory {RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("hope_charm"))}");
+                    ExecuteEvents.Execute(screen.GetComponentInChildren<AltarItemRewardButtonBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                    Click(screen.transform.Find("ContinueButton"));
+                    break;
+                case 3:
+                    if (screen.IsPresenting) return false;
+                    Click(screen.transform.Find("CloseButton"));
+                    break;
+                default: return screen == null;
+            }
+            m_itemStep++;
+            return false;
+        }
+
+        // The items a cache's trinket table can roll for the profile (its locked items left out).
+        private static string CacheTrinkets()
+        {
+            var rolls = new System.Collections.Generic.HashSet<Assets.Code.Loot.Reward<Assets.Code.Loot.LootType>>();
+            Assets.Code.Loot.LibraryLoot.CollectAllPossibleLoot("cache_trinket", true, rolls);
+            return string.Join(", ", rolls.Select(r => r.m_id));
+        }
+
+        // The profile summary from the pause menu (one step a frame): its item and cosmetic shares noted (and what the cache's
+        // trinket table rolls), the summary closed, then the pause menu. True once the menu is closed.
         private bool ProfileSummary(string when)
         {
+            if (m_summaries.Contains(when)) return true;
             var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>() : null;
             var summary = FindObjectOfType<ProfileSummaryWidgetBhv>();
             switch (m_summaryStep)
@@ -401,7 +437,9 @@ namespace Game.Tests.Start
                     break;
                 case 2:
                     if (summary == null || summary.GetComponent<UiScreenBhv>().ScreenState != UiScreenState.Open) break;
-                    Seen.Add($"profile summary cosmetics {when} {summary.GetComponent<DataContextBhv>().GetStringValue("cosmetic_value")}");
+                    DataContextBhv shares = summary.GetComponent<DataContextBhv>();
+                    Seen.Add($"profile summary {when}: items {shares.GetStringValue("items_value")}, cosmetics {shares.GetStringValue("cosmetic_value")}");
+                    Seen.Add("cache_trinket rolls " + CacheTrinkets());
                     Click(summary.transform.Find("CloseButton"));
                     m_summaryStep++;
                     break;
@@ -416,6 +454,8 @@ namespace Game.Tests.Start
                     break;
                 case 5:
                     if (pause != null) { m_summaryStep = 3; break; }
+                    m_summaries.Add(when);
+                    m_summaryStep = 0;
                     return true;
             }
             return false;
