@@ -1550,6 +1550,7 @@ namespace UnityPlayer
             // The lighting stack the regions push their lighting on while driving.
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.DrivingNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.DrivingAmbienceBhv), "event:/ambience/driving"));
+            StagecoachSfx(installer);
             Loaded(installer);
         }
 
@@ -4151,6 +4152,15 @@ namespace UnityPlayer
                 if (path != null) Set(part, "m_eventRef", Event(path));
                 if (part is Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv) Set(part, "m_progressParam", AltarProgress);
             }
+        }
+
+        // The stagecoach's sounds beside the driving audio: its loop (following the coach while driving), fast travel's start and
+        // end, the pet's squeal.
+        private static void StagecoachSfx(GameObject installer)
+        {
+            var sfx = installer.transform.Find("Audio").gameObject.AddComponent<Assets.Code.Audio.Sfx.StagecoachSfxBhv>();
+            foreach (string sound in new[] { "audio", "fastTravelStart", "fastTravelEnd", "petSqueal" })
+                Set(sfx, $"m_{sound}EventRef", Event("event:/sfx/stagecoach/" + (sound == "audio" ? "loop" : sound)));
         }
 
         // The music manager's run music: each region's driving and combat music, the inn's and the Altar of Hope's.

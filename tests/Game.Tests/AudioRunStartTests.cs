@@ -16,8 +16,9 @@ namespace Game.Tests.Start
     /// <summary>
     /// A run's audio through the start (the first run from hero select through the road's ambush and the inn into the next
     /// region, Farm): each mode's ambience plays while in it and stops after it, the region's music while driving and the
-    /// inn's at the inn; the narrator speaks at the battle's kill and victory, at the inn's region choice and at the region's
-    /// start once its title ends, each line's subtitle shown. One run is shared by the tests.
+    /// inn's at the inn, the stagecoach's loop while driving; the narrator speaks at the battle's kill and victory, on the return
+    /// from it, at the inn's region choice and at the region's start once its title ends, each line's subtitle shown. One run is
+    /// shared by the tests.
     /// </summary>
     public class AudioRunStartTests
     {
@@ -42,8 +43,8 @@ namespace Game.Tests.Start
             }, Run.Where(s => s.StartsWith("audio ")).Select(s => s.Substring(6)));
         }
 
-        // The narrator's lines, each with its subtitle shown: the battle's first kill and its victory, the region chosen at the
-        // inn (its card's sound first), and Farm's start after its title.
+        // The narrator's lines, each with its subtitle shown: the battle's first kill and its victory, the road on the return from
+        // it, the region chosen at the inn (its card's sound first), and Farm's start after its title.
         [Fact]
         public void TheNarratorSpeaksAtTheBattlesKillAndVictoryTheInnsRegionChoiceAndTheRegionsStartWithSubtitles()
         {
@@ -51,15 +52,27 @@ namespace Game.Tests.Start
             {
                 "narration monster_kill_first_0 in COMBAT: shown \"The first of them falls, and the rest take note.\"",
                 "narration combat_victory_0 in RESULTS: shown \"The road is ours again, for now.\"",
+                "narration return_from_combat_0 in DRIVING ValleyIntro: shown \"Wounds bound, the wheels turn once more.\"",
                 "sfx ui/inn/biome_select in INN",
                 "narration biome_select_0 in INN: shown \"The road ahead is chosen; there is no turning back.\"",
                 "narration biome_start_0 in DRIVING Farm: shown \"New ground beneath the wheels, and new dangers with it.\"",
             }, Run.Where(s => s.StartsWith("narration ") || s.StartsWith("sfx ")));
         }
+
+        // The stagecoach's loop (StagecoachSfxBhv beside the driving audio) plays while driving, and only then.
+        [Fact]
+        public void TheStagecoachsLoopPlaysWhileDrivingOnly()
+        {
+            Assert.Equal(new[]
+            {
+                "coach DRIVING: loop", "coach HERO_SELECT: silent", "coach DRIVING: loop", "coach COMBAT: silent", "coach RESULTS: silent",
+                "coach DRIVING: loop", "coach INN: silent", "coach EMBARK: silent", "coach DRIVING: loop",
+            }, Run.Where(s => s.StartsWith("coach ")));
+        }
     }
 
     // The inn player who picks Farm at the inn and drives on in it: on each mode entered it notes the ambience and music events
-    // playing (those the bank lists), and each narration line as it starts, with the mode, the subtitle's text and whether the
+    // playing (those the bank lists) and whether the stagecoach's loop plays, and each narration line as it starts, with the mode, the subtitle's text and whether the
     // subtitles' canvas shows it; it quits once Farm's start has been narrated.
     public class AudioPlayer : InnPlayer
     {
@@ -67,6 +80,7 @@ namespace Game.Tests.Start
         private GameModeType m_noted;
         private string m_narration;
         private bool m_cardSound;
+        private readonly System.Collections.Generic.HashSet<string> m_coachSounds = new System.Collections.Generic.HashSet<string>();
 
         protected override bool DrivesOn => true;
 
@@ -86,20 +100,33 @@ namespace Game.Tests.Start
                 m_loops ??= File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, "Banks/master.bank")).Select(l => l.Split(' ')[0])
                     .Where(e => e.StartsWith("event:/ambience/") || e.StartsWith("event:/music/")).ToArray();
                 Seen.Add($"audio {mode.GetName()}: {string.Join(", ", m_loops.Where(AudioEventUtils.IsEventPlaying).Select(e => e.Substring(7)))}");
+                Seen.Add($"coach {mode.GetName()}: {(AudioEventUtils.IsEventPlaying("event:/sfx/stagecoach/loop") ? "loop" : "silent")}");
+            }
+            foreach (string sound in new[] { "fastTravelStart", "fastTravelEnd" })
+            {
+                bool playing = AudioEventUtils.IsEventPlaying("event:/sfx/stagecoach/" + sound);
+                if (playing && !m_coachSounds.Contains(sound)) Seen.Add($"coach {sound} in {mode.GetName()}");
+                if (playing) m_coachSounds.Add(sound); else m_coachSounds.Remove(sound);
             }
             m_noted = mode;
             if (!m_cardSound && AudioEventUtils.IsEventPlaying("event:/ui/inn/biome_select")) { Seen.Add("sfx ui/inn/biome_select in " + mode.GetName()); m_cardSound = true; }
             string narration = NarrationMgr.Instance.IsPlaying ? NarrationMgr.Instance.GetCurrentAudioEventId() : null;
             if (narration != null && narration != m_narration)
             {
-                SubtitlesMgr subtitles = SubtitlesMgr.Instance;
-                var text = (DataContextBhv)typeof(SubtitlesMgr).GetField("m_dataContextBhv", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
-                var canvas = (Canvas)typeof(SubtitlesMgr).GetField("m_subtitlesCanvas", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
-                string where = mode == GameModeType.DRIVING ? "DRIVING " + RunBhv.ActiveBiome.GetName() : mode.GetName();
-                Seen.Add($"narration {narration.Substring("event:/narration/".Length)} in {where}: {(canvas.enabled ? "shown" : "hidden")} \"{text.GetStringValue(SubtitlesUtils.DATA_CONTEXT_KEY_SUBTITLES_TEXT)}\"");
+                Seen.Add(Heard(narration, mode));
                 if (narration.Contains("biome_start") && RunBhv.ActiveBiome.GetName() == Region) Application.Quit();
             }
             m_narration = narration;
+        }
+
+        // The narration line playing, the mode (and the region while driving) and its subtitle, shown or hidden.
+        public static string Heard(string narration, GameModeType mode)
+        {
+            SubtitlesMgr subtitles = SubtitlesMgr.Instance;
+            var text = (DataContextBhv)typeof(SubtitlesMgr).GetField("m_dataContextBhv", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
+            var canvas = (Canvas)typeof(SubtitlesMgr).GetField("m_subtitlesCanvas", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(subtitles);
+            string where = mode == GameModeType.DRIVING ? "DRIVING " + RunBhv.ActiveBiome.GetName() : mode.GetName();
+            return $"narration {narration.Substring("event:/narration/".Length)} in {where}: {(canvas.enabled ? "shown" : "hidden")} \"{text.GetStringValue(SubtitlesUtils.DATA_CONTEXT_KEY_SUBTITLES_TEXT)}\"";
         }
     }
 }

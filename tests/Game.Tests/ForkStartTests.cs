@@ -23,7 +23,9 @@ namespace Game.Tests.Start
         [Fact]
         public void TheRouteChosenAtAForkTakesTheCoachToThatRoadsStop()
         {
-            string[] seen = StartHarness.Run<ForkPlayer>(frames: 9000, option: "altar")[^2..];
+            string[] run = StartHarness.Run<ForkPlayer>(frames: 9000, option: "altar"), seen = run.Where(s => !s.StartsWith("narration ")).ToArray()[^2..];
+            // The narrator speaks at the intersection, its subtitle shown.
+            Assert.Contains("narration arrive_intersection_0 in DRIVING Valley: shown \"A fork in the road; choose, and live with it.\"", run);
             var chose = System.Text.RegularExpressions.Regex.Match(seen[0], @"^chose (left|right): cache (\d)$");
             Assert.True(chose.Success, string.Join(" | ", seen));
             Assert.Equal("reached Cache " + chose.Groups[2].Value, seen[1]);
@@ -50,6 +52,19 @@ namespace Game.Tests.Start
                 Seen.Add("reached Cache " + Caches().OrderBy(n => (MapMgrBhv.Instance.GetCarriagePos2D() - Flat(n)).sqrMagnitude).First().GetIndexInRow());
                 Application.Quit();
             });
+        }
+
+        private bool m_heard;
+
+        // The intersection's narration once it plays (its line and subtitle noted).
+        protected override void Update()
+        {
+            base.Update();
+            if (m_heard || !Assets.Code.Utils.SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
+            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
+            if (!narration.Contains("arrive_intersection")) return;
+            Seen.Add(AudioPlayer.Heard(narration, Assets.Code.Game.GameModeMgr.CurrentMode));
+            m_heard = true;
         }
 
         // The fork's caches, and where each stands on the map.

@@ -8,6 +8,7 @@ using Assets.Code.Inn.Presentation;
 using Assets.Code.Run;
 using Assets.Code.Score;
 using Assets.Code.UI.Widgets;
+using Assets.Code.Utils;
 using UnityEngine;
 using Xunit;
 
@@ -25,14 +26,16 @@ namespace Game.Tests.Start
         [Fact]
         public void TheFirstInnsPosterOpensTheHireScreenWhereTheHunterTakesAHerosPlaceForItsCost()
         {
-            string[] seen = StartHarness.Run<HunterPlayer>(frames: 8000);
-            Assert.True(seen[1] == "quit", string.Join(" | ", seen));
+            string[] run = StartHarness.Run<HunterPlayer>(frames: 8000), seen = run.Where(s => !s.StartsWith("narration ")).ToArray();
+            Assert.True(seen[1] == "quit", string.Join(" | ", run));
             Assert.Equal(new[]
             {
                 "mode INN", "results shown", "poster shown, hunters bounty_hunter",
                 "hire screen open: Hiring costs 3 of the run's candles; party of 4 to pick from",
                 "screen closed, party bounty_hunter,hero_b,hero_c,hero_d, replaced hero_a, heroes_hired score -3, hunters none, poster hidden",
             }, seen[^5..]);
+            // The hire narrated, its subtitle shown.
+            Assert.Contains("narration recruit_inn_hero_0 in INN: shown \"Another blade for hire joins the road.\"", run);
         }
     }
 
@@ -70,9 +73,25 @@ namespace Game.Tests.Start
                     Seen.Add($"screen closed, party {Heroes(roster.GetActorGuids(RosterStatusType.PARTY))}, replaced {Heroes(roster.GetActorGuids(RosterStatusType.HIRE_REPLACED))}, " +
                         $"heroes_hired score {RunBhv.Instance.GameManager.GetGameScore().GetScore(ScoreType.HEROES_HIRED)}, hunters {Heroes(InnBhv.Instance.GetHireActorGuids())}, " +
                         $"poster {(poster.gameObject.activeSelf ? "shown" : "hidden")}");
-                    Application.Quit();
+                    m_step++;
+                    break;
+                case 3:
+                    if (m_heard) Application.Quit();
                     break;
             }
+        }
+
+        private bool m_heard;
+
+        // The hire's narration once it plays (its line and subtitle noted).
+        protected override void Update()
+        {
+            base.Update();
+            if (m_heard || !SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
+            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
+            if (!narration.Contains("recruit_inn_hero")) return;
+            Seen.Add(AudioPlayer.Heard(narration, GameModeMgr.CurrentMode));
+            m_heard = true;
         }
     }
 }
