@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Code.Campaign;
 using Assets.Code.Game;
 using Assets.Code.Library;
@@ -23,7 +24,7 @@ namespace Game.Tests.Start
             {
                 "exit code 0", "quit", "mode DRIVING", "coach_quest taken up: step coach_plating current", "store sells bandage, iron_plating, hound; gold 2",
                 "bought iron_plating, gold 0", "stagecoach tab: sub_screen_stage_coach", "bought: step coach_plating current", "stagecoach screen open: editable, armour max 0", "coach_quest complete, on the profile, step coach_plating done",
-            }, StartHarness.Run<QuestPlayer>(frames: 8000));
+            }, StartHarness.Run<QuestPlayer>(frames: 8000).Where(s => !s.StartsWith("narration ")));
         }
     }
 

@@ -17,7 +17,7 @@ namespace Game.Tests.Start
     /// <summary>
     /// The stagecoach screen through the start: at the first inn (its stagecoach tab labelled by its key), its store sells the `iron_plating` upgrade (+5 armour maximum)
     /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
-    /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5);
+    /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5), which the narrator notes;
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
     /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
     /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
@@ -27,12 +27,15 @@ namespace Game.Tests.Start
         [Fact]
         public void TheUpgradeBoughtAtTheInnIsEquippedOnTheCoachWhoseArmourRisesAndItsNameIsRenamed()
         {
+            string[] run = StartHarness.Run<StageCoachPlayer>(frames: 8000);
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
                 "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
                 "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
-            }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
+            }, run.Where(s => !s.StartsWith("narration ")));
+            // The upgrade equipped (a General slot's item) narrated, its subtitle shown.
+            Assert.Contains("narration stagecoach_item_equip_0 in INN: shown \"Bolted fast; the coach wears it well.\"", run);
         }
 
         [Fact]
@@ -125,6 +128,19 @@ namespace Game.Tests.Start
                     Application.Quit();
                     break;
             }
+        }
+
+        private bool m_heard;
+
+        // The coach item's narration once it plays (its line and subtitle noted).
+        protected override void Update()
+        {
+            base.Update();
+            if (m_heard || !SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
+            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
+            if (!narration.Contains("stagecoach_item_equip")) return;
+            Seen.Add(AudioPlayer.Heard(narration, GameModeMgr.CurrentMode));
+            m_heard = true;
         }
 
         private void PauseExit()
