@@ -20,7 +20,7 @@ namespace Game.Tests.Start
     /// tab with the hero's teammates and their affinities; the TokenReferenceView key (T) shows the token glossary while held.
     /// On the sheet's skills the hero's skill is swapped for its second, which its skill bar offers in the ambush; a trinket
     /// looted at a cache (Forest's, embarked on at the first inn; the cache's second table) is double-clicked from the inventory (I)
-    /// onto the sheet's hero, whose health maximum rises; the sheet's name field left empty keeps the hero's name (the one
+    /// onto the sheet's hero, whose health maximum rises (and, its tag filling the hero's trinket slots, its set's bonus raises the hero's crit chance); the sheet's name field left empty keeps the hero's name (the one
     /// given at hero select), and a name typed there (the game's keys held back meanwhile) is in the save the game makes on the road
     /// after the ambush. At hero select, the shown hero's random name button and RenamePet (H) held (the name edit) rename it,
     /// and the party picked shows its name.
@@ -48,8 +48,8 @@ namespace Game.Tests.Start
         [Fact]
         public void ALootedTrinketEquippedFromTheInventoryRaisesItsHerosStat()
         {
-            Assert.Equal(new[] { "looted lucky_charm", "lucky_charm equipped: hero_a health max +5", "trinkets in the inventory: none" },
-                StartHarness.Run<TrinketPlayer>(frames: 16000)[^3..]);
+            Assert.Equal(new[] { "looted lucky_charm", "lucky_charm equipped: hero_a health max +5", "trinket set lucky: hero_a crit chance +0.05", "trinkets in the inventory: none" },
+                StartHarness.Run<TrinketPlayer>(frames: 16000)[^4..]);
         }
 
         [Fact]
@@ -278,10 +278,11 @@ namespace Game.Tests.Start
 
     // The Forest stops' player (the first inn's Forest card, its stops on the way), stopped once the cache's loot is taken: the
     // sheet opened on the first hero (C), the inventory (I), the trinket double-clicked onto the sheet's hero; it notes the trinkets
-    // looted, how the hero's health maximum changed (the oasis may have raised it before), and the trinkets left in the inventory.
+    // looted, how the hero's health maximum changed (the oasis may have raised it before), the trinket set its tag fills the hero's
+    // one trinket slot with and the set's bonus to the hero's crit chance, and the trinkets left in the inventory.
     public class TrinketPlayer : CacheLootedPlayer
     {
-        private float m_healthMax;
+        private float m_healthMax, m_critChance;
 
         protected override void AfterCache()
         {
@@ -296,6 +297,7 @@ namespace Game.Tests.Start
                 case 2:
                     if (hero == null) { m_step--; break; }
                     m_healthMax = hero.GetClampedStatValue(ActorStatType.HEALTH_MAX);
+                    m_critChance = hero.GetClampedStatValue(ActorStatType.CRIT_CHANCE);
                     Key(Keys.I, true);
                     break;
                 case 3: Key(Keys.I, false); break;
@@ -307,6 +309,8 @@ namespace Game.Tests.Start
                     break;
                 case 5:
                     Seen.Add($"{string.Join(",", hero.GetTrinketInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id))} equipped: {hero.ActorDataId} health max {hero.GetClampedStatValue(ActorStatType.HEALTH_MAX) - m_healthMax:+0;-0;0}");
+                    var set = ((Assets.Code.Trinket.TrinketItemInventory)hero.GetTrinketInventory()).CurrentTrinketSetDefinition;
+                    Seen.Add($"trinket set {set?.m_Id ?? "none"}: {hero.ActorDataId} crit chance {hero.GetClampedStatValue(ActorStatType.CRIT_CHANCE) - m_critChance:+0.00;-0.00;0}");
                     Seen.Add("trinkets in the inventory: " + Trinkets());
                     Application.Quit();
                     break;

@@ -1,6 +1,9 @@
+using System.Linq;
+using Assets.Code.Actor;
 using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Run;
+using Assets.Code.Torch;
 using Assets.Code.UI;
 using Assets.Code.Utils;
 using UnityEngine;
@@ -10,7 +13,9 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// The stagecoach's torch through the start: a new run starts with the torch at its default, and driving between the
-    /// stops (after the start stop's boss select) drains it by the run's drain stat; the driving HUD's torch shows the value.
+    /// stops (after the start stop's boss select) drains it by the run's drain stat; the driving HUD's torch shows the value. Below
+    /// full, the boss's torch level group turns on its level `torch_waning`, whose buff gives the heroes (the tag `hero`) a turn
+    /// more of each bleed they receive, as the HUD's torch lists it.
     /// </summary>
     public class TorchStartTests
     {
@@ -18,29 +23,49 @@ namespace Game.Tests.Start
         public void TheTorchStartsFullAndDrivingBetweenStopsDrainsItAsTheHudShows()
         {
             string[] seen = StartHarness.Run<TorchPlayer>(frames: 6000, option: "torch");
-            Assert.Equal(new[] { "torch 100", "torch drained to 99, the HUD shows 99" }, System.Array.FindAll(seen, s => s.StartsWith("torch")));
-            Assert.Equal("boss select closed", seen[^2]);
+            Assert.Equal(new[]
+            {
+                "torch 100: levels none, hero_a bleed duration received +0", "torch drained to 99, the HUD shows 99",
+                "torch 99: levels torch_waning, hero_a bleed duration received +1; the HUD's torch on heroes: +1 Bleed Duration Received",
+            }, System.Array.FindAll(seen, s => s.StartsWith("torch")));
+            Assert.Equal("boss select closed", seen[^3]);
+            Assert.Empty(System.Array.FindAll(seen, s => s.StartsWith("Error") || s.StartsWith("Exception")));
         }
     }
 
-    // The road's player, who also notes the torch's value once driving, and quits once the torch has drained and the
-    // HUD's torch shows the new value.
+    // The road's player, who also notes the torch's value once driving (with the torch levels on and hero_a's bleed duration
+    // received), and quits once the torch has drained and the HUD's torch shows the new value, noting the levels then and the
+    // HUD's torch tooltip's effects on heroes.
     public class TorchPlayer : RoadPlayer
     {
         private float m_start = -1f;
+
+        // The errors logged on the way.
+        private void Start() => NoteErrors(() => true);
 
         protected override void Update()
         {
             base.Update();
             if (GameModeMgr.CurrentMode != GameModeType.DRIVING || !RunBhv.Instance.IsRunStarted) return;
             float torch = RunBhv.Instance.RunValues.GetValue(RunValueType.TORCH);
-            if (m_start < 0f) Seen.Add("torch " + (m_start = torch));
+            if (m_start < 0f) Seen.Add($"torch {m_start = torch}: {Levels()}");
             string shown = FindObjectOfType<StageCoachTorchUiBhv>().transform.Find("DataContextBhv").GetComponent<DataContextBhv>().GetStringValue("torch_value");
             if (torch < m_start && shown == torch.ToString())
             {
                 Seen.Add($"torch drained to {torch}, the HUD shows {shown}");
+                string heroes = FindObjectOfType<StageCoachTorchUiBhv>().transform.Find("tooltipDataContext").GetComponent<DataContextBhv>().GetStringValue("torch_effects_heroes");
+                Seen.Add($"torch {torch}: {Levels()}; the HUD's torch on heroes: {System.Text.RegularExpressions.Regex.Replace(heroes, "<[^>]*>", "")}");
                 Application.Quit();
             }
+        }
+
+        // The torch levels on (the boss's torch level group's, once the boss is chosen) and what they give the heroes.
+        private static string Levels()
+        {
+            TorchManager manager = RunBhv.Instance.TorchManager;
+            string levels = string.Join(",", System.Linq.Enumerable.Range(0, manager.GetTorchLevelCount()).Select(i => manager.GetTorchLevelDefinition(i).m_Id));
+            ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElements().First(a => a.ActorDataId == "hero_a");
+            return $"levels {(levels == "" ? "none" : levels)}, hero_a bleed duration received +{hero.GetClampedStatValue(ActorStatType.DOT_EXTRA_DURATION_RECEIVED)}";
         }
     }
 }
