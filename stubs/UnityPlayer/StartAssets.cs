@@ -1149,7 +1149,7 @@ namespace UnityPlayer
             torch.AddComponent<CanvasGroup>();
             CombatTorchUiBhv torchBhv = torch.AddComponent<CombatTorchUiBhv>();
             Parts(torchBhv, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj", "m_baseRunVfxLoop", "m_darkRunVfxLoop",
-                "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+                "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage", "m_playableDirector", "m_increaseTimeline", "m_decreaseTimeline");
             Set(battleInfo, "m_torchBhv", torchBhv);
             CombatInterfaceBarUiBhv bar = Child(ui, "InterfaceBar").AddComponent<CombatInterfaceBarUiBhv>();
             Set(combatUi, "m_combatInterfaceBarBhv", bar);
