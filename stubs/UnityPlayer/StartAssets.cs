@@ -2143,7 +2143,7 @@ namespace UnityPlayer
             Component torch = (Component)Get(story, "m_TorchBhv");
             torch.gameObject.AddComponent<CanvasGroup>();
             Parts(torch, "m_DataContextBhv", "m_torchValueAlpha", "m_barSlider", "m_barSliderLeft", "m_barFill", "m_barFillLeft", "m_tooltipGO", "m_torchFlame", "m_yellowGlowObj",
-                "m_baseRunVfxLoop", "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage");
+                "m_baseRunVfxLoop", "m_darkRunVfxLoop", "m_barLeftBurnImage", "m_barRightBurnImage", "m_barMiddleBurnImage", "m_playableDirector", "m_increaseTimeline", "m_decreaseTimeline");
             Objects((Component)Get(story, "m_doomMeterBhv"), "m_doomNotchObject", "m_tooltipBhv", "m_maxLoathingDirector");
             DoomMeter((Component)Get(story, "m_doomMeterBhv"));
         }

@@ -16,21 +16,21 @@ namespace Game.Tests.Start
     /// City's story stops through the start: the first inn's City card embarks on City, whose rows hold a cultist, an assist,
     /// a resist and a cosmic story stop (the order its generation rolls). At each the enter-node screen is entered, the story
     /// screen offers one hero the story of the stop's type (city_stories.Group.csv), held to choose it; its effects fall as
-    /// the story data reads them, and the stop completes in DRIVING.
+    /// the story data reads them (the cosmic story's effect also adds a negative quirk), and the stop completes in DRIVING.
     /// </summary>
     public class CityStoriesStartTests
     {
         [Fact]
         public void ACultistStoryWoundsTheHeroWhoChoosesIt()
         {
-            var (hero, before, after) = Play("StoryCultist", "Cultist city_cultist");
+            var (hero, before, after, _) = Play("StoryCultist", "Cultist city_cultist");
             Assert.Equal(before.Select(h => h.Name == hero ? h with { Hp = h.Hp - 3 } : h), after);
         }
 
         [Fact]
         public void AnAssistStoryHealsThePartyHeroes()
         {
-            var (_, before, after) = Play("StoryAssist", "Assist city_assist");
+            var (_, before, after, _) = Play("StoryAssist", "Assist city_assist");
             Assert.Equal(before.Select(h => h with { Hp = System.Math.Min(h.Hp + 2, h.HpMax) }), after);
         }
 
@@ -38,27 +38,31 @@ namespace Game.Tests.Start
         [Fact]
         public void AResistStoryRaisesTheChoosersMaxHealth()
         {
-            var (hero, before, after) = Play("StoryResist", "Resist city_resist");
+            var (hero, before, after, _) = Play("StoryResist", "Resist city_resist");
             Assert.Equal(before.Select(h => h.Name == hero ? h with { Hp = System.MathF.Floor(h.Hp * (h.HpMax + 5) / h.HpMax + .5f), HpMax = h.HpMax + 5 } : h), after);
         }
 
+        // Its effect also adds each a negative quirk (clumsy, the one there is), save hero_a, who has it from the party's pick.
         [Fact]
-        public void ACosmicStoryScorchesThePartyHeroes()
+        public void ACosmicStoryScorchesThePartyHeroesAndAddsEachANegativeQuirk()
         {
-            var (_, before, after) = Play("StoryCosmic", "Cosmic city_cosmic");
+            var (_, before, after, quirks) = Play("StoryCosmic", "Cosmic city_cosmic");
             Assert.Equal(before.Select(h => h with { Hp = h.Hp - 1 }), after);
+            Assert.Equal(new[] { "quirks hero_a steady clumsy cough, hero_b none, hero_c none, hero_d none", "quirks hero_a steady clumsy cough, hero_b clumsy, hero_c clumsy, hero_d clumsy" }, quirks);
         }
 
-        // Drives to the stop (the story of its type and tag triggered), chooses its story: the chooser, the party before and after.
-        private static (string, Hero[], Hero[]) Play(string stop, string story)
+        // Drives to the stop (the story of its type and tag triggered), chooses its story: the chooser, the party before and after,
+        // and the party's quirks before and after.
+        private static (string, Hero[], Hero[], string[]) Play(string stop, string story)
         {
-            string[] seen = StartHarness.Run<CityStoryPlayer>(frames: 16000, option: stop);
+            string[] noted = StartHarness.Run<CityStoryPlayer>(frames: 16000, option: stop);
+            string[] seen = noted.Where(s => !s.StartsWith("quirks ")).ToArray();
             int at = System.Array.IndexOf(seen, "reached " + stop);
             Assert.True(at > 0 && seen[1] == "quit" && seen.Contains("driving in City"), string.Join("; ", seen));
             Assert.Equal(new[] { "story " + story, "story screen open" }, seen[(at + 1)..(at + 3)]);
             Assert.StartsWith("chosen by ", seen[at + 4]);
             Assert.Equal("stop done in DRIVING", seen[at + 6]);
-            return (seen[at + 4]["chosen by ".Length..], Party(seen[at + 3]), Party(seen[at + 5]));
+            return (seen[at + 4]["chosen by ".Length..], Party(seen[at + 3]), Party(seen[at + 5]), noted.Where(s => s.StartsWith("quirks ")).ToArray());
         }
 
         // A noted party: "hero_a 11/20, hero_b ...".
@@ -70,7 +74,7 @@ namespace Game.Tests.Start
 
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party and holds the
     // button of the hero offered a story until it is chosen, then lets go; once the stop of the type it was given (Option)
-    // completes it notes the party again and quits.
+    // completes it notes the party again and quits. With the party it notes the party's quirks.
     public class CityStoryPlayer : InnPlayer
     {
         private readonly string m_stop = Option;
@@ -92,11 +96,17 @@ namespace Game.Tests.Start
             {
                 if (!m_target || evt.m_NodeType.GetName() != m_stop) return;
                 Seen.Add(ForestStopsPlayer.Party());
+                Seen.Add(Quirks());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
                 Application.Quit();
             });
             EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
         }
+
+        // The party's quirks, as "quirks hero_a steady clumsy cough, hero_b none, ...".
+        private static string Quirks() => "quirks " + string.Join(", ", Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().Select(h =>
+            h.ActorDataId + " " + (h.QuirkContainer.GetNumberOfInstances() == 0 ? "none"
+                : string.Join(" ", Enumerable.Range(0, h.QuirkContainer.GetNumberOfInstances()).Select(i => h.QuirkContainer.GetInstanceAtIndex(i).Definition.Id)))));
 
         protected override void Update()
         {
@@ -118,6 +128,7 @@ namespace Game.Tests.Start
                 {
                     Seen.Add("story screen open");
                     Seen.Add(ForestStopsPlayer.Party());
+                    Seen.Add(Quirks());
                 }
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
             }
