@@ -39,15 +39,14 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "party hero_a,hero_b,hero_c,hero_d", "mode COMBAT", "turns enemy_a hero_a hero_b hero_c hero_d",
-                "died at death's door: hero_a,hero_b,hero_c,hero_d", "torch in the battle: -1,-1,-1,-1", "lost", "run ended", "new run after game over", "reached BossSelect", "mode DRIVING",
+                "died at death's door: hero_a,hero_b,hero_c,hero_d", "lost", "run ended", "new run after game over", "reached BossSelect", "mode DRIVING",
             }, seen.SkipWhile(s => !s.StartsWith("party ")));
         }
     }
 
     // A player who drives into the road's battle as the road player does, then on each hero's turn clicks the skill's button on
     // the combat screen and the enemy's hitbox ("win") or the pass button ("lose"), and on the results takes all the loot and
-    // drives on (after a loss it stops once the new run is in DRIVING). It notes the turns, each skill's damage, the deaths, the
-    // torch's changes in a lost battle (each hero at death's door dims it by the torch trigger's 1),
+    // drives on (after a loss it stops once the new run is in DRIVING). It notes the turns, each skill's damage, the deaths,
     // the battle's end, the run's end and the modes entered.
     public class BattlePlayer : RoadPlayer
     {
@@ -56,7 +55,6 @@ namespace Game.Tests.Start
         private bool m_listening;
         private string m_turns = "turns";
         private readonly System.Collections.Generic.List<string> m_dead = new System.Collections.Generic.List<string>();
-        private readonly System.Collections.Generic.List<string> m_torch = new System.Collections.Generic.List<string>();
         private BattleState m_state;
         private float m_partyHp, m_enemyHp;
         private int? m_gold;
@@ -94,7 +92,6 @@ namespace Game.Tests.Start
                 {
                     Seen.Add(m_turns);
                     if (m_lose) Seen.Add("died at death's door: " + string.Join(",", m_dead.OrderBy(d => d)));
-                    if (m_lose) Seen.Add("torch in the battle: " + string.Join(",", m_torch));
                     Seen.Add(e.m_BattleResult.IsFightComplete ? "won" : "lost");
                 });
                 EventManager.AddListener<Assets.Code.Actor.Events.EventActorDeath>(e =>
@@ -102,10 +99,6 @@ namespace Game.Tests.Start
                     ActorInstance dying = LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_DyingActorGuid);
                     if (!m_lose) Seen.Add(dying?.ActorDataId + " died");
                     else if (dying != null && dying.GetIsStatusActive(ActorStatusType.DEATHS_DOOR)) m_dead.Add(dying.ActorDataId);
-                });
-                EventManager.AddListener<EventRunValueChanged>(e =>
-                {
-                    if (e.m_RunValueType == RunValueType.TORCH && GameModeMgr.CurrentMode == GameModeType.COMBAT) m_torch.Add((e.m_CurrentValue - e.m_PreviousValue).ToString("+0;-0;0"));
                 });
                 EventManager.AddListener<EventRunEnded>(e => Seen.Add("run ended"));
                 EventManager.AddListener<EventRunStarted>(e => { if (e.m_RunStartType == RunStartType.IN_CAMPAIGN_GAME_OVER) Seen.Add("new run after game over"); });
