@@ -1541,7 +1541,7 @@ namespace UnityPlayer
             GameObject biomePanel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
             biomePanel.AddComponent<RectTransform>();
             biomePanel.AddComponent<VerticalLayoutGroup>();
-            Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay");
+            Objects((Component)Get(ui, "m_biomeGoalRewardItem"), "m_hoverOverlay", "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_itemTooltipBhv"); // shown with the region goal's item reward
             // The ribbons' places for a party of one to four heroes (each a place for every ribbon, as the code reads them).
             var ribbons = (Component)Get(ui, "m_heroRibbonContainer");
             Set(ribbons, "m_heroRibbonPositions", new List<Assets.Code.UI.Banter.HeroRibbonContainerBhv.Vector2ListWrapper>(Array.ConvertAll(new[] { 1, 2, 3, 4 },
@@ -3449,7 +3449,7 @@ namespace UnityPlayer
             Objects(card, "m_DataContextBhv", "m_imageTransform", "m_windowParallax", "m_biomeGoalObj", "m_tooltipBhv", "m_biomeGoalTooltip", "m_textRewardObj", "m_rewardItem",
                 "m_choiceNameLabel", "m_mutatorName", "m_biomeGoalName", "m_frameObject", "m_mountainObject", "m_equipTrophyTooltip", "m_director", "m_openAsset", "m_onClickAsset", "m_choiceHighlight");
             ((GameObject)Get(card, "m_choiceHighlight")).AddComponent<CanvasGroup>();
-            Objects((Component)Get(card, "m_rewardItem"), "m_hoverOverlay"); // hidden as the reward item is disabled
+            Objects((Component)Get(card, "m_rewardItem"), "m_hoverOverlay", "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_itemTooltipBhv"); // the region goal's item reward
             ((Component)Get(card, "m_windowParallax")).gameObject.AddComponent<RectTransform>();
             ((Component)Get(card, "m_director")).GetComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
         }

@@ -1,11 +1,19 @@
 using System.Linq;
 using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.Data;
+using Assets.Code.Inn;
+using Assets.Code.Map.Generation.Biome.Events;
+using Assets.Code.Run;
+using Assets.Code.Source;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
 using Assets.Code.Story.Events;
+using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Story;
+using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -52,7 +60,7 @@ namespace Game.Tests.Start
         // Drives to the stop (the story of its type and tag triggered), chooses its story: the chooser, the party before and after.
         private static (string, Hero[], Hero[]) Play(string stop, string story)
         {
-            string[] seen = StartHarness.Run<CityStoryPlayer>(frames: 16000, option: stop);
+            string[] seen = StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, stop);
             int at = System.Array.IndexOf(seen, "reached " + stop);
             Assert.True(at > 0 && seen[1] == "quit" && seen.Contains("driving in City"), string.Join("; ", seen));
             Assert.Equal(new[] { "story " + story, "story screen open" }, seen[(at + 1)..(at + 3)]);
@@ -70,12 +78,17 @@ namespace Game.Tests.Start
 
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party and holds the
     // button of the hero offered a story until it is chosen, then lets go; once the stop of the type it was given (Option)
-    // completes it notes the party again and quits.
+    // completes it notes the party again and quits, but for the cosmic stop (City's last), after which it drives on to City's
+    // inn, takes the region goal's loot there and quits once the inn waits on the player. Its "goal: " lines note the region
+    // goal, reward and modifier the City card offers, the goal's end, the modifier on the heroes and the driving HUD, and the
+    // boss modifier rolled for the reserve hero at the party's pick.
     public class CityStoryPlayer : InnPlayer
     {
+        public const int Frames = 20000;
         private readonly string m_stop = Option;
         private StoryChoiceButtonBhv m_held;
-        private bool m_target;
+        private bool m_target, m_bossNoted, m_modifierNoted, m_lootNoted;
+        private readonly System.Collections.Generic.List<string> m_errors = new System.Collections.Generic.List<string>();
 
         protected override bool NextRegion => true;
         protected override string Region => "City";
@@ -83,6 +96,7 @@ namespace Game.Tests.Start
 
         private void Start()
         {
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) { m_errors.Add(type + ": " + message); Seen.Add("DEBUG " + message + stack); } };
             EventManager.AddListener<EventReachedNode>(evt =>
             {
                 m_target = evt.m_NodeType.GetName() == m_stop;
@@ -93,8 +107,12 @@ namespace Game.Tests.Start
                 if (!m_target || evt.m_NodeType.GetName() != m_stop) return;
                 Seen.Add(ForestStopsPlayer.Party());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
-                Application.Quit();
+                if (m_stop != "StoryCosmic") Application.Quit();
             });
+            EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
+                + string.Join(" ", evt.m_biomeGoalReward?.LootPreRoll.LootRewards.Select(r => $"{r.m_id} {r.m_qty}") ?? new string[0]) + $", modifier {evt.m_biomeModifier?.m_Id}"));
+            EventManager.AddListener<Assets.Code.Map.Events.EventGeneratingBiome>(evt => Seen.Add($"goal: DBG generating {evt.m_biomeType.GetName()} modifier {RunBhv.Instance.RunManager.CurrentBiomeModifier?.m_Id} buffs {RunBhv.Instance.RunManager.CurrentBiomeModifier?.ActorDataExternalBuffs != null}"));
+            EventManager.AddListener<EventBiomeGoalFinished>(evt => Seen.Add($"goal: {evt.m_BiomeGoal.m_Id} {evt.m_BiomeGoalState}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}"));
             EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
         }
 
@@ -102,6 +120,7 @@ namespace Game.Tests.Start
         {
             base.Update();
             if (m_wait > 0 || !CommonUiBhv.HasInstance()) return;
+            GoalNotes();
             if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
             {
                 // The encounter's tutorial, shown a second into the choice (it pauses the game): closed.
@@ -127,6 +146,41 @@ namespace Game.Tests.Start
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
                 if (m_target) Seen.Add("chosen by " + Assets.Code.Library.Library<uint, ActorInstance>.Instance.GetLibraryElement(m_held.ActorGuid).ActorDataId);
                 m_held = null;
+            }
+        }
+
+        // The boss modifier once the party is picked (the reserve hero's), the region modifier once driving in City (the heroes'
+        // buffs from it, their speed, the driving HUD's mutator), and at City's inn the goal's loot (taken) and the gold after it.
+        private void GoalNotes()
+        {
+            if (Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            if (!m_bossNoted && mode == GameModeType.DRIVING && CampaignBhv.Instance.Roster?.GetPartyActors().Count == 4)
+            {
+                m_bossNoted = true;
+                foreach (ActorInstance hero in CampaignBhv.Instance.Roster.GetActorGuids(RosterStatusType.RESERVE).Select(LibraryActors.LibraryActorsInstance.GetLibraryElement).Where(a => a.BossModifier != null))
+                    Seen.Add($"goal: boss modifier {hero.BossModifier.m_Id} on {hero.ActorDataId}, max health {hero.HpMax}, buffs " + string.Join(" ", hero.BuffContainer.GetInstances()
+                        .Where(b => b.SourceType == SourceType.BOSS).Select(b => b.Definition.Id + " from " + b.SourceId)));
+            }
+            if (!m_modifierNoted && mode == GameModeType.DRIVING && RunBhv.ActiveBiome.GetName() == "City" && RunBhv.Instance.RunManager.CurrentBiomeModifier != null)
+            {
+                m_modifierNoted = true;
+                ActorInstance first = CampaignBhv.Instance.Roster.GetPartyActors()[0];
+                Seen.Add($"goal: in City {RunBhv.Instance.RunManager.CurrentBiomeGoal?.m_Id} {RunBhv.Instance.RunManager.CurrentBiomeGoalState}, {first.ActorDataId} speed {first.GetClampedStatValue(ActorStatType.SPEED)}, buffs "
+                    + string.Join(" ", first.BuffContainer.GetInstances().Where(b => b.SourceType == SourceType.BIOME_MODIFIER).Select(b => b.Definition.Id))
+                    + " DBG " + first.GetUnclampedStatValue(ActorStatType.SPEED, SourceType.BIOME_MODIFIER) + " " + ((Assets.Code.Data.DataContainer)typeof(RunManager).GetField("m_BiomeModifierActorDataContainer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(RunBhv.Instance.RunManager)).GetDataContainerSum<ActorDataStats>().StatContainer.GetStatTotal(ActorStatType.SPEED, (string)null, false) + " run " + RunBhv.Instance.RunManager.ActorData.GetDataContainerSum<ActorDataStats>().StatContainer.GetStatTotal(ActorStatType.SPEED, (string)null, false) + " hpmax " + first.HpMax
+                + ", HUD " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("mutator_name") + ": " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("biome_goal"));
+            }
+            if (mode == GameModeType.INN && CommonUiBhv.Instance.IsLootActive)
+            {
+                if (!m_lootNoted) Seen.Add("goal: inn loot " + InnBhv.Instance.GetInnState());
+                m_lootNoted = true;
+                if (Time.frameCount % 10 == 0) TakeAllLoot();
+            }
+            if (mode == GameModeType.INN && m_lootNoted && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
+            {
+                Seen.Add($"goal: inn waits, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, errors: " + string.Join("; ", m_errors));
+                Application.Quit();
             }
         }
     }
