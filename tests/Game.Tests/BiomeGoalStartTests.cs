@@ -16,10 +16,15 @@ namespace Game.Tests.Start
         public void ARegionGoalMetIsLootedAtTheNextInnAndTheRegionAndBossModifiersApply()
         {
             string[] seen = StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, "StoryCosmic");
-            System.IO.File.WriteAllLines("/tmp/h55b_seen.txt", seen);
-            Assert.Equal(new string[]
+            Assert.Equal(new[]
             {
-            }, seen.Where(s => s.StartsWith("goal: ") || s.StartsWith("Error") || s.StartsWith("Exception")).Select(s => s.Replace("goal: ", "")));
+                "boss modifier boss_a_ordain on hero_e, max health 25",
+                "embarked on City, goal city_calm, reward gold 5, modifier city_smog",
+                "in City city_calm IN_PROGRESS, HUD Smog: Start no ambush in the City: 0/1",
+                "city_calm COMPLETED, gold 2, hero_a speed 2",
+                "inn loot LOOT_BIOME_GOAL",
+                "inn waits, gold 7, hero_a speed 3, errors: ",
+            }, seen.Where(s => s.StartsWith("goal: ")).Select(s => s["goal: ".Length..]));
         }
     }
 }

@@ -5,7 +5,6 @@ using Assets.Code.Data;
 using Assets.Code.Inn;
 using Assets.Code.Map.Generation.Biome.Events;
 using Assets.Code.Run;
-using Assets.Code.Source;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
@@ -96,7 +95,7 @@ namespace Game.Tests.Start
 
         private void Start()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) { m_errors.Add(type + ": " + message); Seen.Add("DEBUG " + message + stack); } };
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) m_errors.Add(type + ": " + message); };
             EventManager.AddListener<EventReachedNode>(evt =>
             {
                 m_target = evt.m_NodeType.GetName() == m_stop;
@@ -111,8 +110,7 @@ namespace Game.Tests.Start
             });
             EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
                 + string.Join(" ", evt.m_biomeGoalReward?.LootPreRoll.LootRewards.Select(r => $"{r.m_id} {r.m_qty}") ?? new string[0]) + $", modifier {evt.m_biomeModifier?.m_Id}"));
-            EventManager.AddListener<Assets.Code.Map.Events.EventGeneratingBiome>(evt => Seen.Add($"goal: DBG generating {evt.m_biomeType.GetName()} modifier {RunBhv.Instance.RunManager.CurrentBiomeModifier?.m_Id} buffs {RunBhv.Instance.RunManager.CurrentBiomeModifier?.ActorDataExternalBuffs != null}"));
-            EventManager.AddListener<EventBiomeGoalFinished>(evt => Seen.Add($"goal: {evt.m_BiomeGoal.m_Id} {evt.m_BiomeGoalState}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}"));
+            EventManager.AddListener<EventBiomeGoalFinished>(evt => Seen.Add($"goal: {evt.m_BiomeGoal.m_Id} {evt.m_BiomeGoalState}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}"));
             EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
         }
 
@@ -149,6 +147,9 @@ namespace Game.Tests.Start
             }
         }
 
+        // The party's first hero's speed (City's modifier takes 1).
+        private static string Speed() => "hero_a speed " + CampaignBhv.Instance.Roster.GetPartyActors()[0].GetClampedStatValue(ActorStatType.SPEED);
+
         // The boss modifier once the party is picked (the reserve hero's), the region modifier once driving in City (the heroes'
         // buffs from it, their speed, the driving HUD's mutator), and at City's inn the goal's loot (taken) and the gold after it.
         private void GoalNotes()
@@ -159,17 +160,13 @@ namespace Game.Tests.Start
             {
                 m_bossNoted = true;
                 foreach (ActorInstance hero in CampaignBhv.Instance.Roster.GetActorGuids(RosterStatusType.RESERVE).Select(LibraryActors.LibraryActorsInstance.GetLibraryElement).Where(a => a.BossModifier != null))
-                    Seen.Add($"goal: boss modifier {hero.BossModifier.m_Id} on {hero.ActorDataId}, max health {hero.HpMax}, buffs " + string.Join(" ", hero.BuffContainer.GetInstances()
-                        .Where(b => b.SourceType == SourceType.BOSS).Select(b => b.Definition.Id + " from " + b.SourceId)));
+                    Seen.Add($"goal: boss modifier {hero.BossModifier.m_Id} on {hero.ActorDataId}, max health {hero.HpMax}");
             }
             if (!m_modifierNoted && mode == GameModeType.DRIVING && RunBhv.ActiveBiome.GetName() == "City" && RunBhv.Instance.RunManager.CurrentBiomeModifier != null)
             {
                 m_modifierNoted = true;
-                ActorInstance first = CampaignBhv.Instance.Roster.GetPartyActors()[0];
-                Seen.Add($"goal: in City {RunBhv.Instance.RunManager.CurrentBiomeGoal?.m_Id} {RunBhv.Instance.RunManager.CurrentBiomeGoalState}, {first.ActorDataId} speed {first.GetClampedStatValue(ActorStatType.SPEED)}, buffs "
-                    + string.Join(" ", first.BuffContainer.GetInstances().Where(b => b.SourceType == SourceType.BIOME_MODIFIER).Select(b => b.Definition.Id))
-                    + " DBG " + first.GetUnclampedStatValue(ActorStatType.SPEED, SourceType.BIOME_MODIFIER) + " " + ((Assets.Code.Data.DataContainer)typeof(RunManager).GetField("m_BiomeModifierActorDataContainer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(RunBhv.Instance.RunManager)).GetDataContainerSum<ActorDataStats>().StatContainer.GetStatTotal(ActorStatType.SPEED, (string)null, false) + " run " + RunBhv.Instance.RunManager.ActorData.GetDataContainerSum<ActorDataStats>().StatContainer.GetStatTotal(ActorStatType.SPEED, (string)null, false) + " hpmax " + first.HpMax
-                + ", HUD " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("mutator_name") + ": " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("biome_goal"));
+                Seen.Add($"goal: in City {RunBhv.Instance.RunManager.CurrentBiomeGoal?.m_Id} {RunBhv.Instance.RunManager.CurrentBiomeGoalState}, HUD "
+                    + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("mutator_name") + ": " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("biome_goal"));
             }
             if (mode == GameModeType.INN && CommonUiBhv.Instance.IsLootActive)
             {
@@ -179,7 +176,8 @@ namespace Game.Tests.Start
             }
             if (mode == GameModeType.INN && m_lootNoted && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
             {
-                Seen.Add($"goal: inn waits, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, errors: " + string.Join("; ", m_errors));
+                // The battle's preload logs the skin and weapon kit the start does not provide (see the README).
+                Seen.Add($"goal: inn waits, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}, errors: " + string.Join("; ", m_errors.Where(e => !e.EndsWith("enemy_a does not exist"))));
                 Application.Quit();
             }
         }
