@@ -1,11 +1,18 @@
 using System.Linq;
 using Assets.Code.Actor;
+using Assets.Code.Campaign;
+using Assets.Code.Data;
+using Assets.Code.Inn;
+using Assets.Code.Map.Generation.Biome.Events;
+using Assets.Code.Run;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
 using Assets.Code.Story.Events;
+using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Story;
+using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -55,7 +62,7 @@ namespace Game.Tests.Start
         // and the party's quirks before and after.
         private static (string, Hero[], Hero[], string[]) Play(string stop, string story)
         {
-            string[] noted = StartHarness.Run<CityStoryPlayer>(frames: 16000, option: stop);
+            string[] noted = StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, stop);
             string[] seen = noted.Where(s => !s.StartsWith("quirks ")).ToArray();
             int at = System.Array.IndexOf(seen, "reached " + stop);
             Assert.True(at > 0 && seen[1] == "quit" && seen.Contains("driving in City"), string.Join("; ", seen));
@@ -74,12 +81,17 @@ namespace Game.Tests.Start
 
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party and holds the
     // button of the hero offered a story until it is chosen, then lets go; once the stop of the type it was given (Option)
-    // completes it notes the party again and quits. With the party it notes the party's quirks.
+    // completes it notes the party again and quits, but for the cosmic stop (City's last), after which it drives on to City's
+    // inn, takes the region goal's loot there and quits once the inn waits on the player. With the party it notes the party's
+    // quirks. Its "goal: " lines note the region goal, reward and modifier the City card offers, the goal's end, the modifier
+    // on the heroes and the driving HUD, and the boss modifier rolled for the reserve hero at the party's pick.
     public class CityStoryPlayer : InnPlayer
     {
+        public const int Frames = 20000;
         private readonly string m_stop = Option;
         private StoryChoiceButtonBhv m_held;
-        private bool m_target;
+        private bool m_target, m_bossNoted, m_modifierNoted, m_lootNoted;
+        private readonly System.Collections.Generic.List<string> m_errors = new System.Collections.Generic.List<string>();
 
         protected override bool NextRegion => true;
         protected override string Region => "City";
@@ -87,6 +99,7 @@ namespace Game.Tests.Start
 
         private void Start()
         {
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) m_errors.Add(type + ": " + message); };
             EventManager.AddListener<EventReachedNode>(evt =>
             {
                 m_target = evt.m_NodeType.GetName() == m_stop;
@@ -98,8 +111,11 @@ namespace Game.Tests.Start
                 Seen.Add(ForestStopsPlayer.Party());
                 Seen.Add(Quirks());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
-                Application.Quit();
+                if (m_stop != "StoryCosmic") Application.Quit();
             });
+            EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
+                + string.Join(" ", evt.m_biomeGoalReward?.LootPreRoll.LootRewards.Select(r => $"{r.m_id} {r.m_qty}") ?? new string[0]) + $", modifier {evt.m_biomeModifier?.m_Id}"));
+            EventManager.AddListener<EventBiomeGoalFinished>(evt => Seen.Add($"goal: {evt.m_BiomeGoal.m_Id} {evt.m_BiomeGoalState}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}"));
             EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
         }
 
@@ -112,6 +128,7 @@ namespace Game.Tests.Start
         {
             base.Update();
             if (m_wait > 0 || !CommonUiBhv.HasInstance()) return;
+            GoalNotes();
             if (CommonUiBhv.Instance.IsTutorialArchiveDisplaying)
             {
                 // The encounter's tutorial, shown a second into the choice (it pauses the game): closed.
@@ -138,6 +155,41 @@ namespace Game.Tests.Start
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
                 if (m_target) Seen.Add("chosen by " + Assets.Code.Library.Library<uint, ActorInstance>.Instance.GetLibraryElement(m_held.ActorGuid).ActorDataId);
                 m_held = null;
+            }
+        }
+
+        // The party's first hero's speed (City's modifier takes 1).
+        private static string Speed() => "hero_a speed " + CampaignBhv.Instance.Roster.GetPartyActors()[0].GetClampedStatValue(ActorStatType.SPEED);
+
+        // The boss modifier once the party is picked (the reserve hero's), the region modifier once driving in City (the heroes'
+        // buffs from it, their speed, the driving HUD's mutator), and at City's inn the goal's loot (taken) and the gold after it.
+        private void GoalNotes()
+        {
+            if (Singleton<GameModeMgr>.Instance.IsChangingState()) return;
+            GameModeType mode = GameModeMgr.CurrentMode;
+            if (!m_bossNoted && mode == GameModeType.DRIVING && CampaignBhv.Instance.Roster?.GetPartyActors().Count == 4)
+            {
+                m_bossNoted = true;
+                foreach (ActorInstance hero in CampaignBhv.Instance.Roster.GetActorGuids(RosterStatusType.RESERVE).Select(LibraryActors.LibraryActorsInstance.GetLibraryElement).Where(a => a.BossModifier != null))
+                    Seen.Add($"goal: boss modifier {hero.BossModifier.m_Id} on {hero.ActorDataId}, max health {hero.HpMax}");
+            }
+            if (!m_modifierNoted && mode == GameModeType.DRIVING && RunBhv.ActiveBiome.GetName() == "City" && RunBhv.Instance.RunManager.CurrentBiomeModifier != null)
+            {
+                m_modifierNoted = true;
+                Seen.Add($"goal: in City {RunBhv.Instance.RunManager.CurrentBiomeGoal?.m_Id} {RunBhv.Instance.RunManager.CurrentBiomeGoalState}, HUD "
+                    + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("mutator_name") + ": " + FindObjectOfType<GameUIBhv>().GetComponent<DataContextBhv>().GetStringValue("biome_goal"));
+            }
+            if (mode == GameModeType.INN && CommonUiBhv.Instance.IsLootActive)
+            {
+                if (!m_lootNoted) Seen.Add("goal: inn loot " + InnBhv.Instance.GetInnState());
+                m_lootNoted = true;
+                if (Time.frameCount % 10 == 0) TakeAllLoot();
+            }
+            if (mode == GameModeType.INN && m_lootNoted && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
+            {
+                // The battle's preload logs the skin and weapon kit the start does not provide (see the README).
+                Seen.Add($"goal: inn waits, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}, errors: " + string.Join("; ", m_errors.Where(e => !e.EndsWith("enemy_a does not exist"))));
+                Application.Quit();
             }
         }
     }
