@@ -478,7 +478,8 @@ namespace UnityPlayer
         {
             System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
                 Parts(s, "m_dataContextBhv", "m_subtitlesTransform", "m_defaultTransform", "m_storyTransform", "m_upperTransform", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); SubtitleFades(s); });
-            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>()); });
+            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
+                Parts(s, "m_dataContextBhv", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); SubtitleFades(s); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));
             System<TalbeVikSceneManagerBhv>((s, go) =>
@@ -1950,7 +1951,7 @@ namespace UnityPlayer
                 Parts(sheet, "m_DataContextBhv", "m_baseCanvasGroup", "m_scSkinButton", "m_cargoTooltip", "m_scoutChanceTooltip", "m_coachNameInputLabel", "m_coachSkinCycleButton",
                     "m_repairButtonObj", "m_armorRepairBtnContainer", "m_wheelRepairBtnContainer", "m_infoSectionCanvasGroup", "m_tabGroup", "m_infoSectionContainer", "m_coachItemContainer",
                     "m_repairTabNotification");
-                ((GameObject)Get(sheet, "m_repairButtonObj")).AddComponent<RunValueTransactionButtonBhv>();
+                RepairButton(((GameObject)Get(sheet, "m_repairButtonObj")).AddComponent<RunValueTransactionButtonBhv>());
                 // The controller's tabs at the inn: the coach's items, and its repairs.
                 Type tab = typeof(Assets.Code.UI.TabGroupBhv).GetNestedType("TabPageAssociation", BindingFlags.NonPublic);
                 var tabs = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(tab));
@@ -2393,6 +2394,15 @@ namespace UnityPlayer
         {
             Parts(bark, "m_leftTail", "m_rightTail");
             Loaded(bark.gameObject);
+        }
+
+        // The wainwright's repair button (cloned for each repair the inn offers): its cost label, notification icon, click and blank
+        // press animation.
+        private static void RepairButton(RunValueTransactionButtonBhv button)
+        {
+            Parts(button, "m_DataContextBhv", "m_notificationIcon");
+            button.gameObject.AddComponent<PlayableDirector>();
+            Player.AddPersistentListener(button.gameObject.AddComponent<Button>().onClick, button.OnClick);
         }
 
         // ---- Inn replacement (issue 39): the reserve hero (hero_e in Heroes, a fifth hero of hero select whom a party of four
@@ -4145,7 +4155,7 @@ namespace UnityPlayer
         }
 
         // The subtitles' fade in and fade out: a quarter of a second each (a blank clip, as long as a fade).
-        private static void SubtitleFades(SubtitlesMgr subtitles)
+        private static void SubtitleFades(Component subtitles)
         {
             foreach (string fade in new[] { "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset" })
                 ((TimelineAsset)Get(subtitles, fade)).CreateTrack<ControlTrack>(null, "Fade").CreateClip<ControlPlayableAsset>().duration = 0.25;

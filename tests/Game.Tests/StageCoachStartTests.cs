@@ -31,7 +31,7 @@ namespace Game.Tests.Start
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
                 "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
-                "equipped: iron_plating in General, armour max 5, inventory empty", "renamed Rattler",
+                "equipped: iron_plating in General, armour max 5, inventory empty", "repaired: armour 0 to 1, gold 0", "renamed Rattler",
             }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
         }
 
@@ -112,6 +112,10 @@ namespace Game.Tests.Start
                     break;
                 case 4:
                     Seen.Add($"equipped: {Slot(sheet).Item.GetItemDefinition().m_id} in General, armour max {ArmourMax()}, inventory {Inventory()}");
+                    // The wainwright's armour repair (the inn's run value transaction armour_repair: 1 armour for no gold).
+                    float armour = RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR);
+                    Click(sheet.transform.Find("armorRepairBtnContainer").GetChild(0));
+                    Seen.Add($"repaired: armour {armour} to {RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR)}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
                     // Back on the coach's slot (the pointer selects it), the Rename key.
                     UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(Slot(sheet).gameObject);
                     Key(Keys.N, true);

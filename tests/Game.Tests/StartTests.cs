@@ -46,11 +46,11 @@ namespace Game.Tests.Start
         }
 
         // New game with no run to continue, on a profile that has not seen the intro: the game plays the intro cinematic
-        // in the CINEMATIC mode; a key pressed shows its skip prompt, Space held skips it before its end, and driving follows.
+        // in the CINEMATIC mode with its subtitle; a key pressed shows its skip prompt, Space held skips it before its end, and driving follows.
         [Fact]
         public void TheMainMenusNewGameButtonStartsTheRunWithItsIntroCinematic()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode CINEMATIC", "video BossSelect", "skip prompt shown", "skipped", "mode DRIVING" },
+            Assert.Equal(new[] { "exit code 0", "quit", "mode CINEMATIC", "video BossSelect", "subtitle: The road waits, and so does what rules at its end.", "skip prompt shown", "skipped", "mode DRIVING" },
                 StartHarness.Run<MenuPlayer>(option: "new run"));
         }
     }
@@ -130,6 +130,10 @@ namespace Game.Tests.Start
                 case 0: Key(UnityEngine.InputSystem.Key.X, true); break;
                 case 1: Key(UnityEngine.InputSystem.Key.X, false); break;
                 case 2:
+                    // The cinematic's subtitle (its row in cinematic_subtitles.Group.csv, from its start) on the shown subtitles canvas.
+                    var subtitles = FindObjectOfType<Assets.Code.Subtitles.CinematicSubtitlesMgr>().transform;
+                    if (subtitles.Find("Canvas").GetComponent<Canvas>().enabled)
+                        Seen.Add("subtitle: " + subtitles.Find("dataContextBhv").GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue("subtitles_text"));
                     if (FindObjectOfType<VideoSkipScreenWidgetBhv>() != null) Seen.Add("skip prompt shown");
                     Key(UnityEngine.InputSystem.Key.Space, true);
                     break;
