@@ -54,10 +54,12 @@ namespace Game.Tests.Start
         public void TheWarlordsBattleSummonsAKrakenWhoseCritsStressTriggerStressesAHeroAndIsWonItsLootTaken()
         {
             // Its configuration summons the kraken beside its enemy; the kraken's lash always crits, and the crit's stress trigger
-            // stresses the hero it hits.
+            // stresses the hero it hits, who barks.
             string[] lines = Lines("Warlord");
-            Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ")));
-            Assert.Contains(lines, l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$"));
+            Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ") && !l.StartsWith("bark ")));
+            string stressed = lines.First(l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$"));
+            // The stress from a skill makes the hero stressed bark (the bark trigger stress_damage).
+            Assert.Contains("bark bark_stress_damage on " + stressed[^6..], lines);
         }
     }
 
@@ -99,6 +101,8 @@ namespace Game.Tests.Start
             {
                 if (e.m_TeamIndex == 0) Note($"stress +{e.m_StressDamageAmount} from {e.m_SourceType.GetName()} on {Assets.Code.Actor.LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_ActorGuid).ActorDataId}");
             });
+            // The bark the stress from a skill triggers (bark.Group.csv's stress_damage), on the hero stressed.
+            EventManager.AddListener<Assets.Code.Bark.Events.EventBark>(e => Note($"bark {e.m_BarkKey} on {Assets.Code.Actor.LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_ActorGuid).ActorDataId}"));
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
             {
