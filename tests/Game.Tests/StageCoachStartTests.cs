@@ -18,7 +18,7 @@ namespace Game.Tests.Start
     /// The stagecoach screen through the start: at the first inn (its stagecoach tab labelled by its key), its store sells the `iron_plating` upgrade (+5 armour maximum)
     /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
     /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5); the wainwright's armour repair
-    /// (the inn's run value transaction) mends 1 armour, whose run value level raises the maximum to 6;
+    /// (the inn's run value transaction, 1 armour for 1 gold) is refused for want of gold;
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
     /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
     /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
@@ -32,7 +32,7 @@ namespace Game.Tests.Start
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
                 "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
-                "equipped: iron_plating in General, armour max 5, inventory empty", "repaired: armour 0 to 1, armour max 6, gold 0", "renamed Rattler",
+                "equipped: iron_plating in General, armour max 5, inventory empty", "repair (1 gold) refused: armour 0, gold 0", "renamed Rattler",
             }, StartHarness.Run<StageCoachPlayer>(frames: 8000));
         }
 
@@ -113,11 +113,10 @@ namespace Game.Tests.Start
                     break;
                 case 4:
                     Seen.Add($"equipped: {Slot(sheet).Item.GetItemDefinition().m_id} in General, armour max {ArmourMax()}, inventory {Inventory()}");
-                    // The wainwright's armour repair (the inn's run value transaction armour_repair: 1 armour for no gold); armour from 1
-                    // to 5 is the run value level armour_mended, whose run stats raise the armour maximum by 1.
-                    float armour = RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR);
-                    Click(sheet.transform.Find("armorRepairBtnContainer").GetChild(0));
-                    Seen.Add($"repaired: armour {armour} to {RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR)}, armour max {ArmourMax()}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
+                    // The wainwright's armour repair (the inn's run value transaction armour_repair: 1 armour for 1 gold), clicked with no gold.
+                    Transform repair = sheet.transform.Find("armorRepairBtnContainer").GetChild(0);
+                    Click(repair);
+                    Seen.Add($"repair ({repair.Find("DataContextBhv").GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue("cost_label")}) refused: armour {RunBhv.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR)}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}");
                     // Back on the coach's slot (the pointer selects it), the Rename key.
                     UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(Slot(sheet).gameObject);
                     Key(Keys.N, true);
