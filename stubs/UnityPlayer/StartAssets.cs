@@ -602,7 +602,11 @@ namespace UnityPlayer
             foreach (Type library in typeof(GameInstaller).Assembly.GetTypes())
             {
                 if (library.Name.StartsWith("Library") && !library.IsAbstract && !library.ContainsGenericParameters && typeof(MonoBehaviour).IsAssignableFrom(library) && DatabaseField(library) != null)
-                    System(library, (s, go) => DatabaseField(library).SetValue(s, TextDatabase(library.Name.Substring("Library".Length))));
+                    System(library, (s, go) =>
+                    {
+                        DatabaseField(library).SetValue(s, TextDatabase(library.Name.Substring("Library".Length)));
+                        if (s is Assets.Code.Combat.BattleModifier.LibraryBattleModifier) Set(s, "m_ResourceDatabaseBattleModifier", BattleModifierDatabase());
+                    });
             }
         }
 
@@ -1079,7 +1083,31 @@ namespace UnityPlayer
             var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_crab");
             Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
             enemy.m_StartingCombatSkills.Add(skill);
+            enemy.m_StartingCombatSkills.Add(BattleModifierSkill());
             StandInCatalog.Register("Assets/Resources/Actors/coast_crab.asset", enemy, BaseGameLabel);
+        }
+
+        // ---- Battle modifier (issue 54): Coast's guardian battle's modifier (its data in Excel/coast_modifier.Group.csv) ----
+
+        // The guardian's second skill, `snap`, which the modifier's buff `low_tide` blocks (presented in line).
+        private static ResourceZoomInSkill BattleModifierSkill()
+        {
+            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "snap");
+            Set(skill, "m_ZoomIn", false);
+            StandInCatalog.Register("Assets/Resources/Skills/snap.asset", skill, BaseGameLabel);
+            return skill;
+        }
+
+        // The battle modifiers' resources, read by their library (the combat screen's icon) and the combat presentation (the battle
+        // start stamp's sound): the guardian battle's `coast_guardian`, a blank icon and no sound of its own.
+        private static Assets.Code.Combat.BattleModifier.ResourceDatabaseBattleModifier s_battleModifierDatabase;
+
+        private static Assets.Code.Combat.BattleModifier.ResourceDatabaseBattleModifier BattleModifierDatabase()
+        {
+            if (s_battleModifierDatabase != null) return s_battleModifierDatabase;
+            var modifier = Named(ScriptableObject.CreateInstance<Assets.Code.Combat.BattleModifier.ResourceBattleModifier>(), "coast_guardian");
+            modifier.m_modifierIcon = Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), "coast_guardian_icon");
+            return s_battleModifierDatabase = Database<Assets.Code.Combat.BattleModifier.ResourceDatabaseBattleModifier, Assets.Code.Combat.BattleModifier.ResourceBattleModifier>(modifier);
         }
 
         // The scene manager's data: the combat scene loads with the main menu and stays loaded (a battle then only loads its
@@ -1130,6 +1158,7 @@ namespace UnityPlayer
             Set(presentation, "m_CombatBhv", combat);
             Set(presentation, "m_CombatResultsScene", "combat_results");
             Set(presentation, "m_RefreshSortingBeat", Beat("RefreshSorting"));
+            Set(presentation, "m_ResourceDatabaseBattleModifier", BattleModifierDatabase());
             // The intro: it ends at once (the director holds its last frame, so the timeline's signal stops it).
             Set(presentation, "m_DefaultIntroTimeline", SignalTimeline(presentationObject, "Intro", (0, presentationObject.GetComponent<PlayableDirector>().Stop)));
             GameObject ui = Child(presentationObject, "CombatUi");

@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Code.Actor;
 using Assets.Code.Combat;
 using Assets.Code.Events;
 using Assets.Code.Game;
@@ -38,9 +39,21 @@ namespace Game.Tests.Start
         {
             // Its enemy's pinch gives its target the buff `chill`, which the `chill` resist (at least 1) always resists: RESIST shows.
             string[] lines = Lines("Guardian");
-            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, lines.Where(l => !l.StartsWith("resisted ") && !l.StartsWith("pop text ")));
+            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, lines.Where(l => new[] { "resisted ", "pop text ", "modifier ", "coast_crab ", "enemy used " }.All(p => !l.StartsWith(p))));
             Assert.Contains("resisted chill", lines);
             Assert.Contains("pop text resist resist_chill", lines);
+        }
+
+        [Fact]
+        public void TheGuardiansBattleModifierIsShownAndItsBuffsSkillBlockRefusesTheGuardiansSnap()
+        {
+            // The battle's modifier (the battle's own id) applies to the crab-tagged guardian: its combat start effect gives it
+            // `low_tide`, whose skill block refuses the guardian's snap, so it only pinches.
+            string[] lines = Lines("Guardian");
+            Assert.Equal(new[]
+            {
+                "modifier coast_guardian shown (icon True, coast_guardian_icon, Low Tide)", "coast_crab buffs low_tide: snap invalid_skill_block, pinch valid", "enemy used pinch",
+            }, lines.Where(l => new[] { "modifier ", "coast_crab ", "enemy used " }.Any(l.StartsWith)));
         }
 
         [Fact]
@@ -70,6 +83,8 @@ namespace Game.Tests.Start
         private string m_stop, m_battle;
         private int m_dungeons, m_done, m_gold = -1, m_quitIn, m_confirming;
         private StoryChoiceButtonBhv m_held;
+        private bool m_modifierSeen;
+        private readonly System.Collections.Generic.SortedSet<string> m_enemySkills = new System.Collections.Generic.SortedSet<string>();
 
         private void Start()
         {
@@ -87,6 +102,26 @@ namespace Game.Tests.Start
             EventManager.AddListener<Assets.Code.UI.Events.EventPopTextSpawned>(e =>
             {
                 if (e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.RESIST || e.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.IMMUNE) Note("pop text " + e.m_EffectDisplayType.GetName() + " " + e.m_Id);
+            });
+            // The guardian battle's modifier as the guardian performs its first turn: shown on the combat screen (the battle info's icon, the
+            // combat screen's icon and title), applied (its combat start buff on the guardian, whose skill block refuses its snap);
+            // and the skills the guardian used.
+            EventManager.AddListener<Assets.Code.Combat.Events.EventBattleStateChanged>(e =>
+            {
+                if (e.m_CurrentActorTeamIndex != 1 || CombatBhv.Instance.CurrentBattleModifier == null) return;
+                ActorInstance enemy = LibraryActors.LibraryActorsInstance.GetLibraryElement(e.m_CurrentActorActorGuid);
+                if (e.m_ToBattleState != BattleState.IN_TURN_PERFORM) return;
+                m_enemySkills.Add(enemy.SelectedSkillId);
+                if (m_modifierSeen) return;
+                m_modifierSeen = true;
+                var screen = CombatUiBhv.Instance.transform.Find("dataContextBhv").GetComponent<Assets.Code.Data.DataContextBhv>();
+                Note($"modifier {CombatBhv.Instance.CurrentBattleModifier.m_Id} shown (icon {FindObjectOfType<BattleInfoUiBhv>().transform.Find("battleModifierIconGO").gameObject.activeSelf}, {screen.GetSpriteValue("mutator_icon").name}, {screen.GetStringValue("battle_modifier")})");
+                Note($"{enemy.ActorDataId} buffs {string.Join(",", enemy.BuffContainer.GetIds())}: snap {Assets.Code.Combat.Queries.QueryIsValidSkill.Trigger(enemy.ActorGuid, "snap").m_ValidityType?.GetName()}, pinch {Assets.Code.Combat.Queries.QueryIsValidSkill.Trigger(enemy.ActorGuid, "pinch").m_ValidityType?.GetName()}");
+            });
+            EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e =>
+            {
+                if (m_enemySkills.Count > 0) Note("enemy used " + string.Join(",", m_enemySkills));
+                m_enemySkills.Clear();
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
