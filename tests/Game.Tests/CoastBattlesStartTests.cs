@@ -39,7 +39,7 @@ namespace Game.Tests.Start
         {
             // Its enemy's pinch gives its target the buff `chill`, which the `chill` resist (at least 1) always resists: RESIST shows.
             string[] lines = Lines("Guardian");
-            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, lines.Where(l => new[] { "resisted ", "pop text ", "modifier ", "coast_crab ", "enemy used " }.All(p => !l.StartsWith(p))));
+            Assert.Equal(new[] { "entered", "battle coast_guardian", "won", "mode RESULTS", "loot gold +4", "done in DRIVING" }, lines.Where(l => new[] { "resisted ", "pop text ", "modifier ", "coast_crab ", "enemy used ", "strike" }.All(p => !l.StartsWith(p))));
             Assert.Contains("resisted chill", lines);
             Assert.Contains("pop text resist resist_chill", lines);
         }
@@ -54,6 +54,13 @@ namespace Game.Tests.Start
             {
                 "modifier coast_guardian shown (icon True, coast_guardian_icon, Low Tide)", "coast_crab buffs low_tide: snap invalid_skill_block, pinch valid", "enemy used pinch",
             }, lines.Where(l => new[] { "modifier ", "coast_crab ", "enemy used " }.Any(l.StartsWith)));
+        }
+
+        [Fact]
+        public void AtTheGuardianAHerosSkillModifiedByItsBondGivesItsPartnerTheModifiersBuff()
+        {
+            // The bond rolled at the embark to Coast modifies each hero's strike (the relationship's skill modifier tide_bond).
+            Assert.Contains("strike modified by tide_bond (relationship bond): partner buffed tide_bond True", Lines("Guardian"));
         }
 
         [Fact]
@@ -83,7 +90,7 @@ namespace Game.Tests.Start
         private string m_stop, m_battle;
         private int m_dungeons, m_done, m_gold = -1, m_quitIn, m_confirming;
         private StoryChoiceButtonBhv m_held;
-        private bool m_modifierSeen;
+        private bool m_modifierSeen, m_modifiedSeen;
         private readonly System.Collections.Generic.SortedSet<string> m_enemySkills = new System.Collections.Generic.SortedSet<string>();
 
         private void Start()
@@ -117,6 +124,15 @@ namespace Game.Tests.Start
                 var screen = CombatUiBhv.Instance.transform.Find("dataContextBhv").GetComponent<Assets.Code.Data.DataContextBhv>();
                 Note($"modifier {CombatBhv.Instance.CurrentBattleModifier.m_Id} shown (icon {FindObjectOfType<BattleInfoUiBhv>().transform.Find("battleModifierIconGO").gameObject.activeSelf}, {screen.GetSpriteValue("mutator_icon").name}, {screen.GetStringValue("battle_modifier")})");
                 Note($"{enemy.ActorDataId} buffs {string.Join(",", enemy.BuffContainer.GetIds())}: snap {Assets.Code.Combat.Queries.QueryIsValidSkill.Trigger(enemy.ActorGuid, "snap").m_ValidityType?.GetName()}, pinch {Assets.Code.Combat.Queries.QueryIsValidSkill.Trigger(enemy.ActorGuid, "pinch").m_ValidityType?.GetName()}");
+            });
+            // A hero's skill modified by its relationship (the bond's skill modifier) at the guardian: its first use gives the
+            // hero's partner the modifier's buff.
+            EventManager.AddListener<Assets.Code.Buff.Events.EventBuffAdded>(e =>
+            {
+                if (m_stop != "Guardian" || e.Buff.m_Id != "tide_bond" || m_modifiedSeen) return;
+                m_modifiedSeen = true;
+                ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElement(e.PerformerActorGuid);
+                Note($"{hero.SelectedSkillId} modified by {hero.GetCombatSkillInstance(hero.SelectedSkillId).SkillModifier?.m_SkillModifierDefinition.m_Id} ({e.SourceType.GetName()} {e.SourceId}): partner buffed {e.Buff.m_Id} {e.TargetActorGuid != e.PerformerActorGuid}");
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e =>
             {
