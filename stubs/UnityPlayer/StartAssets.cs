@@ -93,12 +93,14 @@ namespace UnityPlayer
             RegisterRoads();
             RegisterCombat();
             RegisterResistEnemy();
+            RegisterSummonedEnemy();
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
             RegisterAchievements();
             RegisterShownItems();
             RegisterRelationships();
+            RegisterCosmetics();
         }
 
         // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
@@ -509,8 +511,9 @@ namespace UnityPlayer
                         panel.AddComponent<RectTransform>();
                         Component e = panel.AddComponent(element);
                         Set(e, "m_dataContextBhv", panel.AddComponent<DataContextBhv>());
-                        Child(panel, "Text").AddComponent<TextMeshProUGUI>();
+                        panel.AddComponent<TextMeshProUGUI>(); // on the panel itself, found while the panel is still inactive
                         if (e is SkillTooltipCanvasElementBhv skill) SkillTooltipPanel(skill);
+                        foreach (Transform part in panel.GetComponentsInChildren<Transform>(true)) if (!(part is RectTransform)) part.gameObject.AddComponent<RectTransform>(); // the layout refresh reads each part as a UI element
                         Loaded(panel);
                     });
                     Set(s, container, new TooltipCanvasUiBhv.TooltipContainer { m_pool = pool, m_containerTransform = holder });
@@ -556,6 +559,7 @@ namespace UnityPlayer
                 InnDialogs(s);
                 StoryScreen(s);
                 HospitalScreen(s);
+                StoreSfx(go);
                 StageCoachScreens(s);
                 CoastScreens(s);
                 InnReplacementScreen(s);
@@ -733,6 +737,8 @@ namespace UnityPlayer
                 ("UIAltModifier", "leftAlt"), ("CombatSkill1", "1"), ("CombatSkill2", "2"), ("CombatSkill3", "3"), ("CombatSkill4", "4"), ("CombatSkill5", "5") })
                 defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key);
             defaults.AddAction("ResetSkills", InputActionType.Button, "<Keyboard>/z"); // the inn's skill upgrades: the queued upgrades reset
+            foreach (var (action, key) in new[] { ("CycleWeaponSkinLeft", "semicolon"), ("CycleWeaponSkinRight", "quote"), ("CycleActorPaletteLeft", "minus"), ("CycleActorPaletteRight", "equals") })
+                defaults.AddAction(action, InputActionType.Button, "<Keyboard>/" + key); // hero select's weapon kit and palette cycled
             foreach (string map in new[] { InputSystemBhv.MAP_UI, InputSystemBhv.MAP_DEBUG, InputSystemBhv.MAP_DRIVING, InputSystemBhv.MAP_CINEMATIC, InputSystemBhv.MAP_COMBAT })
                 asset.AddActionMap(map);
             DrivingActions(asset.FindActionMap(InputSystemBhv.MAP_DRIVING));
@@ -905,6 +911,7 @@ namespace UnityPlayer
             Set(select, "m_selectedActorUiGroup", Child(root, "SelectedActor").AddComponent<CanvasGroup>());
             ModeAudio(root, (typeof(Assets.Code.Audio.Ambience.HeroSelectAmbienceBhv), "event:/ambience/hero_select"));
             HeroSelectRename(select);
+            HeroSelectCosmetics(select);
             Loaded(root);
             root.SetActive(true);
         }
@@ -1085,6 +1092,21 @@ namespace UnityPlayer
             enemy.m_StartingCombatSkills.Add(skill);
             enemy.m_StartingCombatSkills.Add(BattleModifierSkill());
             StandInCatalog.Register("Assets/Resources/Actors/coast_crab.asset", enemy, BaseGameLabel);
+        }
+
+        // The actor Coast's warlord battle summons (its data in Excel/coast_summon.Group.csv): its actor resource with a blank art
+        // prefab and its one skill, `lash`, which always crits (a crit's stress trigger stresses its target hero).
+        private static void RegisterSummonedEnemy()
+        {
+            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "lash");
+            Set(skill, "m_ZoomIn", false); // presented in line
+            StandInCatalog.Register("Assets/Resources/Skills/lash.asset", skill, BaseGameLabel);
+            const string art = "Actors/coast_kraken_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("coast_kraken_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_kraken");
+            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
+            enemy.m_StartingCombatSkills.Add(skill);
+            StandInCatalog.Register("Assets/Resources/Actors/coast_kraken.asset", enemy, BaseGameLabel);
         }
 
         // ---- Battle modifier (issue 54): Coast's guardian battle's modifier (its data in Excel/coast_modifier.Group.csv) ----
@@ -1483,6 +1505,7 @@ namespace UnityPlayer
             {
                 PopTextInstanceBhv text = Player.CreatePrefab("PopText", p => { p.AddComponent<PopTextInstanceBhv>(); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
                 foreach (string prefab in new[] { "m_DefaultPrefab", "m_DefaultDotPrefab", "m_DefaultResistPrefab", "m_DefaultImmunePrefab" }) Set(s, prefab, text);
+                StressPopTexts(s);
                 Set(s, "m_StaticTypeInLinePrefabs", new PopTextInstanceBhv[EffectDisplayType.GetFilteredCount(EffectDisplayType.FILTER_PREDICATE_IS_STATIC)]);
                 Set(s, "m_PooledStorageTransform", Child(go, "Pool").transform);
                 // The dots' database, with the bleed dot (its pop text the default one).
@@ -1499,6 +1522,19 @@ namespace UnityPlayer
             // The road under the stagecoach in each region with no override: stone.
             System<Assets.Code.Map.RoadMaterialMgr>((s, go) => Set(s, "m_biomeDefaults", Array.ConvertAll(new[] { BiomeType.VALLEY_INTRO, BiomeType.VALLEY, BiomeType.FARM, BiomeType.FOREST, BiomeType.CITY, BiomeType.COAST, BiomeType.MOUNTAIN_BRAIN },
                 biome => new Assets.Code.Map.RoadMaterialMgr.BiomeDefault { m_biomeType = biome, m_roadMaterialType = new Assets.Code.Map.SelectionRoadMaterialType() })));
+        }
+
+        // The stress pop texts' prefab (its first child the part shown only while the story screen is), the static prefab of the
+        // stress damage and heal types.
+        private static void StressPopTexts(PopTextManager s)
+        {
+            PopTextInstanceBhv stress = Player.CreatePrefab("PopTextStress", p => { p.AddComponent<PopTextInstanceBhv>(); Child(p, "Comic"); Loaded(p); }).GetComponent<PopTextInstanceBhv>();
+            var prefabs = (PopTextInstanceBhv[])Get(s, "m_StaticTypePrefabs");
+            for (int i = 0; i < prefabs.Length; i++)
+            {
+                EffectDisplayType type = EffectDisplayType.GetFilteredTypeFromIndex(EffectDisplayType.FILTER_PREDICATE_IS_STATIC, i);
+                if (type == EffectDisplayType.STRESS_DAMAGE || type == EffectDisplayType.STRESS_HEAL) prefabs[i] = stress;
+            }
         }
 
         // The scene manager's data: the main menu loads with MainScene (the map the run drives on, whose mode takes over from
@@ -1586,6 +1622,29 @@ namespace UnityPlayer
             DoomMeter((Component)Get(ui, "m_doomMeterWidget"));
             Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
             Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+            HeroGoals(ui);
+        }
+
+        // ---- Heroes' run goals (issue 56) ----
+
+        // The region panel's hero goals: one entry a party place (its goal text, candle score and completed checkmark; blank art),
+        // the completed goal's toast (its portrait's data context) and the minimap's inkfire the panel hides.
+        private static void HeroGoals(Assets.Code.Game.GameUIBhv ui)
+        {
+            GameObject panel = ((Component)Get(ui, "m_biomePanelDirector")).gameObject;
+            var goals = new List<GameObject>();
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject entry = Child(panel, "HeroGoal" + i);
+                var goal = entry.AddComponent<Assets.Code.UI.BiomePanelHeroGoalBhv>();
+                Set(goal, "m_dataContextBhv", entry.AddComponent<DataContextBhv>());
+                Objects(goal, "m_completedCheckmarkObj", "m_goalText");
+                entry.SetActive(false);
+                goals.Add(entry);
+            }
+            Set(ui, "m_heroObjectiveObjects", goals);
+            ((Component)Get(ui, "m_objectiveCompleteToast")).gameObject.AddComponent<DataContextBhv>();
+            if (Get(ui, "m_minmapInkfire") == null) Objects(ui, "m_minmapInkfire");
         }
 
         // Scene objects for the named serialized fields: a child holding the field's component (a blank object for a GameObject or
@@ -1871,6 +1930,15 @@ namespace UnityPlayer
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
+        }
+
+        // The store and hospital sounds, heard for the common UI's whole life: a purchase (one or a whole stack), a partial or full
+        // heal, a disease or quirk treated, a purchase refused for want of funds.
+        private static void StoreSfx(GameObject common)
+        {
+            var sfx = Child(common, "StoreSfx").AddComponent<Assets.Code.Audio.Sfx.StoreSfxBhv>();
+            foreach (string sound in new[] { "purchase", "purchaseStack", "healPartial", "healTotal", "cureDisease", "cureQuirk", "insufficientFunds" })
+                Set(sfx, "m_" + sound + "EventRef", Event("event:/sfx/store/" + sound));
         }
 
         // ---- Quirks (issue 55): the hospital's quirk rows ----
@@ -2821,6 +2889,7 @@ namespace UnityPlayer
             foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
                 Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));
             SheetQuirks(stats);
+            ((GameObjectPoolBhv)Get(stats, "m_memoryPool")).prefab = RewardItem("SheetMemory"); // a memory the hero carries
         }
 
         // An item container's slots: a slot a pooled item of the container's kind, blank art.
@@ -3074,6 +3143,8 @@ namespace UnityPlayer
             StandInCatalog.RegisterScene("hero_story_intro");
             Player.RegisterScene("hero_story_intro", BuildHeroStoryIntro);
             InnStoreItem("bandage");
+            InnStoreItem("boss_memory"); // the memory the altar sells (Excel/memory.Group.csv)
+            StandInCatalog.Register("Items/Backgrounds/memory.prefab", ItemBackground("memory"));
             StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
         }
 
@@ -3133,6 +3204,8 @@ namespace UnityPlayer
             var collection = screens.AddComponent<Assets.Code.UI.Widgets.SubScreenCollectionBhv>();
             Set(collection, "m_GameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.ALTAR_OF_HOPE));
             Set(collection, "m_SubScreenPrefabs", new List<GameObject> { upgrades, SubScreen<Assets.Code.UI.Screens.AltarClassSubScreenBhv>("Classes", ClassesScreen) });
+            ((List<GameObject>)Get(collection, "m_SubScreenPrefabs")).AddRange(new[] { SubScreen<AltarCollectionSubscreenBhv>("Collection", CollectionScreen), SubScreen<Assets.Code.UI.Screens.AltarMemorySubScreenBhv>("Memories", MemoriesScreen),
+                SubScreen<AltarCosmeticSubScreenBhv>("Cosmetics", CosmeticsScreen) });
             SubScreenButtons(collection);
             Set(ui, "m_altarSubScreenCollectionBhv", collection);
             ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.AltarOfHopeAmbienceBhv), "event:/ambience/altar_of_hope"));
@@ -3145,7 +3218,9 @@ namespace UnityPlayer
         private static void SkillTooltipPanel(SkillTooltipCanvasElementBhv panel)
         {
             Parts(panel, "m_skillPositions", "m_skillDistanceObj");
-            Set(panel, "m_skillTargetLabelPool", Pool(Child(panel.gameObject, "SkillTargetLabels"), "SkillTargetLabel"));
+            GameObjectPoolBhv targets = Child(panel.gameObject, "SkillTargetLabels").AddComponent<GameObjectPoolBhv>();
+            targets.prefab = Player.CreatePrefab("SkillTargetLabel", label => { label.AddComponent<RectTransform>(); label.AddComponent<DataContextBhv>(); label.AddComponent<TextMeshProUGUI>(); Loaded(label); });
+            Set(panel, "m_skillTargetLabelPool", targets);
             SkillPositionUiBhv positions = panel.transform.Find("skillPositions").GetComponent<SkillPositionUiBhv>();
             Set(positions, "m_skillPositionMaxIconCount", 4);
             Parts(positions, "m_skillPositionGroups");
@@ -3204,6 +3279,163 @@ namespace UnityPlayer
             });
             Set(screen, "m_classObjectPool", entries);
             Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
+        }
+
+        // The collection sub-screen (issue 48): the items collected or unlocked, a reward item each (with its notification icon) in
+        // its scroll, and its filter tabs (currencies, the default; rest items), each clicked or stepped to with the tab keys.
+        private static void CollectionScreen(AltarCollectionSubscreenBhv screen)
+        {
+            GameObject filters = Child(screen.gameObject, "Filters");
+            InventoryFilter<CollectionInventoryFilterBhv>(filters, "Currency", Assets.Code.Item.ItemType.CURRENCY);
+            InventoryFilter<CollectionInventoryFilterBhv>(filters, "Rest", Assets.Code.Item.ItemType.REST);
+            InventoryFilterBhv[] tabs = filters.GetComponentsInChildren<InventoryFilterBhv>(true);
+            foreach (InventoryFilterBhv tab in tabs) Set(tab, "collectionSubscreenBhv", screen);
+            Set(screen, "m_filters", tabs);
+            Set(screen, "m_defaultFilter", tabs[0]);
+            Parts(screen, "m_itemScroll");
+            GameObjectPoolBhv items = Child(((Component)Get(screen, "m_itemScroll")).gameObject, "Items").AddComponent<GameObjectPoolBhv>();
+            items.gameObject.AddComponent<RectTransform>();
+            items.gameObject.AddComponent<ContentSizeFitter>();
+            items.prefab = RewardItem("CollectionItem");
+            Set(screen, "m_itemPool", items);
+            Set(screen, "m_itemContainer", items.transform);
+        }
+
+        // An item shown as it is, not taken (the collection's, the sheet's memories): its tooltip, background, border, icon, quantity,
+        // notification icon and hover overlay; blank art.
+        private static GameObject RewardItem(string name) => Player.CreatePrefab(name, item =>
+        {
+            item.SetActive(false);
+            item.AddComponent<RectTransform>();
+            item.AddComponent<DataContextBhv>();
+            Parts(item.AddComponent<Assets.Code.UI.Items.UninteractableRewardItemBhv>(), "m_itemTooltipBhv", "m_backgroundImage", "m_borderImage", "m_itemIcon", "m_qtyObj", "m_notificationIcon", "m_hoverOverlay");
+            Loaded(item);
+        });
+
+        // The memories sub-screen (issue 48): the memory track (its milestones bought by holding them), a row a hero who survived a
+        // boss (its portrait, right-clicked for the sheet, and a slot a memory slot, clicked to choose), the panel listing the altar's
+        // memories for sale (each clicked to buy it for the slot), the memory button's timelines; blank art.
+        private static void MemoriesScreen(Assets.Code.UI.Screens.AltarMemorySubScreenBhv screen)
+        {
+            Objects(screen, "m_memoryButtonDirector", "m_hoverAsset", "m_clickAsset", "m_noMemoriedActorsObj");
+            GameObject trackObj = Child(screen.gameObject, "MemoryTrack");
+            trackObj.AddComponent<RectTransform>();
+            var track = trackObj.AddComponent<AltarProgressTrackBaseBhv>();
+            Objects(track, "m_dataContextBhv", "m_upgradeButton");
+            TrackProgress(trackObj, track);
+            Set(screen, "m_memoryProgressTrack", track);
+            GameObject panelObj = Child(screen.gameObject, "SelectionPanel");
+            panelObj.AddComponent<RectTransform>();
+            var panel = panelObj.AddComponent<AltarMemorySelectionPanelBhv>();
+            Objects(panel, "m_dataContextBhv", "m_scrollObj", "m_scrollContainer");
+            ((GameObject)Get(panel, "m_scrollObj")).AddComponent<ScrollRect>();
+            Set(panel, "m_activeObjects", new List<GameObject> { Child(panelObj, "Frame") });
+            GameObjectPoolBhv offers = Child(panelObj, "Memories").AddComponent<GameObjectPoolBhv>();
+            offers.gameObject.AddComponent<RectTransform>();
+            offers.prefab = Player.CreatePrefab("SelectMemory", go =>
+            {
+                go.SetActive(false);
+                go.AddComponent<RectTransform>();
+                go.AddComponent<ItemTooltipBhv>();
+                var offer = go.AddComponent<AltarSelectMemoryBhv>();
+                Objects(offer, "m_itemIcon", "m_dataContextBhv", "m_hoverImage");
+                Set(offer, "m_itemTooltip", go.GetComponent<ItemTooltipBhv>());
+                Player.AddPersistentListener(go.AddComponent<Button>().onClick, offer.SelectMemory);
+                Loaded(go);
+            });
+            Set(panel, "m_selectMemoryPool", offers);
+            Set(screen, "m_selectionPanel", panel);
+            GameObjectPoolBhv rows = Child(screen.gameObject, "Heroes").AddComponent<GameObjectPoolBhv>();
+            rows.prefab = Player.CreatePrefab("MemoryHero", go =>
+            {
+                go.SetActive(false);
+                go.AddComponent<RectTransform>();
+                var row = go.AddComponent<AltarMemoryActorBhv>();
+                Objects(row, "m_dataContextBhv", "m_memoryContainer");
+                var portrait = Child(go, "Portrait").AddComponent<Assets.Code.ui.UIPointerDownBhv>();
+                foreach (string pointerEvent in new[] { "m_pointerDownEvent", "m_pointerUpEvent", "m_pointerClickEvent", "m_pointerRightClickEvent" }) Set(portrait, pointerEvent, new UnityEngine.Events.UnityEvent());
+                Player.AddPersistentListener((UnityEngine.Events.UnityEvent)Get(portrait, "m_pointerRightClickEvent"), row.OnActorIconRightClick);
+                GameObject slot = Child(go, "MemorySlot");
+                slot.AddComponent<RectTransform>();
+                slot.AddComponent<ItemTooltipBhv>();
+                var memory = slot.AddComponent<AltarMemoryBhv>();
+                Objects(memory, "m_dataContextBhv", "m_director", "m_hoverAsset", "m_clickAsset", "m_lockedTooltipBhv");
+                Set(memory, "m_tooltipBhv", slot.GetComponent<ItemTooltipBhv>());
+                Set(memory, "m_bossSprites", new List<Sprite> { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) });
+                Player.AddPersistentListener(slot.AddComponent<Button>().onClick, memory.OnClick);
+                Set(row, "m_memoryObject", slot);
+                Loaded(go);
+            });
+            Set(screen, "m_actorMemoryPool", rows);
+        }
+
+        // ---- The Altar of Hope's cosmetics (issue 48): hero_a's weapon kit and palette, rolled for candles, cycled at hero select ----
+
+        // hero_a's cosmetics (their unlocks and the table `hero_a_cosmetics` rolling them ship in Excel/altar.Group.csv): its weapon
+        // kit (a blank art prefab, with the material properties a palette sets) and its palette (no material overrides), each on
+        // the hero's actor, under the base game's label.
+        private static void RegisterCosmetics()
+        {
+            string art = "Actors/hero_a_kit_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab("hero_a_kit_art", go => { go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>(); go.AddComponent<MaterialPropertyBhv>(); }), art);
+            var kit = Named(ScriptableObject.CreateInstance<ResourceActorWeaponKit>(), "hero_a_kit");
+            Set(kit, "m_PrefabReference", new AssetReferenceGameObject(art));
+            var palette = Named(ScriptableObject.CreateInstance<ResourceActorPalette>(), "hero_a_palette");
+            Set(palette, "m_PaletteShortName", "hero_a_palette");
+            Set(palette, "m_MaterialPropertySettings", ScriptableObject.CreateInstance<MaterialPropertySettings>());
+            foreach (ResourceActorCosmetic cosmetic in new ResourceActorCosmetic[] { kit, palette })
+            {
+                Set(cosmetic, "m_actorReference", new AssetReferenceT<ResourceActor>("Assets/Resources/Actors/hero_a.asset"));
+                StandInCatalog.Register($"Assets/Resources/Cosmetics/{cosmetic.name}.asset", cosmetic, BaseGameLabel);
+            }
+        }
+
+        // The cosmetics sub-screen: the rolled cosmetic's presentation (its first timeline starts the reward's, which starts the
+        // rarity's and pauses until Submit; its name, icon and description; blank art) and hero_a's reward button (its portrait,
+        // cost and progress), held for its click timeline's half second to roll one of the hero's cosmetics.
+        private static void CosmeticsScreen(AltarCosmeticSubScreenBhv screen)
+        {
+            GameObject go = screen.gameObject;
+            Objects(screen, "m_dataContextBhv", "m_rarityDirector", "m_itemNameText", "m_itemNameMask", "m_itemNameSheen");
+            foreach (string sprite in new[] { "m_weaponKitSprite", "m_colorPaletteSprite" }) Set(screen, sprite, Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), sprite.Substring(2)));
+            PlayableDirector initial = Director(go, "InitialReward"), reward = Director(go, "Reward");
+            initial.playableAsset = SignalTimeline(initial.gameObject, "InitialReward", (0.1, screen.OnInitialRewardTimelineSignal));
+            reward.playableAsset = SignalTimeline(reward.gameObject, "Reward", (0.1, screen.OnRewardDirectorTimelineSignal), (0.2, screen.OnTimelinePauseSignal), (0.3, reward.Stop));
+            initial.playOnAwake = reward.playOnAwake = false; // played by the purchase
+            Set(screen, "m_initialRewardDirector", initial);
+            Set(screen, "m_rewardDirector", reward);
+            GameObject button = Child(go, "hero_a");
+            button.AddComponent<RectTransform>();
+            button.AddComponent<CanvasGroup>();
+            var rewardButton = button.AddComponent<AltarItemRewardButtonBhv>();
+            TimelineAsset click = Timeline("Click");
+            var end = ScriptableObject.CreateInstance<MarkerTrack>();
+            Set(end, "m_Parent", click);
+            Set(end, "m_Markers", new List<Marker> { new SignalEmitter { time = 0.5 } });
+            Set(click, "m_MarkerTrack", end);
+            PlayableDirector hold = Director(button, "ButtonDirector");
+            hold.playableAsset = click;
+            hold.playOnAwake = false;
+            Set(rewardButton, "m_screenParent", go);
+            Set(rewardButton, "m_buttonDirector", hold);
+            Set(rewardButton, "m_clickAsset", click);
+            Objects(rewardButton, "m_hoverAsset", "m_dataContextBhv", "m_textTooltip", "m_costBackground");
+            Set(rewardButton, "m_unlockTableIds", new List<string> { "hero_a_cosmetics" });
+            Set(rewardButton, "m_unlockTrackID", "hero_a");
+        }
+
+        // Hero select's cosmetic buttons: under the weapon kit's and the palette's tooltips (shown once one of the shown hero's is
+        // unlocked), the previous and next buttons cycle them.
+        private static void HeroSelectCosmetics(HeroSelectBhv select)
+        {
+            foreach (var (tooltip, previous, next) in new (string, UnityAction, UnityAction)[] { ("m_weaponKitTooltip", select.PreviousWeaponKit, select.NextWeaponKit),
+                ("m_heroPaletteTooltip", select.PreviousActorPalette, select.NextActorPalette) })
+            {
+                GameObject parent = ((Component)Get(select, tooltip)).gameObject;
+                parent.AddComponent<RectTransform>(); // where the tooltip is shown as a key cycles
+                Player.AddPersistentListener(Child(parent, "PreviousButton").AddComponent<Button>().onClick, previous);
+                Player.AddPersistentListener(Child(parent, "NextButton").AddComponent<Button>().onClick, next);
+            }
         }
 
         // The stops of this part on their node tiles: the inn's sets INN as the stagecoach reaches it; the altar's sets
