@@ -92,8 +92,8 @@ namespace UnityPlayer
             RegisterDrivingScene();
             RegisterRoads();
             RegisterCombat();
-            RegisterResistEnemy();
-            RegisterSummonedEnemy();
+            RegisterEnemy("coast_crab", "pinch", "snap"); // Coast's guardian (Excel/coast_resist.Group.csv, coast_modifier.Group.csv)
+            RegisterEnemy("coast_kraken", "lash"); // summoned in Coast's warlord battle (Excel/coast_summon.Group.csv)
             RegisterInnScenes();
             RegisterHeroStory();
             RegisterRunEnd();
@@ -782,7 +782,7 @@ namespace UnityPlayer
                 starting.Add(Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "skill" + i));
                 StandInCatalog.Register($"Assets/Resources/Skills/skill{i}.asset", starting[i - 1], BaseGameLabel);
             }
-            UpgradedSkill("strike_u");
+            InLineSkill("strike_u"); // an upgraded skill (its unlock, cost and data in Excel/skill_upgrades.Group.csv)
             foreach (string hero in Heroes)
             {
                 string art = "Actors/" + hero + "_art.prefab";
@@ -1053,18 +1053,8 @@ namespace UnityPlayer
         // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
         private static void RegisterCombat()
         {
-            foreach (var (enemyId, skillId) in new[] { ("enemy_a", "claw"), ("boss_a_actor", "crush") })
-            {
-                var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), skillId);
-                Set(skill, "m_ZoomIn", false); // presented in line
-                StandInCatalog.Register($"Assets/Resources/Skills/{skillId}.asset", skill, BaseGameLabel);
-                string art = $"Actors/{enemyId}_art.prefab";
-                StandInCatalog.Register(art, Player.CreatePrefab(enemyId + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
-                var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), enemyId);
-                Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
-                enemy.m_StartingCombatSkills.Add(skill);
-                StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
-            }
+            RegisterEnemy("enemy_a", "claw");
+            RegisterEnemy("boss_a_actor", "crush");
             // The loot's item as the loot screen shows it: its resource with a blank icon, and the currency background (each with the
             // director an inventory plays on a new item).
             var gold = Named(ScriptableObject.CreateInstance<Assets.Code.Item.ResourceItem>(), "gold");
@@ -1079,47 +1069,18 @@ namespace UnityPlayer
             RegisterTokens();
         }
 
-        // Coast's guardian (its data in Excel/coast_resist.Group.csv): its actor resource with a blank art prefab and its one skill,
-        // `pinch`, whose target effect's buff (`chill`) the `chill` resist always resists.
-        private static void RegisterResistEnemy()
+        // An enemy (its data in Excel): its actor resource with a blank art prefab and its skills, each presented in line.
+        private static void RegisterEnemy(string enemyId, params string[] skillIds)
         {
-            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "pinch");
-            Set(skill, "m_ZoomIn", false); // presented in line
-            StandInCatalog.Register("Assets/Resources/Skills/pinch.asset", skill, BaseGameLabel);
-            const string art = "Actors/coast_crab_art.prefab";
-            StandInCatalog.Register(art, Player.CreatePrefab("coast_crab_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
-            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_crab");
+            string art = $"Actors/{enemyId}_art.prefab";
+            StandInCatalog.Register(art, Player.CreatePrefab(enemyId + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), enemyId);
             Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
-            enemy.m_StartingCombatSkills.Add(skill);
-            enemy.m_StartingCombatSkills.Add(BattleModifierSkill());
-            StandInCatalog.Register("Assets/Resources/Actors/coast_crab.asset", enemy, BaseGameLabel);
-        }
-
-        // The actor Coast's warlord battle summons (its data in Excel/coast_summon.Group.csv): its actor resource with a blank art
-        // prefab and its one skill, `lash`, which always crits (a crit's stress trigger stresses its target hero).
-        private static void RegisterSummonedEnemy()
-        {
-            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "lash");
-            Set(skill, "m_ZoomIn", false); // presented in line
-            StandInCatalog.Register("Assets/Resources/Skills/lash.asset", skill, BaseGameLabel);
-            const string art = "Actors/coast_kraken_art.prefab";
-            StandInCatalog.Register(art, Player.CreatePrefab("coast_kraken_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
-            var enemy = Named(ScriptableObject.CreateInstance<ResourceActor>(), "coast_kraken");
-            Set(enemy, "m_PrefabReference", new AssetReferenceGameObject(art));
-            enemy.m_StartingCombatSkills.Add(skill);
-            StandInCatalog.Register("Assets/Resources/Actors/coast_kraken.asset", enemy, BaseGameLabel);
+            foreach (string skillId in skillIds) enemy.m_StartingCombatSkills.Add(InLineSkill(skillId));
+            StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
         }
 
         // ---- Battle modifier (issue 54): Coast's guardian battle's modifier (its data in Excel/coast_modifier.Group.csv) ----
-
-        // The guardian's second skill, `snap`, which the modifier's buff `low_tide` blocks (presented in line).
-        private static ResourceZoomInSkill BattleModifierSkill()
-        {
-            var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), "snap");
-            Set(skill, "m_ZoomIn", false);
-            StandInCatalog.Register("Assets/Resources/Skills/snap.asset", skill, BaseGameLabel);
-            return skill;
-        }
 
         // The battle modifiers' resources, read by their library (the combat screen's icon) and the combat presentation (the battle
         // start stamp's sound): the guardian battle's `coast_guardian`, a blank icon and no sound of its own.
@@ -1440,6 +1401,14 @@ namespace UnityPlayer
         {
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
             timeline.name = name;
+            return timeline;
+        }
+
+        // A press-and-hold's timeline: a blank clip of half a second, the hold's length.
+        private static TimelineAsset HoldTimeline(string name)
+        {
+            TimelineAsset timeline = Timeline(name);
+            timeline.CreateTrack<ControlTrack>(null, "Fill").CreateClip<ControlPlayableAsset>().duration = 0.5;
             return timeline;
         }
 
@@ -3420,11 +3389,7 @@ namespace UnityPlayer
             button.AddComponent<RectTransform>();
             button.AddComponent<CanvasGroup>();
             var rewardButton = button.AddComponent<AltarItemRewardButtonBhv>();
-            TimelineAsset click = Timeline("Click");
-            var end = ScriptableObject.CreateInstance<MarkerTrack>();
-            Set(end, "m_Parent", click);
-            Set(end, "m_Markers", new List<Marker> { new SignalEmitter { time = 0.5 } });
-            Set(click, "m_MarkerTrack", end);
+            TimelineAsset click = HoldTimeline("Click");
             PlayableDirector hold = Director(button, "ButtonDirector");
             hold.playableAsset = click;
             hold.playOnAwake = false;
@@ -3473,8 +3438,7 @@ namespace UnityPlayer
             Set(rewardButton, "m_screenParent", go);
             Set(rewardButton, "m_unlockTableIds", new List<string> { "altar_items" });
             Objects(rewardButton, "m_buttonDirector", "m_hoverAsset", "m_dataContextBhv", "m_costBackground");
-            TimelineAsset click = Timeline("Click");
-            click.CreateTrack<ControlTrack>(null, "Fill").CreateClip<ControlPlayableAsset>().duration = 0.5;
+            TimelineAsset click = HoldTimeline("Click");
             Set(rewardButton, "m_clickAsset", click);
             ((PlayableDirector)Get(rewardButton, "m_buttonDirector")).playableAsset = click; // the hold lasts the button timeline's length
         }
@@ -4292,12 +4256,13 @@ namespace UnityPlayer
 
         // ---- Skill upgrades (issue 47): the inn's upgrade sub-screen ----
 
-        // An upgraded skill (its unlock, cost and data in Excel/skill_upgrades.Group.csv), presented in line as the skill it upgrades.
-        private static void UpgradedSkill(string id)
+        // A skill's resource, presented in line (no zoom).
+        private static ResourceZoomInSkill InLineSkill(string id)
         {
             var skill = Named(ScriptableObject.CreateInstance<ResourceZoomInSkill>(), id);
             Set(skill, "m_ZoomIn", false);
             StandInCatalog.Register($"Assets/Resources/Skills/{id}.asset", skill, BaseGameLabel);
+            return skill;
         }
 
         // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text).
@@ -4325,9 +4290,7 @@ namespace UnityPlayer
                 "m_upgradePointDirector", "m_fillPlayableDirector", "m_partyBrowser", "m_pathSelectPanelDirector", "m_pathSelectPanelOpenTimeline", "m_pathSelectPanelCloseTimeline",
                 "m_pathPurchaseButton", "m_pathPanelBlocker", "m_pathPanelButton");
             ((GameObject)Get(screen, "m_bountyHunterLabel")).SetActive(false);
-            var fill = Timeline("Fill");
-            fill.CreateTrack<ControlTrack>(null, "Fill").CreateClip<ControlPlayableAsset>().duration = 0.5;
-            ((PlayableDirector)Get(screen, "m_fillPlayableDirector")).playableAsset = fill;
+            ((PlayableDirector)Get(screen, "m_fillPlayableDirector")).playableAsset = HoldTimeline("Fill");
             Button apply = (Button)Get(screen, "m_confirmButton"), reset = (Button)Get(screen, "m_declineButton");
             Player.AddPersistentListener(apply.onClick, screen.OnApplyPressed);
             Player.AddPersistentListener(reset.onClick, screen.OnResetPressed);

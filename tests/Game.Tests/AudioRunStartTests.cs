@@ -119,6 +119,14 @@ namespace Game.Tests.Start
             m_narration = narration;
         }
 
+        // The narration line playing whose event names the given part, as Heard notes it; null while none plays.
+        public static string Narrating(string part)
+        {
+            if (!SingletonMonoBehaviour<NarrationMgr>.HasInstance() || !NarrationMgr.Instance.IsPlaying) return null;
+            string narration = NarrationMgr.Instance.GetCurrentAudioEventId();
+            return narration.Contains(part) ? Heard(narration, GameModeMgr.CurrentMode) : null;
+        }
+
         // The narration line playing, the mode (and the region while driving) and its subtitle, shown or hidden.
         public static string Heard(string narration, GameModeType mode)
         {

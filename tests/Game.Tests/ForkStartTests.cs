@@ -60,11 +60,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (m_heard || !Assets.Code.Utils.SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
-            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
-            if (!narration.Contains("arrive_intersection")) return;
-            Seen.Add(AudioPlayer.Heard(narration, Assets.Code.Game.GameModeMgr.CurrentMode));
-            m_heard = true;
+            if (!m_heard && AudioPlayer.Narrating("arrive_intersection") is string line) { Seen.Add(line); m_heard = true; }
         }
 
         // The fork's caches, and where each stands on the map.

@@ -87,11 +87,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (m_heard || !SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
-            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
-            if (!narration.Contains("recruit_inn_hero")) return;
-            Seen.Add(AudioPlayer.Heard(narration, GameModeMgr.CurrentMode));
-            m_heard = true;
+            if (!m_heard && AudioPlayer.Narrating("recruit_inn_hero") is string line) { Seen.Add(line); m_heard = true; }
         }
     }
 }

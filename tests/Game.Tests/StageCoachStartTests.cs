@@ -141,11 +141,7 @@ namespace Game.Tests.Start
         protected override void Update()
         {
             base.Update();
-            if (m_heard || !SingletonMonoBehaviour<Assets.Code.Audio.Narration.NarrationMgr>.HasInstance() || !Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
-            string narration = Assets.Code.Audio.Narration.NarrationMgr.Instance.GetCurrentAudioEventId();
-            if (!narration.Contains("stagecoach_item_equip")) return;
-            Seen.Add(AudioPlayer.Heard(narration, GameModeMgr.CurrentMode));
-            m_heard = true;
+            if (!m_heard && AudioPlayer.Narrating("stagecoach_item_equip") is string line) { Seen.Add(line); m_heard = true; }
         }
 
         private void PauseExit()
