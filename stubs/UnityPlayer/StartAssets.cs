@@ -3039,9 +3039,11 @@ namespace UnityPlayer
         // ---- Doom meter (issue 36): the doom meter's notches and boss database, the doom reset screen ----
 
         // A doom meter (the driving HUD's, a story screen's): its notch template (a director and data context per notch), its fill
-        // timelines, and the boss database whose blessing sprites (blank) the notches show.
+        // timelines, the boss database whose blessing sprites (blank) the notches show, and its tooltip (a UI element, placed by
+        // the pointer as it is hovered; it lists the doom levels on).
         private static void DoomMeter(Component meter)
         {
+            ((Component)Get(meter, "m_tooltipBhv")).gameObject.AddComponent<RectTransform>();
             GameObject notch = (GameObject)Get(meter, "m_doomNotchObject");
             notch.AddComponent<DataContextBhv>();
             notch.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
