@@ -76,7 +76,7 @@ namespace Game.Tests.Start
             // Its configuration summons the kraken beside its enemy; the kraken's lash always crits, and the crit's stress trigger
             // stresses the hero it hits, who barks.
             string[] lines = Lines("Warlord");
-            Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ") && !l.StartsWith("bark ")));
+            Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ") && !l.StartsWith("bark ") && !l.StartsWith("torch ")));
             string stressed = lines.First(l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$"));
             // The stress from a skill makes the hero stressed bark (the bark trigger stress_damage).
             Assert.Contains("bark bark_stress_damage on " + stressed[^6..], lines);
@@ -155,6 +155,11 @@ namespace Game.Tests.Start
                 m_enemySkills.Clear();
             });
             EventManager.AddListener<Assets.Code.Combat.Events.EventBattleResult>(e => Note(e.m_BattleResult.IsFightComplete ? "won" : "lost"));
+            // The torch's changes in a battle (a torch trigger's: TorchStartTests).
+            EventManager.AddListener<Assets.Code.Run.Events.EventRunValueChanged>(e =>
+            {
+                if (e.m_RunValueType == RunValueType.TORCH && GameModeMgr.CurrentMode == GameModeType.COMBAT) Note($"torch {e.m_PreviousValue} -> {e.m_CurrentValue}");
+            });
             EventManager.AddListener<EventExecuteNodeCompleted>(e =>
             {
                 if (m_stop == null) return;

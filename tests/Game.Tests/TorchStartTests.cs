@@ -31,6 +31,22 @@ namespace Game.Tests.Start
             Assert.Equal("boss select closed", seen[^3]);
             Assert.Empty(System.Array.FindAll(seen, s => s.StartsWith("Error") || s.StartsWith("Exception")));
         }
+
+        [Fact]
+        public void TheKrakensDeathAtCoastsWarlordRaisesTheTorchByItsTrigger()
+        {
+            // Coast's battles (CoastBattlesStartTests' run): the torch trigger kraken_slain (type DEATH, tag kraken, +5) is the
+            // only change of the torch in them, made as the warlord's summoned kraken dies, before the battle is won.
+            string[] seen = StartHarness.Shared<CoastPlayer>(20000);
+            string[] torch = System.Array.FindAll(seen, s => s.Contains(": torch "));
+            Assert.Single(torch);
+            string[] values = torch[0].Substring("Warlord: torch ".Length).Split(" -> ");
+            Assert.Equal(float.Parse(values[0], System.Globalization.CultureInfo.InvariantCulture) + 5f, float.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture));
+            string[] warlord = System.Array.FindAll(seen, s => s.StartsWith("Warlord: "));
+            Assert.True(System.Array.IndexOf(warlord, "Warlord: summoned: enemies enemy_a, coast_kraken") < System.Array.IndexOf(warlord, torch[0]));
+            Assert.True(System.Array.IndexOf(warlord, torch[0]) < System.Array.IndexOf(warlord, "Warlord: won"));
+            Assert.Empty(System.Array.FindAll(seen, s => s.Contains("Exception")));
+        }
     }
 
     // The road's player, who also notes the torch's value once driving (with the torch levels on and hero_a's bleed duration
