@@ -22,13 +22,13 @@ namespace Game.Tests.Start
         [Fact]
         public void TheTorchStartsFullAndDrivingBetweenStopsDrainsItAsTheHudShows()
         {
-            string[] seen = StartHarness.Run<TorchPlayer>(frames: 6000, option: "torch");
+            string[] seen = StartHarness.Shared<TorchPlayer>(TorchPlayer.Frames, "torch");
             Assert.Equal(new[]
             {
                 "torch 100: levels none, hero_a bleed duration received +0", "torch drained to 99, the HUD shows 99",
                 "torch 99: levels torch_waning, hero_a bleed duration received +1; the HUD's torch on heroes: +1 Bleed Duration Received",
             }, System.Array.FindAll(seen, s => s.StartsWith("torch")));
-            Assert.Equal("boss select closed", seen[^3]);
+            Assert.Equal("boss select closed", System.Array.FindAll(seen, s => !s.StartsWith("run value level"))[^3]);
             Assert.Empty(System.Array.FindAll(seen, s => s.StartsWith("Error") || s.StartsWith("Exception")));
         }
     }
@@ -36,8 +36,11 @@ namespace Game.Tests.Start
     // The road's player, who also notes the torch's value once driving (with the torch levels on and hero_a's bleed duration
     // received), and quits once the torch has drained and the HUD's torch shows the new value, noting the levels then and the
     // HUD's torch tooltip's effects on heroes.
-    public class TorchPlayer : RoadPlayer
+    public partial class TorchPlayer : RoadPlayer
     {
+        // The run RunValueLevelStartTests shares.
+        public const int Frames = 6000;
+
         private float m_start = -1f;
 
         // The errors logged on the way.
