@@ -2865,7 +2865,14 @@ namespace UnityPlayer
             });
             Set(stats, "m_combatItemSkillsPoolBhv", itemSlots);
             ItemSlots<Assets.Code.UI.Items.TrinketInventoryItemBhv>((Component)Get(stats, "m_trinketContainerBhv"), "m_emptyGlow", "m_equipItemNotification", "m_emptyItemObj", "m_tooltipBhv", "m_emptyTooltipBhv");
-            foreach (string field in new[] { "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv" }) Parts((Component)Get(stats, field), "m_background", "m_pooledListBhv");
+            // A quirk container is its own background and pooled list: its pool spawns entries into it, and the sheet recycles the
+            // list's elements before it shows the next hero's.
+            foreach (string field in new[] { "m_positiveQuirksContainerBhv", "m_negativeQuirksContainerBhv" })
+            {
+                var container = (Component)Get(stats, field);
+                Set(container, "m_background", container.gameObject.AddComponent<Image>());
+                Set(container, "m_pooledListBhv", container.gameObject.AddComponent<PooledListBhv>());
+            }
             foreach (string field in new[] { "m_positiveQuirksPoolBhv", "m_negativeQuirksPoolBhv", "m_memoryPool", "m_storiesPoolBhv" })
                 Set(stats, field, Pool(Child(stats.gameObject, field.Substring(2)), field.Substring(2, field.Length - 9)));
             SheetQuirks(stats);
@@ -3672,6 +3679,8 @@ namespace UnityPlayer
             DisabledEmbarkClick(presentation);
             var actors = new List<InnActorUiBhv>();
             for (int i = 0; i < 4; i++) actors.Add(Child(go, "ActorUi" + i).AddComponent<InnActorUiBhv>());
+            // Each answers where its hero stands (the inn's pop texts ask) from the inn's party presentation.
+            foreach (InnActorUiBhv actor in actors) Set(actor, "m_innPartyPresentation", go.GetComponent<Assets.Code.Presentation.PartyPresentationBhv>());
             Set(presentation, "m_actorUiBhv", actors);
 
             // The sub-screens and their buttons.

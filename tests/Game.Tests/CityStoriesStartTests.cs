@@ -116,6 +116,11 @@ namespace Game.Tests.Start
             EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
                 + string.Join(" ", evt.m_biomeGoalReward?.LootPreRoll.LootRewards.Select(r => $"{r.m_id} {r.m_qty}") ?? new string[0]) + $", modifier {evt.m_biomeModifier?.m_Id}"));
             EventManager.AddListener<EventBiomeGoalFinished>(evt => Seen.Add($"goal: {evt.m_BiomeGoal.m_Id} {evt.m_BiomeGoalState}, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}"));
+            EventManager.AddListener<Assets.Code.UI.Events.EventPopTextSpawned>(evt =>
+            {
+                if (GameModeMgr.CurrentMode == GameModeType.INN && evt.m_EffectDisplayType == Assets.Code.UI.EffectDisplayType.QUIRK)
+                    Seen.Add("inn quirks: pop text on " + LibraryActors.LibraryActorsInstance.GetLibraryElement(evt.m_ActorGuid).ActorDataId);
+            });
             EventManager.AddListener<EventStoryTriggered>(evt => { if (m_target) Seen.Add($"story {evt.m_StoryType.GetName()} {string.Join(" ", evt.m_DrawTags)}"); });
         }
 
@@ -185,11 +190,40 @@ namespace Game.Tests.Start
                 m_lootNoted = true;
                 if (Time.frameCount % 10 == 0) TakeAllLoot();
             }
-            if (mode == GameModeType.INN && m_lootNoted && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
+            if (mode == GameModeType.INN && m_lootNoted && m_sheetStep == 0 && InnBhv.Instance.GetInnState() == InnState.WAIT_ON_PLAYER)
             {
                 // The battle's preload logs the skin and weapon kit the start does not provide (see the README).
                 Seen.Add($"goal: inn waits, gold {RunBhv.Instance.PlayerInventory.GetGoldQty()}, {Speed()}, errors: " + string.Join("; ", m_errors.Where(e => !e.EndsWith("enemy_a does not exist"))));
-                Application.Quit();
+                m_sheetStep = 1;
+            }
+        }
+
+        // City's inn (city_inn.Group.csv) gives each hero a positive quirk as it opens. Once it waits on the player (the goal's loot
+        // taken) the inn's own steps stop: the sheet (C) shows the first hero's quirks, then (comma) the next hero's; the quirks'
+        // pop texts at the inn noted; the errors since the inn waited noted, and the run quits.
+        private int m_sheetStep;
+
+        protected override void InMode(GameModeType mode)
+        {
+            if (mode != GameModeType.INN || !m_lootNoted) base.InMode(mode);
+            else if (m_sheetStep > 0) InnQuirks();
+        }
+
+        private void InnQuirks()
+        {
+            var sheet = HeroScreensPlayer.Open();
+            switch (m_sheetStep++)
+            {
+                case 1: m_errors.Clear(); Key(UnityEngine.InputSystem.Key.C, true); break;
+                case 2: Key(UnityEngine.InputSystem.Key.C, false); break;
+                case 3:
+                case 5:
+                    if (sheet == null) { m_sheetStep--; break; }
+                    Seen.Add($"inn quirks: sheet of {HeroScreensPlayer.SheetHero(sheet).ActorDataId}: {HeroScreensPlayer.Quirks(sheet)}");
+                    if (m_sheetStep == 6) { Seen.Add("inn quirks: errors: " + string.Join("; ", m_errors)); Application.Quit(); }
+                    else Key(UnityEngine.InputSystem.Key.Comma, true);
+                    break;
+                case 4: Key(UnityEngine.InputSystem.Key.Comma, false); break;
             }
         }
     }

@@ -269,7 +269,7 @@ namespace Game.Tests.Start
         protected static string Equips(ActorInstance hero) => $"{hero.ActorDataId} equips {string.Join(",", hero.GetEquippedCombatSkillIds())}";
 
         // The quirk entries the sheet shows (its positive and negative lists, the disease's holder): their names, colours left out.
-        private static string Quirks(CharacterSheetUiBhv sheet) => string.Join(" ", System.Linq.Enumerable.Select(
+        internal static string Quirks(CharacterSheetUiBhv sheet) => string.Join(" ", System.Linq.Enumerable.Select(
             sheet.GetComponentsInChildren<Assets.Code.UI.CharacterSheetQuirkBhv>(false), quirk => System.Text.RegularExpressions.Regex.Replace(
                 quirk.GetComponent<DataContextBhv>().GetValue("quirk_name").StringValue, "<[^>]*>", "")));
 
