@@ -14,12 +14,10 @@ namespace Game.Tests.Start
         [Fact]
         public void CitysInnGivesEachHeroWithoutOneAPositiveQuirkShownOnTheSheet()
         {
-            string[] seen = StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, "StoryCosmic");
-            Assert.Equal(new[]
-            {
-                "pop text on hero_b", "pop text on hero_c", "pop text on hero_d",
-                "sheet of hero_a: Steady Clumsy Cough", "sheet of hero_b: Steady Clumsy", "errors: ",
-            }, seen.Where(s => s.StartsWith("inn quirks: ")).Select(s => s["inn quirks: ".Length..]));
+            string[] seen = StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, "StoryCosmic").Where(s => s.StartsWith("inn quirks: ")).Select(s => s["inn quirks: ".Length..]).ToArray();
+            // Each hero's pop texts wait their own turn, so the heroes' come in no set order.
+            Assert.Equal(new[] { "pop text on hero_b", "pop text on hero_c", "pop text on hero_d" }, seen.Where(s => s.StartsWith("pop text ")).OrderBy(s => s));
+            Assert.Equal(new[] { "sheet of hero_a: Steady Clumsy Cough", "sheet of hero_b: Steady Clumsy", "errors: " }, seen.Where(s => !s.StartsWith("pop text ")));
         }
     }
 }
