@@ -1554,6 +1554,7 @@ namespace UnityPlayer
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.DrivingNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.DrivingAmbienceBhv), "event:/ambience/driving"));
             StagecoachSfx(installer);
+            NodeBark(installer);
             Loaded(installer);
         }
 
@@ -4453,5 +4454,12 @@ namespace UnityPlayer
             Set(party, "m_textGO", Child(party.gameObject, "Text"));
             Set(party, "m_dataContext", party.gameObject.AddComponent<DataContextBhv>());
         }
+
+        // ---- Node replacements (issue 55): the node exit barks beside the driving systems ----
+
+        // MainScene's node exit barks (NodeBarkBhv): a stop left barks as its type says; a node replacement of the run's (the hound's
+        // `hound_nose`, Excel/node_replacement.Group.csv) that names the stop's type forces its bark. No plain exit bark ships
+        // (`m_nodeExitBarkChance` 0 in driving.Rules.csv).
+        private static void NodeBark(GameObject installer) => Child(installer, "NodeBark").AddComponent<Assets.Code.Bark.NodeBarkBhv>();
     }
 }
