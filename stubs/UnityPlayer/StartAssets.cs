@@ -1594,6 +1594,7 @@ namespace UnityPlayer
             DoomMeter((Component)Get(ui, "m_doomMeterWidget"));
             Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
             Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+            PetIconPlaces((Component)Get(ui, "m_drivingPetIcon"));
             HeroGoals(ui);
         }
 
@@ -4461,5 +4462,14 @@ namespace UnityPlayer
         // `hound_nose`, Excel/node_replacement.Group.csv) that names the stop's type forces its bark. No plain exit bark ships
         // (`m_nodeExitBarkChance` 0 in driving.Rules.csv).
         private static void NodeBark(GameObject installer) => Child(installer, "NodeBark").AddComponent<Assets.Code.Bark.NodeBarkBhv>();
+
+        // The driving HUD's pet icon (shown while a pet is on the coach, as the hound is in NodeReplacementStartTests): its and its
+        // tooltip's rects, its place for a party of one to four heroes.
+        private static void PetIconPlaces(Component icon)
+        {
+            icon.gameObject.AddComponent<RectTransform>();
+            ((Component)Get(icon, "m_tooltipBhv")).gameObject.AddComponent<RectTransform>();
+            Set(icon, "m_petPositions", new List<Vector2>(new Vector2[4]));
+        }
     }
 }

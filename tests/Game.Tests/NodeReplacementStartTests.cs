@@ -12,11 +12,14 @@ using Assets.Code.Map.Generation;
 using Assets.Code.Map.Generation.Biome;
 using Assets.Code.Run;
 using Assets.Code.UI.Items;
+using Assets.Code.UI.Banter;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
+using Assets.Code.UI.Tooltips;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Start
@@ -25,7 +28,8 @@ namespace Game.Tests.Start
     /// A node replacement through the start: the `hound` (a pet, Excel/pet.Group.csv) carries the run data `hound`
     /// (Excel/node_replacement.Group.csv: its replacement `hound_nose`, hero story stops become caches). Got from the first inn's
     /// store and put on the coach, it is in the run's data when Farm is chosen, so Farm's map is generated with a cache where its
-    /// hero story stop stands; the coach reaches the cache and loots it, and leaving it the replacement's forced bark shows.
+    /// hero story stop stands (as the minimap shows); the coach reaches the cache, and leaving it the replacement's forced bark
+    /// shows. The driving HUD's pet icon's tooltip (the hound's description) names the replacement.
     /// </summary>
     public class NodeReplacementStartTests
     {
@@ -35,7 +39,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "hound on the coach", "Farm's stops: Gate, Cache, Hospital, Inn", "reached Cache in Farm", "left Cache in Farm",
-                "bark bark_node_exit_cache_replace_hound_nose: \"The hound dug this up where the old tale was.\"",
+                "bark bark_node_exit_cache_replace_hound_nose: \"The hound dug this up where the old tale was.\"", "pet tooltip: Hero story stops become Cache stops",
             }, StartHarness.Run<NodeReplacementPlayer>(frames: 9000).Where(s => !s.StartsWith("mode ") && !s.StartsWith("driving in ")
                 && s is not ("results shown" or "inn waits on the player" or "next region Farm")));
         }
@@ -44,11 +48,12 @@ namespace Game.Tests.Start
     // The inn's player on to Farm: at the first inn, once it waits on the player, it gets the hound from the store (a double click),
     // opens the stagecoach tab, double-clicks the hound in the inventory onto the coach and confirms; then it picks Farm and drives
     // on. It notes Farm's stops as the minimap shows them, the stops reached and left in Farm, and the first bark shown after
-    // leaving the cache (its key and text); then it quits. Errors logged in Farm are noted.
+    // leaving the cache (its key and text); then it hovers the HUD's pet icon, notes its tooltip's replacement line and quits.
+    // Errors logged in Farm are noted.
     public class NodeReplacementPlayer : InnPlayer
     {
         private int m_houndStep;
-        private bool m_stopsNoted, m_cacheLeft;
+        private bool m_stopsNoted, m_cacheLeft, m_barkNoted;
 
         protected override bool NextRegion => true;
         protected override bool DrivesOn => true;
@@ -78,12 +83,21 @@ namespace Game.Tests.Start
                 Seen.Add("Farm's stops: " + string.Join(", ", stops));
                 m_stopsNoted = true;
             }
+            if (m_barkNoted)
+            {
+                string tooltip = string.Join("\n", FindObjectsOfType<TooltipCanvasElementBhv>().Select(t => t.GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+                Seen.Add("pet tooltip: " + string.Join(" / ", tooltip.Split('\n').Where(l => l.Contains("become"))));
+                Application.Quit();
+                return;
+            }
             BarkInstanceBhv bark = m_cacheLeft ? FindObjectOfType<BarkInstanceBhv>() : null;
             if (bark != null)
             {
                 string key = bark.GetComponent<DataContextBhv>().GetStringValue("bark_text");
                 Seen.Add($"bark {key}: \"{Assets.Code.Locale.Localization.Instance.GetString(key)}\"");
-                Application.Quit();
+                // The driving HUD's pet icon hovered: its tooltip, the hound's description.
+                ExecuteEvents.Execute(FindObjectOfType<DrivingPetIconBhv>().GetComponentInChildren<TextTooltipBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                m_barkNoted = true;
                 return;
             }
             base.Drive();
