@@ -1554,6 +1554,7 @@ namespace UnityPlayer
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
             ModeAudio(installer, (typeof(Assets.Code.Audio.Narration.DrivingNarrationBhv), null), (typeof(Assets.Code.Audio.Ambience.DrivingAmbienceBhv), "event:/ambience/driving"));
             StagecoachSfx(installer);
+            NodeBark(installer);
             Loaded(installer);
         }
 
@@ -1593,6 +1594,7 @@ namespace UnityPlayer
             DoomMeter((Component)Get(ui, "m_doomMeterWidget"));
             Objects((Component)Get(ui, "m_stageCoachStatsBhv"), "m_wheelPipObj", "m_armorPipObj", "m_wheelTooltipBhv", "m_armorTooltipBhv");
             Objects((Component)Get(ui, "m_drivingPetIcon"), "m_petIcon", "m_tooltipBhv");
+            PetIconPlaces((Component)Get(ui, "m_drivingPetIcon"));
             HeroGoals(ui);
         }
 
@@ -4463,6 +4465,22 @@ namespace UnityPlayer
             var party = Child(select.gameObject, "PartyName").AddComponent<Assets.Code.UI.PartyNameBhv>();
             Set(party, "m_textGO", Child(party.gameObject, "Text"));
             Set(party, "m_dataContext", party.gameObject.AddComponent<DataContextBhv>());
+        }
+
+        // ---- Node replacements (issue 55): the node exit barks beside the driving systems ----
+
+        // MainScene's node exit barks (NodeBarkBhv): a stop left barks as its type says; a node replacement of the run's (the hound's
+        // `hound_nose`, Excel/node_replacement.Group.csv) that names the stop's type forces its bark. No plain exit bark ships
+        // (`m_nodeExitBarkChance` 0 in driving.Rules.csv).
+        private static void NodeBark(GameObject installer) => Child(installer, "NodeBark").AddComponent<Assets.Code.Bark.NodeBarkBhv>();
+
+        // The driving HUD's pet icon (shown while a pet is on the coach, as the hound is in NodeReplacementStartTests): its and its
+        // tooltip's rects, its place for a party of one to four heroes.
+        private static void PetIconPlaces(Component icon)
+        {
+            icon.gameObject.AddComponent<RectTransform>();
+            ((Component)Get(icon, "m_tooltipBhv")).gameObject.AddComponent<RectTransform>();
+            Set(icon, "m_petPositions", new List<Vector2>(new Vector2[4]));
         }
     }
 }
