@@ -3849,6 +3849,12 @@ namespace UnityPlayer
             var slowDown = new Assets.Code.Game.StageCoach.MovementVariables();
             Set(slowDown, "m_maxSpd", 3f); // an intersection's slow-down: the coach stops in it until a route is chosen
             Set(coach, "m_intersectionMoveVars", slowDown);
+            // Fast travel (CanFastTravel): once a stretch between stops, in the lane's first half at 6 or more, the coach boosts to
+            // the fast travel's top speed (its movement's defaults, as the road's); it ends at the lane's half, or below half that speed.
+            Set(coach, "m_fastTravelTriggerRatio", new Assets.Code.Math.Range(0f, 0.5f));
+            Set(coach, "m_fastTravelMinSpeedToTrigger", 6f);
+            Set(coach, "m_fastTravelBoostAccel", 5f);
+            Set(coach, "m_maxFastTravelRatio", 0.5f);
             foreach (string horse in new[] { "m_leftHorse", "m_rightHorse" })
                 Objects((Component)Get(coach, horse), "m_rayPosFrontL", "m_rayPosFrontR", "m_rayPosBack", "m_animator");
             Loaded(go);

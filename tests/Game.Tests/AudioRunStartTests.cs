@@ -67,13 +67,23 @@ namespace Game.Tests.Start
             {
                 "coach DRIVING: loop", "coach HERO_SELECT: silent", "coach DRIVING: loop", "coach COMBAT: silent", "coach RESULTS: silent",
                 "coach DRIVING: loop", "coach INN: silent", "coach EMBARK: silent", "coach DRIVING: loop",
-            }, Run.Where(s => s.StartsWith("coach ")));
+            }, Run.Where(s => s.StartsWith("coach ") && !s.StartsWith("coach fastTravel")));
+        }
+
+        // Fast travel between stops (the stagecoach's CanFastTravel): on the road from the start stop to hero select it starts once the
+        // coach is up to speed in the lane's first half and ends at its half, each with its sound; the run's log has no exception.
+        [Fact]
+        public void FastTravelStartsAndEndsBetweenStopsWithItsSounds()
+        {
+            string[] coach = Run.Where(s => s.StartsWith("coach ")).ToArray();
+            Assert.Equal(new[] { "coach DRIVING: loop", "coach fastTravelStart in DRIVING", "coach fastTravelEnd in DRIVING", "coach HERO_SELECT: silent" }, coach[..4]);
+            Assert.DoesNotContain(Run, s => s.StartsWith("Exception"));
         }
     }
 
     // The inn player who picks Farm at the inn and drives on in it: on each mode entered it notes the ambience and music events
     // playing (those the bank lists) and whether the stagecoach's loop plays, and each narration line as it starts, with the mode, the subtitle's text and whether the
-    // subtitles' canvas shows it; it quits once Farm's start has been narrated.
+    // subtitles' canvas shows it, fast travel's sounds as they start, and any exception logged; it quits once Farm's start has been narrated.
     public class AudioPlayer : InnPlayer
     {
         private string[] m_loops;
@@ -83,6 +93,8 @@ namespace Game.Tests.Start
         private readonly System.Collections.Generic.HashSet<string> m_coachSounds = new System.Collections.Generic.HashSet<string>();
 
         protected override bool DrivesOn => true;
+
+        private void Awake() => Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Seen.Add("Exception: " + message); };
 
         // The embark waits while the narrator speaks (the region chosen), so the region's start is not spoken over.
         protected override void InMode(GameModeType mode)
