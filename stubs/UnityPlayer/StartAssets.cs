@@ -1808,6 +1808,7 @@ namespace UnityPlayer
             Set(story, "m_StoryChoiceButtons", buttons);
             Set(story, "m_AffinityRelationshipDatabase", RelationshipDatabase());
             StoryTorchAndDoom(story);
+            AlignmentColours(common);
             Loaded(go);
         }));
 
@@ -1829,7 +1830,30 @@ namespace UnityPlayer
             Component affinity = (Component)Get(button, "m_affinityChangeUI");
             affinity.gameObject.AddComponent<DataContextBhv>();
             affinity.gameObject.AddComponent<PlayableDirector>().extrapolationMode = DirectorWrapMode.None;
+            ChoiceAlignment(button);
             return button;
+        }
+
+        // A choice button's alignment parts (issue 55): its hover state begins and ends the button's hover (which tints the other
+        // choices' glow by their alignment with its own), the particles its portrait flashes in on an affinity change; the common
+        // UI's positive and negative colours the glow takes.
+        private static void ChoiceAlignment(Assets.Code.UI.Story.StoryChoiceButtonBhv button)
+        {
+            var hover = (UIHoverStateBhv)Get(button, "m_uiHoverStateBhv");
+            foreach (var (name, call) in new (string, UnityEngine.Events.UnityAction)[] { ("m_hoverBeginEvent", button.OnEnter), ("m_hoverEndEvent", button.OnExit) })
+            {
+                var unityEvent = new UnityEngine.Events.UnityEvent();
+                Player.AddPersistentListener(unityEvent, call);
+                Set(hover, name, unityEvent);
+            }
+            Objects(button, "m_glowParticles");
+            ((GameObject)Get(button, "m_glowParticles")).AddComponent<ParticleSystem>();
+        }
+
+        private static void AlignmentColours(CommonUiBhv common)
+        {
+            Set(common, "m_PositiveColour", Color.green);
+            Set(common, "m_NegativeColour", Color.red);
         }
 
         // ---- Hospital: a hospital stop in the next region after its hero story stop, and the hospital screen ----

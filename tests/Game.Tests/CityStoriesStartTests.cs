@@ -92,6 +92,9 @@ namespace Game.Tests.Start
         private StoryChoiceButtonBhv m_held;
         private bool m_target, m_bossNoted, m_modifierNoted, m_lootNoted;
         private readonly System.Collections.Generic.List<string> m_errors = new System.Collections.Generic.List<string>();
+        private readonly System.Collections.Generic.List<string> m_alignment = new System.Collections.Generic.List<string>();
+        private StoryChoiceButtonBhv[] m_others = new StoryChoiceButtonBhv[0];
+        private uint m_chooser;
 
         protected override bool NextRegion => true;
         protected override string Region => "City";
@@ -111,6 +114,7 @@ namespace Game.Tests.Start
                 Seen.Add(ForestStopsPlayer.Party());
                 Seen.Add(Quirks());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
+                Seen.AddRange(m_alignment.Select((a, i) => a + Leaning(m_others[i]) + " after, errors: " + string.Join("; ", m_errors.Where(e => !e.EndsWith("enemy_a does not exist")))));
                 if (m_stop != "StoryCosmic") Application.Quit();
             });
             EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
@@ -141,12 +145,18 @@ namespace Game.Tests.Start
                 foreach (StoryChoiceButtonBhv button in FindObjectsOfType<StoryChoiceButtonBhv>())
                     if (button.Hoverable) m_held = button;
                 if (m_held == null) return;
+                m_others = FindObjectsOfType<StoryChoiceButtonBhv>().Where(b => b != m_held && b.Hoverable).ToArray();
+                m_chooser = m_held.ActorGuid;
                 if (m_target)
                 {
                     Seen.Add("story screen open");
                     Seen.Add(ForestStopsPlayer.Party());
                     Seen.Add(Quirks());
+                    m_alignment.Clear();
+                    m_alignment.AddRange(m_others.Select(b => Leaning(b) + " before"));
                 }
+                // The pointer enters the button (its hover state) before it is pressed.
+                ExecuteEvents.Execute(m_held.GetComponentInChildren<UIHoverStateBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
             }
             else if (m_held != null && !m_held.Hoverable)
@@ -154,9 +164,20 @@ namespace Game.Tests.Start
                 // Chosen: the button is let go.
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
                 if (m_target) Seen.Add("chosen by " + Assets.Code.Library.Library<uint, ActorInstance>.Instance.GetLibraryElement(m_held.ActorGuid).ActorDataId);
+                if (m_target)
+                    for (int i = 0; i < m_others.Length; i++)
+                    {
+                        Color glow = m_others[i].transform.Find("glowBg").GetComponent<UnityEngine.UI.Image>().color;
+                        m_alignment[i] = $"alignment: {Hero(m_others[i])} glow {glow.r} {glow.g} {glow.b} {glow.a}, " + m_alignment[i] + ", ";
+                    }
                 m_held = null;
             }
         }
+
+        private static string Hero(StoryChoiceButtonBhv button) => Assets.Code.Library.Library<uint, ActorInstance>.Instance.GetLibraryElement(button.ActorGuid).ActorDataId;
+
+        // The leaning between the held button's hero and another's.
+        private string Leaning(StoryChoiceButtonBhv other) => "leaning " + RunBhv.Instance.AffinityManager.GetConnection(m_chooser, other.ActorGuid)?.GetLeaning();
 
         // The party's first hero's speed (City's modifier takes 1).
         private static string Speed() => "hero_a speed " + CampaignBhv.Instance.Roster.GetPartyActors()[0].GetClampedStatValue(ActorStatType.SPEED);
