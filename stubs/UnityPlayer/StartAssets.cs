@@ -1808,7 +1808,7 @@ namespace UnityPlayer
             Set(story, "m_StoryChoiceButtons", buttons);
             Set(story, "m_AffinityRelationshipDatabase", RelationshipDatabase());
             StoryTorchAndDoom(story);
-            AlignmentColours(common);
+            AlignmentParts(common, bar);
             Loaded(go);
         }));
 
@@ -1836,7 +1836,7 @@ namespace UnityPlayer
 
         // A choice button's alignment parts (issue 55): its hover state begins and ends the button's hover (which tints the other
         // choices' glow by their alignment with its own), the particles its portrait flashes in on an affinity change; the common
-        // UI's positive and negative colours the glow takes.
+        // UI's positive and negative colours the glow takes, and the preview bar's canvas (its darkening undone as the hover ends).
         private static void ChoiceAlignment(Assets.Code.UI.Story.StoryChoiceButtonBhv button)
         {
             var hover = (UIHoverStateBhv)Get(button, "m_uiHoverStateBhv");
@@ -1850,8 +1850,9 @@ namespace UnityPlayer
             ((GameObject)Get(button, "m_glowParticles")).AddComponent<ParticleSystem>();
         }
 
-        private static void AlignmentColours(CommonUiBhv common)
+        private static void AlignmentParts(CommonUiBhv common, Component previewBar)
         {
+            previewBar.gameObject.AddComponent<Canvas>();
             Set(common, "m_PositiveColour", Color.green);
             Set(common, "m_NegativeColour", Color.red);
         }
