@@ -156,8 +156,9 @@ namespace Game.Tests.Start
                     m_alignment.Clear();
                     m_alignment.AddRange(m_others.Select(b => Leaning(b) + " before"));
                 }
-                // The pointer enters the button (its hover state) before it is pressed.
+                // The pointer enters the button's hover state and so the button (which takes its Selectable off) before pressing it.
                 ExecuteEvents.Execute(m_held.GetComponentInChildren<UIHoverStateBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
             }
             else if (m_held != null && !m_held.Hoverable)
