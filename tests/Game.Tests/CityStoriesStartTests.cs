@@ -82,9 +82,9 @@ namespace Game.Tests.Start
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party, points at and
     // holds the button of a hero offered a story until it is chosen, then lets go; once the stop of the type it was given
     // (Option) completes it notes the party again (and, for each other hero offered a choice there, the glow its button showed
-    // and the chooser's leaning with it before and after, with the log's errors) and quits, but for the cosmic stop (City's last), after which it drives on to City's
-    // inn, takes the region goal's loot there and quits once the inn waits on the player. With the party it notes the party's
-    // quirks. Its "goal: " lines note the region goal, reward and modifier the City card offers, the goal's end, the modifier
+    // and the chooser's leaning with it before and after, with the log's errors) and quits, but for the cosmic stop (City's
+    // last), after which it drives on to City's inn, takes the region goal's loot there and quits once the inn waits on the
+    // player. With the party it notes the party's quirks. Its "goal: " lines note the region goal, reward and modifier the City card offers, the goal's end, the modifier
     // on the heroes and the driving HUD, and the boss modifier rolled for the reserve hero at the party's pick.
     public class CityStoryPlayer : InnPlayer
     {
