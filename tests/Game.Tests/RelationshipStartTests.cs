@@ -13,11 +13,11 @@ using Xunit;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// Relationships at embark through the start: on the embark to Coast each pair of the party's heroes rolls a relationship
-    /// (its leaning level's tag chances: relationship.Group.csv's `bond`); embark is refused while one is unapplied; each is
-    /// applied by its button (the relationship test scene plays it), then the party embarks. In Coast's first battle the two
-    /// heroes of each pair have its buff (their dots dealt last a turn longer, once for each relationship); at Coast's inn the
-    /// relationships are cleared.
+    /// Relationships at embark through the start: on the embark to Coast each pair of the party's heroes (hero_e, the
+    /// fifth, among them) rolls a relationship (its leaning level's tag chances: relationship.Group.csv's `bond`); embark
+    /// is refused while one is unapplied; each is applied by its button (the relationship test scene plays it), then the
+    /// party embarks. In Coast's first battle the two heroes of each pair have its buff (their dots dealt last a turn
+    /// longer, once for each relationship); at Coast's inn the relationships are cleared.
     /// </summary>
     public class RelationshipStartTests
     {
@@ -27,7 +27,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "embark: 6 relationships rolled", "embark refused", "applied: bond x6",
-                "battle: bond x6, dots dealt hero_a 3, hero_b 3, hero_c 3, hero_d 3",
+                "battle: bond x6, dots dealt hero_a 3, hero_b 3, hero_c 3, hero_e 3",
                 "inn: relationships 0, previous bond x6",
             }, StartHarness.Run<RelationshipPlayer>(frames: 30000).Where(s => new[] { "embark", "applied:", "battle:", "inn:" }.Any(s.StartsWith)));
         }
@@ -41,6 +41,9 @@ namespace Game.Tests.Start
         private bool m_battleSeen;
 
         protected override bool QuitsAfterStops => false;
+
+        // The party picked with the roster's fifth hero (hero_e, reserve_hero.Group.csv) first; hero_d waits in reserve.
+        protected override int FirstPicked => 4;
 
         private static AffinityManager Affinity => RunBhv.Instance.AffinityManager;
 

@@ -25,8 +25,8 @@ namespace Game.Tests.Start
             string[] seen = StartHarness.Shared<TorchPlayer>(TorchPlayer.Frames, "torch");
             Assert.Equal(new[]
             {
-                "torch 100: levels none, hero_a bleed duration received +0", "torch drained to 99, the HUD shows 99",
-                "torch 99: levels torch_waning, hero_a bleed duration received +1; the HUD's torch on heroes: +1 Bleed Duration Received",
+                "torch 100: levels none, bleed duration received hero_a +0, hero_e +0", "torch drained to 99, the HUD shows 99",
+                "torch 99: levels torch_waning, bleed duration received hero_a +1, hero_e +1; the HUD's torch on heroes: +1 Bleed Duration Received",
             }, System.Array.FindAll(seen, s => s.StartsWith("torch")));
             Assert.Equal("boss select closed", System.Array.FindAll(seen, s => !s.StartsWith("run value level"))[^3]);
             Assert.Empty(System.Array.FindAll(seen, s => s.StartsWith("Error") || s.StartsWith("Exception")));
@@ -49,9 +49,9 @@ namespace Game.Tests.Start
         }
     }
 
-    // The road's player, who also notes the torch's value once driving (with the torch levels on and hero_a's bleed duration
-    // received), and quits once the torch has drained and the HUD's torch shows the new value, noting the levels then and the
-    // HUD's torch tooltip's effects on heroes.
+    // The road's player, who also notes the torch's value once driving (with the torch levels on and the bleed duration
+    // received by hero_a and the reserve hero_e), and quits once the torch has drained and the HUD's torch shows the new
+    // value, noting the levels then and the HUD's torch tooltip's effects on heroes.
     public partial class TorchPlayer : RoadPlayer
     {
         // The run RunValueLevelStartTests shares.
@@ -83,8 +83,9 @@ namespace Game.Tests.Start
         {
             TorchManager manager = RunBhv.Instance.TorchManager;
             string levels = string.Join(",", System.Linq.Enumerable.Range(0, manager.GetTorchLevelCount()).Select(i => manager.GetTorchLevelDefinition(i).m_Id));
-            ActorInstance hero = LibraryActors.LibraryActorsInstance.GetLibraryElements().First(a => a.ActorDataId == "hero_a");
-            return $"levels {(levels == "" ? "none" : levels)}, hero_a bleed duration received +{hero.GetClampedStatValue(ActorStatType.DOT_EXTRA_DURATION_RECEIVED)}";
+            string received = string.Join(", ", LibraryActors.LibraryActorsInstance.GetLibraryElements().Where(a => a.ActorDataId is "hero_a" or "hero_e").OrderBy(a => a.ActorDataId)
+                .Select(a => $"{a.ActorDataId} +{a.GetClampedStatValue(ActorStatType.DOT_EXTRA_DURATION_RECEIVED)}"));
+            return $"levels {(levels == "" ? "none" : levels)}, bleed duration received {received}";
         }
     }
 }
