@@ -57,7 +57,7 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "exit code 0", "quit", "hero select: random name Wayfarer", "hero select: name edit held, named Brand", "party name The Lantern Bearers", "mode DRIVING",
+                "exit code 0", "quit", "hero select: random names differ", "hero select: name edit held, named Brand", "party name The Lantern Bearers", "mode DRIVING",
                 "hero_a renamed to nothing keeps Brand", "C held back while typing: sheet open", "hero_a renamed Rattler", "mode COMBAT", "mode RESULTS", "mode DRIVING", "saved: Rattler",
             },
                 StartHarness.Run<HeroScreensPlayer>(frames: 8000, option: "rename"));
@@ -68,7 +68,8 @@ namespace Game.Tests.Start
     // "skills" and "rename" it then drives on through the ambush.
     public class HeroScreensPlayer : RunPlayer
     {
-        private int m_step, m_selectStep;
+        private int m_step, m_selectStep, m_rolls;
+        private string m_firstName;
 
         // The errors logged until the screens are worked (the road battle's are the combat tests' own).
         private void Awake() => NoteErrors(() => m_step >= 0);
@@ -98,8 +99,11 @@ namespace Game.Tests.Start
             switch (m_selectStep++)
             {
                 case 0:
+                    // Clicked again (up to 20 times) until the name differs from the first it gave.
                     Click(select.Find("randomNameButton"));
-                    Seen.Add("hero select: random name " + name.text);
+                    m_firstName ??= name.text;
+                    if (name.text == m_firstName && ++m_rolls < 20) { m_selectStep--; break; }
+                    Seen.Add("hero select: random names " + (name.text == m_firstName ? "all " + m_firstName : "differ"));
                     Key(Keys.H, true);
                     break;
                 case 1:
