@@ -2620,8 +2620,9 @@ namespace UnityPlayer
             }
         }
 
-        // The road store's screen: the inn store's item container and filter tab, the hold-to-exit prompt and the done button; its
-        // open timeline's signal opens the player's inventory beside it (where a bought item goes); blank art.
+        // The road store's screen: the inn store's item container and filter tab, the hold-to-exit prompt (hidden until the hold
+        // starts) and the done button; its open timeline's signal opens the player's inventory beside it (where a bought item
+        // goes); blank art.
         private static void DrivingStoreScreen(CommonUiBhv common) => Set(common, "m_drivingStorePrefab", Player.CreatePrefab("DrivingStore", go =>
         {
             go.AddComponent<RectTransform>();
@@ -2630,6 +2631,7 @@ namespace UnityPlayer
             Set(store, "m_screenBhv", screen);
             InnStoreScreen(store);
             Parts(store, "m_exitPrompt", "m_exitFill");
+            ((GameObject)Get(store, "m_exitPrompt")).SetActive(false);
             PlayableDirector director = Director(go);
             Set(screen, "m_playableDirector", director);
             Set(screen, "m_openTimeline", SignalTimeline(director.gameObject, "StoreOpen", (0, store.OnStoreShowInventorySignal), (1, director.Stop)));

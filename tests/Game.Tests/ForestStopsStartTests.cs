@@ -43,12 +43,12 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "bandages {0}", "bandages {1}" }, Numbered(Notes("Cache")));
         }
 
-        // The store's stock is two draws of forest_supplies; a bandage costs 2 gold: the party's 2 buy one, and the next is refused;
-        // the store's sounds heard for each.
+        // The store's exit prompt is hidden until Backspace is held. Its stock is two draws of forest_supplies; a bandage costs 2
+        // gold: the party's 2 buy one, and the next is refused; the store's sounds heard for each.
         [Fact]
         public void TheRoadStoreSellsAnItemForItsCostAndRefusesOneWhenTheGoldIsShort()
         {
-            Assert.Equal(new[] { "stock bandage, bandage; gold 2, bandages {0}", "bought: gold 0, bandages {1}, heard purchase", "refused, insufficient funds: gold 0, bandages {1}", "done, heard insufficientFunds" },
+            Assert.Equal(new[] { "exit prompt hidden", "Backspace held, exit prompt shown", "stock bandage, bandage; gold 2, bandages {0}", "bought: gold 0, bandages {1}, heard purchase", "refused, insufficient funds: gold 0, bandages {1}", "done, heard insufficientFunds" },
                 Numbered(Notes("Store")));
         }
 
@@ -151,22 +151,27 @@ namespace Game.Tests.Start
             var items = Enumerable.Range(0, store.ItemContainerBhv.GetElementCount()).Select(store.ItemContainerBhv.GetElement).Where(e => ItemUtils.IsValid(e.Item)).ToList();
             switch (m_storeStep++)
             {
-                case 0:
+                // The hold-to-exit prompt, before and as Backspace (HoldExitMenu) is held; let go before the hold is done.
+                case 0: Seen.Add("Store: exit prompt " + Prompt(store)); Key(UnityEngine.InputSystem.Key.Backspace, true); break;
+                case 1: Seen.Add("Store: Backspace held, exit prompt " + Prompt(store)); Key(UnityEngine.InputSystem.Key.Backspace, false); break;
+                case 2:
                     Seen.Add($"Store: stock {string.Join(", ", items.Select(e => e.Item.GetItemDefinition().m_id))}; " + Purse());
                     Click(items[0].transform);
                     Click(items[0].transform);
                     break;
-                case 1:
+                case 3:
                     Seen.Add("Store: bought: " + Purse() + Heard("purchase"));
                     Click(items[0].transform);
                     Click(items[0].transform);
                     break;
-                case 2:
+                case 4:
                     Click(store.transform.Find("DoneButton"));
                     Seen.Add("Store: done" + Heard("insufficientFunds"));
                     break;
             }
         }
+
+        private static string Prompt(StoreUiBhv store) => store.transform.Find("exitPrompt").gameObject.activeSelf ? "shown" : "hidden";
 
         private static int Bandages() => RunBhv.Instance.PlayerInventory.GetItemQty(Library<string, ItemDefinition>.Instance.GetLibraryElement("bandage"));
 
