@@ -3941,6 +3941,14 @@ namespace UnityPlayer
             Player.AddPersistentListener(Child(go, "MainMenuButton").AddComponent<Button>().onClick, pause.ButtonTriggerExitToMainMenu);
             Player.AddPersistentListener(((GameObject)Get(pause, "m_exitGameButton")).AddComponent<Button>().onClick, pause.ButtonExitApplication);
             PersistentButton(go, "ProfileButton", pause.OnProfileButtonPress);
+            // The options button (the common UI's options screen, as at the main menu), made selectable by its button widget.
+            Button options = PersistentButton(go, "OptionsButton", pause.ButtonOptions);
+            var optionsWidget = options.gameObject.AddComponent<PauseMenuButtonBhv>();
+            Set(optionsWidget, "m_button", options);
+            Parts(optionsWidget, "m_highlightCanvasGroup");
+            var selectable = new Assets.Code.UI.Events.ButtonSelectableEvent();
+            Player.AddPersistentListener(selectable, pause.SetButtonSelectableOptions);
+            Set(optionsWidget, "m_selectableEvent", selectable);
             CheatButtons(pause);
             Loaded(go);
         }));

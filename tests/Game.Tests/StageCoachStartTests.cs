@@ -6,6 +6,7 @@ using Assets.Code.Item;
 using Assets.Code.Run;
 using Assets.Code.UI.Items;
 using Assets.Code.UI.Managers;
+using Assets.Code.UI.Options;
 using Assets.Code.UI.Screens;
 using Assets.Code.Utils;
 using UnityEngine;
@@ -20,7 +21,8 @@ namespace Game.Tests.Start
     /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5), which the narrator notes; the
     /// wainwright's armour repair (the inn's run value transaction, 1 armour for 1 gold) is refused for want of gold;
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
-    /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
+    /// key (V) opens the driving stagecoach screen read-only; the pause menu's options button opens the options, where the music
+    /// volume set reaches its VCA; and the pause menu's exit game button in a run asks to confirm:
     /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
     /// </summary>
     public class StageCoachStartTests
@@ -42,7 +44,8 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open",
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu options: music 0.25, its VCA 0.25",
+                "pause menu open", "exit confirmation open",
                 "exit confirmation closed by its X, still in DRIVING", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
         }
@@ -51,7 +54,7 @@ namespace Game.Tests.Start
     // A run's player: with no option it drives to the first inn and, once it waits on the player, buys the upgrade at the store,
     // opens the stagecoach sub-screen, equips the upgrade from the inventory and renames the coach (above), then quits; with
     // "exit" it stops once the start stop's boss is chosen, opens and closes the stagecoach screen (V), opens the pause menu
-    // (Escape), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
+    // (Escape) and its options (the music volume set, then closed), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
@@ -158,20 +161,53 @@ namespace Game.Tests.Start
                     Key(Keys.V, true);
                     break;
                 case 3: Key(Keys.V, false); break;
-                // Once it is gone, the pause menu's exit game button, and the dialog's close button (X): it closes, the game goes on.
-                case 4:
-                    if (sheet != null || !PauseMenu(ref m_pause, "exitGameButton", "CloseButton", "exit confirmation open")) m_step--;
-                    break;
+                // Once it is gone, the pause menu's options button; on the audio tab the music volume set to 0.25, then the options'
+                // back button.
+                case 4: if (sheet != null) m_step--; else Key(Keys.Escape, true); break;
                 case 5:
+                    Key(Keys.Escape, false);
+                    var pause = ScreenStackBhv.Instance.GetLayerScreenCount(ScreenStackBhv.Layer.Pause) > 0 ? FindObjectOfType<Assets.Code.UI.Controllers.PauseMenuUiControllerBhv>() : null;
+                    if (pause == null) m_step = 4;
+                    else Click(pause.transform.Find("OptionsButton"));
+                    break;
+                case 6:
+                    if (Options == null || Options.ScreenState != UiScreenState.Open) { m_step--; break; }
+                    Click(Options.transform.Find("Tabs/AUDIOTab"));
+                    break;
+                case 7: Music.value = 0.25f; break;
+                case 8:
+                    Seen.Add($"pause menu options: music {Music.value}, its VCA {MusicVca()}");
+                    Click(Options.transform.Find("BackButton"));
+                    break;
+                case 9: if (CommonUiBhv.Instance.IsOptionsMenuActive()) m_step--; break;
+                // Then the pause menu's exit game button, and the dialog's close button (X): it closes, the game goes on.
+                case 10:
+                    if (!PauseMenu(ref m_pause, "exitGameButton", "CloseButton", "exit confirmation open")) m_step--;
+                    break;
+                case 11:
                     if (FindObjectOfType<Assets.Code.UI.Widgets.ConfirmationDialogBhv>() != null) { m_step--; break; }
                     Seen.Add($"exit confirmation closed by its X, still in {GameModeMgr.CurrentMode.GetName()}");
                     m_pause = 0;
                     break;
                 // Then the pause menu's exit game button again (Escape went back from the pause menu), and the dialog's exit button.
-                case 6:
+                case 12:
                     if (!PauseMenu(ref m_pause, "exitGameButton", "DeclineButton", "exit confirmation open")) m_step--;
                     break;
             }
+        }
+
+        private static OptionsMenuUiBhv Options => FindObjectOfType<OptionsMenuUiBhv>();
+
+        // The options' music volume slider (its row on the audio tab), and the volume of the music's VCA.
+        private static UnityEngine.UI.Slider Music => FindObjectsOfType<OptionsPoolItemBhv>().First(row =>
+            row.GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue("option_name") == OptionsValue.MUSIC_VOLUME.m_locKey).GetComponentInChildren<UnityEngine.UI.Slider>();
+
+        private static float MusicVca()
+        {
+            var music = Assets.Code.Audio.AudioVolumeUtils.GetVcaGuid(Assets.Code.Audio.AudioVolumeUtils.GetVcaPath(Assets.Code.Audio.AudioVolumeType.Music));
+            FMODUnity.RuntimeManager.StudioSystem.getVCAByID(music, out FMOD.Studio.VCA vca);
+            vca.getVolume(out float volume);
+            return volume;
         }
 
         // The coach's first general slot on the screen.
