@@ -157,6 +157,8 @@ namespace UnityPlayer
             Player.AddPersistentListener(((Button)Get(firstProfile, "m_createButton")).onClick, screen.OnGDPRContinue);
             Set(screen, "m_firstTimeProfileCreationBhv", firstProfile);
             ProfileSelect(screen);
+            // The menu's ambience, played while in MAIN_MENU.
+            ModeAudio(installer, (typeof(Assets.Code.Audio.Ambience.MainMenuAmbienceBhv), "event:/ambience/main_menu"));
             Loaded(installer);
             Loaded(screenObject);
         }
@@ -547,6 +549,7 @@ namespace UnityPlayer
                 Set(mainMenu, "m_mainMenuFirstProfileCreationWipeInEventRef", Event("event:/ui/main_menu/first_profile_wipe_in"));
                 DrivingAudioPaths(mainMenu);
                 InnAudioPaths(Get(s, "m_innPaths"));
+                StoryAudioPaths(Get(s, "m_storyPaths"));
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -4426,11 +4429,22 @@ namespace UnityPlayer
                 ((TimelineAsset)Get(subtitles, fade)).CreateTrack<ControlTrack>(null, "Fade").CreateClip<ControlPlayableAsset>().duration = 0.25;
         }
 
-        // The inn's sounds: the region card chosen, a rest item used (food, drink or another).
+        // The inn's sounds: the region card chosen, a rest item used (food, drink or another), a skill upgrade queued, refused,
+        // its hold let go early (reset) and the queued upgrades reset (reset points).
         private static void InnAudioPaths(object inn)
         {
             Set(inn, "m_innBiomeSelectEventRef", Event("event:/ui/inn/biome_select"));
             foreach (string use in new[] { "Food", "Drink", "General" }) Set(inn, $"m_restItemUse{use}EventRef", Event("event:/sfx/inn/rest_item_" + use.ToLowerInvariant()));
+            foreach (var (field, path) in new[] { ("", ""), ("Invalid", "_invalid"), ("Reset", "_reset"), ("ResetPoints", "_reset_points") })
+                Set(inn, $"m_innSkillUpgrade{field}EventRef", Event("event:/ui/inn/skill_upgrade" + path));
+        }
+
+        // The story choices' sounds: a choice hovered, and the hold sound (also the hold of the inn's upgrades, the hospital's and
+        // the store's buttons, the hold-to-act buttons and the credits).
+        private static void StoryAudioPaths(object story)
+        {
+            Set(story, "m_storyChoiceHoverEventRef", Event("event:/ui/story/choice_hover"));
+            Set(story, "m_storyChoiceHoldEventRef", Event("event:/ui/story/choice_hold"));
         }
 
         // The embark's ambience, its region parameter for each region embarked on (the music regions but the two Valleys).
