@@ -34,6 +34,12 @@ namespace Game.Tests.Start
             Assert.Equal(before.Select(h => h.Name == hero ? h with { Hp = h.Hp - 3 } : h), after);
         }
 
+        // The button held plays the hold's sound (AudioPathsBhv's story choice hold) from the press; no hold finds its event
+        // reference invalid.
+        [Fact]
+        public void AStoryChoiceHeldPlaysItsHoldSound() =>
+            Assert.Contains("hold: sound playing, invalid 0", StartHarness.Shared<CityStoryPlayer>(CityStoryPlayer.Frames, "StoryCultist"));
+
         [Fact]
         public void AnAssistStoryHealsThePartyHeroes()
         {
@@ -82,7 +88,8 @@ namespace Game.Tests.Start
     // The inn's player on to City, driving on through its story stops: at each story screen it notes the party, points at and
     // holds the button of a hero offered a story until it is chosen, then lets go; once the stop of the type it was given
     // (Option) completes it notes the party again (and, for each other hero offered a choice there, the glow its button showed
-    // and the chooser's leaning with it before and after, with the log's errors) and quits, but for the cosmic stop (City's
+    // and the chooser's leaning with it before and after, with the log's errors; then whether the hold's sound played at the
+    // last press and how often a hold found its event reference invalid) and quits, but for the cosmic stop (City's
     // last), after which it drives on to City's inn, takes the region goal's loot there and, once the inn waits on the player,
     // notes the inn's quirks and quits. With the party it notes the party's quirks. Its "goal: " lines note the region goal, reward and modifier the City card offers, the goal's end, the modifier
     // on the heroes and the driving HUD, and the boss modifier rolled for the reserve hero at the party's pick.
@@ -96,6 +103,8 @@ namespace Game.Tests.Start
         private readonly System.Collections.Generic.List<string> m_alignment = new System.Collections.Generic.List<string>();
         private StoryChoiceButtonBhv[] m_others = new StoryChoiceButtonBhv[0];
         private uint m_chooser;
+        private string m_holdSound;
+        private int m_holdInvalid;
 
         protected override bool NextRegion => true;
         protected override string Region => "City";
@@ -103,7 +112,11 @@ namespace Game.Tests.Start
 
         private void Start()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) m_errors.Add(type + ": " + message); };
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception) m_errors.Add(type + ": " + message);
+                if (message.Contains("Invalid EventReference") && stack.Contains("ClickToHoldAudio")) m_holdInvalid++;
+            };
             EventManager.AddListener<EventReachedNode>(evt =>
             {
                 m_target = evt.m_NodeType.GetName() == m_stop;
@@ -116,6 +129,7 @@ namespace Game.Tests.Start
                 Seen.Add(Quirks());
                 Seen.Add("stop done in " + GameModeMgr.CurrentMode.GetName());
                 Seen.AddRange(m_alignment.Select((a, i) => a + Leaning(m_others[i]) + " after, errors: " + string.Join("; ", m_errors.Where(e => !e.EndsWith("enemy_a does not exist")))));
+                Seen.Add($"hold: sound {m_holdSound}, invalid {m_holdInvalid}");
                 if (m_stop != "StoryCosmic") Application.Quit();
             });
             EventManager.AddListener<EventNextBiomeEmbarked>(evt => Seen.Add($"goal: embarked on {evt.m_biomeType.GetName()}, goal {evt.m_biomeGoal?.m_Id}, reward "
@@ -165,6 +179,7 @@ namespace Game.Tests.Start
                 ExecuteEvents.Execute(m_held.GetComponentInChildren<UIHoverStateBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
                 ExecuteEvents.Execute(m_held.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                m_holdSound = Assets.Code.Audio.AudioEventUtils.IsEventPlaying("event:/ui/story/choice_hold") ? "playing" : "silent";
             }
             else if (m_held != null && !m_held.Hoverable)
             {

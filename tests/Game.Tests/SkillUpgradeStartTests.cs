@@ -23,6 +23,8 @@ namespace Game.Tests.Start
     /// </summary>
     public class SkillUpgradeStartTests
     {
+        private static string[] Run => StartHarness.Shared<SkillUpgradePlayer>(12000);
+
         [Fact]
         public void APointEarnedInTheAmbushsLootUpgradesAHerosSkillAtTheInnAndTheNextBattleOffersTheUpgradedSkill()
         {
@@ -30,13 +32,22 @@ namespace Game.Tests.Start
             {
                 "points 1", "offered hero_a strike_u", "queued strike_u, points left 0", "reset, queued 0, points left 1", "queued strike_u, points left 0",
                 "applied: hero_a skills strike_u, points 0", "closed", "skill bar hero_a strike_u", "strike_u: enemy_a 5 -> 1",
-            }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ") || s.StartsWith("Exception")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
+            }, Run.Where(s => s.StartsWith("upgrade: ") || s.StartsWith("Exception")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
+        }
+
+        // The upgrade's sounds as they start: the hold's, the upgrade queued, the queued upgrade pressed again (refused), the reset
+        // (Z), then the hold and the upgrade queued again; the upgrade screen finds no event reference invalid.
+        [Fact]
+        public void TheUpgradesHoldQueueRefusalAndResetPlayTheirSounds()
+        {
+            Assert.Equal(new[] { "ui/story/choice_hold", "ui/inn/skill_upgrade", "ui/inn/skill_upgrade_invalid", "ui/inn/skill_upgrade_reset_points", "ui/story/choice_hold", "ui/inn/skill_upgrade" },
+                Run.Where(s => s.StartsWith("upgrade sound: ")).Select(s => s.Substring(15)));
         }
     }
 
     // Coast's player (the inn's player on to Coast) who, at the first inn once it waits on the player, opens the upgrade sub-screen
     // (the inn's sixth tab) and holds the first hero's upgrade button until its upgrade is queued, resets it with Z, queues it
-    // again, applies it through the confirmation and closes the sub-screen; then the inn's player goes on. In the next battle the
+    // again (pressing the queued upgrade's button between, which is refused), applies it through the confirmation and closes the sub-screen; then the inn's player goes on. In the next battle the
     // first hero uses its upgraded skill; its skill bar and the damage are noted, and the player quits.
     public class SkillUpgradePlayer : CoastPlayer
     {
@@ -47,8 +58,17 @@ namespace Game.Tests.Start
 
         private static void Note(string line) => Seen.Add("upgrade: " + line);
 
-        // The exceptions logged at the inn (hovering the upgrade button shows its tooltip).
-        private void Awake() => NoteErrors(() => GameModeMgr.CurrentMode == GameModeType.INN);
+        // The exceptions logged at the inn (hovering the upgrade button shows its tooltip), and any event reference the upgrade
+        // screen finds invalid.
+        private void Awake()
+        {
+            NoteErrors(() => GameModeMgr.CurrentMode == GameModeType.INN);
+            Application.logMessageReceived += (message, stack, type) => { if (message.Contains("Invalid EventReference") && stack.Contains("UpgradeSkill")) Seen.Add("upgrade sound: " + message); };
+        }
+
+        // The upgrade's sounds, each noted as it starts.
+        private static readonly string[] Sounds = { "ui/story/choice_hold", "ui/inn/skill_upgrade", "ui/inn/skill_upgrade_invalid", "ui/inn/skill_upgrade_reset", "ui/inn/skill_upgrade_reset_points" };
+        private readonly System.Collections.Generic.HashSet<string> m_playing = new System.Collections.Generic.HashSet<string>();
 
         private static ActorInstance HeroA => Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().First(a => a.ActorDataId == "hero_a");
 
@@ -68,6 +88,9 @@ namespace Game.Tests.Start
 
         private void Upgrade()
         {
+            foreach (string sound in Sounds)
+                if (!Assets.Code.Audio.AudioEventUtils.IsEventPlaying("event:/" + sound)) m_playing.Remove(sound);
+                else if (m_playing.Add(sound)) Seen.Add("upgrade sound: " + sound);
             var screen = FindObjectOfType<InnUpgradeSkillsBhv>();
             UpgradeSkillButton button = screen == null ? null : FindObjectsOfType<UpgradeSkillButton>().FirstOrDefault(b => b.ActorInstance == HeroA);
             string left = screen == null ? null : "points left " + screen.transform.Find("dataContextBhv").GetComponent<DataContextBhv>().GetIntValue("hero_upgrade_points");
@@ -88,7 +111,11 @@ namespace Game.Tests.Start
                     Pointer(button, false);
                     Note("queued strike_u, " + left);
                     break;
-                case 3: Key(Keys.Z, true); break;
+                case 3:
+                    Pointer(button, true);
+                    Pointer(button, false);
+                    Key(Keys.Z, true);
+                    break;
                 case 4: Key(Keys.Z, false); break;
                 case 5:
                     Note($"reset, queued {screen.NumSelectedSkills}, " + left);

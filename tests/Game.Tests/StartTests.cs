@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Code.Game;
 using Assets.Code.Profile;
@@ -20,14 +21,14 @@ namespace Game.Tests.Start
     public class StartTests
     {
         // The loading scene's intro plays to its end without a mode change while the install waits, then every system is
-        // installed and the main menu entered with a current profile.
+        // installed and the main menu entered with its music and ambience and a current profile; no event reference is found invalid.
         [Fact]
         public void TheStartPlaysTheIntroAndReachesTheMainMenuWithItsSystems()
         {
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "intro played to its end", "GameInstaller Loaded", "MainMenuSystemsInstaller Loaded", "MainMenuUiBhv installed",
-                "mode MAIN_MENU", "current profile",
+                "mode MAIN_MENU", "audio music/main_menu, ambience/main_menu", "current profile",
             }, StartHarness.Run<MenuPlayer>());
         }
 
@@ -55,9 +56,10 @@ namespace Game.Tests.Start
         }
     }
 
-    // A player at the main menu. By default it notes the intro and, once MAIN_MENU is entered, what was installed, then
-    // closes the game. Otherwise it continues past the first-profile panel and then: for "analytics", closes the game once the
-    // sign-in and an event sent are logged; for "quit", continues past the disclaimer, presses quit and confirms; for
+    // A player at the main menu. By default it notes the intro and, once MAIN_MENU is entered, what was installed and the menu's
+    // music and ambience playing (and any event reference found invalid), then closes the game. Otherwise it continues past the
+    // first-profile panel and then: for "analytics", closes the game once the sign-in and an event sent are logged; for "quit",
+    // continues past the disclaimer, presses quit and confirms; for
     // "new run", continues past the disclaimer, presses new game and, once the cinematic mode is entered, notes it and closes the game.
     public class MenuPlayer : StartedPlayer
     {
@@ -67,6 +69,7 @@ namespace Game.Tests.Start
 
         private void Awake()
         {
+            if (Option == null) Application.logMessageReceived += (message, stack, type) => { if (message.Contains("Invalid EventReference")) Seen.Add(message); };
             if (Option != "analytics") return;
             Application.logMessageReceived += (message, stack, type) =>
             {
@@ -105,6 +108,7 @@ namespace Game.Tests.Start
                     Seen.Add("MainMenuSystemsInstaller " + menuInstaller.State);
                     if (menuInstaller.Systems.Get<MainMenuUiBhv>(createIfMissing: false) != null) Seen.Add("MainMenuUiBhv installed");
                     Seen.Add("mode " + GameModeMgr.CurrentMode.GetName());
+                    Seen.Add("audio " + string.Join(", ", new[] { "music/main_menu", "ambience/main_menu" }.Where(e => Assets.Code.Audio.AudioEventUtils.IsEventPlaying("event:/" + e))));
                     if (ProfileBhv.Instance.GetCurrentProfile() != null) Seen.Add("current profile");
                     Application.Quit();
                     break;
