@@ -1885,6 +1885,7 @@ namespace UnityPlayer
         // The hospital screen (with the player's inventory it opens beside it): its tabs (treatment, therapy, pharmacy), the party
         // browser and the browsed hero's status bars, the heal and cure buttons with their timelines (a minor heal is a quarter of
         // the hero's health), the quirk lists and buttons, the pharmacy (its store left closed) and the close button; blank art.
+        // The hero's health, the buttons and the quirk rows, selected, give the screen the store focus its tab keys wait for.
         private static void HospitalScreen(CommonUiBhv common)
         {
             Set(common, "m_playerInventoryPrefab", InnPlayerInventory());
@@ -1901,6 +1902,8 @@ namespace UnityPlayer
                     "m_cureDiseaseHoverAsset", "m_cureDiseaseClickAsset", "m_diseaseCostGO");
                 Set(hospital, "m_minorHealPercent", 0.25f);
                 HospitalQuirkRows(hospital);
+                StoreFocus((GameObject)Get(hospital, "m_actorHealthObject"));
+                foreach (string button in new[] { "m_minorHealBtn", "m_fullHealBtn", "m_cureDiseaseButton", "m_lockQuirksButton", "m_removeQuirksButton" }) StoreFocus(((Button)Get(hospital, button)).gameObject);
                 GameObject browser = Child(go, "PartyBrowser");
                 browser.AddComponent<DataContextBhv>();
                 Set(hospital, "m_partyBrowser", browser.AddComponent<PartyBrowserBhv>());
@@ -1930,6 +1933,10 @@ namespace UnityPlayer
             }));
         }
 
+        // A store screen's selectable that, selected, gives the screen the store focus (SelectableFocusTrigger) its tab or party
+        // keys wait for.
+        private static void StoreFocus(GameObject selectable) => selectable.AddComponent<SelectableFocusTrigger>().m_focus = InputSystemBhv.InputFocus.STORE_INVENTORY;
+
         // The store and hospital sounds, heard for the common UI's whole life: a purchase (one or a whole stack), a partial or full
         // heal, a disease or quirk treated, a purchase refused for want of funds.
         private static void StoreSfx(GameObject common)
@@ -1952,6 +1959,7 @@ namespace UnityPlayer
                 UiChild(row, "Locked");
                 row.AddComponent<TextTooltipBhv>();
                 row.AddComponent<ContentSizeFitter>();
+                StoreFocus(row);
                 Player.AddPersistentListener(row.AddComponent<Button>().onClick, hospital.HandleOnClickedQuirkToggle, (RectTransform)row.transform);
             }
         }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Code.Actor;
+using Assets.Code.Data;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Game.Events;
@@ -7,6 +8,7 @@ using Assets.Code.Run;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Start
@@ -44,23 +46,26 @@ namespace Game.Tests.Start
         }
 
         // The party browser moved on by its key: with hero_b first in the party, the hospital opens on hero_b; CycleLeftPanel browses
-        // to the second hero, hero_a (wounded by its story), whom the full heal then heals; the hospital is left by its hold key
-        // (HoldExitMenu, Backspace held: the hospital blocks the ordinary back), and the stop completes.
+        // to the second hero, hero_a (wounded by its story), whom the full heal then heals; the therapy tab is opened by the tab key
+        // (E: the full heal's button, pressed, gave the screen its focus); the hospital is left by its hold key (HoldExitMenu,
+        // Backspace held: the hospital blocks the ordinary back), and the stop completes.
         [Fact]
         public void TheHospitalsPartyBrowserHealsTheSecondHeroBrowsedToByItsKey()
         {
-            string[] seen = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story").Where(s => !s.StartsWith("sfx ")).ToArray()[^9..];
+            string[] all = StartHarness.Run<HospitalBrowsePlayer>(frames: 10000, option: "hero story"), seen = all.Where(s => !s.StartsWith("sfx ") && !s.StartsWith("tab ")).ToArray()[^9..];
             var open = System.Text.RegularExpressions.Regex.Match(seen[1], @"^hospital open: hero_a (\d+)/20, gold 2$");
             Assert.True(open.Success, seen[1]);
             AssertHealedAndTreated(seen, 20 - int.Parse(open.Groups[1].Value));
+            Assert.Equal(new[] { "tab key: hospital_title hospital_tab_therapy" }, all.Where(s => s.StartsWith("tab ")));
         }
     }
 
     // The hospital player with hero_b picked first, so hero_a (whom the story wounds) is the party's second hero: at the hospital
-    // it presses CycleLeftPanel (the comma), whose handler browses the party browser to the next hero, before the heal.
+    // it presses CycleLeftPanel (the comma), whose handler browses the party browser to the next hero, before the heal; it opens
+    // the therapy tab with NextTab (E) and notes the hospital's title (its loc keys, untinted).
     public class HospitalBrowsePlayer : HospitalPlayer
     {
-        private int m_browse;
+        private int m_browse, m_tab;
 
         protected override int FirstPicked => 1;
 
@@ -72,12 +77,20 @@ namespace Game.Tests.Start
             return m_browse++ < 2;
         }
 
+        protected override bool Therapy(Transform hospital)
+        {
+            Key(UnityEngine.InputSystem.Key.E, m_tab == 0);
+            if (m_tab == 2) Seen.Add("tab key: " + System.Text.RegularExpressions.Regex.Replace(hospital.GetComponent<DataContextBhv>().GetStringValue("hospital_title"), "<[^>]*>", ""));
+            return m_tab++ < 2;
+        }
+
         // Backspace held (and kept held: the player quits once the stop completes).
         protected override void Leave(Transform hospital) => Key(UnityEngine.InputSystem.Key.Backspace, true);
     }
 
-    // The hero story's player, driving on after the story; at the hospital it notes the browsed hero's health and the gold, clicks
-    // the full heal, notes them again and closes the hospital; it quits once the stop completes.
+    // The hero story's player, driving on after the story; at the hospital it notes the browsed hero's health and the gold, presses
+    // the full heal (the pointer down and up on it, then its click), notes them again, treats the quirks on the therapy tab and
+    // closes the hospital; it quits once the stop completes.
     public class HospitalPlayer : HeroStoryPlayer
     {
         private int m_step;
@@ -110,7 +123,10 @@ namespace Game.Tests.Start
                 case 0:
                     if (Browse()) { m_step--; break; }
                     Seen.Add("hospital open: " + Hero());
-                    Click(hospital.Find("fullHealBtn"));
+                    Transform heal = hospital.Find("fullHealBtn");
+                    ExecuteEvents.Execute(heal.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                    ExecuteEvents.Execute(heal.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                    Click(heal);
                     break;
                 case 1:
                     Seen.Add("healed: " + Hero());
@@ -120,21 +136,30 @@ namespace Game.Tests.Start
                 case 2:
                     Seen.Add("cure refused: " + Quirks() + ", gold " + Gold());
                     Assets.Code.Game.Cheats.OnAddGold("AddGold", new Assets.Code.Inputs.InputActionDelegateValues(true, false, false, 1f));
-                    Click(hospital.Find("TherapyTab"));
+                    break;
+                case 3:
+                    if (Therapy(hospital)) { m_step--; break; }
                     Click(hospital.Find("positiveQuirksParent/Quirk"));
                     Click(hospital.Find("lockQuirksButton"));
                     break;
-                case 3:
+                case 4:
                     Seen.Add("locked: " + Quirks() + ", gold " + Gold());
                     Click(hospital.Find("negativeQuirksParent/Quirk"));
                     Click(hospital.Find("removeQuirksButton"));
                     break;
-                case 4:
+                case 5:
                     Seen.Add("removed: " + Quirks() + ", gold " + Gold());
                     Click(hospital.Find("cureDiseaseButton"));
                     break;
-                case 5: Seen.Add("cured: " + Quirks() + ", gold " + Gold()); Leave(hospital); break;
+                case 6: Seen.Add("cured: " + Quirks() + ", gold " + Gold()); Leave(hospital); break;
             }
+        }
+
+        // The therapy tab opened: its tab clicked. True while the player is still opening it.
+        protected virtual bool Therapy(Transform hospital)
+        {
+            Click(hospital.Find("TherapyTab"));
+            return false;
         }
 
         // The hospital left: its close button.
