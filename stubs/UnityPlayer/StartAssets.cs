@@ -4317,7 +4317,8 @@ namespace UnityPlayer
             return skill;
         }
 
-        // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text).
+        // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text on itself: the
+        // labels are filled while the pool is off).
         private static void UpgradeTooltipPanel(SkillTooltipCanvasElementBhv panel)
         {
             Parts(panel, "m_holdToExpandObj", "m_upgradeTitleObj");
@@ -4326,14 +4327,15 @@ namespace UnityPlayer
             {
                 label.AddComponent<RectTransform>();
                 label.AddComponent<DataContextBhv>();
-                Child(label, "Text").AddComponent<TextMeshProUGUI>();
+                label.AddComponent<TextMeshProUGUI>();
                 Loaded(label);
             });
             Set(panel, "m_upgradeTargetLabelPool", labels);
         }
 
-        // The inn's skill upgrade sub-screen: the party browser, an upgrade button a skill (held for the fill timeline's half second
-        // to queue its upgrade), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
+        // The inn's skill upgrade sub-screen: the party browser with its previous and next buttons, an upgrade button a skill (held
+        // for the fill timeline's half second to queue its upgrade; selected, it gives the screen the store focus its party keys
+        // wait for), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
         // paths' pool, each path selecting itself, the purchase button); the close button is the sub-screen's own. Blank art.
         private static void UpgradeSkillsScreen(InnUpgradeSkillsBhv screen)
         {
@@ -4342,6 +4344,9 @@ namespace UnityPlayer
                 "m_upgradePointDirector", "m_fillPlayableDirector", "m_partyBrowser", "m_pathSelectPanelDirector", "m_pathSelectPanelOpenTimeline", "m_pathSelectPanelCloseTimeline",
                 "m_pathPurchaseButton", "m_pathPanelBlocker", "m_pathPanelButton");
             ((GameObject)Get(screen, "m_bountyHunterLabel")).SetActive(false);
+            var browser = (PartyBrowserBhv)Get(screen, "m_partyBrowser");
+            PersistentButton(browser.gameObject, "PreviousButton", browser.Previous);
+            PersistentButton(browser.gameObject, "NextButton", browser.Next);
             ((PlayableDirector)Get(screen, "m_fillPlayableDirector")).playableAsset = HoldTimeline("Fill");
             Button apply = (Button)Get(screen, "m_confirmButton"), reset = (Button)Get(screen, "m_declineButton");
             Player.AddPersistentListener(apply.onClick, screen.OnApplyPressed);
@@ -4358,6 +4363,7 @@ namespace UnityPlayer
             button.SetActive(false);
             button.AddComponent<PlayableDirector>().playableAsset = Timeline("Upgrade");
             button.AddComponent<UpgradeSkillTooltipBhv>();
+            StoreFocus(button);
             var upgrade = button.AddComponent<UpgradeSkillButton>();
             Parts(upgrade, "m_OverlaySelectedImage", "m_OverlayHoveredImage");
             Set(upgrade, "m_upgradeScreen", screen);

@@ -17,9 +17,11 @@ namespace Game.Tests.Start
 {
     /// <summary>
     /// The inn's skill upgrades through the start: the road's ambush pays a hero upgrade point in its loot; at the first inn the
-    /// upgrade sub-screen offers the first hero the upgrade of its skill, held to queue it, reset with the ResetSkills key (Z),
-    /// queued again and applied (the point spent); in the next region's first battle the hero's skill bar offers the upgraded
-    /// skill, which deals its own damage.
+    /// upgrade sub-screen offers the first hero the upgrade of its skill; its button hovered (the screen's focus), the party
+    /// browser's key (E) shows the second hero, its previous and next buttons the first and second again; the second hero's
+    /// upgrade is held to queue it, reset with the ResetSkills key (Z), queued again and applied (the point spent); in the next
+    /// region's first battle that hero's skill bar offers the upgraded skill, which deals its own damage and puts strike's mark
+    /// and bleed.
     /// </summary>
     public class SkillUpgradeStartTests
     {
@@ -28,20 +30,23 @@ namespace Game.Tests.Start
         {
             Assert.Equal(new[]
             {
-                "points 1", "offered hero_a strike_u", "queued strike_u, points left 0", "reset, queued 0, points left 1", "queued strike_u, points left 0",
-                "applied: hero_a skills strike_u, points 0", "closed", "skill bar hero_a strike_u", "strike_u: enemy_a 5 -> 1",
+                "points 1", "offered hero_a strike_u", "browsed: key hero_b, previous hero_a, next hero_b", "queued strike_u, points left 0",
+                "reset, queued 0, points left 1", "queued strike_u, points left 0", "applied: hero_b skills strike_u, points 0", "closed",
+                "skill bar hero_b strike_u", "strike_u: enemy_a 5 -> 1, tokens mark, dots bleed",
             }, StartHarness.Run<SkillUpgradePlayer>(frames: 12000).Where(s => s.StartsWith("upgrade: ") || s.StartsWith("Exception")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
         }
     }
 
     // Coast's player (the inn's player on to Coast) who, at the first inn once it waits on the player, opens the upgrade sub-screen
-    // (the inn's sixth tab) and holds the first hero's upgrade button until its upgrade is queued, resets it with Z, queues it
-    // again, applies it through the confirmation and closes the sub-screen; then the inn's player goes on. In the next battle the
-    // first hero uses its upgraded skill; its skill bar and the damage are noted, and the player quits.
+    // (the inn's sixth tab), hovers the first hero's upgrade button, browses on with E, back and on with the browser's buttons, and
+    // holds the second hero's upgrade button until its upgrade is queued, resets it with Z, queues it again, applies it through the
+    // confirmation and closes the sub-screen; then the inn's player goes on. In the next battle the second hero uses its upgraded
+    // skill (the others pass); its skill bar, the damage and the target's tokens and dots are noted, and the player quits.
     public class SkillUpgradePlayer : CoastPlayer
     {
         private int m_step;
         private bool m_upgraded, m_barNoted;
+        private string m_browsed;
         private BattleState m_state;
         private float m_enemyHp;
 
@@ -50,7 +55,8 @@ namespace Game.Tests.Start
         // The exceptions logged at the inn (hovering the upgrade button shows its tooltip).
         private void Awake() => NoteErrors(() => GameModeMgr.CurrentMode == GameModeType.INN);
 
-        private static ActorInstance HeroA => Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors().First(a => a.ActorDataId == "hero_a");
+        // The hero upgraded: the party's second.
+        private static ActorInstance Upgraded => Assets.Code.Campaign.CampaignBhv.Instance.Roster.GetPartyActors()[1];
 
         private static float Points => RunBhv.Instance.RunValues.GetValue(RunValueType.HERO_UPGRADE_POINTS);
 
@@ -69,7 +75,9 @@ namespace Game.Tests.Start
         private void Upgrade()
         {
             var screen = FindObjectOfType<InnUpgradeSkillsBhv>();
-            UpgradeSkillButton button = screen == null ? null : FindObjectsOfType<UpgradeSkillButton>().FirstOrDefault(b => b.ActorInstance == HeroA);
+            UpgradeSkillButton button = screen == null ? null : FindObjectsOfType<UpgradeSkillButton>().FirstOrDefault(b => b.ActorGuid == screen.ActiveActorGuid && b.ActorInstance != null);
+            string shown = button?.ActorInstance.ActorDataId;
+            Transform browser = screen == null ? null : screen.transform.Find("partyBrowser");
             string left = screen == null ? null : "points left " + screen.transform.Find("dataContextBhv").GetComponent<DataContextBhv>().GetIntValue("hero_upgrade_points");
             switch (m_step)
             {
@@ -79,31 +87,45 @@ namespace Game.Tests.Start
                     break;
                 case 1:
                     if (screen == null || screen.IsAnimating || button == null) return;
-                    Note("offered hero_a " + button.SkillId);
+                    Note($"offered {shown} {button.SkillId}");
+                    ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                    Key(Keys.E, true);
+                    break;
+                case 2: Key(Keys.E, false); break;
+                case 3:
+                    m_browsed = "key " + shown;
+                    Click(browser.Find("PreviousButton"));
+                    break;
+                case 4:
+                    m_browsed += ", previous " + shown;
+                    Click(browser.Find("NextButton"));
+                    break;
+                case 5:
+                    Note($"browsed: {m_browsed}, next {shown}");
                     Pointer(button, true);
                     break;
-                case 2:
                 case 6:
-                    if (!screen.IsSkillSelected(HeroA, "strike_u")) return;
+                case 10:
+                    if (!screen.IsSkillSelected(Upgraded, "strike_u")) return;
                     Pointer(button, false);
                     Note("queued strike_u, " + left);
                     break;
-                case 3: Key(Keys.Z, true); break;
-                case 4: Key(Keys.Z, false); break;
-                case 5:
+                case 7: Key(Keys.Z, true); break;
+                case 8: Key(Keys.Z, false); break;
+                case 9:
                     Note($"reset, queued {screen.NumSelectedSkills}, " + left);
                     Pointer(button, true);
                     break;
-                case 7: Click(screen.transform.Find("confirmButton")); break;
-                case 8:
+                case 11: Click(screen.transform.Find("confirmButton")); break;
+                case 12:
                     if (!screen.IsConfirmationDialogActive()) return;
                     Click(screen.transform.Find("confirmationDialog/ConfirmButton"));
                     break;
-                case 9:
-                    Note($"applied: hero_a skills {string.Join(",", HeroA.GetEquippedCombatSkillIds())}, points {Points}");
+                case 13:
+                    Note($"applied: {Upgraded.ActorDataId} skills {string.Join(",", Upgraded.GetEquippedCombatSkillIds())}, points {Points}");
                     Click(screen.transform.Find("CloseButton"));
                     break;
-                case 10:
+                case 14:
                     if (screen != null) return;
                     Note("closed");
                     m_upgraded = true;
@@ -112,29 +134,29 @@ namespace Game.Tests.Start
             m_step++;
         }
 
-        // The ambush is fought as the run player fights it; the next battle's first hero uses its upgraded skill.
+        // The ambush is fought as the run player fights it; in the next battle the upgraded hero uses its upgraded skill, the others pass.
         protected override void Fight()
         {
             if (!m_upgraded) { base.Fight(); return; }
             CombatBhv combat = CombatBhv.Instance;
             ActorInstance current = combat.GetCurrentActor();
             ActorInstance enemy = Team(1).FirstOrDefault();
-            if (combat.CurrentBattleState != m_state && current == HeroA)
+            if (combat.CurrentBattleState != m_state && current == Upgraded)
             {
                 if (combat.CurrentBattleState == BattleState.START_TURN) m_enemyHp = enemy.HpRaw;
                 if (combat.CurrentBattleState == BattleState.END_TURN)
                 {
-                    Note($"{current.GetSelectedSkillId()}: {enemy.ActorDataId} {m_enemyHp} -> {enemy.HpRaw}");
+                    Note($"{current.GetSelectedSkillId()}: {enemy.ActorDataId} {m_enemyHp} -> {enemy.HpRaw}, tokens {string.Join(",", enemy.TokenContainer.GetInstances().Select(t => t.Definition.Id))}, dots {string.Join(",", enemy.DotContainer.GetInstances().Select(d => d.Definition.Id))}");
                     Application.Quit();
                 }
             }
             m_state = combat.CurrentBattleState;
-            if (current == HeroA && m_state == BattleState.IN_TURN_SELECT && !m_barNoted)
+            if (current == Upgraded && m_state == BattleState.IN_TURN_SELECT && !m_barNoted)
             {
                 m_barNoted = true;
-                Note("skill bar hero_a " + string.Join(",", FindObjectsOfType<SelectableSkillButton>().Where(b => b.ActorGuid == current.ActorGuid).Select(b => b.SkillId)));
+                Note($"skill bar {current.ActorDataId} " + string.Join(",", FindObjectsOfType<SelectableSkillButton>().Where(b => b.ActorGuid == current.ActorGuid).Select(b => b.SkillId)));
             }
-            TakeTurn(current != null && current.GetEquippedCombatSkillIds().Contains("strike_u") ? "strike_u" : "strike");
+            TakeTurn(current == Upgraded ? "strike_u" : null);
         }
     }
 }
