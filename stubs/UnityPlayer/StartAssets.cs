@@ -1888,6 +1888,7 @@ namespace UnityPlayer
         // The hospital screen (with the player's inventory it opens beside it): its tabs (treatment, therapy, pharmacy), the party
         // browser and the browsed hero's status bars, the heal and cure buttons with their timelines (a minor heal is a quarter of
         // the hero's health), the quirk lists and buttons, the pharmacy (its store left closed) and the close button; blank art.
+        // The hero's health, the buttons and the quirk rows, selected, give the screen the store focus its tab keys wait for.
         private static void HospitalScreen(CommonUiBhv common)
         {
             Set(common, "m_playerInventoryPrefab", InnPlayerInventory());
@@ -1904,6 +1905,8 @@ namespace UnityPlayer
                     "m_cureDiseaseHoverAsset", "m_cureDiseaseClickAsset", "m_diseaseCostGO");
                 Set(hospital, "m_minorHealPercent", 0.25f);
                 HospitalQuirkRows(hospital);
+                StoreFocus((GameObject)Get(hospital, "m_actorHealthObject"));
+                foreach (string button in new[] { "m_minorHealBtn", "m_fullHealBtn", "m_cureDiseaseButton", "m_lockQuirksButton", "m_removeQuirksButton" }) StoreFocus(((Button)Get(hospital, button)).gameObject);
                 GameObject browser = Child(go, "PartyBrowser");
                 browser.AddComponent<DataContextBhv>();
                 Set(hospital, "m_partyBrowser", browser.AddComponent<PartyBrowserBhv>());
@@ -1933,6 +1936,10 @@ namespace UnityPlayer
             }));
         }
 
+        // A store screen's selectable that, selected, gives the screen the store focus (SelectableFocusTrigger) its tab or party
+        // keys wait for.
+        private static void StoreFocus(GameObject selectable) => selectable.AddComponent<SelectableFocusTrigger>().m_focus = InputSystemBhv.InputFocus.STORE_INVENTORY;
+
         // The store and hospital sounds, heard for the common UI's whole life: a purchase (one or a whole stack), a partial or full
         // heal, a disease or quirk treated, a purchase refused for want of funds.
         private static void StoreSfx(GameObject common)
@@ -1955,6 +1962,7 @@ namespace UnityPlayer
                 UiChild(row, "Locked");
                 row.AddComponent<TextTooltipBhv>();
                 row.AddComponent<ContentSizeFitter>();
+                StoreFocus(row);
                 Player.AddPersistentListener(row.AddComponent<Button>().onClick, hospital.HandleOnClickedQuirkToggle, (RectTransform)row.transform);
             }
         }
@@ -4322,7 +4330,8 @@ namespace UnityPlayer
             return skill;
         }
 
-        // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text).
+        // An upgrade tooltip's panel: the upgrade's hold hint and title, and its pool of target labels (each its text on itself: the
+        // labels are filled while the pool is off).
         private static void UpgradeTooltipPanel(SkillTooltipCanvasElementBhv panel)
         {
             Parts(panel, "m_holdToExpandObj", "m_upgradeTitleObj");
@@ -4331,14 +4340,15 @@ namespace UnityPlayer
             {
                 label.AddComponent<RectTransform>();
                 label.AddComponent<DataContextBhv>();
-                Child(label, "Text").AddComponent<TextMeshProUGUI>();
+                label.AddComponent<TextMeshProUGUI>();
                 Loaded(label);
             });
             Set(panel, "m_upgradeTargetLabelPool", labels);
         }
 
-        // The inn's skill upgrade sub-screen: the party browser, an upgrade button a skill (held for the fill timeline's half second
-        // to queue its upgrade), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
+        // The inn's skill upgrade sub-screen: the party browser with its previous and next buttons, an upgrade button a skill (held
+        // for the fill timeline's half second to queue its upgrade; selected, it gives the screen the store focus its party keys
+        // wait for), the apply button with the confirmation it opens, the reset button, the path panel (its toggle, the
         // paths' pool, each path selecting itself, the purchase button); the close button is the sub-screen's own. Blank art.
         private static void UpgradeSkillsScreen(InnUpgradeSkillsBhv screen)
         {
@@ -4347,6 +4357,9 @@ namespace UnityPlayer
                 "m_upgradePointDirector", "m_fillPlayableDirector", "m_partyBrowser", "m_pathSelectPanelDirector", "m_pathSelectPanelOpenTimeline", "m_pathSelectPanelCloseTimeline",
                 "m_pathPurchaseButton", "m_pathPanelBlocker", "m_pathPanelButton");
             ((GameObject)Get(screen, "m_bountyHunterLabel")).SetActive(false);
+            var browser = (PartyBrowserBhv)Get(screen, "m_partyBrowser");
+            PersistentButton(browser.gameObject, "PreviousButton", browser.Previous);
+            PersistentButton(browser.gameObject, "NextButton", browser.Next);
             ((PlayableDirector)Get(screen, "m_fillPlayableDirector")).playableAsset = HoldTimeline("Fill");
             Button apply = (Button)Get(screen, "m_confirmButton"), reset = (Button)Get(screen, "m_declineButton");
             Player.AddPersistentListener(apply.onClick, screen.OnApplyPressed);
@@ -4363,6 +4376,7 @@ namespace UnityPlayer
             button.SetActive(false);
             button.AddComponent<PlayableDirector>().playableAsset = Timeline("Upgrade");
             button.AddComponent<UpgradeSkillTooltipBhv>();
+            StoreFocus(button);
             var upgrade = button.AddComponent<UpgradeSkillButton>();
             Parts(upgrade, "m_OverlaySelectedImage", "m_OverlayHoveredImage");
             Set(upgrade, "m_upgradeScreen", screen);
