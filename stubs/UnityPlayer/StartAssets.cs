@@ -550,6 +550,7 @@ namespace UnityPlayer
                 DrivingAudioPaths(mainMenu);
                 InnAudioPaths(Get(s, "m_innPaths"));
                 StoryAudioPaths(Get(s, "m_storyPaths"));
+                Set(Get(s, "m_actorPaths"), "m_characterSheetSwitchActorEventRef", Event("event:/ui/character_sheet/switch_actor"));
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -1904,6 +1905,7 @@ namespace UnityPlayer
                     "m_minorHealClickAsset", "m_fullHealBtn", "m_fullHealDirector", "m_fullHealHoverAsset", "m_fullHealClickAsset", "m_cureDiseaseButton", "m_cureDiseaseDirector",
                     "m_cureDiseaseHoverAsset", "m_cureDiseaseClickAsset", "m_diseaseCostGO");
                 Set(hospital, "m_minorHealPercent", 0.25f);
+                ((GameObject)Get(hospital, "m_exitPrompt")).SetActive(false);
                 HospitalQuirkRows(hospital);
                 StoreFocus((GameObject)Get(hospital, "m_actorHealthObject"));
                 foreach (string button in new[] { "m_minorHealBtn", "m_fullHealBtn", "m_cureDiseaseButton", "m_lockQuirksButton", "m_removeQuirksButton" }) StoreFocus(((Button)Get(hospital, button)).gameObject);
