@@ -44,7 +44,7 @@ namespace Game.Tests.Start
     // A player at the main menu. By default: starts a new game, looks at the region once driving, opens the pause menu and
     // returns to the main menu. With "save": starts a new game and, once driving, the run is saved as its first stop saves it
     // when the stagecoach arrives, then quits. With "continue" (after a restart): continues the saved run. Any error or
-    // exception the game logs is noted.
+    // exception the game logs is noted, and any NaN it logs (an audio parameter it could not set).
     public class DrivingPlayer : StartedPlayer
     {
         private int m_step, m_pause;
@@ -54,7 +54,7 @@ namespace Game.Tests.Start
         {
             Application.logMessageReceived += (message, stack, type) =>
             {
-                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Seen.Add(type + ": " + message);
+                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert || message.Contains("NaN")) Seen.Add(type + ": " + message);
                 if (message.StartsWith("Save finished")) m_saved = true;
             };
         }

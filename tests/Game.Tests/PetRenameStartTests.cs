@@ -34,7 +34,7 @@ namespace Game.Tests.Start
                 Assert.Equal(new[]
                 {
                     "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought hound, gold 2",
-                    "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0", "equipping asks to confirm", "hound in the Pet slot, named <color=#00FFFF>item_name_hound</color>",
+                    "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 1", "equipping asks to confirm", "hound in the Pet slot, named <color=#00FFFF>item_name_hound</color>",
                     "name dialog: <color=#00FFFF>change_pet_name_title</color>, <color=#00FFFF>item_name_hound</color>", "renamed Biscuit, tooltip names it",
                     "cancelled: Biscuit", "next region chosen",
                 }, StartHarness.Run<PetRenamePlayer>(folder, 8000));

@@ -23,7 +23,7 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode DRIVING", "coach_quest taken up: step coach_plating current", "store sells bandage, iron_plating, hound; gold 2",
-                "bought iron_plating, gold 0", "stagecoach tab: sub_screen_stage_coach", "bought: step coach_plating current", "stagecoach screen open: editable, armour max 0", "coach_quest complete, on the profile, step coach_plating done",
+                "bought iron_plating, gold 0", "stagecoach tab: sub_screen_stage_coach", "bought: step coach_plating current", "stagecoach screen open: editable, armour max 1", "coach_quest complete, on the profile, step coach_plating done",
             }, StartHarness.Run<QuestPlayer>(frames: 8000).Where(s => !s.StartsWith("narration ")));
         }
     }

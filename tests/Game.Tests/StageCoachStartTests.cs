@@ -17,7 +17,7 @@ namespace Game.Tests.Start
     /// <summary>
     /// The stagecoach screen through the start: at the first inn (its stagecoach tab labelled by its key), its store sells the `iron_plating` upgrade (+5 armour maximum)
     /// for the party's gold; the inn's stagecoach sub-screen opens editable on the coach's slots, and the upgrade double-clicked
-    /// in the party's inventory is equipped in the coach's general slot (the armour maximum 0 to 5), which the narrator notes; the
+    /// in the party's inventory is equipped in the coach's general slot (the armour maximum 1, the coach's own, to 6), which the narrator notes; the
     /// wainwright's armour repair (the inn's run value transaction, 1 armour for 1 gold) is refused for want of gold;
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
     /// key (V) opens the driving stagecoach screen read-only, and the pause menu's exit game button in a run asks to confirm:
@@ -32,8 +32,8 @@ namespace Game.Tests.Start
             Assert.Equal(new[]
             {
                 "exit code 0", "quit", "mode DRIVING", "store sells bandage, iron_plating, hound; gold 2", "bought iron_plating, gold 0",
-                "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 0",
-                "equipped: iron_plating in General, armour max 5, inventory empty", "repair (1 gold) refused: armour 0, gold 0", "renamed Rattler",
+                "stagecoach tab: sub_screen_stage_coach", "stagecoach screen open: editable, armour max 1",
+                "equipped: iron_plating in General, armour max 6, inventory empty", "repair (1 gold) refused: armour 0, gold 0", "renamed Rattler",
             }, run.Where(s => !s.StartsWith("narration ")));
             // The upgrade equipped (a General slot's item) narrated, its subtitle shown.
             Assert.Contains("narration stagecoach_item_equip_0 in INN: shown \"Bolted fast; the coach wears it well.\"", run);
@@ -42,7 +42,7 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 0", "pause menu open", "exit confirmation open",
+            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 1", "pause menu open", "exit confirmation open",
                 "exit confirmation closed by its X, still in DRIVING", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
         }
