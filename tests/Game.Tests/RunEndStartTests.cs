@@ -47,7 +47,7 @@ namespace Game.Tests.Start
                 "results victory: run_goals_class 5, first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 45", "profile run goals: reach_mountain 1",
                 "RunEnded victory, candles 45: run_goals_class 5, first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
                 "mode ALTAR_OF_HOPE", "candles 45", "unlocked sturdy_wheels, candles 44", "unlocked hero_a_path, candles 43", "collection currency: gold", "collection rest: bandage",
-                "memory heroes 4", "unlocked memory_pack, candles 42, the altar sells boss_memory", "memory boss_memory placed on hero_a, candles 40", "sheet of hero_a, memories boss_memory",
+                "memory heroes 4, the altar sells nothing", "unlocked memory_pack, candles 42, the altar sells boss_memory", "memory boss_memory placed on hero_a, candles 40", "sheet of hero_a, memories boss_memory",
                 "mode HERO_SELECT", "hero select card of hero_a: memory shown True", "hero select paths hero_a, hero_a_path",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
         }
@@ -215,13 +215,17 @@ namespace Game.Tests.Start
         }
 
         // The altar after the won run: the collection, then the memories tab (issue 48): the memory track's milestone held until
-        // bought (the altar's store gets the memory its loot table gives), the first hero's memory slot clicked (the heroes listed
+        // bought (the altar's store, empty till then, gets the memory its loot table gives), the first hero's memory slot clicked (the heroes listed
         // are the boss's survivors) and the memory the panel offers clicked, bought for candles and placed on the hero; the hero's
         // portrait right-clicked opens the sheet, which shows the memory; the sheet's key closes it, then the tab is closed.
         private int m_memoryStep;
         private Assets.Code.Actor.ActorInstance m_remembered;
 
         protected override bool AltarSubScreens() => Collection() && Memories();
+
+        // The altar's memory store: none before memory_pack is bought (its loot table locked behind it).
+        private static string Sold() => string.Join(", ", Assets.Code.AltarOfHope.AltarOfHopeBhv.Instance.GetMemoryStoreInventory().GetValidItems()
+            .Select(i => i.GetItemDefinition().m_id).DefaultIfEmpty("nothing"));
 
         private bool Memories()
         {
@@ -231,14 +235,13 @@ namespace Game.Tests.Start
             {
                 case 0: Click(AltarTab("memories")); m_wait = 10; break;
                 case 1:
-                    Seen.Add("memory heroes " + screen.GetComponentsInChildren<AltarMemoryActorBhv>().Length);
+                    Seen.Add($"memory heroes {screen.GetComponentsInChildren<AltarMemoryActorBhv>().Length}, the altar sells {Sold()}");
                     ExecuteEvents.Execute(screen.GetComponentInChildren<ProgressTrackMilestoneBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
                     break;
                 case 2:
                     if (!profile.GetIsUnlocked("memory_pack")) { m_memoryStep--; break; }
                     ExecuteEvents.Execute(screen.GetComponentInChildren<ProgressTrackMilestoneBhv>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
-                    Seen.Add($"unlocked memory_pack, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}, the altar sells " +
-                        string.Join(", ", Assets.Code.AltarOfHope.AltarOfHopeBhv.Instance.GetMemoryStoreInventory().GetValidItems().Select(i => i.GetItemDefinition().m_id)));
+                    Seen.Add($"unlocked memory_pack, candles {profile.ProfileValues.GetValue(ProfileValueType.CANDLES)}, the altar sells {Sold()}");
                     Click(screen.GetComponentInChildren<AltarMemoryBhv>().transform);
                     m_wait = 5;
                     break;
