@@ -766,8 +766,9 @@ namespace UnityPlayer
         }
 
         // The roster's heroes (their data ships in Excel/heroes.Group.csv, the reserve hero's in Excel/reserve_hero.Group.csv): an
-        // actor resource for each class, with a blank art prefab, its default path's resource and its five starting skills (strike,
-        // then four always equipped that no battle offers), under the base game's label; and the hero_select scene.
+        // actor resource for each class, with a blank art prefab (with the material properties a palette sets), its default path's
+        // resource and its five starting skills (strike, then four always equipped that no battle offers), under the base game's
+        // label; and the hero_select scene.
         private static readonly string[] Heroes = { "hero_a", "hero_b", "hero_c", "hero_d", "hero_e", "bounty_hunter" };
         private const string BaseGameLabel = "BaseGame";
 
@@ -786,7 +787,7 @@ namespace UnityPlayer
             foreach (string hero in Heroes)
             {
                 string art = "Actors/" + hero + "_art.prefab";
-                StandInCatalog.Register(art, Player.CreatePrefab(hero + "_art", go => go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>()), art);
+                StandInCatalog.Register(art, Player.CreatePrefab(hero + "_art", go => { go.AddComponent<Assets.Code.Combat.Signals.BoneRemapping>(); go.AddComponent<MaterialPropertyBhv>(); }), art);
                 var actor = Named(ScriptableObject.CreateInstance<ResourceActor>(), hero);
                 Set(actor, "m_PrefabReference", new AssetReferenceGameObject(art));
                 actor.m_StartingCombatSkills.AddRange(starting);

@@ -78,13 +78,14 @@ namespace Game.Tests.Start
             Assert.Equal(new[] { "hero_a max health 20", "hero_a max health 25, bandages 0" }, StartHarness.Run<InnPlayer>(frames: 8000, option: "rest")[^2..]);
         }
 
-        // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then on
-        // the classes tab the first class's unlock (its track named after the class); the collection tab shows the items collected
-        // so far by its default filter (currencies: the ambush's gold) and, a tab key on, by the next (rest items: the bandage);
-        // then on the cosmetics tab hero_a's two cosmetics, a candle each, and on the items tab an item unlock rolled from its
-        // unlock table (the item given, and the cache's trinket table rolls it once unlocked); the profile summary's item share
-        // moves from none to all, its cosmetic share from none to two of its three; hero select follows, where the path the
-        // class's unlock gives is listed among the class's paths and the hero's weapon kit and palette cycle.
+        // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then
+        // on the classes tab the first class's unlock (its track named after the class); the collection tab shows the items
+        // collected so far by its default filter (currencies: the ambush's gold) and, a tab key on, by the next (rest items:
+        // the bandage); then on the cosmetics tab hero_a's two cosmetics, a candle each, and on the items tab an item unlock
+        // rolled from its unlock table (the item given, and the cache's trinket table rolls it once unlocked); the profile
+        // summary's item share moves from none to all, its cosmetic share from none to two of its three; hero select follows,
+        // where the path the class's unlock gives is listed among the class's paths and the hero's weapon kit and palette
+        // cycle, then the kit back to the hero's own art, loaded with the palette on (no error logged).
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
@@ -92,8 +93,9 @@ namespace Game.Tests.Start
                 "profile summary before: items 0%, cosmetics 0%", "cache_trinket rolls lucky_charm", "collection currency: gold", "collection rest: bandage",
                 "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "unlocked hope_charm, candles 5, inventory 1",
                 "profile summary after: items 100%, cosmetics 67%", "cache_trinket rolls lucky_charm, hope_charm",
-                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path", "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette; marks False, False" },
-                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^15..]);
+                "mode HERO_SELECT", "hero select paths hero_a, hero_a_path",
+                "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette; marks False, False", "hero select kit back: art hero_a loaded, palette hero_a_palette" },
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^16..]);
         }
     }
 
@@ -185,7 +187,8 @@ namespace Game.Tests.Start
                     if (paths.Count == 0) return;
                     Seen.Add("hero select paths " + string.Join(", ", paths.OrderBy(p => p)));
                     // The cosmetics bought at the altar (none after the won run's): the shown hero's weapon kit cycled by its key, its
-                    // palette by its button.
+                    // palette by its button; then the kit cycled back by its key to the hero's own art, loaded with the palette on (the
+                    // errors logged meanwhile noted).
                     if (!ProfileBhv.Instance.GetCurrentProfile().GetIsUnlocked("hero_a_kit")) { Application.Quit(); return; }
                     Key(UnityEngine.InputSystem.Key.Quote, true);
                     m_cycleStep++;
@@ -200,6 +203,18 @@ namespace Game.Tests.Start
                     // Each shown once, its button's new-cosmetic mark is off.
                     Seen.Add($"hero select {shown.ActorInstance.ActorDataId}: weapon kit {shown.ActorInstance.ActorWeaponKitId} (art {shown.CurrentResourceActorArt.name}), palette {shown.CurrentPalette?.name}; " +
                         $"marks {select.transform.Find("weaponKitBtnNotification").gameObject.activeSelf}, {select.transform.Find("heroPaletteBtnNotification").gameObject.activeSelf}");
+                    NoteErrors(() => m_cycleStep < 5);
+                    Key(UnityEngine.InputSystem.Key.Semicolon, true);
+                    m_cycleStep++;
+                    break;
+                case 3:
+                    Key(UnityEngine.InputSystem.Key.Semicolon, false);
+                    m_cycleStep++;
+                    break;
+                case 4:
+                    if (shown.IsLoading) return;
+                    Seen.Add($"hero select kit back: art {shown.CurrentResourceActorArt.name} loaded, palette {shown.CurrentPalette?.name}");
+                    m_cycleStep++;
                     Application.Quit();
                     break;
             }
