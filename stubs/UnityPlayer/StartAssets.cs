@@ -3163,7 +3163,9 @@ namespace UnityPlayer
             InnStoreItem("boss_memory"); // the memory the altar sells (Excel/memory.Group.csv)
             StandInCatalog.Register("Items/Backgrounds/memory.prefab", ItemBackground("memory"));
             InnStoreItem("hope_charm");
-            StandInCatalog.Register("Assets/Resources/UnlockTracks/stagecoach.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), "stagecoach"), BaseGameLabel);
+            // Each unlock track's presentation (the tracks in Excel/inn, altar and memory.Group.csv).
+            foreach (string track in new[] { "stagecoach", "cosmetics", "dlc", "hero_a", "memory" })
+                StandInCatalog.Register($"Assets/Resources/UnlockTracks/{track}.asset", Named(ScriptableObject.CreateInstance<Assets.Code.Unlock.ResourceUnlockTrack>(), track), BaseGameLabel);
         }
 
         // The hero story's intro: the presentation (its director, the party's place, its open and close timelines, the chapter

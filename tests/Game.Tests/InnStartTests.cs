@@ -79,23 +79,25 @@ namespace Game.Tests.Start
         }
 
         // With candles, the run begun after the inn's end starts at the Altar of Hope: its unlock is bought with a candle, then
-        // on the classes tab the first class's unlock (its track named after the class); the collection tab shows the items
-        // collected so far by its default filter (currencies: the ambush's gold) and, a tab key on, by the next (rest items:
-        // the bandage); then on the cosmetics tab hero_a's two cosmetics, a candle each, and on the items tab an item unlock
-        // rolled from its unlock table (the item given, and the cache's trinket table rolls it once unlocked); the profile
-        // summary's item share moves from none to all, its cosmetic share from none to two of its three; hero select follows,
-        // where the path the class's unlock gives is listed among the class's paths and the hero's weapon kit and palette
-        // cycle, then the kit back to the hero's own art, loaded with the palette on (no error logged).
+        // on the classes tab the first class's unlock (its track named after the class, its last milestone narrated, no error
+        // logged); the collection tab shows the items collected so far by its default filter (currencies: the ambush's gold)
+        // and, a tab key on, by the next (rest items: the bandage); then on the cosmetics tab hero_a's two cosmetics, a candle
+        // each, and on the items tab an item unlock rolled from its unlock table (the item given, and the cache's trinket table
+        // rolls it once unlocked); the profile summary's item share moves from none to all, its cosmetic share from none to two
+        // of its three; hero select follows, where the path the class's unlock gives is listed among the class's paths and the
+        // hero's weapon kit and palette cycle, then the kit back to the hero's own art, loaded with the palette on (no error
+        // logged).
         [Fact]
         public void TheNextRunStartsAtTheAltarOfHopeWhereAnUnlockIsBoughtBeforeHeroSelect()
         {
             Assert.Equal(new[] { "mode ALTAR_OF_HOPE", "candles 10", "unlocked sturdy_wheels, candles 9", "unlocked hero_a_path, candles 8",
+                "narration altar_of_hope_upgrade_track_max_0 in ALTAR_OF_HOPE: shown \"The track is full; the altar has no more to give it.\"",
                 "profile summary before: items 0%, cosmetics 0%", "cache_trinket rolls lucky_charm", "collection currency: gold", "collection rest: bandage",
                 "presented Palette, Weapon Kit; unlocked hero_a_kit True, hero_a_palette True, candles 6", "unlocked hope_charm, candles 5, inventory 1",
                 "profile summary after: items 100%, cosmetics 67%", "cache_trinket rolls lucky_charm, hope_charm",
                 "mode HERO_SELECT", "hero select paths hero_a, hero_a_path",
                 "hero select hero_a: weapon kit hero_a_kit (art hero_a_kit), palette hero_a_palette; marks False, False", "hero select kit back: art hero_a loaded, palette hero_a_palette" },
-                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^16..]);
+                StartHarness.Run<InnPlayer>(frames: 12000, option: "altar")[^17..]);
         }
     }
 
@@ -508,14 +510,17 @@ namespace Game.Tests.Start
                     m_altarStep++;
                     break;
                 case 4:
+                    // Once the stagecoach track's narration is over: the errors logged until the class's narration is heard, noted.
                     var hero = FindObjectOfType<AltarClassHeroBhv>();
-                    if (hero == null) return;
+                    if (hero == null || Assets.Code.Audio.Narration.NarrationMgr.Instance.IsPlaying) return;
+                    NoteErrors(() => m_altarStep < 6);
                     ExecuteEvents.Execute(hero.transform.Find("Portrait").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                     m_altarStep++;
                     break;
                 case 5:
-                    if (!profile.GetIsUnlocked("hero_a_path")) return;
+                    if (!profile.GetIsUnlocked("hero_a_path") || AudioPlayer.Narrating("upgrade_track_max") is not string line) return;
                     Seen.Add("unlocked hero_a_path, candles " + profile.ProfileValues.GetValue(ProfileValueType.CANDLES));
+                    Seen.Add(line);
                     Click(FindObjectOfType<AltarClassSubScreenBhv>().transform.Find("CloseButton"));
                     m_altarStep++;
                     break;

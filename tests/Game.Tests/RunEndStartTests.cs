@@ -46,7 +46,8 @@ namespace Game.Tests.Start
                 "game over victory, run log inn, inn_bonus, then boss_kill, run_goal", "mode DRIVING",
                 "results victory: run_goals_class 5, first_end_boss_victory 10, victory 20, inn_bonus 10", "candles 45", "profile run goals: reach_mountain 1",
                 "RunEnded victory, candles 45: run_goals_class 5, first_end_boss_victory 1, victory 1, inn_bonus 10", "steam boss_a_victory True", "profile summary: Victory over the End Boss, icon boss_a_victory",
-                "mode ALTAR_OF_HOPE", "candles 45", "unlocked sturdy_wheels, candles 44", "unlocked hero_a_path, candles 43", "collection currency: gold", "collection rest: bandage",
+                "mode ALTAR_OF_HOPE", "candles 45", "unlocked sturdy_wheels, candles 44", "unlocked hero_a_path, candles 43",
+                "narration altar_of_hope_upgrade_track_max_0 in ALTAR_OF_HOPE: shown \"The track is full; the altar has no more to give it.\"", "collection currency: gold", "collection rest: bandage",
                 "memory heroes 4", "unlocked memory_pack, candles 42, the altar sells boss_memory", "memory boss_memory placed on hero_a, candles 40", "sheet of hero_a, memories boss_memory",
                 "mode HERO_SELECT", "hero select card of hero_a: memory shown True", "hero select paths hero_a, hero_a_path",
             }, seen[System.Array.LastIndexOf(seen, "next region MountainBrain")..].Where(line => !line.StartsWith("holding ")));
