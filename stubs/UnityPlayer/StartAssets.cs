@@ -1880,15 +1880,18 @@ namespace UnityPlayer
             return biome;
         }
 
-        // The hospital stop on its node tile: its enter-node screen, then the hospital (no pharmacy stock).
+        // The hospital stop on its node tile: its enter-node screen, then the hospital (its pharmacy's stock one draw of
+        // `hospital_pharmacy`).
         private static void HospitalStop(Assets.Code.Map.Generation.NodeType type, GameObject tile)
         {
-            if (type == Assets.Code.Map.Generation.NodeType.HOSPITAL) Child(tile, "Hospital").AddComponent<Assets.Code.Map.Triggers.TriggerHospitalBhv>();
+            if (type == Assets.Code.Map.Generation.NodeType.HOSPITAL) Set(Child(tile, "Hospital").AddComponent<Assets.Code.Map.Triggers.TriggerHospitalBhv>(), "m_lootTables",
+                new List<Assets.Code.Map.Triggers.StoreInventory> { new Assets.Code.Map.Triggers.StoreInventory { m_lootTable = "hospital_pharmacy", m_drawQuantity = 1 } });
         }
 
         // The hospital screen (with the player's inventory it opens beside it): its tabs (treatment, therapy, pharmacy), the party
         // browser and the browsed hero's status bars, the heal and cure buttons with their timelines (a minor heal is a quarter of
-        // the hero's health), the quirk lists and buttons, the pharmacy (its store left closed) and the close button; blank art.
+        // the hero's health), the quirk lists and buttons, the pharmacy (the road store's item container, slots and filter, and its
+        // list's size fitter; shown by its tab, which opens it, hidden by the others) and the close button; blank art.
         // The hero's health, the buttons and the quirk rows, selected, give the screen the store focus its tab keys wait for.
         private static void HospitalScreen(CommonUiBhv common)
         {
@@ -1930,9 +1933,13 @@ namespace UnityPlayer
                 store.SetActive(false);
                 store.AddComponent<RectTransform>();
                 var pharmacy = store.AddComponent<StoreUiBhv>();
-                Parts(pharmacy, "m_itemContainerBhv");
-                Parts((Component)Get(pharmacy, "m_itemContainerBhv"), "m_pooledListBhv");
+                InnStoreScreen(pharmacy);
+                ((Component)Get(pharmacy, "m_itemContainerBhv")).gameObject.AddComponent<ContentSizeFitter>();
                 Set(hospital, "m_storeUI", pharmacy);
+                Player.AddPersistentListener(tabs[0].onClick, store.SetActive, false);
+                Player.AddPersistentListener(tabs[1].onClick, store.SetActive, false);
+                Player.AddPersistentListener(tabs[2].onClick, store.SetActive, true);
+                Player.AddPersistentListener(tabs[2].onClick, hospital.OnStoreOpen);
                 Set(hospital, "m_slotPool", Pool(Child(go, "Slots"), "HospitalSlot"));
                 Loaded(go);
             }));
