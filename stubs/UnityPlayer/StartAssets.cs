@@ -551,6 +551,7 @@ namespace UnityPlayer
                 InnAudioPaths(Get(s, "m_innPaths"));
                 StoryAudioPaths(Get(s, "m_storyPaths"));
                 Set(Get(s, "m_actorPaths"), "m_characterSheetSwitchActorEventRef", Event("event:/ui/character_sheet/switch_actor"));
+                ScreenAudioPaths(s);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -4471,6 +4472,29 @@ namespace UnityPlayer
         {
             Set(story, "m_storyChoiceHoverEventRef", Event("event:/ui/story/choice_hover"));
             Set(story, "m_storyChoiceHoldEventRef", Event("event:/ui/story/choice_hold"));
+        }
+
+        // The screens' sounds outside combat: a node entered (the enter-node screen, the boss chosen, the watchtower) and each node's
+        // engage, a tab clicked, a hover (the tutorial archive's first entry), the minor click, the inn's embark (with or without a
+        // region) and its bounty hunter offered and hired, the embark left, the loot's take all, the minimap shown and hidden, the
+        // hero story's continue, the store's and hospital's exit and the hospital's tabs.
+        private static void ScreenAudioPaths(object paths)
+        {
+            foreach (var (group, field, path) in new[]
+            {
+                ("m_nodeTilePaths", "nodeClickToEnter", "node/click_to_enter"), ("m_nodeTilePaths", "cacheNodeEngage", "node/cache_engage"),
+                ("m_nodeTilePaths", "dungeonNodeEngage", "node/dungeon_engage"), ("m_nodeTilePaths", "hospitalNodeEngage", "node/hospital_engage"),
+                ("m_nodeTilePaths", "merchantNodeEngage", "node/merchant_engage"), ("m_inputPaths", "tabClick", "tab_click"),
+                ("m_inputPaths", "mouseOver", "mouseover"), ("m_sharedPaths", "minorClick", "minor_click"),
+                ("m_innPaths", "innEmbarkWithDestination", "inn/embark_with_destination"), ("m_innPaths", "innEmbarkWithoutDestination", "inn/embark_without_destination"),
+                ("m_innPaths", "innHireBountyHunterAvailable", "inn/hunter_available"), ("m_innPaths", "innHireBountyHunterAccept", "inn/hunter_accept"),
+                ("m_innPaths", "embarkSceneExit", "embark/exit"), ("m_rewardPaths", "rewardWindowTakeAll", "reward/take_all"),
+                ("m_minimapPaths", "minimapShow", "minimap/show"), ("m_minimapPaths", "minimapHide", "minimap/hide"),
+                ("m_heroStoryPaths", "heroStoryContinue", "hero_story/continue"), ("m_storePaths", "storeExitButton", "store/exit"),
+                ("m_storePaths", "hospitalExitButton", "hospital/exit"), ("m_storePaths", "hospitalHealingTab", "hospital/healing_tab"),
+                ("m_storePaths", "hospitalQuirksTab", "hospital/quirks_tab"),
+            })
+                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/ui/" + path));
         }
 
         // The embark's ambience, its region parameter for each region embarked on (the music regions but the two Valleys).

@@ -59,6 +59,20 @@ namespace Game.Tests.Start
             }, Run.Where(s => s.StartsWith("narration ") || s.StartsWith("sfx ")));
         }
 
+        // The screens' sounds as they first start after the main menu, each in its mode (none an invalid event reference): a node
+        // entered, the tutorial archive's hover, the loot taken, the inn's tab, bounty hunter and embark (before and after a region is
+        // chosen), the embark left and the minimap shown.
+        [Fact]
+        public void TheScreensSoundsPlayInTheirModes()
+        {
+            Assert.Equal(new[]
+            {
+                "ui node/click_to_enter in DRIVING", "ui mouseover in HERO_SELECT", "ui click_confirm in DRIVING", "ui reward/take_all in RESULTS",
+                "ui tab_click in INN", "ui inn/hunter_available in INN", "ui inn/embark_without_destination in INN", "ui inn/biome_select in INN",
+                "ui inn/embark_with_destination in INN", "ui embark/exit in EMBARK", "ui minimap/show in DRIVING",
+            }, Run.Where(s => s.StartsWith("ui ") && !s.Contains("main_menu")));
+        }
+
         // The stagecoach's loop (StagecoachSfxBhv beside the driving audio) plays while driving, and only then.
         [Fact]
         public void TheStagecoachsLoopPlaysWhileDrivingOnly()
@@ -83,10 +97,11 @@ namespace Game.Tests.Start
 
     // The inn player who picks Farm at the inn and drives on in it: on each mode entered it notes the ambience and music events
     // playing (those the bank lists) and whether the stagecoach's loop plays, and each narration line as it starts, with the mode, the subtitle's text and whether the
-    // subtitles' canvas shows it, fast travel's sounds as they start, and any exception logged; it quits once Farm's start has been narrated.
+    // subtitles' canvas shows it, fast travel's sounds and each screen sound (the bank's ui events) as they first start, and any exception logged; it quits once Farm's start has been narrated.
     public class AudioPlayer : InnPlayer
     {
-        private string[] m_loops;
+        private string[] m_loops, m_ui;
+        private readonly System.Collections.Generic.HashSet<string> m_uiHeard = new System.Collections.Generic.HashSet<string>();
         private GameModeType m_noted;
         private string m_narration;
         private bool m_cardSound;
@@ -121,6 +136,8 @@ namespace Game.Tests.Start
                 if (playing) m_coachSounds.Add(sound); else m_coachSounds.Remove(sound);
             }
             m_noted = mode;
+            m_ui ??= File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, "Banks/master.bank")).Select(l => l.Split(' ')[0]).Where(e => e.StartsWith("event:/ui/")).ToArray();
+            foreach (string e in m_ui) if (AudioEventUtils.IsEventPlaying(e) && m_uiHeard.Add(e)) Seen.Add($"ui {e.Substring(10)} in {mode.GetName()}");
             if (!m_cardSound && AudioEventUtils.IsEventPlaying("event:/ui/inn/biome_select")) { Seen.Add("sfx ui/inn/biome_select in " + mode.GetName()); m_cardSound = true; }
             string narration = NarrationMgr.Instance.IsPlaying ? NarrationMgr.Instance.GetCurrentAudioEventId() : null;
             if (narration != null && narration != m_narration)
