@@ -551,6 +551,7 @@ namespace UnityPlayer
                 InnAudioPaths(Get(s, "m_innPaths"));
                 StoryAudioPaths(Get(s, "m_storyPaths"));
                 Set(Get(s, "m_actorPaths"), "m_characterSheetSwitchActorEventRef", Event("event:/ui/character_sheet/switch_actor"));
+                CombatAudioPaths(s);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -3803,7 +3804,8 @@ namespace UnityPlayer
             return score;
         }
 
-        // A sub-screen collection's buttons: a pool of tab buttons (each opens its sub-screen), their container, its timelines.
+        // A sub-screen collection's buttons: a pool of tab buttons (each opens its sub-screen), their container, its timelines,
+        // the sounds of a sub-screen entered and exited.
         private static void SubScreenButtons(Assets.Code.UI.Widgets.SubScreenCollectionBhv collection)
         {
             GameObject container = Child(collection.gameObject, "Buttons");
@@ -3821,6 +3823,8 @@ namespace UnityPlayer
             Set(collection, "m_PlayableDirector", Director(collection.gameObject));
             Set(collection, "m_OpenTimeline", Timeline("Open"));
             Set(collection, "m_CloseTimeline", Timeline("Close"));
+            Set(collection, "m_overrideEnterSubScreenEventRef", Event("event:/ui/sub_screen/enter"));
+            Set(collection, "m_overrideExitSubScreenEventRef", Event("event:/ui/sub_screen/exit"));
         }
 
         // The regions' tiles, found under the base game's label and each region's label: a blank tile of each kind the map places
@@ -4027,6 +4031,7 @@ namespace UnityPlayer
                 Button click = go.AddComponent<Button>();
                 var button = go.AddComponent<EmbarkRelationshipBtnBhv>();
                 Parts(button, "m_buttonDirector", "m_hoverAsset", "m_introAsset", "m_relationshipAppliedDirector", "m_DataContextBhv");
+                Set(button, "m_outroEventRef", Event("event:/ui/embark/relationship_outro"));
                 var skills = new List<CharacterSheetSkillButtonBhv>();
                 for (int j = 0; j < 2; j++)
                 {
@@ -4463,6 +4468,19 @@ namespace UnityPlayer
             foreach (string use in new[] { "Food", "Drink", "General" }) Set(inn, $"m_restItemUse{use}EventRef", Event("event:/sfx/inn/rest_item_" + use.ToLowerInvariant()));
             foreach (var (field, path) in new[] { ("", ""), ("Invalid", "_invalid"), ("Reset", "_reset"), ("ResetPoints", "_reset_points") })
                 Set(inn, $"m_innSkillUpgrade{field}EventRef", Event("event:/ui/inn/skill_upgrade" + path));
+        }
+
+        // The combat's sounds: a turn's start (a hero's, a monster's, a boss monster's), a pass, a relationship test's outcome;
+        // the affinity changes (in combat, critical, while driving; a story choice's outline) and a story's alignment outcome.
+        private static void CombatAudioPaths(AudioPathsBhv paths)
+        {
+            object combat = Get(paths, "m_combatPaths"), actor = Get(paths, "m_actorPaths"), affinity = Get(paths, "m_affinityPaths"), story = Get(paths, "m_storyPaths");
+            foreach (var (field, path) in new[] { ("turnHero", "turn_hero"), ("turnMonster", "turn_monster"), ("turnMonsterOrdained", "turn_monster_ordained"), ("passTurn", "pass_turn"),
+                ("relationshipTestPositive", "relationship_test_positive"), ("relationshipTestNegative", "relationship_test_negative") })
+                Set(combat, $"m_{field}EventRef", Event("event:/ui/combat/" + path));
+            foreach (string change in new[] { "Gained", "Lost" }) Set(actor, $"m_drivingAffinity{change}EventRef", Event("event:/ui/affinity/driving_" + change.ToLowerInvariant()));
+            foreach (string change in new[] { "Up", "UpCrit", "UpDriving", "Down", "DownCrit", "DownDriving" }) Set(affinity, $"m_affinityChange{change}EventRef", Event("event:/ui/affinity/change_" + change.ToLowerInvariant()));
+            foreach (string outcome in new[] { "Positive", "Negative", "Neutral" }) Set(story, $"m_story{outcome}OutcomeEventRef", Event("event:/ui/story/outcome_" + outcome.ToLowerInvariant()));
         }
 
         // The story choices' sounds: a choice hovered, and the hold sound (also the hold of the inn's upgrades, the hospital's and

@@ -17,7 +17,8 @@ namespace Game.Tests.Start
     /// fifth, among them) rolls a relationship (its leaning level's tag chances: relationship.Group.csv's `bond`); embark
     /// is refused while one is unapplied; each is applied by its button (the relationship test scene plays it), then the
     /// party embarks. In Coast's first battle the two heroes of each pair have its buff (their dots dealt last a turn
-    /// longer, once for each relationship); at Coast's inn the relationships are cleared.
+    /// longer, once for each relationship); at Coast's inn the relationships are cleared. No sound of the embark's, the
+    /// battles' or the sub-screens' is found unset on the way.
     /// </summary>
     public class RelationshipStartTests
     {
@@ -29,16 +30,23 @@ namespace Game.Tests.Start
                 "embark: 6 relationships rolled", "embark refused", "applied: bond x6",
                 "battle: bond x6, dots dealt hero_a 3, hero_b 3, hero_c 3, hero_e 3",
                 "inn: relationships 0, previous bond x6",
-            }, StartHarness.Run<RelationshipPlayer>(frames: 30000).Where(s => new[] { "embark", "applied:", "battle:", "inn:" }.Any(s.StartsWith)));
+            }, StartHarness.Run<RelationshipPlayer>(frames: 30000).Where(s => new[] { "embark", "applied:", "battle:", "inn:", "unset" }.Any(s.StartsWith)));
         }
     }
 
     // Coast's player, noting the relationships at the embark (first the embark button clicked, and refused), in the first
-    // battle after it and at the next inn, where it quits.
+    // battle after it and at the next inn, where it quits; it notes any sound found unset in combat, at the embark or on a
+    // sub-screen.
     public class RelationshipPlayer : CoastPlayer
     {
         private int m_step;
         private bool m_battleSeen;
+
+        private void Awake() => Application.logMessageReceived += (message, stack, type) =>
+        {
+            string at = new[] { "BattleInfoUiBhv", "PassTurnButtonBhv", "RelationshipTestPresentation", "EmbarkRelationshipBtnBhv", "SubScreenCollectionBhv" }.FirstOrDefault(stack.Contains);
+            if (message.Contains("Invalid EventReference") && at != null) Seen.Add("unset sound: " + at);
+        };
 
         protected override bool QuitsAfterStops => false;
 
