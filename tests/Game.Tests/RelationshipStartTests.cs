@@ -44,7 +44,7 @@ namespace Game.Tests.Start
 
         private void Awake() => Application.logMessageReceived += (message, stack, type) =>
         {
-            string at = new[] { "BattleInfoUiBhv", "PassTurnButtonBhv", "RelationshipTestPresentation", "EmbarkRelationshipBtnBhv", "SubScreenCollectionBhv" }.FirstOrDefault(stack.Contains);
+            string at = new[] { "BattleInfoUiBhv", "PassTurnButtonBhv", "RelationshipTestPresentation", "EmbarkRelationshipBtnBhv", "SubScreenCollectionBhv" }.Where(stack.Contains).OrderBy(stack.IndexOf).FirstOrDefault();
             if (message.Contains("Invalid EventReference") && at != null) Seen.Add("unset sound: " + at);
         };
 
