@@ -551,6 +551,7 @@ namespace UnityPlayer
                 InnAudioPaths(Get(s, "m_innPaths"));
                 StoryAudioPaths(Get(s, "m_storyPaths"));
                 Set(Get(s, "m_actorPaths"), "m_characterSheetSwitchActorEventRef", Event("event:/ui/character_sheet/switch_actor"));
+                Events(Get(s, "m_combatPaths"), "event:/sfx/bark/", "textOpen"); // the bark spawn
                 ScreenAudioPaths(s);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
@@ -1450,6 +1451,8 @@ namespace UnityPlayer
         // A reference to an event of the shipped banks: FMOD Studio gives each path its GUID (the FMOD stand-in's banks
         // give the one BankState.MakeGuid makes).
         private static EventReference Event(string path) => new EventReference { Guid = FMOD.Studio.BankState.MakeGuid(path) };
+        // Sets each name's "m_<name>EventRef" to the event at prefix + name.
+        private static void Events(object o, string prefix, params string[] names) { foreach (string n in names) Set(o, $"m_{n}EventRef", Event(prefix + n)); }
 
         private static object Get(object target, string name) =>
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
@@ -2764,6 +2767,7 @@ namespace UnityPlayer
                 "m_titleContainer", "m_descContentSizeFitter", "m_leftDirectionObj", "m_forwardDirectionObj", "m_rightDirectionObj", "m_playableDirector", "m_hoverTimeline",
                 "m_confirmTimeline", "m_fillPlayableDirector", "m_fillImage");
             Set(indicator, "m_dataContext", Get(indicator, "m_dataContextBhv"));
+            Events(indicator, "event:/sfx/road/", "hoverLoopSfx", "holdSfx", "confirmSfx");
             Set(indicator, "m_routeImage", Child(Child(go, "Route"), "Image").AddComponent<Image>());
             Set(indicator, "m_threeDirectionIntersectionPositions", new List<Vector3> { Vector3.left, Vector3.up, Vector3.right });
             Set(indicator, "m_twoDirectionIntersectionPositions", new List<Vector3> { Vector3.left, Vector3.right });
@@ -3231,6 +3235,7 @@ namespace UnityPlayer
                 go.AddComponent<RectTransform>();
                 var milestone = go.AddComponent<ProgressTrackMilestoneBhv>();
                 Set(milestone, "m_tooltipBhv", go.AddComponent<RewardLinkedTooltipBhv>());
+                Events(milestone, "event:/sfx/altar/milestone_", "holdToPurchase");
                 Objects(milestone, "m_completionObj", "m_holdDirector", "m_holdEffectSpawnPosition", "m_completedEffectSpawnPosition", "m_completionDirector", "m_smallBurstAsset", "m_largeBurstAsset", "m_hoveredObj", "m_buttonPrompt");
                 Loaded(go);
             });
@@ -3300,6 +3305,7 @@ namespace UnityPlayer
             Objects(bar.AddComponent<ProgressTrackBhv>(), "m_progressSlider", "m_barDirector");
             Set(track, "m_singleProgressTrack", bar.GetComponent<ProgressTrackBhv>());
             Set(track, "m_vfxPools", new[] { Pool(Child(go, "HoldVfx"), "HoldVfx"), Pool(Child(go, "CompleteVfx"), "CompleteVfx") });
+            Events(track, "event:/sfx/altar/", "trackSpend", "trackMilestone", "trackMilestoneMax", "trackHoldToPurchase");
         }
 
         // The classes sub-screen (issue 48): a pool of class entries (each with its portrait's pointer, whose click spends a candle
@@ -3440,6 +3446,7 @@ namespace UnityPlayer
         {
             GameObject go = screen.gameObject;
             Objects(screen, "m_dataContextBhv", "m_rarityDirector", "m_itemNameText", "m_itemNameMask", "m_itemNameSheen");
+            Events(screen, "event:/sfx/altar/", "buttonHold", "buttonCancel", "rewardClose");
             foreach (string sprite in new[] { "m_weaponKitSprite", "m_colorPaletteSprite" }) Set(screen, sprite, Named(Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), sprite.Substring(2)));
             PlayableDirector initial = Director(go, "InitialReward"), reward = Director(go, "Reward");
             initial.playableAsset = SignalTimeline(initial.gameObject, "InitialReward", (0.1, screen.OnInitialRewardTimelineSignal));
@@ -3483,6 +3490,7 @@ namespace UnityPlayer
         private static void ItemsScreen(Assets.Code.UI.Screens.AltarItemSubScreenBhv screen)
         {
             GameObject go = screen.gameObject;
+            Events(screen, "event:/sfx/altar/", "buttonHold", "buttonCancel", "rewardClose");
             Parts(screen, "m_initialRewardDirector", "m_rewardDirector", "m_rarityDirector", "m_dataContextBhv", "m_itemNameText", "m_itemNameMask", "m_itemNameSheen",
                 "m_coachRarityTimeline", "m_combatRarityTimeline", "m_restRarityTimeline", "m_commonRarityTimeline", "m_cultistRarityTimeline", "m_epicRarityTimeline", "m_rareRarityTimeline",
                 "m_coachRarityObj", "m_combatRarityObj", "m_restRarityObj", "m_commonRarityObj", "m_cultistRarityObj", "m_epicRarityObj", "m_rareRarityObj");
