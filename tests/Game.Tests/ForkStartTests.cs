@@ -25,7 +25,7 @@ namespace Game.Tests.Start
         {
             string[] run = StartHarness.Run<ForkPlayer>(frames: 9000, option: "altar"), seen = run.Where(s => !s.StartsWith("narration ")).ToArray()[^2..];
             // The narrator speaks at the intersection, its subtitle shown.
-            Assert.DoesNotContain(run, s => s.StartsWith("indicator sound")); // the route indicators' hover, hold and confirm sounds are set
+            Assert.DoesNotContain(run, s => s.StartsWith("indicator sound")); // the route indicators' sounds are set (the teardown after quit, the FMOD system gone first, aside)
             Assert.Contains("narration arrive_intersection_0 in DRIVING Valley: shown \"A fork in the road; choose, and live with it.\"", run);
             var chose = System.Text.RegularExpressions.Regex.Match(seen[0], @"^chose (left|right): cache (\d)$");
             Assert.True(chose.Success, string.Join(" | ", seen));
@@ -45,7 +45,7 @@ namespace Game.Tests.Start
 
         private void Start()
         {
-            Application.logMessageReceived += (message, stack, type) => { if (message.Contains("Invalid EventReference") && stack.Contains("RoadIndicatorUIBhv")) Seen.Add("indicator sound: " + message); };
+            Application.logMessageReceived += (message, stack, type) => { if (message.Contains("Invalid EventReference") && stack.Contains("RoadIndicatorUIBhv") && !stack.Contains("OnDestroy")) Seen.Add("indicator sound: " + message); };
             EventManager.AddListener<EventIntersectionStateChanged>(evt => { if (evt.m_ToIntersectionState == IntersectionState.SLOW_DOWN) Choose(); });
             EventManager.AddListener<EventRoadIntersectionOptionSelected>(evt => { if (m_chosen) Key(m_steer, false); });
             EventManager.AddListener<EventReachedNode>(evt =>
