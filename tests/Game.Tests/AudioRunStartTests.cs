@@ -60,17 +60,19 @@ namespace Game.Tests.Start
         }
 
         // The screens' sounds as they first start after the main menu, each in its mode (none an invalid event reference): a node
-        // entered, the tutorial archive's hover, the loot taken, the inn's tab, bounty hunter and embark (before and after a region is
-        // chosen), the embark left and the minimap shown.
+        // entered, the tutorial archive's hover, the loot taken, the inn's tab and sub-screen, bounty hunter and embark (before and
+        // after a region is chosen), the embark's relationship outro, the embark left and the minimap shown (the battle's sounds and
+        // the relationship test's outcome, which follow its rolls, aside).
         [Fact]
         public void TheScreensSoundsPlayInTheirModes()
         {
             Assert.Equal(new[]
             {
                 "ui node/click_to_enter in DRIVING", "ui mouseover in HERO_SELECT", "ui click_confirm in DRIVING", "ui reward/take_all in RESULTS",
-                "ui tab_click in INN", "ui inn/hunter_available in INN", "ui inn/embark_without_destination in INN", "ui inn/biome_select in INN",
-                "ui inn/embark_with_destination in INN", "ui embark/exit in EMBARK", "ui minimap/show in DRIVING",
-            }, Run.Where(s => s.StartsWith("ui ") && !s.Contains("main_menu")));
+                "ui tab_click in INN", "ui sub_screen/enter in INN", "ui sub_screen/exit in INN", "ui inn/hunter_available in INN",
+                "ui inn/embark_without_destination in INN", "ui inn/biome_select in INN", "ui inn/embark_with_destination in INN",
+                "ui embark/relationship_outro in EMBARK", "ui embark/exit in EMBARK", "ui minimap/show in DRIVING",
+            }, Run.Where(s => s.StartsWith("ui ") && !s.Contains("main_menu") && !s.Contains("relationship_test") && !s.EndsWith(" in COMBAT")));
         }
 
         // The stagecoach's loop (StagecoachSfxBhv beside the driving audio) plays while driving, and only then.
