@@ -479,9 +479,12 @@ namespace UnityPlayer
 
         private static void RegisterSystems()
         {
-            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
+            // Each subtitles' canvas starts hidden, as the game's code reads it: SubtitlesUtils.TryUpdateDisplay shows it only when a line
+            // starts with subtitles on in the options (with them off it writes the line's text and leaves the canvas as it is), and the
+            // stop timeline's end and the pause hide it again.
+            System<SubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); var canvas = Child(go, "Canvas").AddComponent<Canvas>(); canvas.enabled = false; Set(s, "m_subtitlesCanvas", canvas);
                 Parts(s, "m_dataContextBhv", "m_subtitlesTransform", "m_defaultTransform", "m_storyTransform", "m_upperTransform", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); SubtitleFades(s); });
-            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); Set(s, "m_subtitlesCanvas", Child(go, "Canvas").AddComponent<Canvas>());
+            System<CinematicSubtitlesMgr>((s, go) => { Set(s, "m_playableDirector", Director(go)); var canvas = Child(go, "Canvas").AddComponent<Canvas>(); canvas.enabled = false; Set(s, "m_subtitlesCanvas", canvas);
                 Parts(s, "m_dataContextBhv", "m_subtitlesStartTimelineAsset", "m_subtitlesStopTimelineAsset"); SubtitleFades(s); });
             System<RenderingManager>((s, go) => Set(s, "supportedScreenResolutions", Resolutions((1280, 720), (1920, 1080), (2560, 1440))));
             System<ActorCreateGameObjectBhv>((s, go) => Set(s, "m_ActorPrefab", ActorPrefab()));

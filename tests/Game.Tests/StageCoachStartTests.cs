@@ -23,7 +23,8 @@ namespace Game.Tests.Start
     /// the Rename key (N) clears the coach's name field, a name typed is kept as the coach's name. And in DRIVING, the StageCoach
     /// key (V) opens the driving stagecoach screen read-only; the pause menu's options button opens the options, where the music
     /// volume set reaches its VCA; and the pause menu's exit game button in a run asks to confirm:
-    /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits.
+    /// its close button (X) closes the confirmation and the game goes on; asked again, its exit button quits. That run begins with
+    /// the profile's subtitles option switched off at the menu, so the intro cinematic's line writes its text on a hidden canvas.
     /// </summary>
     public class StageCoachStartTests
     {
@@ -44,7 +45,8 @@ namespace Game.Tests.Start
         [Fact]
         public void TheStageCoachKeyOpensTheCoachReadOnlyWhileDrivingAndThePauseMenusExitGameButtonQuitsOnceConfirmed()
         {
-            Assert.Equal(new[] { "exit code 0", "quit", "mode DRIVING", "stagecoach screen open: read-only, armour max 1", "pause menu options: music 0.25, its VCA 0.25",
+            Assert.Equal(new[] { "exit code 0", "quit", "subtitles off: cinematic line \"The road waits, and so does what rules at its end.\" hidden",
+                "mode DRIVING", "stagecoach screen open: read-only, armour max 1", "pause menu options: music 0.25, its VCA 0.25",
                 "pause menu open", "exit confirmation open",
                 "exit confirmation closed by its X, still in DRIVING", "pause menu open", "exit confirmation open" },
                 StartHarness.Run<StageCoachPlayer>(frames: 2000, option: "exit"));
@@ -53,8 +55,9 @@ namespace Game.Tests.Start
 
     // A run's player: with no option it drives to the first inn and, once it waits on the player, buys the upgrade at the store,
     // opens the stagecoach sub-screen, equips the upgrade from the inventory and renames the coach (above), then quits; with
-    // "exit" it stops once the start stop's boss is chosen, opens and closes the stagecoach screen (V), opens the pause menu
-    // (Escape) and its options (the music volume set, then closed), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
+    // "exit" it switches the profile's subtitles option off at the menu, notes the intro cinematic's line once its text is written
+    // (and whether the cinematic subtitles' canvas shows it), stops once the start stop's boss is chosen, opens and closes the
+    // stagecoach screen (V), opens the pause menu (Escape) and its options (the music volume set, then closed), clicks its exit game button and the dialog's close button (X), then again the exit game button and the dialog's exit button.
     public class StageCoachPlayer : RunPlayer
     {
         private bool m_stopped;
@@ -138,13 +141,27 @@ namespace Game.Tests.Start
             }
         }
 
-        private bool m_heard;
+        private bool m_heard, m_cinematicLineSeen;
 
-        // The coach item's narration once it plays (its line and subtitle noted).
+        // The coach item's narration once it plays (its line and subtitle noted). With "exit", the profile's subtitles option (what
+        // the options' subtitles toggle reads and writes) is kept off on every menu frame, up to new game; in the intro cinematic, its
+        // line noted once the cinematic subtitles write its text, with whether their canvas is shown while it plays.
         protected override void Update()
         {
             base.Update();
             if (!m_heard && AudioPlayer.Narrating("stagecoach_item_equip") is string line) { Seen.Add(line); m_heard = true; }
+            if (Option != "exit" || m_cinematicLineSeen || !Singleton<GameModeMgr>.HasInstance()) return;
+            if (GameModeMgr.CurrentMode == GameModeType.MAIN_MENU)
+                Assets.Code.Options.OptionsGame.Instance.ProfileOptions.SetBoolValue(OptionsValue.SUBTITLES_ENABLED, false);
+            else if (GameModeMgr.CurrentMode == GameModeType.CINEMATIC && Assets.Code.Subtitles.CinematicSubtitlesMgr.HasInstance())
+            {
+                Transform subtitles = Assets.Code.Subtitles.CinematicSubtitlesMgr.Instance.transform;
+                string text = subtitles.Find("dataContextBhv").GetComponent<Assets.Code.Data.DataContextBhv>().GetStringValue(Assets.Code.Subtitles.SubtitlesUtils.DATA_CONTEXT_KEY_SUBTITLES_TEXT);
+                if (string.IsNullOrEmpty(text)) return;
+                bool subtitlesOn = Assets.Code.Options.OptionsGame.Instance.ProfileOptions.GetBoolValue(OptionsValue.SUBTITLES_ENABLED);
+                Seen.Add($"subtitles {(subtitlesOn ? "on" : "off")}: cinematic line \"{text}\" {(subtitles.Find("Canvas").GetComponent<Canvas>().enabled ? "shown" : "hidden")}");
+                m_cinematicLineSeen = true;
+            }
         }
 
         private void PauseExit()
