@@ -554,6 +554,7 @@ namespace UnityPlayer
                 Events(Get(s, "m_combatPaths"), "event:/sfx/bark/", "textOpen"); // the bark spawn
                 ScreenAudioPaths(s);
                 CombatAudioPaths(s);
+                RunAudioPaths(s);
             });
             System<AudioMgr>((s, go) => { }); // no pausable buses listed
             System<MusicMgrBhv>((s, go) => { Set(s, "m_mainMenuEventRef", Event("event:/music/main_menu")); RunMusic(s); });
@@ -4500,6 +4501,46 @@ namespace UnityPlayer
             foreach (string change in new[] { "Gained", "Lost" }) Set(actor, $"m_drivingAffinity{change}EventRef", Event("event:/ui/affinity/driving_" + change.ToLowerInvariant()));
             foreach (string change in new[] { "Up", "UpCrit", "UpDriving", "Down", "DownCrit", "DownDriving" }) Set(affinity, $"m_affinityChange{change}EventRef", Event("event:/ui/affinity/change_" + change.ToLowerInvariant()));
             foreach (string outcome in new[] { "Positive", "Negative", "Neutral" }) Set(story, $"m_story{outcome}OutcomeEventRef", Event("event:/ui/story/outcome_" + outcome.ToLowerInvariant()));
+        }
+
+        // The run's other sounds (issue 66): a combat actor's change of position and its skills equipped and unequipped; the affinity
+        // preview's hover; the Altar's region highlight and its memory list; the doom meter's rise and fall (to the maximum and the
+        // minimum); combat's act-outs, combos, crits, spawns, battle start stamp, dungeon's next battle, final round, meltdown and
+        // resolute, results wipes, retreat, round start and its warning, the skill's return and the quest bark's spawn; hero select's
+        // path chosen, the hero story's hero appearing; the inn's region hover, its sub-screens' moves, the hunter declined and the
+        // run log's quirk reveals; an invalid click, a hero and a monster hovered, a menu opened and closed.
+        private static void RunAudioPaths(AudioPathsBhv paths)
+        {
+            foreach (var (group, field, path) in new[]
+            {
+                ("m_actorPaths", "actorChangePosition", "sfx/actor/change_position"), ("m_actorPaths", "skillEquip", "ui/character_sheet/skill_equip"),
+                ("m_actorPaths", "skillUnequip", "ui/character_sheet/skill_unequip"), ("m_affinityPaths", "affinityChangeUpMouseover", "ui/affinity/change_up_mouseover"),
+                ("m_affinityPaths", "affinityChangeDownMouseover", "ui/affinity/change_down_mouseover"), ("m_altarOfHopePaths", "biomeHighlight", "ui/altar_of_hope/biome_highlight"),
+                ("m_altarOfHopePaths", "biomeUnhighlight", "ui/altar_of_hope/biome_unhighlight"), ("m_altarOfHopePaths", "memoryMenuListOpen", "ui/altar_of_hope/memory_list_open"),
+                ("m_altarOfHopePaths", "memoryMenuListClose", "ui/altar_of_hope/memory_list_close"), ("m_altarOfHopePaths", "memoryMenuListEquip", "ui/altar_of_hope/memory_list_equip"),
+                ("m_campaignPaths", "doomIncrease", "ui/shared/doom_up"), ("m_campaignPaths", "doomIncreaseMax", "ui/shared/doom_up_max"),
+                ("m_campaignPaths", "doomDecrease", "ui/shared/doom_down"), ("m_campaignPaths", "doomDecreaseMax", "ui/shared/doom_down_max"),
+                ("m_combatPaths", "actOutCostner", "sfx/combat/act_out_costner"), ("m_combatPaths", "actOutDoubleStrike", "sfx/combat/act_out_double_strike"),
+                ("m_combatPaths", "comboHero", "sfx/combat/combo_hero"), ("m_combatPaths", "comboEnemy", "sfx/combat/combo_enemy"),
+                ("m_combatPaths", "critHero", "sfx/combat/crit_hero"), ("m_combatPaths", "critEnemy", "sfx/combat/crit_enemy"),
+                ("m_combatPaths", "cultistSpawn", "sfx/combat/cultist_spawn"), ("m_combatPaths", "enemyWaveSpawn", "sfx/combat/enemy_wave_spawn"),
+                ("m_combatPaths", "defaultBattleStartStamp", "ui/combat/battle_start_stamp"), ("m_combatPaths", "dungeonNextBattle", "ui/combat/dungeon_next_battle"),
+                ("m_combatPaths", "dungeonNextBattleStart", "ui/combat/dungeon_next_battle_start"), ("m_combatPaths", "finalRound", "ui/combat/final_round"),
+                ("m_combatPaths", "meltdownPresentationStart", "sfx/combat/meltdown_start"), ("m_combatPaths", "resolutePresentationStart", "sfx/combat/resolute_start"),
+                ("m_combatPaths", "resultsWipeIn", "ui/combat/results_wipe_in"), ("m_combatPaths", "resultsWipeInNew", "ui/combat/results_wipe_in_new"),
+                ("m_combatPaths", "resultsWipeOut", "ui/combat/results_wipe_out"), ("m_combatPaths", "retreatSuccess", "ui/combat/retreat_success"),
+                ("m_combatPaths", "retreatFailure", "ui/combat/retreat_failure"), ("m_combatPaths", "roundStart", "ui/combat/round_start"),
+                ("m_combatPaths", "roundStartWarning", "ui/combat/round_start_warning"), ("m_combatPaths", "skillReturnWhoosh", "sfx/combat/skill_return_whoosh"),
+                ("m_combatPaths", "textOpenQuestPositive", "sfx/bark/textOpenQuestPositive"), ("m_heroSelectPaths", "heroPathSelect", "ui/hero_select/path_select"),
+                ("m_heroStoryPaths", "heroStoryHeroAppear", "ui/hero_story/hero_appear"), ("m_innPaths", "innBiomeHoverLeft", "ui/inn/biome_hover_left"),
+                ("m_innPaths", "innBiomeHoverRight", "ui/inn/biome_hover_right"), ("m_innPaths", "innHeroesToMenuTransition", "ui/inn/heroes_to_menu"),
+                ("m_innPaths", "innMenuToHeroesTransition", "ui/inn/menu_to_heroes"), ("m_innPaths", "innMenuToMenuTransition", "ui/inn/menu_to_menu"),
+                ("m_innPaths", "innHireBountyHunterDecline", "ui/inn/hunter_decline"), ("m_innPaths", "runLogQuirkRevealPositive", "ui/inn/run_log_quirk_positive"),
+                ("m_innPaths", "runLogQuirkRevealNegative", "ui/inn/run_log_quirk_negative"), ("m_inputPaths", "clickInvalid", "ui/click_invalid"),
+                ("m_inputPaths", "drivingMouseOverCharacter", "ui/driving/mouseover_character"), ("m_inputPaths", "monsterMouseOver", "ui/monster_mouseover"),
+                ("m_inputPaths", "menuOpen", "ui/menu_open"), ("m_inputPaths", "menuClose", "ui/menu_close"),
+            })
+                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/" + path));
         }
 
         // The story choices' sounds: a choice hovered, and the hold sound (also the hold of the inn's upgrades, the hospital's and
