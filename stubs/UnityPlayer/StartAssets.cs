@@ -552,6 +552,7 @@ namespace UnityPlayer
                 StoryAudioPaths(Get(s, "m_storyPaths"));
                 Set(Get(s, "m_actorPaths"), "m_characterSheetSwitchActorEventRef", Event("event:/ui/character_sheet/switch_actor"));
                 Events(Get(s, "m_combatPaths"), "event:/sfx/bark/", "textOpen"); // the bark spawn
+                ItemAndRunAudioPaths(s);
                 ScreenAudioPaths(s);
                 CombatAudioPaths(s);
             });
@@ -4531,6 +4532,45 @@ namespace UnityPlayer
                 ("m_storePaths", "hospitalQuirksTab", "hospital/quirks_tab"),
             })
                 Set(Get(paths, group), $"m_{field}EventRef", Event("event:/ui/" + path));
+        }
+
+        // The items' sounds (a combat item, trinket or stagecoach upgrade equipped and unequipped, the pet's unequip, an item dragged,
+        // returned and discarded, the loot and tutorial toasts), the options menu opened and closed from the main menu, the minimap's
+        // node and route reveals and the region goal's panel, the assist, resist, cultist, creature den and Gaunt Chirurgeon nodes'
+        // engage, the reward window's embark, the game results' lines and candles, the back clicks, the stagecoach screen's open and
+        // close, its armor and wheel points and repairs and its overencumbrance, the hospital's store tab, a story choice selected;
+        // the sounds: the road's combat transition, the typewriter's text loops (plain and a quest-positive bark's), the tokens'
+        // general positive and negative, the torchlight's up, down and out.
+        private static void ItemAndRunAudioPaths(object paths)
+        {
+            foreach (var (group, field, path) in new[]
+            {
+                ("m_itemPaths", "combatItemEquip", "ui/item/combat_equip"), ("m_itemPaths", "combatItemUnequip", "ui/item/combat_unequip"),
+                ("m_itemPaths", "discardItem", "ui/item/discard"), ("m_itemPaths", "itemDragStart", "ui/item/drag_start"), ("m_itemPaths", "itemReturn", "ui/item/return"),
+                ("m_itemPaths", "lootToastHide", "ui/item/loot_toast_hide"), ("m_itemPaths", "stagecoachUpgradeEquip", "ui/item/stagecoach_upgrade_equip"),
+                ("m_itemPaths", "stagecoachUpgradeUnequip", "ui/item/stagecoach_upgrade_unequip"), ("m_itemPaths", "stagecoachUpgradeUnequipPet", "ui/item/stagecoach_upgrade_unequip_pet"),
+                ("m_itemPaths", "trinketEquip", "ui/item/trinket_equip"), ("m_itemPaths", "trinketUnequip", "ui/item/trinket_unequip"),
+                ("m_itemPaths", "tutorialToastShow", "ui/item/tutorial_toast_show"), ("m_itemPaths", "tutorialToastHide", "ui/item/tutorial_toast_hide"),
+                ("m_mainMenuPaths", "mainMenuOptionsMenuOpen", "ui/main_menu/options_open"), ("m_mainMenuPaths", "mainMenuOptionsMenuClose", "ui/main_menu/options_close"),
+                ("m_minimapPaths", "minimapNodeReveal", "ui/minimap/node_reveal"), ("m_minimapPaths", "minimapRouteReveal", "ui/minimap/route_reveal"),
+                ("m_minimapPaths", "regionGoalPanelShow", "ui/minimap/region_goal_show"), ("m_minimapPaths", "regionGoalPanelHide", "ui/minimap/region_goal_hide"),
+                ("m_nodeTilePaths", "assistNodeEngage", "ui/node/assist_engage"), ("m_nodeTilePaths", "resistNodeEngage", "ui/node/resist_engage"),
+                ("m_nodeTilePaths", "cultistNodeEngage", "ui/node/cultist_engage"), ("m_nodeTilePaths", "creatureDenEngage", "ui/node/creature_den_engage"),
+                ("m_nodeTilePaths", "gauntChirurgeonNodeEngage", "ui/node/gaunt_chirurgeon_engage"), ("m_rewardPaths", "rewardWindowEmbark", "ui/reward/embark"),
+                ("m_runPaths", "gameResultsTextPopUp", "ui/game_results/text_pop_up"), ("m_runPaths", "gameResultsListItemShow", "ui/game_results/list_item_show"),
+                ("m_runPaths", "gameResultsListItemShowCandles", "ui/game_results/list_item_show_candles"), ("m_runPaths", "gameResultsCandlesTickUp", "ui/game_results/candles_tick_up"),
+                ("m_runPaths", "gameResultsNoCandles", "ui/game_results/no_candles"), ("m_sharedPaths", "minorClickBack", "ui/minor_click_back"), ("m_sharedPaths", "sharedBack", "ui/back"),
+                ("m_stagecoachPaths", "drivingStagecoachScreenOpen", "ui/stagecoach/screen_open"), ("m_stagecoachPaths", "drivingStagecoachScreenClose", "ui/stagecoach/screen_close"),
+                ("m_stagecoachPaths", "stagecoachArmorPointAdded", "ui/stagecoach/armor_point_added"), ("m_stagecoachPaths", "stagecoachArmorPointRemoved", "ui/stagecoach/armor_point_removed"),
+                ("m_stagecoachPaths", "stagecoachWheelPointAdded", "ui/stagecoach/wheel_point_added"), ("m_stagecoachPaths", "stagecoachWheelPointRemoved", "ui/stagecoach/wheel_point_removed"),
+                ("m_stagecoachPaths", "stagecoachRepairArmor", "ui/stagecoach/repair_armor"), ("m_stagecoachPaths", "stagecoachRepairWheel", "ui/stagecoach/repair_wheel"),
+                ("m_stagecoachPaths", "stagecoachOverencumbered", "ui/stagecoach/overencumbered"), ("m_storePaths", "hospitalStoreTab", "ui/hospital/store_tab"),
+                ("m_storyPaths", "storyChoiceSelect", "ui/story/choice_select"), ("m_roadEventPaths", "routeCombatTransition", "sfx/route/combat_transition"),
+                ("m_textPaths", "textLoop", "sfx/text/loop"), ("m_textPaths", "textLoopQuestPositive", "sfx/text/loop_quest_positive"),
+                ("m_tokenPaths", "generalPositiveToken", "sfx/token/general_positive"), ("m_tokenPaths", "generalNegativeToken", "sfx/token/general_negative"),
+            })
+                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/" + path));
+            foreach (string change in new[] { "Up", "Down", "Out" }) Set(Get(paths, "m_torchPaths"), "m_torchlight" + change, Event("event:/sfx/torchlight/" + change.ToLowerInvariant()));
         }
 
         // The embark's ambience, its region parameter for each region embarked on (the music regions but the two Valleys).
