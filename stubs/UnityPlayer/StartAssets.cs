@@ -1550,6 +1550,9 @@ namespace UnityPlayer
             installer.AddComponent<Assets.Systems.Installers.DrivingSystemsInstaller>();
             GameObject camera = Child(installer, "DrivingCamera");
             camera.AddComponent<Camera>();
+            // The HUD ahead of the map: at quit the scene's objects go in order, so the HUD (and the route indicators it pools)
+            // is shut down before the map unloads, which would otherwise recycle them after the audio system is released.
+            GameUi(Child(installer, "GameUI"));
             GameObject mapObject = Child(installer, "MapMgr");
             mapObject.AddComponent<Assets.Code.Game.DrivingSimulationBhv>();
             Minimap(mapObject.AddComponent<Assets.Code.Map.Minimap.MinimapMgrBhv>());
@@ -1558,7 +1561,6 @@ namespace UnityPlayer
             Set(map, "m_stageCoachPrefab", Stagecoach());
             Set(map, "m_generationData", Named(ScriptableObject.CreateInstance<Assets.Code.Map.Generation.MapGenerationData>(), "MapGenerationData"));
             Set(map, "m_intersectionData", Intersections());
-            GameUi(Child(installer, "GameUI"));
             Objects(Child(installer, "DrivingUI").AddComponent<Assets.Code.UI.Managers.DrivingUiBhv>(), "m_drivingUIObj");
             // The lighting stack the regions push their lighting on while driving.
             Set(Child(installer, "DrivingLighting").AddComponent<Assets.Code.Rendering.Lighting.EnvironmentEffectsStackBhv>(), "m_ActiveGameMode", new Assets.Code.Game.SelectionGameModeType(Assets.Code.Game.GameModeType.DRIVING));
