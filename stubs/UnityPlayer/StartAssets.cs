@@ -4515,9 +4515,7 @@ namespace UnityPlayer
         // resolute, results wipes, retreat, round start and its warning, the skill's return and the quest bark's spawn; hero select's
         // path chosen, the hero story's hero appearing; the inn's region hover, its sub-screens' moves, the hunter declined and the
         // run log's quirk reveals; an invalid click, a hero and a monster hovered, a menu opened and closed.
-        private static void RunAudioPaths(AudioPathsBhv paths)
-        {
-            foreach (var (group, field, path) in new[]
+        private static void RunAudioPaths(AudioPathsBhv paths) => GroupEvents(paths, "event:/", new[]
             {
                 ("m_actorPaths", "actorChangePosition", "sfx/actor/change_position"), ("m_actorPaths", "skillEquip", "ui/character_sheet/skill_equip"),
                 ("m_actorPaths", "skillUnequip", "ui/character_sheet/skill_unequip"), ("m_affinityPaths", "affinityChangeUpMouseover", "ui/affinity/change_up_mouseover"),
@@ -4545,9 +4543,7 @@ namespace UnityPlayer
                 ("m_innPaths", "runLogQuirkRevealNegative", "ui/inn/run_log_quirk_negative"), ("m_inputPaths", "clickInvalid", "ui/click_invalid"),
                 ("m_inputPaths", "drivingMouseOverCharacter", "ui/driving/mouseover_character"), ("m_inputPaths", "monsterMouseOver", "ui/monster_mouseover"),
                 ("m_inputPaths", "menuOpen", "ui/menu_open"), ("m_inputPaths", "menuClose", "ui/menu_close"),
-            })
-                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/" + path));
-        }
+            });
 
         // The story choices' sounds: a choice hovered, and the hold sound (also the hold of the inn's upgrades, the hospital's and
         // the store's buttons, the hold-to-act buttons and the credits).
@@ -4561,9 +4557,7 @@ namespace UnityPlayer
         // engage, a tab clicked, a hover (the tutorial archive's first entry), the minor click, the inn's embark (with or without a
         // region) and its bounty hunter offered and hired, the embark left, the loot's take all, the minimap shown and hidden, the
         // hero story's continue, the store's and hospital's exit and the hospital's tabs.
-        private static void ScreenAudioPaths(object paths)
-        {
-            foreach (var (group, field, path) in new[]
+        private static void ScreenAudioPaths(object paths) => GroupEvents(paths, "event:/ui/", new[]
             {
                 ("m_nodeTilePaths", "nodeClickToEnter", "node/click_to_enter"), ("m_nodeTilePaths", "cacheNodeEngage", "node/cache_engage"),
                 ("m_nodeTilePaths", "dungeonNodeEngage", "node/dungeon_engage"), ("m_nodeTilePaths", "hospitalNodeEngage", "node/hospital_engage"),
@@ -4576,8 +4570,12 @@ namespace UnityPlayer
                 ("m_heroStoryPaths", "heroStoryContinue", "hero_story/continue"), ("m_storePaths", "storeExitButton", "store/exit"),
                 ("m_storePaths", "hospitalExitButton", "hospital/exit"), ("m_storePaths", "hospitalHealingTab", "hospital/healing_tab"),
                 ("m_storePaths", "hospitalQuirksTab", "hospital/quirks_tab"),
-            })
-                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/ui/" + path));
+            });
+
+        // Each (group, field, path) of AudioPathsBhv: the group's m_<field>EventRef set to the event at the prefix and path.
+        private static void GroupEvents(object paths, string prefix, (string group, string field, string path)[] events)
+        {
+            foreach (var (group, field, path) in events) Set(Get(paths, group), $"m_{field}EventRef", Event(prefix + path));
         }
 
         // The items' sounds (a combat item, trinket or stagecoach upgrade equipped and unequipped, the pet's unequip, an item dragged,
@@ -4589,7 +4587,7 @@ namespace UnityPlayer
         // general positive and negative, the torchlight's up, down and out.
         private static void ItemAndRunAudioPaths(object paths)
         {
-            foreach (var (group, field, path) in new[]
+            GroupEvents(paths, "event:/", new[]
             {
                 ("m_itemPaths", "combatItemEquip", "ui/item/combat_equip"), ("m_itemPaths", "combatItemUnequip", "ui/item/combat_unequip"),
                 ("m_itemPaths", "discardItem", "ui/item/discard"), ("m_itemPaths", "itemDragStart", "ui/item/drag_start"), ("m_itemPaths", "itemReturn", "ui/item/return"),
@@ -4614,8 +4612,7 @@ namespace UnityPlayer
                 ("m_storyPaths", "storyChoiceSelect", "ui/story/choice_select"), ("m_roadEventPaths", "routeCombatTransition", "sfx/route/combat_transition"),
                 ("m_textPaths", "textLoop", "sfx/text/loop"), ("m_textPaths", "textLoopQuestPositive", "sfx/text/loop_quest_positive"),
                 ("m_tokenPaths", "generalPositiveToken", "sfx/token/general_positive"), ("m_tokenPaths", "generalNegativeToken", "sfx/token/general_negative"),
-            })
-                Set(Get(paths, group), $"m_{field}EventRef", Event("event:/" + path));
+            });
             foreach (string change in new[] { "Up", "Down", "Out" }) Set(Get(paths, "m_torchPaths"), "m_torchlight" + change, Event("event:/sfx/torchlight/" + change.ToLowerInvariant()));
         }
 
