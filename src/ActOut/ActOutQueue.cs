@@ -32,7 +32,7 @@ namespace Assets.Code.ActOut
         private List<ActOutQueueElement> m_Elements;
         /// <summary>
         /// True once the current batch has been rolled, sorted and filtered. It resets when the
-        /// queue empties, so later additions are processed as a fresh batch.
+        /// queue empties or an element is added, so later additions are processed too.
         /// </summary>
         private bool m_IsElementsProcessed;
         private List<ActOutCooldownInstance> m_ActOutCooldowns;
@@ -222,6 +222,7 @@ namespace Assets.Code.ActOut
             if (queue)
             {
                 m_Elements.Add(new ActOutQueueElement(performerActorGuid, targetActorGuid, sourceActOut));
+                m_IsElementsProcessed = false;
                 RedDebug.Log(TextBasedEditorPrefsBaseType.AFFINITY_TAG, "ActOut: Queued: " + m_Elements.Last().LogString);
             }
         }
