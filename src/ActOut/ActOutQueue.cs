@@ -449,8 +449,8 @@ namespace Assets.Code.ActOut
             {
                 var actOutQueueElement = m_Elements.PopFront();
 
-                // Effects are computed before GetCanApply, because having effects to apply can
-                // make it true.
+                // Effects are computed before GetCanApply, because an element whose effects would
+                // none apply cannot apply.
                 actOutQueueElement.CalculateApplyEffects();
                 if (actOutQueueElement.GetCanApply())
                 {

@@ -141,13 +141,15 @@ namespace Assets.Code.ActOut
                 }
 
                 // This is an OR over the effect outputs. Any output with effects to apply makes
-                // the result true even when the conditions failed.
+                // this part true, and the conditions above must still hold.
                 if (m_AppliedEffectsOutputContainer != null)
                 {
+                    bool anyEffectsToApply = false;
                     foreach (var appliedEffectsOutput in m_AppliedEffectsOutputContainer.Outputs)
                     {
-                        canApply |= appliedEffectsOutput.EffectInstancesToApply.Count > 0;
+                        anyEffectsToApply |= appliedEffectsOutput.EffectInstancesToApply.Count > 0;
                     }
+                    canApply &= anyEffectsToApply;
                 }
             }
 

@@ -636,4 +636,30 @@ namespace Game.Tests.Combat
             Assert.False(result.IsFightComplete);
         }
     }
+
+    public class ActOutTests : BattleTestBase
+    {
+        // A hero's act out that snaps at the friend it targets, only while the hero is hurt.
+        [Theory]
+        [InlineData(0f, false)] // unhurt: its condition fails, though it has an effect to apply
+        [InlineData(6f, true)]  // below half health
+        public void AnActOutWithAnEffectToApplyCanApplyOnlyWhenItsConditionsHold(float damage, bool expected)
+        {
+            var effect = new EffectDefinition("snap", "m_HealthDamageAmount,1\n");
+            effect.Init();
+            Library<string, EffectDefinition>.Instance.AddLibraryElement(effect);
+            effect.PostInit();
+            m_Scope.AddCondition("is_hurt", "m_ConditionType,health_percent\nm_ConditionActorType,PERFORMER\nm_ConditionNumberType,LESS_THAN\nm_ConditionNumber,0.5\n");
+            var snapping = new ActOutDefinition("snapping", "m_Type,banter\nm_ActorType,SELF\nm_Chance,1\neffects,snap\nall_conditions,is_hurt\n");
+            uint hero = m_Scope.AddActor("hero", Stats(1));
+            uint friend = m_Scope.AddActor("friend", Stats(1));
+            Actor(hero).ApplyHealthDamage(damage, false, false, Actor(hero), DeathType.SKILL, SourceType.SKILL);
+
+            var element = new ActOutQueueElement(hero, friend, new SourceDefinition<ActOutDefinition>(snapping, SourceType.DEBUG, "test"));
+            element.CalculateApplyEffects();
+
+            Assert.NotEmpty(element.AppliedEffectsOutputs.SelectMany(output => output.EffectInstancesToApply));
+            Assert.Equal(expected, element.GetCanApply());
+        }
+    }
 }
