@@ -318,9 +318,9 @@ namespace Assets.Code.ActOut.Presentation
                 CombatActorBhv effectPerformerActor = queryGetEffectPerformer.CombatActorBhv;
                 CombatActorBhv effectTargetActor = queryGetEffectTarget.CombatActorBhv;
                 
-                // Assumes both effect actors resolve; the effect guids are not checked for null
-                // like the bark actors are.
-                RedDebug.Log(TextBasedEditorPrefsBaseType.COMBAT_PRESENTATION_TAG, $"Starting {actOutDefinition.m_Id} Act Out presentation from {effectPerformerActor.name} to {effectTargetActor.name}", gameObject);
+                // The effect guids may not resolve to actors; the log tolerates either being
+                // null.
+                RedDebug.Log(TextBasedEditorPrefsBaseType.COMBAT_PRESENTATION_TAG, $"Starting {actOutDefinition.m_Id} Act Out presentation from {effectPerformerActor?.name} to {effectTargetActor?.name}", gameObject);
 
                 AddTarget(barkerPerformerActor, activeCharacter: true, performerIndex: 0);
                 // Index 0 adds the barker as the performer; -1 adds the barked-at actor as a target.
