@@ -250,7 +250,7 @@ namespace Assets.Code.Actor {
             get {
                 // When the stored remapping is inactive, the first active art state's remapping is
                 // used instead.
-                if (!m_CurrentBoneRemapping.isActiveAndEnabled) {
+                if (m_CurrentBoneRemapping == null || !m_CurrentBoneRemapping.isActiveAndEnabled) {
                     foreach (GameObject artState in m_ArtStatesByAssetGuid.Values) {
                         if (artState != null && artState.activeInHierarchy) {
                             return artState.GetComponentInChildren<BoneRemapping>();
@@ -469,7 +469,7 @@ namespace Assets.Code.Actor {
         }
         
         private void HandleEventSetAnimationPause(Actor.Events.EventActorSetAnimationPause evt) {
-            m_PauseAnimation = evt.m_setAsPaused;
+            m_PauseAnimation = evt.m_setAsPaused && evt.m_ignoredActorGuid != m_ActorGuid;
 
             if (m_CurrentAnimator != null) {
                 // The actor named as ignored keeps running while everyone else freezes. Both the
@@ -569,7 +569,7 @@ namespace Assets.Code.Actor {
                                         bool immediatelyEvaluate = false, 
                                         bool isTimelineBlocking = true) {
             if (ProxyTarget != null) {
-                ProxyTarget.PlayTimelineAsset(timelineAsset, wrapMode, immediatelyEvaluate, true);
+                ProxyTarget.PlayTimelineAsset(timelineAsset, wrapMode, immediatelyEvaluate, isTimelineBlocking);
                 return;
             }
             
@@ -644,9 +644,9 @@ namespace Assets.Code.Actor {
                 resourceActorArtToSpawn = Singleton<ResourceDatabaseActors>.Instance.GetResource(classId, true, null);
             }
 
-            // A newer request cancels the pending change; only the latest requested class is
-            // applied.
-            if (m_ChangeClassCoroutine != null) {
+            // A newer request cancels the pending change unless art is mid-load, in which case the
+            // old routine finishes loading and then steps aside; only the latest class is applied.
+            if (m_ChangeClassCoroutine != null && !m_IsLoadingArt) {
                 MonoBehaviourRunner.StopRoutine(m_ChangeClassCoroutine);
                 m_ChangeClassCoroutine = null;
             }
@@ -713,6 +713,12 @@ namespace Assets.Code.Actor {
                 // meanwhile; the loading flag is cleared before bailing so IsLoading does not stay
                 // true.
                 if (thisActor == null || m_IsDestroyed) {
+                    m_IsLoadingArt = false;
+                    yield break;
+                }
+
+                if (artPrefab == null) {
+                    m_ArtStatesByAssetGuid.Remove(artResource.PrefabReference.AssetGUID);
                     m_IsLoadingArt = false;
                     yield break;
                 }
@@ -957,6 +963,10 @@ namespace Assets.Code.Actor {
                 yield return null;
             }
 
+            if (m_ChangingToClassId != classId) {
+                yield break;
+            }
+
             if (newActorArt is IResourceActorAccessor accessor) {
                 SetClassState(accessor, setToStartingAnimation);
 
@@ -1193,7 +1203,7 @@ namespace Assets.Code.Actor {
                 return ProxyTarget.IsInAnimatorState(CurrentResource.ProxyAnimationPrefix + "_" + stateName);
             }
             
-            if (m_CurrentArtState != null) {
+            if (m_CurrentAnimator != null) {
                 return m_CurrentAnimator.GetCurrentAnimatorStateInfo(0).IsName(stateName);
             }
 
@@ -1205,7 +1215,7 @@ namespace Assets.Code.Actor {
                 return ProxyTarget.IsInAnimatorState(stateNameHash);
             }
             
-            if (m_CurrentArtState != null) {
+            if (m_CurrentAnimator != null) {
                 return m_CurrentAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash == stateNameHash;
             }
 
