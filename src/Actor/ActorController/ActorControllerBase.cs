@@ -469,7 +469,7 @@ namespace Assets.Code.Actor.ActorController
                                 if (!toSetSkillAsValid)
                                 {
                                     targetActorGuids.Clear();
-                                    targetActorGuids.Clear();
+                                    forcedTargetActorGuids.Clear();
                                 }
                             }
                         }
