@@ -545,6 +545,7 @@ namespace Assets.Code.Actor
         private bool m_AreListenersSubscribed;
         private HashSet<AssetReferenceGameObject> m_PreloadedPrefabs = new HashSet<AssetReferenceGameObject>();
 
+        [SerializeField]
         private AssetReferenceGameObject[] m_PrefabToPreload = { };
 
     }
