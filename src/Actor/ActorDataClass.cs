@@ -482,7 +482,7 @@ namespace Assets.Code.Actor
         {
             bool isDeathsDoorPossible = false;
 
-            if(m_ActorDataStats.StatContainer.GetStatTotal(ActorStatType.DEATHS_DOOR_CHANCE) > 0)
+            if(m_ActorDataStats != null && m_ActorDataStats.StatContainer.GetStatTotal(ActorStatType.DEATHS_DOOR_CHANCE) > 0)
             {
                 isDeathsDoorPossible = true;
             }
