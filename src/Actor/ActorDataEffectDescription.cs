@@ -767,6 +767,7 @@ namespace Assets.Code.Actor
                 if (sourceEffect.Definition.AnyConditions.Count > 0)
                 {
                     //Check if conditions are the same
+                    hasSameConditionsAsLastEffect = false;
                     if (lastEffectConditions != null && lastEffectConditions.Count == sourceEffect.Definition.AnyConditions.Count)
                     {
                         for (int conditionIndex = 0; conditionIndex < sourceEffect.Definition.AnyConditions.Count; conditionIndex++)
@@ -908,6 +909,7 @@ namespace Assets.Code.Actor
                 else if (sourceEffect.Definition.AllConditions.Count > 0)
                 {
                     //Check if conditions are the same
+                    hasSameConditionsAsLastEffect = false;
                     if (lastEffectConditions != null && lastEffectConditions.Count == sourceEffect.Definition.AllConditions.Count)
                     {
                         for (int conditionIndex = 0; conditionIndex < sourceEffect.Definition.AllConditions.Count; conditionIndex++)
