@@ -381,7 +381,8 @@ namespace Assets.Code.Actor
 
             if (valid == false)
             {
-                valid = this.GetCombatReplacingSkill(baseSkillId) != null;
+                SkillInstance replacingSkill = this.GetCombatReplacingSkill(baseSkillId);
+                valid = replacingSkill != null && replacingSkill.SkillId == skillInstance.SkillId;
             }
 
             if (valid == false)
@@ -581,10 +582,10 @@ namespace Assets.Code.Actor
                     else
                     {
                         // The source definition is gone, so the stored original index is used
-                        // instead. That index is only checked against the list bounds below, not
-                        // here in the log line.
+                        // instead. That index is checked against the list bounds here in the log
+                        // line and again below.
                         index = skillReplacement.m_ReplacedSkillIndex;
-                        Debug.LogError("Actor: Skill replacement has been removed so replacing " + this.m_CombatSkills[index].SkillId + " with " + skillReplacement.m_ReplacedSkill.SkillId);
+                        Debug.LogError("Actor: Skill replacement has been removed so replacing " + (0 <= index && index < this.m_CombatSkills.Count ? this.m_CombatSkills[index].SkillId : "index " + index) + " with " + skillReplacement.m_ReplacedSkill.SkillId);
                     }
 
                     if (0 <= index && index < this.m_CombatSkills.Count)
