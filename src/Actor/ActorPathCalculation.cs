@@ -11,13 +11,16 @@ namespace Assets.Code.Actor
     public static class ActorPathCalculation
     {
         /// <summary>
-        /// The default path is always first in the list, before any sorting. The class is read for
-        /// that default before the null check that follows.
+        /// The default path is always first in the list, before any sorting. The default is added
+        /// only when a class is given.
         /// </summary>
         public static List<ActorDataPath> GetActorDataPaths(ActorDataClass actorDataClass)
         {
             List<ActorDataPath> actorDataPaths = new List<ActorDataPath>();
-            actorDataPaths.Add(actorDataClass.DefualtActorDataPath);
+            if (actorDataClass != null)
+            {
+                actorDataPaths.Add(actorDataClass.DefualtActorDataPath);
+            }
 
             string testHeroPathId = TextBasedEditorPrefs.GetString(TextBasedEditorPrefsBaseType.HERO_TEST_PATH);
 
