@@ -112,7 +112,7 @@ namespace Assets.Code.Actor
                             if (i < result.Count &&
                                 result[i] != null)
                             {
-                                offset--;
+                                offset++;
                             }
                         }
                     }

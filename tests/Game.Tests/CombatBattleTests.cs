@@ -662,4 +662,22 @@ namespace Game.Tests.Combat
             Assert.Equal(expected, element.GetCanApply());
         }
     }
+
+    public class TeamPositionTests : BattleTestBase
+    {
+        // A lineup of a, b, a locked c and d: d moves two slots toward the front, past the locked c, and lands in b's slot.
+        [Fact]
+        public void AnActorMovingTowardTheFrontPastALockedOneTakesTheSlotItAimedAt()
+        {
+            uint[] guids = { m_Scope.AddActor("a", Stats(1)), m_Scope.AddActor("b", Stats(1)), m_Scope.AddActor("c", Stats(1)), m_Scope.AddActor("d", Stats(1)) };
+            List<ActorInstance> lineup = guids.Select(Actor).ToList();
+            ActorTeamPositionCalculation.SetActorTeamPositions(lineup, true, false);
+            typeof(ActorInstance).GetField("m_IsLockedInTeamPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lineup[2], true);
+            lineup[3].MoveTeamPosition(-2, null, 0);
+
+            List<ActorInstance> sorted = ActorTeamPositionCalculation.SortActorsByTargetTeamPositions(lineup);
+
+            Assert.Equal(new[] { "a", "d", "c", "b" }, sorted.Select(actor => actor.ActorDataId));
+        }
+    }
 }
