@@ -68,8 +68,7 @@ namespace Assets.Code.Actor
     }
 
     /// <summary>
-    /// No branch exists for the Inn library here, so its stage only runs when the Inn library had
-    /// finished before this one initialised.
+    /// Runs the matching post-load stage when a dependent library finishes after this one initialised.
     /// </summary>
     private void OnLibraryLoad(EventLibraryLoaded evnt)
     {
@@ -86,6 +85,11 @@ namespace Assets.Code.Actor
       if (evnt.m_LibraryType == typeof(LibraryOverstress))
       {
         PostOverstressLibraryLoadInit();
+      }
+
+      if (evnt.m_LibraryType == typeof(LibraryInn))
+      {
+        PostInnLibraryLoadInit();
       }
     }
 
