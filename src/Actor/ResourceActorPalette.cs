@@ -54,6 +54,11 @@ namespace Assets.Code.Actor
             }
 
             this.m_MaterialPropertySettings.RemoveTarget(mpb, this);
+            if (this.m_AppliedToInstanceIds == null)
+            {
+                return;
+            }
+
             this.m_AppliedToInstanceIds.Remove(mpb.GetInstanceID());
 
             // Dropping the empty set returns the palette to its never-applied state.
