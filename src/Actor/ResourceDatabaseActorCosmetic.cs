@@ -76,7 +76,7 @@ namespace Assets.Code.Actor
         {
             if (this.m_originalActorMap == null)
             {
-                BuildOriginalActorMap();
+                RunBuildOriginalActorMap();
             }
 
             if (this.m_originalActorMap.TryGetValue(resourceActor.name, out var resourceActorCosmetics))
@@ -87,11 +87,23 @@ namespace Assets.Code.Actor
             return Array.Empty<ResourceType>();
         }
 
+        private void RunBuildOriginalActorMap()
+        {
+            IEnumerator build = BuildOriginalActorMap();
+            while (build.MoveNext())
+            {
+                if (build.Current is AsyncOperationHandle<ResourceType> handle)
+                {
+                    handle.WaitForCompletion();
+                }
+            }
+        }
+
         public bool HasCosmeticForActor(ResourceActor resourceActor)
         {
             if (this.m_originalActorMap == null)
             {
-                BuildOriginalActorMap();
+                RunBuildOriginalActorMap();
             }
 
             // True only when at least one cosmetic named this actor.
