@@ -60,7 +60,7 @@ namespace Assets.Code.Affinity.Presentation
         {
             base.MonoUpdate();
             // The null coroutine check keeps only one check sequence running at a time.
-            if ( RunBhv.Instance.IsRunStarted && m_CoroutineAffinityTest == null && ShouldRunAffinityTest && CanRunAffinityTest )
+            if ( RunBhv.Instance.IsRunStarted && m_CoroutineAffinityTest == null && !TalbeVikSceneManagerBhv.isLoading && ShouldRunAffinityTest && CanRunAffinityTest )
             {
                 m_CoroutineAffinityTest = StartCoroutine( RunAffinityTest( false ) );
             }
@@ -128,6 +128,7 @@ namespace Assets.Code.Affinity.Presentation
                 yield break;
             }
 
+            StopDriving();
             bool didShowRelationship = false;
             AffinityConnection connectionToShow = pendingConnection;
             // Loops until no pending connection is left, so checks queued while one shows are
