@@ -144,12 +144,15 @@ namespace Assets.Code.Affinity.Presentation
         IEnumerator PlayOverstresses(CombatPresentationBhv combatPresentation)
         {
             // Loops until no actor is overstressed; each pass runs ProcessOverstressedActor, which
-            // is expected to clear the first actor's state, otherwise the same actor would repeat
-            // forever.
+            // is expected to clear the first actor's state, otherwise the loop ends.
             while (RunBhv.Instance.StressManager.GetIsAnyActorOverstressed())
             {
                 uint resolveActorGuid = RunBhv.Instance.StressManager.GetFirstOverstressedActorGuid();
                 yield return RunOverstressSequence(resolveActorGuid, combatPresentation);
+                if (RunBhv.Instance.StressManager.GetFirstOverstressedActorGuid() == resolveActorGuid)
+                {
+                    yield break;
+                }
             }
         }
 
@@ -248,6 +251,10 @@ namespace Assets.Code.Affinity.Presentation
             {
                 string overstressName = Localization.Instance.GetString($"overstress_{overstressDefinition.m_Id}", true);
                 m_DataContextBhv.SetStringValue("overstress_label", overstressName);
+            }
+            else
+            {
+                yield break;
             }
 
             string overstressActorName = string.Format(Localization.Instance.GetString("actor_resolve_is_tested_label", true), testActorBhv.ActorInstance.ActorName);
