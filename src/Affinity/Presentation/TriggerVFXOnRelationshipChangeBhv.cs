@@ -46,10 +46,9 @@ namespace Assets.Code.Affinity.Presentation
                 // Any relationship without the "positive" tag plays the negative effect.
                 var vfxPrefab = relationshipDefinition.m_Tags.Contains("positive") ? m_positiveVfxPrefab : m_negativeVfxPrefab;
                 var bone = m_actorBhv.GetAnimationBone(m_bonePath);
-                // The serialized particle system is moved and played in place, with no new
-                // instance spawned, so a new trigger restarts it at the new bone.
-                vfxPrefab.transform.position = bone.position;
-                vfxPrefab.Play();
+                // A new instance of the serialized particle system is spawned at the bone and played.
+                var vfxInstance = Instantiate(vfxPrefab, bone.position, Quaternion.identity);
+                vfxInstance.Play();
             }
         }
 
@@ -65,6 +64,15 @@ namespace Assets.Code.Affinity.Presentation
 
             m_actorBhv = actorBhv;
             AddListeners();
+        }
+
+        void OnDestroy()
+        {
+            if (m_actorBhv != null)
+            {
+                m_actorBhv = null;
+                RemoveListeners();
+            }
         }
 
         public void SerializedFieldValidationTest()
