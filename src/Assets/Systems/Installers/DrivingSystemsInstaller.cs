@@ -69,7 +69,7 @@ namespace Assets.Systems.Installers
                     {
                         Debug.LogError("DrivingSystemsInstaller: Checking Is Debug before starting scene is set");
                     }
-                    else if (boottingSceneName.Equals("MainScene"))
+                    else if (string.Equals(boottingSceneName, "MainScene"))
                     {
                         return true;
                     }
