@@ -84,7 +84,7 @@ namespace Assets.Systems.Installers
         {
             // The sequencer runs before any object is destroyed, so systems can shut down while
             // they still exist.
-            m_loadSequencer.RunGroups("SystemStop", "SystemStart");
+            m_loadSequencer.RunGroups("SystemStop");
             if (destroy)
             {
                 if (m_commonLibraryObject != null)
