@@ -210,12 +210,6 @@ namespace Assets.Code.Audio {
             ResetGlobalParams();
             m_prevPauseMenuUnscaledTime = 0.0f;
             m_waitingToPauseBuses = false;
-            // These handles are freed before the Studio system is released. Afterwards, no
-            // instance can deliver a callback that dereferences them.
-            foreach (var handle in m_userDataHandles) {
-                GCHandle.FromIntPtr(handle).Free();
-            }
-            m_userDataHandles.Clear();
             m_globalParams.Clear();
             m_mutedAnimators.Clear();
 
@@ -226,12 +220,17 @@ namespace Assets.Code.Audio {
                 OptionsDeviceBhv.Instance.RemoveFloatChangedListener(OptionsValue.VO_VOLUME, AudioVolumeUtils.SetVoVolume);
             }
 
-            // The FMOD Studio system is released last, after every managed reference into it has
-            // been dropped.
+            // The FMOD Studio system is released before the pinned handles are freed, so
+            // callbacks delivered during the release still find their handles valid.
             var result = RuntimeManager.StudioSystem.release();
             if (result != FMOD.RESULT.OK) {
                 RedDebug.LogWarning(TextBasedEditorPrefsBaseType.AUDIO_TAG, $"Couldn't release FMOD Studio system during {nameof(AudioMgr)} shutdown ({result}).", gameObject);
             }
+            // Any handles still present after the release are freed here.
+            foreach (var handle in m_userDataHandles) {
+                GCHandle.FromIntPtr(handle).Free();
+            }
+            m_userDataHandles.Clear();
         }
 
         /// <summary>
@@ -676,6 +675,11 @@ namespace Assets.Code.Audio {
                 }
                 if (indexAvailable != NO_INDEX) {
                     inst = insts[indexAvailable];
+                    // A reused instance drops any marker callback left from its previous playback.
+                    if (!TrySetEventMarkerCallback(inst, null)) {
+                        AudioLogWarning($"Couldn't reset reused {nameof(EventInstance)} marker callback \"{eventRef}\".");
+                        return false;
+                    }
                 } else if (!TryAddEventInstance(eventRef, desc, out inst)) {
                     return false;
                 }
