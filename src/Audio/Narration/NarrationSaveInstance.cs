@@ -70,7 +70,8 @@ namespace Assets.Code.Audio.Narration
             other.m_CompletedValleyBarricadeCount = m_CompletedValleyBarricadeCount;
             other.m_CanPlayBiomeHalfwayNarration = m_CanPlayBiomeHalfwayNarration;
             // Each entry is copied with Copy() so that the two instances don't share log entries.
-            // Entries are appended to what other already holds.
+            // Entries already held by other are replaced.
+            other.m_PlayedNarrations.Clear();
             for (int i = 0; i < m_PlayedNarrations.Count; i++)
             {
                 other.m_PlayedNarrations.Add(m_PlayedNarrations[i].Copy());
