@@ -107,7 +107,7 @@ namespace Assets.Code.Audio.Narration
 
             // Returns the first match, so if the CSV lists the same occurrence type twice, the
             // later limit is ignored.
-            return Array.Find(m_occurrenceInfos, (info) => { return ReferenceEquals(info.m_occurrenceType, occurrenceType); });
+            return Array.Find(m_occurrenceInfos, (info) => { return info != null && ReferenceEquals(info.m_occurrenceType, occurrenceType); });
         }
     }
 }
