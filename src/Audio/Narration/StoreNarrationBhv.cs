@@ -46,6 +46,7 @@ namespace Assets.Code.Audio.Narration {
                                                            .m_hasUniqueStorePurchaseNarration;
 
         bool isItemType = itemType == ItemType.REST ||
+                          itemType == ItemType.COMBAT ||
                           itemType == ItemType.STAGE_COACH_UPGRADE ||
                           itemType == ItemType.TRINKET;
 
