@@ -42,14 +42,20 @@ namespace Assets.Code.Audio.Sfx {
         }
 
         private EventInstance GetAvailableEventInstance() {
-            // Picks the oldest playing instance to restart. When none is playing, the default
-            // (invalid) instance is returned.
+            // Prefers an idle instance; otherwise picks the oldest playing instance to restart.
+            for (int i = 0; i < m_insts.Length; i++) {
+                if (m_insts[i].getPlaybackState(out PLAYBACK_STATE state) == FMOD.RESULT.OK
+                    && state == PLAYBACK_STATE.STOPPED) {
+                    return m_insts[i];
+                }
+            }
+
             int eventInstIndex = AudioEventUtils.FindOldestPlayingInstanceIndex(m_insts);
             if (eventInstIndex >= 0) {
                 return m_insts[eventInstIndex];
             }
 
-            return default;
+            return m_insts[0];
         }
 
         public void Play() {
