@@ -43,6 +43,12 @@ namespace Assets.Code.Audio.Video
 
 		}
 
+		private void OnDestroy()
+		{
+			m_eventInstance.stop(STOP_MODE.IMMEDIATE);
+			m_eventInstance.release();
+		}
+
 
 		private void Update()
 		{
