@@ -36,6 +36,7 @@ namespace Assets.Code.Audio.Video
 		/// </summary>
 		private static int m_sampleArraySize = 0;
 		private static int m_currentPlayIndex = 0;
+		private static readonly object m_sampleLock = new object();
 
 		private VideoPlayer m_videoPlayer;
 
@@ -61,6 +62,23 @@ namespace Assets.Code.Audio.Video
 			m_videoPlayer.prepareCompleted += OnVideoPrepared;
 			m_videoPlayer.Prepare();
             
+		}
+
+		private void OnDestroy()
+		{
+			if (m_videoPlayer != null)
+			{
+				m_videoPlayer.prepareCompleted -= OnVideoPrepared;
+			}
+			if (m_sampleProvider != null)
+			{
+				m_sampleProvider.sampleFramesAvailable -= SampleFramesAvailable;
+			}
+			if (m_soundStarted)
+			{
+				m_sound.release();
+				m_soundStarted = false;
+			}
 		}
 
 		private void OnVideoPrepared(VideoPlayer vp)
@@ -92,10 +110,20 @@ namespace Assets.Code.Audio.Video
 				m_lastSampleArray.CopyTo(floatArray);
 				RedDebug.Log(TextBasedEditorPrefsBaseType.AUDIO_TAG, $"Copied to array with {floatArray.Length} floats.", gameObject);
 
-				// grow our array and copy newly captured array
-				Array.Resize(ref m_sampleAsFloatArray, m_sampleArraySize + floatArray.Length);
-				Array.Copy(floatArray, 0, m_sampleAsFloatArray, m_sampleArraySize, floatArray.Length);
-				m_sampleArraySize += floatArray.Length;
+				// drop already played samples, grow our array only if needed and copy newly captured array
+				lock (m_sampleLock)
+				{
+					int remaining = m_sampleArraySize - m_currentPlayIndex;
+					Array.Copy(m_sampleAsFloatArray, m_currentPlayIndex, m_sampleAsFloatArray, 0, remaining);
+					m_currentPlayIndex = 0;
+					m_sampleArraySize = remaining;
+					if (m_sampleArraySize + floatArray.Length > m_sampleAsFloatArray.Length)
+					{
+						Array.Resize(ref m_sampleAsFloatArray, m_sampleArraySize + floatArray.Length);
+					}
+					Array.Copy(floatArray, 0, m_sampleAsFloatArray, m_sampleArraySize, floatArray.Length);
+					m_sampleArraySize += floatArray.Length;
+				}
 
 				// start the sound from FMOD
 				if (!m_soundStarted)
@@ -141,19 +169,28 @@ namespace Assets.Code.Audio.Video
 			RedDebug.Log(TextBasedEditorPrefsBaseType.AUDIO_TAG, $"{nameof(PCMRead)}() called with {datalen} buffer size.", null);
 			if (m_sampleAsFloatArray != null)
 			{
-				// Bytes to float count; 38400 bytes gives 9600 floats.
-				int lenToCopy = (int)datalen / 4; // 4 here represents sizeof(float)
-
-				// don't copy over the end if we don't have enough to fill 
-				if (lenToCopy > (m_sampleArraySize - m_currentPlayIndex))
+				lock (m_sampleLock)
 				{
-					// When fewer samples are buffered than asked for, only those are copied and
-					// the rest of the buffer is left as is.
-					lenToCopy = m_sampleArraySize - m_currentPlayIndex;
-				}
+					// Bytes to float count; 38400 bytes gives 9600 floats.
+					int lenToCopy = (int)datalen / 4; // 4 here represents sizeof(float)
 
-				Marshal.Copy(m_sampleAsFloatArray, m_currentPlayIndex, data, lenToCopy);
-				m_currentPlayIndex += lenToCopy;
+					// don't copy over the end if we don't have enough to fill 
+					if (lenToCopy > (m_sampleArraySize - m_currentPlayIndex))
+					{
+						// When fewer samples are buffered than asked for, only those are copied and
+						// the rest of the buffer is filled with silence.
+						lenToCopy = m_sampleArraySize - m_currentPlayIndex;
+					}
+
+					Marshal.Copy(m_sampleAsFloatArray, m_currentPlayIndex, data, lenToCopy);
+					m_currentPlayIndex += lenToCopy;
+
+					int lenToClear = (int)datalen / 4 - lenToCopy;
+					if (lenToClear > 0)
+					{
+						Marshal.Copy(new float[lenToClear], 0, IntPtr.Add(data, lenToCopy * sizeof(float)), lenToClear);
+					}
+				}
 			}
 			return FMOD.RESULT.OK;
 		}

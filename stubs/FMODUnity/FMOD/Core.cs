@@ -163,6 +163,13 @@ namespace FMOD
         public IntPtr handle;
         public Sound(IntPtr ptr) { handle = ptr; }
         public bool isValid() => HandleTable.Get<SoundState>(handle) != null;
+
+        public RESULT release()
+        {
+            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+            HandleTable.Remove(handle);
+            return RESULT.OK;
+        }
     }
 
     public struct Channel
