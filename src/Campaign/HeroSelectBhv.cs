@@ -342,7 +342,7 @@ namespace Assets.Code.Campaign
             // Set the state for the party loadouts
             RepopulatePartyLoadouts();
 
-            if (InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER)
+            if (InputSystemBhv.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER && firstSelectableHero != null)
             {
                 StartCoroutine(CommonUiBhv.WaitThenSelect(firstSelectableHero.gameObject));
             }
