@@ -469,7 +469,10 @@ namespace Assets.Code.Campaign
             }
 
             RosterEntry rosterEntry = GetRosterEntryByActorGuid(actorGuid);
-            rosterEntry.SetRosterStatus(RosterStatusType.PARTY, actorGuid);
+            if (rosterEntry != null)
+            {
+                rosterEntry.SetRosterStatus(RosterStatusType.PARTY, actorGuid);
+            }
 
             return actorGuid;
         }
