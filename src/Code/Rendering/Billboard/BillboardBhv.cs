@@ -61,6 +61,20 @@ namespace Code.Rendering.Billboard
         {
             Setup();
         }
+
+        private void OnDestroy()
+        {
+            if (Application.isPlaying)
+            {
+                if (m_Material != null) Destroy(m_Material);
+                if (m_BillboardMesh != null) Destroy(m_BillboardMesh);
+            }
+            else
+            {
+                if (m_Material != null) DestroyImmediate(m_Material);
+                if (m_BillboardMesh != null) DestroyImmediate(m_BillboardMesh);
+            }
+        }
         
         private void Setup()
         {
@@ -117,9 +131,9 @@ namespace Code.Rendering.Billboard
             // always look toward the camera if this is view rotation
             if (billboardAlignment == BillboardAlignment.View)
             {
-                // Only retries finding the main camera while none has been found; once found it is
-                // kept even if the camera later changes.
-                if (m_IsCameraTransformSet == false && TrySetCameraTransform() == false)
+                // Only retries finding the main camera while none is held; once found it is
+                // kept until that camera is destroyed.
+                if (m_CameraTransform == null && TrySetCameraTransform() == false)
                 {
                     return;
                 }
