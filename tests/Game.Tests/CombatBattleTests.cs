@@ -635,6 +635,19 @@ namespace Game.Tests.Combat
             Assert.True(result.m_IsRetreat);
             Assert.False(result.IsFightComplete);
         }
+
+        [Fact]
+        public void AdditionalBattleNamedByItsIdIsTheOneRolled()
+        {
+            var extra = new BattleConfigurationDefinition("extra", "m_EnemyActors,enemy\n");
+            var main = new BattleConfigurationDefinition("main", "m_EnemyActors,enemy\nm_AdditionalBattleConfigurationId,extra\n");
+            Library<string, BattleConfigurationDefinition>.Instance.AddLibraryElement(extra);
+            Library<string, BattleConfigurationDefinition>.Instance.AddLibraryElement(main);
+            main.PostInit();
+
+            Assert.True(main.HasAdditionalBattle);
+            Assert.Same(extra, main.RollAdditionalBattleConfiguration());
+        }
     }
 
     public class ActOutTests : BattleTestBase

@@ -134,12 +134,15 @@ namespace Assets.Code.Combat.BattleConfiguration {
 
 		/// <summary>
 		/// Other battle configurations are resolved here rather than in Init, presumably once the
-		/// whole library is loaded. The additional battle configuration is not resolved here, so
-		/// RollAdditionalBattleConfiguration relies on its table id.
+		/// whole library is loaded. The additional battle configuration is resolved here too, so
+		/// RollAdditionalBattleConfiguration can use either its id or its table id.
 		/// </summary>
 		public void PostInit() {
 			if (null != m_NextBattleConfigurationId) {
 				m_NextBattleConfiguration = SingletonMonoBehaviour< Library<string, BattleConfigurationDefinition> >.Instance.GetLibraryElement(m_NextBattleConfigurationId);
+			}
+			if (null != m_AdditionalBattleConfigurationId) {
+				m_AdditionalBattleConfiguration = SingletonMonoBehaviour< Library<string, BattleConfigurationDefinition> >.Instance.GetLibraryElement(m_AdditionalBattleConfigurationId);
 			}
 			if (null != m_PlayerSummonControllerConfigurationId) {
 				m_PlayerSummonControllerConfiguration = SingletonMonoBehaviour<Library<string, SummonControllerConfigurationDefinition> >.Instance.GetLibraryElement(m_PlayerSummonControllerConfigurationId);
