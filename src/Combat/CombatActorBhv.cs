@@ -956,6 +956,9 @@ namespace Assets.Code.Combat
             // Someone summoned a character from a summon, we want to use this to make the summon look like the character itself
             m_InLineSpacingElement.Size = Size;
 
+            // Resetting this to -1 means rank changes are ignored until the first placement
+            // records a sorting order.
+            m_LastInLineSortingOrder = -1;
             m_InLineSpacingElement.OnUpdate += Handle_InitialActorSpacingLayout;
             if (!m_InLineSpacingElement.IsDirty)
             {
@@ -963,9 +966,6 @@ namespace Assets.Code.Combat
             }
 
             ActorTeamIndex = m_InLineSpacingElement.ParentLayout.TeamLayout.TeamIndex;
-            // Resetting this to -1 means rank changes are ignored until the first placement
-            // records a sorting order.
-            m_LastInLineSortingOrder = -1;
             spacingElement.name = $"{name} Spacer";
 
             m_ZoomTween = GetComponent<TweenPosition>();
@@ -2419,6 +2419,11 @@ namespace Assets.Code.Combat
             foreach (string tokenId in except)
             {
                 ResourceToken tokenResource = Singleton<ResourceDatabaseTokens>.Instance.GetResource(tokenId);
+                if (tokenResource == null)
+                {
+                    m_TokensApplyingVFX.Remove(tokenId);
+                    continue;
+                }
                 if (tokenResource.m_AppliedMaterialPropertySettings != null)
                 {
                     tokenResource.m_AppliedMaterialPropertySettings.RemoveTarget(m_CachedActorBhv, this);
