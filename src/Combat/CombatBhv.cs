@@ -273,8 +273,8 @@ namespace Assets.Code.Combat
             {
                 if (isLoad)
                 {
-                    // The load result is not checked. If loading leaves m_Battle null, the spawn
-                    // coroutine in PostCreate dereferences it.
+                    // The load result is not checked here; if loading leaves m_Battle null,
+                    // PostCreate is skipped below.
                     SaveUtils.TryLoadCombat(isValidationOnly: false);
                 }
                 else
@@ -282,8 +282,11 @@ namespace Assets.Code.Combat
                     StartCombat();
                 }
 
-                // PostCreate still runs when StartCombat returned early without building a battle.
-                PostCreate();
+                // PostCreate is skipped when StartCombat returned early without building a battle.
+                if (m_Battle != null)
+                {
+                    PostCreate();
+                }
             }
         }
 
@@ -462,7 +465,7 @@ namespace Assets.Code.Combat
                         {
                             // Player actors may reuse existing instances (useExistingActorIfExists
                             // is true) and may exceed the team size.
-                            CreateActorOnTeamParameters(battleConfigurationDefinition.m_PlayerActors, battleConfigurationDefinition.m_PlayerRandomOrder, additionalBattleConfigurationDefinition != null ? additionalBattleConfigurationDefinition.m_PlayerActors : null, teamParameters, false, true);
+                            CreateActorOnTeamParameters(battleConfigurationDefinition.m_PlayerActors, battleConfigurationDefinition.m_PlayerRandomOrder, additionalBattleConfigurationDefinition != null ? additionalBattleConfigurationDefinition.m_PlayerActors : null, teamParameters, true, true);
                         }
 
                         // If player battleConfigurationDefinition does not have a list of actor then populate it as if it was the roster reserve.
