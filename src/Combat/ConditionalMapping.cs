@@ -6,6 +6,7 @@ namespace Assets.Code.Combat
     /// <summary>
     /// Pairs a serialized value with the dynamic conditions under which it applies.
     /// </summary>
+    [System.Serializable]
     public class ConditionalMapping<T>
     {
         [SerializeField] private T m_Value;
