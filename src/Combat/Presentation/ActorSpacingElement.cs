@@ -29,8 +29,8 @@ namespace Assets.Code.Combat.Presentation
         Dictionary<object, Vector2> m_RegisteredOffsets = new Dictionary<object, Vector2>();
 
         /// <summary>
-        /// Inactive elements do not mark the layout dirty. OnDisable therefore has no effect once
-        /// the object is already inactive in the hierarchy.
+        /// Inactive elements do not mark the layout dirty. OnDisable therefore notifies the layout
+        /// directly, since the object is already inactive in the hierarchy.
         /// </summary>
         void NotifyLayout()
         {
@@ -189,7 +189,8 @@ namespace Assets.Code.Combat.Presentation
 
         void OnDisable()
         {
-            NotifyLayout();
+            m_IsDirty = true;
+            ParentLayout?.OnElementDirty(this);
         }
 
         void OnDrawGizmosSelected()
