@@ -144,14 +144,17 @@ namespace Assets.Code.Combat.Presentation
             else if (layoutPosition.Equals(m_LastLayoutPosition) == false)
             {
                 Vector3 positionDelta = layoutPosition - m_LastLayoutPosition;
-                foreach (ActorSpacingElement element in m_Elements)
+                // Without an override the elements already move with this transform.
+                if (m_Override != null)
                 {
-                    element.transform.localPosition += transform.InverseTransformVector(positionDelta);
-                    element.PositionIsDirty = true;
-                    // Updated inside the loop, so with no elements the last position is never
-                    // refreshed and the shift repeats each frame.
-                    m_LastLayoutPosition = layoutPosition;
+                    foreach (ActorSpacingElement element in m_Elements)
+                    {
+                        element.transform.localPosition += transform.InverseTransformVector(positionDelta);
+                        element.PositionIsDirty = true;
+                    }
                 }
+                // Updated after the loop, so the last position is refreshed even with no elements.
+                m_LastLayoutPosition = layoutPosition;
             }
         }
 
@@ -296,7 +299,10 @@ namespace Assets.Code.Combat.Presentation
             }
 
             // The index refers to the rank-sorted order. Sorting also reorders siblings.
+            bool wasEditing = m_IsEditingElements;
+            m_IsEditingElements = true;
             SortElementsByRank();
+            m_IsEditingElements = wasEditing;
             return m_Elements[index];
         }
 
