@@ -112,7 +112,7 @@ namespace Assets.Code.Combat.Presentation
                     // call chose another camera without blending; that camera stays active only
                     // while it is current.
                     if (m_CurrentCamera != m_BlendTarget)
-                        m_CurrentCamera.VirtualCameraGameObject.SetActive(false);
+                        m_BlendTarget.VirtualCameraGameObject.SetActive(false);
                     
                     m_BlendTarget = null;
                     m_CameraState = m_CurrentCamera.State;
@@ -334,9 +334,13 @@ namespace Assets.Code.Combat.Presentation
             if (value == null)
                 {
                 m_CurrentCamera = null;
+                m_BlendTarget = null;
                 return;
                 }
             
+            if (setImmediately)
+                m_BlendTarget = null;
+
             // Blending needs a previous camera to blend from; the first selection, a null previous
             // camera, editor mode and immediate resets all cut directly.
             if (Application.isPlaying && m_CurrentCamera != null && !setImmediately)
