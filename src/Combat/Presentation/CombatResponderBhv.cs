@@ -217,11 +217,11 @@ namespace Assets.Code.Combat.Presentation
         {
             if(m_Animator != null)
             {
-                // Only re-reads the animator while already set, so once true the flag stays true
-                // from here on.
+                // Only re-reads the animator while already set; the flag clears once neither
+                // result trigger is still pending.
                 if(m_IsResultTriggerSet)
                 {
-                    m_IsResultTriggerSet = m_IsResultTriggerSet || m_Animator.GetBool(ANIMATION_TRIGGER_BATTLE_END_VICTORY);
+                    m_IsResultTriggerSet = m_Animator.GetBool(ANIMATION_TRIGGER_BATTLE_END_VICTORY);
                     m_IsResultTriggerSet = m_IsResultTriggerSet || m_Animator.GetBool(ANIMATION_TRIGGER_BATTLE_END_LOSS);
                 }
 
