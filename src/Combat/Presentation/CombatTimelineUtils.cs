@@ -182,9 +182,9 @@ namespace Assets.Code.Combat.Presentation
 			if(playableDirector.playableGraph.IsValid())
 			{
 				int count = playableDirector.playableGraph.GetOutputCountByType<ScriptPlayableOutput>();
-				// count is read once before DestroyOutput runs, so destroying an output inside the
-				// loop may shift the later indices.
-				for(int i = 0; i < count; i++)
+				// Walked backwards, so destroying an output inside the loop only shifts indices
+				// already visited.
+				for(int i = count - 1; i >= 0; i--)
 				{
 					PlayableOutput playableOutput = playableDirector.playableGraph.GetOutputByType<ScriptPlayableOutput>(i);
 					if(!playableOutput.IsOutputNull())
