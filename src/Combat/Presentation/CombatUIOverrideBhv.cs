@@ -14,6 +14,7 @@ namespace Assets.Code.Combat.Presentation
 		[SerializeField] private Vector3 m_popTextOverrideScaleValue;
 		[SerializeField] private Vector3 m_actorInfoYOffset;
 		[SerializeField] private Vector3 m_actorIndicatorYOffset;
+		private bool m_applied;
 
 		private void OnEnable()
 		{
@@ -49,6 +50,7 @@ namespace Assets.Code.Combat.Presentation
 			// must not change while the component is enabled.
 			CombatUiBhv.Instance.ApplyActorInfoYOffset(m_actorInfoYOffset);
 			PopTextManager.Instance.SetTransformOverrideScale(m_popTextOverrideScaleValue);
+			m_applied = true;
 		}
 
 		private void OnDisable()
@@ -56,8 +58,9 @@ namespace Assets.Code.Combat.Presentation
 			// If the UI was never set up, there is nothing to undo. This check also covers a
 			// disable that happens before Setup finished, in which case subtracting offsets that
 			// were never added would shift the UI.
-			if (!CombatUiBhv.HasInstance(false))
+			if (!m_applied || !CombatUiBhv.HasInstance(false))
 				return;
+			m_applied = false;
 
 			CombatUiBhv.Instance.ClearActorInfoOverrideScaleValue();
 			CombatUiBhv.Instance.ApplyActorIndicatorYOffset(-m_actorIndicatorYOffset);
