@@ -136,6 +136,10 @@ namespace Assets.Code.Combat.Presentation
 
             public void ClearOverrides()
             {
+                foreach ( var sortingOverride in m_SortingOverrides )
+                {
+                    sortingOverride.Clear();
+                }
                 m_SortingOverrides.Clear();
                 m_Dirty = true;
             }
@@ -146,8 +150,8 @@ namespace Assets.Code.Combat.Presentation
 
                 if ( overrideIndex != -1 )
                 {
-                    // Removes the material override before dropping the entry; ClearOverrides
-                    // drops entries without doing this.
+                    // Removes the material override before dropping the entry, as ClearOverrides
+                    // also does for each entry.
                     m_SortingOverrides[overrideIndex].Clear();
                     m_SortingOverrides.RemoveAt( overrideIndex );
                 }
