@@ -49,6 +49,7 @@ namespace Assets.Code.Combat.Presentation
             if (evt.Actor == m_combatActor)
             {
                 m_Subscribed = !evt.IsAdd;
+                enabled = !evt.IsAdd;
             }
         }
 
