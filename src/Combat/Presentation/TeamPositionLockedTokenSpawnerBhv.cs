@@ -45,13 +45,14 @@ namespace Assets.Code.Combat.Presentation
     }
 
     /// <summary>
-    /// Effects spawned by a full refresh start muted; they are unmuted once the intro state is
-    /// left.
+    /// Effects spawned by a full refresh during intro start muted; they are unmuted once the intro
+    /// state is left.
     /// </summary>
     private void HandleCombatPresentationStateChanged(EventCombatPresentationStateChanged evt)
     {
       if (evt.m_FromState == CombatPresentationState.INTRO)
       {
+        m_hasLeftIntro = true;
         foreach (HashSet<string> tokenIds in m_tokenIdsByTeamPosition)
         {
           foreach (string tokenId in tokenIds)
@@ -195,8 +196,8 @@ namespace Assets.Code.Combat.Presentation
             IEnumerable<TokenInstance> tokenInstances = actor.TokenContainer.GetInstances(tokenInstance => tokenInstance.IsLockedTeamPosition);
             foreach (TokenInstance tokenInstance in tokenInstances)
             {
-              // Spawned muted; they are unmuted when the combat presentation leaves intro.
-              SpawnTokenAtTeamPosition(actor.TeamPosition, tokenInstance.Definition.Id, true);
+              // Spawned muted during intro; they are unmuted when the combat presentation leaves intro.
+              SpawnTokenAtTeamPosition(actor.TeamPosition, tokenInstance.Definition.Id, !m_hasLeftIntro);
               m_CurrentTokenIds.Add(tokenInstance.Definition.Id);
             }
           }
@@ -412,6 +413,7 @@ namespace Assets.Code.Combat.Presentation
       {
         RemoveListeners();
         DespawnAll();
+        m_hasLeftIntro = false;
       }
     }
 
@@ -425,6 +427,7 @@ namespace Assets.Code.Combat.Presentation
 
     private HashSet<string>[] m_tokenIdsByTeamPosition;
     private bool m_tokensNeedRefresh;
+    private bool m_hasLeftIntro;
     private HashSet<string> m_CurrentTokenIds = new HashSet<string>();
   }
 }
