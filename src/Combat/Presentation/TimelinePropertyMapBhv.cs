@@ -146,7 +146,7 @@ namespace Assets.Code.Combat.Presentation
 					GameObject trackBinding;
 					if (TryGetBindingFromTimelineName(binding.streamName, out trackBinding))
 					{
-						if (binding.outputTargetType.IsAssignableFrom(typeof(Component)))
+						if (typeof(Component).IsAssignableFrom(binding.outputTargetType))
 						{
 							Component component = trackBinding.GetComponent(binding.outputTargetType);
 							director.SetGenericBinding(binding.sourceObject, component);
