@@ -108,7 +108,7 @@ namespace Assets.Code.Combat.Presentation
 			m_SuffixBuilder.Append(track.name);
 			m_SuffixBuilder.Remove(0, operatorIdx+1); // +1 to remove the +
 
-			if (Application.isPlaying)
+			if (Application.isPlaying && !m_PreviouslyMutedTrackAssets.Contains(track) && !m_PreviouslyUnmutedTrackAssets.Contains(track))
 			{
 				if (track.muted)
 				{
