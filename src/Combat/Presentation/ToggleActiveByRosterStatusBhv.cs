@@ -232,10 +232,12 @@ namespace Assets.Code.Combat.Presentation
 			{
 				if (evt.IsAdd)
 				{
+					m_HiddenByZoomIn = true;
 					SetActive(false);
 				}
 				else
 				{
+					m_HiddenByZoomIn = false;
 					RefreshByCurrentStatus();
 				}
 			}
