@@ -37,7 +37,7 @@ namespace Assets.Code.CommonLogic
             // A load that is still in progress is not released, but its handle is cleared anyway.
             if (m_LoadingAsycOp.IsValid() && m_LoadingAsycOp.IsDone)
             {
-                m_PrefabReference.ReleaseInstance(m_LoadingAsycOp.Result);
+                m_PrefabReference.ReleaseAsset();
             }
 
             m_LoadingAsycOp = default(AsyncOperationHandle<GameObject>);
