@@ -24,7 +24,7 @@ namespace Assets.Code.CommonLogic
             foreach (ParameterData data in m_Parameters)
             {
                 // Unnamed parameters are left out of the lookup; a duplicate name makes Add throw.
-                if (!string.IsNullOrEmpty(data.Parameter.Name))
+                if (data.Parameter != null && !string.IsNullOrEmpty(data.Parameter.Name))
                 {
                     m_ParameterMap.Add(data.Parameter.Name, data.Parameter);
                 }
@@ -65,7 +65,7 @@ namespace Assets.Code.CommonLogic
             m_CachedNames = new string[m_Parameters.Count];
             for (int i = m_Parameters.Count - 1; i > -1; --i)
             {
-                m_CachedNames[i] = m_Parameters[i].Parameter.Name;
+                m_CachedNames[i] = m_Parameters[i].Parameter?.Name;
             }
             GenerateMap();
         }
