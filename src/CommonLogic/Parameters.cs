@@ -114,9 +114,9 @@ namespace Assets.Code.CommonLogic
         /// </summary>
         virtual public int Evaluate(IDynamicParameter value, IParameterSource parameterSource)
         {
-            // This checks whether T is assignable from the interface type, not whether T
-            // implements it, so for most T it is false and the method returns 0.
-            if (typeof(T).IsAssignableFrom(typeof(IComparable<T>)))
+            // Only a T that implements IComparable<T> is ordered; for any other T the method
+            // returns 0.
+            if (typeof(IComparable<T>).IsAssignableFrom(typeof(T)))
             {
                 var parameter = value as BaseParameter<T>;
 
