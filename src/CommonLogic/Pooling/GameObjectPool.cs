@@ -107,7 +107,8 @@ namespace Assets.Code.CommonLogic.Pooling
         /// <returns>Target component</returns>
         public C Spawn<C>(Transform parent) where C : Component
         {
-            return Spawn(parent).GetComponent<C>();
+            GameObject instance = Spawn(parent);
+            return instance != null ? instance.GetComponent<C>() : null;
         }
 
         public C Spawn<C>() where C : Component
