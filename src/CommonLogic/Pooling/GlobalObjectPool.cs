@@ -117,7 +117,7 @@ namespace Assets.Code.CommonLogic.Pooling
         {
             GameObjectPool pool = CreateOrGetPool(prefab);
             T instance = pool.Spawn<T>();
-            CheckForSceneSpawn(instance.gameObject);
+            CheckForSceneSpawn(instance != null ? instance.gameObject : null);
 
             return instance;
         }
@@ -126,7 +126,7 @@ namespace Assets.Code.CommonLogic.Pooling
         {
             GameObjectPool pool = CreateOrGetPool(prefab);
             T instance = pool.Spawn<T>(parent);
-            CheckForSceneSpawn(instance.gameObject);
+            CheckForSceneSpawn(instance != null ? instance.gameObject : null);
 
             return instance;
         }
