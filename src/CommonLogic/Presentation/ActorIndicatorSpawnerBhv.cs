@@ -314,7 +314,7 @@ namespace Assets.Code.CommonLogic.Presentation
 				
 				QuerySelectedSkillTargets querySelectedSkillTargets = QuerySelectedSkillTargets.Trigger(evt.m_ActorGuid, evt.m_SkillId);
 				// Pass skills and unknown skill ids skip valid-target markers.
-				// m_ValidTargetActorGuids is still read further down without a null check.
+				// A null m_ValidTargetActorGuids is treated as having no targets further down.
 				if (querySelectedSkillTargets.m_ValidTargetActorGuids != null && 
 					m_LastSelectedSkill != null && !m_LastSelectedSkill.IsPassSkill)
 				{
@@ -355,7 +355,7 @@ namespace Assets.Code.CommonLogic.Presentation
 
 				// The performer's own marker is only added when the performer isn't one of the
 				// valid targets, so a self-targeting skill keeps the target indicator type.
-				if (!querySelectedSkillTargets.m_ValidTargetActorGuids.Contains(evt.m_ActorGuid))
+				if (querySelectedSkillTargets.m_ValidTargetActorGuids == null || !querySelectedSkillTargets.m_ValidTargetActorGuids.Contains(evt.m_ActorGuid))
 				{
 					// First case, indicator has changed on the selected actor, spawn indicator with prebeat
 					if (m_LastPerformer != evt.m_ActorGuid)
@@ -390,7 +390,7 @@ namespace Assets.Code.CommonLogic.Presentation
 					}
 				}
 
-				if (m_hoveredActor != null)
+				if (m_hoveredActor != null && m_LastSelectedSkill != null)
 				{
 					OnActorHover();
 				}
