@@ -211,6 +211,13 @@ namespace Assets.Code.CommonLogic.Presentation
             // SetActor.
             HideAllIndicators();
 
+            if (indicatorType == IndicatorType.None)
+            {
+                CurrentIndicatorType = indicatorType;
+                m_otherIndicatorBhv = null;
+                return;
+            }
+
             ActorInstance actorInstance = Library<uint, ActorInstance>.Instance.GetLibraryElement(CurrentActorGuid);
             GameObject[] indicators = GetIndicatorArray(indicatorType);
             GameObject indicator = GetIndicator(indicators, actorInstance.Size);
