@@ -95,7 +95,7 @@ namespace Assets.Code.Condition
             }
 
             public Input(ActorInstance actorInstance, SourceType sourceType, string sourceId)
-                : this(null, null, sourceType, sourceId)
+                : this(actorInstance, null, sourceType, sourceId)
             {
 
             }
@@ -1039,12 +1039,19 @@ namespace Assets.Code.Condition
                             switch (conditionDefinition.SourceConditionActorType)
                             {
                                 case ConditionActorType.PERFORMER:
-                                    sourceActorActorGuids.Add(input.m_PerformerActor.ActorGuid);
+                                    if (input.m_PerformerActor != null)
+                                    {
+                                        sourceActorActorGuids.Add(input.m_PerformerActor.ActorGuid);
+                                    }
                                     break;
                                 case ConditionActorType.TARGET:
                                     // A source of TARGET falls back to the performer when the
                                     // input has no target.
-                                    sourceActorActorGuids.Add((input.m_TargetActor ?? input.m_PerformerActor).ActorGuid);
+                                    var sourceActor = input.m_TargetActor ?? input.m_PerformerActor;
+                                    if (sourceActor != null)
+                                    {
+                                        sourceActorActorGuids.Add(sourceActor.ActorGuid);
+                                    }
                                     break;
                                 default:
                                     Debug.LogErrorFormat("Condition: Unhandled SourceConditionActorType {0}", conditionDefinition.SourceConditionActorType.ToString());
