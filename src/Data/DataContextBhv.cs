@@ -84,7 +84,7 @@ namespace Assets.Code.Data
             if (!IsInitialized || !Application.IsPlaying(gameObject))
                 return;
 
-            foreach (var value in m_ContextMap.Values)
+            foreach (var value in new List<DataContextValue>(m_ContextMap.Values))
             {
                 if (value.IsDirty || m_ForceDirty)
                     NotifyChange(value);
@@ -99,11 +99,15 @@ namespace Assets.Code.Data
         private void OnEnable()
         {
             s_DataContextInstancesIds.Add(gameObject.GetInstanceID());
+            if (IsInitialized)
+                UpdateParentContext();
         }
 
         private void OnDisable()
         {
             s_DataContextInstancesIds.Remove(gameObject.GetInstanceID());
+            if (m_ParentContext != null)
+                m_ParentContext.OnAnyDataContextValueChanged -= Handle_ParentOnAnyDataContextValueChange;
         }
 
         public static bool HasDataContextInstance(int gameObjectInstanceId)
@@ -123,6 +127,7 @@ namespace Assets.Code.Data
         private DataContextValue AddNewValue(string key)
         {
             var newValue = new DataContextValue(key);
+            m_Values.RemoveAll(v => v.Key == key);
             m_Values.Add(newValue);
             m_ContextMap.Add(newValue.Key, newValue);
             return newValue;
@@ -138,8 +143,9 @@ namespace Assets.Code.Data
 
             // The parent is searched without creating, so a missing key is added here rather than
             // at the root.
-            if (!m_ContextMap.TryGetValue(key, out foundValue) && CanSearchParent)
-                m_ParentContext.GetValueInternal(key, false, out foundValue);
+            if ((!m_ContextMap.TryGetValue(key, out foundValue) || foundValue.CurrentDataType == DataContextValue.DataType.Unset)
+                && CanSearchParent && m_ParentContext.GetValueInternal(key, false, out DataContextValue parentValue))
+                foundValue = parentValue;
 
             if (foundValue == null && createIfNotFound)
                 foundValue = AddNewValue(key);
@@ -187,6 +193,7 @@ namespace Assets.Code.Data
             if (m_ParentContext != null)
                 m_ParentContext.OnAnyDataContextValueChanged -= Handle_ParentOnAnyDataContextValueChange;
 
+            m_ParentContext = null;
             if (transform.parent != null)
             {
                 // The search starts at the parent transform so this context never finds itself.
@@ -394,7 +401,8 @@ namespace Assets.Code.Data
                     return;
             }
 
-            // Only relayed when someone here listens on that key.
+            // Key listeners here are notified only when someone here listens on that key; child
+            // contexts always get the relay.
             if (m_Subscribers.ContainsKey(value.Key))
             {
                 if (m_ContextMap != null && m_ContextMap.TryGetValue(value.Key, out DataContextValue myCurrentValue))
@@ -405,6 +413,10 @@ namespace Assets.Code.Data
                 }
 
                 NotifyChange(value);
+            }
+            else
+            {
+                OnAnyDataContextValueChanged?.Invoke(this, value);
             }
         }
     }

@@ -89,5 +89,41 @@ namespace Game.Tests.Presentation
             Assert.False(m_stack.ContainsPrefab(m_screenPrefab));
             Assert.False(m_stack.GetLayerActive(ScreenStackBhv.Layer.Items));
         }
+
+        // Screens nest data contexts; the middle one here has no listener of its own on the key.
+        [Fact]
+        public void AValueSetOnAScreensDataContextReachesAListenerTwoContextsDown()
+        {
+            var root = new GameObject("Root");
+            var child = new GameObject("Child");
+            var grandchild = new GameObject("Grandchild");
+            child.transform.SetParent(root.transform);
+            grandchild.transform.SetParent(child.transform);
+            Assets.Code.Data.DataContextBhv Context(GameObject go)
+            {
+                var context = go.AddComponent<Assets.Code.Data.DataContextBhv>();
+                Set(context, "m_Values", new System.Collections.Generic.List<Assets.Code.Data.DataContextValue>());
+                return context;
+            }
+            Assets.Code.Data.DataContextBhv rootContext = Context(root), childContext = Context(child), grandchildContext = Context(grandchild);
+            try
+            {
+                childContext.GetStringValue("subtitle");
+                grandchildContext.GetStringValue("title");
+                Player.RunFrame(0.02f);
+                var heard = new System.Collections.Generic.List<string>();
+                grandchildContext.AddListener("title", (context, value) => heard.Add(value.StringValue));
+
+                rootContext.SetStringValue("title", "Inn");
+                Player.RunFrame(0.02f);
+
+                Assert.Equal(new[] { "Inn" }, heard);
+                Assert.Equal("Inn", grandchildContext.GetStringValue("title"));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
     }
 }
