@@ -276,8 +276,9 @@ public class DynamicResolution : MonoBehaviour
 
         ResetScale();
 
-        // s_PlatformSupported starts false and nothing shown sets it true, so this disables the
-        // component after resetting the scale.
+        // s_PlatformSupported is set from the CPU and GPU timer frequencies, and the component
+        // disables itself after resetting the scale when either is unavailable.
+        s_PlatformSupported = FrameTimingManager.GetCpuTimerFrequency() != 0 && FrameTimingManager.GetGpuTimerFrequency() != 0;
         if (!s_PlatformSupported)
             enabled = false;
     }
