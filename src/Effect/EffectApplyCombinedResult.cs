@@ -181,10 +181,11 @@ namespace Assets.Code.Effect
 			// Consuming the token happens as a side effect of this check, and only when the stress
 			// damage is positive. One token cancels this effect's stress damage but not its stress
 			// heal.
-			if (EffectCalculation.GetStressDamage(performerActor, targetActor, effect) > 0f &&
+			float stressDamage = EffectCalculation.GetStressDamage(performerActor, targetActor, effect);
+			if (stressDamage > 0f &&
 					targetActor.TokenContainer.AttemptConsumeToken(TokenType.BLOCK_STRESS_DAMAGE) == null)
 			{
-				stressChange += effect.StressDamage;
+				stressChange += stressDamage;
 			}
 
 			// Stress heal is subtracted, so stress damage and stress heal net out within a single

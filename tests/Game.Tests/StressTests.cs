@@ -163,6 +163,21 @@ namespace Game.Tests.Stress
             Assert.False(Stress.GetIsAnyActorOverstressed());
         }
 
+        [Fact]
+        public void EffectRaisingStressUpToAValueAddsWhatIsMissing()
+        {
+            var effect = new EffectDefinition("unnerve", "m_StressDamageUpTo,15\n");
+            effect.Init();
+            Library<string, EffectDefinition>.Instance.AddLibraryElement(effect);
+            effect.PostInit();
+            uint hero = m_Scope.AddActor("hero", string.Format(HeroStats, 1));
+            Actor(hero).ApplyStressDamage(5, SourceType.DEBUG);
+
+            EffectApply.Apply(new AppliedEffects.Input<EffectDefinition>(new List<EffectDefinition> { effect }, Actor(hero)), SourceType.DEBUG);
+
+            Assert.Equal(15f, Actor(hero).GetStress());
+        }
+
         [Theory]
         [InlineData("m_Type,crit\nm_Chance,0.5\nm_Stress,-5\n", true)]  // relief is a negative stress
         [InlineData("m_Type,crit\nm_Chance,0\nm_Stress,5\n", false)]
