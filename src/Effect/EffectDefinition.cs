@@ -597,6 +597,7 @@ namespace Assets.Code.Effect
 				}
 				else if(skillAttributeType == SkillAttributeType.BUFF_REMOVE)
 				{
+					skillAttributeSet |= m_BuffRemoveAmount > 0 || m_BuffRemoveAmountRange > 0;
 					skillAttributeSet |= m_BuffRemoveAllTags.Count > 0;
 				}
 				else if(skillAttributeType == SkillAttributeType.QUIRK_ADD)
