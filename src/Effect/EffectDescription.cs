@@ -463,7 +463,7 @@ namespace Assets.Code.Effect
 			}
 			if (def.m_ClearSkillCooldowns)
 			{
-				name("effect_clear_skill_cooldowns");
+				AddToReturn(name("effect_clear_skill_cooldowns"));
 			}
 			// With a range, a negative move reads as forward from -(move+range) to -move. For
 			// example, move -3 with range 1 gives 2..3. A move of 0 with a range adds nothing.
@@ -634,7 +634,7 @@ namespace Assets.Code.Effect
 						if (def.m_TokenStealAmount >= 99)
 						{
 							// The key is reassigned here and persists for later tags in this loop,
-							// so a pluralized or "all" key carries over to them.
+							// so an "all" key carries over to them.
 							tokenStealKey = "effect_tooltip_token_steal_all_tag";
 							AddToReturn(nameAndString(tokenStealKey, Singleton<Localization>.Instance.GetString(tokenTagKey)));
 						}
@@ -643,7 +643,7 @@ namespace Assets.Code.Effect
 							GetIntBaseAndDeltaToRange(def.m_TokenStealAmount, def.m_TokenStealAmountRange, out var minValue, out var maxValue);
 							// The plural form follows the top of the range, for example 1..3 uses
 							// the plural.
-							tokenStealKey = LocalizationUtil.GetPluralizationKey(tokenStealKey, maxValue);
+							tokenStealKey = LocalizationUtil.GetPluralizationKey("effect_tooltip_token_steal_tag", maxValue);
 							AddToReturn(nameAndIntRangeAndString(tokenStealKey, minValue, maxValue, Singleton<Localization>.Instance.GetString(tokenTagKey)), tokenStealNewline);
 						}
 					}
@@ -674,7 +674,7 @@ namespace Assets.Code.Effect
 						else
 						{
 							GetIntBaseAndDeltaToRange(def.m_TokenCopyAmount, def.m_TokenCopyAmountRange, out var minValue, out var maxValue);
-							tokenCopyKey = LocalizationUtil.GetPluralizationKey(tokenCopyKey, maxValue);
+							tokenCopyKey = LocalizationUtil.GetPluralizationKey("effect_tooltip_token_copy_tag", maxValue);
 							AddToReturn(nameAndIntRangeAndString(tokenCopyKey, minValue, maxValue, Singleton<Localization>.Instance.GetString(tokenTagKey)), tokenCopyNewline);
 						}
 					}
@@ -808,6 +808,8 @@ namespace Assets.Code.Effect
 			string bundledDescription = string.Empty;
 			List<ConditionDefinition> extraConditions = null;
 			List<SourceDefinition<EffectDefinition>> bundledEffects = null;
+			List<SourceDefinition<EffectDefinition>> resistStatEffects = new List<SourceDefinition<EffectDefinition>>();
+			List<SourceDefinition<EffectDefinition>> resistConditionEffects = new List<SourceDefinition<EffectDefinition>>();
 			foreach (SourceDefinition<EffectDefinition> effect in effects)
 			{
 				if (!effect.Definition.m_IsVisible)
@@ -866,6 +868,7 @@ namespace Assets.Code.Effect
 									bundledEffects = new List<SourceDefinition<EffectDefinition>>();
 								}
 								ListUtils.AddIfDoesntContain(bundledEffects, effect);
+								ListUtils.AddIfDoesntContain(resistStatEffects, effect);
 								resistSubTypes.Add(statSubStatKey);
 							}
 						}
@@ -928,6 +931,7 @@ namespace Assets.Code.Effect
 					// above. Those checks use AddIfDoesntContain, but this Add does not, so the
 					// same effect can appear twice.
 					bundledEffects.Add(effect);
+					resistConditionEffects.Add(effect);
 				}
 			}
 			// Folds the positive-affinity effects into one line only when more than one was seen,
@@ -953,7 +957,7 @@ namespace Assets.Code.Effect
 			// single resisted sub-stat is left for the caller to describe on its own.
 			if (resistSubTypes != null && resistSubTypes.Count > 1 && resistValue != 0f)
 			{
-				foreach (SourceDefinition<EffectDefinition> bundledEffect in bundledEffects)
+				foreach (SourceDefinition<EffectDefinition> bundledEffect in resistStatEffects)
 				{
 					effects.Remove(bundledEffect);
 				}
@@ -986,7 +990,7 @@ namespace Assets.Code.Effect
 			// listing the resist tags separated by " / " ahead of a shared description.
 			if (resistConditionStrings != null && resistConditionStrings.Count >= 1)
 			{
-				foreach (SourceDefinition<EffectDefinition> bundledEffect in bundledEffects)
+				foreach (SourceDefinition<EffectDefinition> bundledEffect in resistConditionEffects)
 				{
 					effects.Remove(bundledEffect);
 				}
@@ -1000,9 +1004,9 @@ namespace Assets.Code.Effect
 						resistTags += " / ";
 					}
 				}
-				// All bundled effects share one description, so the first one stands for the
-				// group.
-				string effectDescription = GetDescription(bundledEffects[0].Definition, isFriendlyTarget: true, addLineOnActorDataEffect: false);
+				// All bundled resist-condition effects share one description, so the kept one
+				// stands for the group.
+				string effectDescription = bundledDescription;
 				if (extraConditions != null)
 				{
 					foreach (ConditionDefinition condition in extraConditions)
