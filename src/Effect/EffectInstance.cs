@@ -137,7 +137,7 @@ namespace Assets.Code.Effect
                 m_QuirksToAdd.AddRange(EffectDefinition.Quirks);
             }
 
-            if (QuirkAddAmount > 0)
+            if (QuirkAddAmount > 0 && applyTargetActor.QuirkContainer != null)
             {
                 Bag<QuirkDefinition> bag = applyTargetActor.QuirkContainer.GetQuirksBag(EffectDefinition.m_QuirkAddRarity, EffectDefinition.m_QuirkAddTag);
 
