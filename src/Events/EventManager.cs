@@ -166,7 +166,12 @@ namespace Assets.Code.Events {
                     }
 
                     ProfilerUtils.BeginSample( "TriggerEvent", tuple.Item1 );
-                    ( ( Action<T> ) tuple.Item1 ).Invoke( evt );
+                    if ( tuple.Item1 is Action<T> action ) {
+                        action.Invoke( evt );
+                    }
+                    else {
+                        tuple.Item1.DynamicInvoke( evt );
+                    }
                     ProfilerUtils.EndSample();
 
                     if ( m_oneShots.Contains( tuple.Item1 ) ) {
