@@ -71,8 +71,8 @@ namespace Assets.Code.Game.Camera {
             ceilingAdjustedPosition.y = m_CameraRoadPos.y + m_AdjustedHeight;
 
             // Normalised progress in 0 to 1; for example, half of a 1 second smooth time gives an
-            // input of 0.5 to the ease curve. A zero m_SmoothTime would divide by zero here.
-            float t = EaseUtils.EaseSmooth3StartEnd( m_TimeToCorrectedPosition / m_SmoothTime );
+            // input of 0.5 to the ease curve. A zero m_SmoothTime snaps straight to the target.
+            float t = m_SmoothTime > 0f ? EaseUtils.EaseSmooth3StartEnd( m_TimeToCorrectedPosition / m_SmoothTime ) : ( isBlending ? 1f : 0f );
             Vector3 blendedPos = Vector3.Lerp( state.RawPosition, ceilingAdjustedPosition, t );
 
             // PositionCorrection is assigned, not added, so the final position equals the blended
