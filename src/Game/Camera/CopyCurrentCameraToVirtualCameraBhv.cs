@@ -48,7 +48,7 @@ namespace Assets.Code.Game.Camera {
 
             // Makes the final position equal the copied one, whatever the body produced.
             state.PositionCorrection = m_CopiedCameraState.Value.FinalPosition - state.RawPosition;
-            state.OrientationCorrection = m_CopiedCameraState.Value.FinalOrientation;
+            state.OrientationCorrection = Quaternion.Inverse( state.RawOrientation ) * m_CopiedCameraState.Value.FinalOrientation;
             state.Lens = m_CopiedCameraState.Value.Lens;
 
             // Written here but never read in this class.
