@@ -69,7 +69,7 @@ namespace Assets.Code.Game.Camera {
             }
 
             state.PositionCorrection = m_SavedState.Value.FinalPosition - state.RawPosition;
-            state.OrientationCorrection = m_SavedState.Value.FinalOrientation;
+            state.OrientationCorrection = Quaternion.Inverse( state.RawOrientation ) * m_SavedState.Value.FinalOrientation;
             state.Lens = m_SavedState.Value.Lens;
 
             m_LastFrameUpdated = Time.frameCount;
