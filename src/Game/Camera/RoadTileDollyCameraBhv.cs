@@ -52,7 +52,7 @@ namespace Assets.Code.Game.Camera {
 
         private void Evaluate() {
             // Does nothing until a path exists and the road tile is placed and attached.
-            if ( m_CinemachineTrackedDolly == null || m_MyTileRoadBhv == null || !m_MyTileRoadBhv.IsAttached() ) {
+            if ( m_CinemachineTrackedDolly == null || m_CinemachineTrackedDolly.m_Path == null || m_MyTileRoadBhv == null || !m_MyTileRoadBhv.IsAttached() ) {
                 return;
             }
 
