@@ -18,6 +18,7 @@ namespace Assets.Code.Game
         /// vehicle is acquired.
         /// </summary>
         [SerializeField] private bool m_scaleAccelAndDistToCarriage = true;
+        private float? m_unscaledAccel;
         private IVehicleControl m_vehicleControl;
         private Animation.CameraFollowTarget m_CamFollowTarget;
         private Vector3 m_targetPos;
@@ -33,7 +34,9 @@ namespace Assets.Code.Game
                 {
                     if (m_scaleAccelAndDistToCarriage)
                     {
-                        m_accel *= stageCoachGO.transform.localScale.x;
+                        if (m_unscaledAccel == null)
+                            m_unscaledAccel = m_accel;
+                        m_accel = m_unscaledAccel.Value * stageCoachGO.transform.localScale.x;
                         m_desiredDist.SetScale(stageCoachGO.transform.localScale.x);
                     }
                     // Both components are expected under the stage coach, since the update path
@@ -81,7 +84,8 @@ namespace Assets.Code.Game
                 // Inside braking distance the camera slows by an eased amount. Between 1 and 1.5
                 // times that distance the speed is left unchanged, so it does not flip between
                 // speeding up and slowing down.
-                m_spd -= m_accel * EaseUtils.EaseSmooth2StartEnd(dist / breakDist) * Time.deltaTime;
+                if (breakDist > 0f)
+                    m_spd -= m_accel * EaseUtils.EaseSmooth2StartEnd(dist / breakDist) * Time.deltaTime;
             }
             else if (dist >= (breakDist * 1.5f))
             {
