@@ -30,6 +30,7 @@ namespace Assets.Code.Game
         /// </summary>
         private readonly Dictionary<UnityEngine.Camera, Dictionary<Type, List<VolumeComponent>>> m_Changes = new Dictionary<UnityEngine.Camera, Dictionary<Type, List<VolumeComponent>>>();
         private          Volume[]                                                    m_Volumes;
+        private readonly Dictionary<VolumeComponent, bool>                           m_OriginalActive = new Dictionary<VolumeComponent, bool>();
 
         private void Awake()
         {
@@ -78,9 +79,8 @@ namespace Assets.Code.Game
             UniversalAdditionalCameraData cameraData = postProcessingCamera.GetComponent<UniversalAdditionalCameraData>();
             foreach (Volume volume in m_Volumes)
             {
-                // Tests the camera's own layer against its own volume mask, not the volume's
-                // layer, so the result is the same for every volume in the loop.
-                if ((int)cameraData.volumeLayerMask == ((int)cameraData.volumeLayerMask | (1 << postProcessingCamera.gameObject.layer))) // is layer in volume mask
+                // Tests the volume's layer against the camera's volume mask.
+                if (((int)cameraData.volumeLayerMask & (1 << volume.gameObject.layer)) != 0) // is layer in volume mask
                 {
                     VolumeProfile sharedProfile = volume.sharedProfile;
                     // Checking sharedProfile first keeps volume.profile from creating an instance
@@ -105,6 +105,10 @@ namespace Assets.Code.Game
                                 // Reading profile rather than sharedProfile gives a per-volume
                                 // instance, so flipping active does not change the shared asset.
                                 volume.profile.TryGet(type, out VolumeComponent volumeComponent);
+                                if (!m_OriginalActive.ContainsKey(volumeComponent))
+                                {
+                                    m_OriginalActive.Add(volumeComponent, volumeComponent.active);
+                                }
                                 m_Changes[postProcessingCamera][type].Add(volumeComponent);
                             }
                         }
@@ -153,7 +157,7 @@ namespace Assets.Code.Game
 
 
         /// <summary>
-        /// Flips each stored flag and then empties the lists, so later SetEffects calls find
+        /// Restores each stored flag to its state when collected and then empties the lists, so later SetEffects calls find
         /// nothing until Initialize runs again. The camera keys and type keys stay in the
         /// dictionaries.
         /// </summary>
@@ -163,7 +167,11 @@ namespace Assets.Code.Game
             {
                 foreach (VolumeComponent volumeComponent in volumeComponents)
                 {
-                    volumeComponent.active = !volumeComponent.active;
+                    if (m_OriginalActive.TryGetValue(volumeComponent, out bool originalActive))
+                    {
+                        volumeComponent.active = originalActive;
+                        m_OriginalActive.Remove(volumeComponent);
+                    }
                 }
                 volumeComponents.Clear();
             }
