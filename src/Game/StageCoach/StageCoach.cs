@@ -163,12 +163,12 @@ namespace Assets.Code.Game.StageCoach
             m_dataContainer.AddChild(m_flameSlots.GetDataContainerRef());
         }
         /// <summary>
-        /// Checks general, trophy and pet inventories in that order and stops at the first one that
-        /// has a match.
+        /// Checks general, trophy, pet and flame inventories in that order and stops at the first one
+        /// that has a match.
         /// </summary>
         public bool HasItemThatFitsCondition(Func<IReadOnlyItemInstance, bool> condition)
         {
-            return m_generalSlots.HasItemThatFitsCondition(condition) || m_trophySlots.HasItemThatFitsCondition(condition) || m_petSlots.HasItemThatFitsCondition(condition);
+            return m_generalSlots.HasItemThatFitsCondition(condition) || m_trophySlots.HasItemThatFitsCondition(condition) || m_petSlots.HasItemThatFitsCondition(condition) || m_flameSlots.HasItemThatFitsCondition(condition);
         }
         /// <summary>
         /// Returns a new list each call, with matches concatenated in the order general, trophy,
