@@ -429,9 +429,14 @@ namespace Assets.Code.Game.StageCoach
                         Debug.LogError("StageCoach: Trying to drive to target that is behind coach so forcing stop");
                         // in the rare case when the direction is in the
                         // opposite direction then just stop.
-                        m_drivingMode = DrivingMode.FORCE_STOP;
+                        m_turnMult = 0;
+                        ForceStop(false);
                     }
                 }
+            }
+            else
+            {
+                m_turnMult = 0;
             }
 
             if (m_turnMult != 0)
