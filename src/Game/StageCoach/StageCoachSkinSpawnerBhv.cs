@@ -31,6 +31,7 @@ namespace Assets.Code.Game.StageCoach
         private Vector3 m_nextSpawnPos;
         private Quaternion m_nextSpawnRot;
         private bool m_updateStageCoachSkin;
+        private int m_skinRequestId;
 
         void Awake()
         {
@@ -150,6 +151,7 @@ namespace Assets.Code.Game.StageCoach
             if (currentStageCoachSkin != null)
             {
                 // Picking the same skin again does nothing and keeps the existing instance.
+                int requestId = ++m_skinRequestId;
                 if (m_currentStageCoachSkin != currentStageCoachSkin)
                 {
                     AssetReferenceGameObject assetRef = currentStageCoachSkin.GetPrefab(m_prefabType);
@@ -162,7 +164,7 @@ namespace Assets.Code.Game.StageCoach
                         }
                     });
 
-                    if (currentStageCoachSkinPrefab != null)
+                    if (requestId == m_skinRequestId && currentStageCoachSkinPrefab != null)
                     {
                         // A preset spawn position is used only for the first spawn. A zero vector
                         // means none was set, and the preset is consumed.
