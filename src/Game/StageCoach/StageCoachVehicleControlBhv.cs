@@ -388,8 +388,8 @@ namespace Assets.Code.Game.StageCoach
                 Vector2 currHeading = currTransform.forward.ToXZ();
 
                 DrivingRoadContext roadContext = GetDrivingRoadContext(currPos);
-                // With no road point there is nothing to clamp to; when the reset is refused the
-                // tick goes on with the fallback context.
+                // With no road point there is nothing to clamp to; the tick ends whether or not
+                // the reset is accepted.
                 if (!roadContext.HasClosestRoad())
                 {
                     if (SingletonMonoBehaviour<MapMgrBhv>.Instance.TryResetStagecoach())
@@ -397,6 +397,7 @@ namespace Assets.Code.Game.StageCoach
                         Debug.LogError("Could not find a road at position " + currPos + " either Tiles are missing roads, floor colliders or we reloaded in the middle of nowhere");
                         return;
                     }
+                    return;
                 }
 
                 // Non-short-circuit & so both horses update every tick even if the left one fails
@@ -1155,7 +1156,7 @@ namespace Assets.Code.Game.StageCoach
                 }
                 else if(priority > m_speedAdjustmentRequests[i].Priority)
                 {
-                    newPriorityIndex = i;
+                    newPriorityIndex = i + 1;
                     break;
                 }
             }
