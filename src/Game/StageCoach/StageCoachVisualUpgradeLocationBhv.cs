@@ -97,13 +97,29 @@ namespace Assets.Code.Game.StageCoach
 			{
 				return;
 			}
-			// Any quantity change counts, so a matching item whose count drops still becomes the
-			// next visual.
+			// A matching item still held by the wagon becomes the next visual; one no longer held
+			// queues a full refresh instead.
 			ResourceStageCoachVisualUpgrade newStageCoachVisualUpgrade = Singleton<ResourceDatabaseStageCoachVisualUpgrade>.Instance.GetResource(evnt.m_itemDef.m_id, false, this);
 
 			if(newStageCoachVisualUpgrade != null && newStageCoachVisualUpgrade.m_Location == m_location)
 			{
-				m_nextStageCoachVisualUpgrade = newStageCoachVisualUpgrade;
+				bool stillHeld = false;
+				foreach(IReadOnlyItemInstance iReadOnlyItemInstance in SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetStageCoachItems())
+				{
+					if(object.Equals(iReadOnlyItemInstance.GetItemDefinition().m_id, evnt.m_itemDef.m_id))
+					{
+						stillHeld = true;
+						break;
+					}
+				}
+				if(stillHeld)
+				{
+					m_nextStageCoachVisualUpgrade = newStageCoachVisualUpgrade;
+				}
+				else
+				{
+					m_refreshVisualUpgrades = true;
+				}
 			}
 		}
 
