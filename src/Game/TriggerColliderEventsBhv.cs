@@ -39,14 +39,15 @@ namespace Assets.Code.Game
             // The rigidbody is captured now, so a delayed callback still targets the body that
             // entered, not whatever the collider is attached to later.
             Rigidbody attachedRB = other.attachedRigidbody;
+            Transform enterTarget = attachedRB != null ? attachedRB.transform : other.transform;
             // Transform listeners are invoked before GameObject listeners, on the enter side as on
             // the exit side.
             Action enterCallback = () =>
             {
                 // TRANSFORMS
-                m_OnEnterTransform.Invoke(attachedRB.transform);
+                m_OnEnterTransform.Invoke(enterTarget);
                 // GAMEOBJECTS
-                m_OnEnterGameObject.Invoke(attachedRB.gameObject);
+                m_OnEnterGameObject.Invoke(enterTarget.gameObject);
             };
 
             if (m_DelayedExecutionOnEnter > 0)
@@ -64,12 +65,13 @@ namespace Assets.Code.Game
         public override void EndExecution(Collider other)
         {
             Rigidbody attachedRB = other.attachedRigidbody;
+            Transform exitTarget = attachedRB != null ? attachedRB.transform : other.transform;
             Action exitCallback = () =>
             {
                 // TRANSFORMS
-                m_OnExitTransform.Invoke(attachedRB.transform);
+                m_OnExitTransform.Invoke(exitTarget);
                 // GAMEOBJECTS
-                m_OnExitGameObject.Invoke(attachedRB.gameObject);
+                m_OnExitGameObject.Invoke(exitTarget.gameObject);
             };
 
             // Exit uses its own delay, so with unequal values an exit callback can fire before the
