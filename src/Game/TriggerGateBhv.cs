@@ -73,6 +73,7 @@ namespace Assets.Code.Game
 
             // Subscribed before Play so a timeline that stops at once still reaches the completion
             // handler.
+            m_timelineCompleted = false;
             m_PlayableDirector.stopped += OnTimelineComplete;
 
             m_PlayableDirector.Play();
