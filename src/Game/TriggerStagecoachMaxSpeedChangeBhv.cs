@@ -32,8 +32,11 @@ namespace Assets.Code.Game
         {
             base.Execute(other);
 
-            // A second entry starts another routine; the first routine's unregister then ends the
-            // adjustment early.
+            // A second entry stops the earlier routine and restarts the application period.
+            if (m_runningCoroutine is not null)
+            {
+                StopCoroutine(m_runningCoroutine);
+            }
             m_runningCoroutine = StartCoroutine(ApplyMaxSpeedRoutine());
         }
 
