@@ -41,12 +41,11 @@ namespace Assets.Code.Gfx
 
     void OnEnable()
     {
-      // The own ParticleSystem is added only once; if none is present, null is added and
-      // PlaySystems throws on it.
+      // The own ParticleSystem is added only once, and only if one is present.
       if ( !m_Initialized )
       {
         var val = GetComponent<ParticleSystem>();
-        if ( !m_ParticleSystems.Contains( val ) )
+        if ( val != null && !m_ParticleSystems.Contains( val ) )
         {
           m_ParticleSystems.Add( val );
         }
