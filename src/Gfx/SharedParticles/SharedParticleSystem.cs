@@ -44,6 +44,11 @@ namespace Assets.Code.Gfx.SharedParticles
             EventManager.AddListener<SharedParticleEvent>(Handle_SharedParticleEvent);
         }
 
+        private void OnDestroy()
+        {
+            EventManager.RemoveListener<SharedParticleEvent>(Handle_SharedParticleEvent);
+        }
+
         private void LateUpdate()
         {
             m_Lifetime += Time.deltaTime;
