@@ -197,8 +197,11 @@ namespace Assets.Code.Gfx
             if (m_SpawnedOnActorVfxMap == null) {
                 m_SpawnedOnActorVfxMap = new Dictionary<ActorBhv, GameObject>(8);
             }
-            // Add throws if the actor already has an entry. That can happen when two spawns for
-            // the same actor are loading at once.
+            // Two spawns for the same actor can be loading at once, so an entry added meanwhile is
+            // despawned here to keep one effect per actor.
+            if (m_SpawnedOnActorVfxMap.ContainsKey(actorBhv)) {
+                Despawn(actorBhv);
+            }
             m_SpawnedOnActorVfxMap.Add(actorBhv, spawnedInstance);
 
             var spawnVfxBhv = AddOrGetSpawnVfxBhv(spawnedInstance);
@@ -245,6 +248,11 @@ namespace Assets.Code.Gfx
                 yield break;
             }
 
+            // A slot filled by another spawn while this one was loading keeps its effect.
+            if (m_RankLockedSpawns != null && m_RankLockedSpawns.ContainsKey(GetTeamPositionHash(teamIndex, teamPosition))) {
+                yield break;
+            }
+
             var inlineElement = spawnTeamLayout.InlineLayout.GetElementByIndex(teamPosition);
             if (inlineElement == null) {
                 Debug.LogError($"Could not spawn vfx prefab {m_Prefab.AssetGUID} because Team Position {teamPosition} does not exist for Team {teamIndex}");
@@ -263,8 +271,7 @@ namespace Assets.Code.Gfx
                 m_RankLockedSpawns = new Dictionary<int, GameObject>();
             }
 
-            // Add throws if a second spawn for the same slot started while the first was still
-            // loading, because the empty check happened before the load.
+            // The slot was checked again after the load, so it is still empty here.
             m_RankLockedSpawns.Add(teamPositionHash, spawnedInstance);
 
             var spawnVfxBhv = AddOrGetSpawnVfxBhv(spawnedInstance);
