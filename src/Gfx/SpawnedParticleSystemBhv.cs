@@ -23,7 +23,7 @@ namespace Assets.Code.Gfx
 
       foreach ( ParticleSystem particleSystem in particleSystems )
       {
-        if ( particleSystem.main.duration > m_LongestDuration )
+        if ( !particleSystem.main.loop && particleSystem.main.duration > m_LongestDuration )
         {
           m_LongestDurationParticleSystem = particleSystem;
           m_LongestDuration               = particleSystem.main.duration;
