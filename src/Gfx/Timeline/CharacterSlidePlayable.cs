@@ -69,8 +69,8 @@ namespace Assets.Code.Gfx.Timeline
 			ResourceZoomInSkill resourcezoominskill = null;
 			Vector2 offset = Vector2.zero;
 
-			IReadOnlyList<CombatActorBhv> performers = m_CombatPresentationBhv.GetCurrentPerformers(m_SlideTrackRef.PerformerTargetIndex);
-			IReadOnlyList<CombatActorBhv> targets = m_CombatPresentationBhv.GetTargets(m_SlideTrackRef.PerformerTargetIndex);
+			IReadOnlyList<CombatActorBhv> performers = m_CombatPresentationBhv.GetCurrentPerformers(m_SlideTrackRef.PresentationIndex);
+			IReadOnlyList<CombatActorBhv> targets = m_CombatPresentationBhv.GetTargets(m_SlideTrackRef.PresentationIndex);
 
 			// The skill resource is taken from the first performer that has a skill presentation.
 			foreach (CombatActorBhv performer in performers)
