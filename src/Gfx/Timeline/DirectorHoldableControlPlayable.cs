@@ -105,7 +105,7 @@ namespace Assets.Code.Gfx.Timeline
 			// s lasting 0.5 s, time 1.2 maps to 1.0 and 2.0 maps to 1.5.
 			foreach (HoldableControlPlayableAsset.HoldPhasesData holdPhase in m_PlayableAsset.HoldPhases)
 			{
-				if (time <= holdPhase.StartTime)
+				if (resultTime <= holdPhase.StartTime)
 				{
 					continue;
 				}
@@ -113,7 +113,7 @@ namespace Assets.Code.Gfx.Timeline
 				var holdDuration = holdPhase.Duration;
 				var holdEndTimePosition = holdPhase.StartTime + holdDuration;
 
-				if (time < holdEndTimePosition)
+				if (resultTime < holdEndTimePosition)
 				{
 					resultTime = holdPhase.StartTime;
 					break;
