@@ -159,6 +159,20 @@ namespace Assets.Code.Gfx.Timeline
 				Shader.SetGlobalTexture(_CurrentLUT, lastLUTTexture);
 				Shader.SetGlobalFloat(_Ease, 0f);
 			}
+			else
+			{
+				// With no manager, AddLUT loaded the low resolution table.
+				if (m_LUTAssetTexture != null)
+				{
+					m_LUTAsset.LUTLowRes.ReleaseAsset();
+					m_LUTAssetTexture = null;
+				}
+
+				Shader.DisableKeyword(_LUT_BLEND);
+				Shader.SetGlobalFloat(_LUTContribution, 0f);
+				Shader.SetGlobalTexture(_CurrentLUT, null);
+				Shader.SetGlobalFloat(_Ease, 0f);
+			}
 		}
 	}
 }
