@@ -35,9 +35,9 @@ namespace Assets.Code.Gfx.Timeline
 		{
 			base.OnBehaviourPause(playable, info);
 
-			// Pausing also happens when the graph stops or the playable ends; these cases do not
+			// Pausing also happens when the graph stops; an invalid playable does not
 			// loop.
-			if (!playable.IsValid() || playable.IsDone())
+			if (!playable.IsValid())
 			{
 				return;
 			}
