@@ -73,9 +73,9 @@ namespace Assets.Code.Gfx.Timeline
                     // The curve is read at the clip's local time in seconds. For example force
                     // (0,10,0) with curve value 0.5 at t=1 gives (0,5,0).
                     var time = (float)playable.GetTime();
-                    var scaledForce = m_force * m_forceCurve.Evaluate(time);
-                    // The force is applied once per evaluated frame, not once per physics step, so
-                    // the total push depends on the frame rate.
+                    var scaledForce = m_force * m_forceCurve.Evaluate(time) * (info.deltaTime / Time.fixedDeltaTime);
+                    // The force is applied once per evaluated frame, scaled by the frame's share of a
+                    // physics step, so the total push does not depend on the frame rate.
                     m_rigidbody.AddForceAtPosition(scaledForce, GetForcePosition(), m_forceMode);
                     break;
             }
