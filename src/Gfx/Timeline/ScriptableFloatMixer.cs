@@ -50,7 +50,8 @@ namespace Assets.Code.Gfx.Timeline
             if (m_track.Target == null)
                 return;
             int inputCount = playable.GetInputCount();
-            float val = m_track.DefaultValue;
+            float val = 0f;
+            float totalWeight = 0f;
             for (var i = 0; i < inputCount; i++)
             {
                 float inputWeight = playable.GetInputWeight(i);
@@ -64,12 +65,13 @@ namespace Assets.Code.Gfx.Timeline
                 }
                 if (inputWeight > 0)
                 {
-                    // Inputs pull the running value in turn, e.g. default 0, clip value 10 at
-                    // weight 0.5 gives 5.
-                    val = Mathf.Lerp(val , m_behaviours[i].Value, inputWeight);
+                    // Inputs add their weighted values and the default fills the remaining weight,
+                    // e.g. default 0, clip value 10 at weight 0.5 gives 5.
+                    val += m_behaviours[i].Value * inputWeight;
+                    totalWeight += inputWeight;
                 }
             }
-            m_track.Target.value = val;
+            m_track.Target.value = val + m_track.DefaultValue * (1f - totalWeight);
         }
     }
 }
