@@ -102,7 +102,7 @@ namespace Assets.Code.Gfx.Timeline
             if (!prefabHandle.IsNull())
             {
                 ps = prefabHandle.GetBehaviour().prefabInstance.GetComponent<ParticleSystem>();
-                if (Application.IsPlaying(ps) && !timelinePreview)
+                if (ps != null && Application.IsPlaying(ps) && !timelinePreview)
                 {
                     GameObjectUtils.AddOrGetComponent<SpawnedParticleSystemBhv>(ps.gameObject);
                 }
