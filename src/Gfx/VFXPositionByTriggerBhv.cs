@@ -75,8 +75,8 @@ namespace Assets.Code.Gfx
         private void Handle_ColliderEnter(Collider other)
         {
             // Follows the transform of the attached rigidbody rather than the collider's own
-            // transform. This line only works for colliders that have a rigidbody.
-            m_TargetTransform = other.attachedRigidbody.transform;
+            // transform. Colliders without a rigidbody fall back to their own transform.
+            m_TargetTransform = other.attachedRigidbody != null ? other.attachedRigidbody.transform : other.transform;
         }
 
         private void Handle_ColliderExit(Collider other)
