@@ -245,17 +245,17 @@ namespace Assets.Code.Grid
             new Vector2Int(-1, 0), new Vector2Int(-1, 1));
 
         /// <summary>
-        /// This step adds (-1,-2) while the postview right column grows upward. Dims are computed
-        /// from the tiles, so this tile widens the height to span y -2..2.
+        /// This step adds (-1,2) alongside (1,2), so both postview columns grow upward. Dims are
+        /// computed from the tiles, so the height spans y 0..2.
         /// </summary>
         public static readonly GridShape NODE_BOTH_POSTVIEW_3 = new GridShape("Node_Both_Postview_3", NODE_BOTH_POSTVIEW_2,
-            new Vector2Int(-1, -2), new Vector2Int(1, 2));
+            new Vector2Int(-1, 2), new Vector2Int(1, 2));
 
         public static readonly GridShape NODE_BOTH_POSTVIEW_4 = new GridShape("Node_Both_Postview_4", NODE_BOTH_POSTVIEW_3,
-            new Vector2Int(-1, -3), new Vector2Int(1, 3));
+            new Vector2Int(-1, 3), new Vector2Int(1, 3));
 
         public static readonly GridShape NODE_BOTH_POSTVIEW_5 = new GridShape("Node_Both_Postview_5", NODE_BOTH_POSTVIEW_4,
-            new Vector2Int(-1, -4), new Vector2Int(1, 4));
+            new Vector2Int(-1, 4), new Vector2Int(1, 4));
 
         /// <summary>
         /// Adds four tiles below THREE_BY_THREE's bottom row at y=0. The tiles at y -1 are left
