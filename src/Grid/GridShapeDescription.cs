@@ -111,7 +111,12 @@ namespace Assets.Code.Grid
 
         public HashSet<Vector2Int> GetNeighborTilePositions()
         {
-            return m_shape.GetNeighborTilePositions();
+            var returnPositions = new HashSet<Vector2Int>();
+            foreach (var position in m_shape.GetNeighborTilePositions())
+            {
+                returnPositions.Add(position - m_mainCell);
+            }
+            return returnPositions;
         }
 
         /// <summary>
