@@ -79,9 +79,9 @@ namespace Assets.Code.Inputs
                 // Entries for actions with no listener are still consumed and are not kept.
                 if (m_actionCallbackMap.ContainsKey(actionName))
                 {
-                    // A callback that adds or removes a listener on this same action while it runs
-                    // breaks the foreach.
-                    foreach (InputActionDelegate action in m_actionCallbackMap[actionName])
+                    // Iterate a snapshot so a callback may add or remove listeners on this same action
+                    // while it runs.
+                    foreach (InputActionDelegate action in new List<InputActionDelegate>(m_actionCallbackMap[actionName]))
                     {
                         action.Invoke(actionName, actionEntries[m_currentButtonIndex].Value);
                     }
