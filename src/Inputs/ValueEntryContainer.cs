@@ -23,16 +23,15 @@ namespace Assets.Code.Inputs
             get
             {
                 // With no entries the value is default, for a pointer the origin with buttons up.
-                if (entries.Count == 0 || m_currentIndex == -1)
+                if (entries.Count == 0 || m_currentIndex <= 0)
                 {
                     return default;
                 }
 
-                // Before Update moves past it, this returns the entry that is not yet due, so the
-                // first entry reads early.
+                // This returns the most recent entry that Update has consumed, so no entry reads early.
                 if (m_currentIndex < entries.Count)
                 {
-                    return entries[m_currentIndex].Value;
+                    return entries[m_currentIndex - 1].Value;
                 }
                 else
                 {

@@ -133,4 +133,22 @@ namespace Game.Tests.Presentation
             Assert.Equal("<Keyboard>/space", submit.bindings[0].effectivePath);
         }
     }
+
+    /// <summary>
+    /// A recorded axis read back during replay: the value is the last entry that is due, never one ahead.
+    /// </summary>
+    public sealed class RecordedAxisTests
+    {
+        [Fact]
+        public void TheAxisReadsOnlyEntriesThatAreDue()
+        {
+            var axis = new AxisEntryContainer();
+            axis.entries.Add(new BaseInputEntry<float>(Time.time - 1f, 2f));
+            axis.entries.Add(new BaseInputEntry<float>(Time.time + 1000f, 5f));
+            Assert.Equal(0f, axis.value);
+
+            axis.Update();
+            Assert.Equal(2f, axis.value);
+        }
+    }
 }
