@@ -262,15 +262,15 @@ namespace Assets.Code.Item
                         if (roster.GetIsActorInRoster(actorInst.ActorGuid))
                         {
                             // The inventory accessor may return null. The first value is stored
-                            // without any check, and a later null would be dereferenced inside the
-                            // predicate.
+                            // without any check, and a later null is skipped rather than compared
+                            // in the predicate.
                             var inventory = actorInventoryFunc(actorInst);
 
                             if (bestInventory == null)
                             {
                                 bestInventory = inventory;
                             }
-                            else if (mostRelevantItemInventoryPredicate(inventory, bestInventory))
+                            else if (inventory != null && mostRelevantItemInventoryPredicate(inventory, bestInventory))
                             {
                                 bestInventory = inventory;
                             }
