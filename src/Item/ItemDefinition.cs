@@ -149,7 +149,9 @@ namespace Assets.Code.Item
             // is item id, then type name, then each tag.
             m_MaxQtySubStatKeys = new List<string>();
             m_MaxQtySubStatKeys.Add(m_id);
-            m_MaxQtySubStatKeys.Add(m_type.GetName());
+            if (m_type != null) {
+                m_MaxQtySubStatKeys.Add(m_type.GetName());
+            }
             m_MaxQtySubStatKeys.AddRange(m_tags);
 
             // Registration waits until parsing is done, so GetUnlockId sees the parsed m_UnlockId.
