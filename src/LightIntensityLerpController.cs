@@ -121,9 +121,9 @@ public class LightIntensityLerpController
         else
         {
             // Example with the defaults 0.5–1.5 and 1–10: at an intensity target of 1.5, percent
-            // is 1.5 and the reach is 13.5. The min values are not added as offsets.
-            float percent = m_toIntensity / (m_intensityRange.max - m_intensityRange.min);
-            m_toDistance = (m_distanceRange.max - m_distanceRange.min) * percent;
+            // is 1 and the reach is 10. The min values are added as offsets.
+            float percent = (m_toIntensity - m_intensityRange.min) / (m_intensityRange.max - m_intensityRange.min);
+            m_toDistance = m_distanceRange.min + (m_distanceRange.max - m_distanceRange.min) * percent;
         }
 
         m_timer = 0;
