@@ -70,25 +70,22 @@ namespace Assets.Code.Loading
                         {
                             Scene sceneNeeded = SceneManager.GetSceneByName(m_conditionalScenes[i]);
 
-                            // GetSceneByName on a scene that is not loaded returns an invalid
-                            // scene whose name may not match, so this comparison is only reliable
-                            // for loaded scenes.
-                            if(!sceneNeeded.isLoaded && sceneNeeded.name != currentScene)
+                            // The listed name is compared directly, since GetSceneByName on a
+                            // scene that is not loaded returns an invalid scene whose name may not match.
+                            if(!sceneNeeded.isLoaded && m_conditionalScenes[i] != currentScene)
                             {
                                 return false;
                             }
                         }
 
                         return true;
-                    // Passes unless the current scene is among the excluded ones, matched through
-                    // the name of the loaded scene found by GetSceneByName.
+                    // Passes unless the current scene is among the excluded ones, matched against
+                    // the listed scene names.
                     case LoadConditions.LoadForAnyExcluding:
 
                         for (int i = 0; i < m_conditionalScenes.Count; ++i)
                         {
-                            Scene sceneExcluding = SceneManager.GetSceneByName(m_conditionalScenes[i]);
-
-                            if(sceneExcluding.name == currentScene)
+                            if(m_conditionalScenes[i] == currentScene)
                             {
                                 return false;
                             }
