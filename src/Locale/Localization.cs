@@ -393,7 +393,7 @@ namespace Assets.Code.Locale
                 int skillButtonIdx = text.IndexOf("@{");
 
                 // The token type is picked by earliest position, so tokens resolve left to right.
-                bool isInputListSub = substitutionIdx >= 0 && ((locKeyIdx < 0 || substitutionIdx < locKeyIdx) && ((skillButtonIdx < 0 || substitutionIdx < skillButtonIdx)));
+                bool isInputListSub = !substitutionsKVList.IsNullOrEmpty() && substitutionIdx >= 0 && ((locKeyIdx < 0 || substitutionIdx < locKeyIdx) && ((skillButtonIdx < 0 || substitutionIdx < skillButtonIdx)));
                 bool isLocKeySub = locKeyIdx >= 0 && ((skillButtonIdx < 0 || locKeyIdx < skillButtonIdx));
                 int startIdx = isInputListSub ? substitutionIdx : (isLocKeySub ? locKeyIdx : skillButtonIdx);
 

@@ -491,5 +491,17 @@ namespace Game.Tests.Core
             string greeting = english.GetLocalizedStrings("tcore_greeting").Single();
             Assert.Equal("Hello Tessa, 1+1=2", localization.GetSubstitutedText(greeting, "${name}", "Tessa"));
         }
+
+        [Fact]
+        public void AKeyTokenAfterAnUnsubstitutedDollarTokenIsLookedUpAndTheDollarTokenStays()
+        {
+            using var platform = new SteamBehindLicenceCheck();
+            using var systems = new SystemsUnderTest();
+            InputSystemStart.StartInput(systems); // a key's lookup asks for the active input device
+            Localization localization = Localization.Create();
+            Assert.True(localization.SetLanguage(LanguageDefinition.CreateISO(SystemLanguage.English)));
+
+            Assert.Equal("${who} says Hello ${name}, 1+1=2", localization.GetSubstitutedText("${who} says #{tcore_greeting}"));
+        }
     }
 }
