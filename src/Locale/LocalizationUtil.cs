@@ -47,7 +47,7 @@ namespace Assets.Code.Locale
             new UnityLanguage(SystemLanguage.Chinese, "zh"), 
             new UnityLanguage(SystemLanguage.ChineseSimplified, "zh_CN"),
             new UnityLanguage(SystemLanguage.ChineseTraditional, "zh_TW"),
-            new UnityLanguage(SystemLanguage.Czech, "zh_cs"),
+            new UnityLanguage(SystemLanguage.Czech, "cs"),
             new UnityLanguage(SystemLanguage.Danish, "da"),
             new UnityLanguage(SystemLanguage.Dutch, "nl"),
             new UnityLanguage(SystemLanguage.English, "en"),
