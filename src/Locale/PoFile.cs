@@ -263,8 +263,8 @@ namespace Assets.Code.Locale
             {
                 string line = lines[i];
 
-                // A blank line ends the current entry; an entry still open at end of file is never
-                // flushed, so the last one is lost unless a blank line follows it.
+                // A blank line ends the current entry; an entry still open at end of file is
+                // flushed after the loop.
                 if (string.IsNullOrEmpty(line))
                 {
                     if (mode != ParseMode.NONE)
@@ -300,6 +300,11 @@ namespace Assets.Code.Locale
                 }
             }
 
+            if (mode != ParseMode.NONE)
+            {
+                flushMsgState();
+            }
+
             // Kept sorted by context so lookups and written output have a stable order.
             locDatas.Sort(LocalizationData.Comparer);
 
@@ -326,7 +331,7 @@ namespace Assets.Code.Locale
 
             foreach (LocalizationData locData in Data)
             {
-                foreach (string comment in locData.comments)
+                foreach (string comment in locData.comments ?? new string[0])
                 {
                     retVal.Add(comment);
                 }

@@ -503,5 +503,25 @@ namespace Game.Tests.Core
 
             Assert.Equal("${who} says Hello ${name}, 1+1=2", localization.GetSubstitutedText("${who} says #{tcore_greeting}"));
         }
+
+        [Fact]
+        public void ThePoFilesLastEntryIsKeptWithoutABlankLineAfterIt()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "tcore_" + Guid.NewGuid().ToString("N") + ".po");
+            File.WriteAllLines(path, new[]
+            {
+                "msgctxt \"tcore_menu_play\"", "msgid \"Play\"", "msgstr \"Jouer\"", "",
+                "msgctxt \"tcore_menu_quit\"", "msgid \"Quit\"", "msgstr \"Quitter\"",
+            });
+            try
+            {
+                PoFile po = PoFile.Load(path);
+                Assert.Equal(new[] { "Jouer", "Quitter" }, po.Data.Select(data => data.msgstr));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
