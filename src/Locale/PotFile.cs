@@ -59,16 +59,29 @@ namespace Assets.Code.Locale
 
             string msgctxt = null;
             string msgid = null;
+            bool inMsgid = false;
 
             for (int i = 0; i < lines.Length; ++i)
             {
                 string line = lines[i];
 
-                // Unlike PoFile, quoted lines are always taken as header lines, so multi-line
-                // msgid values are not joined.
+                if (!line.StartsWith("\""))
+                {
+                    inMsgid = false;
+                }
+
+                // Quoted lines that follow a msgid continue its value; other quoted lines
+                // are taken as header lines.
                 if (line.StartsWith("\""))
                 {
-                    headers.Add(line);
+                    if (inMsgid)
+                    {
+                        msgid += GettextUtil.ParseLocLine(line);
+                    }
+                    else
+                    {
+                        headers.Add(line);
+                    }
                 }
                 else if (line.StartsWith("#"))
                 {
@@ -81,6 +94,7 @@ namespace Assets.Code.Locale
                 else if (line.StartsWith("msgid"))
                 {
                     msgid = GettextUtil.ParseLocLine(line);
+                    inMsgid = true;
                 }
                 else if (line.StartsWith("msgstr"))
                 {
@@ -88,9 +102,9 @@ namespace Assets.Code.Locale
                     string ignoredMsgStr = GettextUtil.ParseLocLine(line);
                 }
 
-                // An entry is emitted as soon as both context and id are non-empty, so the order
-                // of msgctxt and msgid in the file does not matter.
-                if (!string.IsNullOrEmpty(msgctxt) && !string.IsNullOrEmpty(msgid))
+                // An entry is emitted as soon as both context and id are non-empty and the id is
+                // complete, so the order of msgctxt and msgid in the file does not matter.
+                if (!string.IsNullOrEmpty(msgctxt) && !string.IsNullOrEmpty(msgid) && !inMsgid)
                 {
                     locDatas.Add(new LocalizationData(comments.ToArray(), msgctxt, msgid));
                     comments.Clear();
