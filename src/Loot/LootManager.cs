@@ -159,8 +159,7 @@ namespace Assets.Code.Loot {
 
         List<ItemInstance> targetlist = null;
         // Toast loot is kept in m_ToastEventLootRewards across calls until ShowLoot clears it.
-        // Outside combat the whole accumulated list is pushed to the inventory again, not just
-        // this call's items.
+        // Outside combat only this call's items go to the inventory.
         if (reason.m_IsLootToast) {
           m_ToastEventLootRewards.AddRange(collectedLootItems);
 
@@ -175,7 +174,7 @@ namespace Assets.Code.Loot {
               // Returns what did not fit. Each overflow entry is either kept, when the reason
               // allows overflow, or used to trim the toast list so it shows only what was actually
               // received.
-              List<ItemInstance> overflowItems = inventory.AddAsManyAsPossible(m_ToastEventLootRewards);
+              List<ItemInstance> overflowItems = inventory.AddAsManyAsPossible(collectedLootItems);
               if (overflowItems != null && overflowItems.Count > 0) {
                 List<ItemInstance> validLootItems = new List<ItemInstance>();
                 List<ItemInstance> overflowLootItems = new List<ItemInstance>();
@@ -184,7 +183,7 @@ namespace Assets.Code.Loot {
                     overflowLootItems.Add(overflownItem);
                   }
                   else {
-                    foreach (ItemInstance itemInstance in m_ToastEventLootRewards) {
+                    foreach (ItemInstance itemInstance in collectedLootItems) {
                       if (itemInstance.GetItemDefinition() == overflownItem.GetItemDefinition()) {
                         int originalQty = itemInstance.GetQty();
                         int overflowQty = overflownItem.GetQty();
@@ -225,12 +224,12 @@ namespace Assets.Code.Loot {
             }
             else {
               if (reason.m_IsOverflowValid) {
-                foreach (ItemInstance itemInstance in m_ToastEventLootRewards) {
+                foreach (ItemInstance itemInstance in collectedLootItems) {
                   inventory.AddItemsWithOverflow(itemInstance.GetItemDefinition(), itemInstance.GetQty());
                 }
               }
               else {
-                inventory.AddAsManyAsPossible(m_ToastEventLootRewards);
+                inventory.AddAsManyAsPossible(collectedLootItems);
               }
             }
           }
@@ -305,9 +304,9 @@ namespace Assets.Code.Loot {
           m_NextWindowItems.Clear();
         }
 
-        // Puts trophies first. This comparer is not a consistent ordering, so the order of the
-        // other items is not guaranteed.
-        m_WindowItems.Sort((ItemInstance x, ItemInstance y) => { return (x.GetItemDefinition().m_slot == ItemSlotType.TROPHY) ? -1 : 0; });
+        // Puts trophies first. The sort is not stable, so the order of the other items is not
+        // guaranteed.
+        m_WindowItems.Sort((ItemInstance x, ItemInstance y) => { return (y.GetItemDefinition().m_slot == ItemSlotType.TROPHY).CompareTo(x.GetItemDefinition().m_slot == ItemSlotType.TROPHY); });
         // Snapshots the pending state into the call, because every pending field is reset right
         // after.
         SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowLoot(reason, reasonId, m_WindowItems.ToArray(), m_HeroPointsAdded, m_TorchPointsAdded, m_ArmorPointsAdded, m_WheelPointsAdded, heroDied, new List<string>(m_SkillsUnlocked), combatSource, onFinished, m_LootQuestStepId);

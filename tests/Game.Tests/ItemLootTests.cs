@@ -1,10 +1,15 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Assets.Code.Game;
 using Assets.Code.Item;
 using Assets.Code.Loot;
 using Assets.Code.Math.Randomizer;
+using Assets.Code.Player;
 using Assets.Code.Run;
+using Assets.Code.Source;
+using Assets.Code.Utils;
+using Game.Tests.Combat;
 using Xunit;
 
 namespace Game.Tests.Actors
@@ -59,6 +64,28 @@ namespace Game.Tests.Actors
 
             Assert.Equal(2, bag.GetItemQty(m_systems.Get<LibraryItem>().GetLibraryElement("potion")));
             Assert.Equal("gold:5", string.Join(" ", left.Select(i => i.GetItemDefinition().m_id + ":" + i.GetQty())));
+        }
+
+        [Fact]
+        public void TwoRoadEventLootGrantsWhileDrivingPutEachItemInTheInventoryOnce()
+        {
+            using var rules = new InstalledRules(new InventoryRules("m_defaultSize,4"));
+            var inventory = new PlayerItemInventory();
+            typeof(RunBhv).GetField("m_PlayerInventory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m_systems.Get<RunBhv>(), inventory);
+            GameModeMgr modes = Singleton<GameModeMgr>.Create();
+            typeof(GameModeMgr).GetField("m_CurrentMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(modes, GameModeType.DRIVING);
+            try
+            {
+                var loot = new LootManager();
+                loot.AddLoot(new[] { new Reward<LootType>(LootType.ITEM, "potion", 1) }, SourceType.DRIVING, LootReason.ROAD_EVENT, null);
+                loot.AddLoot(new[] { new Reward<LootType>(LootType.ITEM, "potion", 1) }, SourceType.DRIVING, LootReason.ROAD_EVENT, null);
+
+                Assert.Equal(2, inventory.GetItemQty(m_systems.Get<LibraryItem>().GetLibraryElement("potion")));
+            }
+            finally
+            {
+                modes.TeardownSingleton();
+            }
         }
     }
 }
