@@ -382,6 +382,7 @@ namespace Assets.Code.Map.Generation.Biome
 
             row = m_scaffold.CreateRow(m_nextRowToLoadIndex, isFiller);
             m_rows.Add(row);
+            m_readOnlyRows.Add(row);
             m_nextRowToLoadIndex++;
             return row;
         }
@@ -391,6 +392,7 @@ namespace Assets.Code.Map.Generation.Biome
             BiomeRow row = m_scaffold.SimulateCreateRow(m_nextRowToLoadIndex, mapSimulation);
 
             m_rows.Add(row);
+            m_readOnlyRows.Add(row);
             m_nextRowToLoadIndex++;
             return row;
         }
