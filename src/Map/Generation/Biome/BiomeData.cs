@@ -163,6 +163,15 @@ namespace Assets.Code.Map.Generation.Biome
             {
                 MonoBehaviourRunner.StopRoutine(m_PreloadCoroutine);
                 m_PreloadCoroutine = null;
+                m_pendingAddressables.RemoveAll(pending => pending is IResourceLocation);
+                if (m_unloadAddressablesOnceFinished)
+                {
+                    UnloadAllAddressableLists();
+                }
+                else if (m_AddressableLoadingHandle.IsValid())
+                {
+                    Addressables.Release(m_AddressableLoadingHandle);
+                }
             }
 
             if (!loadForEditor)
@@ -315,11 +324,13 @@ namespace Assets.Code.Map.Generation.Biome
             m_AddressableLoadingHandle = Addressables.LoadAssetsAsync<GameObject>((IList<IResourceLocation>)locations, null);
             yield return m_AddressableLoadingHandle;
             
-            // When the load fails, the coroutine handle is never cleared. Because of that, loading
-            // never finalizes and IsLoaded stays false.
+            // When the load fails, the error is logged and loading finalizes without the prefabs.
             if (m_AddressableLoadingHandle.OperationException != null)
             {
                 Debug.LogException(m_AddressableLoadingHandle.OperationException, this);
+                m_pendingAddressables.RemoveAll(pending => pending is IResourceLocation);
+                m_PreloadCoroutine = null;
+                TryToFinalizeLoadingAddressables( /*runtime*/ true );
             }
             else
             {
@@ -1018,8 +1029,8 @@ namespace Assets.Code.Map.Generation.Biome
                     
                     return aClosenessToQty - bClosenessToQty; // compare for smallest
                 });
-                // This comparer is the reverse of the first one, so it pops a path with the
-                // largest gap from m_qty. It is picked from the paths that are left after the
+                // This comparer is the same as the first one, so it pops a path with the next
+                // smallest gap from m_qty. It is picked from the paths that are left after the
                 // closest one was removed.
                 BiomeGoalPath secondClosestPath = allPaths.PopRandomOfBestValues( randomId, 
                                                                                 (biomeGoalPathA, biomeGoalPathB) =>
@@ -1027,7 +1038,7 @@ namespace Assets.Code.Map.Generation.Biome
                                                                                     int aClosenessToQty = Mathf.Abs(nodeReq.m_qty - biomeGoalPathA.GetNodeTypeCount(middleNodeTypes, nodeReq.m_nodeType));
                                                                                     int bClosenessToQty = Mathf.Abs(nodeReq.m_qty - biomeGoalPathB.GetNodeTypeCount(middleNodeTypes, nodeReq.m_nodeType));
 
-                                                                                    return bClosenessToQty - aClosenessToQty;
+                                                                                    return aClosenessToQty - bClosenessToQty;
                                                                                 });
                 
                 // The path asks for the locations that should hold the goal type. These locations
