@@ -55,7 +55,12 @@ namespace Assets.Code.Map.Generation.Biome
         /// </summary>
         public void FetchData()
         {
-            m_biomeData = SingletonMonoBehaviour<BiomeDataMgr>.Instance.GetBiomeData(m_type);
+            FetchData(SingletonMonoBehaviour<BiomeDataMgr>.Instance);
+        }
+
+        private void FetchData(BiomeDataMgr mgr)
+        {
+            m_biomeData = mgr.GetBiomeData(m_type);
             m_nodeGenData = m_biomeData.GetRunLengthNodeGenData(m_runLength);
             var rowSetConfigurations = m_biomeData.GetRowSetConfigurations();
             // The random roll happens only on first fetch. Later fetches reuse the stored index,
@@ -136,7 +141,7 @@ namespace Assets.Code.Map.Generation.Biome
 
             if (mgrPrefab != null)
             {
-                FetchData();
+                FetchData(mgrPrefab);
                 return;
             }
 
