@@ -167,10 +167,10 @@ namespace Assets.Code.Map.Generation.Biome
 
                 if (activeThresholdType != BiomeGoalThresholdType.COUNT)
                 {
-                    // A strict comparison is turned into a minimum count. For example,
+                    // A comparison that needs one node past the amount is turned into a minimum count. For example,
                     // GREATER_THAN 2 needs 3 nodes, so qty becomes 3.
                     if (activeThresholdType == BiomeGoalThresholdType.GREATER_THAN ||
-                        activeThresholdType == BiomeGoalThresholdType.LESS_THAN)
+                        activeThresholdType == BiomeGoalThresholdType.LESS_THAN_OR_EQUAL)
                         qty++;
                 }
                 else
