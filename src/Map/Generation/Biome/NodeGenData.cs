@@ -322,7 +322,7 @@ namespace Assets.Code.Map.Generation.Biome
             float rowCountFloat = rowCount;
             for (int rowIdx = 0; rowIdx < rowCount; rowIdx++)
             {
-                float normalizedRow = (rowIdx + 2) / (rowCountFloat + 1 + GetEndNodeCount());
+                float normalizedRow = (rowIdx + 2) / (rowCountFloat + GetEndNodeCount());
                 List<NodeType> row = nodeTypes[rowIdx];
                 // The node's own row is skipped, and rows where the moved type would break its
                 // restriction are not offered as targets.
