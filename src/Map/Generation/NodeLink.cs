@@ -33,6 +33,9 @@ namespace Assets.Code.Map.Generation
         /// </summary>
         private List<int> m_roadEventQtys = ListUtils.Create(RoadEventCategory.SIZE.EnumValue, -1);
 
+        [DontSerializeToJson]
+        private HashSet<int> m_overriddenRoadEventQtys = new HashSet<int>();
+
         /// <summary>
         /// Leaves indices at 0 and the route null; meant only for filling from serialized data.
         /// </summary>
@@ -70,6 +73,7 @@ namespace Assets.Code.Map.Generation
                 if (connectionOverride != null && connectionOverride.SpecifiesRoadEventQty(category))
                 {
                     m_roadEventQtys[category.EnumValue] = connectionOverride.GetRoadEventQty(category);
+                    m_overriddenRoadEventQtys.Add(category.EnumValue);
                     continue;
                 }
                 else if (!category.m_isPrerolled)
@@ -135,7 +139,7 @@ namespace Assets.Code.Map.Generation
             {
                 RoadEventCategory category = CustomEnum<RoadEventCategory>.Cast(i);
 
-                if (!category.m_isPrerolled)
+                if (!category.m_isPrerolled || m_overriddenRoadEventQtys.Contains(category.EnumValue))
                 {
                     continue;
                 }
