@@ -67,8 +67,8 @@ namespace Assets.Code.Map.Generation.Overrides
 
         public JToken ToJson()
         {
-            // The node path is cleared before writing, so JSON always stores an empty node path.
-            m_testNodePath = "";
+            // A missing node path is written as an empty string.
+            m_testNodePath = m_testNodePath ?? "";
             // Fields are listed by hand, so a new field must be added here to be saved;
             // m_testLightingPath is written as it is.
             return new JObject(
