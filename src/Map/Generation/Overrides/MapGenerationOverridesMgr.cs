@@ -80,9 +80,9 @@ namespace Assets.Code.Map.Generation.Overrides
 
         public bool HasNarrationPanelOverride()
         {
-            // Unlike most queries here, this one ignores the MAP_GENERATION_OVERRIDES pref and
-            // assumes m_overrides is not null.
-            return !m_overrides.m_narrationPanelEventId.IsNullOrEmpty();
+            // Like the other queries here, this one requires the MAP_GENERATION_OVERRIDES pref and
+            // stored override data.
+            return TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.MAP_GENERATION_OVERRIDES) && m_overrides != null && !m_overrides.m_narrationPanelEventId.IsNullOrEmpty();
         }
 
         public BossDefinition GetNarrationPanelOverrideBossDefinition()
