@@ -48,10 +48,13 @@ namespace Assets.Code.Map.Generation.Route
             );
 
             // The sub-keys are built after parsing, because m_RouteType is set by the CSV. A
-            // missing type would throw here, before Validate can report it.
+            // missing type is skipped here, so Validate can report it.
             m_ChanceMultiplierSubStatKeys = new List<string>();
             m_ChanceMultiplierSubStatKeys.Add(m_Id);
-            m_ChanceMultiplierSubStatKeys.Add(m_RouteType.GetName());
+            if (m_RouteType != null)
+            {
+                m_ChanceMultiplierSubStatKeys.Add(m_RouteType.GetName());
+            }
         }
 
         public void Init()
