@@ -820,10 +820,9 @@ namespace Assets.Code.Map.Generation.Row {
 				List<Vector2Int> currSkirtCoords = new List<Vector2Int>();
 				passesSoFar++;
 				IReadOnlyList<TileSkirtBhv> orderedSkirtTiles = m_biomeGenDataRef.GetOrderedSkirt1Tiles();
-				// Every pass grows from m_finalDecorCells, not from the previous skirt pass. Later
-				// passes therefore gather the same neighbourhood, minus cells that are no longer
-				// empty.
-				HashSet<Vector2Int> skirtCoords = GatherNextSetOfCoords(m_finalDecorCells);
+				// The first pass grows from m_finalDecorCells, and each later pass grows from the
+				// previous skirt pass.
+				HashSet<Vector2Int> skirtCoords = GatherNextSetOfCoords(previousSkirtCoords);
 				CreateSkirtEvals(skirtCoords, orderedSkirtTiles, m_orderedSkirtPermutations);
 				while (skirtCoords.Count > 0) {
 					Vector2Int next = skirtCoords.First();
@@ -852,7 +851,7 @@ namespace Assets.Code.Map.Generation.Row {
 				IReadOnlyList<TileSkirtBhv> orderedSkirtTiles = m_biomeGenDataRef.GetOrderedSkirt1Tiles();
 				// Same growth rule as in AddFirstSkirtTiles, so both versions produce the same
 				// skirt.
-				HashSet<Vector2Int> skirtCoords = GatherNextSetOfCoords(m_finalDecorCells);
+				HashSet<Vector2Int> skirtCoords = GatherNextSetOfCoords(previousSkirtCoords);
 				CreateSkirtEvals(skirtCoords, orderedSkirtTiles, m_orderedSkirtPermutations);
 				LogGeneration(3.1f);
 				while (skirtCoords.Count > 0) {
@@ -1222,10 +1221,11 @@ namespace Assets.Code.Map.Generation.Row {
 						// A nonzero percentBetween turns the loop into repeated windows: each
 						// window spans percentBetween and starts where the previous one ended. A
 						// zero percentBetween runs exactly one window.
+						float windowMax = currPercentMax;
 						if (!MathUtils.IsEpsilonZero(percentBetween)) {
-							currPercentMax = currPercentMin + percentBetween;
+							windowMax = currPercentMin + percentBetween;
 						}
-						float percentRange = currPercentMax - currPercentMin;
+						float percentRange = windowMax - currPercentMin;
 						float pickedPercent = currPercentMin + RandomContainer.GetValue(m_scaffold.GetGenRandomId()) * percentRange;
 						// Converts the picked percent to a cell index. For example, 0.45 with a
 						// step of 0.1 starts at cell 4.
