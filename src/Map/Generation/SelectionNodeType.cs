@@ -20,7 +20,7 @@ namespace Assets.Code.Map.Generation
         }
         public static SelectionNodeType FromJson(JToken token)
         {
-            NodeType type = CustomEnum<NodeType>.Cast(token[SELECTED_NAME_ID].Value<string>());
+            NodeType type = token[SELECTED_NAME_ID] == null ? null : CustomEnum<NodeType>.Cast(token[SELECTED_NAME_ID].Value<string>());
             // A missing or unrecognised selected name falls back to CACHE, so loading old data
             // never yields a null selection.
             type = type == null ? NodeType.CACHE : type;
