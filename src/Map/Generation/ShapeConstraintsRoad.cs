@@ -74,6 +74,7 @@ namespace Assets.Code.Map.Generation
 
             m_orderedRoadsIn.Sort(RoadConnectionPoint.CompareRoadConnectionPoints);
             m_orderedRoadsOut.Sort(RoadConnectionPoint.CompareRoadConnectionPoints);
+            ZeroOutElevation();
         }
 
         void Construct(Vector2Int coords, Grid.Grid<MapObject> gridRef, ShapePermutation permutation)
@@ -130,6 +131,7 @@ namespace Assets.Code.Map.Generation
 
             m_orderedRoadsIn.Sort(RoadConnectionPoint.CompareRoadConnectionPoints);
             m_orderedRoadsOut.Sort(RoadConnectionPoint.CompareRoadConnectionPoints);
+            ZeroOutElevation();
         }
 
         public int GetElevationShift() { return m_elevationShift; }
