@@ -147,6 +147,7 @@ namespace Assets.Code.Map.Generation
                         SetTriggerState(TriggerState.Executed);
                         break;
                     case TriggerState.Executed:
+                        mapMgr?.GetVehicleControl()?.UnregisterCanDriveDelegate(BlockInput);
                         SetTriggerState(TriggerState.Completed);
                         break;
                     default:
@@ -619,8 +620,8 @@ namespace Assets.Code.Map.Generation
                 }
             }
 
-            // This removes the drive delegate registered in RunTriggerSequence. Any interrupted
-            // exit above skips it, so the delegate stays registered.
+            // This removes the drive delegate registered in RunTriggerSequence. An interrupted
+            // exit above removes it in IsInteractionSequenceInterrupted instead.
             MapMgrBhv.Instance.GetVehicleControl()?.UnregisterCanDriveDelegate(BlockInput);
 
             SetDisabledObjects(false);
@@ -663,6 +664,10 @@ namespace Assets.Code.Map.Generation
             isInterrupted = isInterrupted
                 | RunBhv.Instance.GameManager.IsGameOver()
                 | Singleton<GameModeMgr>.Instance.GetNextMode() == GameModeType.MAIN_MENU;
+            if (isInterrupted)
+            {
+                MapMgrBhv.Instance.GetVehicleControl()?.UnregisterCanDriveDelegate(BlockInput);
+            }
             return isInterrupted;
         }
 
