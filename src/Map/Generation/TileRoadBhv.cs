@@ -250,12 +250,12 @@ namespace Assets.Code.Map.Generation
                 // entries.
                 RoadConnectionPoint outCon = def.GetInConnection();
                 RoadConnectionPoint inCon = def.GetOutConnection();
-                if (s_roadsOut.Contains(outCon))
+                if (s_roadsIn.Contains(outCon))
                 {
                     return false;
                 }
 
-                if (s_roadsIn.Contains(inCon))
+                if (s_roadsOut.Contains(inCon))
                 {
                     return false;
                 }
