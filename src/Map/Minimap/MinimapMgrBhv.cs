@@ -263,6 +263,12 @@ namespace Assets.Code.Map.Minimap
                 Destroy(m_minimapOffsetObj);
                 Destroy(m_minimapObj);
                 Destroy(m_vehicleIconObj);
+
+                foreach (var artObj in m_perimeterArtObjs)
+                {
+                    Destroy(artObj.gameObject);
+                }
+                m_perimeterArtObjs.Clear();
                 
                 RemoveEventListeners();
             }
@@ -271,6 +277,7 @@ namespace Assets.Code.Map.Minimap
             // never registered twice.
             m_minimapDirector.stopped -= OnAnimationStopped;
             m_mapRef = null;
+            _lastBiomeIcon = null;
             m_showing = false;
             m_minimapDirector.Stop();
             m_minimapDirector.ResetPlayableDirectorToBeginning(m_openTimeline);
