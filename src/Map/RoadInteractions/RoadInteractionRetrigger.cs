@@ -144,6 +144,7 @@ namespace Assets.Code.Map.RoadInteractions
         {
             bool disable =
                 m_stageCoachControl == null ||
+                (m_stageCoachControl is UnityEngine.Object vehicleObject && vehicleObject == null) ||
                 m_stageCoachControl.gameObject == null ||
                 m_stageCoachControl.gameObject.transform.position.z - m_startingStagecoachPosition.z > DISABLE_DISTANCE;
 
