@@ -66,9 +66,11 @@ namespace Assets.Code.Map {
         }
 
         public void Translate(Vector3 distance) {
-            // Throws on a null road slot, which a cleared link leaves behind.
+            // Skips null road slots, which a cleared link leaves behind.
             foreach (Road road in m_roads) {
-                road.Translate(distance);
+                if (road != null) {
+                    road.Translate(distance);
+                }
             }
         }
 
