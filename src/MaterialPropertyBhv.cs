@@ -139,11 +139,14 @@ public class MaterialPropertyBhv : MonoBehaviour
     }
 
     /// <summary>
-    /// An empty override dictionary returns false even when the dirty flags are set, because the
-    /// flags are checked only inside the loop.
+    /// The dirty flags are checked before the loop, so an empty override dictionary still reports
+    /// them.
     /// </summary>
     private bool IsDataDirty()
     {
+        if (m_ModifiedPropertyDataDirty || m_RenderersAreDirty)
+            return true;
+
         foreach (KeyValuePair<string, MaterialPropertyData> kvp in m_propertyOverrideData)
         {
             if (m_ModifiedPropertyDataDirty
@@ -199,7 +202,7 @@ public class MaterialPropertyBhv : MonoBehaviour
             || m_PropertiesToRemove.Count > 0
             || (m_Parent != null && !m_IgnoreParentOverrides
                                  && (m_Parent.IsDataDirty()
-                                     || m_PropertiesToRemove.Count > 0
+                                     || m_Parent.m_PropertiesToRemove.Count > 0
                                      || m_Parent.m_LastFrameModifiedRenderer == Time.renderedFrameCount)))
         {
             Apply();
@@ -408,6 +411,10 @@ public class MaterialPropertyBhv : MonoBehaviour
             {
                 r.GetPropertyBlock(m_PropertyBlock, i);
             }
+            else
+            {
+                m_PropertyBlock.Clear();
+            }
 
             if (clearMPB)
             {
@@ -545,6 +552,10 @@ public class MaterialPropertyBhv : MonoBehaviour
 
         // Reset the property block on this
         renderer.SetPropertyBlock(null);
+        for (int i = 1; i < currentMaterials.Length; i++)
+        {
+            renderer.SetPropertyBlock(null, i);
+        }
 
         // reset materials to be properly shared
         foreach (MaterialPropertyData data in m_propertyOverrideData.Values)
