@@ -126,8 +126,9 @@ namespace Assets.Code.Math
 		/// <param name="halfAngle">The new half angle</param>
 		public void SetHalfAngle(float halfAngle)
 		{
-			// The 2D edge directions keep the old angle until SetForward is called again.
+			// The 2D edge directions are rebuilt for the new angle.
 			m_halfAngle = halfAngle;
+			SetForward(m_forward);
 		}
 		
 		/// <summary>
@@ -154,6 +155,9 @@ namespace Assets.Code.Math
 			// cone's spread in the X/Z plane.
 			Vector3 v0 = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, m_halfAngle) * m_radius;
 			Vector3 v1 = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, -m_halfAngle) * m_radius;
+			Vector3 side = Vector3.Cross(Vector3.up, m_forward);
+			Vector3 v2 = m_pos + Quaternion.AngleAxis(m_halfAngle, side) * m_forward * m_radius;
+			Vector3 v3 = m_pos + Quaternion.AngleAxis(-m_halfAngle, side) * m_forward * m_radius;
 			// If a point halfway along an axis lies in the cone, the bounds extend a full radius
 			// that way; otherwise the edge points set the limit.
 			if (Contains(m_pos + Vector3.right * m_radius * 0.5f))
@@ -178,7 +182,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				maxY = Mathf.Max(maxY, v0.y, v1.y);
+				maxY = Mathf.Max(maxY, v0.y, v1.y, v2.y, v3.y);
 			}
 			if (Contains(m_pos + Vector3.down * m_radius * 0.5f))
 			{
@@ -186,7 +190,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				minY = Mathf.Min(minY, v0.y, v1.y);
+				minY = Mathf.Min(minY, v0.y, v1.y, v2.y, v3.y);
 			}
 			if (Contains(m_pos + Vector3.forward * m_radius * 0.5f))
 			{
