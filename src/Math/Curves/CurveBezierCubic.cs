@@ -401,11 +401,13 @@ namespace Assets.Code.Math.Curves
 
                         // Sort them in the list.
                         for (int bestIndex = 0; bestIndex < bestOfToKeep; ++bestIndex) {
-                            // Each candidate that is no nearer is overwritten with a copy of the
-                            // current sample, not swapped down, so several slots can end up
-                            // holding the same t.
+                            // Insertion by swapping down the list. The displaced entry keeps
+                            // moving toward the tail, and the worst one becomes the scratch
+                            // record for the next sample.
                             if (_timeInfo.m_sqrDist <= _bestTs[bestIndex].m_sqrDist) {
-                                _bestTs[bestIndex].Set(_timeInfo);
+                                CurveTimeInfo temp = _bestTs[bestIndex];
+                                _bestTs[bestIndex] = _timeInfo;
+                                _timeInfo = temp;
                             }
                         }
                     }
