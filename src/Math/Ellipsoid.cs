@@ -103,16 +103,16 @@ namespace Assets.Code.Math
             Vector3 offsetX = m_right * GetRightRadius();
             Vector3 offsetY = Up * GetUpRadius();
 
-            Vector3 maxBound = (m_pos + offsetZ + offsetX + offsetY);
-            Vector3 minBound = (m_pos - offsetZ - offsetX - offsetY);
+            Vector3 maxBound = (m_pos + Vector3.Max(offsetZ, -offsetZ) + Vector3.Max(offsetX, -offsetX) + Vector3.Max(offsetY, -offsetY));
+            Vector3 minBound = (m_pos - Vector3.Max(offsetZ, -offsetZ) - Vector3.Max(offsetX, -offsetX) - Vector3.Max(offsetY, -offsetY));
 
             // Min and Max make the size positive even when a radius or offset component is
             // negative.
             Vector3 minBoundBound = Vector3.Min(maxBound, minBound);
             Vector3 extents = Vector3.Max(maxBound, minBound) - minBoundBound;
 
-            // Bounds takes a full size, not half extents, so this value is twice the offset sum
-            // per axis.
+            // Bounds takes a full size, not half extents, so this value is twice the absolute
+            // offset sum per axis.
             return new Bounds(m_pos, extents);
         }
         
