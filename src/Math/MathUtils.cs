@@ -671,13 +671,13 @@ namespace Assets.Code.Math
         /// </summary>
         public static int PositiveMod(this int val, int modValue)
         {
-            // Takes the absolute value before the remainder, so -1 mod 4 gives 1, not the 3 that
-            // WrapInt gives; int.MinValue stays negative after negation.
+            // The remainder keeps the sign of val, so a negative remainder is shifted up by
+            // modValue; -1 mod 4 gives 3, as WrapInt gives.
+            val %= modValue;
             if (val < 0)
             {
-                val = -val;
+                val += modValue;
             }
-            val %= modValue;
             return val;
         }
 
