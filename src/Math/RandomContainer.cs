@@ -119,7 +119,9 @@ namespace Assets.Code.Math
                         ReturnToUnidentifiedState();
                         // Random.value is in [0,1], so the seed is in [0, int.MaxValue]; the float
                         // product rounds, e.g. 0.5 gives 1073741824.
-                        SetSeed(identifierContainer, Mathf.FloorToInt(UnityEngine.Random.value * int.MaxValue));
+                        int newSeed = Mathf.FloorToInt(UnityEngine.Random.value * int.MaxValue);
+                        m_unidentifiedState = UnityEngine.Random.state;
+                        SetSeedInternal(identifierContainer, newSeed);
                     }
                 }
                 else
@@ -174,7 +176,13 @@ namespace Assets.Code.Math
 
         public static void SetSeed(IRandomIdentifierContainer identifierContainer, int seed)
         {
-            GetRandomContainerForIdentifier(identifierContainer).SetSeedInternal(identifierContainer, seed);
+            RandomContainer container = GetRandomContainerForIdentifier(identifierContainer);
+            if (container.m_currentStateIdentifierContainer == null)
+            {
+                container.m_unidentifiedState = UnityEngine.Random.state;
+            }
+            container.SetSeedInternal(identifierContainer, seed);
+            container.ReturnToUnidentifiedState();
         }
         /// <summary>
         /// Seeding also records the initial state and leaves this stream loaded; the state of the

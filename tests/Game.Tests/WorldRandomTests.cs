@@ -59,6 +59,7 @@ namespace Game.Tests.World
         public void DrawingFromAStreamLeavesTheGlobalRandomUntouched()
         {
             RandomContainer.GetValue(m_Other);
+            RandomContainer.GetValue(m_Map);
             UnityEngine.Random.InitState(77);
             float expected = UnityEngine.Random.value;
             UnityEngine.Random.InitState(77);
@@ -82,6 +83,15 @@ namespace Game.Tests.World
 
             RandomContainer.LoadFromJson((JObject)JToken.Parse(saved.ToString()), copyInitialMapToRandom: true);
             Assert.Equal(fromSeed, Draw(m_Map, 2));
+        }
+
+        [Fact]
+        public void TwoNewStreamsUsedOneAfterTheOtherGetDifferentSequences()
+        {
+            float[] first = Draw(new RandomIdentifierDynamic("tmap_new_a", true), 5);
+            float[] second = Draw(new RandomIdentifierDynamic("tmap_new_b", true), 5);
+
+            Assert.NotEqual(first, second);
         }
 
         [Fact]
