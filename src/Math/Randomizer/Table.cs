@@ -164,7 +164,7 @@ namespace Assets.Code.Math.Randomizer
                 object[] args = new object[] { chance, qty, id, tags, tableId, conditions, type };
 
 				// A Parse result that is not an OptionType is stored as null. Later steps skip
-				// null options in some places and not in others.
+				// null options, and validation reports them.
 				OptionType table = parseMethod.Invoke(null, args) as OptionType;
 
                 m_Options.Add(table);
@@ -316,6 +316,13 @@ namespace Assets.Code.Math.Randomizer
                 bool hasValidOptions = false;
                 foreach (OptionType option in m_Options)
                 {
+                    if (option == null)
+                    {
+                        ValidationCheckUtils.LogValidationFail(string.Format("Table:{0} has option errors.", m_Id));
+                        isValid = false;
+                        continue;
+                    }
+
                     bool isOptionExclusive = false;
                     hasValidOptions |= option.GetIsValidOption(false, true, ref isOptionExclusive);
 
@@ -344,7 +351,7 @@ namespace Assets.Code.Math.Randomizer
             List<string> tags = new List<string>();
             foreach (OptionType option in m_Options)
             {
-                if (option.m_Tags != null && option.m_Tags.Count() > 0)
+                if (option != null && option.m_Tags != null && option.m_Tags.Count() > 0)
                 {
                     tags.AddRange(option.m_Tags);
                 }
@@ -448,6 +455,11 @@ namespace Assets.Code.Math.Randomizer
         {
             foreach (OptionType option in m_Options)
             {
+                if (option == null)
+                {
+                    continue;
+                }
+
                 bool shouldCollectAll = option.GetChance() > 0;
                 if (isValidOnly)
                 {
