@@ -88,10 +88,15 @@ namespace Assets.Code.Math.Randomizer
                 int maxIndex = 1;
                 bool isMaxNegative = false;
 
-                // An invalid count is only logged, and parsing goes on with the default indexes.
+                // An invalid count is logged. Too few parts keep the default quantity; otherwise
+                // parsing goes on with the default indexes.
                 if (values.Length < 2 || values.Length > 4)
                 {
                     Debug.LogErrorFormat("Loot Table: {0} has invalid unparsable qty {1}", tableId, qty);
+                    if (values.Length < 2)
+                    {
+                        return;
+                    }
                 }
                 else if (values.Length == 3)
                 {
