@@ -33,7 +33,7 @@ public class MonoBehaviourInstances<T> : MonoBehaviour where T : MonoBehaviour
         {
             MainRenderer = GetComponent<Renderer>();
         }
-        if (CachedRenderers == null)
+        if (CachedRenderers == null || CachedRenderers.Length == 0)
         {
             CachedRenderers = GetComponentsInChildren<Renderer>(false);
         }
