@@ -59,9 +59,8 @@ namespace Assets.Code.Presentation
 					GameObject bindGameObject;
 					if (GetGameObjectForBinding(track.name, out bindGameObject))
 					{
-						// This checks whether the target type is a base of Component, such as
-						// Component itself, rather than whether it derives from Component.
-						if (output.outputTargetType.IsAssignableFrom(typeof(Component)))
+						// This checks whether the target type derives from Component.
+						if (typeof(Component).IsAssignableFrom(output.outputTargetType))
 						{
 							Component component = bindGameObject.GetComponent(output.outputTargetType);
 							playableDirector.SetGenericBinding(output.sourceObject, component);
@@ -142,9 +141,9 @@ namespace Assets.Code.Presentation
 				return false;
 			}
 			// Only the first name after the scene is used, so "A.unity/B/C" looks up "B". The
-			// search may return null, yet the method still reports success.
+			// search may return null, in which case the method reports failure.
 			foundGameObject = SceneUtils.SearchGameObjectByName(scene, splitted[1]);
-			return true;
+			return foundGameObject != null;
 		}
 
 		bool GetComponentForBinding<ComponentType>(string bindingName, out ComponentType component) where ComponentType : Component
