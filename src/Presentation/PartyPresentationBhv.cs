@@ -169,7 +169,7 @@ namespace Assets.Code.Presentation
                 return;
             }
 
-            SpawnParty(animatorStateOverride);
+            SpawnPartyAtSpawnPositions(animatorStateOverride);
         }
 
 
@@ -184,6 +184,15 @@ namespace Assets.Code.Presentation
             {
                 if (UpdateSpawnPositions(gObj.transform))
                 {
+                    SpawnPartyAtSpawnPositions(animatorStateOverride);
+                    return;
+                }
+            }
+            Debug.LogError("Spawn Positions script not found in " + scene.name + " Scene");
+        }
+
+        private void SpawnPartyAtSpawnPositions(string animatorStateOverride)
+        {
                     //add party actors to roles in Roles list, fill rest with null
                     IReadOnlyList<uint> actorGuidList = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY);
 
@@ -203,8 +212,8 @@ namespace Assets.Code.Presentation
                             {
                                 // if all hell breaks loose, get rid of the faulty actor and respawn it
                                 Destroy(m_SpawnedActors[i].gameObject);
-                                // The slot is set to null rather than removed, so later indices
-                                // still line up with the roster.
+                                // The slot is set to null here and removed after the loop, so
+                                // later indices still line up with the roster inside the loop.
                                 m_SpawnedActors[i] = null;
 
                                 if (m_actorInfoInstances.Count > i && m_actorInfoInstances[i] != null)
@@ -226,12 +235,22 @@ namespace Assets.Code.Presentation
                         SpawnActorByActorGuid(actorGuidList[i], actorAnimatorState, i);
                     }
 
-                    AddListeners();
+                    // Actors past the end of the roster no longer have a party slot.
+                    for (int i = actorGuidList.Count; i < m_SpawnedActors.Count; i++)
+                    {
+                        Destroy(m_SpawnedActors[i].gameObject);
+                        m_SpawnedActors[i] = null;
 
-                    return;
-                }
-            }
-            Debug.LogError("Spawn Positions script not found in " + scene.name + " Scene");
+                        if (m_actorInfoInstances.Count > i && m_actorInfoInstances[i] != null)
+                        {
+                            GlobalObjectPool.Recycle(m_actorInfoInstances[i].gameObject);
+                            m_actorInfoInstances[i] = null;
+                        }
+                    }
+                    m_SpawnedActors.RemoveAll(actor => actor == null);
+                    m_actorInfoInstances.RemoveAll(actorInfo => actorInfo == null);
+
+                    AddListeners();
         }
 
 
@@ -359,7 +378,7 @@ namespace Assets.Code.Presentation
                 if (rosterOrder == -1)
                     rosterOrder = m_SpawnedActors.Count;
 
-                m_SpawnedActors.AddAt(actorBhv, rosterOrder);
+                m_SpawnedActors.Insert(Mathf.Min(rosterOrder, m_SpawnedActors.Count), actorBhv);
 
                 // Info panels are only made when both the prefab and the parent are set, so the
                 // panel list can be shorter than the actor list.
@@ -367,7 +386,7 @@ namespace Assets.Code.Presentation
                 {
                     ActorInfoUiBhv actorInfoUiInstance = GlobalObjectPool.Spawn<ActorInfoUiBhv>(m_ActorInfoUiPrefab.gameObject, m_ActorInfosTransform);
                     actorInfoUiInstance.Populate(actorBhv.GetActorGuid());
-                    m_actorInfoInstances.AddAt(actorInfoUiInstance, rosterOrder);
+                    m_actorInfoInstances.Insert(Mathf.Min(rosterOrder, m_actorInfoInstances.Count), actorInfoUiInstance);
                 }
 
                 // Handlers run only after loading finishes and the actor is in the list, so
