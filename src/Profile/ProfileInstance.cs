@@ -1354,21 +1354,23 @@ namespace Assets.Code.Profile
         {
             List<string> linkedUnlockIds = null;
             
+            bool hasPossibleRoll = HasPossibleUnlockTableRoll(unlockTableId);
+
+            List<string> unlockedUnlockIds = new List<string>();
+            bool hasRolled = hasPossibleRoll && LibraryUnlockTables.RollUnlockDefinition(unlockTableId, RandomIdentifier.PROFILE, unlockedUnlockIds);
+
             bool wasSpentSuccessfully = true;
-            if (!ignoreCost)
+            if (!ignoreCost && hasRolled)
             {
-                // The cost is attempted before checking whether a roll is possible.
+                // The cost is attempted only after a roll has succeeded.
                 wasSpentSuccessfully = AttemptUnlockTableRoll(unlockTableId, sourceType);
             }
-
-            bool hasPossibleRoll = HasPossibleUnlockTableRoll(unlockTableId);
 
             // Returns null when payment failed, when no roll is possible, or when the roll
             // reported failure.
             if (wasSpentSuccessfully && hasPossibleRoll)
             {
-                List<string> unlockedUnlockIds = new List<string>();
-                if (LibraryUnlockTables.RollUnlockDefinition(unlockTableId, RandomIdentifier.PROFILE, unlockedUnlockIds))
+                if (hasRolled)
                 {
                     foreach (string unlockedUnlockId in unlockedUnlockIds)
                     {
