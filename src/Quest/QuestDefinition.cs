@@ -54,10 +54,12 @@ namespace Assets.Code.Quest
             if (m_QuestType == null)
             {
                 ValidationCheckUtils.LogValidationFail("Quest: [" + m_Id + "] has no m_QuestType");
+                isValid = false;
             }
             if (ListUtils.IsEmpty(m_QuestSteps))
             {
                 ValidationCheckUtils.LogValidationFail("Quest: [" + m_Id + "] has no quest_steps");
+                isValid = false;
             }
             return isValid;
         }
