@@ -52,17 +52,24 @@ namespace Assets.Code.RedNodes
         /// Sets up all connections between all nodes from current node
         /// </summary>
         public void ResetAndLinkConnections() {
+            ResetAndLinkConnections(new HashSet<RedNode>());
+        }
+
+        private void ResetAndLinkConnections(HashSet<RedNode> visited) {
             // Resets this node, records it as an in-connection on each target, then recurses depth
-            // first. A node reached from two parents is reset and linked once per parent, and
+            // first. Each node is reset and links its targets once per call, and
             // in-connections are appended without clearing, so calling this twice on a graph
             // duplicates entries.
+            if (!visited.Add(this)) {
+                return;
+            }
             ResetNode();
             for (int port_i = 0, numOfPorts = m_Ports.Length; port_i < numOfPorts; ++port_i) {
                 RedPort port = m_Ports[port_i];
     			for (int con_i = 0, numOfConnections = port.NumOfConnections; con_i < numOfConnections; ++con_i) {
     				RedNode con = port.GetConnection(con_i);
     				con.AddInConnection(this);
-    				con.ResetAndLinkConnections();
+    				con.ResetAndLinkConnections(visited);
     			}
             }
     	}
