@@ -233,9 +233,9 @@ namespace Assets.Code.Rendering {
 				SetFromProto(finalSettings, finalSettings.UseOverlay ? overlaySettings : null);
 			}
 			else {
-				// This passes BaseWeight, but SetBlended treats its weight as the share of
-				// blendFog, so the meaning is the reverse of the single-volume case.
-				SetBlended(BaseWeight, baseFog, finalSettings, finalSettings.UseOverlay ? overlaySettings : null, ShouldUseHeroStoryWorkaround());
+				// SetBlended treats its weight as the share of blendFog, so the volumes' share
+				// is passed, as in the single-volume case.
+				SetBlended(1f - BaseWeight, baseFog, finalSettings, finalSettings.UseOverlay ? overlaySettings : null, ShouldUseHeroStoryWorkaround());
 			}
 			
 			// set the active volumes list for debug purposes
@@ -317,6 +317,7 @@ namespace Assets.Code.Rendering {
 			ScatterDistance = proto.ScatterDistance;
 			OverlayDensity = proto.OverlayDensity;
 			SkyboxBlend = proto.SkyboxBlend;
+			AffectSkybox = SkyboxBlend > 0f;
 			DepthGradient = proto.DepthGradient;
 			VerticalGradient = proto.VerticalGradient;
 			FogIntensity = proto.FogIntensity;
