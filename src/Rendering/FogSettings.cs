@@ -227,7 +227,7 @@ namespace Assets.Code.Rendering
             {
                 if ((bool)DDFog.VolumeSettings && DDFog.VolumeSettings.Equals(this))
                 {
-                    DDFog.SetVolumeSettings(this, true);
+                    DDFog.SetVolumeSettings(null, true);
                 }
 
                 if ((bool)DDFog.GlobalSettings && DDFog.GlobalSettings.Equals(this))
