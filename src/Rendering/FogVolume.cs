@@ -94,7 +94,7 @@ namespace Assets.Code.Rendering
 			// single-element list; two full-weight 5s keep the whole list.
 			if(eligible.Count > 1 && eligible.Count(v => v.Priority == eligible[0].Priority && v.Weight == 1f) == 1)
 			{
-				eligible = new List<FogVolume>{ eligible[0] };
+				eligible = new List<FogVolume>{ eligible.First(v => v.Priority == eligible[0].Priority && v.Weight == 1f) };
 			}
 
 			return eligible;
@@ -236,6 +236,15 @@ namespace Assets.Code.Rendering
 				// survives into DDFog.Refresh.
 				BlendWeight = 0f;
 				DDFog.Refresh();
+			}
+			else if(Ready)
+			{
+				List<FogVolume> sorted = eligible.OrderByDescending(v => v.Priority).ToList();
+				if(!sorted.SequenceEqual(eligible))
+				{
+					eligible = sorted;
+					DDFog.Refresh();
+				}
 			}
 		}
 
