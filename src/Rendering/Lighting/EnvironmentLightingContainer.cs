@@ -179,7 +179,7 @@ namespace Assets.Code.Rendering.Lighting
                     //Data not change, skip
                     if (!GlobalSkyboxInstance.activeInHierarchy)
                     {
-                        SetSkyboxActive(true);
+                        GlobalSkyboxInstance.SetActive(true);
                     }
                     // Returns early, so nothing after this point runs when the same custom skybox
                     // is already in place.
@@ -187,7 +187,10 @@ namespace Assets.Code.Rendering.Lighting
                 }
 
                 //Turn off shared skybox first
-                SetSkyboxActive(false);
+                if (GlobalSkyboxInstance != null)
+                {
+                    GlobalSkyboxInstance.SetActive(false);
+                }
 
                 //Find/Instantiate/Dontdestroy skybox
                 if (m_SkyboxInstance == null)
@@ -211,7 +214,7 @@ namespace Assets.Code.Rendering.Lighting
                 if (m_SkyboxInstance)
                 {
                     GlobalSkyboxInstance = m_SkyboxInstance;
-                    SetSkyboxActive(true);
+                    GlobalSkyboxInstance.SetActive(true);
                     GlobalSkyboxInstance.name = m_CustomSkyboxPrefab.name;
                 }
             }
