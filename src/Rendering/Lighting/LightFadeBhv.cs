@@ -180,9 +180,9 @@ namespace Assets.Code.Rendering.Lighting
                     FadeProgress = timer / m_fadeInTime;
                     if (m_fadeCurve != null)
                     {
-                        // The fade-in reads the curve backwards (1 - progress), the same way the
-                        // fade-out reads it, so both directions use the same falloff shape.
-                        FadeProgress = m_fadeCurve.m_value.Evaluate(1.0f - FadeProgress);
+                        // The fade-in reads the curve forwards and the fade-out reads it backwards
+                        // (1 - progress), so both directions use the same falloff shape.
+                        FadeProgress = m_fadeCurve.m_value.Evaluate(FadeProgress);
                     }
                     LightComponent.SetIntensity(m_fullIntensity * FadeProgress);
                     yield return null;
