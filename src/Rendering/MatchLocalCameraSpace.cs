@@ -17,9 +17,9 @@ namespace Assets.Code.Rendering
                 // camera's screen space.
                 var viewPos = Camera.main.WorldToViewportPoint(toMatch.position);
 
-                // Depth is zeroed, so the result lies at the local camera's position depth rather
-                // than at the original distance.
-                viewPos.z = 0;
+                // Depth is set to the local camera's near clip plane, so the result lies just in
+                // front of the local camera rather than at the original distance.
+                viewPos.z = localCamera.nearClipPlane;
                 var worldPos = localCamera.ViewportToWorldPoint(viewPos);
                 transform.position = worldPos;
             }
