@@ -84,6 +84,8 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 
         private bool m_HasSubbedToGlobalEvents = false;
 
+        private bool m_EventsRequested = false;
+
         private IReadOnlyList<MaterialPropertyBhv> m_AffectedMaterialPropertyBhvs = null;
 
         public IReadOnlyList<GameObject> FixedTargets { get { return m_FixedTargets; } }
@@ -140,12 +142,17 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
         {
             m_IsDirty = true;
             m_HasPlayedBlendIn = false;
+            if (m_EventsRequested && Application.IsPlaying(gameObject))
+            {
+                RemoveEvents();
+                AddEvents();
+            }
         }
 
         /// <summary>
         /// When a blend in curve exists, the overrides fade out over the blend out curve and are
-        /// only removed once the fade ends. The list is cleared so a later enable collects a fresh
-        /// set.
+        /// only removed once the fade ends, unless the component was enabled again by then. The
+        /// list is cleared so a later enable collects a fresh set.
         /// </summary>
         private void OnDisable()
         {                   
@@ -153,7 +160,10 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             {
                 // Runs on MonoBehaviourRunner because a coroutine started on this disabled
                 // component would be stopped.
-                MonoBehaviourRunner.RunRoutine(BlendInMaterialPropertyBhvs(m_AffectedMaterialPropertyBhvs, m_BlendOutOverTimeCurve, 0.0f, RemoveAll));
+                MonoBehaviourRunner.RunRoutine(BlendInMaterialPropertyBhvs(m_AffectedMaterialPropertyBhvs, m_BlendOutOverTimeCurve, 0.0f, () =>
+                {
+                    if (isActiveAndEnabled) { m_IsDirty = true; } else { RemoveAll(); }
+                }));
                 m_AffectedMaterialPropertyBhvs = null;
             }
             else
@@ -174,6 +184,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                     // toward 1.
                     UpdateRenderers(out m_AffectedMaterialPropertyBhvs, 0.0f);
                     StartCoroutine(BlendInMaterialPropertyBhvs(m_AffectedMaterialPropertyBhvs, m_BlendInOverTimeCurve, 1.0f));
+                    m_HasPlayedBlendIn = true;
                 }
                 else
                 {
@@ -233,12 +244,14 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
                 m_EnabledByGameMode = m_ActorSpawnSource == null && m_FixedTargets.Length == 0;
                 UpdateRenderers(out m_AffectedMaterialPropertyBhvs, 1.0f);
             }
+            m_EventsRequested = true;
             AddEvents();            
         }
 
         public void OnGameModeExitStart(GameModeType exitingGameMode)
         {
             RemoveEvents();
+            m_EventsRequested = false;
             m_EnabledByGameMode = false;
         }
 
