@@ -46,6 +46,12 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
         /// </summary>
         private TweenBase m_ObservedTween;
 
+        /// <summary>
+        /// True while combat mode is active and the global events were added, so they can be
+        /// added again when the component is re-enabled.
+        /// </summary>
+        private bool m_InCombatMode;
+
 
         private void AddEvents()
         {
@@ -317,6 +323,10 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             {
                 return;
             }
+            if (m_InCombatMode)
+            {
+                AddEvents();
+            }
             StartCoroutine(WaitAndAddCurrentActors());            
         }
 
@@ -333,6 +343,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             {
                 return;
             }
+            RemoveEvents();
             RemoveObservedTween();
             ClearOverrides();
         }
@@ -375,6 +386,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             {
                 AddCurrentActors();
                 AddEvents();
+                m_InCombatMode = true;
                 AddObservedTween();
             }
         }
@@ -384,6 +396,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             if (exitingGameMode == GameModeType.COMBAT)
             {
                 RemoveEvents();
+                m_InCombatMode = false;
                 RemoveObservedTween();
             }
         }
