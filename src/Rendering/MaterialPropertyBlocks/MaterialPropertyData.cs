@@ -266,7 +266,7 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
 							case MaterialPropertyBlendType.Override:
 								{
 									// Just override with the current override
-									floatValue = m_Overrides[m_Overrides.Count - 1].propertyOverride.Float;
+									floatValue = m_Overrides[lastIndex].propertyOverride.Float;
 									break;
 								}
 						}
