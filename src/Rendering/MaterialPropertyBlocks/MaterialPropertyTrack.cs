@@ -239,6 +239,11 @@ namespace Assets.Code.Rendering.MaterialPropertyBlocks
             ICombatPresentationActorsSource presentationSource =
                 m_CurrentMixer.Owner.GetComponentInParent<ICombatPresentationActorsSource>();
 
+            if (presentationSource == null)
+            {
+                return null;
+            }
+
             IReadOnlyList<CombatActorBhv> actors = null;
 
             if (m_ApplyToPerformer)
