@@ -39,6 +39,11 @@ namespace Assets.Code.Rendering
                 {
                     // Example: a 1920x1080 target at scaling 0.5 gives a 960x540 texture with a
                     // 16-bit depth buffer.
+                    if (m_RenderTexture != null)
+                    {
+                        m_LocalCamera.targetTexture = null;
+                        if (Application.isPlaying) Destroy(m_RenderTexture); else DestroyImmediate(m_RenderTexture);
+                    }
                     m_RenderTexture = new RenderTexture(Mathf.FloorToInt( m_TargetCam.pixelWidth*m_RenderScaling), Mathf.FloorToInt(m_TargetCam.pixelHeight*m_RenderScaling), 16, RenderTextureFormat.Default);
                     m_RenderTexture.name = m_GlobalTextureName;
 
