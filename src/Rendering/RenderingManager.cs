@@ -99,6 +99,7 @@ namespace Assets.Code.Rendering
             // renderer list are fetched again.
             DetermineCurrentRenderPipeline();
             DetermineForwardRenderers();
+            ChangeOutlineFeatureResolution();
         }
 
         private void DeterminePlatform()
