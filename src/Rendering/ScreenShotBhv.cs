@@ -79,8 +79,12 @@ namespace Assets.Code.Rendering
             // included.
             yield return new WaitForEndOfFrame();
 
-            // The previous texture is overwritten here without being destroyed; only the last one
+            // The previous texture is destroyed before it is replaced; the last one
             // is destroyed in OnDestroy.
+            if (screenShot != null)
+            {
+                FXUtils.Destroy(screenShot);
+            }
             screenShot = ScreenCapture.CaptureScreenshotAsTexture(superSize);
 
             byte[] bytes = screenShot.EncodeToPNG();
