@@ -25,6 +25,15 @@ namespace Assets.Code.Rendering
             m_PropertyOverride = null;
         }
 
+        private void OnDisable()
+        {
+            // The override is removed while disabled; LateUpdate recreates it once enabled again.
+            if (m_MaterialPropertyBhv != null && m_PropertyOverride != null)
+                m_MaterialPropertyBhv.RemoveOverride(m_PropertyOverride, gameObject);
+
+            m_PropertyOverride = null;
+        }
+
         private void LateUpdate()
         {
             // The component is fetched lazily because OnValidate can run before any update.
