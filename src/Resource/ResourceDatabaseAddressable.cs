@@ -275,8 +275,8 @@ namespace Assets.Code.Resource
                     handle = Addressables.LoadAssetAsync<ResourceType>(location);
                     Singleton<AddressableReferencesManager>.Instance.RegisterLoadingHandle(location.InternalId, handle);
                 
-                    // Here a reference is added only when this call creates the handle. A handle
-                    // that already exists gets no new holder.
+                    // Here a reference is added whether this call creates the handle or reuses
+                    // one that already exists.
                     if (reference != null)
                     {
                         Singleton<AddressableReferencesManager>.Instance.AddReference(location.InternalId, reference);
@@ -286,6 +286,11 @@ namespace Assets.Code.Resource
                 }
                 else //Already being loaded
                 {
+                    if (reference != null)
+                    {
+                        Singleton<AddressableReferencesManager>.Instance.AddReference(location.InternalId, reference);
+                    }
+
                     handles.Add(handle);
                 }
             }
@@ -338,7 +343,7 @@ namespace Assets.Code.Resource
 
         public void CleanAssetReference(string assetKey, object reference = null)
         {
-            // Unknown keys are ignored silently. The assetKey, not the location's InternalId, is
+            // Unknown keys are ignored silently. The location's InternalId, not the assetKey, is
             // passed on to the manager.
             if (!GetLocation(assetKey, false, out var location))
                 return;
@@ -347,11 +352,11 @@ namespace Assets.Code.Resource
             // Otherwise only the given holder is removed.
             if (reference == null)
             {
-                Singleton<AddressableReferencesManager>.Instance.ReleaseHandle(assetKey);
+                Singleton<AddressableReferencesManager>.Instance.ReleaseHandle(location.InternalId);
                 return ;
             }
 
-            Singleton<AddressableReferencesManager>.Instance.ReleaseReference(assetKey, reference);
+            Singleton<AddressableReferencesManager>.Instance.ReleaseReference(location.InternalId, reference);
         }
 
         /// <summary>
@@ -381,7 +386,7 @@ namespace Assets.Code.Resource
             {
                 if (reference != null)
                 {
-                    Singleton<AddressableReferencesManager>.Instance.ReleaseReference(resourceLocation.InternalId, this);
+                    Singleton<AddressableReferencesManager>.Instance.ReleaseReference(resourceLocation.InternalId, reference);
                 }
                 else
                 {
