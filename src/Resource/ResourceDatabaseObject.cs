@@ -342,6 +342,7 @@ namespace Assets.Code.Resource
 			}
 			else if (assetRef.OperationHandle.IsValid())
 			{
+				assetRef.OperationHandle.WaitForCompletion();
 				if (assetRef.OperationHandle.IsDone)
 				{
 					if (assetRef.OperationHandle.Status == AsyncOperationStatus.Failed)
@@ -500,7 +501,7 @@ namespace Assets.Code.Resource
 		{
 			var distinctAssetReferences = assetReferences.Distinct().ToList();
 
-			var loadingReferences = distinctAssetReferences.Where(x => x.Asset == null);
+			var loadingReferences = distinctAssetReferences.Where(x => x.Asset == null).ToList();
 			var loadOps = new List<AsyncOperationHandle<ResourceType>>(loadingReferences.Count());
 			foreach (var assetRef in loadingReferences)
 			{
@@ -525,7 +526,7 @@ namespace Assets.Code.Resource
 			{
 				resourceList.Add(assetRef.Asset as ResourceType);
 
-				if (immediateRelease)
+				if (immediateRelease && loadingReferences.Contains(assetRef))
 				{
 					AddressableUtils.SafeRelease(assetRef);
 				}
@@ -606,7 +607,7 @@ namespace Assets.Code.Resource
 		/// </summary>
 		public IReadOnlyList<ResourceType> GetFilteredResources(Func<ResourceType, bool> filterPredicate)
 		{
-			return m_Resources.Select(x => x.LoadAssetAsync().Result).Where(filterPredicate).ToList();
+			return m_Resources.Select(x => x.LoadAssetAsync().WaitForCompletion()).Where(filterPredicate).ToList();
 		}
 		
 		/// <summary>
