@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Code.Library;
 using Assets.Code.Resource;
 using UnityEngine;
@@ -14,20 +15,27 @@ namespace Assets.Code.Run
 
         protected override void InitInternal()
         {
-            // Only compares direct prerequisite links and returns 0 for unrelated pairs. This is
-            // not a total order, so chains like C needs B needs A are not guaranteed to end up in
-            // A, B, C order.
+            Dictionary<string, RunGoalCategoryDefinition> runGoalCategoriesById = new Dictionary<string, RunGoalCategoryDefinition>();
+
+            int getRunGoalCategoryDepth(RunGoalCategoryDefinition runGoalCategory)
+            {
+                int depth = 0;
+                RunGoalCategoryDefinition prerequisite;
+                while (depth < runGoalCategoriesById.Count
+                    && runGoalCategory.m_PrerequisiteRunGoalCategoryId != null
+                    && runGoalCategoriesById.TryGetValue(runGoalCategory.m_PrerequisiteRunGoalCategoryId, out prerequisite))
+                {
+                    depth++;
+                    runGoalCategory = prerequisite;
+                }
+                return depth;
+            }
+
+            // Compares categories by the length of their prerequisite chain, which is a total
+            // order, so chains like C needs B needs A end up in A, B, C order.
             int runGoalCategorySortComparison(RunGoalCategoryDefinition runGoalCategoryA, RunGoalCategoryDefinition runGoalCategoryB)
             {
-                int returnValue = 0;
-                if(runGoalCategoryA.m_PrerequisiteRunGoalCategoryId == runGoalCategoryB.m_Id)
-                {
-                    returnValue = 1;
-                }
-                if(runGoalCategoryB.m_PrerequisiteRunGoalCategoryId == runGoalCategoryA.m_Id)
-                {
-                    returnValue = -1;
-                }
+                int returnValue = getRunGoalCategoryDepth(runGoalCategoryA).CompareTo(getRunGoalCategoryDepth(runGoalCategoryB));
 
                 return returnValue;
             }
@@ -39,6 +47,7 @@ namespace Assets.Code.Run
                 RunGoalCategoryDefinition runGoalCategory = new RunGoalCategoryDefinition(resource.m_Name, resource.m_Data);
                 runGoalCategory.Init();
                 AddLibraryElement(runGoalCategory);
+                runGoalCategoriesById[runGoalCategory.m_Id] = runGoalCategory;
             }
 
             // Sorting runs after every element is added, since the comparison needs both
