@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Code.Events;
 using Assets.Code.Run.RunLogEntry;
 
@@ -25,7 +26,7 @@ namespace Assets.Code.Run.Queries
 		}
 
 		/// <summary>
-		/// List.Sort is not stable, so entries with equal priority may not keep the order set by
+		/// The sort is stable, so entries with equal priority keep the order set by
 		/// the reverse step.
 		/// </summary>
 		public void Add(IEnumerable<RunLogEntryBase> entries)
@@ -43,7 +44,7 @@ namespace Assets.Code.Run.Queries
 			}
 
 			// Sorts by display priority, highest first, because the comparison puts B before A.
-			m_DisplayedLogEntries.Sort(DisplayPrioritySortPredicate);
+			m_DisplayedLogEntries = m_DisplayedLogEntries.OrderBy(entry => entry, Comparer<RunLogEntryBase>.Create(DisplayPrioritySortPredicate)).ToList();
 		}
 
 		public IReadOnlyList<RunLogEntryBase> DisplayedLogEntries => m_DisplayedLogEntries;
