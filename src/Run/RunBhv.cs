@@ -778,9 +778,9 @@ namespace Assets.Code.Run
                 if (SingletonMonoBehaviour<RunBhv>.HasInstance(false))
                 {
                     RunBhv runBhv = SingletonMonoBehaviour<RunBhv>.Instance;
-                    // This throws if the singleton exists but no run is started, because the run
-                    // manager is null then.
-                    BiomeType mostRecentBiome = runBhv.m_RunManager.GetMostRecentBiome();
+                    // The run manager is null when no run is started, and INVALID is returned
+                    // then.
+                    BiomeType mostRecentBiome = runBhv.m_RunManager != null ? runBhv.m_RunManager.GetMostRecentBiome() : null;
 
                     if (mostRecentBiome != null)
                     {
