@@ -71,15 +71,21 @@ namespace Assets.Code.Run.RunLogEntry
             foreach (var meltdownCountPair in m_meltdownCounts)
             {
                 // get log data for guid
+                logDataToReference = null;
                 foreach (ActorLogData logData in m_actorLogDatas)
                 {
-                    // If no log data matches a guid, logDataToReference keeps the previous actor's
-                    // data, or stays null on the first pass.
+                    // If no log data matches a guid, logDataToReference stays null and the guid is
+                    // skipped.
                     if (logData.ActorGuid == meltdownCountPair.Key)
                     {
                         logDataToReference = logData;
                         break;
                     }
+                }
+
+                if (logDataToReference == null)
+                {
+                    continue;
                 }
 
                 // get gender from data class
@@ -109,7 +115,7 @@ namespace Assets.Code.Run.RunLogEntry
             }
 
             // select localized string based on actor name and gender list length
-            switch (m_meltdownCounts.Count)
+            switch (actorNames.Count)
             {
                 case 1:
                     if (pluralNeeded)
