@@ -637,9 +637,12 @@ namespace Assets.Code.Run
             m_InnDataContainer.Clear();
 
             m_InnDefinition = innDefinition;
-            m_InnBonusDefinitions.Clear();
-            // This line runs before the null check below, so a null bonus list must not reach it.
-            m_InnBonusDefinitions.AddRange(innBonusDefinitions);
+            if (!ReferenceEquals(innBonusDefinitions, m_InnBonusDefinitions))
+            {
+                m_InnBonusDefinitions.Clear();
+                // This line runs before the null check below, so a null bonus list must not reach it.
+                m_InnBonusDefinitions.AddRange(innBonusDefinitions);
+            }
 
             if (innDefinition != null)
             {
