@@ -52,6 +52,7 @@ namespace Assets.Code.Run
 			if (m_TransactionCost == null)
 			{
 				Debug.LogError("RunValueTransaction: " + m_Id + " m_TransactionCostId: " + m_TransactionCostId);
+				valid = false;
 			}
 
 			return valid;
