@@ -87,7 +87,7 @@ namespace Assets.Code.Run
 		
 		public string GetSubstitutionToken()
 		{
-			return "${current_" + GetName() + "}}";
+			return "${current_" + GetName() + "}";
 		}
 	}
 
