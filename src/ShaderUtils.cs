@@ -94,10 +94,10 @@ namespace Assets.Code
             if (string.IsNullOrEmpty(keyword))
                 return;
 
-            // Disables every other enabled keyword on the material, not only those in the group,
+            // Disables every other enabled keyword on the material that is in the group,
             // before turning this one on.
             foreach (var kw in material.shaderKeywords)
-                if (kw != keyword)
+                if (kw != keyword && group != null && System.Array.IndexOf(group, kw) >= 0)
                     material.DisableKeyword(kw);
 
             // Skipped when already on, so calling again with the same keyword only turns off the
