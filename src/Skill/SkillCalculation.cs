@@ -1206,21 +1206,21 @@ namespace Assets.Code.Skill
         }
 
         /// <summary>
-        /// Returns every preview to the pool before clearing. Results shared by multi-hit keys get
-        /// recycled more than once.
+        /// Returns every preview to the pool before clearing. Results shared by multi-hit keys are
+        /// recycled only once.
         /// </summary>
         public void ClearResults()
         {
-            foreach(KeyValuePair<Input, SkillResult> potentialResult in m_PotentialResults)
+            foreach(SkillResult potentialResult in m_PotentialResults.Values.Distinct())
             {
-                foreach(ActorResult actorResult in potentialResult.Value.ActorResults)
+                foreach(ActorResult actorResult in potentialResult.ActorResults)
                 {
                     if(actorResult.m_SkillPreview != null)
                     {
                         m_SkillPreviewPool.Recycle(actorResult.m_SkillPreview);
                     }
                 }
-                foreach(ActorResult actorResult in potentialResult.Value.PreviewOnlyActorResults)
+                foreach(ActorResult actorResult in potentialResult.PreviewOnlyActorResults)
                 {
                     if(actorResult.m_SkillPreview != null)
                     {
@@ -1990,8 +1990,8 @@ namespace Assets.Code.Skill
             }
 
             /// <summary>
-            /// Puts performer self results first and sorts the rest by team. The comparer returns
-            /// the same sign for both orders, so it is not consistent.
+            /// Puts performer self results first and sorts the rest by team, hostile results before
+            /// friendly ones.
             /// </summary>
             public void SortActorResults()
             {
@@ -2011,11 +2011,9 @@ namespace Assets.Code.Skill
                     }
 
                     // Friendlies should be at the end
-                    if(a.m_PerformerTeamIndex != a.m_TargetTeamIndex)
-                    {
-                        return -int.MaxValue;
-                    }
-                    return int.MaxValue;
+                    bool isAHostile = a.m_PerformerTeamIndex != a.m_TargetTeamIndex;
+                    bool isBHostile = b.m_PerformerTeamIndex != b.m_TargetTeamIndex;
+                    return isBHostile.CompareTo(isAHostile);
                 }
                 m_ActorResults.Sort(ActorResultSorter);
             }
