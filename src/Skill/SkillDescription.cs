@@ -265,7 +265,7 @@ namespace Assets.Code.Skill
 					// whole percent only by float noise, use the plain key instead.
 					if (original % 1f > 0 && rounded > 0 && rounded < 99)
 					{
-						toAppend = string.Format(Singleton<Localization>.Instance.GetString(locKey), original.ToString("F0"), rounded);
+						toAppend = string.Format(Singleton<Localization>.Instance.GetString(locKey), ((int)original).ToString(), rounded);
 					}
 					else
 					{
@@ -1167,7 +1167,7 @@ namespace Assets.Code.Skill
 					// The debug crit shows a single tenths digit. For example, 12.5 gives 5.
 					float decimalPlace = original % 1f * 10f;
 					string decimalPlaceString = decimalPlace.ToString("F0");
-					string toAppend = string.Format(Singleton<Localization>.Instance.GetString(locKey), original.ToString("F0"), decimalPlaceString);
+					string toAppend = string.Format(Singleton<Localization>.Instance.GetString(locKey), ((int)original).ToString(), decimalPlaceString);
 					sb.Append(toAppend);
 				}
 			}
