@@ -86,11 +86,11 @@ namespace Assets.Code.Stat
             string[] lines = text.SplitLines();
             for (int i = 0, ilen = lines.Length; i < ilen; ++i)
             {
-                // Empty cells are dropped, so a blank cell shifts every later value one column
-                // left instead of leaving a gap.
-                string[] values = lines[i].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                // Empty cells are kept so every value stays in its own column; they are skipped
+                // when read.
+                string[] values = lines[i].Split(new[] { ',' }, StringSplitOptions.None);
                 int valuesLength = values.Length;
-                if (valuesLength > 0)
+                if (valuesLength > 0 && values[(int)CsvSubTypeRows.KEY].Length > 0)
                 {
                     switch (values[(int)CsvSubTypeRows.KEY])
                     {
@@ -102,6 +102,8 @@ namespace Assets.Code.Stat
                             bool parseKeyMap = values[(int)CsvSubTypeRows.KEY] == CSV_KEY_KEY_MAP;
                             for (int j = (int)CsvSubTypeRows.STAT_TYPE; j < valuesLength; j++)
                             {
+                                if (values[j].Length == 0)
+                                    continue;
                                 // Column 0 holds the row key, so column j maps to stat slot j - 1;
                                 // for example column 3 maps to slot 2.
                                 int index = j - 1;
@@ -154,19 +156,19 @@ namespace Assets.Code.Stat
 
                                 if (subStat != null)
                                 {
-                                    if (3 < valuesLength)
+                                    if (3 < valuesLength && values[3].Length > 0)
                                     {
                                         subStat.AddAddStat(values[3].ToFloat());
                                     }
 
-                                    if (4 < valuesLength)
+                                    if (4 < valuesLength && values[4].Length > 0)
                                     {
                                         subStat.AddMultiplyStat(values[4].ToFloat());
                                     }
 
                                     // The sub-stat is attached only when a key is present, so a
                                     // row giving just the stat type is parsed and then dropped.
-                                    if (2 < valuesLength)
+                                    if (2 < valuesLength && values[2].Length > 0)
                                     {
                                         StatInstance<StatDataType> addStat = m_StatContainer.GetOrCreateStat(subStat.m_StatType);
                                         addStat.AddSubStat(values[2], subStat);

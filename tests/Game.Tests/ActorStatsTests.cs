@@ -49,6 +49,15 @@ namespace Game.Tests.Actors
         }
 
         [Fact]
+        public void ABlankCellLeavesItsStatUnchangedAndTheNextValueStaysInItsOwnColumn()
+        {
+            var stats = new ActorDataStats("hero", "key_map,speed,health_max\nadd_stats,,10");
+
+            Assert.Equal(10f, stats.StatContainer.GetStatTotal(ActorStatType.HEALTH_MAX, (string)null, false), 4);
+            Assert.False(stats.StatContainer.GetHasStat(ActorStatType.SPEED));
+        }
+
+        [Fact]
         public void TwoStatBlocksOfOneActorAddUp()
         {
             var stats = new ActorDataStats("hero", Hero);
