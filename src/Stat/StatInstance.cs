@@ -29,15 +29,18 @@ namespace Assets.Code.Stat
         }
 
         /// <summary>
-        /// Copies the values, but the sub-stat dictionary shares the same sub-stat instances as the
-        /// source.
+        /// Copies the values, and the sub-stat dictionary holds copies of the source's sub-stat
+        /// instances.
         /// </summary>
         public StatInstance(StatInstance<StatInstanceType> stat) : this()
         {
             m_StatType = stat.m_StatType;
             m_AddStat = stat.m_AddStat;
             m_MultiplyStat = stat.m_MultiplyStat;
-            m_SubStats.AddRange(stat.m_SubStats);
+            foreach (var kvp in stat.m_SubStats)
+            {
+                m_SubStats[kvp.Key] = new StatInstance<StatInstanceType>(kvp.Value);
+            }
         }
 
         /// <summary>
