@@ -73,7 +73,7 @@ namespace Assets.Code.Story
         private bool m_IsFinished;
 
         /// <summary>
-        /// Starts true, and ShowHeroIntro sets it true again for each intro.
+        /// Starts true, and ShowHeroIntro sets it false for each intro until OnTimelineComplete.
         /// </summary>
         private bool m_PlayerInputEnabled = true;
 
@@ -307,7 +307,7 @@ namespace Assets.Code.Story
             m_actorGuid = heroGuid;
             m_chapterIndex = selectedChoiceDefinition.GetStorySequenceIndex();
             m_IsFinished = false;
-            m_PlayerInputEnabled = true;
+            m_PlayerInputEnabled = false;
             m_storyResultType = selectedChoiceDefinition.m_ResultType;
             // The button is hidden until OnTimelineComplete.
             m_continueButton.gameObject.SetActive(false);
