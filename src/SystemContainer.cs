@@ -167,12 +167,15 @@ public class SystemsContainer
         {
             SystemResolverData data = pairs.Value;
             // The entry is rebuilt when it is missing or null, when it is a destroyed Unity object
-            // (whose ToString gives "null"), or when its type is not exactly the resolver type.
-            if (!m_registeredSystems.TryGetValue(data.m_installName, out object instance) || instance == null || instance.ToString().Equals("null", StringComparison.OrdinalIgnoreCase) || instance.GetType() != data.m_type)
+            // (whose ToString gives "null"), or when it is not an instance of the resolver type.
+            if (!m_registeredSystems.TryGetValue(data.m_installName, out object instance) || instance == null || instance.ToString().Equals("null", StringComparison.OrdinalIgnoreCase) || data.m_type == null || !data.m_type.IsInstanceOfType(instance))
             {
-                // Registers under the instance's own type name, not m_installName. If they differ,
-                // the check repeats on every run. A null result is ignored.
-                Register(data.m_resolveMethod?.Invoke());
+                // Registers under m_installName. A null result is ignored.
+                object resolved = data.m_resolveMethod?.Invoke();
+                if (resolved != null)
+                {
+                    Register(data.m_installName, resolved);
+                }
             }
         }
     }
