@@ -12,11 +12,14 @@ namespace Assets.Code.Tests
 		/// </summary>
 		public static void AssertReferenceHelper(this MonoBehaviour monoBehaviour, Object reference, string fieldName, bool errorInstead = false)
 		{
-			// Logs only when errorInstead is true. A null reference with the default false logs
-			// nothing.
-			if (reference == null && errorInstead)
+			// Logs an error when errorInstead is true. A null reference with the default false logs
+			// a warning.
+			if (reference == null)
 			{
-				Debug.LogError(fieldName + " not set on " + monoBehaviour.name, monoBehaviour);
+				if (errorInstead)
+					Debug.LogError(fieldName + " not set on " + monoBehaviour.name, monoBehaviour);
+				else
+					Debug.LogWarning(fieldName + " not set on " + monoBehaviour.name, monoBehaviour);
 				return;
 			}
 		}
