@@ -184,6 +184,8 @@ namespace Assets.Code.Token
           null
         );
 
+        numberOfTokensConsumed += targetConsumedTokenResults.Count;
+
         var performerConsumedTokenResults = performerTokenContainer.AttemptConsumeTokens(
           tokenType,
           maxConsumeAttemptAmount,
@@ -194,11 +196,10 @@ namespace Assets.Code.Token
           null
         );
 
-        numberOfTokensConsumed += targetConsumedTokenResults.Count;
         numberOfTokensConsumed += performerConsumedTokenResults.Count;
 
-        performerNumberOfTokensConsumed += targetConsumedTokenResults.Count;
-        targetNumberOfTokensConsumed += performerConsumedTokenResults.Count;
+        performerNumberOfTokensConsumed += performerConsumedTokenResults.Count;
+        targetNumberOfTokensConsumed += targetConsumedTokenResults.Count;
 
         positiveTokenConsumedResults.AddRange(targetConsumedTokenResults);
         positiveTokenConsumedResults.AddRange(performerConsumedTokenResults);
