@@ -550,12 +550,16 @@ namespace Assets.Code.Token
             TokenDefinition tokenDef = tokenInst.Definition;
             string tokenId = tokenDef.m_Id;
             string descriptionKey = "token_" + tokenId + "_description";
-            // Guard descriptions take the source actor's name as a format argument, so the source
-            // actor must still resolve in the library.
+            // Guard descriptions take the source actor's name as a format argument; when the source
+            // actor no longer resolves in the library, the unsourced text is used.
             if (tokenDef.GetHasType(TokenType.GUARD))
             {
                 uint sourceActorGuid = tokenInst.SourceActorGuid;
                 ActorInstance sourceActorInstance = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(sourceActorGuid);
+                if (sourceActorInstance == null)
+                {
+                    return GetDetailString(tokenDef);
+                }
                 // This result is discarded; the actor name is taken from the instance or, if
                 // empty, from the localized actor data id.
                 Singleton<ResourceDatabaseActors>.Instance.GetResource(sourceActorInstance.ActorDataId);
