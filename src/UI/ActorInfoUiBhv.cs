@@ -309,6 +309,7 @@ namespace Assets.Code.UI
         public void Populate(uint actorGuid)
         {
             m_ActorGuid = actorGuid;
+            m_ActorTransform = null;
             m_ShouldRemove = false;
             m_dotPanelActive = true;
             m_Hovered = false;
