@@ -404,6 +404,13 @@ namespace Assets.Code.UI
 
             m_dataContextBhv.SetColorValue("affinity_colour", colour);
 
+            // A result replaces any telegraph still shown, so its loop and hidden DOT panel end here.
+            if (m_showTelegraph)
+            {
+                m_showTelegraph = false;
+                m_ourActorInfoUi.SetDOTPanelActive(true);
+            }
+
             // None lets a result timeline end and stop; the telegraph uses Hold to stay visible.
             m_playableDirector.extrapolationMode = DirectorWrapMode.None;
             // Binding must come after the asset is set, since the bindings are looked up by track
