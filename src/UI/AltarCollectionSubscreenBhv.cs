@@ -184,7 +184,7 @@ namespace Assets.Code.UI
                     continue;
                 }
 
-                GameObject gameObject = m_itemPool.Spawn(m_itemPool.transform);
+                GameObject gameObject = m_itemPool.Spawn(m_itemContainer);
                 UninteractableRewardItemBhv component = gameObject.GetComponent<UninteractableRewardItemBhv>();
                 component.Init(libraryItem);
                 // The notification is read before the item is marked viewed, so it shows once, on
