@@ -595,6 +595,7 @@ namespace Assets.Code.UI
             }
 
             BiomeAmbienceMapping mapping = m_biomeAmbienceMappings[index];
+            StopBiomeAmbienceSfx(m_currentBiomeAmbienceEventRef);
             // Stored before the null check, so a stop call on a null reference is skipped by
             // StopBiomeAmbienceSfx.
             m_currentBiomeAmbienceEventRef = mapping.EventRef;
