@@ -312,6 +312,10 @@ namespace Assets.Code.UI.Banter
 
                 if (useMousePos)
                 {
+                    if (m_heroRibbonCanvas == null)
+                    {
+                        m_heroRibbonCanvas = GetComponentInParent<Canvas>();
+                    }
                     Vector2 mousePos = Pointer.current.position.ReadValue();
                     Vector3 heroRibbonPos = m_heroRibbonCanvas.transform.InverseTransformPoint(mousePos);
                     closestSlot = GetClosestValidSlot(heroRibbonPos);
@@ -325,6 +329,11 @@ namespace Assets.Code.UI.Banter
                 } else
                 {
                     closestSlot = m_currentSlotPositionIndex;
+                    HeroRibbonBhv cursorRibbon = GetHeroRibbonAtSlot(closestSlot);
+                    if (cursorRibbon != null && cursorRibbon.IsLocked())
+                    {
+                        closestSlot = -1;
+                    }
                     // For gamepad moves the target slot is the cursor slot, not the nearest slot
                     // to a position.
                     draggedRibbon.transform.SetSiblingIndex(m_currentSlotPositionIndex);
@@ -332,7 +341,7 @@ namespace Assets.Code.UI.Banter
 
                 if (m_heroRibbonCanvas == null)
                 {
-                    // This null check comes after the mouse branch has already used the canvas.
+                    // The mouse branch does its own lookup before using the canvas.
                     m_heroRibbonCanvas = GetComponentInParent<Canvas>();
                 }
 
