@@ -744,7 +744,7 @@ namespace Assets.Code.UI.Canvases
             }
 
             // Set enemy name material
-            if (actorResource.m_CombatEnemyFontMaterialOverride != null)
+            if (actorResource != null && actorResource.m_CombatEnemyFontMaterialOverride != null)
             {
                 m_enemyNameText.fontSharedMaterial = actorResource.m_CombatEnemyFontMaterialOverride;
             }
@@ -759,7 +759,7 @@ namespace Assets.Code.UI.Canvases
                 Destroy(m_spawnedEnemyNameVfx);
                 m_spawnedEnemyNameVfx = null;
             }
-            if (actorResource.m_TokenViewEnemyNameVfxSpawn != null)
+            if (actorResource != null && actorResource.m_TokenViewEnemyNameVfxSpawn != null)
             {
                 m_spawnedEnemyNameVfx = Instantiate(actorResource.m_TokenViewEnemyNameVfxSpawn, m_enemyNameVfxContainer);
             }
