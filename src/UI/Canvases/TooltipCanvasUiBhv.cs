@@ -99,11 +99,26 @@ namespace Assets.Code.UI.Canvases
 
         private GameObject GetTooltipPanel(TooltipUiBhv tooltipBhv)
         {
-            // A tooltip that is not registered gets a panel from the skill pool here. So every
-            // getter below returns a panel rather than failing the lookup.
+            // A tooltip that is not registered gets a panel from the pool matching its type here.
+            // So every getter below returns a panel rather than failing the lookup.
             if (!m_tooltipInstanceDict.ContainsKey(tooltipBhv))
             {
-                AddSkillTooltipPanel(tooltipBhv);
+                if (tooltipBhv.GetType() == typeof(RewardLinkedTooltipBhv))
+                {
+                    AddRewardLinkedTooltipPanel(tooltipBhv);
+                }
+                else if (tooltipBhv.GetType() == typeof(UpgradeSkillTooltipBhv))
+                {
+                    AddUpgradeSkillTooltipPanel(tooltipBhv);
+                }
+                else if (tooltipBhv.GetType() == typeof(SkillTooltipBhv))
+                {
+                    AddSkillTooltipPanel(tooltipBhv);
+                }
+                else
+                {
+                    AddTooltipPanel(tooltipBhv);
+                }
             }
             
             return m_tooltipInstanceDict[tooltipBhv];
@@ -210,10 +225,15 @@ namespace Assets.Code.UI.Canvases
 
         public void UpdateText(TooltipUiBhv tooltipBhv)
         {
+            // Only if this is in use.
+            if (!HasTooltipPanel(tooltipBhv))
+            {
+                return;
+            }
+
             var elementBhv = GetTooltipCanvasElementBhv<TooltipCanvasElementBhv>(tooltipBhv);
 
-            // Only if this is in use.
-            if (HasTooltipPanel(tooltipBhv) && elementBhv.UpdateText())
+            if (elementBhv.UpdateText())
             {
                 RebuildTooltipLayoutAndUpdatePosition(tooltipBhv);
             }
