@@ -369,6 +369,7 @@ namespace Assets.Code.UI
 
 		public void SetButtonInteractable(bool isInteractable)
 		{
+			m_IsInteractable = isInteractable;
 			if (m_ButtonBhv != null)
 			{
 				m_ButtonBhv.interactable = isInteractable;
