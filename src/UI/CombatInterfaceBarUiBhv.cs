@@ -1010,7 +1010,7 @@ namespace Assets.Code.UI
                                 string pointString = ((percentage % 1) * 10).ToString("F0");
                                 // Both checks are needed: a small positive remainder can still
                                 // round to a "0" tenths digit, and "67.0%" should not be shown.
-                                if ((percentage % 1) > 0 && pointString != "0")
+                                if ((percentage % 1) > 0 && pointString != "0" && pointString != "10")
                                 {
                                     string hitChangeString = string.Format("{0}.{1}", Mathf.FloorToInt(percentage), pointString);
                                     m_DataContextBhv.SetStringValue(
@@ -1046,10 +1046,10 @@ namespace Assets.Code.UI
                                 int pointString = (int)(remainder * 100);
                                 // Remainders that truncate to 0 or to 99 and above fall back to a
                                 // rounded whole number, so values like 12.999 show "13%" and not
-                                // "12.99%". A value such as 12.05 gives 5, so it displays "12.5".
+                                // "12.99%". A value such as 12.05 gives 5, so it displays "12.05".
                                 if (percentage % 1 > 0 && pointString > 0 && pointString < 99)
                                 {
-                                    string pointFormat = string.Format("{0}.{1}", Mathf.FloorToInt(percentage), pointString);
+                                    string pointFormat = string.Format("{0}.{1:D2}", Mathf.FloorToInt(percentage), pointString);
                                     m_DataContextBhv.SetStringValue(
                                         "crit_chance", 
                                         string.Format("{0}%\n{1}", 
