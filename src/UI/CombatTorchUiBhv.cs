@@ -398,21 +398,21 @@ namespace Assets.Code.UI
 				m_barFillLeft.material = m_barMaterialHigh;
 				m_barFill.material = m_barMaterialHigh;
 			}
-			else if (value < m_HighThreshold && value > m_MedThreshold)
+			else if (value <= m_HighThreshold && value > m_MedThreshold)
 			{
 				m_torchFlame.material = m_torchMaterialMed;
 
 				m_barFillLeft.material = m_barMaterialMed;
 				m_barFill.material = m_barMaterialMed;
 			}
-			else if (value < m_MedThreshold && value > m_LowThreshold)
+			else if (value <= m_MedThreshold && value > m_LowThreshold)
 			{
 				m_torchFlame.material = m_torchMaterialLow;
 
 				m_barFillLeft.material = m_barMaterialLow;
 				m_barFill.material = m_barMaterialLow;
 			}
-			else if (value < m_LowThreshold)
+			else if (value <= m_LowThreshold)
 			{
 				m_torchFlame.material = m_torchMaterialNoLight;
 
