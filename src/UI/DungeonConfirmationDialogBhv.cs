@@ -123,11 +123,14 @@ namespace Assets.Code.UI
             m_onConfirmCmd = confirmCmd;
             m_onDeclineCmd = declineCmd;
 
-            // A null decline callback hides the decline button, and nothing here shows it again,
-            // so a later call with a decline callback finds it still hidden.
+            // A null decline callback hides the decline button; otherwise the button is shown.
             if (m_onDeclineCmd == null)
             {
                 m_declineBtn.SetActive(false);
+            }
+            else
+            {
+                m_declineBtn.SetActive(true);
             }
 
 
