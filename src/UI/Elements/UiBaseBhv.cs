@@ -128,8 +128,8 @@ namespace Assets.Code.UI.Elements
 
         public void AddPostEnableCallback(Action action)
         {
-            // While enabled, the action runs at once; otherwise it waits for the next OnEnable.
-            if (enabled)
+            // While active and enabled, the action runs at once; otherwise it waits for the next OnEnable.
+            if (isActiveAndEnabled)
             {
                 action();
             }
