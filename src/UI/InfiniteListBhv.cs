@@ -107,6 +107,13 @@ namespace Assets.Code.UI
 			// Both infos are read before any item is recycled, so they describe the children as
 			// they were when the scroll began.
 			GetSpawnInfo(out bool spawnAtBack, out int startSpawnDataIndex, out int spawnCount);
+			if (ListTransform.childCount > 0 && recycleCount >= ListTransform.childCount)
+			{
+				recycleCount = ListTransform.childCount;
+				spawnAtBack = true;
+				startSpawnDataIndex = GetMinVisibleDataIndex();
+				spawnCount = GetMaxVisibleDataIndex() - startSpawnDataIndex + 1;
+			}
 
 			for (int i = 0; i < recycleCount; i++)
 			{
@@ -170,7 +177,7 @@ namespace Assets.Code.UI
 		private float GetFrontHiddenAmount()
 		{
 			Vector2 anchoredPosition = ListTransform.anchoredPosition;
-			return m_axis == Axis.Horizontal ? anchoredPosition.x : anchoredPosition.y;
+			return m_axis == Axis.Horizontal ? -anchoredPosition.x : anchoredPosition.y;
 		}
 		
 		private float GetBackHiddenAmount()
