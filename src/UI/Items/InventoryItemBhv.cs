@@ -67,8 +67,7 @@ namespace Assets.Code.UI.Items
 				InventoryUiUtils.CreateItemPrefabObjectPool(m_emptyItemBackgroundPrefab, true);
 			}
 
-			// -1 makes Item index into nothing until Populate sets a real index, since items[-1]
-			// is never reached through the Count check alone.
+			// -1 makes Item return null until Populate sets a real index.
 			ItemIndex = -1; // forces an unpopulated item to error if update display is called.
 
 			// SplitStack is subscribed in Awake and only dropped in OnDestroy, so a disabled slot
@@ -188,7 +187,7 @@ namespace Assets.Code.UI.Items
 				}
 
 				var items = inventory.GetItems();
-				if (ItemIndex < items.Count)
+				if (ItemIndex >= 0 && ItemIndex < items.Count)
 				{
 					return items[ItemIndex];
 				}
