@@ -55,6 +55,7 @@ namespace Assets.Code.UI.Items
     /// check, and LateUpdate starts a new pass whenever it is false.
     /// </summary>
     private bool m_resolvingDirtyItems;
+    private Coroutine m_resolveDirtyItemsCoroutine;
 
     public delegate bool SlotInteractivityPredicate(IReadOnlyItemInstance item);
 
@@ -409,7 +410,7 @@ namespace Assets.Code.UI.Items
       if (m_resolvingDirtyItems)
       {
         m_resolvingDirtyItems = false;
-        StopCoroutine(ResolveDirtyElements());
+        if (m_resolveDirtyItemsCoroutine != null) StopCoroutine(m_resolveDirtyItemsCoroutine);
       }
 
       // Item doesn't belong to this container
@@ -442,7 +443,7 @@ namespace Assets.Code.UI.Items
     {
       if (m_resolvingDirtyItems)
       {
-        StopCoroutine(ResolveDirtyElements());
+        if (m_resolveDirtyItemsCoroutine != null) StopCoroutine(m_resolveDirtyItemsCoroutine);
         m_resolvingDirtyItems = false;
       }
 
@@ -536,7 +537,7 @@ namespace Assets.Code.UI.Items
       if (m_resolvingDirtyItems)
       {
         m_resolvingDirtyItems = false;
-        StopCoroutine(ResolveDirtyElements());
+        if (m_resolveDirtyItemsCoroutine != null) StopCoroutine(m_resolveDirtyItemsCoroutine);
       }
 
       ItemInventory inventory = Inventory;
@@ -775,7 +776,7 @@ namespace Assets.Code.UI.Items
 
       if (!m_resolvingDirtyItems)
       {
-        StartCoroutine(ResolveDirtyElements());
+        m_resolveDirtyItemsCoroutine = StartCoroutine(ResolveDirtyElements());
       }
 
       if (!HasDirtyItems() && m_markForRepopulate)
