@@ -193,6 +193,7 @@ namespace Assets.Code.UI.Items
             m_borderImage.color = Color.clear;
             m_itemTooltipBhv.IsVisible = false;
             m_itemInstance = null;
+            m_itemDefinition = null;
 
             m_iconSet = false;
             m_bgSet = false;
