@@ -247,7 +247,10 @@ namespace Assets.Code.UI
             m_currentVsyncTargetCounts.Sort(CountInfoSortPredicate);
             // The auto entry copies the top sorted entry, which has the highest target frame rate,
             // and is placed at index 0.
-            m_currentVsyncTargetCounts.Insert(0, new VsyncTargetCountInfo(m_currentVsyncTargetCounts[0].m_vsyncCount, m_currentVsyncTargetCounts[0].m_refreshRate, m_currentVsyncTargetCounts[0].m_targetFrameRate, Singleton<Localization>.Instance.GetString(AUTO_FPS_LOCALIZATION_KEY))); //auto, minimum vsync rate of all refresh rates
+            if (m_currentVsyncTargetCounts.Count > 0)
+            {
+                m_currentVsyncTargetCounts.Insert(0, new VsyncTargetCountInfo(m_currentVsyncTargetCounts[0].m_vsyncCount, m_currentVsyncTargetCounts[0].m_refreshRate, m_currentVsyncTargetCounts[0].m_targetFrameRate, Singleton<Localization>.Instance.GetString(AUTO_FPS_LOCALIZATION_KEY))); //auto, minimum vsync rate of all refresh rates
+            }
         }
 
         public void OnVSyncToggled(EventVSyncToggled evt)
@@ -262,6 +265,10 @@ namespace Assets.Code.UI
                     lastCount = Mathf.Max(QualitySettings.vSyncCount, 1);
                 }
                 RefreshDropdownContents(lastCount, Convert.ToInt32(Screen.currentResolution.refreshRateRatio.value));
+                if (m_selectedIndex >= m_currentVsyncTargetCounts.Count)
+                {
+                    return;
+                }
                 // Applies the entry the rebuilt list selected: first the refresh rate, then the
                 // vsync count.
                 PlayerPrefs.SetInt("RHRefreshRate", m_currentVsyncTargetCounts[m_selectedIndex].m_refreshRate);
