@@ -788,7 +788,7 @@ namespace Assets.Code.UI
                 Id = tokenId,
                 StringData = description,
                 SpriteData = tokenResource.m_TokenSprite,
-                SfxAttempt = new PopTextSfxAttempt(tokenResource.m_ConsumedAudioEventRef, tokenDefinition.IsPositive, tokenDefinition.IsNegative),
+                SfxAttempt = new PopTextSfxAttempt(tokenResource.m_ConsumedAudioEventRef, tokenDefinition != null && tokenDefinition.IsPositive, tokenDefinition != null && tokenDefinition.IsNegative),
                 NumberData = 1
             };
             AddToQueue(popTextQueueElement);
