@@ -120,6 +120,10 @@ namespace Assets.Code.UI
 
                 m_createWindowDirector.gameObject.SetActive(true);
 
+                // Clears a pending exit handler so a close still in flight cannot hide the window
+                // just opened.
+                m_createWindowDirector.stopped -= OnCreateProfileExitComplete;
+
                 // Rewinds before playing so a half-played entry timeline restarts from the start.
                 PlayableDirectorUtil
                     .ResetPlayableDirectorToBeginning(m_createWindowDirector, m_createProfileIn);

@@ -51,6 +51,12 @@ namespace Game.Tests.Start
         }
 
         [Fact]
+        public void ProfileCreationOpenedAgainWhileItsCancelClosesStaysOpen()
+        {
+            Assert.Equal(new[] { "exit code 0", "quit", "creation window open True" }, StartHarness.Run<ProfileCreationReopenPlayer>());
+        }
+
+        [Fact]
         public void MusicVolumeQualityAndAKeyBindingChangedOnTheOptionsScreenAreKeptAfterARestart() => Restarted(folder =>
         {
             Assert.Equal(new[] { "exit code 0", "quit", "music 1", "quality 2", "profile button key Tab" }, StartHarness.Run<OptionsPlayer>(folder));
@@ -154,6 +160,33 @@ namespace Game.Tests.Start
                 ExecuteEvents.Execute(name.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             });
             Then(NoteProfiles);
+            Then(() => Click(At("ProfileSelect/Panel/CloseButton")));
+            When(() => !At("ProfileSelect/Panel").gameObject.activeSelf);
+            QuitGame();
+        }
+    }
+
+    // From profile select: presses the empty slot, cancels the creation window and presses the empty slot again while the
+    // window's exit still plays (the stand-in's timelines are blank, so in the same frame); once the entry has played, notes
+    // whether the creation window is still open, closes the list and quits.
+    public class ProfileCreationReopenPlayer : MainMenuPlayer
+    {
+        private static Transform EmptySlot => FindObjectsOfType<ProfileSelectItemBhv>().First(s => s.IsEmpty).transform;
+        private static bool WindowPlaying => At("ProfileSelect/ProfileCreation").GetComponent<UnityEngine.Playables.PlayableDirector>().state == UnityEngine.Playables.PlayState.Playing;
+
+        private void Awake()
+        {
+            NameFirstProfile("First");
+            Then(() => Click(At("profileSelectButton")));
+            Then(() => Click(EmptySlot));
+            When(() => !WindowPlaying);
+            Then(() =>
+            {
+                Click(At("ProfileSelect/ProfileCreation/CancelButton"));
+                Click(EmptySlot);
+            });
+            When(() => !WindowPlaying);
+            Then(() => Seen.Add("creation window open " + At("ProfileSelect/ProfileCreation").gameObject.activeSelf));
             Then(() => Click(At("ProfileSelect/Panel/CloseButton")));
             When(() => !At("ProfileSelect/Panel").gameObject.activeSelf);
             QuitGame();
