@@ -138,7 +138,11 @@ namespace Assets.Code.UI.Rendering
 
     public void OnScenesLoadedStart()
     {
-      m_IsCharacterDataLoaded = true;
+      if (!m_IsCharacterDataLoaded)
+      {
+        m_IsCharacterDataLoaded = true;
+        LoadCurrentActor();
+      }
     }
   }
 }
