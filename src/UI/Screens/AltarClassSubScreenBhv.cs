@@ -66,6 +66,8 @@ namespace Assets.Code.UI.Screens
 
                 m_classObjectPool.Recycle(trackObj.gameObject);
             }
+
+            m_trackObjs.Clear();
         }
         #endregion
         #region Private Functions
