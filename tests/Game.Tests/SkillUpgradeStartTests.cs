@@ -38,6 +38,13 @@ namespace Game.Tests.Start
             }, Run.Where(s => s.StartsWith("upgrade: ") || s.StartsWith("Exception")).Select(s => s.Substring(9).Replace("coast_crab", "enemy_a"))); // Coast's first battle: a dungeon's enemy_a or the guardian's coast_crab (alike but its resisted pinch)
         }
 
+        // The upgrade applied through the confirmation is told to the listeners (the achievements) once.
+        [Fact]
+        public void TheAppliedUpgradeIsCommittedOnce()
+        {
+            Assert.Equal(new[] { "hero_b strike_u" }, Run.Where(s => s.StartsWith("upgrade committed: ")).Select(s => s.Substring(19)));
+        }
+
         // The upgrade's sounds as they start: the hold's, the upgrade queued, the queued upgrade pressed again (refused), the reset
         // (Z), then the hold and the upgrade queued again; the upgrade screen finds no event reference invalid.
         [Fact]
@@ -107,6 +114,7 @@ namespace Game.Tests.Start
             {
                 case 0:
                     Note("points " + Points);
+                    Assets.Code.Events.EventManager.AddListener<Assets.Code.Skill.Events.EventSkillUpgradeCommitted>(e => Seen.Add($"upgrade committed: {(e.m_actorGuid == Upgraded.ActorGuid ? Upgraded.ActorDataId : "other")} {e.m_skillId}"));
                     Click(FindObjectOfType<InnPresentationBhv>().transform.Find("SubScreens/Buttons").GetChild(5).Find("Button"));
                     break;
                 case 1:

@@ -440,6 +440,7 @@ namespace Assets.Code.UI.Screens
                     if (CostCalculation.AttemptSpendCost(unlockDef.CostDefinition, SourceType.STORE))
                     {
                         actor.UnlockSkill(unlockDef, SourceType.INN);
+                        EventSkillUpgradeCommitted.Trigger(skillId, actor.ActorGuid);
                         SingletonMonoBehaviour<AnalyticsBhv>.Instance.CacheSkillUpgrade(actor.ActorDataId, skillId);
                     }
                 }
