@@ -749,7 +749,7 @@ namespace Assets.Code.UI.Screens
 		{
 			if( PlatformMgr.Instance.Type == PlatformMgr.PlatformType.SWITCH )
 			{
-				SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowProfileSummaryScreen();
+				StartCoroutine( SingletonMonoBehaviour<CommonUiBhv>.Instance.ShowProfileSummaryScreen() );
 				return;
 			}
 
