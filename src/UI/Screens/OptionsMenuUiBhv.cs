@@ -258,12 +258,11 @@ public class OptionsMenuUiBhv : UiScreenBhv
 
 		if (optionGroup == OptionsValue.OptionGroup.CONTROL)
 		{
-			// The control group takes its first selectable from the whole populated options
-			// dictionary, not from its own layout, so it picks whichever populated entry with a
-			// Selectable comes first in dictionary order, regardless of that entry's group.
+			// The control group takes its first selectable from its own populated entries, not
+			// from its layout.
 			foreach (KeyValuePair<GameObject, OptionsValue> pair in m_populatedOptions)
 			{
-				if (GameObjectUtils.TryGetComponentInChildren(pair.Key, out Selectable selectable))
+				if (pair.Value.m_optionGroup == optionGroup && GameObjectUtils.TryGetComponentInChildren(pair.Key, out Selectable selectable))
 				{
 					tab.m_firstSelected = selectable.gameObject;
 					return;
