@@ -70,6 +70,23 @@ namespace Game.Tests.Presentation
             Assert.False(screen.activeSelf);
         }
 
+        // A scene object is not destroyed at its pop, so it must leave its layer for the layer to empty.
+        [Fact]
+        public void ASceneScreenClosedEmptiesItsLayer()
+        {
+            var screen = new GameObject("Screen", typeof(RectTransform));
+            var screenBhv = screen.AddComponent<UiScreenBhv>();
+            screen.SetActive(false);
+            m_stack.PushScreen(screen, ScreenStackBhv.Layer.Modal);
+            Player.RunFrame(0.02f);
+
+            screenBhv.ForceCloseScreen();
+            Player.RunFrame(0.02f);
+
+            Assert.Equal(0, m_stack.GetLayerScreenCount(ScreenStackBhv.Layer.Modal));
+            Assert.False(m_stack.GetLayerActive(ScreenStackBhv.Layer.Modal));
+        }
+
         // The stack tells prefabs from scene objects by their scene's IsValid().
         [Fact]
         public void APrefabPushedTwiceHasOneInstanceWhichPopDestroysAndEmptiesTheLayer()

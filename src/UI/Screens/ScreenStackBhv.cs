@@ -308,6 +308,11 @@ namespace Assets.Code.UI.Screens
           Destroy(instance);
         }
       }
+      else
+      {
+        // Scene objects are moved out of the layer into the pool so the layer's count drops now.
+        instance.transform.SetParent(m_UIPoolParent, false);
+      }
 
       // Runs after the instance leaves its layer, so a count of zero means the layer is now empty.
       OnLayerScreenRemoved(layer);
@@ -622,8 +627,8 @@ namespace Assets.Code.UI.Screens
     }
 
     /// <summary>
-    /// Walks every entry, not just the top, so each open screen and hero-select panel gets a
-    /// selection attempt, ending with the lowest.
+    /// Walks from the top down and stops at the first open screen or hero-select panel, which gets
+    /// the selection attempt.
     /// </summary>
     public void SelectFirstItemOnTopMostScreen()
     {
@@ -638,11 +643,13 @@ namespace Assets.Code.UI.Screens
             if (screenBhv != null && screenBhv.ScreenState == UiScreenState.Open)
             {
               screenBhv.AttemptToSetFirstSelectedObject();
+              return;
             }
           }
           else if (item.m_screenType == ScreenOrderType.HERO_SELECT_PARTY_LOADOUT || item.m_screenType == ScreenOrderType.HERO_SELECT_PATH_SELECT)
           {
             EventHeroSelectPanelFirstObjectSelection.Trigger(item.m_screenType);
+            return;
           }
         }
       }
