@@ -181,8 +181,8 @@ namespace Assets.Code.UI.Screens
 
         private void HandleButtonOk()
         {
-            // Callbacks are invoked without a null check; the factory for each type sets the
-            // callbacks its buttons use.
+            // Ok, yes and no callbacks are invoked without a null check; the factory for each
+            // type sets the callbacks its buttons use.
             m_okAction();
         }
 
@@ -198,13 +198,13 @@ namespace Assets.Code.UI.Screens
 
         private void HandleButtonCancel()
         {
-            m_cancelAction();
+            m_cancelAction?.Invoke();
             // Only cancel closes the modal here; ok, yes and no leave closing to their callbacks.
             ScreenState = UiScreenState.Closing;
         }
 
         /// <summary>
-        /// The close button behaves exactly like cancel, so it needs a cancel callback too.
+        /// The close button behaves exactly like cancel, calling the cancel callback when one is set.
         /// </summary>
         public void HandleCloseButton()
         {
