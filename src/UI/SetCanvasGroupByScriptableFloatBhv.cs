@@ -133,7 +133,11 @@ namespace Assets.Code.UI
             
             foreach (ScriptableFloatParameter floatParameter in m_FloatParameters)
             {
-                // Unlike AddListeners, array entries are read here with no null check.
+                // As in AddListeners, unassigned array entries are skipped.
+                if (floatParameter == null)
+                {
+                    continue;
+                }
                 float otherValue = floatParameter.value;
 
                 if (value.HasValue)
