@@ -557,7 +557,7 @@ namespace Assets.Code.UI
                     SkillButtonBhv skillButton = GetSkillButtonWithSkillButtonIndex(lastSelectedIndex);
                     // An invalid remembered skill falls through to the first valid one instead of
                     // being selected.
-                    if (skillButton.IsValid)
+                    if (skillButton != null && skillButton.IsValid)
                     {
                         skillButton.OnSelect(null);
                         return;
@@ -608,10 +608,11 @@ namespace Assets.Code.UI
                 if (skillButton.SkillId == skillButtonRepopulate.m_SkillId)
                 {
                     ResourceSkillBase skillResource = Singleton<ResourceDatabaseSkills>.Instance.GetResource(skillButton.SkillId);
+                    int displayIndex = skillButton.SkillButtonIndex;
                     skillButton.Populate(skillButton.ActorGuid, skillButton.SkillId, skillResource, m_SelectedResourceActor);
-                    // The index written here is the pool slot, not the display counter used by the
-                    // SelectedActor setter.
-                    skillButton.SkillButtonIndex = i;
+                    // The index written here is the display counter assigned by the SelectedActor
+                    // setter, kept across the repopulate.
+                    skillButton.SkillButtonIndex = displayIndex;
                 }
             }
 
