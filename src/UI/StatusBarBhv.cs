@@ -155,8 +155,8 @@ namespace Assets.Code.UI {
           m_BarUpdating = true;
         }
 
-        // The direction is fixed only when an animation starts; a value set while the bar is
-        // updating moves only the leading slider.
+        // The direction is fixed when an animation starts; a value set while the bar is updating
+        // moves only the leading slider, unless damage drops below a running heal.
         m_Healing = newValueTarget > newValue && m_BarUpdating;
 
         if (!m_BarUpdating) {
@@ -174,6 +174,11 @@ namespace Assets.Code.UI {
         }
       }
       else {
+        if (m_Healing && newValueTarget < m_Slider.value) {
+          m_Healing = false;
+          m_BackSliderFill.color = m_DamageColor;
+          m_BackSlider.value = m_Slider.value;
+        }
         if (m_Healing) {
           m_BackSlider.value = newValueTarget;
         }

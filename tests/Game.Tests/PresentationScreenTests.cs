@@ -87,6 +87,34 @@ namespace Game.Tests.Presentation
             Assert.False(m_stack.GetLayerActive(ScreenStackBhv.Layer.Modal));
         }
 
+        // A hit that lands while a heal still fills the bar: the front shows the health left.
+        [Fact]
+        public void AHealthBarHitDuringAHealShowsTheHealthLeft()
+        {
+            var bar = new GameObject("HealthBar");
+            try
+            {
+                var statusBar = bar.AddComponent<Assets.Code.UI.StatusBarBhv>();
+                var front = new GameObject("Front").AddComponent<UnityEngine.UI.Slider>();
+                front.transform.SetParent(bar.transform);
+                var back = new GameObject("Back").AddComponent<UnityEngine.UI.Slider>();
+                back.transform.SetParent(bar.transform);
+                Set(statusBar, "m_Slider", front);
+                Set(statusBar, "m_BackSlider", back);
+                Set(statusBar, "m_BackSliderFill", back.gameObject.AddComponent<UnityEngine.UI.Image>());
+                statusBar.SetValueWithoutAnimation(50f, 100f);
+
+                statusBar.SetValue(90f, 100f);
+                statusBar.SetValue(30f, 100f);
+
+                Assert.Equal(0.3f, front.value, 3);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(bar);
+            }
+        }
+
         // The stack tells prefabs from scene objects by their scene's IsValid().
         [Fact]
         public void APrefabPushedTwiceHasOneInstanceWhichPopDestroysAndEmptiesTheLayer()
