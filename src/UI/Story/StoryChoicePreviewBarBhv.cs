@@ -68,6 +68,7 @@ namespace Assets.Code.UI.Story
         private bool m_choiceSelected;
 
         private string m_ChoicePreviewId = string.Empty;
+        private List<string> m_ChoicePreviewIds = new List<string>();
 
         private List<GameObject> m_PreviewsAdded = new List<GameObject>();
         /// <summary>
@@ -255,6 +256,7 @@ namespace Assets.Code.UI.Story
                 m_StoryChoicePreviewPool.Recycle(previewObject);
             }
             m_PreviewsAdded.Clear();
+            CleanChoiceResource();
 
             #region Check if Hide Mode (actorGUID = 0)
             //===================================================
@@ -309,29 +311,33 @@ namespace Assets.Code.UI.Story
         }
 
         /// <summary>
-        /// Releases the asset reference tracked under the current preview id. It does nothing when
+        /// Releases the asset references tracked under the held preview ids. It does nothing when
         /// no id is held.
         /// </summary>
         private void CleanChoiceResource()
         {
-            if (string.IsNullOrWhiteSpace(m_ChoicePreviewId))
+            foreach (string previewId in m_ChoicePreviewIds)
             {
-                return;
+                if (string.IsNullOrWhiteSpace(previewId))
+                {
+                    continue;
+                }
+                SingletonMonoBehaviour<StoryBhv>.Instance.ResourceDatabaseStoryChoicePreview.CleanAssetReference(previewId);
             }
-            SingletonMonoBehaviour<StoryBhv>.Instance.ResourceDatabaseStoryChoicePreview.CleanAssetReference(m_ChoicePreviewId);
+            m_ChoicePreviewIds.Clear();
             m_ChoicePreviewId = string.Empty;
         }
 
         private void SpawnChoicePreview(StoryChoicePreview choicePrev, Transform parent)
         {
-            // Only one id is tracked at a time, so each spawn releases the previous preview's
-            // reference before taking its own.
-            CleanChoiceResource();
+            // Each spawned preview's id is tracked, so its reference is held while its icon is
+            // shown and released when the previews are replaced.
             m_ChoicePreviewId = choicePrev.PreviewId;
+            m_ChoicePreviewIds.Add(m_ChoicePreviewId);
 
             ResourceStoryChoicePreview resource = SingletonMonoBehaviour<StoryBhv>.Instance.ResourceDatabaseStoryChoicePreview.GetResource(m_ChoicePreviewId);
             // An unknown id is logged and skipped, with no icon and no count. The id stays tracked
-            // and is cleaned on the next spawn or on destroy.
+            // and is cleaned on the next preview event or on destroy.
             if (resource == null)
             {
                 Debug.LogError("Story choice preview \"" + choicePrev.PreviewId + "\" does not exist.", this.gameObject);
