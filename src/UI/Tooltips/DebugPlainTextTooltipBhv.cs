@@ -10,16 +10,16 @@ namespace Assets.Code.UI.Tooltips
 		private string m_text;
 
 		/// <summary>
-		/// Registers its text after start and then runs base Start from Awake itself.
+		/// Runs base Awake and then registers its text after start.
 		/// </summary>
 		protected override void Awake()
 		{
+			base.Awake();
+
 			AddPostStartCallback(() =>
 			{
 				SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.SetTooltipText(this, m_text);
 			});
-
-			base.Start();
 		}
 
 		public override void OnHoverStarted()
