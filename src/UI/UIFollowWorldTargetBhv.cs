@@ -58,9 +58,9 @@ namespace Assets.Code.UI
 			m_ParentRect = transform.parent as RectTransform;
 
 			Canvas canvas = GetComponentInParent<Canvas>();
-			// For a Screen Space Camera root canvas the camera is left null, so the
+			// For a Screen Space Overlay root canvas the camera is left null, so the
 			// screen-to-local conversion treats the canvas as overlay space.
-			if (canvas == null || canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceCamera)
+			if (canvas == null || canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay)
 			{
 				m_ScreenSpaceCamera = null;
 			}
@@ -88,7 +88,7 @@ namespace Assets.Code.UI
 		{
 			// Immediately updating the position to put at the desired clamp position is rather jarring
 			// Only update that way if this object is being shown after having not been shown recently
-			if (m_ActiveFrames > 3 && m_ClampToRegion)
+			if (m_ActiveFrames > 3 && m_ClampToRegion && m_Target != null)
 			{
 				Vector2 screenPoint = GetScreenPoint(out bool isMirrored);
 
@@ -144,9 +144,9 @@ namespace Assets.Code.UI
 				Vector2 screenOffset = AdditionalScreenOffset;
 				if (isMirrored)
 				{
-					// Both axes of the additional offset are negated when mirrored, unlike the
-					// serialized screen offset where only X flips.
-					screenOffset *= -1f;
+					// Only the X axis of the additional offset is negated when mirrored, as with
+					// the serialized screen offset.
+					screenOffset.x *= -1f;
 				}
 				localPoint += screenOffset;
 
