@@ -430,6 +430,7 @@ namespace Assets.Code.UI.Widgets
 
             RemoveListeners();
             m_tooltipViewOverlay.SetActive(false);
+            m_inTooltipView = false;
 
             if (SingletonMonoBehaviour<MapMgrBhv>.HasInstance(false))
             {
