@@ -35,7 +35,7 @@ namespace Assets.Code.UI.Widgets
                 bool isResistUiActive = enemyResistance.m_dataContextBhv.isActiveAndEnabled;
                 bool isResistDeath =
                     Utils.SingletonMonoBehaviour<Library.Library<string, Resist.ResistDefinition>>.Instance.
-                        GetLibraryElement(enemyResistance.m_resistType).IsDeath;
+                        GetLibraryElement(enemyResistance.m_resistType)?.IsDeath == true;
 
                 if (isResistUiActive && isResistDeath)
                 {
