@@ -54,6 +54,8 @@ namespace Assets.Code.UI.Widgets
 
             InputSystemBhv.AddListener("AnyKey", HandleSkipAction);
             m_accInactiveTime = 0f;
+            m_exitHeld = false;
+            m_holdProgressTime = 0f;
             m_creditsScroll.verticalNormalizedPosition = 1f;
 
             // Starting in the "drag finished" state makes autoscroll begin after the normal idle
