@@ -175,10 +175,15 @@ namespace Assets.Code.UI.Widgets
         {
             base.OnScreenCloseStart();
 
-            // Only the guid list is cleared here, while the dropdown options added on open are
-            // kept, so a second open appends duplicate options to every dropdown and the option
-            // indices no longer line up with m_actorGuids.
+            // The guid list and the dropdown options added on open are both cleared here, so a
+            // second open rebuilds them with indices that still line up with m_actorGuids.
             m_actorGuids.Clear();
+            m_actorDropdown.ClearOptions();
+            m_tokenDropdown.ClearOptions();
+            m_dotDropdown.ClearOptions();
+            m_buffDropdown.ClearOptions();
+            m_quirkDropdown.ClearOptions();
+            m_combatItemDropdown.ClearOptions();
         }
 
         public void OnHealthLeftPressed()
