@@ -299,6 +299,11 @@ namespace Assets.Code.UI.Widgets {
 			}
 			m_skillsUnlocked.Clear();
 
+			m_heroPointsAdded = 0;
+			m_torchGain = 0;
+			m_armorGain = 0;
+			m_wheelGain = 0;
+
 			// Releases only what was loaded, since the presentation loads these lazily and may
 			// never have reached an item with a director.
 			if(m_lootItemTransitionTimeline.Asset != null) {
