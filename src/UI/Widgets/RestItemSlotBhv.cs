@@ -455,6 +455,8 @@ namespace Assets.Code.UI.Widgets
                     OnItemInput();
                     break;
                 case PointerEventData.InputButton.Right:
+                    if (!IsActive)
+                        break;
                     EventInspectActor.Trigger(m_targetActor.m_ActorGuid);
                     SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.ClickConfirm, 8);
                     break;
@@ -476,6 +478,9 @@ namespace Assets.Code.UI.Widgets
                 OnItemInput();
                 return;
             }
+
+            if (!IsActive)
+                return;
 
             // Selection is cleared before inspecting, so navigation focus does not stay on this
             // slot behind the inspection screen.
