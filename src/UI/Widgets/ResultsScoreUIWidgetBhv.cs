@@ -126,16 +126,15 @@ namespace Assets.Code.UI.Widgets
                 while (currentScore < scoreToTick)
                 {
                     currentScore += Mathf.CeilToInt(tickAmt);
-                    m_dataContextBhv.SetStringValue("total_score", currentScore.ToString());
+                    m_dataContextBhv.SetStringValue("total_score", Mathf.Max(currentScore, 0).ToString());
                     SingletonMonoBehaviour<AudioMgr>.Instance.Play(AudioPathsBhv.GameResultsCandlesTickUp);
                     yield return new WaitForSeconds(0.05f);
                 }
 
                 // A negative row skips the tick loop and drops the total at once. The total is
-                // never shown below 0, though later rows then add to the clamped value.
+                // never shown below 0, while later rows add to the true running total.
                 currentScore = scoreToTick;
-                if (currentScore < 0) { currentScore = 0; }
-                m_dataContextBhv.SetStringValue("total_score", currentScore.ToString());
+                m_dataContextBhv.SetStringValue("total_score", Mathf.Max(currentScore, 0).ToString());
             }
         }
     }
