@@ -155,12 +155,13 @@ namespace Assets.Code.UI.Widgets
             // (Scenario when game is first launched)
             if (!isResolutionCurrent)
             {
-                // This index points into the full resolution list, not the dropdown, yet it is
-                // stored as the dropdown value.
+                // This index points into the full resolution list; it is translated through the
+                // mapping to the matching dropdown entry.
                 int closestIndex = SingletonMonoBehaviour<RenderingManager>.Instance.DetermineClosestResolutionIndex(Screen.width, Screen.height);
-                SetSelectedResolution(SingletonMonoBehaviour<RenderingManager>.Instance.GetScreenResolutions()[closestIndex], closestIndex, true);
+                int closestDropdownIndex = m_dropdownIndexMappings.IndexOf(closestIndex);
+                SetSelectedResolution(SingletonMonoBehaviour<RenderingManager>.Instance.GetScreenResolutions()[closestIndex], closestDropdownIndex, true);
 
-                m_resolutionDropdown.value = closestIndex;
+                m_resolutionDropdown.value = closestDropdownIndex;
 
                 // Enabled so the player can apply the closest listed size over the unlisted one in
                 // use.
