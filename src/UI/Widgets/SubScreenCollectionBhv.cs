@@ -124,8 +124,8 @@ namespace Assets.Code.UI.Widgets
             foreach (PreSpawnedScreenButton preSpawnedScreenButton in m_AdditionalScreens)
             {
                 // Pre-spawned buttons come before pooled ones in the element list, while
-                // m_spawnedButtons holds only the pooled ones, so index-based cycling lines up
-                // only when no pre-spawned screens are configured.
+                // m_spawnedButtons holds only the pooled ones, so panel cycling indexes the
+                // element list and finds each button through m_SubScreenButtons.
                 SubScreenElementBhv newElement = preSpawnedScreenButton.m_ScreenPrefab.GetComponent<SubScreenElementBhv>();
                 preSpawnedScreenButton.m_Button.Populate(this, newElement);
                 m_SubScreenElements.Add(newElement);
@@ -267,9 +267,9 @@ namespace Assets.Code.UI.Widgets
                 {
                     if (direction > 0) //Right
                     {
-                        for (int i = 0; i < m_spawnedButtons.Count; i++)
+                        for (int i = 0; i < m_SubScreenElements.Count; i++)
                         {
-                            if (m_spawnedButtons[i].gameObject.activeSelf)
+                            if (IsPanelButtonActive(i))
                             {
                                 panelIndexToSelect = i;
                                 break;
@@ -278,9 +278,9 @@ namespace Assets.Code.UI.Widgets
                     }
                     else //Left
                     {
-                        for (int i = m_spawnedButtons.Count - 1; i > -1; i--)
+                        for (int i = m_SubScreenElements.Count - 1; i > -1; i--)
                         {
-                            if (m_spawnedButtons[i].gameObject.activeSelf)
+                            if (IsPanelButtonActive(i))
                             {
                                 panelIndexToSelect = i;
                                 break;
@@ -298,9 +298,8 @@ namespace Assets.Code.UI.Widgets
                     }
                 }
 
-                // Panel indices are looked up in m_SubScreenElements while the search ran over
-                // m_spawnedButtons, so both lists must stay in the same order and length for this
-                // to pick the matching screen. The click sound plays only when the toggle was
+                // Panel indices come from m_SubScreenElements, the same list the search ran over,
+                // so the matching screen is picked. The click sound plays only when the toggle was
                 // actually started, not when it was refused because the target is closing.
                 if(panelIndexToSelect != null && ToggleSubScreenElement(m_SubScreenElements[panelIndexToSelect.Value]))
                 {
@@ -337,9 +336,9 @@ namespace Assets.Code.UI.Widgets
                 // The wrap happens inside the body, so the loop test sees the wrapped value on the
                 // next pass; this is what lets the lap end at startingIndex instead of running
                 // past Count.
-                i = MathUtils.WrapInt(i, m_spawnedButtons.Count);
+                i = MathUtils.WrapInt(i, m_SubScreenElements.Count);
 
-                if (m_spawnedButtons[i].gameObject.activeSelf)
+                if (IsPanelButtonActive(i))
                 {
                     activeIndex = i;
                     return true;
@@ -348,6 +347,12 @@ namespace Assets.Code.UI.Widgets
 
             activeIndex = -1;
             return false;
+        }
+
+        private bool IsPanelButtonActive(int index)
+        {
+            m_SubScreenButtons.TryGetValue(m_SubScreenElements[index].gameObject, out SubScreenButtonBhv button);
+            return button != null && button.gameObject.activeSelf;
         }
 
         public void CloseSubScreenElement(SubScreenElementBhv toggleSubscreenElement)
