@@ -253,7 +253,7 @@ namespace Assets.Code.UI.Widgets
 		/// </summary>
 		private bool Delegate_CanDrive()
 		{
-			return base.gameObject.activeSelf;
+			return !base.gameObject.activeSelf;
 		}
 
 		/// <summary>
