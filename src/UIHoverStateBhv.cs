@@ -274,13 +274,21 @@ public class UIHoverStateBhv : MonoBehaviour, IPointerEnterHandler, IPointerExit
 
     public void OnDeselect(BaseEventData eventData)
     {
-        // Unlike pointer exit, deselect and cancel end the hover without checking or clearing
+        // Like pointer exit, deselect and cancel end only a hover that began, and clear
         // IsHoveringOver.
-        PlayOutroAndEvents();
+        if (IsHoveringOver)
+        {
+            IsHoveringOver = false;
+            PlayOutroAndEvents();
+        }
     }
 
     public void OnCancel(BaseEventData eventData)
     {
-        PlayOutroAndEvents();
+        if (IsHoveringOver)
+        {
+            IsHoveringOver = false;
+            PlayOutroAndEvents();
+        }
     }
 }
