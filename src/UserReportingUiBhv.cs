@@ -228,6 +228,7 @@ public class UserReportingUiBhv : UiScreenBhv
         {
             if (doNotCreateUserReport)
             {
+                isCreatingUserReport = false;
                 CommonUiBhv.Instance.HideUserReportScreen();
                 return;
             }
@@ -530,22 +531,32 @@ public class UserReportingUiBhv : UiScreenBhv
         }
 
         // Get the response contents
-        Task<string> responseReadTask = response.Result.Content.ReadAsStringAsync();
+        Task<string> responseReadTask = (response.IsFaulted || response.IsCanceled) ? null : response.Result.Content.ReadAsStringAsync();
 
         // Wait until the task is completed
-        while (responseReadTask.IsCompleted == false)
+        while (responseReadTask != null && responseReadTask.IsCompleted == false)
         {
             yield return null;
         }
 
         // Get the response that should contain the issueID of the new ticket
-        string postResult = responseReadTask.Result;
+        string postResult = (responseReadTask == null || responseReadTask.IsFaulted || responseReadTask.IsCanceled) ? null : responseReadTask.Result;
         Debug.Log(postResult);
 
         // Parse the response and get the issueID to use for attaching files
         string issueID = null;
-        JObject receivedJson = JObject.Parse(postResult);
-        JToken idNode = receivedJson.GetValue("id");
+        JToken idNode = null;
+        if (postResult != null)
+        {
+            try
+            {
+                JObject receivedJson = JObject.Parse(postResult);
+                idNode = receivedJson.GetValue("id");
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+            }
+        }
         // A response with no "id" means the ticket was not created. Progress is forced to
         // complete, and the error stays visible for 5 seconds. isSubmitting stays true until the
         // coroutine returns, so the form cannot be resubmitted in the meantime. After that the
