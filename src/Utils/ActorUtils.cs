@@ -25,8 +25,8 @@ namespace Assets.Code.Utils
 			return actorGuid != 0;
 		}
         /// <summary>
-        /// These overrides are shared static instances, so changing the rim colour on one affects
-        /// every actor that holds the same override.
+        /// These overrides are shared static instances. The rim colour is held in a separate
+        /// override per actor and source, so setting it for one actor does not affect another.
         /// </summary>
         private static MaterialPropertyOverride m_MatPropOverride_RimFlip = new MaterialPropertyOverride("_RimFlip", 0f);
         private static MaterialPropertyOverride m_MatPropOverride_RimColour = new MaterialPropertyOverride("_RimColour", Color.white, MaterialPropertyBlendType.Override);
@@ -34,6 +34,19 @@ namespace Assets.Code.Utils
         private static MaterialPropertyOverride m_MatPropOverride_ColorTintColor = new MaterialPropertyOverride("_ColorTintColor", Color.white, MaterialPropertyBlendType.TopTwo);
         private static MaterialPropertyOverride m_MatPropOverride_Rim = new MaterialPropertyOverride("_RIM", true, true);
         private static MaterialPropertyOverride m_MatPropOverride_Flip_Rim = new MaterialPropertyOverride("_FLIP_RIM", true, true);
+        private static Dictionary<KeyValuePair<CombatActorBhv, GameObject>, MaterialPropertyOverride> m_RimColourOverrides = new Dictionary<KeyValuePair<CombatActorBhv, GameObject>, MaterialPropertyOverride>();
+
+        private static MaterialPropertyOverride GetRimColourOverride(CombatActorBhv combatActor, GameObject sourceObject)
+        {
+            var key = new KeyValuePair<CombatActorBhv, GameObject>(combatActor, sourceObject);
+            MaterialPropertyOverride rimColour;
+            if (!m_RimColourOverrides.TryGetValue(key, out rimColour))
+            {
+                rimColour = new MaterialPropertyOverride("_RimColour", Color.white, MaterialPropertyBlendType.Override);
+                m_RimColourOverrides[key] = rimColour;
+            }
+            return rimColour;
+        }
         /// <summary>
         /// Every rim override is added with this one priority, so they stack or compete with other
         /// overrides at priority 8.
@@ -51,17 +64,18 @@ namespace Assets.Code.Utils
 				{
                     matPropBhv.AddOverride(m_MatPropOverride_RimFlip, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
                 }
-                // The colour is set again for each block, just before it is added, so it always
-                // matches this actor's facing.
-                m_MatPropOverride_RimColour.Color = enemyColor;
+                // The colour is set on this actor's own override, just before it is added, so it
+                // always matches this actor's facing.
+                var rimColour = GetRimColourOverride(combatActor, sourceObject);
+                rimColour.Color = enemyColor;
                 if (combatActor.IsFacingRight)
                 {
                     matPropBhv.AddOverride(m_MatPropOverride_Flip_Rim, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
                     
-                    m_MatPropOverride_RimColour.Color = userColor;
+                    rimColour.Color = userColor;
                 }
                 matPropBhv.AddOverride(m_MatPropOverride_Rim, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
-                matPropBhv.AddOverride(m_MatPropOverride_RimColour, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
+                matPropBhv.AddOverride(rimColour, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
                 matPropBhv.AddOverride(m_MatPropOverride_RimLightBlend, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
                 matPropBhv.AddOverride(m_MatPropOverride_ColorTintColor, TURN_ORDER_RIM_PRIORITY, sourceObject: sourceObject);
             }
@@ -73,15 +87,23 @@ namespace Assets.Code.Utils
         /// </summary>
         public static void ClearRim(CombatActorBhv combatActor, GameObject sourceObject)
         {
+            var rimColourKey = new KeyValuePair<CombatActorBhv, GameObject>(combatActor, sourceObject);
+            MaterialPropertyOverride rimColour;
+            m_RimColourOverrides.TryGetValue(rimColourKey, out rimColour);
 			foreach (var matPropBhv in combatActor.CachedActorBhv.MaterialPropertyBlocks)
 			{
 				matPropBhv.RemoveOverride(m_MatPropOverride_RimFlip, sourceObject);
 				matPropBhv.RemoveOverride(m_MatPropOverride_RimColour, sourceObject);
+				if (rimColour != null)
+				{
+					matPropBhv.RemoveOverride(rimColour, sourceObject);
+				}
 				matPropBhv.RemoveOverride(m_MatPropOverride_RimLightBlend, sourceObject);
 				matPropBhv.RemoveOverride(m_MatPropOverride_ColorTintColor, sourceObject);
 				matPropBhv.RemoveOverride(m_MatPropOverride_Flip_Rim, sourceObject);
 				matPropBhv.RemoveOverride(m_MatPropOverride_Rim, sourceObject);
             }
+            m_RimColourOverrides.Remove(rimColourKey);
         }
 
         public static IResourceActorAccessor GetActorAccessorById(string actorDataId)
