@@ -110,8 +110,14 @@ namespace Assets.Code.Utils {
         /// </summary>
         public static bool TryLoadAsset<T>(object key, out T result) where T : UnityEngine.Object {
             if(HasKey(key, out IResourceLocation location)) {
-                result = LoadAsset<T>(location);
-                return true;
+                AsyncOperationHandle<T> handle = Addressables.LoadAssetAsync<T>(location);
+                result = handle.IsDone ? handle.Result : handle.WaitForCompletion();
+                if(handle.Status == AsyncOperationStatus.Succeeded) {
+                    return true;
+                }
+                Addressables.Release(handle);
+                result = null;
+                return false;
             } else {
                 result = null;
                 return false;
@@ -120,8 +126,14 @@ namespace Assets.Code.Utils {
 
         public static bool TryInstantiateAsset(object key, out GameObject result) {
             if(HasKey(key, out IResourceLocation location)) {
-                result = InstantiateAsset(location);
-                return true;
+                AsyncOperationHandle<GameObject> handle = Addressables.InstantiateAsync(location);
+                result = handle.IsDone ? handle.Result : handle.WaitForCompletion();
+                if(handle.Status == AsyncOperationStatus.Succeeded) {
+                    return true;
+                }
+                Addressables.Release(handle);
+                result = null;
+                return false;
             } else {
                 result = null;
                 return false;
