@@ -23,8 +23,9 @@ namespace Assets.Code.Utils.Behaviors
 
         private void Start()
         {
-            // This listener is never removed, since OnDestroy is empty.
+            // This listener is removed in OnDestroy.
             EventManager.AddListener<EventEnterBiome>(OnEnterBiome);
+            m_subscribed = true;
             // m_saved is passed through unchanged to select which stored stream is read.
             m_randomIdentifier = new RandomIdentifierDynamic(m_randomId, m_saved);
 
@@ -37,7 +38,11 @@ namespace Assets.Code.Utils.Behaviors
 
         private void OnDestroy()
         {
-
+            if (m_subscribed)
+            {
+                EventManager.RemoveListener<EventEnterBiome>(OnEnterBiome);
+                m_subscribed = false;
+            }
         }
 
         private void OnEnterBiome(EventEnterBiome evt)
