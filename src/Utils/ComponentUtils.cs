@@ -77,7 +77,7 @@ namespace Assets.Code.Utils
                 {
                     // Skips the first copyIndex instances so that the same-numbered instance is
                     // used. When the target has too few, a new one is added.
-                    components.RemoveRange(0, copyIndex);
+                    components.RemoveRange(0, Mathf.Min(copyIndex, components.Count));
                 }
 
                 Component component = components.FirstOrDefault();
