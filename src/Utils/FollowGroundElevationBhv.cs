@@ -36,15 +36,15 @@ namespace Assets.Code.Utils
         }
 
         /// <summary>
-        /// Ground tilt is applied on top of a level facing built from the current forward, so yaw
-        /// is kept while pitch and roll come from the ground.
+        /// Ground tilt is applied on top of a level facing built from the current forward with that
+        /// tilt taken off, so yaw is kept while pitch and roll come from the ground.
         /// </summary>
         public void UpdatePosition()
         {
             m_targetPos = transform.position;
             m_prevPos = m_targetPos;
             var fromToRotation = GetGroundRotation();
-            fromToRotation *= Quaternion.LookRotation(transform.forward, Vector3.up);
+            fromToRotation *= Quaternion.LookRotation(Vector3.ProjectOnPlane(Quaternion.Inverse(fromToRotation) * transform.forward, Vector3.up), Vector3.up);
             transform.rotation = fromToRotation;
         }
 
