@@ -59,9 +59,9 @@ namespace Assets.Code.Utils {
 						float deltaMagnitude = m_magnitude * ( 0.75f + RandomContainer.GetValue( RandomIdentifier.AESTHETIC ) * 0.5f );
 						float newOffset = m_offset.GetValue() + deltaMagnitude;
 						// Wraps past +magnitude by subtracting 2×magnitude, e.g. magnitude 1,
-						// offset 0.6 + 1.0 = 1.6 becomes -0.4. Magnitude must be above zero for
-						// this loop to end.
-						while ( newOffset >= m_magnitude ) {
+						// offset 0.6 + 1.0 = 1.6 becomes -0.4. The loop runs only when magnitude
+						// is above zero.
+						while ( m_magnitude > 0 && newOffset >= m_magnitude ) {
 							newOffset -= m_magnitude * 2;
 						}
 						m_offset.Reset( m_offset.GetValue(), newOffset, m_shakeTime );
