@@ -34,6 +34,7 @@ namespace Assets.Code.Utils.Serialization
 			// Setting a non-null object does not update m_path or m_guid, so the stored path still
 			// points to the old asset.
 			m_gObj = obj;
+			m_deserialized = true;
 			if(m_gObj == null)
 			{
 				m_path = "";
