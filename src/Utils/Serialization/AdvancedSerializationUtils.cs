@@ -150,7 +150,10 @@ namespace Assets.Code.Utils.Serialization
 						{
 							for (int i = 0; i < arrSerialObjects.Count; ++i)
 							{
-								SerializeObject(arrSerialObjects[i]);
+								if (!(arrSerialObjects[i] is UnityEngine.Object))
+								{
+									SerializeObject(arrSerialObjects[i]);
+								}
 							}
 						}
 
