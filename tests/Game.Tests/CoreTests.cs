@@ -403,6 +403,21 @@ namespace Game.Tests.Core
             Assert.True(loaded.ViewedIntroCinematic);
             Assert.False(loaded.ViewedOutroCinematic);
         }
+
+        private sealed class SavedNode { public int m_id; public List<SavedNode> m_children = new List<SavedNode>(); }
+
+        // A list whose elements hold a list of the same type is written element by element, each in its own place.
+        [Fact]
+        public void ANestedListOfTheSameTypeKeepsTheOuterElements()
+        {
+            var nodes = new List<SavedNode> { new SavedNode { m_id = 1 }, new SavedNode { m_id = 3 } };
+            nodes[0].m_children.Add(new SavedNode { m_id = 2 });
+            nodes[0].m_children.Add(new SavedNode { m_id = 4 });
+
+            JToken saved = Assets.Code.Utils.Serialization.JsonSerializationUtils.ToJson(nodes);
+
+            Assert.Equal(new[] { 1, 3 }, saved.Select(node => (int)node["m_id"]));
+        }
     }
 
     // Device options live in PlayerPrefs: the start writes their defaults, OptionsDeviceBhv reads and saves them.

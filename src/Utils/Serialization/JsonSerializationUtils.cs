@@ -474,18 +474,22 @@ namespace Assets.Code.Utils.Serialization
 
                 int count = rawVal.Count;
 
+                // Take the buffer for this call, so nested calls for the same type use their own
+                Array elementsCopy = m_elementsCopy ?? Array.CreateInstance(m_elementType, 0);
+                m_elementsCopy = null;
+
                 // Copy cached part
-                if (m_elementsCopy.Length < rawVal.Count)
+                if (elementsCopy.Length < rawVal.Count)
                 {
-                    m_elementsCopy = Array.CreateInstance(m_elementType, count);
+                    elementsCopy = Array.CreateInstance(m_elementType, count);
                 }
 
-                rawVal.CopyTo(m_elementsCopy, 0);
+                rawVal.CopyTo(elementsCopy, 0);
 
                 // Write out elements
                 for (int i = 0; i < count; i++)
                 {
-                    object element = m_elementsCopy.GetValue(i);
+                    object element = elementsCopy.GetValue(i);
                     JToken serializedElement;
                     if (element == null)
                     {
@@ -503,6 +507,7 @@ namespace Assets.Code.Utils.Serialization
                     array.Add(serializedElement);
                 }
 
+                m_elementsCopy = elementsCopy;
                 return array;
             }
 
@@ -590,18 +595,22 @@ namespace Assets.Code.Utils.Serialization
                 // 2 to 4 are ignored.
                 int count = rawVal.Count;
 
+                // Take the buffer for this call, so nested calls for the same type use their own
+                Array elementsCopy = m_elementsCopy ?? Array.CreateInstance(m_elementType, 0);
+                m_elementsCopy = null;
+
                 // Copy cached part
-                if (m_elementsCopy.Length < rawVal.Count)
+                if (elementsCopy.Length < rawVal.Count)
                 {
-                    m_elementsCopy = Array.CreateInstance(m_elementType, count);
+                    elementsCopy = Array.CreateInstance(m_elementType, count);
                 }
 
-                rawVal.CopyTo(m_elementsCopy, 0);
+                rawVal.CopyTo(elementsCopy, 0);
 
                 // Write out elements
                 for (int i = 0; i < count; i++)
                 {
-                    object element = m_elementsCopy.GetValue(i);
+                    object element = elementsCopy.GetValue(i);
                     JToken serializedElement;
                     if (element == null)
                     {
@@ -619,6 +628,7 @@ namespace Assets.Code.Utils.Serialization
                     array.Add(serializedElement);
                 }
 
+                m_elementsCopy = elementsCopy;
                 return array;
             }
 
@@ -715,26 +725,32 @@ namespace Assets.Code.Utils.Serialization
                 // same entry, because IDictionary enumerates Keys and Values in matching order.
                 int count = rawVal.Keys.Count;
 
+                // Take the buffers for this call, so nested calls for the same type use their own
+                Array keysCopy = m_keysCopy ?? Array.CreateInstance(m_keyType, 0);
+                Array valuesCopy = m_valuesCopy ?? Array.CreateInstance(m_valType, 0);
+                m_keysCopy = null;
+                m_valuesCopy = null;
+
                 // Copy cached part
-                if (m_keysCopy.Length < rawVal.Keys.Count)
+                if (keysCopy.Length < rawVal.Keys.Count)
                 {
-                    m_keysCopy = Array.CreateInstance(m_keyType, count);
+                    keysCopy = Array.CreateInstance(m_keyType, count);
                 }
 
-                rawVal.Keys.CopyTo(m_keysCopy, 0);
+                rawVal.Keys.CopyTo(keysCopy, 0);
 
-                if (m_valuesCopy.Length < rawVal.Values.Count)
+                if (valuesCopy.Length < rawVal.Values.Count)
                 {
-                    m_valuesCopy = Array.CreateInstance(m_valType, count);
+                    valuesCopy = Array.CreateInstance(m_valType, count);
                 }
 
-                rawVal.Values.CopyTo(m_valuesCopy, 0);
+                rawVal.Values.CopyTo(valuesCopy, 0);
 
                 // Write out elements
                 for (int i = 0; i < count; i++)
                 {
                     JArray curElem = new JArray();
-                    if (m_keysCopy.GetValue(i) == null)
+                    if (keysCopy.GetValue(i) == null)
                     {
                         curElem.Add(null);
                     }
@@ -742,12 +758,12 @@ namespace Assets.Code.Utils.Serialization
                     {
                         lock (SingleParamArr.SyncRoot)
                         {
-                            SingleParamArr[0] = m_keysCopy.GetValue(i);
+                            SingleParamArr[0] = keysCopy.GetValue(i);
                             curElem.Add(m_keyToJsonFunc.Invoke(null, SingleParamArr) as JToken);
                         }
                     }
 
-                    if (m_valuesCopy.GetValue(i) == null)
+                    if (valuesCopy.GetValue(i) == null)
                     {
                         curElem.Add(null);
                     }
@@ -755,7 +771,7 @@ namespace Assets.Code.Utils.Serialization
                     {
                         lock (SingleParamArr.SyncRoot)
                         {
-                            SingleParamArr[0] = m_valuesCopy.GetValue(i);
+                            SingleParamArr[0] = valuesCopy.GetValue(i);
                             curElem.Add(m_valToJsonFunc.Invoke(null, SingleParamArr) as JToken);
                         }
                     }
@@ -763,6 +779,8 @@ namespace Assets.Code.Utils.Serialization
                     array.Add(curElem);
                 }
 
+                m_keysCopy = keysCopy;
+                m_valuesCopy = valuesCopy;
                 return array;
             }
 
