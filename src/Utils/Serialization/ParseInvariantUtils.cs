@@ -54,10 +54,10 @@ namespace Assets.Code.Utils.Serialization
         public static DateTime ParseDateTime(string s, DateTimeStyles dateTimeStyles = DateTimeStyles.None) => !TryParse(s, dateTimeStyles, out DateTime result) ? DateTime.Now : result;
 
         /// <summary>
-        /// Passing a NumberFormatInfo as the format provider means dates are parsed with invariant
-        /// conventions rather than the current culture's.
+        /// Passing the invariant DateTimeFormatInfo as the format provider means dates are parsed with
+        /// invariant conventions rather than the current culture's.
         /// </summary>
-        public static bool TryParse(string s, DateTimeStyles dateTimeStyles, out DateTime result) => DateTime.TryParse(s, s_InvariantNumberFormatInfo, dateTimeStyles, out result);
+        public static bool TryParse(string s, DateTimeStyles dateTimeStyles, out DateTime result) => DateTime.TryParse(s, DateTimeFormatInfo.InvariantInfo, dateTimeStyles, out result);
 
         // TIMESPAN -------------------------------------------------------------------------------
 
