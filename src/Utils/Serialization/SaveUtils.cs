@@ -980,7 +980,10 @@ namespace Assets.Code.Utils.Serialization
 					}
 					else
 					{
-						ValidateRunFileVersion(randomJson, RunSaveFile.RANDOM);
+						if (!ValidateRunFileVersion(randomJson, RunSaveFile.RANDOM))
+						{
+							UpdateSaveValidationForMissingOrInvalidRunSaveFile(RunSaveFile.RANDOM);
+						}
 					}
 				}
 			}
