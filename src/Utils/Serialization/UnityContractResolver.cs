@@ -31,13 +31,24 @@ namespace Assets.Code.Utils.Serialization
 
 			foreach (JsonProperty property in members)
 			{
-				// Forces every member readable and writable so private and read-only members still
-				// round-trip.
+				// Forces every member readable, and writable unless it is a property with no setter,
+				// so private members still round-trip.
 				property.Readable = true;
-				property.Writable = true;
+				property.Writable = HasSetter(property);
 			}
 
 			return members;
+		}
+
+		private static bool HasSetter(JsonProperty property)
+		{
+			foreach (MemberInfo info in property.DeclaringType.GetMember(property.UnderlyingName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				PropertyInfo propertyInfo = info as PropertyInfo;
+				if (propertyInfo != null && propertyInfo.GetSetMethod(true) == null)
+					return false;
+			}
+			return true;
 		}
 	}
 }
