@@ -40,7 +40,7 @@ namespace Assets.Code.Utils
         {
             // Guards against a second destroy; Shutdown itself is also a no-op once the instance
             // has been cleared.
-            if (s_instance != null)
+            if (s_instance == this)
             {
                 // For some reason its getting destroyed a second time in some cases.
                 Shutdown();
@@ -97,7 +97,7 @@ namespace Assets.Code.Utils
         {
             // Only the first initialized component becomes the instance; later ones neither
             // replace it nor register updates.
-            if (s_instance == null)
+            if (s_instance == null || (s_instance == this && !s_isInitialized))
             {
                 s_instance = this as T;
                 s_isInitialized = true;
