@@ -76,6 +76,7 @@ namespace Assets.Code.Utils
             var timeStamp = DateTime.MinValue;
             // Reloading the standard build file non-additively resets all values, discarding the
             // demo overrides.
+            TextBasedEditorPrefsBaseType.ClearAllInstanceValues();
             ParseTextFile(STANDALONE_BUILD_FILE_PATH, ref timeStamp, false);
         }
 
