@@ -62,7 +62,7 @@ namespace Assets.Code.Utils
 			{
 				newTextFileLines.Append(key);
 				newTextFileLines.Append(KEY_VALUE_SEPARATORS[0]);
-				newTextFileLines.Append(m_value);
+				newTextFileLines.Append(m_value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				return true;
 			}
 			return false;
@@ -89,7 +89,7 @@ namespace Assets.Code.Utils
 			TMP_InputField tMP_InputField = FillTextEntryUIWidget(gameObject);
 			if (tMP_InputField != null)
 			{
-				tMP_InputField.text = GetValue().ToString();
+				tMP_InputField.text = GetValue().ToString(System.Globalization.CultureInfo.InvariantCulture);
 				tMP_InputField.onEndEdit.AddListener(delegate
 				{
 					InputFieldValueChanged(tMP_InputField, this);
