@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -102,13 +103,13 @@ namespace Assets.Code.Utils
 		{
 			// The search wraps around and stops once it returns to the start index, which makes
 			// the recursion end when no other active selectable exists.
-			Selectable GetNextActiveSelectableUp(Transform parent, int index, int childCount)
+			Selectable GetNextActiveSelectableUp(Transform parent, int index, int childCount, int startIndex)
 			{
 				int previousIndex = index - 1;
 				if (previousIndex < 0)
 					previousIndex = childCount - 1;
 
-				if (previousIndex == index)
+				if (previousIndex == startIndex)
 					return null;
 
 				// Children without a Selectable are passed over, so non-interactive spacers are
@@ -116,22 +117,22 @@ namespace Assets.Code.Utils
 				if (parent.GetChild(previousIndex).gameObject.activeSelf && parent.GetChild(previousIndex).TryGetComponentInChildren<Selectable>(out Selectable tomove, false))
 					return tomove;
 
-				return GetNextActiveSelectableUp(parent, previousIndex, childCount);
+				return GetNextActiveSelectableUp(parent, previousIndex, childCount, startIndex);
 			}
 
-			Selectable GetNextActiveSelectableDown(Transform parent, int index, int childCount)
+			Selectable GetNextActiveSelectableDown(Transform parent, int index, int childCount, int startIndex)
 			{
 				int nextIndex = index + 1;
 				if (nextIndex >= childCount)
 					nextIndex = 0;
 
-				if (nextIndex == index)
+				if (nextIndex == startIndex)
 					return null;
 
 				if (parent.GetChild(nextIndex).gameObject.activeSelf && parent.GetChild(nextIndex).TryGetComponentInChildren<Selectable>(out Selectable tomove, false))
 					return tomove;
 
-				return GetNextActiveSelectableDown(parent, nextIndex, childCount);
+				return GetNextActiveSelectableDown(parent, nextIndex, childCount, startIndex);
 			}
 
 			int childCount = layoutParent.childCount;
@@ -141,8 +142,8 @@ namespace Assets.Code.Utils
 				// active neighbours become targets.
 				if (layoutParent.GetChild(i).TryGetComponentInChildren<Selectable>(out Selectable selectable, false))
 				{
-					Selectable previous = GetNextActiveSelectableUp(layoutParent, i, childCount);
-					Selectable next = GetNextActiveSelectableDown(layoutParent, i, childCount);
+					Selectable previous = GetNextActiveSelectableUp(layoutParent, i, childCount, i);
+					Selectable next = GetNextActiveSelectableDown(layoutParent, i, childCount, i);
 
 					Navigation newNav = selectable.navigation;
 					newNav.mode = Navigation.Mode.Explicit;
@@ -160,7 +161,7 @@ namespace Assets.Code.Utils
 		{
 			if (selectable != null)
 			{
-				// Recursion can loop forever if non-interactable selectables point to each other
+				// Recursion stops when non-interactable selectables point to each other
 				// in a cycle.
 				Selectable selectableRight = selectable.FindSelectableOnRight();
 				if (selectableRight != null)
@@ -171,13 +172,22 @@ namespace Assets.Code.Utils
 					}
 					else
 					{
-						return FindInteractableSelectableOnRight(selectableRight);
+						return FindInteractableSelectableOnRight(selectableRight, new HashSet<Selectable> { selectableRight });
 					}
 
 				}
 			}
 
 			return null;
+		}
+
+		private static Selectable FindInteractableSelectableOnRight(Selectable selectable, HashSet<Selectable> visited)
+		{
+			Selectable selectableRight = selectable.FindSelectableOnRight();
+			if (selectableRight == null || !visited.Add(selectableRight))
+				return null;
+
+			return selectableRight.interactable ? selectableRight : FindInteractableSelectableOnRight(selectableRight, visited);
 		}
 
 		public static Selectable FindInteractableSelectableOnLeft(Selectable selectable)
@@ -194,13 +204,22 @@ namespace Assets.Code.Utils
 					}
 					else 
 					{
-						return FindInteractableSelectableOnLeft(selectableRight);
+						return FindInteractableSelectableOnLeft(selectableRight, new HashSet<Selectable> { selectableRight });
 					}
 
 				}
 			}
 
 			return null;
+		}
+
+		private static Selectable FindInteractableSelectableOnLeft(Selectable selectable, HashSet<Selectable> visited)
+		{
+			Selectable selectableLeft = selectable.FindSelectableOnLeft();
+			if (selectableLeft == null || !visited.Add(selectableLeft))
+				return null;
+
+			return selectableLeft.interactable ? selectableLeft : FindInteractableSelectableOnLeft(selectableLeft, visited);
 		}
 	
 
@@ -210,34 +229,34 @@ namespace Assets.Code.Utils
 		public static void BuildNavigationFromLayoutTransformHorizontal(Transform layoutParent)
 		{
 			// Matches the vertical version, but with wraparound on the left and right axes.
-			Selectable GetNextActiveSelectableLeft(Transform parent, int index, int childCount)
+			Selectable GetNextActiveSelectableLeft(Transform parent, int index, int childCount, int startIndex)
 			{
 				int previousIndex = index - 1;
 				if (previousIndex < 0)
 					previousIndex = childCount - 1;
 
-				if (previousIndex == index)
+				if (previousIndex == startIndex)
 					return null;
 
 				if (parent.GetChild(previousIndex).gameObject.activeSelf && parent.GetChild(previousIndex).TryGetComponentInChildren<Selectable>(out Selectable tomove, false))
 					return tomove;
 
-				return GetNextActiveSelectableLeft(parent, previousIndex, childCount);
+				return GetNextActiveSelectableLeft(parent, previousIndex, childCount, startIndex);
 			}
 
-			Selectable GetNextActiveSelectableRight(Transform parent, int index, int childCount)
+			Selectable GetNextActiveSelectableRight(Transform parent, int index, int childCount, int startIndex)
 			{
 				int nextIndex = index + 1;
 				if (nextIndex >= childCount)
 					nextIndex = 0;
 
-				if (nextIndex == index)
+				if (nextIndex == startIndex)
 					return null;
 
 				if (parent.GetChild(nextIndex).gameObject.activeSelf && parent.GetChild(nextIndex).TryGetComponentInChildren<Selectable>(out Selectable tomove, false))
 					return tomove;
 
-				return GetNextActiveSelectableRight(parent, nextIndex, childCount);
+				return GetNextActiveSelectableRight(parent, nextIndex, childCount, startIndex);
 			}
 
 			int childCount = layoutParent.childCount;
@@ -245,8 +264,8 @@ namespace Assets.Code.Utils
 			{
 				if (layoutParent.GetChild(i).TryGetComponentInChildren<Selectable>(out Selectable selectable, false))
 				{
-					Selectable previous = GetNextActiveSelectableLeft(layoutParent, i, childCount);
-					Selectable next = GetNextActiveSelectableRight(layoutParent, i, childCount);
+					Selectable previous = GetNextActiveSelectableLeft(layoutParent, i, childCount, i);
+					Selectable next = GetNextActiveSelectableRight(layoutParent, i, childCount, i);
 
 					Navigation newNav = selectable.navigation;
 					newNav.mode = Navigation.Mode.Explicit;
