@@ -246,6 +246,7 @@ namespace Assets.Code.Video
             // the game still moves to it so the flow continues.
             if (m_playbackErrorDetected)
             {
+                m_playbackErrorDetected = false;
                 m_videoPlaybackState = PlaybackState.Idle;
                 if (changeGameModeType != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT && segwayGameMode != null)
                 {
@@ -253,9 +254,6 @@ namespace Assets.Code.Video
                 }
                 return false;
             }
-
-            // Turned on before the lookup, so a failed lookup leaves this camera active.
-            m_Camera.gameObject.SetActive(true);
 
             int index = m_VideoDictionary.FindIndex(delegate (VideoClipData x) { return x.m_Name == videoName; });
             if (index >= 0)
@@ -267,27 +265,29 @@ namespace Assets.Code.Video
                 {
                     m_ChangeGameMode = changeGameModeType;
                     m_segwayGameMode = segwayGameMode;
+                    m_Camera.gameObject.SetActive(true);
+
+                    // If GameModeType.CINEMATIC is required and not yet entered; enter it first.
+                    if (m_ChangeGameMode != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT)
+                    {
+                        InputSystemBhv.AddListener("AnyKeyOrButton", HandleAnyKeyAction);
+                        InputSystemBhv.AddListener(INPUT_ACTION_SKIP_CINEMATIC, HandleSkipAction);
+                        m_movieScreen = FindObjectOfType<MovieScreenBhv>();
+                        m_movieScreen?.SetSkipDialogVisible(false);
+                        m_movieScreen?.SetProgressBarLength(0f);
+
+                        AudioMgr.Instance.Play(DuckingSnapshotRef);
+                        Singleton<GameModeMgr>.Instance.SetMode(GameModeType.CINEMATIC);
+                    }
+                    else
+                    {
+                        m_movieScreen = null;
+                    }
 
                     EventReference eventRef = m_currentVideoClipData.m_AudioEventRef;
 
                     if (!eventRef.IsNull)
                     {
-                        // If GameModeType.CINEMATIC is required and not yet entered; enter it first.
-                        if (m_ChangeGameMode != CinematicGameModeChangeType.GAME_MODE_CHANGE_WITHOUT_REVERT)
-                        {
-                            InputSystemBhv.AddListener("AnyKeyOrButton", HandleAnyKeyAction);
-                            InputSystemBhv.AddListener(INPUT_ACTION_SKIP_CINEMATIC, HandleSkipAction);
-                            m_movieScreen = FindObjectOfType<MovieScreenBhv>();
-                            m_movieScreen?.SetSkipDialogVisible(false);
-                            m_movieScreen?.SetProgressBarLength(0f);
-
-                            AudioMgr.Instance.Play(DuckingSnapshotRef);
-                            Singleton<GameModeMgr>.Instance.SetMode(GameModeType.CINEMATIC);
-                        }
-                        else
-                        {
-                            m_movieScreen = null;
-                        }
 
                         // A handle left by Prepare is reused, so the paused audio it started is
                         // not created a second time.
@@ -419,6 +419,7 @@ namespace Assets.Code.Video
                         foreach (Camera stackedCamera in previousStackedCameras)
                         {
                             stackedCamera.gameObject.SetActive(true);
+                            cameraData.cameraStack.Add(stackedCamera);
                         }
                     });
                 }
@@ -489,15 +490,20 @@ namespace Assets.Code.Video
                     m_segwayGameMode = null;
                     m_audioIsPaused = false;
                     m_audioIsPlaying = false;
+                    m_playbackErrorDetected = false;
                     // The callbacks run before the state becomes Idle, so IsPlaying is still true
                     // inside them.
-                    foreach (Action callback in m_videoPlaybackCompleteCallbacks)
+                    List<Action> callbacks = new List<Action>(m_videoPlaybackCompleteCallbacks);
+                    m_videoPlaybackCompleteCallbacks.Clear();
+                    foreach (Action callback in callbacks)
                     {
                         callback.Invoke();
                     }
-                    m_videoPlaybackCompleteCallbacks.Clear();
-                    m_videoPlaybackState = PlaybackState.Idle;
-                    m_currentVideoClipData = null;
+                    if (m_videoPlaybackState == PlaybackState.Playing)
+                    {
+                        m_videoPlaybackState = PlaybackState.Idle;
+                        m_currentVideoClipData = null;
+                    }
 
                     if (CommandLineUtils.IsExperimentalBuildArgSet()) {
                         GraphicsOptionUtils.ResetVSyncAndFrameRateToSavedValues();
