@@ -28,6 +28,7 @@ public class WakeToLoopingTimelineBhv : MonoBehaviour
 
     private void OnDisable()
     {
+        m_playableDirector.stopped -= OnWakeStop;
         m_playableDirector.Stop();
         // Restored so the next wake timeline ends.
         m_playableDirector.extrapolationMode = DirectorWrapMode.None;
