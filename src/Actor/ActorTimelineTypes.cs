@@ -3,6 +3,9 @@ using UnityEngine;
 
 namespace Assets.Code.Actor
 {
+    /// <summary>
+    /// Kinds of timeline an actor can play for skills, spawning and death.
+    /// </summary>
     public enum ActorTimelineTypes
     {
 
