@@ -17,6 +17,9 @@ namespace Assets.Code.Locale.Sources
     /// </summary>
     public interface ILocalizationSource
     {
+        /// <summary>
+        /// The data is only usable when the returned status is Ready.
+        /// </summary>
         LocalizationSourceStatus TryGetData(out LocalizedString[] data);
     }
 }
