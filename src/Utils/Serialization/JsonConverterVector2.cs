@@ -16,10 +16,10 @@ namespace Assets.Code.Utils.Serialization
             public float m_x = 0.0f;
             public float m_y = 0.0f;
             
-            public Vector2Data(Vector2 v2)
+            public Vector2Data(Vector2 vector)
             {
-                m_x = v2.x;
-                m_y = v2.y;
+                m_x = vector.x;
+                m_y = vector.y;
             }
         }
 
@@ -40,9 +40,8 @@ namespace Assets.Code.Utils.Serialization
             }
 
             // A missing key makes the indexer return null and the Value call fails.
-            Vector2 vector2 = new Vector2(jsonObj["m_x"].Value<float>(),
-                                          jsonObj["m_y"].Value<float>());
-            return vector2;
+            return new Vector2(jsonObj["m_x"].Value<float>(),
+                               jsonObj["m_y"].Value<float>());
         }
 
         public override bool CanRead => true;
