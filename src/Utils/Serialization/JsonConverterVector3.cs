@@ -17,11 +17,11 @@ namespace Assets.Code.Utils.Serialization
             public float m_y = 0.0f;
             public float m_z = 0.0f;
             
-            public Vector3Data(Vector3 v3)
+            public Vector3Data(Vector3 vector)
             {
-                m_x = v3.x;
-                m_y = v3.y;
-                m_z = v3.z;
+                m_x = vector.x;
+                m_y = vector.y;
+                m_z = vector.z;
             }
         }
 
@@ -41,10 +41,9 @@ namespace Assets.Code.Utils.Serialization
             }
 
             // All three keys must be present, or the read fails.
-            Vector3 vector3 = new Vector3(jsonObj["m_x"].Value<float>(),
+            return new Vector3(jsonObj["m_x"].Value<float>(),
                 jsonObj["m_y"].Value<float>(),
                 jsonObj["m_z"].Value<float>());
-            return vector3;
         }
         
         public override bool CanConvert(Type objectType)
