@@ -18,12 +18,12 @@ namespace Assets.Code.Utils.Serialization
             public float m_z = 0.0f;
             public float m_w = 0.0f;
             
-            public Vector4Data(Vector4 v4)
+            public Vector4Data(Vector4 vector)
             {
-                m_x = v4.x;
-                m_y = v4.y;
-                m_z = v4.z;
-                m_w = v4.w;
+                m_x = vector.x;
+                m_y = vector.y;
+                m_z = vector.z;
+                m_w = vector.w;
             }
         }
 
@@ -43,11 +43,10 @@ namespace Assets.Code.Utils.Serialization
             }
 
             // All four keys must be present, or the read fails.
-            Vector4 vector4 = new Vector4(jsonObj["m_x"].Value<float>(),
-                                          jsonObj["m_y"].Value<float>(),
-                                          jsonObj["m_z"].Value<float>(),
-                                          jsonObj["m_w"].Value<float>());
-            return vector4;
+            return new Vector4(jsonObj["m_x"].Value<float>(),
+                               jsonObj["m_y"].Value<float>(),
+                               jsonObj["m_z"].Value<float>(),
+                               jsonObj["m_w"].Value<float>());
         }
         
         public override bool CanConvert(Type objectType)
