@@ -63,7 +63,7 @@ namespace Assets.Code.Utils
 				float d = arrowHeadRatio * magnitude;
 				// Spacing between fins in degrees, e.g. 8 fins gives 45.
 				float angle = 360.0f / numberOfArrowFins;
-				Vector3 v = pos + direction;
+				Vector3 tip = pos + direction;
 				_ = pos + (direction * (1 - arrowHeadRatio));
 				// A vector of length d pointing back along the shaft, tilted outward by
 				// arrowHeadAngle, as the first fin before rotation.
@@ -74,7 +74,7 @@ namespace Assets.Code.Utils
 					// Rotating before drawing still yields a full circle: after numberOfArrowFins
 					// steps the fins have covered 360 degrees.
 					a = q * a;
-					Gizmos.DrawRay(v, a);
+					Gizmos.DrawRay(tip, a);
 				}
 			}
 		}
@@ -119,9 +119,7 @@ namespace Assets.Code.Utils
 				{
 					if (i != xI)
 					{
-						Vector3 v = points[i];
-						Vector3 v2 = points[xI];
-						Gizmos.DrawLine(v, v2);
+						Gizmos.DrawLine(points[i], points[xI]);
 					}
 				}
 			}
