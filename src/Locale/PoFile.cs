@@ -135,22 +135,22 @@ namespace Assets.Code.Locale
                         }
                         else
                         {
-                            // Compiled keys join context and id with U+0004, so array[0] is the
-                            // context and array[1] the id; a key without that separator has no
-                            // array[1] and throws.
-                            string[] array = keys[0].Split('\u0004');
+                            // Compiled keys join context and id with U+0004, so contextAndId[0] is
+                            // the context and contextAndId[1] the id; a key without that separator
+                            // has no contextAndId[1] and throws.
+                            string[] contextAndId = keys[0].Split('\u0004');
                             // Anything from the first '@' on is dropped from the context, so
                             // "menu.title@2" is stored as "menu.title".
-                            int suffixIndex = Utils.StringUtils.FindFirstIndex(array[0], '@');
+                            int suffixIndex = Utils.StringUtils.FindFirstIndex(contextAndId[0], '@');
                             if (suffixIndex != -1)
                             {
-                                array[0] = array[0].Substring(0, suffixIndex);
+                                contextAndId[0] = contextAndId[0].Substring(0, suffixIndex);
                             }
 
                             // Each plural form becomes its own entry with the same context and id.
                             for (int j = 0; j < values.Length; ++j)
                             {
-                                locData.Add(new LocalizationData(null, array[0], array[1], values[j]));
+                                locData.Add(new LocalizationData(null, contextAndId[0], contextAndId[1], values[j]));
                             }
                         }
                     }
