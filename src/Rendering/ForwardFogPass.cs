@@ -96,10 +96,10 @@ namespace Assets.Code.Rendering
 			bool texAllocated = RenderingUtils.ReAllocateIfNeeded(ref fogRTHandle, ref fogRTDesc, FilterMode.Point, TextureWrapMode.Clamp, name: k_FogTexString);
 			if(texAllocated)
 			{
-				int width2 = RTHandles.rtHandleProperties.currentViewportSize.x;
-				int height2 = RTHandles.rtHandleProperties.currentViewportSize.y;
+				int viewportWidth = RTHandles.rtHandleProperties.currentViewportSize.x;
+				int viewportHeight = RTHandles.rtHandleProperties.currentViewportSize.y;
 
-				Debug.Log($"Created _FogTex with width={fogRTHandle.referenceSize.x} and height={fogRTHandle.referenceSize.y} and originalWidth={width2} and originalHeight={height2}");
+				Debug.Log($"Created _FogTex with width={fogRTHandle.referenceSize.x} and height={fogRTHandle.referenceSize.y} and originalWidth={viewportWidth} and originalHeight={viewportHeight}");
 			}
 		}
 		public override void OnCameraSetup(CommandBuffer cmd, ref RenderingData renderingData)
