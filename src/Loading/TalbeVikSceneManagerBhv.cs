@@ -221,8 +221,8 @@ namespace Assets.Code.Loading
 				}
 			}
 
-			Scene scene3 = SceneManager.GetSceneByName(sceneName);
-			if (scene3.IsValid())
+			Scene loadedScene = SceneManager.GetSceneByName(sceneName);
+			if (loadedScene.IsValid())
 			{
 				return true;
 			}
