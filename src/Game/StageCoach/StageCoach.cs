@@ -362,10 +362,10 @@ namespace Assets.Code.Game.StageCoach
         {
             // Steps back one skin through the profile. The event fires only when the selection
             // actually changed.
-            StageCoachSkinDefinition ret = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().SelectStageCoachSkin(m_stageCoachSkin, -1);
-            if(ret != m_stageCoachSkin)
+            StageCoachSkinDefinition selectedSkin = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().SelectStageCoachSkin(m_stageCoachSkin, -1);
+            if(selectedSkin != m_stageCoachSkin)
             {
-                m_stageCoachSkin = ret;
+                m_stageCoachSkin = selectedSkin;
                 EventStageCoachSkinChanged.Trigger(m_stageCoachSkin.m_Id);
             }
         }
@@ -374,10 +374,10 @@ namespace Assets.Code.Game.StageCoach
         {
             // Steps forward one skin; as with the previous-skin step, the event fires only on a
             // change.
-            StageCoachSkinDefinition ret = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().SelectStageCoachSkin(m_stageCoachSkin, 1);
-            if (ret != m_stageCoachSkin)
+            StageCoachSkinDefinition selectedSkin = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().SelectStageCoachSkin(m_stageCoachSkin, 1);
+            if (selectedSkin != m_stageCoachSkin)
             {
-                m_stageCoachSkin = ret;
+                m_stageCoachSkin = selectedSkin;
                 EventStageCoachSkinChanged.Trigger(m_stageCoachSkin.m_Id);
             }
         }
