@@ -64,7 +64,6 @@ namespace Assets.Code.Utils
 				// Spacing between fins in degrees, e.g. 8 fins gives 45.
 				float angle = 360.0f / numberOfArrowFins;
 				Vector3 tip = pos + direction;
-				_ = pos + (direction * (1 - arrowHeadRatio));
 				// A vector of length d pointing back along the shaft, tilted outward by
 				// arrowHeadAngle, as the first fin before rotation.
 				Vector3 a = Quaternion.LookRotation(direction) * Quaternion.Euler(0.0f, 180.0f + arrowHeadAngle, 0.0f) * new Vector3(0.0f, 0.0f, d);
