@@ -103,7 +103,7 @@ namespace UnityPlayer
             RegisterCosmetics();
         }
 
-        // ---- Main menu (issue 25): the main_menu scene's screen with every button its fields and handlers name, wired as
+        // ---- Main menu: the main_menu scene's screen with every button its fields and handlers name, wired as
         // the scene wires them (the first-profile panel, profile select, the cinematics panel), and the screens the menu's
         // common UI opens from it (options, patch notes, profile summary, credits, dialogs). ----
 
@@ -761,7 +761,7 @@ namespace UnityPlayer
             return asset;
         }
 
-        // ---- Roads (issue 28): driving to the map's stops, boss choice, hero select, the tutorial ----
+        // ---- Roads: driving to the map's stops, boss choice, hero select, the tutorial ----
 
         // The Driving map's actions the stagecoach and the intersection choice read by name: throttle (W/S) and steering
         // (A/D or the left and right arrows) as axes; a route picked forward at an intersection (the up arrow). The keyboard picks
@@ -1060,7 +1060,7 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // ---- Combat (issue 29): a battle on the road, its results, back to DRIVING ----
+        // ---- Combat: a battle on the road, its results, back to DRIVING ----
 
         // The enemies of the road's battles (their data ships in Excel/combat.Group.csv): each one's actor resource with a blank
         // art prefab and its one skill; the combat scene, the arena the battles are fought in, and the results scene.
@@ -1093,7 +1093,7 @@ namespace UnityPlayer
             StandInCatalog.Register($"Assets/Resources/Actors/{enemyId}.asset", enemy, BaseGameLabel);
         }
 
-        // ---- Battle modifier (issue 54): Coast's guardian battle's modifier (its data in Excel/coast_modifier.Group.csv) ----
+        // ---- Battle modifier: Coast's guardian battle's modifier (its data in Excel/coast_modifier.Group.csv) ----
 
         // The battle modifiers' resources, read by their library (the combat screen's icon) and the combat presentation (the battle
         // start stamp's sound): the guardian battle's `coast_guardian`, a blank icon and no sound of its own.
@@ -1615,7 +1615,7 @@ namespace UnityPlayer
             HeroGoals(ui);
         }
 
-        // ---- Heroes' run goals (issue 56) ----
+        // ---- Heroes' run goals ----
 
         // The region panel's hero goals: one entry a party place (its goal text, candle score and completed checkmark; blank art),
         // the completed goal's toast (its portrait's data context) and the minimap's inkfire the panel hides.
@@ -1696,7 +1696,7 @@ namespace UnityPlayer
             return biome;
         }
 
-        // ---- Road ambush (issue 29): the battle the map places on the first region's road ----
+        // ---- Road ambush: the battle the map places on the first region's road ----
 
         // The first region's ambush: one on the road from hero select to the inn (the boss select's row skipped: no party is picked yet).
         private static BiomeData Ambushes(BiomeData biome)
@@ -1773,7 +1773,7 @@ namespace UnityPlayer
             Set(minimap, "m_minimapIconData", icons);
         }
 
-        // ---- Hero story (issue 30): a story stop in the next region, the story screen, the story's results scene ----
+        // ---- Hero story: a story stop in the next region, the story screen, the story's results scene ----
 
         // The hero story's results: the results presentation of combat_results, the story's choice spawned and its loot shown.
         private static void RegisterHeroStory()
@@ -1853,7 +1853,7 @@ namespace UnityPlayer
             return button;
         }
 
-        // A choice button's alignment parts (issue 55): its hover state begins and ends the button's hover (which tints the other
+        // A choice button's alignment parts: its hover state begins and ends the button's hover (which tints the other
         // choices' glow by their alignment with its own), the particles its portrait flashes in on an affinity change; the common
         // UI's positive and negative colours the glow takes, and the preview bar's canvas (its darkening undone as the hover ends).
         private static void ChoiceAlignment(Assets.Code.UI.Story.StoryChoiceButtonBhv button)
@@ -1971,7 +1971,7 @@ namespace UnityPlayer
                 Set(sfx, "m_" + sound + "EventRef", Event("event:/sfx/store/" + sound));
         }
 
-        // ---- Quirks (issue 55): the hospital's quirk rows ----
+        // ---- Quirks: the hospital's quirk rows ----
 
         // The therapy tab's quirk lists: each list's first row, the template its further rows copy (a button that selects its quirk
         // for the lock and remove buttons, the quirk's name, the lock mark shown while it is locked, its tooltip); blank art.
@@ -2015,7 +2015,7 @@ namespace UnityPlayer
             Set(go.GetComponent<CharacterSheetQuirkBhv>(), "m_rareGlowObjs", new List<GameObject>());
         }
 
-        // ---- Stagecoach (issue 35): the stagecoach screen (the inn's sub-screen, and what the StageCoach key opens in DRIVING), its slots and rename ----
+        // ---- Stagecoach: the stagecoach screen (the inn's sub-screen, and what the StageCoach key opens in DRIVING), its slots and rename ----
 
         // The stagecoach screen: a slot container for each slot type (general, trophy, pet, flame), one upgrade slot a coach
         // slot, the coach's name field wired to its rename handlers, the stats' tooltips, the repair button template and its
@@ -2081,7 +2081,7 @@ namespace UnityPlayer
             }
         }
 
-        // ---- Cheats, console, debug screens (issue 43): what -allowEditorPrefs (with enable_cheats in the editor prefs file) and
+        // ---- Cheats, console, debug screens: what -allowEditorPrefs (with enable_cheats in the editor prefs file) and
         // -consoleEnabled reach: the console's keys, the pause menu's cheat buttons, cheat menu and debug achievement screen, and the
         // debug screens the cheats open ----
 
@@ -2126,7 +2126,7 @@ namespace UnityPlayer
             Set(pause, "m_debugAchievementScreenPrefab", DebugScreen<DebugAchievementsWidgetBhv>("DebugAchievements", DebugAchievementsScreen));
         }
 
-        // ---- Achievements (issue 50): each achievement's resource (blank icons, its loc keys) as the profile summary reads it, and
+        // ---- Achievements: each achievement's resource (blank icons, its loc keys) as the profile summary reads it, and
         // the debug achievement screen's parts ----
 
         // The achievements' resources under the base game's label, one for each row of the achievement library.
@@ -2251,7 +2251,7 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // ---- City stories (issue 39): City's story stops (cultist, assist, resist, cosmic), one a row before its inn ----
+        // ---- City stories: City's story stops (cultist, assist, resist, cosmic), one a row before its inn ----
 
         // City's stops: a row for each of its four story stops (no caches), the order its generation rolls.
         private static BiomeData CityRegion(BiomeData biome)
@@ -2289,7 +2289,7 @@ namespace UnityPlayer
             Set(trigger, "m_StoryTags", new List<string> { "city_" + story.GetName().ToLowerInvariant() });
         }
 
-        // ---- Coast battle stops (issue 38): dungeons, guardian, creature den and warlord in Coast's rows, their battles, the dungeon's confirmation ----
+        // ---- Coast battle stops: dungeons, guardian, creature den and warlord in Coast's rows, their battles, the dungeon's confirmation ----
 
         // Coast's rows between its plain start and its inn: two dungeons, a guardian, a creature den and a warlord, one a row (no cache).
         private static BiomeData CoastRegion(BiomeData biome)
@@ -2367,7 +2367,7 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // ---- Valley's road events (issue 41): a roadside shrine taken by its key, banter between the heroes, the heroes' ribbons ----
+        // ---- Valley's road events: a roadside shrine taken by its key, banter between the heroes, the heroes' ribbons ----
 
         // Valley's roads (every run after the first, from its Altar of Hope stop by a cache stop to its inn): the ambush on the
         // first road, then on the road to the inn two banters and a shrine (an object road event); its rows before the altar (the
@@ -2491,7 +2491,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(button.gameObject.AddComponent<Button>().onClick, button.OnClick);
         }
 
-        // ---- Inn replacement (issue 39): the reserve hero (hero_e in Heroes, a fifth hero of hero select whom a party of four
+        // ---- Inn replacement: the reserve hero (hero_e in Heroes, a fifth hero of hero select whom a party of four
         // leaves in reserve) and the inn's replacement screen ----
 
         // The replacement screen an empty party place of the inn's rest widget opens while a hero is in reserve: an entry for each
@@ -2513,7 +2513,7 @@ namespace UnityPlayer
             Loaded(go);
         }));
 
-        // ---- Run's end (issue 36): the boss's end region (its embark, a plain stop, then the mountain stop and the boss's battle in
+        // ---- Run's end: the boss's end region (its embark, a plain stop, then the mountain stop and the boss's battle in
         // its arena), the game results stop the region after a run's end starts at, and the game results screen ----
 
         private const string BossArena = "combat_arena_mountain";
@@ -2604,7 +2604,7 @@ namespace UnityPlayer
             Loaded(go);
         }));
 
-        // ---- Forest's stops (issue 37): a cache, a road store, a watch tower, an oasis and a gaunt chirurgeon, and the store's screen ----
+        // ---- Forest's stops: a cache, a road store, a watch tower, an oasis and a gaunt chirurgeon, and the store's screen ----
 
         // Forest's rows hold one stop of each kind between its plain start and its inn, a stop a row; the watch tower may stand
         // only before 0.4 of the region (its first row: the stops after it are the ones it reveals), the oasis only after 0.7 (its
@@ -2673,7 +2673,7 @@ namespace UnityPlayer
         }));
 
 
-        // ---- Fork (issue 42): a row of two stops, the intersection the road forks at, the route choice ----
+        // ---- Fork: a row of two stops, the intersection the road forks at, the route choice ----
 
         // The later runs' region (Valley, after the Altar of Hope): its one middle row holds two caches, so the road forks there.
         private static BiomeData Fork(BiomeData biome)
@@ -2792,7 +2792,7 @@ namespace UnityPlayer
             Loaded(go);
         }
 
-        // ---- Hero screens (issue 40): the character sheet (its skills and relationships tabs), the token glossary ----
+        // ---- Hero screens: the character sheet (its skills and relationships tabs), the token glossary ----
 
         // The character sheet the CharacterSheet and Relationships keys open (the mirrored one a controller opens is the same
         // prefab), and the token glossary the TokenReferenceView key holds open; blank art.
@@ -2985,7 +2985,7 @@ namespace UnityPlayer
             Loaded(go);
         });
 
-        // ---- Discard (issue 40): the inventory's discard drop area, the confirmation an item dropped on it asks for ----
+        // ---- Discard: the inventory's discard drop area, the confirmation an item dropped on it asks for ----
 
         // The confirmation an item dropped on the discard area asks for; blank art.
         private static void DiscardScreens(CommonUiBhv common) => Set(common, "m_discardItemConfirmationPrefab", ConfirmationDialog());
@@ -3005,7 +3005,7 @@ namespace UnityPlayer
             return image.gameObject;
         }
 
-        // ---- Skill loadout (issue 40): the skill loadout screen the character sheet's loadout button toggles ----
+        // ---- Skill loadout: the skill loadout screen the character sheet's loadout button toggles ----
 
         // The screen: its save button (the hero's equipped skills saved as a new loadout of its class) and a row a saved loadout of
         // the hero's class (its pool's template, hidden, on the screen): clicked, the row puts its skills on the hero; its name field
@@ -3042,7 +3042,7 @@ namespace UnityPlayer
             Player.AddPersistentListener(button.onClick, ((CharacterSheetStatsUiBhv)Get(sheet, "m_characterSheetStatsBhv")).OnSkillLoadoutButtonPressed);
         }
 
-        // ---- Pet name (issue 40): the string input dialog a pet on the coach is renamed through ----
+        // ---- Pet name: the string input dialog a pet on the coach is renamed through ----
 
         // The name input dialog (submitting on the coach's pet renames it): its title, its name field (the end of an edit kept by
         // the dialog), its confirm and decline buttons; blank art. Also the pet (Excel/pet.Group.csv) as the inventories show it.
@@ -3066,7 +3066,7 @@ namespace UnityPlayer
             }));
         }
 
-        // ---- Faults and route audio (issue 41/42/43): Valley's rough road (a route road event with its audio), the combat debug screen ----
+        // ---- Faults and route audio: Valley's rough road (a route road event with its audio), the combat debug screen ----
 
         // Valley's rough road (its route row ships in Excel/route_audio.Group.csv, valid in the row of the Altar of Hope, whose road
         // gets it all but always and a route event by Valley's route generation data), under its label: a trigger across the road
@@ -3096,7 +3096,7 @@ namespace UnityPlayer
                 PersistentButton(debug, name, handler);
         }
 
-        // ---- Trinket loot (issue 40): a cache's second table, the trinket (Excel/hero_screens.Group.csv) ----
+        // ---- Trinket loot: a cache's second table, the trinket (Excel/hero_screens.Group.csv) ----
 
         // A cache stop draws `cache_trinket` once after its own tables.
         private static void TrinketLoot(Assets.Code.Map.Generation.NodeType type, GameObject tile)
@@ -3106,7 +3106,7 @@ namespace UnityPlayer
                     .Add(new Assets.Code.Map.Triggers.StoreInventory { m_lootTable = "cache_trinket", m_drawQuantity = 1 });
         }
 
-        // ---- Doom meter (issue 36): the doom meter's notches and boss database, the doom reset screen ----
+        // ---- Doom meter: the doom meter's notches and boss database, the doom reset screen ----
 
         // A doom meter (the driving HUD's, a story screen's): its notch template (a director and data context per notch), its fill
         // timelines, the boss database whose blessing sprites (blank) the notches show, and its tooltip (a UI element, placed by
@@ -3179,7 +3179,7 @@ namespace UnityPlayer
             Set(common, "m_hunterHirePrefab", new AssetReferenceGameObject("UI/HunterHire.prefab"));
         }
 
-        // ---- Inn, next region, run end, Altar of Hope, hero story (issue 30): the scenes loaded by address on demand ----
+        // ---- Inn, next region, run end, Altar of Hope, hero story: the scenes loaded by address on demand ----
 
         private static void RegisterInnScenes()
         {
@@ -3316,7 +3316,7 @@ namespace UnityPlayer
             Events(track, "event:/sfx/altar/", "trackSpend", "trackMilestone", "trackMilestoneMax", "trackHoldToPurchase");
         }
 
-        // The classes sub-screen (issue 48): a pool of class entries (each with its portrait's pointer, whose click spends a candle
+        // The classes sub-screen: a pool of class entries (each with its portrait's pointer, whose click spends a candle
         // on the class's unlock track, its progress bar, its icon's timelines), in a scroll view.
         private static void ClassesScreen(Assets.Code.UI.Screens.AltarClassSubScreenBhv screen)
         {
@@ -3338,7 +3338,7 @@ namespace UnityPlayer
             Set(screen, "m_scrollRect", Child(screen.gameObject, "Scroll").AddComponent<ScrollRect>());
         }
 
-        // The collection sub-screen (issue 48): the items collected or unlocked, a reward item each (with its notification icon) in
+        // The collection sub-screen: the items collected or unlocked, a reward item each (with its notification icon) in
         // its scroll, and its filter tabs (currencies, the default; rest items), each clicked or stepped to with the tab keys.
         private static void CollectionScreen(AltarCollectionSubscreenBhv screen)
         {
@@ -3369,7 +3369,7 @@ namespace UnityPlayer
             Loaded(item);
         });
 
-        // The memories sub-screen (issue 48): the memory track (its milestones bought by holding them), a row a hero who survived a
+        // The memories sub-screen: the memory track (its milestones bought by holding them), a row a hero who survived a
         // boss (its portrait, right-clicked for the sheet, and a slot a memory slot, clicked to choose), the panel listing the altar's
         // memories for sale (each clicked to buy it for the slot), the memory button's timelines; blank art.
         private static void MemoriesScreen(Assets.Code.UI.Screens.AltarMemorySubScreenBhv screen)
@@ -3426,7 +3426,7 @@ namespace UnityPlayer
             Set(screen, "m_actorMemoryPool", rows);
         }
 
-        // ---- The Altar of Hope's cosmetics (issue 48): hero_a's weapon kit and palette, rolled for candles, cycled at hero select ----
+        // ---- The Altar of Hope's cosmetics: hero_a's weapon kit and palette, rolled for candles, cycled at hero select ----
 
         // hero_a's cosmetics (their unlocks and the table `hero_a_cosmetics` rolling them ship in Excel/altar.Group.csv): its weapon
         // kit (a blank art prefab, with the material properties a palette sets) and its palette (no material overrides), each on
@@ -3492,7 +3492,7 @@ namespace UnityPlayer
             }
         }
 
-        // The items sub-screen (issue 48): its reward button (held for its click timeline's half second, it rolls the unlock table
+        // The items sub-screen: its reward button (held for its click timeline's half second, it rolls the unlock table
         // `altar_items` for its candle cost), the reward's presentation (the initial timeline signals the reward timeline, which
         // signals the rarity's timeline, then holds until the continue button), the rarity objects and the item's title; blank art.
         private static void ItemsScreen(Assets.Code.UI.Screens.AltarItemSubScreenBhv screen)
@@ -3996,7 +3996,7 @@ namespace UnityPlayer
             Loaded(go);
         }));
 
-        // ---- Relationships at embark (issue 56): the embark screen's relationship buttons, the relationship test scene loaded
+        // ---- Relationships at embark: the embark screen's relationship buttons, the relationship test scene loaded
         // with each embark scene (and unloaded by EmbarkBhv as the embark ends) and the relationships' resources ----
 
         private const string RelationshipTestScene = "relationship_test";
@@ -4076,7 +4076,7 @@ namespace UnityPlayer
             Set(ui, "m_relationshipButtons", buttons);
         }
 
-        // ---- Battle views (issue 46): the academic view, the actor indicators, the turn order, tokens and dots ----
+        // ---- Battle views: the academic view, the actor indicators, the turn order, tokens and dots ----
 
         // The dots' database (the bleed dot, blank art), read by the pop texts, the actor infos and the academic view.
         private static Assets.Code.Dot.ResourceDatabaseDots s_dotDatabase;
@@ -4333,7 +4333,7 @@ namespace UnityPlayer
             return database;
         }
 
-        // ---- Shown items (issue 51): what the item views (the tooltip test screen's, the dungeon confirmation's rewards) read ----
+        // ---- Shown items: what the item views (the tooltip test screen's, the dungeon confirmation's rewards) read ----
 
         // The cheats' combat item (Excel/cheats.Group.csv) and the regions' currencies (Excel/currencies.Group.csv) as the item
         // views show them (their resources with blank icons), and the combat items' background.
@@ -4352,7 +4352,7 @@ namespace UnityPlayer
             foreach (string part in new[] { "Background", "Border" }) Child(background, part).AddComponent<Image>();
         });
 
-        // ---- Skill upgrades (issue 47): the inn's upgrade sub-screen ----
+        // ---- Skill upgrades: the inn's upgrade sub-screen ----
 
         // A skill's resource, presented in line (no zoom).
         private static ResourceZoomInSkill InLineSkill(string id)
@@ -4435,7 +4435,7 @@ namespace UnityPlayer
             Set(screen, "m_pathPoolBhv", TemplatePool(go, path));
         }
 
-        // ---- Audio in a run (issue 49): each mode's ambience and narration behaviours in its scene, the regions', inn's and
+        // ---- Audio in a run: each mode's ambience and narration behaviours in its scene, the regions', inn's and
         // altar's music, the embark's ambience. ----
 
         // The Altar of Hope's progress parameter (nothing in the start moves it from 0), read by its ambience and music.
@@ -4509,7 +4509,7 @@ namespace UnityPlayer
             foreach (string outcome in new[] { "Positive", "Negative", "Neutral" }) Set(story, $"m_story{outcome}OutcomeEventRef", Event("event:/ui/story/outcome_" + outcome.ToLowerInvariant()));
         }
 
-        // The run's other sounds (issue 66): a combat actor's change of position and its skills equipped and unequipped; the affinity
+        // The run's other sounds: a combat actor's change of position and its skills equipped and unequipped; the affinity
         // preview's hover; the Altar's region highlight and its memory list; the doom meter's rise and fall (to the maximum and the
         // minimum); combat's act-outs, combos, crits, spawns, battle start stamp, dungeon's next battle, final round, meltdown and
         // resolute, results wipes, retreat, round start and its warning, the skill's return and the quest bark's spawn; hero select's
@@ -4632,7 +4632,7 @@ namespace UnityPlayer
             Set(embark, "m_biomeMappings", mappings);
         }
 
-        // ---- Screens' buttons and keys (issue 52): the inn's embark before a card, hero select's rename and party name, the
+        // ---- Screens' buttons and keys: the inn's embark before a card, hero select's rename and party name, the
         // cinematic's skip prompt and clip length, the keys the screens listen for ----
 
         // The keys: RenamePet (H; hero select: held, the name edit; tapped, a random name), HoldExitMenu (Backspace held; leaves the
@@ -4681,7 +4681,7 @@ namespace UnityPlayer
             Set(party, "m_dataContext", party.gameObject.AddComponent<DataContextBhv>());
         }
 
-        // ---- Node replacements (issue 55): the node exit barks beside the driving systems ----
+        // ---- Node replacements: the node exit barks beside the driving systems ----
 
         // MainScene's node exit barks (NodeBarkBhv): a stop left barks as its type says; a node replacement of the run's (the hound's
         // `hound_nose`, Excel/node_replacement.Group.csv) that names the stop's type forces its bark. No plain exit bark ships

@@ -215,7 +215,7 @@ namespace Game.Tests.Start
             }
         }
 
-        // The altar after the won run: the collection, then the memories tab (issue 48): the memory track's milestone held until
+        // The altar after the won run: the collection, then the memories tab: the memory track's milestone held until
         // bought (the altar's store, empty till then, gets the memory its loot table gives), the first hero's memory slot clicked (the heroes listed
         // are the boss's survivors) and the memory the panel offers clicked, bought for candles and placed on the hero; the hero's
         // portrait right-clicked opens the sheet, which shows the memory; the sheet's key closes it, then the tab is closed.
