@@ -311,8 +311,7 @@ namespace Assets.Code.Combat
 
     public bool GetHasActor(UInt32 guid)
     {
-      bool hasActor = GetActorFromGuid(guid) != null;
-      return hasActor;
+      return GetActorFromGuid(guid) != null;
     }
 
     /// <summary>
@@ -390,8 +389,7 @@ namespace Assets.Code.Combat
 
     public bool IsSummonControllerQueuesEmpty()
     {
-      bool isQueuesEmpty = m_SummonController.IsQueuesEmpty;
-      return isQueuesEmpty;
+      return m_SummonController.IsQueuesEmpty;
     }
 
     /// <summary>
@@ -648,8 +646,7 @@ namespace Assets.Code.Combat
 
     public bool AutomatedTestInProgress()
     {
-      bool stateExists = m_BattleAutomatedCoverageTestState != null;
-      return stateExists;
+      return m_BattleAutomatedCoverageTestState != null;
     }
 
     public void AddToSummonQueueOnActorRemoval()
