@@ -107,8 +107,7 @@ namespace Assets.Code.Combat.Presentation
             {
                 // Any other skill accepts any timeline whose name contains "ArenaZoomIn", provided
                 // it is not one of the act out or riposte timelines.
-                bool isDefaultTimeline = !isActOutTimeline && !isRiposteTimeline && timelineAsset.name.Contains("ArenaZoomIn");
-                return isDefaultTimeline;
+                return !isActOutTimeline && !isRiposteTimeline && timelineAsset.name.Contains("ArenaZoomIn");
             }
         }
 
