@@ -90,15 +90,13 @@ namespace Assets.Code.Dot
 		{
 			// Saved per field, so the effect value change and multiplier round-trip through the
 			// JSON.
-			JObject jsonData = (JObject)this.PerFieldToJson();
-			return jsonData;
+			return (JObject)this.PerFieldToJson();
 		}
 
 		//---------------------------------------------------------------------------------------------
 		public static DotInstance FromJson(JToken data)
 		{
-			DotInstance instance = data.PerFieldFromJson<DotInstance>();
-			return instance;
+			return data.PerFieldFromJson<DotInstance>();
 		}
 	}
 }
