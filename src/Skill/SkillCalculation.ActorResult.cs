@@ -370,8 +370,7 @@ namespace Assets.Code.Skill
             {
                 get
                 {
-                    bool result = IsHit && m_Damage != null && m_Damage.IsDamaging;
-                    return result;
+                    return IsHit && m_Damage != null && m_Damage.IsDamaging;
                 }
             }
 
