@@ -488,8 +488,7 @@ namespace Assets.Code.Token
         private static string GetUnglyphedNameString(string id)
         {
             string glyphlessKey = "token_name_" + id;
-            string nameString = Singleton<Localization>.Instance.GetString(glyphlessKey);
-            return nameString;
+            return Singleton<Localization>.Instance.GetString(glyphlessKey);
         }
         public static string GetNameStringWithCount(TokenDefinition tokenDef, int count)
         {
