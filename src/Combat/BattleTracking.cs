@@ -259,7 +259,7 @@ namespace Assets.Code.Combat
 
             // Only team 0 performers count toward the stall ratio denominator; enemy actions never
             // enter either list.
-            if (skillFinalizeResultsEvent.m_PerformerTeamIndex == 0)
+            if (skillFinalizeResultsEvent.m_PerformerTeamIndex == BattleTeams.HERO_TEAM_INDEX)
             {
                 this.m_StallActioningActorGuids.AddIfDoesntContain(skillFinalizeResultsEvent.m_PerformerGuid);
             }
@@ -273,7 +273,7 @@ namespace Assets.Code.Combat
                 // Invalidation is taken per result, so one flagged result anywhere in the skill
                 // marks the performer, and AddIfDoesntContain keeps each performer counted once
                 // per round.
-                if (actorResult.m_PerformerTeamIndex == 0 && actorResult.m_IsStallInvalidating)
+                if (actorResult.m_PerformerTeamIndex == BattleTeams.HERO_TEAM_INDEX && actorResult.m_IsStallInvalidating)
                 {
                     killSkillStallInvalidating = true;
                 }
