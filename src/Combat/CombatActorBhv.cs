@@ -884,8 +884,8 @@ namespace Assets.Code.Combat
 
             // Team 0 wins when the battle sequence is complete, and team 1 wins when it is not.
             // Dead actors return earlier so their animator is left alone.
-            bool isVictory = (evtBattleResult.m_BattleResult.IsBattleSequenceComplete && ActorTeamIndex == 0 ||
-                              !evtBattleResult.m_BattleResult.IsBattleSequenceComplete &&  ActorTeamIndex == 1); 
+            bool isVictory = (evtBattleResult.m_BattleResult.IsBattleSequenceComplete && ActorTeamIndex == BattleTeams.HERO_TEAM_INDEX ||
+                              !evtBattleResult.m_BattleResult.IsBattleSequenceComplete &&  ActorTeamIndex == BattleTeams.ENEMY_TEAM_INDEX); 
 
             var endTimelineData = CachedActorBhv.CurrentResource.GetCombatEndTimelineByTag(isVictory ? "victory" : "defeat");
             if (endTimelineData != null)
@@ -1852,7 +1852,7 @@ namespace Assets.Code.Combat
         {
             if (a.ActorTeamIndex == b.ActorTeamIndex)
             {
-                if (a.ActorTeamIndex == 0)
+                if (a.ActorTeamIndex == BattleTeams.HERO_TEAM_INDEX)
                 {
                     return a.ActorTeamRank.CompareTo(b.ActorTeamRank) * -1;
                 }
@@ -2267,7 +2267,7 @@ namespace Assets.Code.Combat
             }
             else if (performerIndex > -1)
             {
-                depthSortingOrder = 10;
+                depthSortingOrder = CommonCombatValues.DEPTH_SORTER_CURRENT_PERFORMER_PRIORITY;
             }
             
             m_DepthSorterBhv.SetOverride(
