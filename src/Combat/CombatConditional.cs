@@ -141,7 +141,7 @@ namespace Assets.Code.Combat
                         var mainPerformerTeamInfo = QueryActorTeamInfo.Trigger(skillPresentationData.PerformerGuid);
                         // Team 0 performers zoom from the left. Every other team zooms from the
                         // right.
-                        var isAlly = mainPerformerTeamInfo.m_TeamIndex == 0;
+                        var isAlly = mainPerformerTeamInfo.m_TeamIndex == BattleTeams.HERO_TEAM_INDEX;
                         m_ParametersBhv.SetParameter("camera_zoom_in_direction", isAlly ? DirectionParameter.Directions.Left : DirectionParameter.Directions.Right);
                         for (int i = 0, count = zoomInResource.m_CameraZoomInTriggers.Count; i < count; i++)
                             m_ParametersBhv.SetParameter("camera_zoom_in_" + zoomInResource.m_CameraZoomInTriggers[i], true);
