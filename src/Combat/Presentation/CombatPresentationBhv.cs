@@ -1412,13 +1412,13 @@ namespace Assets.Code.Combat.Presentation
 				}
 				else
 				{
-					int depthSorterWeight = 10;
+					int depthSorterWeight = CommonCombatValues.DEPTH_SORTER_CURRENT_PERFORMER_PRIORITY;
 					ResourceZoomInSkill resourceZoomInSkill = skillPresentationData.SkillResource as ResourceZoomInSkill;
 					if (resourceZoomInSkill != null && resourceZoomInSkill.m_IsActOut)
 					{
 						// Act outs need to be sorted above their target if they're in front of or behind
 						// the target because the act out will cover part of the target.
-						depthSorterWeight = 15;
+						depthSorterWeight = CommonCombatValues.DEPTH_SORTER_ACT_OUT_PERFORMER_PRIORITY;
 					}
 
 					m_DepthSorterBhv.SetOverride(DepthSorterBhv.SortingGroupType.SkillZoom, performerActorBhv, depthSorterWeight);
@@ -1478,7 +1478,7 @@ namespace Assets.Code.Combat.Presentation
 		private void HandleSkillPresentationAudio(SkillPresentationData skillPresentationData, CombatActorBhv performer)
 		{
 			ResourceActor currentResourceActor = performer.CurrentResource;
-			bool isTeamOneForCostnerLogic = performer.ActorTeamIndex == 0;
+			bool isTeamOneForCostnerLogic = performer.ActorTeamIndex == BattleTeams.HERO_TEAM_INDEX;
 
 			uint performerGuid = performer.GetActorGuid();
 			string skillId = skillPresentationData.SkillId;
@@ -1943,7 +1943,7 @@ namespace Assets.Code.Combat.Presentation
 
 							if (skillPresentation.SkillResource.ZoomIn)
 							{
-								m_DepthSorterBhv.SetOverride(DepthSorterBhv.SortingGroupType.SkillZoom, guardingActorBhv, -100);
+								m_DepthSorterBhv.SetOverride(DepthSorterBhv.SortingGroupType.SkillZoom, guardingActorBhv, CommonCombatValues.DEPTH_SORTER_GUARDED_PRIORITY);
 							}
 
 							m_CurrentSkillPresentations[skillPresentationIndex].AddAdditionalTarget(guardingActorBhv);
