@@ -211,10 +211,10 @@ namespace Assets.Code.Combat.Presentation
 
                 // With 3 overrides and separation 0.6, the offsets are 1.2, 0.6, then -0.01 for
                 // the last entry.
-                var arrayRange = unchecked((m_SortingOverrides.Count - 1));
-                for ( int i = 0; i <= arrayRange; ++i )
+                var lastIndex = m_SortingOverrides.Count - 1;
+                for ( int i = 0; i <= lastIndex; ++i )
                 {
-                    float depthWeight = (arrayRange - i) * m_Settings.DepthSeperation;
+                    float depthWeight = (lastIndex - i) * m_Settings.DepthSeperation;
                     if ( depthWeight > 0 )
                     {
                         m_SortingOverrides[i].MatOverride.Float = depthWeight;
