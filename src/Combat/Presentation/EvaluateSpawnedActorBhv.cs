@@ -105,7 +105,7 @@ namespace Assets.Code.Combat.Presentation
 
             foreach ( var actor in m_combatPresentationBhv.AllActors ) 
             {
-                if(actor.ActorTeamIndex == 1)
+                if(actor.ActorTeamIndex == BattleTeams.ENEMY_TEAM_INDEX)
                 {
                     return true;
                 }
