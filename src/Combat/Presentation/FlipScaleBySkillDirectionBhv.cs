@@ -35,7 +35,7 @@ namespace Assets.Code.Combat.Presentation
         {
             // Team index 0 is treated as the player side. The zoom direction is Right for the
             // player and Left otherwise.
-            bool isPlayerTeam = QueryActorTeamInfo.Trigger(skillPresentationData[0].PerformerGuid).m_TeamIndex == 0;
+            bool isPlayerTeam = QueryActorTeamInfo.Trigger(skillPresentationData[0].PerformerGuid).m_TeamIndex == BattleTeams.HERO_TEAM_INDEX;
             if (skillPresentationData.Count > 1)
             {
                 // When the second entry is an act-out zoom-in skill, the direction is forced to
