@@ -140,7 +140,7 @@ namespace Assets.Code.Combat.Presentation
     private void HandleClearLockedTeamPosition(EventClearLockedTeamPosition evt)
     {
       // We're only concerned with player's team.
-      if (evt.m_TeamIndex != 0)
+      if (evt.m_TeamIndex != TEAM_INDEX_PLAYER)
       {
         return;
       }
