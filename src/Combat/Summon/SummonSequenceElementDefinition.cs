@@ -90,9 +90,9 @@ namespace Assets.Code.Combat.Summon
             // Starts at 1 because cell 0 holds the row key.
             for (int i = 1; i < cells.Length; i++)
             {
-                string item = cells[i];
+                string elementId = cells[i];
 
-                SummonSequenceElementDefinition summonSequenceElement = SingletonMonoBehaviour<Library<string, SummonSequenceElementDefinition>>.Instance.GetLibraryElement(item);
+                SummonSequenceElementDefinition summonSequenceElement = SingletonMonoBehaviour<Library<string, SummonSequenceElementDefinition>>.Instance.GetLibraryElement(elementId);
 
                 // Ids that do not resolve are skipped rather than added as null, so the
                 // destination list never holds nulls. The failure is logged unless the debug
@@ -105,7 +105,7 @@ namespace Assets.Code.Combat.Summon
                 else if (!TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.DEBUG_SKIP_VALIDATION))
                 {
                     ValidationCheckUtils.LogValidationFail(
-                        $"{type.Name}: {id} has missing affinity tick trigger with id: {item}");
+                        $"{type.Name}: {id} has missing affinity tick trigger with id: {elementId}");
                 }
             }
 
