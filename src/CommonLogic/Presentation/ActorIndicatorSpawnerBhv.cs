@@ -108,7 +108,7 @@ namespace Assets.Code.CommonLogic.Presentation
 
 			// On team 1, hover highlights are shown only for skills that are always input. This
 			// relies on m_LastSelectedSkill being set, which the hover handler checks first.
-			if (selectedActor.TeamIndex == 1
+			if (selectedActor.TeamIndex == BattleTeams.ENEMY_TEAM_INDEX
 				&& !m_LastSelectedSkill.m_IsAlwaysInput)
 			{
 				return;
