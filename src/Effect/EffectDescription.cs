@@ -94,10 +94,10 @@ namespace Assets.Code.Effect
 			string name = DotDescription.GetName(dotTag);
 			if (s_StoreIconDescs)
 			{
-				string item = name + DotDescription.GetUnglyphedName(dotTag);
-				if (!s_StoredIconDescs.Contains(item))
+				string iconDesc = name + DotDescription.GetUnglyphedName(dotTag);
+				if (!s_StoredIconDescs.Contains(iconDesc))
 				{
-					s_StoredIconDescs.Add(item);
+					s_StoredIconDescs.Add(iconDesc);
 				}
 			}
 			return name;
@@ -176,10 +176,10 @@ namespace Assets.Code.Effect
 			{
 				if (s_StoreIconDescs)
 				{
-					string item = DotDescription.GetName(dotDef.m_Type) + DotDescription.GetUnglyphedName(dotDef.m_Type);
-					if (!s_StoredIconDescs.Contains(item))
+					string iconDesc = DotDescription.GetName(dotDef.m_Type) + DotDescription.GetUnglyphedName(dotDef.m_Type);
+					if (!s_StoredIconDescs.Contains(iconDesc))
 					{
-						s_StoredIconDescs.Add(item);
+						s_StoredIconDescs.Add(iconDesc);
 					}
 				}
 				return DotDescription.GetDescription(dotDef);
