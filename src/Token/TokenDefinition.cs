@@ -86,24 +86,24 @@ namespace Assets.Code.Token
                         // Cell zero holds the row key, so ids start at index one.
                         for (int i = 1; i < cells.Length; ++i)
                         {
-                            string text = cells[i];
+                            string cell = cells[i];
                             if (isParsingOriginal)
                             {
                                 // The marker comparison is case-sensitive; any later WITH cell is
                                 // stored as an ordinary replacement id.
-                                if (text == CSV_KEY_REPLACE_WITH)
+                                if (cell == CSV_KEY_REPLACE_WITH)
                                 {
                                     isParsingOriginal = false;
 
                                 }
                                 else
                                 {
-                                    originalIds.Add(text);
+                                    originalIds.Add(cell);
                                 }
                             }
                             else
                             {
-                                replaceIds.Add(text);
+                                replaceIds.Add(cell);
                             }
                         }
                         // A replace row needs at least one id before the WITH marker and one after
