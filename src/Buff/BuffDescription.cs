@@ -750,9 +750,9 @@ namespace Assets.Code.Buff
 				string all = string.Empty;
 				foreach(string dotType in dotBundledStrings)
 				{
-					string local = DotDescription.GetName(dotType);
+					string dotName = DotDescription.GetName(dotType);
 					
-					all += $"{local}";
+					all += $"{dotName}";
 				}
 					
 				string colorStringEnd = "</color>";
