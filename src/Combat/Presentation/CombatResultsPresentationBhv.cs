@@ -87,8 +87,8 @@ namespace Assets.Code.Combat.Presentation
 		/// </summary>
 		private void EndTimeline()
 		{
-			PlayableGraph g = PlayableDirector.playableGraph;
-			Playable playable = g.GetRootPlayable(0);
+			PlayableGraph graph = PlayableDirector.playableGraph;
+			Playable playable = graph.GetRootPlayable(0);
 			playable.SetSpeed(1);
 			m_LootComplete = true;
 		}
@@ -149,8 +149,8 @@ namespace Assets.Code.Combat.Presentation
 		{
 			if(!m_LootComplete)
 			{
-				PlayableGraph g = PlayableDirector.playableGraph;
-				Playable playable = g.GetRootPlayable(0);
+				PlayableGraph graph = PlayableDirector.playableGraph;
+				Playable playable = graph.GetRootPlayable(0);
 				playable.SetSpeed(0);
 			}
 		}
