@@ -31,7 +31,7 @@ namespace Assets.Code.Combat.ArenaModifier
             bool should_be_removed = false;
             // Only ticks of the definition's own duration type count. A remaining amount of 0 or
             // less never expires, so a definition with duration 0 stays until removed elsewhere.
-            if ((object)m_Definition.m_DurationType == durrationType && m_DurationAmountRemaining > 0)
+            if (m_Definition.m_DurationType == durrationType && m_DurationAmountRemaining > 0)
             {
                 --m_DurationAmountRemaining;
                 // Example: duration 2 gives true on the second matching tick.
