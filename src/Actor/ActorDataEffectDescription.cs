@@ -808,7 +808,7 @@ namespace Assets.Code.Actor
                                 // condition in between does not break a run of resist-tag
                                 // conditions.
                                 lastResistCondition = conditionDef.ConditionType == ConditionType.RESIST_TAG;
-                                string conditionString2 = Singleton<Localization>.Instance.TryGetString("effect_skill_condition_" + sourceEffect.Definition.m_Id + "_" + conditionDef.m_Id + "_override", false);
+                                string overrideConditionString = Singleton<Localization>.Instance.TryGetString("effect_skill_condition_" + sourceEffect.Definition.m_Id + "_" + conditionDef.m_Id + "_override", false);
                                 //Check if the effect desc is the same as the last one
                                 if (string.Compare(description, lastEffectDesc) == 0)
                                 {
@@ -820,7 +820,7 @@ namespace Assets.Code.Actor
                                     int effectIndex = stringBuilder.ToString().IndexOf(lastEffectDesc);
                                     if (effectIndex > 0)
                                     {
-                                        string conditionString3 = ConditionDescription.GetConditionString(false, conditionDef, null);
+                                        string plainConditionString = ConditionDescription.GetConditionString(false, conditionDef, null);
                                         // The last ':' in the whole builder is removed and the
                                         // condition is inserted one character before the earlier
                                         // text, so it lands ahead of the gap that came before it.
@@ -831,7 +831,7 @@ namespace Assets.Code.Actor
                                         {
                                             //Remove the : at the end (usually)
                                             stringBuilder.Remove(lastSeparatorIndex, 1);
-                                            stringBuilder.Insert(effectIndex - 1, conditionString3);
+                                            stringBuilder.Insert(effectIndex - 1, plainConditionString);
                                             // Because of this continue, hasConditions stays false,
                                             // so descriptionString falls back to the plain
                                             // description further down.
@@ -841,7 +841,7 @@ namespace Assets.Code.Actor
                                         {
                                             // With no ':' left in the builder, the condition goes
                                             // directly in front of the earlier text.
-                                            stringBuilder.Insert(effectIndex, conditionString3);
+                                            stringBuilder.Insert(effectIndex, plainConditionString);
                                             continue;
                                         }
                                     }
@@ -858,12 +858,12 @@ namespace Assets.Code.Actor
                                     }
                                     else if (sourceEffect.Definition.AnyConditions[conditionIndex - 1].ConditionType == ConditionType.RESIST_TAG)
                                     {
-                                        string conditionString3 = ConditionDescription.GetConditionString(false, conditionDef, null);
+                                        string plainConditionString = ConditionDescription.GetConditionString(false, conditionDef, null);
                                         int lastSeparatorIndex = descriptionString.LastIndexOf(":");
                                         if (lastSeparatorIndex > 0)
                                         {
                                             descriptionString = descriptionString.Remove(lastSeparatorIndex, 1);
-                                            descriptionString = descriptionString.Insert(lastSeparatorIndex, conditionString3);
+                                            descriptionString = descriptionString.Insert(lastSeparatorIndex, plainConditionString);
                                             hasConditions = true;
                                             continue;
                                         }
@@ -876,25 +876,25 @@ namespace Assets.Code.Actor
                                 // the description.
                                 if (conditionIndex == sourceEffect.Definition.AnyConditions.Count - 1)
                                 {
-                                    if (string.IsNullOrEmpty(conditionString2))
+                                    if (string.IsNullOrEmpty(overrideConditionString))
                                     {
                                         descriptionString += ConditionDescription.GetConditionString(false, conditionDef, description);
                                     }
                                     else
                                     {
-                                        descriptionString += string.Format(conditionString2, description);
+                                        descriptionString += string.Format(overrideConditionString, description);
                                     }
                                 }
                                 else
                                 {
-                                    if (string.IsNullOrEmpty(conditionString2))
+                                    if (string.IsNullOrEmpty(overrideConditionString))
                                     {
                                         descriptionString += ConditionDescription.GetConditionString(false, conditionDef, 
                                             Singleton<Localization>.Instance.GetString("effect_condition_or_seperator", true));
                                     }
                                     else
                                     {
-                                        descriptionString += string.Format(conditionString2, description);
+                                        descriptionString += string.Format(overrideConditionString, description);
                                     }
                                 }
                                 hasConditions = true;
@@ -939,25 +939,25 @@ namespace Assets.Code.Actor
                             ConditionDefinition conditionDef = sourceEffect.Definition.AllConditions[conditionIndex];
                             if (conditionDef.IsVisible)
                             {
-                                string conditionString = Singleton<Localization>.Instance.TryGetString("effect_skill_condition_" + sourceEffect.Definition.m_Id + "_" + conditionDef.m_Id + "_override", false);
+                                string overrideConditionString = Singleton<Localization>.Instance.TryGetString("effect_skill_condition_" + sourceEffect.Definition.m_Id + "_" + conditionDef.m_Id + "_override", false);
                                 //Check if the effect desc is the same as the last one
                                 if (string.Compare(description, lastEffectDesc) == 0)
                                 {
                                     int effectIndex = stringBuilder.ToString().IndexOf(lastEffectDesc);
                                     if (effectIndex > 0)
                                     {
-                                        string conditionString2 = ConditionDescription.GetConditionString(false, conditionDef, null);
+                                        string plainConditionString = ConditionDescription.GetConditionString(false, conditionDef, null);
                                         int lastSeparatorIndex = stringBuilder.ToString().LastIndexOf(":");
                                         if (lastSeparatorIndex > 0)
                                         {
                                             //Remove the : at the end (usually)
                                             stringBuilder.Remove(lastSeparatorIndex, 1);
-                                            stringBuilder.Insert(effectIndex - 1, conditionString2);
+                                            stringBuilder.Insert(effectIndex - 1, plainConditionString);
                                             continue;
                                         }
                                         else
                                         {
-                                            stringBuilder.Insert(effectIndex, conditionString2);
+                                            stringBuilder.Insert(effectIndex, plainConditionString);
                                             continue;
                                         }
                                     }
@@ -966,25 +966,25 @@ namespace Assets.Code.Actor
                                 // conditions are joined with the "and" separator.
                                 if (conditionIndex == sourceEffect.Definition.AllConditions.Count - 1)
                                 {
-                                    if (string.IsNullOrEmpty(conditionString))
+                                    if (string.IsNullOrEmpty(overrideConditionString))
                                     {
                                         descriptionString += ConditionDescription.GetConditionString(false, conditionDef, description);
                                     }
                                     else
                                     {
-                                        descriptionString += string.Format(conditionString, description);
+                                        descriptionString += string.Format(overrideConditionString, description);
                                     }
                                 }
                                 else
                                 {
-                                    if (string.IsNullOrEmpty(conditionString))
+                                    if (string.IsNullOrEmpty(overrideConditionString))
                                     {
                                         descriptionString += ConditionDescription.GetConditionString(false, conditionDef, 
                                             Singleton<Localization>.Instance.GetString("effect_condition_and_seperator", true));
                                     }
                                     else
                                     {
-                                        descriptionString += string.Format(conditionString, description);
+                                        descriptionString += string.Format(overrideConditionString, description);
                                     }
                                 }
                                 hasConditions = true;
