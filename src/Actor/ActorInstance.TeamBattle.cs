@@ -863,7 +863,7 @@ namespace Assets.Code.Actor
 		{
 			float value = 0f;
 			// An editor test stat overrides the computed value, and the log is skipped for it.
-			if((ActorStatType)m_EditorPrefsTestActorStatType == actorStatType)
+			if(m_EditorPrefsTestActorStatType == actorStatType)
 			{
 				// Use editor value while applicable.
 				value = m_EditorPrefsTestActorStatValue;
@@ -904,7 +904,7 @@ namespace Assets.Code.Actor
 						ActorDataStats actorDataStats = GetActorDataStatsSumForStatType(actorStatType, logSourceType);
 						float statAdd = actorDataStats.StatContainer.GetStatAddValue(actorStatType, subStatKey);
 						float statMultiply = actorDataStats.StatContainer.GetStatMultiplyValue(actorStatType, subStatKey);
-						if(!MathUtils.IsEpsilonZero(statAdd, 1e-6f) || !MathUtils.IsEpsilonZero(statMultiply, 1e-6f))
+						if(!MathUtils.IsEpsilonZero(statAdd, MathUtils.EPSILON) || !MathUtils.IsEpsilonZero(statMultiply, MathUtils.EPSILON))
 						{
 							RedDebug.Log(TextBasedEditorPrefsBaseType.BATTLE_TAG, $"ActorStat: {statString}-{logSourceType.GetName()} + {statAdd}, x {statMultiply * 100}%");
 						}
@@ -976,7 +976,7 @@ namespace Assets.Code.Actor
 				(ActorDataStats actorDataStats, SourceType lastSourceType) =>
 				{
 					float value = actorDataStats.StatContainer.GetStatAddValue(actorStatType);
-					if(!MathUtils.IsEpsilonZero(value, 1e-6f))
+					if(!MathUtils.IsEpsilonZero(value, MathUtils.EPSILON))
 					{
 						returnStatValuesBySourceDictionary.AddValue(lastSourceType, value);
 
