@@ -401,7 +401,7 @@ namespace Assets.Code.Actor
 					if (testActOutId.Length > 0)
 					{
 						isValid &= sourceActOut.Definition.m_Id == testActOutId;
-						if (isValid && !Assets.Code.Math.MathUtils.IsAboveZero(sourceActOut.Definition.m_Chance, 1e-06f))
+						if (isValid && !Assets.Code.Math.MathUtils.IsAboveZero(sourceActOut.Definition.m_Chance, Assets.Code.Math.MathUtils.EPSILON))
 						{
 							UnityEngine.Debug.LogErrorFormat("ActOut: Test act out {0} is being tested but it has 0 chance, is this cut? or wip?", testActOutId);
 						}
