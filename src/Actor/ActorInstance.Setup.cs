@@ -886,8 +886,7 @@ namespace Assets.Code.Actor
 
         public bool IsKeyEqual(uint key)
         {
-            bool isKeyEqual = m_ActorGuid == key;
-            return isKeyEqual;
+            return m_ActorGuid == key;
         }
 
         public uint GetKey()
@@ -897,8 +896,7 @@ namespace Assets.Code.Actor
 
         public bool Validate()
         {
-            bool valid = true;
-            return valid;
+            return true;
         }
 
         public DataContainer GetActorData()
