@@ -115,8 +115,7 @@ namespace Assets.Code.Actor
 
         public bool GetHasValidCombatSkillOfType(SkillType skillType)
         {
-            bool validSkillExists = this.m_ActorController.CalculateValidCombatSkillTargetEntries(skillType, false);
-            return validSkillExists;
+            return this.m_ActorController.CalculateValidCombatSkillTargetEntries(skillType, false);
         }
 
         public bool GetHasEquippedCombatSkillOfType(SkillType skillType)
