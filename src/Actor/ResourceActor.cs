@@ -466,8 +466,7 @@ namespace Assets.Code.Actor
         /// </summary>
         public TaggedTimelineData GetCombatEndTimelineByTag(string tag)
         {
-            var combatEndTimelineData = GetTimelineByTag(this.m_CombatEndTimelines, tag);
-            return combatEndTimelineData;
+            return GetTimelineByTag(this.m_CombatEndTimelines, tag);
         }
 
         /// <summary>
