@@ -131,7 +131,7 @@ namespace Assets.Code.Actor
                 BuildOriginalActorMap();
             }
 
-            ScriptableObject actorArtResource = (ScriptableObject) this.GetResource(id, false);
+            ScriptableObject actorArtResource = this.GetResource(id, false);
             if (actorArtResource == null)
             {
                 actorArtResource = ResourceDatabaseActors.Instance.GetResource(id, true);
