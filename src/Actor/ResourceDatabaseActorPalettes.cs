@@ -77,7 +77,7 @@ namespace Assets.Code.Actor
                 // actor name must also match. The first palette matching both wins.
                 if (m_PaletteShortNames[i].Equals(shortname, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var cosmetic = (ResourceActorPalette)GetResourceAtIndex(i, false);
+                    var cosmetic = GetResourceAtIndex(i, false);
                     //found the shortname, check that the actor name matches
                     if (cosmetic.BaseResourceActor.name == actorName)
                     {
