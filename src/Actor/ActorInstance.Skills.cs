@@ -943,11 +943,11 @@ namespace Assets.Code.Actor
             }
 
             CostSum costSpent = new CostSum();
-            foreach (var s in needsRefundUnlocks)
+            foreach (var refundUnlock in needsRefundUnlocks)
             {
-                if (s.CostDefinition != null)
+                if (refundUnlock.CostDefinition != null)
                 {
-                    costSpent.Add(s.CostDefinition);
+                    costSpent.Add(refundUnlock.CostDefinition);
                 }
             }
 
