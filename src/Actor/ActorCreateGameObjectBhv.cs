@@ -496,8 +496,8 @@ namespace Assets.Code.Actor
             // The query is lazy. It runs once for each foreach below, so the second pass
             // re-filters after the loads have been started.
             var noDuplicates = toLoad.Distinct();
-            var noNull = noDuplicates.Where(x => x.Asset == null);
-            var outstandingPreload = noNull.Where(x => !x.IsDone);
+            var notYetLoaded = noDuplicates.Where(x => x.Asset == null);
+            var outstandingPreload = notYetLoaded.Where(x => !x.IsDone);
 
             foreach (AssetReferenceGameObject preload in outstandingPreload)
             {
