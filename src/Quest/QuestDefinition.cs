@@ -22,24 +22,24 @@ namespace Assets.Code.Quest
         {
             CsvUtils.ParseText(csvText, m_Id, this, true, delegate (string key, string[] cells)
             {
-                bool flag = false;
+                bool isParsed = false;
                 if (key != null)
                 {
                     if (!(key == "quest_steps"))
                     {
                         if (key == "on_completion_unlocks")
                         {
-                            flag = UnlockParse.ParseCellsIntoUnlocks(cells, GetType(), id, m_OnCompletionUnlocks);
+                            isParsed = UnlockParse.ParseCellsIntoUnlocks(cells, GetType(), id, m_OnCompletionUnlocks);
                         }
                     }
                     else
                     {
                         // The step order from the data is kept. Progress treats the first
                         // incomplete step as current, and the last step as completing the quest.
-                        flag = QuestStepParse.ParseTextIntoQuestSteps(cells, GetType(), id, m_QuestSteps);
+                        isParsed = QuestStepParse.ParseTextIntoQuestSteps(cells, GetType(), id, m_QuestSteps);
                     }
                 }
-                return flag;
+                return isParsed;
             });
         }
 
@@ -69,16 +69,16 @@ namespace Assets.Code.Quest
         /// </summary>
         public bool GetHasQuestStepId(string questStepId)
         {
-            bool flag = false;
+            bool hasQuestStepId = false;
             foreach(QuestStepDefinition questStep in m_QuestSteps)
             {
                 if (questStep.m_Id == questStepId)
                 {
-                    flag = true;
+                    hasQuestStepId = true;
                     break;
                 }
             }
-            return flag;
+            return hasQuestStepId;
         }
 
         // ----- ACCESSORS -----
