@@ -38,33 +38,33 @@ namespace Assets.Code.Loot {
     }
 
     protected override float GetAdditionalChance() {
-      float val = 0;
+      float additionalChance = 0;
       if (m_Tags != null) {
         foreach (string tag in m_Tags) {
           float boost = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.LOOT_CHANCE, tag);
           // Only positive boosts are summed, so negative stat values never lower the chance or the
           // quantity.
           if (boost > 0) {
-            val += boost;
+            additionalChance += boost;
           }
         }
       }
-      return val;
+      return additionalChance;
     }
 
     protected override float GetAdditionalQty() {
-      float val = 0;
+      float additionalQty = 0;
       if (m_Tags != null) {
         foreach (string tag in m_Tags) {
           float boost = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.LOOT_QTY, tag);
           if (boost > 0) {
             // Each boost is truncated on its own before summing. Example: 0.6 + 0.6 gives 0, not
             // 1.
-            val += (int)boost;
+            additionalQty += (int)boost;
           }
         }
       }
-      return val;
+      return additionalQty;
     }
 
     public override bool Collect(IRandomIdentifierContainer randomIdentifier, List<Reward<LootType>> outLoot) {
