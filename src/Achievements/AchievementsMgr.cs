@@ -805,8 +805,7 @@ namespace Assets.Code.Achievements {
     }
     
     public string GetLoadFilePath(string loadFolder) {
-      string loadFilePath = loadFolder + "/" + JsonFilename;
-      return loadFilePath;
+      return loadFolder + "/" + JsonFilename;
     }
     
     public void LoadFromJson(string loadFolder) {
@@ -869,44 +868,44 @@ namespace Assets.Code.Achievements {
       Roster roster = CampaignBhv.Instance.Roster;
       ProfileInstance profileInst = ProfileBhv.Instance.GetCurrentProfile();
       if (type == AchievementType.ACTOR_DEATH) {
-        bool hasValidAnyDefeats = false;
         bool hasValidAllDefeats = false;
+        bool hasValidAnyDefeats = false;
         // Both minimums start at int.MaxValue so the first real count always replaces them, and a
         // tag list left empty leaves its side at MaxValue and out of the final minimum.
-        int smallestAnyDeathCount = int.MaxValue;
         int smallestAllDeathCount = int.MaxValue;
+        int smallestAnyDeathCount = int.MaxValue;
         for (int listIndex = 0; listIndex < allTags.Count; listIndex++) {
-          int deathCount1 = profileInst.GetActorTagDeathCount(allTags[listIndex]);
+          int allTagDeathCount = profileInst.GetActorTagDeathCount(allTags[listIndex]);
           // Every all-tag count counts, including zero, so one all-tag with no deaths makes the
           // result 0.
-          if (deathCount1 < smallestAnyDeathCount) {
-            smallestAnyDeathCount = deathCount1;
-            hasValidAnyDefeats = true;
-          }
-        }
-        
-        if (allTags.Count > 0 && !hasValidAnyDefeats) {
-          return 0;
-        }
-
-        for (int listIndex = 0; listIndex < anyTags.Count; listIndex++) {
-          int deathCount2 = profileInst.GetActorTagDeathCount(anyTags[listIndex]);
-          // Any-tags with zero deaths are skipped, so the result uses the smallest nonzero any-tag
-          // count. Example: any-tag counts 0, 3 and 5 give 3.
-          if (deathCount2 > 0 && deathCount2 < smallestAllDeathCount) {
-            smallestAllDeathCount = deathCount2;
+          if (allTagDeathCount < smallestAllDeathCount) {
+            smallestAllDeathCount = allTagDeathCount;
             hasValidAllDefeats = true;
           }
         }
         
+        if (allTags.Count > 0 && !hasValidAllDefeats) {
+          return 0;
+        }
+
+        for (int listIndex = 0; listIndex < anyTags.Count; listIndex++) {
+          int anyTagDeathCount = profileInst.GetActorTagDeathCount(anyTags[listIndex]);
+          // Any-tags with zero deaths are skipped, so the result uses the smallest nonzero any-tag
+          // count. Example: any-tag counts 0, 3 and 5 give 3.
+          if (anyTagDeathCount > 0 && anyTagDeathCount < smallestAnyDeathCount) {
+            smallestAnyDeathCount = anyTagDeathCount;
+            hasValidAnyDefeats = true;
+          }
+        }
+        
         // If no any-tag has any deaths the achievement has no progress at all.
-        if (anyTags.Count > 0 && !hasValidAllDefeats) {
+        if (anyTags.Count > 0 && !hasValidAnyDefeats) {
           return 0;
         }
 
         // Progress is the lower of the two sides. Example: all-tags with 4 and 6 deaths and
         // any-tags with 2 and 9 give min(4, 2) = 2.
-        return MathUtils.Min(smallestAnyDeathCount, smallestAllDeathCount);
+        return MathUtils.Min(smallestAllDeathCount, smallestAnyDeathCount);
       }
 
       if (type == AchievementType.ACTOR_DEATH_RUN_SUM) {
