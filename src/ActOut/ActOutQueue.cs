@@ -314,28 +314,28 @@ namespace Assets.Code.ActOut
                             int sourceIdCount = 1;
                             for (int j = i + 1; j < midwayPosition; j++)
                             {
-                                var actOutQueueElement2 = m_Elements[j];
-                                var sourceActOut2 = actOutQueueElement2.m_SourceActOut;
-                                var applyLimit2 = false;
-                                if (sourceTypeLimit > 0 && sourceActOut.SourceType == sourceActOut2.SourceType)
+                                var laterElement = m_Elements[j];
+                                var laterSourceActOut = laterElement.m_SourceActOut;
+                                var applyLimit = false;
+                                if (sourceTypeLimit > 0 && sourceActOut.SourceType == laterSourceActOut.SourceType)
                                 {
                                     sourceTypeCount++;
                                     if (sourceTypeCount >= sourceTypeLimit)
                                     {
-                                        applyLimit2 = true;
+                                        applyLimit = true;
                                     }
                                 }
-                                if (sourceIdLimit > 0 && sourceActOut.SourceId == sourceActOut2.SourceId)
+                                if (sourceIdLimit > 0 && sourceActOut.SourceId == laterSourceActOut.SourceId)
                                 {
                                     sourceIdCount++;
                                     if (sourceIdCount >= sourceIdLimit)
                                     {
-                                        applyLimit2 = true;
+                                        applyLimit = true;
                                     }
                                 }
-                                if (applyLimit2)
+                                if (applyLimit)
                                 {
-                                    actOutQueueElement2.SetShouldRemove();
+                                    laterElement.SetShouldRemove();
                                 }
                             }
                         }
