@@ -1042,14 +1042,13 @@ namespace Assets.Code.Campaign
             m_skillsTargetPipPoolBhv.Init();
 
             int pipCount = 4;
-            int pipCount2 = pipCount;
 
             for (int pipcreation = 0; pipcreation < pipCount; pipcreation++)
             {
                 m_launchPipsAdded.Add(m_skillsLaunchPipPoolBhv.Spawn(m_launchPipParent));
             }
 
-            for (int pipcreation = 0; pipcreation < pipCount2; pipcreation++)
+            for (int pipcreation = 0; pipcreation < pipCount; pipcreation++)
             {
                 m_targetPipsAdded.Add(m_skillsTargetPipPoolBhv.Spawn(m_targetPipParent));
             }
