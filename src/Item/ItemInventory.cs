@@ -330,7 +330,7 @@ namespace Assets.Code.Item
         /// </summary>
         public int GetPossibleQtyToAdd(ItemDefinition itemDef, int qty)
         {
-            int temp = 0;
+            int possibleQty = 0;
             int remQty = qty;
             foreach (var item in m_items)
             {
@@ -356,7 +356,7 @@ namespace Assets.Code.Item
                 if (itemMax > 0)
                 {
                     int qtyPossibleForItem = MathUtils.Min(remQty, itemMax);
-                    temp += qtyPossibleForItem;
+                    possibleQty += qtyPossibleForItem;
                     remQty -= qtyPossibleForItem;
                     if (remQty == 0)
                     {
@@ -365,7 +365,7 @@ namespace Assets.Code.Item
                 }
             }
 
-            return temp;
+            return possibleQty;
         }
 
         /// <summary>
