@@ -49,8 +49,7 @@ namespace Assets.Code.Unlock
         {
             return LibraryUnlock.s_instance.GetLibraryElements((unlockDefinition) =>
             {
-                bool isFound = unlockDefinition.RequirementIds.Contains(requirementId);
-                return isFound;
+                return unlockDefinition.RequirementIds.Contains(requirementId);
             });
         }
 
