@@ -199,11 +199,11 @@ namespace Assets.Code.DLC
         /// </summary>
         public bool ISDLCInstalled(string dlcName)
         {
-            var ret = false;
+            var isInstalled = false;
             var dlcPath = System.IO.Path.Combine(Addressables.RuntimePath, dlcName);
             if (Directory.Exists(dlcPath))
             {
-                ret = true;
+                isInstalled = true;
                 Debug.Log($"DLC: {dlcName} is installed!");
             }
             else
@@ -211,7 +211,7 @@ namespace Assets.Code.DLC
                 Debug.Log($"DLC: {dlcName} is NOT installed!");
             }
 
-            return ret;
+            return isInstalled;
 
 		}
 
