@@ -62,9 +62,9 @@ namespace Assets.Code.Source
         
         public JToken ToJson()
         {
-            JObject obj = JsonSerializationUtils.PerFieldToJson(this) as JObject;
-            obj.Add(JSON_KEY_DEFINITION_ID, m_Definition.GetKey());
-            return obj;
+            JObject json = JsonSerializationUtils.PerFieldToJson(this) as JObject;
+            json.Add(JSON_KEY_DEFINITION_ID, m_Definition.GetKey());
+            return json;
         }
 
         /// <summary>
