@@ -116,15 +116,15 @@ namespace Assets.Code.Quirk
 		/// </summary>
 		public static string GetNameString(string quirkId, string gender)
 		{
-			string ret = "";
+			string nameString = "";
 
 			QuirkDefinition quirkDefinition = SingletonMonoBehaviour<Library.Library<string, QuirkDefinition>>.Instance.GetLibraryElement(quirkId);
 			if (quirkDefinition != null)
 			{
-				ret = GetNameString(quirkDefinition, gender);
+				nameString = GetNameString(quirkDefinition, gender);
 			}
 
-			return ret;
+			return nameString;
 		}
 
 		/// <summary>
@@ -161,12 +161,12 @@ namespace Assets.Code.Quirk
 		public static string GetTagString(string quirkTag)
 		{
 			string keyTag = LocalizationCascadingLookup.GetLocKey("quirk", quirkTag);
-			string text = Singleton<Locale.Localization>.Instance.TryGetString(keyTag, false);
-			if (string.IsNullOrEmpty(text))
+			string tagString = Singleton<Locale.Localization>.Instance.TryGetString(keyTag, false);
+			if (string.IsNullOrEmpty(tagString))
 			{
-				text = Singleton<Locale.Localization>.Instance.GetString("stat_source_type_quirk");
+				tagString = Singleton<Locale.Localization>.Instance.GetString("stat_source_type_quirk");
 			}
-			return text;
+			return tagString;
 		}
 
 		public static string GetTagStringWithCount(string quirkTag, int count)
