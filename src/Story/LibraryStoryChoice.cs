@@ -89,14 +89,14 @@ namespace Assets.Code.Story
             // checked against the actor. A hero choice without a CLASS condition is excluded.
             return GetLibraryElements(storyChoiceDefinition =>
             {
-                bool ret = false;
+                bool isMatch = false;
                 if (storyChoiceDefinition.m_AnyTags.Contains(StoryType.HERO.GetName()))
                 {
                     foreach (ConditionDefinition conditionDefinition in storyChoiceDefinition.AllConditions)
                     {
                         if (conditionDefinition.ConditionType == ConditionType.CLASS)
                         {
-                            ret = ConditionCalculation.IsConditionMet(conditionDefinition,
+                            isMatch = ConditionCalculation.IsConditionMet(conditionDefinition,
                                 new ConditionCalculation.Input(actorInstance));
 
                             break;
@@ -104,7 +104,7 @@ namespace Assets.Code.Story
                     }
                 }
 
-                return ret;
+                return isMatch;
             });
         }
 
