@@ -68,17 +68,17 @@ namespace Assets.Code.Story
 
         public StoryAlignmentType GetAlignmentType(string alignmentId)
         {
-            StoryAlignmentType ret = StoryAlignmentType.NEUTURAL;
+            StoryAlignmentType alignmentType = StoryAlignmentType.NEUTURAL;
             // Harmonious is checked first, so an id in both lists reads as HARMONIOUS.
             if (m_HarmoniousAlignments.Contains(alignmentId))
             {
-                ret = StoryAlignmentType.HARMONIOUS;
+                alignmentType = StoryAlignmentType.HARMONIOUS;
             }
             else if (m_DisharmoniousAlignments.Contains(alignmentId))
             {
-                ret = StoryAlignmentType.DISHARMONIOUS;
+                alignmentType = StoryAlignmentType.DISHARMONIOUS;
             }
-            return ret;
+            return alignmentType;
         }
 
         // ------------------------------------------------------------------------------
@@ -100,9 +100,7 @@ namespace Assets.Code.Story
         /// </summary>
         public bool Validate()
         {
-            bool ret = true;
-
-            return ret;
+            return true;
         }
     }
 }
