@@ -553,11 +553,11 @@ namespace Assets.Code.Item
 
                 foreach (ConditionDefinition conditionDefinition in conditions)
                 {
-                    string str = ConditionDescription.GetConditionString(false, conditionDefinition, null);
+                    string conditionString = ConditionDescription.GetConditionString(false, conditionDefinition, null);
 
                     // The line break is added only once, before the first condition that has text.
                     // Later conditions are added right after it with no separator between them.
-                    if (str != null && !addedNewLine)
+                    if (conditionString != null && !addedNewLine)
                     {
                         addedNewLine = true;
 
@@ -567,7 +567,7 @@ namespace Assets.Code.Item
                         }
                     }
 
-                    sb.Append(str);
+                    sb.Append(conditionString);
                 }
             }
 
