@@ -55,7 +55,7 @@ namespace Assets.Code.Achievements
 
             CsvUtils.ParseText(csvText, id, this, true, (key, cells) =>
             {
-                bool res = false;
+                bool isParsed = false;
 
                 switch (key)
                 {
@@ -63,17 +63,17 @@ namespace Assets.Code.Achievements
                     // and returns false.
                     case "m_targetInt":
                         m_progressType = AchievementProgressType.INT;
-                        res = int.TryParse(cells[1], out int intValue);
+                        isParsed = int.TryParse(cells[1], out int intValue);
                         TargetInt = intValue;
                         break;
                     case "m_targetFloat":
                         m_progressType = AchievementProgressType.FLOAT;
-                        res = float.TryParse(cells[1], out float floatValue);
+                        isParsed = float.TryParse(cells[1], out float floatValue);
                         TargetFloat = floatValue;
                         break;
                 }
 
-                return res;
+                return isParsed;
             });
         }
 
@@ -113,23 +113,23 @@ namespace Assets.Code.Achievements
         /// </summary>
         public bool AreTagsValid(IReadOnlyList<string> tags)
         {
-            bool res = true;
-            res &= m_allTags.IsNullOrEmpty() || tags.ContainsAll(m_allTags);
-            res &= m_anyTags.IsNullOrEmpty() || tags.ContainsAny(m_anyTags);
-            return res;
+            bool areValid = true;
+            areValid &= m_allTags.IsNullOrEmpty() || tags.ContainsAll(m_allTags);
+            areValid &= m_anyTags.IsNullOrEmpty() || tags.ContainsAny(m_anyTags);
+            return areValid;
         }
 
         public bool AreSourceAndDestinationTagsValid(IReadOnlyList<string> sourceTags, IReadOnlyList<string> destinationTags)
         {
-            bool res = true;
+            bool areValid = true;
 
             if (!m_sourceTags.IsNullOrEmpty())
             {
-                res &= !sourceTags.IsNullOrEmpty() && sourceTags.ContainsAll(m_sourceTags);
-                res &= !destinationTags.IsNullOrEmpty() && destinationTags.ContainsAll(m_destinationTags);
+                areValid &= !sourceTags.IsNullOrEmpty() && sourceTags.ContainsAll(m_sourceTags);
+                areValid &= !destinationTags.IsNullOrEmpty() && destinationTags.ContainsAll(m_destinationTags);
             }
 
-            return res;
+            return areValid;
         }
 
         /// <summary>
