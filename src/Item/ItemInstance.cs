@@ -147,22 +147,22 @@ namespace Assets.Code.Item
 
         public bool Is(ItemDefinition itemDef)
         {
-            bool res = false;
+            bool isMatch = false;
             if (itemDef != null)
             {
-                res = Is(itemDef.m_id);
+                isMatch = Is(itemDef.m_id);
             }
-            return res;
+            return isMatch;
         }
 
         public bool Is(string itemId)
         {
-            bool res = false;
+            bool isMatch = false;
             if (m_Definition != null)
             {
-                res = m_Definition.m_id == itemId;
+                isMatch = m_Definition.m_id == itemId;
             }
-            return res;
+            return isMatch;
         }
 
         public bool IsSame(IReadOnlyItemInstance other)
