@@ -145,9 +145,9 @@ namespace Assets.Code.Stat
                             {
                                 StatInstance<StatDataType> subStat = null;
 
-                                if (1 < valuesLength)
+                                if ((int)CsvSubTypeRows.STAT_TYPE < valuesLength)
                                 {
-                                    StatDataType statType = ParseActorStatType(parseId, values[1]);
+                                    StatDataType statType = ParseActorStatType(parseId, values[(int)CsvSubTypeRows.STAT_TYPE]);
                                     if (statType != null)
                                     {
                                         subStat = new StatInstance<StatDataType>(statType);
@@ -156,22 +156,22 @@ namespace Assets.Code.Stat
 
                                 if (subStat != null)
                                 {
-                                    if (3 < valuesLength && values[3].Length > 0)
+                                    if ((int)CsvSubTypeRows.ADD_STAT < valuesLength && values[(int)CsvSubTypeRows.ADD_STAT].Length > 0)
                                     {
-                                        subStat.AddAddStat(values[3].ToFloat());
+                                        subStat.AddAddStat(values[(int)CsvSubTypeRows.ADD_STAT].ToFloat());
                                     }
 
-                                    if (4 < valuesLength && values[4].Length > 0)
+                                    if ((int)CsvSubTypeRows.MULTIPLY_STAT < valuesLength && values[(int)CsvSubTypeRows.MULTIPLY_STAT].Length > 0)
                                     {
-                                        subStat.AddMultiplyStat(values[4].ToFloat());
+                                        subStat.AddMultiplyStat(values[(int)CsvSubTypeRows.MULTIPLY_STAT].ToFloat());
                                     }
 
                                     // The sub-stat is attached only when a key is present, so a
                                     // row giving just the stat type is parsed and then dropped.
-                                    if (2 < valuesLength && values[2].Length > 0)
+                                    if ((int)CsvSubTypeRows.SUB_TYPE < valuesLength && values[(int)CsvSubTypeRows.SUB_TYPE].Length > 0)
                                     {
                                         StatInstance<StatDataType> addStat = m_StatContainer.GetOrCreateStat(subStat.m_StatType);
-                                        addStat.AddSubStat(values[2], subStat);
+                                        addStat.AddSubStat(values[(int)CsvSubTypeRows.SUB_TYPE], subStat);
                                     }
                                 }
                             }
