@@ -517,7 +517,7 @@ namespace Assets.Code.Achievements {
 
     void HandleRunVictoriesForParty(IReadOnlyList<string> partyActorDataIds) {
       // Party size is fixed at 4; parties of any other size are skipped with a warning.
-      if (partyActorDataIds.Count != 4) {
+      if (partyActorDataIds.Count != Roster.FULL_PARTY_SIZE) {
         RedDebug.LogWarning(TextBasedEditorPrefsBaseType.ACHIEVEMENTS_TAG, $"Ignoring accumulated run victory check because {nameof(partyActorDataIds)} has {partyActorDataIds.Count} entries, not 4.", gameObject);
         return;
       }
