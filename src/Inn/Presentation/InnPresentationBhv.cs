@@ -433,7 +433,7 @@ namespace Assets.Code.Inn.Presentation
 			stringBuilder.Append("<size=80%>");
 
 			// If there is an open slot or a bounty hunter make roster reminder
-			if (SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY).Count < 4)
+			if (SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.PARTY).Count < Roster.FULL_PARTY_SIZE)
 			{
 				if (SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetActorGuids(RosterStatusType.RESERVE).Count > 0 || m_hunterPosterBhv.gameObject.activeSelf )
 				{
