@@ -48,9 +48,7 @@ namespace Assets.Code.Unlock
 
         public bool Validate()
         {
-            bool result = true;
-
-            return result;
+            return true;
         }
 
         public IReadOnlyList<string> RequirementIds => m_RequirementIds;
