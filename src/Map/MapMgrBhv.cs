@@ -123,68 +123,65 @@ namespace Assets.Code.Map
 
     public bool TryResetStagecoach()
     {
-      bool flag1 = false;
+      bool isReset = false;
       if (this.m_stagecoachBhv.IsPlayerInputEnabled)
       {
         Debug.LogWarning((object) "Resetting Stage Coach");
-        int back = this.m_map.GetLastVisitedBiomeRowIndex();
-        int index1 = this.m_map.GetLastVisitedNodeIndex();
+        int lastVisitedRowIndex = this.m_map.GetLastVisitedBiomeRowIndex();
+        int lastVisitedNodeIndex = this.m_map.GetLastVisitedNodeIndex();
         // Start from the current pose; the position is replaced by the nearest road point, or else
         // by the last visited node.
-        Vector3 vector3 = this.m_stagecoachBhv.gameObject.transform.localPosition;
+        Vector3 resetPosition = this.m_stagecoachBhv.gameObject.transform.localPosition;
         Quaternion localRotation = this.m_stagecoachBhv.gameObject.transform.localRotation;
         object internalState = this.m_stagecoachBhv.GetInternalState();
-        bool flag2 = false;
-        // flag2 is always false at this point, so the road search always runs first.
-        if (!flag2)
+        bool hasResetPosition = false;
+        // hasResetPosition is always false at this point, so the road search always runs first.
+        if (!hasResetPosition)
         {
           IReadOnlyList<RoadSegment> nearRoadSegments = this.m_map.GetNearRoadSegments(this.m_stagecoachBhv.gameObject.transform.position, GridShape.STAGE_COACH_RESET, false);
           if (nearRoadSegments.Count > 0)
           {
             Vector3 closestSegPoint = this.m_stagecoachBhv.gameObject.transform.position;
-            float num = float.MaxValue;
-            foreach (RoadSegment roadSegment in (IEnumerable<RoadSegment>) nearRoadSegments)
+            float closestDistSqr = float.MaxValue;
+            foreach (RoadSegment roadSegment in nearRoadSegments)
             {
               Vector3 closestPoint = roadSegment.GetClosestPoint(this.m_stagecoachBhv.gameObject.transform.position);
-              float f = Vector3Utils.DistanceSqr(closestPoint, this.m_stagecoachBhv.gameObject.transform.position);
+              float distSqr = Vector3Utils.DistanceSqr(closestPoint, this.m_stagecoachBhv.gameObject.transform.position);
               // Keeps the segment point with the smallest squared distance; squared values order
               // the same as real distances.
-              if ((double) num > (double) f)
+              if (closestDistSqr > distSqr)
               {
                 closestSegPoint = closestPoint;
-                num = f;
+                closestDistSqr = distSqr;
               }
             }
-            vector3 = closestSegPoint;
-            flag2 = true;
+            resetPosition = closestSegPoint;
+            hasResetPosition = true;
           }
         }
-        if (!flag2)
+        if (!hasResetPosition)
         {
           Vector2Int lastVisitedNodeCoords = this.m_map.GetLastVisitedNodeCoords();
-          vector3 = this.m_map.GetGridRef().GetPosition3(lastVisitedNodeCoords);
-          flag2 = true;
+          resetPosition = this.m_map.GetGridRef().GetPosition3(lastVisitedNodeCoords);
+          hasResetPosition = true;
         }
-        if (flag2)
+        if (hasResetPosition)
         {
           // The coach is rebuilt rather than moved. Its internal state is copied before the
           // destroy and put back on the new instance.
           UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
-          this.m_stagecoach = UnityEngine.Object.Instantiate<GameObject>(this.m_stageCoachPrefab, vector3, localRotation);
+          this.m_stagecoach = UnityEngine.Object.Instantiate<GameObject>(this.m_stageCoachPrefab, resetPosition, localRotation);
           this.m_stagecoachBhv = this.m_stagecoach.GetComponentInChildren<StageCoachVehicleControlBhv>();
-          StageCoachVehicleControlBhv stagecoachBhv = this.m_stagecoachBhv;
-          object obj = internalState;
-          
-          stagecoachBhv.SetInternalState(obj);
-          EventSpawnedVehicle.Trigger(m_stagecoachBhv, vector3);
-          flag1 = true;
+          this.m_stagecoachBhv.SetInternalState(internalState);
+          EventSpawnedVehicle.Trigger(m_stagecoachBhv, resetPosition);
+          isReset = true;
         }
         else
           Debug.LogError((object) "Failed to reset stage coach because of no stage coach reset position");
       }
       else
         Debug.LogError((object) "Failed to reset stage coach because player input is not enabled");
-      return flag1;
+      return isReset;
     }
 
     public bool CanPlaceTile(Tile tile) => this.m_tileCounter.CanPlaceTile(tile);
@@ -212,7 +209,7 @@ namespace Assets.Code.Map
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
     private static void ResetForExpPlayMode()
     {
-      MapMgrBhv.s_SavedDataToLoad = (JObject) null;
+      MapMgrBhv.s_SavedDataToLoad = null;
       MapMgrBhv.s_saveValidationState = SaveUtils.SaveValidationAction.SAVE_IS_VALID;
     }
 
@@ -221,7 +218,7 @@ namespace Assets.Code.Map
       if (this.m_map == null)
         return;
       this.m_map.UnloadEverything(null);
-      this.m_map = (Map) null;
+      this.m_map = null;
     }
 
     private void OnApplicationQuit()
@@ -434,7 +431,7 @@ namespace Assets.Code.Map
           if (this.m_map == null)
             return;
           this.m_map.UnloadEverything(null);
-          this.m_map = (Map) null;
+          this.m_map = null;
         }
       }
       else
@@ -476,22 +473,22 @@ namespace Assets.Code.Map
     public void ClearGame()
     {
       UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
-      this.m_stagecoachBhv = (StageCoachVehicleControlBhv) null;
-      this.m_stagecoach = (GameObject) null;
+      this.m_stagecoachBhv = null;
+      this.m_stagecoach = null;
       if (this.m_map != null)
       {
         this.m_map.UnloadEverything(null);
-        this.m_map = (Map) null;
+        this.m_map = null;
       }
       this.m_activeCells.Clear();
       this.m_newMapObjects.Clear();
       this.m_activeMapObjects.Clear();
       this.ResetScope(Scope.GAME);
-      this.m_savedDataJson = (JObject) null;
+      this.m_savedDataJson = null;
       this.m_saveValidationState = SaveUtils.SaveValidationAction.SAVE_IS_VALID;
       this.m_reloadingFromSaveFile = false;
-      MapMgrBhv.s_SavedDataToLoad = (JObject) null;
-      this.m_stagecoachSavedData = (StageCoachData) null;
+      MapMgrBhv.s_SavedDataToLoad = null;
+      this.m_stagecoachSavedData = null;
       this.CurrentState = MapState.INITIALIZING;
     }
 
@@ -598,11 +595,11 @@ namespace Assets.Code.Map
               this.m_lastProgressInfo = this.m_map.GetProgressAtPosition(this.GetCarriagePos());
               int distanceLength = GetCurrentBiomeDistanceLength();
               float biomeTravelRatio = this.m_lastProgressInfo.GetBiomeTravelRatio();
-              int num = Mathf.CeilToInt(this.m_lastProgressInfo.GetMinimapRatioBetweenBiomes() * (float) distanceLength);
+              int leaguesReached = Mathf.CeilToInt(this.m_lastProgressInfo.GetMinimapRatioBetweenBiomes() * (float) distanceLength);
               // This raises one event for each league passed, so a jump across several leagues in
               // one frame still fires once per league. For example, with a ratio of 0.42 and a
               // length of 10, the count is ceil(4.2) = 5, and a count of 2 fires three events.
-              while (num > this.m_farthestLeagueCount)
+              while (leaguesReached > this.m_farthestLeagueCount)
               {
                 ++this.m_farthestLeagueCount;
                 EventAdvancedLeague.Trigger();
@@ -610,8 +607,8 @@ namespace Assets.Code.Map
               float minimapRatioBetweenRows = this.m_lastProgressInfo.GetMinimapRatioBetweenRows();
               // CheckBetweenNode also updates m_previousRatioBetweenNodes through ref; that value
               // is saved and restored with the map.
-              float num1 = RulesManager.GetRules<DrivingRules>().CheckBetweenNode(minimapRatioBetweenRows, ref this.m_previousRatioBetweenNodes);
-              EventDrivingUpdate.Trigger(biomeTravelRatio, minimapRatioBetweenRows, num1);
+              float betweenNodesNumberOfDeltas = RulesManager.GetRules<DrivingRules>().CheckBetweenNode(minimapRatioBetweenRows, ref this.m_previousRatioBetweenNodes);
+              EventDrivingUpdate.Trigger(biomeTravelRatio, minimapRatioBetweenRows, betweenNodesNumberOfDeltas);
             }
             if (this.m_SaveNextDrivingUpdate && this.m_stagecoachBhv != null && this.m_map != null && this.m_map.IsPlayable())
             {
@@ -635,40 +632,40 @@ namespace Assets.Code.Map
 
     public JObject SaveToJson(GameModeType currentGameMode)
     {
-      JObject obj1 = (JObject) null;
-      bool flag1 = true;
-      bool flag2 = currentGameMode == GameModeType.DRIVING;
+      JObject saveJson = null;
+      bool reuseAllowed = true;
+      bool isDriving = currentGameMode == GameModeType.DRIVING;
       // A stored snapshot is reused only outside driving. In combat or at the altar it is reused
       // only when the coach has not driven since the last save, so a save never records a mid-node
       // position that was reached after the last node.
-      bool flag3 = flag1 & !flag2;
+      bool canReuseSnapshot = reuseAllowed & !isDriving;
       if ((currentGameMode == GameModeType.COMBAT || currentGameMode == GameModeType.ALTAR_OF_HOPE) && this.m_map != null && this.m_stagecoachBhv != null)
-        flag3 &= !this.m_droveSinceLastSave;
+        canReuseSnapshot &= !this.m_droveSinceLastSave;
       // With no snapshot yet, a fresh one is always built, which needs a spawned coach and a live
       // map.
-      bool flag4 = flag3 & this.m_savedDataJson != null;
-      if (flag4)
+      bool reuseSnapshot = canReuseSnapshot & this.m_savedDataJson != null;
+      if (reuseSnapshot)
       {
-        obj1 = this.m_savedDataJson;
+        saveJson = this.m_savedDataJson;
       }
       else
       {
         JObject jobject = new JObject();
-        jobject[MapMgrBhv.SEED_ID] = (JToken) this.m_seed;
-        jobject[MapMgrBhv.WAS_DRIVING] = (JToken) flag2;
-        Vector3 v3 = this.m_stagecoachBhv.gameObject.GetTopParent().transform.position;
-        jobject[MapMgrBhv.VEHICLE_PARENT_POS] = v3.ToJson();
+        jobject[MapMgrBhv.SEED_ID] = this.m_seed;
+        jobject[MapMgrBhv.WAS_DRIVING] = isDriving;
+        Vector3 vehicleParentPos = this.m_stagecoachBhv.gameObject.GetTopParent().transform.position;
+        jobject[MapMgrBhv.VEHICLE_PARENT_POS] = vehicleParentPos.ToJson();
         jobject[MapMgrBhv.STAGECOACH_DATA] = new StageCoachData(this.m_stagecoachBhv).ToJson();
         jobject[MapMgrBhv.PREVIOUS_RATIO_BETWEEN_NODES] = this.m_previousRatioBetweenNodes.ToJson();
         jobject[MapMgrBhv.MAP_DATA] = this.m_map.ToJson();
         jobject[MapMgrBhv.MINIMAP_DATA] = this.m_minimapMgr.SaveToJson();
         this.m_savedDataJson = jobject;
-        obj1 = jobject;
+        saveJson = jobject;
       }
       // A save made while driving marks the coach as having driven, so the next save made outside
       // driving rebuilds the snapshot instead of reusing a stale one.
-      this.m_droveSinceLastSave = flag2;
-      return obj1;
+      this.m_droveSinceLastSave = isDriving;
+      return saveJson;
     }
 
     public static void SetJsonToLoadFrom(
@@ -703,7 +700,7 @@ namespace Assets.Code.Map
       {
         this.m_savedDataJson = MapMgrBhv.s_SavedDataToLoad;
         this.m_saveValidationState = MapMgrBhv.s_saveValidationState;
-        MapMgrBhv.s_SavedDataToLoad = (JObject) null;
+        MapMgrBhv.s_SavedDataToLoad = null;
         this.m_reloadingFromSaveFile = true;
       }
       this.SetGenerationSeed();
@@ -739,12 +736,12 @@ namespace Assets.Code.Map
     {
       if (!this.m_reloadingFromSaveFile)
       {
-        this.m_stagecoachSavedData = (StageCoachData) null;
+        this.m_stagecoachSavedData = null;
         this.m_stagecoachParentPos = this.m_map.GetStartPosition();
       }
       else if (this.m_saveValidationState == SaveUtils.SaveValidationAction.BACK_TRACK_ROW)
       {
-        this.m_stagecoachSavedData = (StageCoachData) null;
+        this.m_stagecoachSavedData = null;
         this.m_stagecoachParentPos = this.m_map.GetRegeneratedStartPosition();
       }
       this.m_stagecoach = UnityEngine.Object.Instantiate<GameObject>(this.m_stageCoachPrefab, this.m_stagecoachParentPos, Quaternion.identity);
@@ -766,13 +763,13 @@ namespace Assets.Code.Map
     private void UpdateActiveMapObjs(Transform camTransform)
     {
       Vector3 fwd = camTransform.forward;
-      if ((double) fwd.x == 0.0 && (double) fwd.z == 0.0)
+      if (fwd.x == 0.0f && fwd.z == 0.0f)
         fwd = Vector3.forward;
       this.m_activeShapeInstance.SetPosition(camTransform.position + fwd * this.m_activeShapeOffset);
       this.m_activeShapeInstance.SetForward(fwd);
       this.m_activeCells.Clear();
       if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.MAP_GENERATION_SHOW_ALL_NODES))
-        this.m_activeCells.AddRange((IEnumerable<Cell<MapObject>>) this.m_map.GetGridRef().GetCells());
+        this.m_activeCells.AddRange(this.m_map.GetGridRef().GetCells());
       else
         this.m_map.GetGridRef().GetCells(this.m_activeShapeInstance, ref this.m_activeCells);
       if ((UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null)
@@ -809,7 +806,7 @@ namespace Assets.Code.Map
     {
       this.m_activeCells.Clear();
       if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.MAP_GENERATION_SHOW_ALL_NODES))
-        this.m_activeCells.AddRange((IEnumerable<Cell<MapObject>>) this.m_map.GetGridRef().GetCells());
+        this.m_activeCells.AddRange(this.m_map.GetGridRef().GetCells());
       else
         this.m_map.GetGridRef().GetCells(activeShapeInstance, ref this.m_activeCells);
       if ((UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null)
@@ -919,8 +916,8 @@ namespace Assets.Code.Map
     {
       this.m_map.QueueUnloadCurrentBiome(null);
       UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
-      this.m_stagecoach = (GameObject) null;
-      this.m_stagecoachBhv = (StageCoachVehicleControlBhv) null;
+      this.m_stagecoach = null;
+      this.m_stagecoachBhv = null;
       this.m_activeCells.Clear();
       this.m_activeMapObjects.Clear();
       this.m_newMapObjects.Clear();
@@ -1094,36 +1091,36 @@ namespace Assets.Code.Map
         this.m_map.OnDrawGizmos();
       if (this.m_activeStageCoachShape != null)
       {
-        if (this.m_activeStageCoachShape is Ellipsoid shape)
-          GizmoUtils.DrawEllipsoid(shape, Color.yellow);
-        if (this.m_activeStageCoachShape is Sphere sphere1)
+        if (this.m_activeStageCoachShape is Ellipsoid ellipsoid)
+          GizmoUtils.DrawEllipsoid(ellipsoid, Color.yellow);
+        if (this.m_activeStageCoachShape is Sphere sphere)
         {
           Gizmos.color = Color.yellow;
-          Gizmos.DrawWireSphere(sphere1.GetPosition(), sphere1.GetRadius());
+          Gizmos.DrawWireSphere(sphere.GetPosition(), sphere.GetRadius());
         }
-        if (this.m_activeStageCoachShape is Cone cone1)
-          GizmoUtils.DrawCone(cone1, Color.yellow, 3);
+        if (this.m_activeStageCoachShape is Cone stageCoachCone)
+          GizmoUtils.DrawCone(stageCoachCone, Color.yellow, 3);
       }
       // Only a cone-shaped active shape is drawn.
-      if (this.m_activeShapeInstance == null || !(this.m_activeShapeInstance is Cone cone2))
+      if (this.m_activeShapeInstance == null || !(this.m_activeShapeInstance is Cone activeCone))
         return;
-      GizmoUtils.DrawCone(cone2, Color.yellow, 3);
+      GizmoUtils.DrawCone(activeCone, Color.yellow, 3);
     }
 
     public static BiomeScaffold LastActiveBiomeScaffold
     {
-      get => SingletonMonoBehaviour<MapMgrBhv>.HasInstance(false) ? SingletonMonoBehaviour<MapMgrBhv>.Instance.m_lastActiveScaffold : (BiomeScaffold) null;
+      get => SingletonMonoBehaviour<MapMgrBhv>.HasInstance(false) ? SingletonMonoBehaviour<MapMgrBhv>.Instance.m_lastActiveScaffold : null;
     }
 
     public static BiomeType LoadedBiome
     {
       get
       {
-        BiomeType invalid = BiomeType.INVALID;
-        Map map = SingletonMonoBehaviour<MapMgrBhv>.HasInstance(false) ? SingletonMonoBehaviour<MapMgrBhv>.Instance.GetMap() : (Map) null;
+        BiomeType loadedBiome = BiomeType.INVALID;
+        Map map = SingletonMonoBehaviour<MapMgrBhv>.HasInstance(false) ? SingletonMonoBehaviour<MapMgrBhv>.Instance.GetMap() : null;
         if (map != null && map.IsPlayable())
-          invalid = map.GetCurrentBiomeData().GetBiomeType();
-        return invalid;
+          loadedBiome = map.GetCurrentBiomeData().GetBiomeType();
+        return loadedBiome;
       }
     }
 
