@@ -98,28 +98,27 @@ namespace Assets.Code.Run
         {
             // Quirks whose source is another quirk or debug are not logged, nor are quirks on
             // actors outside the roster.
-            bool flag = quirkAddedEvt.m_SourceType != SourceType.QUIRK && quirkAddedEvt.m_SourceType != SourceType.DEBUG && CampaignBhv.Instance.Roster.GetIsActorInRoster(quirkAddedEvt.m_ActorGuid);
-            if (flag)
+            if (quirkAddedEvt.m_SourceType != SourceType.QUIRK && quirkAddedEvt.m_SourceType != SourceType.DEBUG && CampaignBhv.Instance.Roster.GetIsActorInRoster(quirkAddedEvt.m_ActorGuid))
             {
                 SourceType sourceType = quirkAddedEvt.m_SourceType;
-                String text = quirkAddedEvt.m_SourceId;
+                String sourceId = quirkAddedEvt.m_SourceId;
                 // A skill-granted quirk with a known caster is logged as SKILL_ACTOR, with the
                 // caster's actor data id as its source in place of the event's source id.
                 if (sourceType == SourceType.SKILL)
                 {
-                    ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(quirkAddedEvt.m_SourceActorGuid);
-                    if (libraryElement != null)
+                    ActorInstance casterActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(quirkAddedEvt.m_SourceActorGuid);
+                    if (casterActor != null)
                     {
                         sourceType = SourceType.SKILL_ACTOR;
-                        text = libraryElement.ActorDataId;
+                        sourceId = casterActor.ActorDataId;
                     }
                 }
                 // The entry is dropped when the receiving actor can no longer be found in the
                 // library.
-                ActorInstance libraryElement2 = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(quirkAddedEvt.m_ActorGuid);
-                if (libraryElement2 != null)
+                ActorInstance actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(quirkAddedEvt.m_ActorGuid);
+                if (actor != null)
                 {
-                    this.CurrentChapter.AddEntry(new RunLogEntry.QuirkLogEntry(ActorLogData.Create(libraryElement2), SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(quirkAddedEvt.m_QuirkId), sourceType, text));
+                    this.CurrentChapter.AddEntry(new RunLogEntry.QuirkLogEntry(ActorLogData.Create(actor), SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(quirkAddedEvt.m_QuirkId), sourceType, sourceId));
                 }
             }
         }
@@ -128,15 +127,13 @@ namespace Assets.Code.Run
         {
             // Only removals made at the inn are logged, and only when the quirk is a disease.
             // Other removals are ignored.
-            bool flag = obj.m_Source == SourceType.INN;
-            if (flag)
+            if (obj.m_Source == SourceType.INN)
             {
-                QuirkDefinition libraryElement = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
-                bool flag2 = libraryElement != null && libraryElement.IsDisease;
-                if (flag2)
+                QuirkDefinition quirkDefinition = SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance.GetLibraryElement(obj.m_QuirkId);
+                if (quirkDefinition != null && quirkDefinition.IsDisease)
                 {
-                    ActorInstance libraryElement2 = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-                    this.CurrentChapter.AddEntry(new RunLogEntry.DiseaseRemoveLogEntry(ActorLogData.Create(libraryElement2), obj.m_QuirkId, obj.m_Source, obj.m_SourceId));
+                    ActorInstance actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                    this.CurrentChapter.AddEntry(new RunLogEntry.DiseaseRemoveLogEntry(ActorLogData.Create(actor), obj.m_QuirkId, obj.m_Source, obj.m_SourceId));
                 }
             }
         }
@@ -145,8 +142,7 @@ namespace Assets.Code.Run
         {
             // On load the chapters come back from the save, so adding one here would duplicate the
             // current region.
-            bool flag = !enterBiomeEvt.m_IsLoad;
-            if (flag)
+            if (!enterBiomeEvt.m_IsLoad)
             {
                 this.AddChapter();
             }
@@ -155,47 +151,38 @@ namespace Assets.Code.Run
         private void Handle_InnStateChanged(EventInnStateChanged innStateChangedEvent)
         {
             // Runs once per inn visit, when the inn reaches its START state.
-            bool flag = innStateChangedEvent.m_ToInnState == InnState.START;
-            if (flag)
+            if (innStateChangedEvent.m_ToInnState == InnState.START)
             {
                 UnityEngine.Debug.Log("Run Log Inn State Entry");
                 RedDebug.Log(TextBasedEditorPrefsBaseType.RUN_TAG, "Run Log Inn State Entry", null);
-                // flag2 means the trophy check failed. This happens when the next region is the
-                // end region, it requires a stage coach item slot type, and the run has no slot of
-                // that type.
-                bool flag2 = false;
-                bool isNextBiomeEndBiome = RunBhv.Instance.RunManager.GetIsNextBiomeEndBiome();
-                if (isNextBiomeEndBiome)
+                // The trophy check fails when the next region is the end region, it requires a stage
+                // coach item slot type, and the run has no slot of that type.
+                bool trophyCheckFailed = false;
+                if (RunBhv.Instance.RunManager.GetIsNextBiomeEndBiome())
                 {
                     ItemSlotType endBiomeRequiredStageCoachItemSlotType = RunBhv.Instance.GetEndBiomeRequiredStageCoachItemSlotType();
-                    bool flag3 = endBiomeRequiredStageCoachItemSlotType != null && RunBhv.Instance.GetItemSlotCount(endBiomeRequiredStageCoachItemSlotType) == 0;
-                    if (flag3)
+                    if (endBiomeRequiredStageCoachItemSlotType != null && RunBhv.Instance.GetItemSlotCount(endBiomeRequiredStageCoachItemSlotType) == 0)
                     {
-                        flag2 = true;
+                        trophyCheckFailed = true;
                     }
                 }
                 // The checks run in a fixed order. An empty party logs a party-wipe ending.
                 // Otherwise a failed trophy check logs a no-trophy ending. Only then is a normal
                 // inn stop logged, followed by one entry per inn bonus.
-                bool flag4 = CampaignBhv.Instance.Roster.GetActorGuids(RosterStatusType.PARTY).Count == 0;
-                if (flag4)
+                if (CampaignBhv.Instance.Roster.GetActorGuids(RosterStatusType.PARTY).Count == 0)
                 {
-                    string id = "inn_end_run_travelogue_entry_party_wipe";
-                    this.CurrentChapter.AddEntry(new RunLogEntry.EndRunLogEntry(id));
+                    this.CurrentChapter.AddEntry(new RunLogEntry.EndRunLogEntry("inn_end_run_travelogue_entry_party_wipe"));
                 }
                 else
                 {
-                    bool flag5 = flag2;
-                    if (flag5)
+                    if (trophyCheckFailed)
                     {
-                        string id2 = "inn_end_run_travelogue_entry_no_trophy";
-                        this.CurrentChapter.AddEntry(new RunLogEntry.EndRunLogEntry(id2));
+                        this.CurrentChapter.AddEntry(new RunLogEntry.EndRunLogEntry("inn_end_run_travelogue_entry_no_trophy"));
                     }
                     else
                     {
                         this.CurrentChapter.AddEntry(new RunLogEntry.InnLogEntry(innStateChangedEvent.m_InnDefinition));
-                        bool flag6 = innStateChangedEvent.m_InnBonusDefinitions != null;
-                        if (flag6)
+                        if (innStateChangedEvent.m_InnBonusDefinitions != null)
                         {
                             foreach (InnBonusDefinition innBonusDefinition in innStateChangedEvent.m_InnBonusDefinitions)
                             {
@@ -218,61 +205,53 @@ namespace Assets.Code.Run
         {
             // Logs a hero brought up from reserve into the party. Other status changes are ignored
             // here.
-            bool flag = obj.m_FromRosterStatus == RosterStatusType.RESERVE && obj.m_ToRosterStatus == RosterStatusType.PARTY;
-            if (flag)
+            if (obj.m_FromRosterStatus == RosterStatusType.RESERVE && obj.m_ToRosterStatus == RosterStatusType.PARTY)
             {
-                ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-                this.CurrentChapter.AddEntry(new RunLogEntry.ReserveLogEntry(ActorLogData.Create(libraryElement)));
+                ActorInstance actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                this.CurrentChapter.AddEntry(new RunLogEntry.ReserveLogEntry(ActorLogData.Create(actor)));
             }
         }
 
         private void Handle_EventActorDeath(EventActorDeath obj)
         {
-            ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_DyingActorGuid);
+            ActorInstance dyingActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_DyingActorGuid);
             // Party members become hero-death entries, but only for classes that populate the
             // roster. Non-party actors are logged only when their class carries the
             // "boss_travelogue" tag.
-            bool flag = CampaignBhv.Instance.Roster.GetIsActorInParty(obj.m_DyingActorGuid);
-            if (flag)
+            if (CampaignBhv.Instance.Roster.GetIsActorInParty(obj.m_DyingActorGuid))
             {
-                bool isPopulateInRoster = libraryElement.ActorDataClass.IsPopulateInRoster;
-                if (isPopulateInRoster)
+                if (dyingActor.ActorDataClass.IsPopulateInRoster)
                 {
-                    List<ActorLogData> list = new List<ActorLogData>();
-                    foreach (uint num in obj.m_KillingActorGuids)
+                    List<ActorLogData> killingActors = new List<ActorLogData>();
+                    foreach (uint killingActorGuid in obj.m_KillingActorGuids)
                     {
-                        ActorLogData item = ActorLogData.Create(SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(num));
-                        list.Add(item);
+                        killingActors.Add(ActorLogData.Create(SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(killingActorGuid)));
                     }
                     // Only the first source id is kept. The id is null when the event carries
                     // none.
                     string sourceId = null;
-                    bool flag2 = obj.m_SourceIds.Count > 0;
-                    if (flag2)
+                    if (obj.m_SourceIds.Count > 0)
                     {
                         sourceId = ListUtils.First<string>(obj.m_SourceIds);
                     }
-                    this.CurrentChapter.AddEntry(new RunLogEntry.HeroDeathLogEntry(ActorLogData.Create(libraryElement), list, obj.m_SourceType, sourceId));
+                    this.CurrentChapter.AddEntry(new RunLogEntry.HeroDeathLogEntry(ActorLogData.Create(dyingActor), killingActors, obj.m_SourceType, sourceId));
                 }
             }
             else
             {
-                bool flag3 = libraryElement.ActorDataClass != null && libraryElement.ActorDataClass.ContainsTag("boss_travelogue");
-                if (flag3)
+                if (dyingActor.ActorDataClass != null && dyingActor.ActorDataClass.ContainsTag("boss_travelogue"))
                 {
-                    List<ActorLogData> list2 = new List<ActorLogData>();
-                    foreach (uint num2 in obj.m_KillingActorGuids)
+                    List<ActorLogData> killingActors = new List<ActorLogData>();
+                    foreach (uint killingActorGuid in obj.m_KillingActorGuids)
                     {
-                        ActorLogData item2 = ActorLogData.Create(SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(num2));
-                        list2.Add(item2);
+                        killingActors.Add(ActorLogData.Create(SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(killingActorGuid)));
                     }
-                    string sourceId2 = null;
-                    bool flag4 = obj.m_SourceIds.Count > 0;
-                    if (flag4)
+                    string sourceId = null;
+                    if (obj.m_SourceIds.Count > 0)
                     {
-                        sourceId2 = ListUtils.First<string>(obj.m_SourceIds);
+                        sourceId = ListUtils.First<string>(obj.m_SourceIds);
                     }
-                    this.CurrentChapter.AddEntry(new RunLogEntry.BossKillLogEntry(ActorLogData.Create(libraryElement), list2, obj.m_SourceType, sourceId2));
+                    this.CurrentChapter.AddEntry(new RunLogEntry.BossKillLogEntry(ActorLogData.Create(dyingActor), killingActors, obj.m_SourceType, sourceId));
                 }
             }
         }
@@ -280,8 +259,7 @@ namespace Assets.Code.Run
         private void Handle_EventActorOverstress(EventActorOverstress obj)
         {
             // Only the overstress definition with id "meltdown" is recorded.
-            bool flag = obj.m_OverstressDefinition.m_Id == "meltdown";
-            if (flag)
+            if (obj.m_OverstressDefinition.m_Id == "meltdown")
             {
                 this.CurrentChapter.LogMeltdown(obj.m_ActorGuid);
             }
@@ -294,22 +272,15 @@ namespace Assets.Code.Run
             // index 2. Zero or more is an absolute index. An index at or past Count logs an error
             // and falls back to the current chapter.
             RunLogChapter runLogChapter = this.CurrentChapter;
-            bool flag = query.m_Chapter != null;
-            if (flag)
+            if (query.m_Chapter != null)
             {
-                int? num = query.m_Chapter;
-                int num2 = 0;
-                bool flag2 = num.GetValueOrDefault() < num2 & num != null;
-                if (flag2)
+                if (query.m_Chapter < 0)
                 {
                     runLogChapter = this.m_Chapters[this.m_Chapters.Count - 1 + query.m_Chapter.Value];
                 }
                 else
                 {
-                    num = query.m_Chapter;
-                    num2 = this.m_Chapters.Count;
-                    bool flag3 = num.GetValueOrDefault() < num2 & num != null;
-                    if (flag3)
+                    if (query.m_Chapter < this.m_Chapters.Count)
                     {
                         runLogChapter = this.m_Chapters[query.m_Chapter.Value];
                     }
@@ -324,27 +295,25 @@ namespace Assets.Code.Run
 
         private void HandleEventRosterEntryStatusChanged(EventRosterEntryStatusChanged obj)
         {
-            ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+            ActorInstance actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
             // Logs a hired "bounty_hunter" leaving the party for idle status, which is recorded as
             // a return.
-            bool flag = libraryElement.ActorDataClass != null && libraryElement.ActorDataClass.Id == "bounty_hunter" && obj.m_FromRosterStatus == RosterStatusType.PARTY && obj.m_ToRosterStatus == RosterStatusType.IDLE;
-            if (flag)
+            if (actor.ActorDataClass != null && actor.ActorDataClass.Id == "bounty_hunter" && obj.m_FromRosterStatus == RosterStatusType.PARTY && obj.m_ToRosterStatus == RosterStatusType.IDLE)
             {
-                ActorInstance libraryElement2 = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-                this.CurrentChapter.AddEntry(new RunLogEntry.HireReturnLogEntry(ActorLogData.Create(libraryElement2)));
+                ActorInstance returningActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+                this.CurrentChapter.AddEntry(new RunLogEntry.HireReturnLogEntry(ActorLogData.Create(returningActor)));
             }
         }
 
         private void Handle_EventRunGoalCompleted(EventRunGoalCompleted obj)
         {
-            ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
-            RunGoalDefinition libraryElement2 = SingletonMonoBehaviour<Library<string, RunGoalDefinition>>.Instance.GetLibraryElement(obj.m_RunGoalId);
+            ActorInstance actor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(obj.m_ActorGuid);
+            RunGoalDefinition runGoal = SingletonMonoBehaviour<Library<string, RunGoalDefinition>>.Instance.GetLibraryElement(obj.m_RunGoalId);
             // Logged only when the completed goal is the actor's own assigned run goal, and only
             // if the actor still resolves.
-            bool flag = libraryElement != null && libraryElement.RunGoal == libraryElement2;
-            if (flag)
+            if (actor != null && actor.RunGoal == runGoal)
             {
-                this.CurrentChapter.AddEntry(new RunLogEntry.RunGoalCompleteLogEntry(ActorLogData.Create(libraryElement), obj.m_RunGoalId));
+                this.CurrentChapter.AddEntry(new RunLogEntry.RunGoalCompleteLogEntry(ActorLogData.Create(actor), obj.m_RunGoalId));
             }
         }
 
@@ -369,8 +338,7 @@ namespace Assets.Code.Run
         {
             // On load, the current chapter already holds its phases from the save, so no phase is
             // added.
-            bool flag = !isLoad;
-            if (flag)
+            if (!isLoad)
             {
                 RunLogChapter currentChapter = this.CurrentChapter;
                 if (currentChapter != null)
@@ -417,8 +385,7 @@ namespace Assets.Code.Run
             {
                 // Creates a chapter when the list is empty, so handlers can write before any
                 // region has been entered.
-                bool flag = ListUtils.IsEmpty<RunLogChapter>(this.m_Chapters);
-                if (flag)
+                if (ListUtils.IsEmpty<RunLogChapter>(this.m_Chapters))
                 {
                     this.AddChapter();
                 }
