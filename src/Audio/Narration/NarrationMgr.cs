@@ -60,8 +60,8 @@ namespace Assets.Code.Audio.Narration
 			}
 			var currentGuid = AudioEventUtils.GetEventGuid(m_currentEventInst);
 			NarrationType narrationType = null;
-			var num = LibraryNarrationEntry.Instance.GetNumberOfLibraryElements();
-			for (var i = 0; i < num; i++)
+			var entryCount = LibraryNarrationEntry.Instance.GetNumberOfLibraryElements();
+			for (var i = 0; i < entryCount; i++)
 			{
 				var narrationEntryDefinition = LibraryNarrationEntry.Instance.GetLibraryElementAtIndex(i);
 				if (narrationEntryDefinition.EventRef.Guid == currentGuid)
@@ -80,27 +80,27 @@ namespace Assets.Code.Audio.Narration
 			{
 				return 0;
 			}
-			var num = 0;
+			var occurrenceCount = 0;
 			foreach (var narrationLogEntry in playedNarrations)
 			{
 				var entryId = narrationLogEntry.m_entryId;
-				var libraryElement = LibraryNarrationEntry.Instance.GetLibraryElement(entryId);
-				if (libraryElement == null)
+				var entryDef = LibraryNarrationEntry.Instance.GetLibraryElement(entryId);
+				if (entryDef == null)
 				{
 					RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Couldn't get {0} \"{1}\" for \"{2}\" type occurrence count.", "NarrationEntryDefinition", entryId, narrationType), null);
 				}
-				else if (libraryElement.m_type == narrationType)
+				else if (entryDef.m_type == narrationType)
 				{
 					foreach (var narrationOccurrenceLogEntry in narrationLogEntry.m_occurrences)
 					{
 						if (narrationOccurrenceLogEntry.m_occurrenceType == occurrenceType)
 						{
-							num += narrationOccurrenceLogEntry.m_count;
+							occurrenceCount += narrationOccurrenceLogEntry.m_count;
 						}
 					}
 				}
 			}
-			return num;
+			return occurrenceCount;
 		}
 
 		private int GetEntryOccurrenceCount(string entryId, NarrationOccurrenceType occurrenceType)
@@ -189,10 +189,10 @@ namespace Assets.Code.Audio.Narration
 				}
 				return true;
 			};
-			var libraryElement = LibraryNarrationType.Instance.GetLibraryElement(entryDef.m_type);
+			var typeDef = LibraryNarrationType.Instance.GetLibraryElement(entryDef.m_type);
 			// The entry must pass the limits of its type before its own. The result is the same if
 			// either one is at its limit, but the log line shows which one failed.
-			return IsTypeUnderOccurrenceLimits(libraryElement) && checkOccurrenceLimit(NarrationOccurrenceType.PROFILE, new Func<bool>(NarrationUtils.IsProfileOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.RUN, new Func<bool>(NarrationUtils.IsRunOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.BIOME, new Func<bool>(NarrationUtils.IsBiomeOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.NODE, new Func<bool>(NarrationUtils.IsNodeOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.COMBAT, new Func<bool>(NarrationUtils.IsCombatOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.INN, new Func<bool>(NarrationUtils.IsInnOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.ALTAR_OF_HOPE, new Func<bool>(NarrationUtils.IsAltarOfHopeOccurrenceScopeActive));
+			return IsTypeUnderOccurrenceLimits(typeDef) && checkOccurrenceLimit(NarrationOccurrenceType.PROFILE, new Func<bool>(NarrationUtils.IsProfileOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.RUN, new Func<bool>(NarrationUtils.IsRunOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.BIOME, new Func<bool>(NarrationUtils.IsBiomeOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.NODE, new Func<bool>(NarrationUtils.IsNodeOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.COMBAT, new Func<bool>(NarrationUtils.IsCombatOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.INN, new Func<bool>(NarrationUtils.IsInnOccurrenceScopeActive)) && checkOccurrenceLimit(NarrationOccurrenceType.ALTAR_OF_HOPE, new Func<bool>(NarrationUtils.IsAltarOfHopeOccurrenceScopeActive));
 		}
 
 		private bool IsNarrationTypeAllowed(NarrationType narrationType)
@@ -310,8 +310,8 @@ namespace Assets.Code.Audio.Narration
 			if (evt.IsPreviousProfileValid)
 			{
 				var previousProfileGuid = evt.m_PreviousProfileGuid;
-				var profileByGUID = ProfileBhv.Instance.GetProfileByGUID(previousProfileGuid);
-				if (profileByGUID != null)
+				var previousProfile = ProfileBhv.Instance.GetProfileByGUID(previousProfileGuid);
+				if (previousProfile != null)
 				{
 					SaveToJson(SaveUtils.PROFILES_SAVE_ROOT_PATH, previousProfileGuid);
 				}
@@ -348,17 +348,17 @@ namespace Assets.Code.Audio.Narration
 
 		public void LoadFromJson(string loadFolder, uint profileGuid)
 		{
-			var text = loadFolder + "/" + GetSaveFilename(profileGuid);
-			if (!File.Exists(text))
+			var filePath = loadFolder + "/" + GetSaveFilename(profileGuid);
+			if (!File.Exists(filePath))
 			{
-				RedDebug.Log(TextBasedEditorPrefsBaseType.NARRATION_TAG, "No narration save file \"" + text + "\" exists.", base.gameObject);
+				RedDebug.Log(TextBasedEditorPrefsBaseType.NARRATION_TAG, "No narration save file \"" + filePath + "\" exists.", base.gameObject);
 				return;
 			}
-			var text2 = FileUtils.ReadAllText(text, true);
-			var jobject = JsonSerializationUtils.TryParse(text2, false);
+			var fileText = FileUtils.ReadAllText(filePath, true);
+			var jobject = JsonSerializationUtils.TryParse(fileText, false);
 			if (jobject == null)
 			{
-				Debug.LogError("Couldn't obtain valid JObject from narration save file \"" + text + "\".", base.gameObject);
+				Debug.LogError("Couldn't obtain valid JObject from narration save file \"" + filePath + "\".", base.gameObject);
 				return;
 			}
 			var narrationSaveInstance = NarrationSaveInstance.FromJson(jobject);
@@ -370,9 +370,9 @@ namespace Assets.Code.Audio.Narration
 
 		public void SaveToJson(string saveFolder, uint profileGuid)
 		{
-			var text = saveFolder + "/" + GetSaveFilename(profileGuid);
+			var filePath = saveFolder + "/" + GetSaveFilename(profileGuid);
 			var jobject = m_saveInst.ToJson() as JObject;
-			FileUtils.SaveTextToFile(text, jobject.ToString());
+			FileUtils.SaveTextToFile(filePath, jobject.ToString());
 		}
 
 		private WeightedBag<NarrationEntryDefinition> GenerateEntryBag(NarrationEntryDefinition[] entryDefs, IReadOnlyList<string> queueTags, bool checkForQueue = true, bool checkIsPlaying = true)
@@ -400,8 +400,8 @@ namespace Assets.Code.Audio.Narration
 				}
 				else if (!narrationEntryDefinition.IsValidWithTags(queueTags))
 				{
-					var text = queueTags.IsNullOrEmpty() ? "" : (string.Join(",", queueTags) ?? "");
-					RedDebug.Log(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Skipping {0} narration \"{1}\" since queue tags \"{2}\" make it invalid.", narrationEntryDefinition.m_type, narrationEntryDefinition.EventRef, text), base.gameObject);
+					var queueTagsText = queueTags.IsNullOrEmpty() ? "" : (string.Join(",", queueTags) ?? "");
+					RedDebug.Log(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Skipping {0} narration \"{1}\" since queue tags \"{2}\" make it invalid.", narrationEntryDefinition.m_type, narrationEntryDefinition.EventRef, queueTagsText), base.gameObject);
 				}
 				else
 				{
@@ -453,14 +453,14 @@ namespace Assets.Code.Audio.Narration
 				RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("{0} narration is not allowed due to current gameplay state.", narrationType), base.gameObject);
 				return;
 			}
-			var libraryElement = LibraryNarrationType.Instance.GetLibraryElement(narrationType);
-			if (libraryElement == null)
+			var typeDef = LibraryNarrationType.Instance.GetLibraryElement(narrationType);
+			if (typeDef == null)
 			{
 				RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("No {0} {1} exists.", narrationType, "NarrationTypeDefinition"), base.gameObject);
 				return;
 			}
 			// Only one entry per narration type may wait in the queue at a time.
-			if (IsTypeInQueue(libraryElement))
+			if (IsTypeInQueue(typeDef))
 			{
 				RedDebug.Log(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Skipping {0} narration type already in queue.", narrationType), base.gameObject);
 				return;
@@ -473,31 +473,31 @@ namespace Assets.Code.Audio.Narration
 			}
 			// The NARRATION_ALWAYS_PLAY editor pref bypasses the chance roll. Otherwise, with
 			// m_chance of 0.25, a roll of 0.25 or below lets the type through.
-			if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.NARRATION_ALWAYS_PLAY) || RandomContainer.Range(RandomIdentifier.NARRATION, 0f, 1f) <= libraryElement.m_chance)
+			if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.NARRATION_ALWAYS_PLAY) || RandomContainer.Range(RandomIdentifier.NARRATION, 0f, 1f) <= typeDef.m_chance)
 			{
 				var weightedBag = GenerateEntryBag(entriesOfType, queueTags, true, true);
 				if (!weightedBag.CanGetRandomValue())
 				{
-					var text = !queueTags.IsNullOrEmpty() ? ("queue tags \"" + string.Join(",", queueTags) + "\"") : "no queue tags";
+					var queueTagsText = !queueTags.IsNullOrEmpty() ? ("queue tags \"" + string.Join(",", queueTags) + "\"") : "no queue tags";
 					RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("No {0} {1}s in generated bag with {2} possible entries and {3}.", new object[]
 					{
 						narrationType,
 						"NarrationEntryDefinition",
 						entriesOfType.Length,
-						text
+						queueTagsText
 					}), base.gameObject);
 					return;
 				}
-				var randomValue = weightedBag.GetRandomValue(RandomIdentifier.NARRATION);
+				var chosenEntry = weightedBag.GetRandomValue(RandomIdentifier.NARRATION);
 				// The occurrence is counted when the entry is queued, not when it plays. An entry
 				// cleared from the queue or failing to start still uses up its occurrence limits.
-				LogEntryOccurrence(randomValue);
-				m_queue.Add(randomValue);
+				LogEntryOccurrence(chosenEntry);
+				m_queue.Add(chosenEntry);
 				return;
 			}
 			else
 			{
-				RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Ignoring {0} narration due to {1} chance ({2}).", narrationType, "NarrationTypeDefinition", libraryElement.m_chance), base.gameObject);
+				RedDebug.LogWarning(TextBasedEditorPrefsBaseType.NARRATION_TAG, string.Format("Ignoring {0} narration due to {1} chance ({2}).", narrationType, "NarrationTypeDefinition", typeDef.m_chance), base.gameObject);
 			}
 		}
 
@@ -539,8 +539,8 @@ namespace Assets.Code.Audio.Narration
 			{
 				return false;
 			}
-			var libraryElement = LibraryNarrationType.Instance.GetLibraryElement(narrationType);
-			if (libraryElement == null)
+			var typeDef = LibraryNarrationType.Instance.GetLibraryElement(narrationType);
+			if (typeDef == null)
 			{
 				return false;
 			}
@@ -552,8 +552,7 @@ namespace Assets.Code.Audio.Narration
 			// Queue and playing checks are skipped here. The answer only says whether some entry
 			// passes limits, tags, guarantee and time rules, so a later Queue call can still add
 			// nothing.
-			var wb = GenerateEntryBag(entriesOfType, queueTags, false, false);
-			return wb.CanGetRandomValue();
+			return GenerateEntryBag(entriesOfType, queueTags, false, false).CanGetRandomValue();
 		}
 
 		private static void NarrationMarkerCallback(string eventName, string entryId)
@@ -581,7 +580,7 @@ namespace Assets.Code.Audio.Narration
 				var id = entryDef.m_id;
 				// The callback captures the id, not the whole definition, so markers report the
 				// entry that started this event.
-				AudioMgr.Instance.Play(eventRef, null, ref m_currentEventInst, 8, new AudioMgr.ParamData(null, null, delegate (string eventName)
+				AudioMgr.Instance.Play(eventRef, null, ref m_currentEventInst, AudioMgr.DEFAULT_MAX_CONCURRENT, new AudioMgr.ParamData(null, null, delegate (string eventName)
 				{
 					NarrationMarkerCallback(eventName, id);
 				}, null));
@@ -646,10 +645,10 @@ namespace Assets.Code.Audio.Narration
 				// Only the first record for the scope is removed. LogEntryOccurrence makes at most
 				// one per scope, so this removes all of them. Log entries with no records left are
 				// kept.
-				var num = occurrences.FindIndex((NarrationOccurrenceLogEntry entry) => entry.m_occurrenceType == occurrenceType);
-				if (num >= 0)
+				var index = occurrences.FindIndex((NarrationOccurrenceLogEntry entry) => entry.m_occurrenceType == occurrenceType);
+				if (index >= 0)
 				{
-					occurrences.RemoveAt(num);
+					occurrences.RemoveAt(index);
 				}
 			}
 		}
@@ -669,8 +668,7 @@ namespace Assets.Code.Audio.Narration
 						// no longer act on an event that has ended.
 						m_currentEventInst = default(EventInstance);
 					}
-					var entryDef = m_queue.PopFront();
-					PlayEntry(entryDef);
+					PlayEntry(m_queue.PopFront());
 					return;
 				}
 			}
