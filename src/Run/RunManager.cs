@@ -1533,14 +1533,14 @@ namespace Assets.Code.Run
                 ItemDefinition itemDefinition = SingletonMonoBehaviour<Library<string, ItemDefinition>>.Instance.GetLibraryElement(itemId);
                 if (itemDefinition != null)
                 {
-                    int num = SingletonMonoBehaviour<RunBhv>.Instance.PlayerInventory.GetItemQty(itemDefinition);
+                    int itemQty = SingletonMonoBehaviour<RunBhv>.Instance.PlayerInventory.GetItemQty(itemDefinition);
 
-                    RedDebug.Log(TextBasedEditorPrefsBaseType.RUN_TAG, string.Format("{0}: {1}", itemId, num));
+                    RedDebug.Log(TextBasedEditorPrefsBaseType.RUN_TAG, string.Format("{0}: {1}", itemId, itemQty));
                     // Items with zero quantity are logged to the debug log but left out of the
                     // event.
-                    if (num > 0)
+                    if (itemQty > 0)
                     {
-                        analyticsEvent?.AddInventoryItem(itemId, num);
+                        analyticsEvent?.AddInventoryItem(itemId, itemQty);
                     }
                 }
 
