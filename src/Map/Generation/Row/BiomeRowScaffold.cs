@@ -421,15 +421,15 @@ namespace Assets.Code.Map.Generation.Row
 
         public int GetNumberOfLinksWithStartIndex(int startIndex)
         {
-            int num = 0;
+            int linkCount = 0;
             foreach (var nodeLink in m_nodeLinks)
             {
                 if (nodeLink.m_startIndex == startIndex)
                 {
-                    num++;
+                    linkCount++;
                 }
             }
-            return num;
+            return linkCount;
         }
 
         public BiomeRow CreateRow(Generation.Biome.Biome biomeRef, bool isFiller)
