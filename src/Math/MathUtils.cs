@@ -80,7 +80,7 @@ namespace Assets.Code.Math
         {
             // Ties go up: 2.5 gives 3 and -2.5 gives -2, unlike Mathf.Round, which rounds halves
             // to even.
-            float num = 0;
+            float rounded = 0;
             float p2 = Mathf.Ceil(input);
             float c2 = p2 - input; // How far below p2 is from input
             float p1 = Mathf.Floor(input);
@@ -88,14 +88,14 @@ namespace Assets.Code.Math
 
             if (c2 <= c1)
             {
-                num = p2;
+                rounded = p2;
             }
             else
             {
-                num = p1;
+                rounded = p1;
             }
 
-            return num;
+            return rounded;
         }
 
         /// <summary>
@@ -599,14 +599,14 @@ namespace Assets.Code.Math
         {
             var foundIndex = 0;
             // An empty list throws; on ties the first index is kept because the test is strict.
-            var lastValue = values[0];
+            var smallestValue = values[0];
             var length = values.Count;
             for (var i = 1; i < length; i++)
             {
-                if (values[i] < lastValue)
+                if (values[i] < smallestValue)
                 {
                     foundIndex = i;
-                    lastValue = values[i];
+                    smallestValue = values[i];
                 }
             }
             return foundIndex;
