@@ -153,11 +153,11 @@ namespace Assets.Code.Math
 			float maxZ = m_pos.z;
 			// The two edge points are rotated about the world up axis only, so they cover the
 			// cone's spread in the X/Z plane.
-			Vector3 v0 = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, m_halfAngle) * m_radius;
-			Vector3 v1 = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, -m_halfAngle) * m_radius;
+			Vector3 edgeYawPlus = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, m_halfAngle) * m_radius;
+			Vector3 edgeYawMinus = m_pos + Vector3Utils.GetRotationAround(m_forward, Vector3.up, -m_halfAngle) * m_radius;
 			Vector3 side = Vector3.Cross(Vector3.up, m_forward);
-			Vector3 v2 = m_pos + Quaternion.AngleAxis(m_halfAngle, side) * m_forward * m_radius;
-			Vector3 v3 = m_pos + Quaternion.AngleAxis(-m_halfAngle, side) * m_forward * m_radius;
+			Vector3 edgePitchPlus = m_pos + Quaternion.AngleAxis(m_halfAngle, side) * m_forward * m_radius;
+			Vector3 edgePitchMinus = m_pos + Quaternion.AngleAxis(-m_halfAngle, side) * m_forward * m_radius;
 			// If a point halfway along an axis lies in the cone, the bounds extend a full radius
 			// that way; otherwise the edge points set the limit.
 			if (Contains(m_pos + Vector3.right * m_radius * 0.5f))
@@ -166,7 +166,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				maxX = Mathf.Max(maxX, v0.x, v1.x);
+				maxX = Mathf.Max(maxX, edgeYawPlus.x, edgeYawMinus.x);
 			}
 			if (Contains(m_pos + Vector3.left * m_radius * 0.5f))
 			{
@@ -174,7 +174,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				minX = Mathf.Min(minX, v0.x, v1.x);
+				minX = Mathf.Min(minX, edgeYawPlus.x, edgeYawMinus.x);
 			}
 			if (Contains(m_pos + Vector3.up * m_radius * 0.5f))
 			{
@@ -182,7 +182,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				maxY = Mathf.Max(maxY, v0.y, v1.y, v2.y, v3.y);
+				maxY = Mathf.Max(maxY, edgeYawPlus.y, edgeYawMinus.y, edgePitchPlus.y, edgePitchMinus.y);
 			}
 			if (Contains(m_pos + Vector3.down * m_radius * 0.5f))
 			{
@@ -190,7 +190,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				minY = Mathf.Min(minY, v0.y, v1.y, v2.y, v3.y);
+				minY = Mathf.Min(minY, edgeYawPlus.y, edgeYawMinus.y, edgePitchPlus.y, edgePitchMinus.y);
 			}
 			if (Contains(m_pos + Vector3.forward * m_radius * 0.5f))
 			{
@@ -198,7 +198,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				maxZ = Mathf.Max(maxZ, v0.z, v1.z);
+				maxZ = Mathf.Max(maxZ, edgeYawPlus.z, edgeYawMinus.z);
 			}
 			if (Contains(m_pos + Vector3.back * m_radius * 0.5f))
 			{
@@ -206,7 +206,7 @@ namespace Assets.Code.Math
 			}
 			else
 			{
-				minZ = Mathf.Min(minZ, v0.z, v1.z);
+				minZ = Mathf.Min(minZ, edgeYawPlus.z, edgeYawMinus.z);
 			}
 			Vector3 center = new Vector3(minX + maxX, minY + maxY, minZ + maxZ) * 0.5f;
 			Vector3 size = new Vector3(maxX - minX, maxY - minY, maxZ - minZ);
