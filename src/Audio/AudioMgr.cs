@@ -650,16 +650,16 @@ namespace Assets.Code.Audio {
                     if (indexOldest != NO_INDEX) {
                         var instOldest = insts[indexOldest];
                         // Stop it immediately to avoid a giant tail.
-                        var result2 = instOldest.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
-                        if (result2 != FMOD.RESULT.OK) {
-                            AudioLogWarning($"Couldn't stop oldest {nameof(EventInstance)} \"{eventRef}\" ({result2}).");
+                        var result = instOldest.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+                        if (result != FMOD.RESULT.OK) {
+                            AudioLogWarning($"Couldn't stop oldest {nameof(EventInstance)} \"{eventRef}\" ({result}).");
                             return;
                         }
 
                         PLAYBACK_STATE state;
-                        result2 = instOldest.getPlaybackState(out state);
-                        if (result2 != FMOD.RESULT.OK) {
-                            AudioLogWarning($"Couldn't get oldest {nameof(EventInstance)} playback state \"{eventRef}\" ({result2}).");
+                        result = instOldest.getPlaybackState(out state);
+                        if (result != FMOD.RESULT.OK) {
+                            AudioLogWarning($"Couldn't get oldest {nameof(EventInstance)} playback state \"{eventRef}\" ({result}).");
                             return;
                         }
                         switch (state) {
