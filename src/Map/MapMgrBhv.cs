@@ -126,7 +126,7 @@ namespace Assets.Code.Map
       bool isReset = false;
       if (this.m_stagecoachBhv.IsPlayerInputEnabled)
       {
-        Debug.LogWarning((object) "Resetting Stage Coach");
+        Debug.LogWarning("Resetting Stage Coach");
         int lastVisitedRowIndex = this.m_map.GetLastVisitedBiomeRowIndex();
         int lastVisitedNodeIndex = this.m_map.GetLastVisitedNodeIndex();
         // Start from the current pose; the position is replaced by the nearest road point, or else
@@ -169,7 +169,7 @@ namespace Assets.Code.Map
         {
           // The coach is rebuilt rather than moved. Its internal state is copied before the
           // destroy and put back on the new instance.
-          UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
+          UnityEngine.Object.Destroy(this.m_stagecoach);
           this.m_stagecoach = UnityEngine.Object.Instantiate<GameObject>(this.m_stageCoachPrefab, resetPosition, localRotation);
           this.m_stagecoachBhv = this.m_stagecoach.GetComponentInChildren<StageCoachVehicleControlBhv>();
           this.m_stagecoachBhv.SetInternalState(internalState);
@@ -177,10 +177,10 @@ namespace Assets.Code.Map
           isReset = true;
         }
         else
-          Debug.LogError((object) "Failed to reset stage coach because of no stage coach reset position");
+          Debug.LogError("Failed to reset stage coach because of no stage coach reset position");
       }
       else
-        Debug.LogError((object) "Failed to reset stage coach because player input is not enabled");
+        Debug.LogError("Failed to reset stage coach because player input is not enabled");
       return isReset;
     }
 
@@ -321,7 +321,7 @@ namespace Assets.Code.Map
       this.m_map = new Map(this.m_generationData, SingletonMonoBehaviour<BiomeDataMgr>.Instance.GetBiomeDatas(), biomeType, startNodeType);
       this.CurrentState = MapState.PRELOADING_BIOME;
       this.m_isFirstTransitionIntoGame = true;
-      Debug.Log((object) $"Created a new game. Starting At Node: {startNodeType}");
+      Debug.Log($"Created a new game. Starting At Node: {startNodeType}");
     }
 
     private void SetGenerationSeed()
@@ -350,7 +350,7 @@ namespace Assets.Code.Map
         if (randomIdentifier.GetIsSaved() && (!this.m_reloadingFromSaveFile || !RandomContainer.GetHasSeed(randomIdentifier)) && randomIdentifier != RandomIdentifier.MAP_GEN)
           RandomContainer.SetSeed(randomIdentifier, RandomContainer.Range(RandomIdentifier.MAP_GEN));
       }
-      Debug.Log((object) $"Seed : {this.m_seed}");
+      Debug.Log($"Seed : {this.m_seed}");
     }
 
     public bool IsBiomeSet() => this.m_map != null && this.m_map.IsBiomeSet();
@@ -386,7 +386,7 @@ namespace Assets.Code.Map
         {
           // The coach is spawned only once the map is playable and none exists yet, so entering
           // driving again does not spawn a second coach.
-          if (this.m_map != null && this.m_map.IsPlayable() && (UnityEngine.Object) this.m_stagecoachBhv == (UnityEngine.Object) null)
+          if (this.m_map != null && this.m_map.IsPlayable() && this.m_stagecoachBhv == null)
           {
             this.CreateStagecoach();
             if (TextBasedEditorPrefsBaseType.PROFILE_MAP_GENERATION.GetValue())
@@ -403,7 +403,7 @@ namespace Assets.Code.Map
       return true;
     }
 
-    public bool IsPlayable() => this.m_map != null && (UnityEngine.Object) this.m_stagecoach != (UnityEngine.Object) null;
+    public bool IsPlayable() => this.m_map != null && this.m_stagecoach != null;
 
     public bool IsBiomeEmpty() => this.m_map.IsBiomeEmpty();
 
@@ -472,7 +472,7 @@ namespace Assets.Code.Map
     /// </summary>
     public void ClearGame()
     {
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
+      UnityEngine.Object.Destroy(this.m_stagecoach);
       this.m_stagecoachBhv = null;
       this.m_stagecoach = null;
       if (this.m_map != null)
@@ -772,7 +772,7 @@ namespace Assets.Code.Map
         this.m_activeCells.AddRange(this.m_map.GetGridRef().GetCells());
       else
         this.m_map.GetGridRef().GetCells(this.m_activeShapeInstance, ref this.m_activeCells);
-      if ((UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null)
+      if (this.m_stagecoachBhv != null)
       {
         this.m_activeStageCoachShape.SetPosition(this.m_stagecoachBhv.gameObject.transform.position);
         this.m_map.GetGridRef().GetCells(this.m_activeStageCoachShape, ref this.m_activeCells);
@@ -809,7 +809,7 @@ namespace Assets.Code.Map
         this.m_activeCells.AddRange(this.m_map.GetGridRef().GetCells());
       else
         this.m_map.GetGridRef().GetCells(activeShapeInstance, ref this.m_activeCells);
-      if ((UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null)
+      if (this.m_stagecoachBhv != null)
       {
         this.m_activeStageCoachShape.SetPosition(stageCoachPosition);
         this.m_map.GetGridRef().GetCells(this.m_activeStageCoachShape, ref this.m_activeCells);
@@ -915,7 +915,7 @@ namespace Assets.Code.Map
     public void EndCurrentBiome()
     {
       this.m_map.QueueUnloadCurrentBiome(null);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.m_stagecoach);
+      UnityEngine.Object.Destroy(this.m_stagecoach);
       this.m_stagecoach = null;
       this.m_stagecoachBhv = null;
       this.m_activeCells.Clear();
@@ -958,8 +958,8 @@ namespace Assets.Code.Map
       }
       catch (Exception ex)
       {
-        Debug.LogError((object) ex.Message);
-        Debug.LogError((object) ex.StackTrace);
+        Debug.LogError(ex.Message);
+        Debug.LogError(ex.StackTrace);
       }
       this.CurrentState = MapState.DRIVING;
       this.m_currentDistanceSize = this.m_map.GetCurrentNodeGenData().GetLeagueDistance();
@@ -986,11 +986,11 @@ namespace Assets.Code.Map
 
     public GameObject GetStageCoachGameObject() => this.m_stagecoach;
 
-    public IVehicleControl GetVehicleControl() => (IVehicleControl) this.m_stagecoachBhv;
+    public IVehicleControl GetVehicleControl() => this.m_stagecoachBhv;
 
     public bool IsDrivingThroughNarrationPanels()
     {
-      return (UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null && this.m_stagecoachBhv.IsDrivingThroughNarrationPanel();
+      return this.m_stagecoachBhv != null && this.m_stagecoachBhv.IsDrivingThroughNarrationPanel();
     }
 
     public DrivingSimulationBhv GetPlayerPartyBhv() => this.m_playerPartyBhv;
@@ -1045,7 +1045,7 @@ namespace Assets.Code.Map
       return this.m_map.GetReadOnlyBiomeRowAtPosition(pos);
     }
 
-    public bool HasSpawnedCarriage() => (UnityEngine.Object) this.m_stagecoachBhv != (UnityEngine.Object) null;
+    public bool HasSpawnedCarriage() => this.m_stagecoachBhv != null;
 
     public List<RoadSegment> GetNearRoadSegments(
       Vector3 pos,
@@ -1173,7 +1173,7 @@ namespace Assets.Code.Map
     /// </summary>
     public Vector3 GetCoachStartPosition()
     {
-      if ((UnityEngine.Object) this.m_stagecoach == (UnityEngine.Object) null)
+      if (this.m_stagecoach == null)
       {
         if (this.m_saveValidationState == SaveUtils.SaveValidationAction.BACK_TRACK_ROW)
           return this.m_map.GetRegeneratedStartPosition();
