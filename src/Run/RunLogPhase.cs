@@ -44,8 +44,7 @@ namespace Assets.Code.Run
             {
                 // Entries that produce no JSON are skipped and will not reappear after a load.
                 JToken token = item.ToJson();
-                bool flag = token != null;
-                if (flag)
+                if (token != null)
                 {
                     jArray.Add(token);
                 }
@@ -62,8 +61,7 @@ namespace Assets.Code.Run
             {
                 // Entries that fail to rebuild are dropped and do not stop the rest from loading.
                 RunLogEntryBase runLogEntryBase = RunLogEntryBase.FromJson((JObject)token);
-                bool flag = runLogEntryBase != null;
-                if (flag)
+                if (runLogEntryBase != null)
                 {
                     runLogPhase.m_Entries.Add(runLogEntryBase);
                 }
@@ -76,9 +74,8 @@ namespace Assets.Code.Run
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool flag = !(obj is RunLogPhase);
             bool result;
-            if (flag)
+            if (!(obj is RunLogPhase))
             {
                 result = false;
             }
