@@ -22,9 +22,9 @@ namespace Assets.Code.Map.Generation.Biome
             var success = false;
             for (var i = 1; i < cells.Length; i++)
             {
-                var text = cells[i];
+                var modifierId = cells[i];
                 var biomeModifier = SingletonMonoBehaviour<Library<string, BiomeModifierDefinition>>.Instance
-                    .GetLibraryElement(text);
+                    .GetLibraryElement(modifierId);
                 if (biomeModifier != null)
                 {
                     destinationBiomeModifiers.Add(biomeModifier);
@@ -34,7 +34,7 @@ namespace Assets.Code.Map.Generation.Biome
                          false)
                 {
                     ValidationCheckUtils.LogValidationFail(
-                        $"{type.Name}: {id} has missing biome modifier with id: {text}");
+                        $"{type.Name}: {id} has missing biome modifier with id: {modifierId}");
                 }
             }
 
