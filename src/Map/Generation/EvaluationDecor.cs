@@ -172,19 +172,19 @@ namespace Assets.Code.Map.Generation
             if (canPlace)
             {
                 // True only when every cell the shape covers is still free.
-                var tempCoords = true;
+                var allCellsFree = true;
                 Coords.Clear();
                 permutation.m_shapePermutation.AddCoords( m_coords, Coords );
-                foreach (Vector2Int tempCoords2 in Coords)
+                foreach (Vector2Int coord in Coords)
                 {
-                    Cell<MapObject> cell = m_gridRef.GetCell( tempCoords2 );
+                    Cell<MapObject> cell = m_gridRef.GetCell( coord );
                     if (!cell.IsFree())
                     {
-                        tempCoords = false;
+                        allCellsFree = false;
                         break;
                     }
                 }
-                return tempCoords;
+                return allCellsFree;
             }
             return false;
         }
