@@ -75,11 +75,11 @@ namespace Assets.Code.Gfx.Timeline
             }
 
             base.GatherProperties(director, driver);
-            var resolvedDirector = sourceGameObject.Resolve(director);
-            if (resolvedDirector != null)
+            var sourceObject = sourceGameObject.Resolve(director);
+            if (sourceObject != null)
             {
-                PlayableDirector director2 = resolvedDirector.GetComponent<PlayableDirector>();
-                if (director2 == null)
+                PlayableDirector sourceDirector = sourceObject.GetComponent<PlayableDirector>();
+                if (sourceDirector == null)
                 {
                     return;
                 }
@@ -89,7 +89,7 @@ namespace Assets.Code.Gfx.Timeline
                     return;
                 }
 
-                m_TimelineAsset.GatherProperties(director2, driver);
+                m_TimelineAsset.GatherProperties(sourceDirector, driver);
             }
         }
 
