@@ -22,12 +22,12 @@ namespace Assets.Code.Gfx.Timeline
 				return ScriptPlayable<DirectorHoldableControlPlayable>.Null;
 			}
 
-			var scriptPlayable0 = ScriptPlayable<DirectorHoldableControlPlayable>.Create(graph);
-			DirectorHoldableControlPlayable directorControlPlayable = scriptPlayable0.GetBehaviour();
+			var scriptPlayable = ScriptPlayable<DirectorHoldableControlPlayable>.Create(graph);
+			DirectorHoldableControlPlayable directorControlPlayable = scriptPlayable.GetBehaviour();
 			directorControlPlayable.director = director;
 			directorControlPlayable.m_PlayableAsset = playableAsset;
 
-			return scriptPlayable0;
+			return scriptPlayable;
 		}
 
 		public override void OnPlayableDestroy(Playable playable)

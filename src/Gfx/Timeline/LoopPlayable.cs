@@ -21,14 +21,14 @@ namespace Assets.Code.Gfx.Timeline
 				return ScriptPlayable<LoopPlayable>.Null;
 			}
 
-			var scriptPlayable0 = ScriptPlayable<LoopPlayable>.Create(graph);
-			LoopPlayable loopPlayable = scriptPlayable0.GetBehaviour();
+			var scriptPlayable = ScriptPlayable<LoopPlayable>.Create(graph);
+			LoopPlayable loopPlayable = scriptPlayable.GetBehaviour();
 			loopPlayable.m_loopPlayableAsset = playableAsset;
 			// Looks up the parent on the director; if there is none, looping stays allowed.
 			loopPlayable.m_loopIsAllowedBhv = playableDirector.GetComponentInParent<ITimelineLoopIsAllowed>();
 			loopPlayable.m_playableDirector = playableDirector;
 
-			return scriptPlayable0;
+			return scriptPlayable;
 		}
 
 		public override void OnBehaviourPause(Playable playable, FrameData info)
