@@ -207,14 +207,14 @@ namespace Assets.Code.Map.RoadEvents
             // Presentation triggers run in ordered groups: every trigger in a group starts, then
             // the group must stop blocking before the next group starts.
             var presentationTriggers = TriggerPresentationUtils.GetPresentationTriggersInTriggerOrderSeparatedLists(gameObject);
-            foreach (var list in presentationTriggers)
+            foreach (var triggerGroup in presentationTriggers)
             {
-                foreach (TriggerPresentationBhv trigger in list)
+                foreach (TriggerPresentationBhv trigger in triggerGroup)
                 {
                     trigger.Execute(other);
                 }
 
-                foreach (TriggerPresentationBhv trigger in list)
+                foreach (TriggerPresentationBhv trigger in triggerGroup)
                 {
                     while (trigger.IsBlockingToOtherPresentationTriggers())
                     {
@@ -229,9 +229,9 @@ namespace Assets.Code.Map.RoadEvents
 
             // Second pass waits for all presentation execution to finish before logic triggers
             // run.
-            foreach (var list in presentationTriggers)
+            foreach (var triggerGroup in presentationTriggers)
             {
-                foreach (TriggerPresentationBhv trigger in list)
+                foreach (TriggerPresentationBhv trigger in triggerGroup)
                 {
                     while (trigger.IsExecutionBlocking())
                     {
@@ -333,9 +333,9 @@ namespace Assets.Code.Map.RoadEvents
             EventExecuteRoadEventCompleted.Trigger(m_roadEventCategory, m_roadEventId, didChangeGameMode);
 
             var presentationTriggers = TriggerPresentationUtils.GetPresentationTriggersInTriggerOrderSeparatedLists(gameObject);
-            foreach (var list in presentationTriggers)
+            foreach (var triggerGroup in presentationTriggers)
             {
-                foreach (TriggerPresentationBhv trigger in list)
+                foreach (TriggerPresentationBhv trigger in triggerGroup)
                 {
                     if (RunBhv.Instance.GameManager.IsGameOver())
                     {
