@@ -21,10 +21,10 @@ namespace Assets.Code.Map.Behaviors
         {
             // The tag lookup runs on each notification and only finds active objects. If this
             // object carries the tag and receives a relayed call, it can recurse.
-            var objArray = GameObject.FindGameObjectsWithTag(m_TargetTag);
-            foreach(var obj in objArray)
+            var taggedObjects = GameObject.FindGameObjectsWithTag(m_TargetTag);
+            foreach(var taggedObject in taggedObjects)
             {
-                var notificationReceivers = obj.GetComponents<INotificationReceiver>();
+                var notificationReceivers = taggedObject.GetComponents<INotificationReceiver>();
                 foreach(var receiver in notificationReceivers)
                 {
                    receiver.OnNotify(origin, notification, context);
