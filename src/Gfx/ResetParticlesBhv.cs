@@ -44,10 +44,10 @@ namespace Assets.Code.Gfx
       // The own ParticleSystem is added only once, and only if one is present.
       if ( !m_Initialized )
       {
-        var val = GetComponent<ParticleSystem>();
-        if ( val != null && !m_ParticleSystems.Contains( val ) )
+        var ownParticleSystem = GetComponent<ParticleSystem>();
+        if ( ownParticleSystem != null && !m_ParticleSystems.Contains( ownParticleSystem ) )
         {
-          m_ParticleSystems.Add( val );
+          m_ParticleSystems.Add( ownParticleSystem );
         }
 
         m_Initialized = true;
