@@ -206,9 +206,9 @@ namespace Assets.Code.UI
 			{
 				m_actorInfoPrefab.SetActive(value: false);
 			}
-			GameObject gameObject = new GameObject("InactiveActorInfos");
-			GameObjectUtils.SetParent(gameObject, base.transform);
-			m_ActorInfoPool = new GameObjectPool(m_actorInfoPrefab, gameObject.transform, 8, ObjectPool<GameObject>.MaxCapacityBehaviour.Expand);
+			GameObject inactiveActorInfosRoot = new GameObject("InactiveActorInfos");
+			GameObjectUtils.SetParent(inactiveActorInfosRoot, base.transform);
+			m_ActorInfoPool = new GameObjectPool(m_actorInfoPrefab, inactiveActorInfosRoot.transform, 8, ObjectPool<GameObject>.MaxCapacityBehaviour.Expand);
 			m_ActorInfoByGuid = new Dictionary<uint, ActorInfoUiBhv>(8);
 			m_CanvasGroups = base.gameObject.GetComponentsInChildren<CanvasGroup>();
 			m_presentationBhv = GetComponentInParent<CombatPresentationBhv>();
@@ -227,32 +227,32 @@ namespace Assets.Code.UI
 			m_DataContextBhv.SetStringValue("round_title_label", Singleton<Localization>.Instance.GetString("combat_round_title"));
 			m_DataContextBhv.SetStringValue("round_number_label", "1");
 			CombatScenarioData combatScenarioData = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData;
-			string val = null;
-			string val2 = null;
+			string battleGoal = null;
+			string battleHint = null;
 			if (combatScenarioData != null)
 			{
 				// Goal and hint are looked up by battle id and stay null when there is no scenario
 				// or no string.
-				val = Singleton<Localization>.Instance.TryGetString("battle_goal_" + SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.CurrentBattleConfiguration.m_Id);
-				val2 = Singleton<Localization>.Instance.TryGetString("battle_hint_" + SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.CurrentBattleConfiguration.m_Id);
+				battleGoal = Singleton<Localization>.Instance.TryGetString("battle_goal_" + SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.CurrentBattleConfiguration.m_Id);
+				battleHint = Singleton<Localization>.Instance.TryGetString("battle_hint_" + SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.CurrentBattleConfiguration.m_Id);
 			}
-			m_DataContextBhv.SetStringValue("battle_goal_label", val);
-			m_DataContextBhv.SetStringValue("battle_hint_label", val2);
+			m_DataContextBhv.SetStringValue("battle_goal_label", battleGoal);
+			m_DataContextBhv.SetStringValue("battle_hint_label", battleHint);
 			m_battleStateGO.SetActive(TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.BATTLE_DEBUG_INFO_LABELS));
 			m_RetreatTooltip.AddPostStartCallback(delegate
 			{
 				// The stat is a fraction; it is scaled to percent and rounded down, so 0.355 shows
 				// as 35%.
 				int retreatChance = Mathf.FloorToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.RETREAT_CHANCE) * 100f);
-				string text = Singleton<Localization>.Instance.GetString("retreat_tooltip_label") + $" {retreatChance}%";
-				m_RetreatTooltip.Populate(text);
+				string tooltipText = Singleton<Localization>.Instance.GetString("retreat_tooltip_label") + $" {retreatChance}%";
+				m_RetreatTooltip.Populate(tooltipText);
 			});
 			m_torchBhv.InitUI();
 			if (combatScenarioData != null && combatScenarioData.m_StoryType != null)
 			{
 				// The torch is hidden for hero stories and only changed when a story type is set.
-				bool active = combatScenarioData.m_StoryType != StoryType.HERO;
-				m_torchBhv.gameObject.SetActive(active);
+				bool showTorch = combatScenarioData.m_StoryType != StoryType.HERO;
+				m_torchBhv.gameObject.SetActive(showTorch);
 			}
 			m_roundPlayableDirector.gameObject.SetActive(value: false);
 			AttemptToSetCombatMap();
@@ -307,9 +307,9 @@ namespace Assets.Code.UI
 		public void ToggleMoreInfo(bool active, bool reselectPreviousObject)
 		{
 			ToggleBattleModifierTooltip(active);
-			foreach (KeyValuePair<uint, ActorInfoUiBhv> item in m_ActorInfoByGuid)
+			foreach (KeyValuePair<uint, ActorInfoUiBhv> entry in m_ActorInfoByGuid)
 			{
-				item.Value.ToggleMoreInfo(active);
+				entry.Value.ToggleMoreInfo(active);
 			}
 			if (active)
 			{
@@ -319,9 +319,9 @@ namespace Assets.Code.UI
 				m_moreInfoPreviouslySelectedObject = EventSystem.current.currentSelectedGameObject;
 				EventSystem.current.SetSelectedGameObject(null);
 				MoreInfoSelectActor();
-				foreach (ActorInfoUiBhv value in m_ActorInfoByGuid.Values)
+				foreach (ActorInfoUiBhv actorInfo in m_ActorInfoByGuid.Values)
 				{
-					value.TriggerHoverPanel();
+					actorInfo.TriggerHoverPanel();
 				}
 				SetTorchTooltipActive(active: true);
 			}
@@ -336,9 +336,9 @@ namespace Assets.Code.UI
 				{
 					m_TurnOrderObjects[i].ResetPortaits();
 				}
-				foreach (ActorInfoUiBhv value2 in m_ActorInfoByGuid.Values)
+				foreach (ActorInfoUiBhv actorInfo in m_ActorInfoByGuid.Values)
 				{
-					value2.ExitHoverPanel();
+					actorInfo.ExitHoverPanel();
 				}
 			}
 			// Button prompts only show with a controller; with other devices they are always
@@ -364,8 +364,8 @@ namespace Assets.Code.UI
 			}
 			else
 			{
-				uint actorGuid2 = SingletonMonoBehaviour<CombatBhv>.Instance.GetCurrentActor().m_ActorGuid;
-				m_ActorInfoByGuid[actorGuid2].SetAsSelectedGameObject();
+				uint currentActorGuid = SingletonMonoBehaviour<CombatBhv>.Instance.GetCurrentActor().m_ActorGuid;
+				m_ActorInfoByGuid[currentActorGuid].SetAsSelectedGameObject();
 			}
 		}
 
@@ -383,13 +383,13 @@ namespace Assets.Code.UI
 
 		public void ToggleAlwaysInputSkill(bool active)
 		{
-			foreach (KeyValuePair<uint, ActorInfoUiBhv> item in m_ActorInfoByGuid)
+			foreach (KeyValuePair<uint, ActorInfoUiBhv> entry in m_ActorInfoByGuid)
 			{
-				ActorInfoUiBhv value = item.Value;
+				ActorInfoUiBhv actorInfo = entry.Value;
 				// Only team 0 infos with a nonzero guid are toggled.
-				if (value.ActorGuid != 0 && SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(value.ActorGuid).TeamIndex == 0)
+				if (actorInfo.ActorGuid != 0 && SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorInfo.ActorGuid).TeamIndex == 0)
 				{
-					value.ToggleMoreInfo(active);
+					actorInfo.ToggleMoreInfo(active);
 				}
 			}
 		}
@@ -421,18 +421,18 @@ namespace Assets.Code.UI
 
 		private void DestroyActorInfos()
 		{
-			foreach (ActorInfoUiBhv value in m_ActorInfoByGuid.Values)
+			foreach (ActorInfoUiBhv actorInfo in m_ActorInfoByGuid.Values)
 			{
-				value.OnRecycle();
-				m_ActorInfoPool.Recycle(value.gameObject);
+				actorInfo.OnRecycle();
+				m_ActorInfoPool.Recycle(actorInfo.gameObject);
 			}
 			m_ActorInfoByGuid.Clear();
 		}
 
 		private ActorInfoUiBhv FindActorInfo(uint actorGuid)
 		{
-			m_ActorInfoByGuid.TryGetValue(actorGuid, out var value);
-			return value;
+			m_ActorInfoByGuid.TryGetValue(actorGuid, out var actorInfo);
+			return actorInfo;
 		}
 
 		public ActorInfoUiBhv GetActorInfo(uint actorGuid)
@@ -445,9 +445,9 @@ namespace Assets.Code.UI
 				CombatActorBhv combatActorBhv = QueryGetCombatActorBhv.Trigger(actorGuid).CombatActorBhv;
 				if (combatActorBhv != null && combatActorBhv.SpawnState == CombatActorBhv.SpawnStates.Spawned)
 				{
-					GameObject obj = m_ActorInfoPool.Spawn(m_actorInfosCanvasGroup.transform);
-					((RectTransform)obj.transform).anchoredPosition = Vector2.zero;
-					actorInfoUiBhv = obj.GetComponent<ActorInfoUiBhv>();
+					GameObject actorInfoObject = m_ActorInfoPool.Spawn(m_actorInfosCanvasGroup.transform);
+					((RectTransform)actorInfoObject.transform).anchoredPosition = Vector2.zero;
+					actorInfoUiBhv = actorInfoObject.GetComponent<ActorInfoUiBhv>();
 					actorInfoUiBhv.Populate(actorGuid);
 					m_ActorInfoByGuid.Add(actorGuid, actorInfoUiBhv);
 				}
@@ -495,9 +495,9 @@ namespace Assets.Code.UI
 				QuerySelectedSkillTargets querySelectedSkillTargets = QuerySelectedSkillTargets.Trigger(evt.m_ActorGuid, evt.m_SkillId);
 				// The first valid target is focused only for controller input or when automatic
 				// highlighting is asked for.
-				if ((SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER || evt.m_autohighlightTarget) && querySelectedSkillTargets != null && querySelectedSkillTargets.m_ValidTargetActorGuids.Count > 0 && m_ActorInfoByGuid.TryGetValue(querySelectedSkillTargets.m_ValidTargetActorGuids[0], out var value))
+				if ((SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER || evt.m_autohighlightTarget) && querySelectedSkillTargets != null && querySelectedSkillTargets.m_ValidTargetActorGuids.Count > 0 && m_ActorInfoByGuid.TryGetValue(querySelectedSkillTargets.m_ValidTargetActorGuids[0], out var targetActorInfo))
 				{
-					value.SetAsSelectedGameObject();
+					targetActorInfo.SetAsSelectedGameObject();
 				}
 			}
 		}
@@ -518,7 +518,7 @@ namespace Assets.Code.UI
 			m_DataContextBhv.SetStringValue("battle_state_label", evt.m_ToBattleState.ToString());
 			// The retreat button defaults to a positive retreat chance; in turn selection it
 			// instead follows whether the current actor's controller takes input.
-			bool flag = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.RETREAT_CHANCE) > 0f;
+			bool canRetreat = SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.RETREAT_CHANCE) > 0f;
 			if (evt.m_ToBattleState == BattleState.START)
 			{
 				AttemptToSetCombatMap();
@@ -538,10 +538,10 @@ namespace Assets.Code.UI
 			}
 			else if (evt.m_ToBattleState == BattleState.IN_TURN_SELECT)
 			{
-				ActorInstance libraryElement = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(evt.m_CurrentActorActorGuid);
-				if (libraryElement != null)
+				ActorInstance currentActor = SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(evt.m_CurrentActorActorGuid);
+				if (currentActor != null)
 				{
-					flag = libraryElement.Controller.GetIsInputValid();
+					canRetreat = currentActor.Controller.GetIsInputValid();
 				}
 			}
 			else if (evt.m_ToBattleState == BattleState.IN_TURN_PERFORM)
@@ -555,8 +555,8 @@ namespace Assets.Code.UI
 					m_TurnOrderObjects[i].ClearActiveActorHighlights();
 				}
 			}
-			m_RetreatButton.interactable = flag;
-			m_RetreatTooltip.SetInteractable(flag);
+			m_RetreatButton.interactable = canRetreat;
+			m_RetreatTooltip.SetInteractable(canRetreat);
 		}
 
 		private void HandleInputTokenReferenceView(string action, InputActionDelegateValues values)
@@ -629,8 +629,7 @@ namespace Assets.Code.UI
 				SetActorInfoCanRefresh(canRefresh: false);
 				combatPresentationBhv.AddRoutine(new CombatPresentationRoutine(PlayActorInfoRefresh(m_StartTurnShowsDotsBeat, waitForAnimations: true), "Refresh Actor Info for Start Turn UI", base.gameObject, m_StartTurnShowsDotsBeat.Priority));
 			}
-			BeatAnimationInfo[] actorInfoRefreshBeats = m_ActorInfoRefreshBeats;
-			foreach (BeatAnimationInfo beatAnimationInfo in actorInfoRefreshBeats)
+			foreach (BeatAnimationInfo beatAnimationInfo in m_ActorInfoRefreshBeats)
 			{
 				if (beatAnimationInfo.combatBeat.combatPresentationState == enterState)
 				{
@@ -649,8 +648,7 @@ namespace Assets.Code.UI
 
 		public void OnCombatPresentationStateUpdate(CombatPresentationState state, CombatPresentationBhv combatPresentationBhv)
 		{
-			BeatAnimationInfo[] actorInfoStateUpdateBeats = m_ActorInfoStateUpdateBeats;
-			foreach (BeatAnimationInfo beatAnimationInfo in actorInfoStateUpdateBeats)
+			foreach (BeatAnimationInfo beatAnimationInfo in m_ActorInfoStateUpdateBeats)
 			{
 				// Entries, the presentation or the beat may be null here and are skipped.
 				if (beatAnimationInfo != null && !(combatPresentationBhv == null) && !(beatAnimationInfo.combatBeat == null) && beatAnimationInfo.combatBeat.combatPresentationState == state)
@@ -671,25 +669,25 @@ namespace Assets.Code.UI
 
 		private void HandleQueryActorInfoUi(QueryActorInfoUi query)
 		{
-			if (m_ActorInfoByGuid.TryGetValue(query.m_ActorGuid, out var value))
+			if (m_ActorInfoByGuid.TryGetValue(query.m_ActorGuid, out var actorInfo))
 			{
-				query.SetFoundActorInfo(value);
+				query.SetFoundActorInfo(actorInfo);
 			}
 		}
 
 		private void SetActorInfoCanRefresh(bool canRefresh)
 		{
-			foreach (ActorInfoUiBhv value in m_ActorInfoByGuid.Values)
+			foreach (ActorInfoUiBhv actorInfo in m_ActorInfoByGuid.Values)
 			{
-				value.CanRefresh = canRefresh;
+				actorInfo.CanRefresh = canRefresh;
 			}
 		}
 
 		private void ReactivateUI()
 		{
-			foreach (ActorInfoUiBhv value in m_ActorInfoByGuid.Values)
+			foreach (ActorInfoUiBhv actorInfo in m_ActorInfoByGuid.Values)
 			{
-				value.MarkForRefresh(forceNow: false);
+				actorInfo.MarkForRefresh(forceNow: false);
 			}
 		}
 
@@ -719,34 +717,34 @@ namespace Assets.Code.UI
 		private bool QueryTurnOrder(bool isNewRound)
 		{
 			List<uint> remainingTurnOrder = Assets.Code.Combat.Queries.QueryTurnOrder.Trigger().m_RemainingTurnOrder;
-			bool flag = false;
+			bool orderChanged = false;
 			// A differing count, including no earlier query (null), counts as a change; otherwise
 			// entries are compared one by one.
 			if (remainingTurnOrder.Count == m_lastQueriedTurnOrder?.Count)
 			{
-				for (int num = remainingTurnOrder.Count - 1; num > -1; num--)
+				for (int i = remainingTurnOrder.Count - 1; i > -1; i--)
 				{
-					if (remainingTurnOrder[num] != m_lastQueriedTurnOrder[num])
+					if (remainingTurnOrder[i] != m_lastQueriedTurnOrder[i])
 					{
-						flag = true;
+						orderChanged = true;
 						break;
 					}
 				}
 			}
 			else
 			{
-				flag = true;
+				orderChanged = true;
 			}
 			// An unchanged order is skipped unless a new round starts, so the portraits are not
 			// replayed for nothing.
-			if (!flag && !isNewRound)
+			if (!orderChanged && !isNewRound)
 			{
 				return false;
 			}
-			CombatPresentationBhv componentInParent = GetComponentInParent<CombatPresentationBhv>();
-			for (int i = 0; i < componentInParent.AllActors.Count; i++)
+			CombatPresentationBhv combatPresentation = GetComponentInParent<CombatPresentationBhv>();
+			for (int i = 0; i < combatPresentation.AllActors.Count; i++)
 			{
-				ActorInfoUiBhv actorInfo = GetActorInfo(componentInParent.AllActors[i].GetActorGuid());
+				ActorInfoUiBhv actorInfo = GetActorInfo(combatPresentation.AllActors[i].GetActorGuid());
 				if ((bool)actorInfo)
 				{
 					actorInfo.SetTurnsRemaining(remainingTurnOrder);
@@ -759,14 +757,14 @@ namespace Assets.Code.UI
 			m_lastQueriedTurnOrder = ListUtils.Copy(remainingTurnOrder);
 			// The head of the remaining order becomes the actor remembered for the next update; 0
 			// when the order is empty.
-			uint num2 = ((m_activeTurnOrder.Count <= 0) ? 0u : m_activeTurnOrder[0]);
+			uint headActorGuid = ((m_activeTurnOrder.Count <= 0) ? 0u : m_activeTurnOrder[0]);
 			// Mid-round, the actor whose turn just started stays shown in front of the queue.
 			// Example: remaining [7, 3] with remembered actor 5 shows [5, 7, 3] and remembers 7.
 			if (!isNewRound && m_lastActiveActorGuid != 0)
 			{
 				m_activeTurnOrder.Insert(0, m_lastActiveActorGuid);
 			}
-			m_lastActiveActorGuid = num2;
+			m_lastActiveActorGuid = headActorGuid;
 			return true;
 		}
 
@@ -778,30 +776,30 @@ namespace Assets.Code.UI
 			}
 			// Only as many portraits as there are turn entries are filled; extra portraits are
 			// hidden.
-			int num = Mathf.Min(m_activeTurnOrder.Count, m_TurnOrderObjects.Count);
-			int num2 = 0;
+			int portraitCount = Mathf.Min(m_activeTurnOrder.Count, m_TurnOrderObjects.Count);
+			int turnIndex = 0;
 			for (int i = 0; i < m_TurnOrderObjects.Count; i++)
 			{
-				GameObject gameObject = m_TurnOrderObjects[i].gameObject;
-				if (i < num && num2 < m_activeTurnOrder.Count)
+				GameObject portraitObject = m_TurnOrderObjects[i].gameObject;
+				if (i < portraitCount && turnIndex < m_activeTurnOrder.Count)
 				{
-					CombatActorBhv combatActorBhv = QueryGetCombatActorBhv.Trigger(m_activeTurnOrder[num2]).CombatActorBhv;
+					CombatActorBhv combatActorBhv = QueryGetCombatActorBhv.Trigger(m_activeTurnOrder[turnIndex]).CombatActorBhv;
 					// An entry with no combat actor hides its portrait but still uses up that turn
 					// entry, so later portraits stay in turn order.
 					if (combatActorBhv == null)
 					{
-						gameObject.SetActive(value: false);
+						portraitObject.SetActive(value: false);
 					}
 					else
 					{
-						gameObject.SetActive(value: true);
+						portraitObject.SetActive(value: true);
 						m_TurnOrderObjects[i].Populate(combatActorBhv);
 					}
-					num2++;
+					turnIndex++;
 				}
 				else
 				{
-					gameObject.SetActive(value: false);
+					portraitObject.SetActive(value: false);
 				}
 			}
 		}
@@ -824,27 +822,27 @@ namespace Assets.Code.UI
 		private IEnumerator PlayRoundTransition(int roundNum)
 		{
 			m_roundPlayableDirector.gameObject.SetActive(value: true);
-			string value = roundNum.ToString();
-			string text;
+			string roundLabel = roundNum.ToString();
+			string tooltipText;
 			QueryBattleEndAtRound queryBattleEndAtRound = QueryBattleEndAtRound.Trigger();
 			if (queryBattleEndAtRound.m_Round != 0)
 			{
 				// The shown limit is one below the queried end round. Example: end round 11 in
 				// round 4 shows "4/10" with 7 rounds left in the tooltip.
-				value = value + "/" + (queryBattleEndAtRound.m_Round - 1);
+				roundLabel = roundLabel + "/" + (queryBattleEndAtRound.m_Round - 1);
 				m_RoundTooltipBhv.enabled = true;
-				int num = queryBattleEndAtRound.m_Round - roundNum;
-				string @string = Singleton<Localization>.Instance.GetString("combat_round_end_tooltip_label");
+				int roundsLeft = queryBattleEndAtRound.m_Round - roundNum;
+				string tooltipFormat = Singleton<Localization>.Instance.GetString("combat_round_end_tooltip_label");
 				// A plural key is only looked up for more than one round left; 1 or fewer use the
 				// base label.
-				if (num > 1)
+				if (roundsLeft > 1)
 				{
-					@string = Singleton<Localization>.Instance.GetString(LocalizationUtil.GetPluralizationKey("combat_round_end_tooltip_label", num));
+					tooltipFormat = Singleton<Localization>.Instance.GetString(LocalizationUtil.GetPluralizationKey("combat_round_end_tooltip_label", roundsLeft));
 				}
-				text = string.Format(@string, num);
+				tooltipText = string.Format(tooltipFormat, roundsLeft);
 				m_RoundTooltipBhv.AddPostStartCallback(delegate
 				{
-					m_RoundTooltipBhv.Populate(text);
+					m_RoundTooltipBhv.Populate(tooltipText);
 				});
 				// The last playable round is the one just before the queried end round.
 				if (queryBattleEndAtRound.m_Round - 1 == roundNum)
@@ -856,7 +854,7 @@ namespace Assets.Code.UI
 			{
 				m_RoundTooltipBhv.enabled = false;
 			}
-			m_DataContextBhv.SetStringValue("round_number_label", value);
+			m_DataContextBhv.SetStringValue("round_number_label", roundLabel);
 			// Pop text is paused while the turn order is cleared and resumed after one frame, once
 			// the round timeline has started.
 			SingletonMonoBehaviour<PopTextManager>.Instance.AddPauseRequest(m_NewRoundUiBeat);
@@ -949,35 +947,35 @@ namespace Assets.Code.UI
 
 		private void RefreshActorInfos(bool forceNow, bool markForRefresh = true)
 		{
-			int num = 0;
-			QueryTeamActors queryTeamActors = QueryTeamActors.Trigger(0, true);
+			int siblingIndex = 0;
+			QueryTeamActors team0Actors = QueryTeamActors.Trigger(0, true);
 			// The team 0 list is walked backwards and team 1 forwards, so team 0 fills the leading
 			// sibling slots in reverse.
-			for (int num2 = queryTeamActors.m_TeamActorGuids.Count - 1; num2 >= 0; num2--)
+			for (int i = team0Actors.m_TeamActorGuids.Count - 1; i >= 0; i--)
 			{
-				ActorInfoUiBhv actorInfo = GetActorInfo(queryTeamActors.m_TeamActorGuids[num2]);
+				ActorInfoUiBhv actorInfo = GetActorInfo(team0Actors.m_TeamActorGuids[i]);
 				if ((bool)actorInfo)
 				{
 					if (markForRefresh)
 					{
 						actorInfo.MarkForRefresh(forceNow);
 					}
-					actorInfo.transform.SetSiblingIndex(num);
-					num++;
+					actorInfo.transform.SetSiblingIndex(siblingIndex);
+					siblingIndex++;
 				}
 			}
-			QueryTeamActors queryTeamActors2 = QueryTeamActors.Trigger(1, true);
-			for (int i = 0; i < queryTeamActors2.m_TeamActorGuids.Count; i++)
+			QueryTeamActors team1Actors = QueryTeamActors.Trigger(1, true);
+			for (int i = 0; i < team1Actors.m_TeamActorGuids.Count; i++)
 			{
-				ActorInfoUiBhv actorInfo2 = GetActorInfo(queryTeamActors2.m_TeamActorGuids[i]);
-				if ((bool)actorInfo2)
+				ActorInfoUiBhv actorInfo = GetActorInfo(team1Actors.m_TeamActorGuids[i]);
+				if ((bool)actorInfo)
 				{
 					if (markForRefresh)
 					{
-						actorInfo2.MarkForRefresh(forceNow);
+						actorInfo.MarkForRefresh(forceNow);
 					}
-					actorInfo2.transform.SetSiblingIndex(num);
-					num++;
+					actorInfo.transform.SetSiblingIndex(siblingIndex);
+					siblingIndex++;
 				}
 			}
 			RecycleInactiveActorInfos();
@@ -990,19 +988,19 @@ namespace Assets.Code.UI
 		{
 			// A new dictionary is built instead of removing during the loop, because a dictionary
 			// cannot change while it is enumerated.
-			Dictionary<uint, ActorInfoUiBhv> dictionary = new Dictionary<uint, ActorInfoUiBhv>();
-			foreach (KeyValuePair<uint, ActorInfoUiBhv> item in m_ActorInfoByGuid)
+			Dictionary<uint, ActorInfoUiBhv> keptActorInfos = new Dictionary<uint, ActorInfoUiBhv>();
+			foreach (KeyValuePair<uint, ActorInfoUiBhv> entry in m_ActorInfoByGuid)
 			{
-				if (item.Value.GetShouldRemove())
+				if (entry.Value.GetShouldRemove())
 				{
-					m_ActorInfoPool.Recycle(item.Value.gameObject);
+					m_ActorInfoPool.Recycle(entry.Value.gameObject);
 				}
 				else
 				{
-					dictionary.Add(item.Key, item.Value);
+					keptActorInfos.Add(entry.Key, entry.Value);
 				}
 			}
-			m_ActorInfoByGuid = dictionary;
+			m_ActorInfoByGuid = keptActorInfos;
 		}
 
 		private void ResetTurnOrderDirector(PlayableAsset refreshTimeline)
@@ -1022,12 +1020,12 @@ namespace Assets.Code.UI
 			if (!m_retreatAttempted)
 			{
 				m_retreatAttempted = true;
-				bool? flag = SingletonMonoBehaviour<CombatBhv>.Instance.AttemptRetreat();
+				bool? retreatSucceeded = SingletonMonoBehaviour<CombatBhv>.Instance.AttemptRetreat();
 				// A null result plays no sound; true plays the success sound, false the failure
 				// sound.
-				if (flag.HasValue)
+				if (retreatSucceeded.HasValue)
 				{
-					EventReference audioPath = ((!flag.Value) ? AudioPathsBhv.RetreatFailure : AudioPathsBhv.RetreatSuccess);
+					EventReference audioPath = ((!retreatSucceeded.Value) ? AudioPathsBhv.RetreatFailure : AudioPathsBhv.RetreatSuccess);
 					SingletonMonoBehaviour<AudioMgr>.Instance.Play(audioPath);
 				}
 			}
@@ -1035,8 +1033,7 @@ namespace Assets.Code.UI
 
 		private void SetRaycastEnabled(bool enabled)
 		{
-			CanvasGroup[] canvasGroups = m_CanvasGroups;
-			foreach (CanvasGroup canvasGroup in canvasGroups)
+			foreach (CanvasGroup canvasGroup in m_CanvasGroups)
 			{
 				canvasGroup.blocksRaycasts = enabled;
 			}
@@ -1086,25 +1083,25 @@ namespace Assets.Code.UI
 			{
 				return;
 			}
-			string text = ((m_presentationBhv.CurrentPresentationRoutine != null) ? m_presentationBhv.CurrentPresentationRoutine.Info : "None");
-			string text2 = "Current Presentation State: " + m_presentationBhv.CurrentPresentationState;
+			string routineInfo = ((m_presentationBhv.CurrentPresentationRoutine != null) ? m_presentationBhv.CurrentPresentationRoutine.Info : "None");
+			string debugInfo = "Current Presentation State: " + m_presentationBhv.CurrentPresentationState;
 			if (m_presentationBhv.LastBattleState != null)
 			{
-				text2 = text2 + "\nLast Battle State: " + m_presentationBhv.LastBattleState.ToString() + "\nCurrent Routine: " + text;
+				debugInfo = debugInfo + "\nLast Battle State: " + m_presentationBhv.LastBattleState.ToString() + "\nCurrent Routine: " + routineInfo;
 			}
 			else
 			{
-				text2 = text2 + "\nCurrent Routine: " + text;
+				debugInfo = debugInfo + "\nCurrent Routine: " + routineInfo;
 			}
 			if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.BATTLE_TEST_INFO_SHOW_QUEUED_ROUTINES))
 			{
-				text2 += "\nQueued Routines:";
+				debugInfo += "\nQueued Routines:";
 				foreach (CombatPresentationRoutine queuedRoutine in m_presentationBhv.QueuedRoutines)
 				{
-					text2 = text2 + "\n" + queuedRoutine.Info;
+					debugInfo = debugInfo + "\n" + queuedRoutine.Info;
 				}
 			}
-			m_DataContextBhv.SetStringValue("debug_combat_info", text2);
+			m_DataContextBhv.SetStringValue("debug_combat_info", debugInfo);
 		}
 
 		private void AttemptToSetCombatMap()
@@ -1117,23 +1114,23 @@ namespace Assets.Code.UI
 				m_combatCompleteObjectsAdded[i].transform.SetAsLastSibling();
 			}
 			m_combatCompleteObjectsAdded.Clear();
-			int num = 0;
-			int num2 = 0;
+			int combatCount = 0;
+			int completedCount = 0;
 			QuerySummonController querySummonController = QuerySummonController.Query(BattleTeams.ENEMY_TEAM_INDEX);
 			if (querySummonController.m_ShowWaveProgress)
 			{
 				// In wave mode the map always shows two steps: the second is current while a wave
 				// queue remains, and the first step is done once none remain.
-				num = 2;
-				num2 = ((!querySummonController.m_HasWaveQueue) ? 1 : 0);
+				combatCount = 2;
+				completedCount = ((!querySummonController.m_HasWaveQueue) ? 1 : 0);
 			}
 			else if (SingletonMonoBehaviour<RunBhv>.HasInstance(false))
 			{
-				num = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles;
-				num2 = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles - SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.RemainingNumberOfBattles;
+				combatCount = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles;
+				completedCount = SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.TotalNumberOfBattles - SingletonMonoBehaviour<RunBhv>.Instance.CombatScenarioData.RemainingNumberOfBattles;
 			}
 			// A single battle or none shows no progress map.
-			if (num <= 1)
+			if (combatCount <= 1)
 			{
 				return;
 			}
@@ -1143,35 +1140,35 @@ namespace Assets.Code.UI
 			int combatCompleteIndex = 1;
 			int combatCurrent = 2;
 			int combatCompleteIconIndex = 3;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < combatCount; i++)
 			{
-				GameObject gameObject = m_combatsCompletePool.Spawn(m_combatsCompletePool.transform);
+				GameObject marker = m_combatsCompletePool.Spawn(m_combatsCompletePool.transform);
 				// Markers before the current battle count as done; the one at the completed count
 				// is current; later ones are faded to 0.25 alpha.
-				if (i < num2)
+				if (i < completedCount)
 				{
-					gameObject.transform.GetChild(combatCompleteIndex).gameObject.SetActive(value: true);
-					gameObject.transform.GetChild(combatCurrent).gameObject.SetActive(value: false);
-					gameObject.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_inactiveCombatColor;
+					marker.transform.GetChild(combatCompleteIndex).gameObject.SetActive(value: true);
+					marker.transform.GetChild(combatCurrent).gameObject.SetActive(value: false);
+					marker.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_inactiveCombatColor;
 				}
 				else
 				{
-					gameObject.transform.GetChild(combatCompleteIndex).gameObject.SetActive(value: false);
-					GameObject gameObject2 = gameObject.transform.GetChild(combatCurrent).gameObject;
-					gameObject2.SetActive(value: true);
-					if (i == num2)
+					marker.transform.GetChild(combatCompleteIndex).gameObject.SetActive(value: false);
+					GameObject currentIndicator = marker.transform.GetChild(combatCurrent).gameObject;
+					currentIndicator.SetActive(value: true);
+					if (i == completedCount)
 					{
-						gameObject2.SetAlpha(1f);
-						gameObject.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_activeCombatColor;
+						currentIndicator.SetAlpha(1f);
+						marker.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_activeCombatColor;
 					}
 					else
 					{
-						gameObject2.SetAlpha(0.25f);
-						gameObject.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_inactiveCombatColor;
+						currentIndicator.SetAlpha(0.25f);
+						marker.transform.GetChild(combatCompleteIconIndex).GetComponent<Image>().color = m_inactiveCombatColor;
 					}
 				}
-				gameObject.transform.SetSiblingIndex(i + siblingIndexFirstChild);
-				m_combatCompleteObjectsAdded.Add(gameObject);
+				marker.transform.SetSiblingIndex(i + siblingIndexFirstChild);
+				m_combatCompleteObjectsAdded.Add(marker);
 			}
 		}
 
