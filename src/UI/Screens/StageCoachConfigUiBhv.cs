@@ -154,8 +154,8 @@ namespace Assets.Code.UI.Screens
 			m_IsEditable = stageCoachScreenPushParams == null || stageCoachScreenPushParams.m_isEditable;
 			// The name limit comes from localisation. If the parse fails, result is 0, which
 			// TextMesh Pro treats as no limit.
-			ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out int result);
-			m_coachNameInputLabel.characterLimit = result;
+			ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out int nameLimit);
+			m_coachNameInputLabel.characterLimit = nameLimit;
 			if (IsInn)
 			{
 				m_DataContextBhv.SetStringValue("stagecoach_title", Singleton<Localization>.Instance.GetString("inn_screen_name_stage_coach", showMissingLocWarning: true));
@@ -251,8 +251,8 @@ namespace Assets.Code.UI.Screens
 			// The 3D root is pulled out of the UI hierarchy into the first loaded scene at a fixed
 			// world position. This is skipped outside play mode and while the prefab is being
 			// edited.
-			bool flag = GameObjectUtils.IsGameObjectInPrefabEditingScene(base.gameObject);
-			if (Application.isPlaying && !flag && m_3DRoot != null)
+			bool isInPrefabEditingScene = GameObjectUtils.IsGameObjectInPrefabEditingScene(base.gameObject);
+			if (Application.isPlaying && !isInPrefabEditingScene && m_3DRoot != null)
 			{
 				m_3DRoot.transform.SetParent(null);
 				SceneManager.MoveGameObjectToScene(m_3DRoot.gameObject, SceneManager.GetSceneAt(0));
@@ -403,14 +403,14 @@ namespace Assets.Code.UI.Screens
 			m_trophySlots.SetEditable(m_IsEditable);
 			m_petSlots.SetEditable(m_IsEditable);
 			m_flameSlot.SetEditable(m_IsEditable);
-			ItemInventory slotInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_generalSlots.SlotType);
-			ItemInventory slotInventory2 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_trophySlots.SlotType);
-			ItemInventory slotInventory3 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_petSlots.SlotType);
-			ItemInventory slotInventory4 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_flameSlot.SlotType);
-			m_generalSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_trophySlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory2, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_petSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory3, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
-			m_flameSlot.Populate(new InventoryItemContainerStageCoachUpgradeData(slotInventory4, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			ItemInventory generalInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_generalSlots.SlotType);
+			ItemInventory trophyInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_trophySlots.SlotType);
+			ItemInventory petInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_petSlots.SlotType);
+			ItemInventory flameInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(m_flameSlot.SlotType);
+			m_generalSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(generalInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_trophySlots.Populate(new InventoryItemContainerStageCoachUpgradeData(trophyInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_petSlots.Populate(new InventoryItemContainerStageCoachUpgradeData(petInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
+			m_flameSlot.Populate(new InventoryItemContainerStageCoachUpgradeData(flameInventory, shrinkToFit: false, InventoryItemContainerBhv.DefaultInteractivityPredicate));
 			RefreshStats();
 			m_coachNameInputLabel.text = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetStageCoachName();
 			if (m_subScreenCollectionBhv != null)
@@ -461,9 +461,9 @@ namespace Assets.Code.UI.Screens
 
 		public void RefreshStats()
 		{
-			string @string = Singleton<Localization>.Instance.GetString("stagecoach_sheet_cargo_slots", showMissingLocWarning: true);
+			string cargoSlotsFormat = Singleton<Localization>.Instance.GetString("stagecoach_sheet_cargo_slots", showMissingLocWarning: true);
 			// The cargo line shows only the base inventory size from the rules.
-			m_DataContextBhv.SetStringValue("stagecoach_cargo_slots", string.Format(@string, RulesManager.GetRules<InventoryRules>().m_defaultSize));
+			m_DataContextBhv.SetStringValue("stagecoach_cargo_slots", string.Format(cargoSlotsFormat, RulesManager.GetRules<InventoryRules>().m_defaultSize));
 			// The tooltip content is filled in after the tooltip's own start callback runs.
 			m_cargoTooltip.AddPostStartCallback(delegate
 			{
@@ -502,8 +502,8 @@ namespace Assets.Code.UI.Screens
 			// once it closes. The same limit is parsed here as unsigned.
 			if (SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER)
 			{
-				ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out uint result);
-				if (PlatformMgr.Instance.ShowVirtualKeyboard(result, m_lastValidName))
+				ParseInvariantUtils.TryParse(Singleton<Localization>.Instance.GetString("coach_name_limit", showMissingLocWarning: true), out uint nameLimit);
+				if (PlatformMgr.Instance.ShowVirtualKeyboard(nameLimit, m_lastValidName))
 				{
 					StartCoroutine(SetInputFieldOnVirtualKeyboard());
 				}
@@ -583,14 +583,14 @@ namespace Assets.Code.UI.Screens
 		public override bool GetShouldShowNotificationIcon()
 		{
 			PlayerItemInventory playerInventory = SingletonMonoBehaviour<RunBhv>.Instance.PlayerInventory;
-			bool num = playerInventory.HasItemsOfSlotType(ItemSlotType.GENERAL);
-			bool flag = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL).GetNumberOfEmptySlots() > 0;
-			bool flag2 = num && flag;
-			bool num2 = playerInventory.HasItemsOfSlotType(ItemSlotType.TROPHY);
-			bool flag3 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.TROPHY).GetNumberOfEmptySlots() > 0;
-			bool flag4 = num2 && flag3;
+			bool hasGeneralItems = playerInventory.HasItemsOfSlotType(ItemSlotType.GENERAL);
+			bool hasEmptyGeneralSlot = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL).GetNumberOfEmptySlots() > 0;
+			bool canFillGeneralSlot = hasGeneralItems && hasEmptyGeneralSlot;
+			bool hasTrophyItems = playerInventory.HasItemsOfSlotType(ItemSlotType.TROPHY);
+			bool hasEmptyTrophySlot = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.TROPHY).GetNumberOfEmptySlots() > 0;
+			bool canFillTrophySlot = hasTrophyItems && hasEmptyTrophySlot;
 			bool shouldShowRepairStagecoachNotification = GetShouldShowRepairStagecoachNotification();
-			return flag4 || flag2 || shouldShowRepairStagecoachNotification;
+			return canFillTrophySlot || canFillGeneralSlot || shouldShowRepairStagecoachNotification;
 		}
 
 		/// <summary>
@@ -618,12 +618,12 @@ namespace Assets.Code.UI.Screens
 							// The missing amount is the current maximum stat minus the current
 							// value, each rounded. For example, a maximum of 10 and armour at 7
 							// gives 3.
-							int num = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR));
-							if (num > 0)
+							int missingArmor = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR));
+							if (missingArmor > 0)
 							{
-								DataItemInventory slotInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL);
-								bool flag = false;
-								foreach (IReadOnlyItemInstance validItem in slotInventory.GetValidItems())
+								DataItemInventory generalInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL);
+								bool isArmorGapCovered = false;
+								foreach (IReadOnlyItemInstance validItem in generalInventory.GetValidItems())
 								{
 									ActorDataEffects actorDataSkillEffects = validItem.GetItemDefinition().GetActorDataSkillEffects();
 									if (actorDataSkillEffects != null)
@@ -644,14 +644,14 @@ namespace Assets.Code.UI.Screens
 													Debug.LogError("Effect: " + sourceEffect.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
 													continue;
 												}
-												sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_ARMOR, out var value);
-												// A missing key leaves value at 0, so an effect only
+												sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_ARMOR, out var armorBonus);
+												// A missing key leaves armorBonus at 0, so an effect only
 												// counts if it adds at least the whole missing
 												// amount. With 3 missing, a +3 armour effect
 												// suppresses the flag and a +2 effect does not.
-												if (value >= (float)num)
+												if (armorBonus >= (float)missingArmor)
 												{
-													flag = true;
+													isArmorGapCovered = true;
 												}
 											}
 										}
@@ -659,7 +659,7 @@ namespace Assets.Code.UI.Screens
 								}
 								// When a single equipped effect would cover the gap, this
 								// transaction is skipped and the loop moves on to the next one.
-								if (flag)
+								if (isArmorGapCovered)
 								{
 									continue;
 								}
@@ -670,39 +670,39 @@ namespace Assets.Code.UI.Screens
 						if (sourceDefinition.Definition.m_RunValueType == RunValueType.STAGE_COACH_WHEELS)
 						{
 							// This mirrors the armour check above, using the wheel stat and value.
-							int num2 = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS));
-							if (num2 > 0)
+							int missingWheels = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS));
+							if (missingWheels > 0)
 							{
-								DataItemInventory slotInventory2 = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL);
-								bool flag2 = false;
-								foreach (IReadOnlyItemInstance validItem2 in slotInventory2.GetValidItems())
+								DataItemInventory generalInventory = SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL);
+								bool isWheelGapCovered = false;
+								foreach (IReadOnlyItemInstance validItem in generalInventory.GetValidItems())
 								{
-									ActorDataEffects actorDataSkillEffects2 = validItem2.GetItemDefinition().GetActorDataSkillEffects();
-									if (actorDataSkillEffects2 != null)
+									ActorDataEffects actorDataSkillEffects = validItem.GetItemDefinition().GetActorDataSkillEffects();
+									if (actorDataSkillEffects != null)
 									{
-										foreach (EffectGroup<ActorDataEffectType> effectGroup2 in actorDataSkillEffects2.EffectGroups)
+										foreach (EffectGroup<ActorDataEffectType> effectGroup in actorDataSkillEffects.EffectGroups)
 										{
-											foreach (SourceDefinition<EffectDefinition> sourceEffect2 in effectGroup2.SourceEffects)
+											foreach (SourceDefinition<EffectDefinition> sourceEffect in effectGroup.SourceEffects)
 											{
-												if (sourceEffect2.Definition.RunValues == null)
+												if (sourceEffect.Definition.RunValues == null)
 												{
 													continue;
 												}
-												if (sourceEffect2.Definition.m_RunValuesIsSetTo)
+												if (sourceEffect.Definition.m_RunValuesIsSetTo)
 												{
-													Debug.LogError("Effect: " + sourceEffect2.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
+													Debug.LogError("Effect: " + sourceEffect.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
 													continue;
 												}
-												sourceEffect2.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_WHEELS, out var value2);
-												if (value2 >= (float)num2)
+												sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_WHEELS, out var wheelBonus);
+												if (wheelBonus >= (float)missingWheels)
 												{
-													flag2 = true;
+													isWheelGapCovered = true;
 												}
 											}
 										}
 									}
 								}
-								if (flag2)
+								if (isWheelGapCovered)
 								{
 									continue;
 								}
@@ -738,8 +738,7 @@ namespace Assets.Code.UI.Screens
 		{
 			if (IsInn)
 			{
-				NarrationType narrationType = NarrationType.INN_WAINWRIGHT;
-				SingletonMonoBehaviour<NarrationMgr>.Instance.Queue(narrationType);
+				SingletonMonoBehaviour<NarrationMgr>.Instance.Queue(NarrationType.INN_WAINWRIGHT);
 			}
 		}
 
