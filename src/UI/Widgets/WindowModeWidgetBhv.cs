@@ -31,20 +31,20 @@ namespace Assets.Code.UI.Widgets
 				FullScreenMode fullScreenMode = Screen.fullScreenMode;
 				if (fullScreenMode == FullScreenMode.ExclusiveFullScreen)
 				{
-					m_dropdown.value = 0;
+					m_dropdown.value = EXCLUSIVE_FULLSCREEN_INDEX;
 				}
 				else if (fullScreenMode == FullScreenMode.FullScreenWindow)
 				{
-					m_dropdown.value = 1;
+					m_dropdown.value = FULLSCREEN_WINDOW_INDEX;
 				}
 				else
 				{
-					m_dropdown.value = 2;
+					m_dropdown.value = WINDOW_INDEX;
 				}
 				// Assumes the dropdown has at least three options. Fewer makes this throw.
-				m_dropdown.options[0].text = Singleton<Localization>.Instance.GetString("options_window_mode_exclusive_fullscreen");
-				m_dropdown.options[1].text = Singleton<Localization>.Instance.GetString("options_window_mode_fullscreen");
-				m_dropdown.options[2].text = Singleton<Localization>.Instance.GetString("options_window_mode_window");
+				m_dropdown.options[EXCLUSIVE_FULLSCREEN_INDEX].text = Singleton<Localization>.Instance.GetString("options_window_mode_exclusive_fullscreen");
+				m_dropdown.options[FULLSCREEN_WINDOW_INDEX].text = Singleton<Localization>.Instance.GetString("options_window_mode_fullscreen");
+				m_dropdown.options[WINDOW_INDEX].text = Singleton<Localization>.Instance.GetString("options_window_mode_window");
 			}
 		}
 
@@ -56,11 +56,11 @@ namespace Assets.Code.UI.Widgets
 			// width and height difference. An exact match wins at once. For example, at 1366x768
 			// with 1280x720 and 1920x1080 available, the differences are 134 and 866, so 1280x720
 			// is chosen.
-			int num = 0;
+			int bestIndex = 0;
 			// Starts the best distance large, so the first resolution always becomes the first
 			// candidate.
-			int num2 = 536870911;
-			int num3 = 536870911;
+			int bestWidthDiff = 536870911;
+			int bestHeightDiff = 536870911;
 			Resolution[] resolutions = Screen.resolutions;
 			// Windowed mode, or no known resolutions, keeps the current size.
 			if (mode == FullScreenMode.Windowed || resolutions.Length == 0)
@@ -69,33 +69,33 @@ namespace Assets.Code.UI.Widgets
 			}
 			else
 			{
-				bool flag = false;
+				bool resolutionChanged = false;
 				for (int i = 0; i < resolutions.Length; i++)
 				{
 					if (Screen.width == resolutions[i].width && Screen.height == resolutions[i].height)
 					{
-						num = i;
+						bestIndex = i;
 						break;
 					}
-					int num4 = System.Math.Abs(Screen.height - resolutions[i].height);
-					int num5 = System.Math.Abs(Screen.width - resolutions[i].width);
-					if (num4 + num5 < num3 + num2)
+					int heightDiff = System.Math.Abs(Screen.height - resolutions[i].height);
+					int widthDiff = System.Math.Abs(Screen.width - resolutions[i].width);
+					if (heightDiff + widthDiff < bestHeightDiff + bestWidthDiff)
 					{
-						num = i;
-						num3 = num4;
-						num2 = num5;
+						bestIndex = i;
+						bestHeightDiff = heightDiff;
+						bestWidthDiff = widthDiff;
 					}
 				}
 
 				// The resolution event fires only when the size actually changes.
-				if (resolutions[num].width != Screen.width || resolutions[num].height != Screen.height)
+				if (resolutions[bestIndex].width != Screen.width || resolutions[bestIndex].height != Screen.height)
 				{
-					flag = true;
+					resolutionChanged = true;
 				}
-				Screen.SetResolution(resolutions[num].width, resolutions[num].height, mode);
-				if (flag)
+				Screen.SetResolution(resolutions[bestIndex].width, resolutions[bestIndex].height, mode);
+				if (resolutionChanged)
 				{
-					EventResolutionChanged.Trigger(resolutions[num].width, resolutions[num].height);
+					EventResolutionChanged.Trigger(resolutions[bestIndex].width, resolutions[bestIndex].height);
 				}
 			}
 			EventWindowModeChanged.Trigger(mode);
@@ -104,24 +104,24 @@ namespace Assets.Code.UI.Widgets
 
 		public void OnDropdownValueChanged(int index)
 		{
-			FullScreenMode fullScreenMode = Screen.fullScreenMode;
-			FullScreenMode fullScreenMode2 = FullScreenMode.Windowed;
-			if (index == 0)
+			FullScreenMode currentMode = Screen.fullScreenMode;
+			FullScreenMode selectedMode = FullScreenMode.Windowed;
+			if (index == EXCLUSIVE_FULLSCREEN_INDEX)
 			{
-				fullScreenMode2 = FullScreenMode.ExclusiveFullScreen;
+				selectedMode = FullScreenMode.ExclusiveFullScreen;
 			}
-			else if (index == 1)
+			else if (index == FULLSCREEN_WINDOW_INDEX)
 			{
-				fullScreenMode2 = FullScreenMode.FullScreenWindow;
+				selectedMode = FullScreenMode.FullScreenWindow;
 			}
 			else
 			{
-				fullScreenMode2 = FullScreenMode.Windowed;
+				selectedMode = FullScreenMode.Windowed;
 			}
 			// Setting the same mode again is skipped. The click sound still plays.
-			if (fullScreenMode != fullScreenMode2)
+			if (currentMode != selectedMode)
 			{
-				SetWindowMode(fullScreenMode2);
+				SetWindowMode(selectedMode);
 			}
 			// No sound before the widget has started, so setting the dropdown value in OnEnable
 			// stays silent.
