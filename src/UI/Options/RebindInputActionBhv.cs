@@ -24,52 +24,52 @@ namespace Assets.Code.UI.Options
         public void RefreshLabels()
         {
             this.m_dataContextBhv.SetStringValue("key_label", Singleton<Localization>.Instance.GetString(this.m_displayInfo.NameLocKey + this.m_subType, true));
-            int num = 0;
-            int num2 = 1;
+            int firstBindingIndex = 0;
+            int secondBindingIndex = 1;
             // Same slot-to-binding table as OnInputActionSelected. Plain actions keep binding 0 as
             // the first key and binding 1 as the second.
             if (this.m_inputAction.name == "Move")
             {
                 if (this.m_subType == "forward")
                 {
-                    num = 1;
-                    num2 = 5;
+                    firstBindingIndex = 1;
+                    secondBindingIndex = 5;
                 }
                 else
                 {
-                    num = 2;
-                    num2 = 4;
+                    firstBindingIndex = 2;
+                    secondBindingIndex = 4;
                 }
             }
             else if (this.m_inputAction.name == "Steering")
             {
                 if (this.m_subType == "left")
                 {
-                    num = 1;
-                    num2 = 4;
+                    firstBindingIndex = 1;
+                    secondBindingIndex = 4;
                 }
                 else
                 {
-                    num = 2;
-                    num2 = 5;
+                    firstBindingIndex = 2;
+                    secondBindingIndex = 5;
                 }
             }
-            string text = this.m_inputAction.GetBindingDisplayString(num);
-            if (string.IsNullOrEmpty(text))
+            string bindingLabel = this.m_inputAction.GetBindingDisplayString(firstBindingIndex);
+            if (string.IsNullOrEmpty(bindingLabel))
             {
-                text = Singleton<Localization>.Instance.GetString("input_label_not_set", true);
+                bindingLabel = Singleton<Localization>.Instance.GetString("input_label_not_set", true);
             }
-            this.m_dataContextBhv.SetStringValue("first_key_label", text);
+            this.m_dataContextBhv.SetStringValue("first_key_label", bindingLabel);
             // An action with a single binding has no second slot, so the second label shows "not
             // set".
             if (this.m_inputAction.bindings.Count > 1)
             {
-                text = this.m_inputAction.GetBindingDisplayString(num2);
-                if (string.IsNullOrEmpty(text))
+                bindingLabel = this.m_inputAction.GetBindingDisplayString(secondBindingIndex);
+                if (string.IsNullOrEmpty(bindingLabel))
                 {
-                    text = Singleton<Localization>.Instance.GetString("input_label_not_set", true);
+                    bindingLabel = Singleton<Localization>.Instance.GetString("input_label_not_set", true);
                 }
-                this.m_dataContextBhv.SetStringValue("second_key_label", text);
+                this.m_dataContextBhv.SetStringValue("second_key_label", bindingLabel);
             }
             else
             {
@@ -174,13 +174,13 @@ namespace Assets.Code.UI.Options
                 // Read after completion, so effectivePath holds the newly chosen key. Other
                 // bindings are compared against this one by id, so the binding never clears
                 // itself.
-                InputBinding inputBinding = this.m_inputAction.bindings[bindingIndex];
+                InputBinding newBinding = this.m_inputAction.bindings[bindingIndex];
                 // The same key on another binding of this action is cleared, so the key belongs to
                 // exactly one slot.
                 for (int i = 0; i < this.m_inputAction.bindings.Count; i++)
                 {
-                    InputBinding inputBinding2 = this.m_inputAction.bindings[i];
-                    if (inputBinding2.id != inputBinding.id && inputBinding2.effectivePath == inputBinding.effectivePath)
+                    InputBinding otherBinding = this.m_inputAction.bindings[i];
+                    if (otherBinding.id != newBinding.id && otherBinding.effectivePath == newBinding.effectivePath)
                     {
                         this.m_inputAction.ApplyBindingOverride(i, "");
                         this.m_widgetParent.RefreshLabel(this.m_inputAction.name);
@@ -192,26 +192,26 @@ namespace Assets.Code.UI.Options
                 {
                     if (this.m_inputAction.name != "Move")
                     {
-                        InputAction inputAction = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction("Move");
-                        for (int j = 0; j < inputAction.bindings.Count; j++)
+                        InputAction moveAction = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction("Move");
+                        for (int j = 0; j < moveAction.bindings.Count; j++)
                         {
-                            InputBinding inputBinding3 = inputAction.bindings[j];
-                            if (inputBinding3.id != inputBinding.id && inputBinding3.effectivePath == inputBinding.effectivePath)
+                            InputBinding moveBinding = moveAction.bindings[j];
+                            if (moveBinding.id != newBinding.id && moveBinding.effectivePath == newBinding.effectivePath)
                             {
-                                inputAction.ApplyBindingOverride(j, "");
+                                moveAction.ApplyBindingOverride(j, "");
                                 this.m_widgetParent.RefreshLabel("Move");
                             }
                         }
                     }
                     if (this.m_inputAction.name != "Steering")
                     {
-                        InputAction inputAction2 = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction("Steering");
-                        for (int k = 0; k < inputAction2.bindings.Count; k++)
+                        InputAction steeringAction = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction("Steering");
+                        for (int k = 0; k < steeringAction.bindings.Count; k++)
                         {
-                            InputBinding inputBinding4 = inputAction2.bindings[k];
-                            if (inputBinding4.id != inputBinding.id && inputBinding4.effectivePath == inputBinding.effectivePath)
+                            InputBinding steeringBinding = steeringAction.bindings[k];
+                            if (steeringBinding.id != newBinding.id && steeringBinding.effectivePath == newBinding.effectivePath)
                             {
-                                inputAction2.ApplyBindingOverride(k, "");
+                                steeringAction.ApplyBindingOverride(k, "");
                                 this.m_widgetParent.RefreshLabel("Steering");
                             }
                         }
@@ -221,19 +221,19 @@ namespace Assets.Code.UI.Options
                 // shows, so bindings the player cannot see are left alone.
                 for (int l = 0; l < this.m_inputAction.actionMap.bindings.Count; l++)
                 {
-                    InputBinding inputBinding5 = this.m_inputAction.actionMap.bindings[l];
-                    if (inputBinding5.action != inputBinding.action && inputBinding5.effectivePath == inputBinding.effectivePath && this.m_widgetParent.HasInput(inputBinding5.action))
+                    InputBinding mapBinding = this.m_inputAction.actionMap.bindings[l];
+                    if (mapBinding.action != newBinding.action && mapBinding.effectivePath == newBinding.effectivePath && this.m_widgetParent.HasInput(mapBinding.action))
                     {
-                        InputAction inputAction3 = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction(inputBinding5.action);
-                        for (int m = 0; m < inputAction3.bindings.Count; m++)
+                        InputAction mapBindingAction = SingletonMonoBehaviour<InputSystemBhv>.Instance.GetInputAction(mapBinding.action);
+                        for (int m = 0; m < mapBindingAction.bindings.Count; m++)
                         {
                             // Map-level bindings are matched back to the owning action's own
                             // index, because ApplyBindingOverride on the action takes that
                             // action's index.
-                            if (inputAction3.bindings[m] == inputBinding5)
+                            if (mapBindingAction.bindings[m] == mapBinding)
                             {
-                                inputAction3.ApplyBindingOverride(m, "");
-                                this.m_widgetParent.RefreshLabel(inputAction3.name);
+                                mapBindingAction.ApplyBindingOverride(m, "");
+                                this.m_widgetParent.RefreshLabel(mapBindingAction.name);
                             }
                         }
                     }
