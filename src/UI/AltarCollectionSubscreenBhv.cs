@@ -85,8 +85,8 @@ namespace Assets.Code.UI
         private void SetFilterFromIndex(int index)
         {
             // Wraps the index so moving past either end cycles to the other end.
-            int num = MathUtils.WrapInt(index, m_filters.Length);
-            InventoryFilterBhv invFilter = m_filters[num];
+            int wrappedIndex = MathUtils.WrapInt(index, m_filters.Length);
+            InventoryFilterBhv invFilter = m_filters[wrappedIndex];
             OnInventoryFilterPressed(invFilter);
         }
 
@@ -130,17 +130,17 @@ namespace Assets.Code.UI
                 // items compare equal, so their order is not fixed.
                 m_libraryItems.Sort(delegate (ItemDefinition a, ItemDefinition b)
                 {
-                    bool hasViewedItemInCollection = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(a.m_id);
-                    bool hasViewedItemInCollection2 = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(b.m_id);
-                    if (hasViewedItemInCollection && hasViewedItemInCollection2)
+                    bool isAViewed = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(a.m_id);
+                    bool isBViewed = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(b.m_id);
+                    if (isAViewed && isBViewed)
                     {
                         return a.m_id.CompareTo(b.m_id);
                     }
-                    if (!hasViewedItemInCollection && hasViewedItemInCollection2)
+                    if (!isAViewed && isBViewed)
                     {
                         return -1;
                     }
-                    if (hasViewedItemInCollection && !hasViewedItemInCollection2)
+                    if (isAViewed && !isBViewed)
                     {
                         return 1;
                     }
@@ -156,43 +156,43 @@ namespace Assets.Code.UI
                     continue;
                 }
                 // A null filter shows every type.
-                bool flag = true;
+                bool matchesFilter = true;
                 if (filterBhv != null)
                 {
-                    flag = Array.IndexOf(filterBhv.ItemTypes, libraryItem.m_type) != -1;
+                    matchesFilter = Array.IndexOf(filterBhv.ItemTypes, libraryItem.m_type) != -1;
                 }
 
-                if (!flag)
+                if (!matchesFilter)
                 {
                     continue;
                 }
 
-                bool flag3 = false;
+                bool isAvailable = false;
                 // Items with an unlock need to be unlocked; other items must have been collected
                 // in the save.
                 if (libraryItem.GetHasUnlock())
                 {
-                    flag3 = libraryItem.GetIsUnlocked();
+                    isAvailable = libraryItem.GetIsUnlocked();
                 }
                 else
                 {
-                    flag3 = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasCollectedItem(libraryItem.m_id);
+                    isAvailable = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasCollectedItem(libraryItem.m_id);
                 }
 
-                if (!flag3)
+                if (!isAvailable)
                 {
                     continue;
                 }
 
-                GameObject gameObject = m_itemPool.Spawn(m_itemContainer);
-                UninteractableRewardItemBhv component = gameObject.GetComponent<UninteractableRewardItemBhv>();
-                component.Init(libraryItem);
+                GameObject itemObject = m_itemPool.Spawn(m_itemContainer);
+                UninteractableRewardItemBhv rewardItem = itemObject.GetComponent<UninteractableRewardItemBhv>();
+                rewardItem.Init(libraryItem);
                 // The notification is read before the item is marked viewed, so it shows once, on
                 // the first population after the item becomes visible.
-                component.SetNotificationIconActive(!SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(libraryItem.m_id));
+                rewardItem.SetNotificationIconActive(!SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(libraryItem.m_id));
                 SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.ViewItemInCollection(libraryItem.m_id);
 
-                m_itemsAdded.Add(gameObject);
+                m_itemsAdded.Add(itemObject);
                 // Spawns one item per frame to spread the work out; swapping filters stops this
                 // coroutine partway.
                 yield return 0;
@@ -216,8 +216,7 @@ namespace Assets.Code.UI
             m_filters[m_filterSelectorIndex].SetFilterActive(false);
             // The pressed filter must be in m_filters, or the index is not valid for the next tab
             // press.
-            int num = ListUtils.IndexOf(m_filters, filterBhv);
-            m_filterSelectorIndex = num;
+            m_filterSelectorIndex = ListUtils.IndexOf(m_filters, filterBhv);
             filterBhv.SetFilterActive(true);
             // Stops an unfinished population so two coroutines never fill the list together.
             if (m_activeCoroutine != null)
@@ -239,21 +238,21 @@ namespace Assets.Code.UI
                 {
                     continue;
                 }
-                bool flag = false;
+                bool isAvailable = false;
                 if (item.GetHasUnlock())
                 {
-                    flag = item.GetIsUnlocked();
+                    isAvailable = item.GetIsUnlocked();
                 }
                 else
                 {
-                    flag = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasCollectedItem(item.m_id);
+                    isAvailable = SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasCollectedItem(item.m_id);
                 }
 
-                if (flag)
+                if (isAvailable)
                 {
                     // Only items of the default filter types raise the notification.
-                    bool flag2 = Array.IndexOf(m_defaultFilter.ItemTypes, item.m_type) != -1;
-                    if (flag2 && !SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(item.m_id))
+                    bool isDefaultFilterType = Array.IndexOf(m_defaultFilter.ItemTypes, item.m_type) != -1;
+                    if (isDefaultFilterType && !SingletonMonoBehaviour<PlayerCollectionMgr>.Instance.SaveInstance.HasViewedItemInCollection(item.m_id))
                     {
                         return true;
                     }
@@ -268,9 +267,9 @@ namespace Assets.Code.UI
             GameObject currentSelectedGameObject = EventSystem.current.currentSelectedGameObject;
             if (currentSelectedGameObject != null)
             {
-                RectTransform component = currentSelectedGameObject.GetComponent<RectTransform>();
+                RectTransform selectedRect = currentSelectedGameObject.GetComponent<RectTransform>();
                 // Keeps the keyboard or controller selection centred in the scroll view.
-                UIExtensions.ScrollToCeneter(m_itemScroll, component);
+                UIExtensions.ScrollToCeneter(m_itemScroll, selectedRect);
             }
         }
 
