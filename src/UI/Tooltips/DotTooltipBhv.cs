@@ -18,61 +18,61 @@ namespace Assets.Code.UI.Tooltips
 		/// </summary>
 		private static string MakeCondensedTooltipText(IReadOnlyList<DotInstance> dotInsts)
 		{
-			Dictionary<DurationType, List<DotInstance>> dictionary = new Dictionary<DurationType, List<DotInstance>>();
+			Dictionary<DurationType, List<DotInstance>> dotsByDurationType = new Dictionary<DurationType, List<DotInstance>>();
 			foreach (DotInstance dotInst in dotInsts)
 			{
 				DotDefinition definition = dotInst.Definition;
-				if (dictionary.TryGetValue(definition.DurationType, out var value))
+				if (dotsByDurationType.TryGetValue(definition.DurationType, out var durationDots))
 				{
-					value.Add(dotInst);
+					durationDots.Add(dotInst);
 					continue;
 				}
 
-				value = new List<DotInstance>();
-				value.Add(dotInst);
-				dictionary.Add(definition.DurationType, value);
+				durationDots = new List<DotInstance>();
+				durationDots.Add(dotInst);
+				dotsByDurationType.Add(definition.DurationType, durationDots);
 			}
 
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (KeyValuePair<DurationType, List<DotInstance>> item in dictionary)
+			foreach (KeyValuePair<DurationType, List<DotInstance>> entry in dotsByDurationType)
 			{
-				DurationType key = item.Key;
-				IReadOnlyList<DotInstance> value2 = item.Value;
+				DurationType durationType = entry.Key;
+				IReadOnlyList<DotInstance> groupDots = entry.Value;
 				if (stringBuilder.Length > 0)
 				{
 					stringBuilder.AppendLine();
 				}
 
 				// Example: magnitudes 3 and 4 with durations 2 and 5 produce magnitude 7 with
-				// duration 5; num3 holds the highest effect chance.
-				int num = 0;
-				int num2 = 0;
-				float num3 = 0f;
-				foreach (DotInstance item2 in value2)
+				// duration 5; maxChance holds the highest effect chance.
+				int totalMagnitude = 0;
+				int maxDuration = 0;
+				float maxChance = 0f;
+				foreach (DotInstance groupDot in groupDots)
 				{
-					DotDefinition definition2 = item2.Definition;
+					DotDefinition groupDotDefinition = groupDot.Definition;
 					if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.TOOLTIP_DEBUG_INFO))
 					{
-						stringBuilder.AppendLine("(" + definition2.m_Id + ")");
+						stringBuilder.AppendLine("(" + groupDotDefinition.m_Id + ")");
 					}
 
-					num += DotDescription.GetDotMagnitude(item2);
-					int durationAmount = item2.GetDurationAmount();
-					num2 = Mathf.Max(num2, durationAmount);
-					foreach (EffectDefinition effect in item2.Definition.m_Effects)
+					totalMagnitude += DotDescription.GetDotMagnitude(groupDot);
+					int durationAmount = groupDot.GetDurationAmount();
+					maxDuration = Mathf.Max(maxDuration, durationAmount);
+					foreach (EffectDefinition effect in groupDot.Definition.m_Effects)
 					{
-						if (effect.m_Chance > num3)
+						if (effect.m_Chance > maxChance)
 						{
-							num3 = effect.m_Chance;
+							maxChance = effect.m_Chance;
 						}
 					}
 				}
 
-				DotDefinition dotDefinition = value2[0].Definition;
+				DotDefinition dotDefinition = groupDots[0].Definition;
 				// Chance is shown only when it is strictly between 0 and 1; a certain or absent
 				// chance uses the plain text.
-				string value3 = ((num3 > 0f && num3 < 1f) ? DotDescription.GetDescriptionWithDurationAndChance(dotDefinition.m_Type, num, key, num2, num3, true) : DotDescription.GetDescriptionWithDuration(dotDefinition.m_Type, num, key, num2, true));
-				stringBuilder.Append(value3);
+				string description = ((maxChance > 0f && maxChance < 1f) ? DotDescription.GetDescriptionWithDurationAndChance(dotDefinition.m_Type, totalMagnitude, durationType, maxDuration, maxChance, true) : DotDescription.GetDescriptionWithDuration(dotDefinition.m_Type, totalMagnitude, durationType, maxDuration, true));
+				stringBuilder.Append(description);
 			}
 
 			return stringBuilder.ToString();
