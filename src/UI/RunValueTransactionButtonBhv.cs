@@ -87,17 +87,17 @@ namespace Assets.Code.UI
 			m_DataContextBhv.SetStringValue("cost_label", CostDescription.GetStoreBuyDescription(m_sourceRunValueTransaction.Definition.TransactionCost, transactionCostMultiplier, showStrikethrough: false));
 			// The icon shows only for an affordable armor or wheels transaction with no
 			// general-slot item able to cover the missing amount alone.
-			bool flag = false;
+			bool showNotification = false;
 			if (SingletonMonoBehaviour<RunBhv>.Instance.RunValues.CanDoTransaction(m_sourceRunValueTransaction))
 			{
 				if (m_sourceRunValueTransaction.Definition.m_RunValueType == RunValueType.STAGE_COACH_ARMOR)
 				{
-					bool flag2 = false;
+					bool isArmorGapCovered = false;
 					// Missing amount is the rounded max stat minus the rounded current value. For
 					// example, max 10 and current 7 give 3; when at or above max the item scan is
 					// skipped and the icon shows.
-					int num = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR));
-					if (num > 0)
+					int missingArmor = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_ARMOR_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_ARMOR));
+					if (missingArmor > 0)
 					{
 						foreach (IReadOnlyItemInstance validItem in SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL).GetValidItems())
 						{
@@ -121,22 +121,22 @@ namespace Assets.Code.UI
 										Debug.LogError("Effect: " + sourceEffect.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
 										continue;
 									}
-									// A missing key leaves value at zero, which can never cover a
+									// A missing key leaves armorBonus at zero, which can never cover a
 									// positive missing amount.
-									sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_ARMOR, out var value);
+									sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_ARMOR, out var armorBonus);
 									// A single item must cover the whole gap; several smaller
 									// items together do not count.
-									if (value >= (float)num)
+									if (armorBonus >= (float)missingArmor)
 									{
-										flag2 = true;
+										isArmorGapCovered = true;
 									}
 								}
 							}
 						}
 					}
-					if (!flag2)
+					if (!isArmorGapCovered)
 					{
-						flag = true;
+						showNotification = true;
 					}
 				}
 				if (m_sourceRunValueTransaction.Definition.m_RunValueType == RunValueType.STAGE_COACH_WHEELS)
@@ -144,31 +144,31 @@ namespace Assets.Code.UI
 					bool hasEnough = false;
 					// Same rule as armor: for example, max 4 and current 4 give 0, so there is no
 					// scan and the icon shows if the transaction is affordable.
-					int num2 = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS));
-					if (num2 > 0)
+					int missingWheels = MathUtils.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunManager.GetStatValue(RunStatType.STAGE_COACH_WHEELS_MAX_VALUE)) - Mathf.RoundToInt(SingletonMonoBehaviour<RunBhv>.Instance.RunValues.GetValue(RunValueType.STAGE_COACH_WHEELS));
+					if (missingWheels > 0)
 					{
-						foreach (IReadOnlyItemInstance validItem2 in SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL).GetValidItems())
+						foreach (IReadOnlyItemInstance validItem in SingletonMonoBehaviour<RunBhv>.Instance.StageCoach.GetSlotInventory(ItemSlotType.GENERAL).GetValidItems())
 						{
-							ActorDataEffects actorDataSkillEffects2 = validItem2.GetItemDefinition().GetActorDataSkillEffects();
-							if (actorDataSkillEffects2 == null)
+							ActorDataEffects actorDataSkillEffects = validItem.GetItemDefinition().GetActorDataSkillEffects();
+							if (actorDataSkillEffects == null)
 							{
 								continue;
 							}
-							foreach (EffectGroup<ActorDataEffectType> effectGroup2 in actorDataSkillEffects2.EffectGroups)
+							foreach (EffectGroup<ActorDataEffectType> effectGroup in actorDataSkillEffects.EffectGroups)
 							{
-								foreach (SourceDefinition<EffectDefinition> sourceEffect2 in effectGroup2.SourceEffects)
+								foreach (SourceDefinition<EffectDefinition> sourceEffect in effectGroup.SourceEffects)
 								{
-									if (sourceEffect2.Definition.RunValues == null)
+									if (sourceEffect.Definition.RunValues == null)
 									{
 										continue;
 									}
-									if (sourceEffect2.Definition.m_RunValuesIsSetTo)
+									if (sourceEffect.Definition.m_RunValuesIsSetTo)
 									{
-										Debug.LogError("Effect: " + sourceEffect2.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
+										Debug.LogError("Effect: " + sourceEffect.Definition.m_Id + " Unsupported m_RunValuesIsSetTo");
 										continue;
 									}
-									sourceEffect2.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_WHEELS, out var value2);
-									if (value2 >= (float)num2)
+									sourceEffect.Definition.RunValues.TryGetValue(RunValueType.STAGE_COACH_WHEELS, out var wheelBonus);
+									if (wheelBonus >= (float)missingWheels)
 									{
 										hasEnough = true;
 									}
@@ -178,11 +178,11 @@ namespace Assets.Code.UI
 					}
 					if (!hasEnough)
 					{
-						flag = true;
+						showNotification = true;
 					}
 				}
 			}
-			m_notificationIcon.SetActive(flag);
+			m_notificationIcon.SetActive(showNotification);
 		}
 
 		public void OnClick()
