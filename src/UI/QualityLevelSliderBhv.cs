@@ -39,10 +39,10 @@ namespace Assets.Code.UI
         {
             // The slider runs from 0 to the last quality level, e.g. six levels give a range of 0
             // to 5.
-            int num = QualitySettings.names.Length;
-            if (num > 0)
+            int qualityLevelCount = QualitySettings.names.Length;
+            if (qualityLevelCount > 0)
             {
-                Slider.maxValue = num - 1;
+                Slider.maxValue = qualityLevelCount - 1;
             }
 
             Slider.value = QualitySettings.GetQualityLevel();
