@@ -145,12 +145,12 @@ namespace Assets.Code.UI
             foreach (DotInstance dotInstance in dotInsts)
             {
                 string dotId = dotInstance.Definition.m_Id;
-                int num = keyValuePairsList.FindIndex(pair => pair.Key.Definition.m_Id == dotId);
-                if (num != -1)
+                int stackIndex = keyValuePairsList.FindIndex(pair => pair.Key.Definition.m_Id == dotId);
+                if (stackIndex != -1)
                 {
                     // The pair is immutable, so it is replaced with the newer instance and the
                     // count plus one.
-                    keyValuePairsList[num] = new KeyValuePair<DotInstance, int>(dotInstance, keyValuePairsList[num].Value + 1);
+                    keyValuePairsList[stackIndex] = new KeyValuePair<DotInstance, int>(dotInstance, keyValuePairsList[stackIndex].Value + 1);
                 }
                 else
                 {
