@@ -75,38 +75,36 @@ namespace Assets.Code.UI.Widgets
 			IReadOnlyList<TutorialType> finishedTutorials = tutorialSaveInstance.FinishedTutorials;
 			IReadOnlyList<TutorialType> viewedTutorials = tutorialSaveInstance.ViewedTutorials;
 			// Sorted on a copy, so the saved list keeps its own order.
-			List<TutorialType> list = ListUtils.Copy(finishedTutorials);
-			list.Sort((TutorialType a, TutorialType b) => {
-				int i = a.m_eventId;
-				int eventId = b.m_eventId;
-				return i.CompareTo(eventId);
+			List<TutorialType> sortedTutorials = ListUtils.Copy(finishedTutorials);
+			sortedTutorials.Sort((TutorialType a, TutorialType b) => {
+				return a.m_eventId.CompareTo(b.m_eventId);
 			});
 			Selectable selectable = null;
-			foreach (TutorialType item in list)
+			foreach (TutorialType tutorial in sortedTutorials)
 			{
 				// Only majors get a button here. A finished minor is listed under its major's
 				// category and never on its own.
-				if (item.IsMajor)
+				if (tutorial.IsMajor)
 				{
-					GameObject gameObject = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
-					gameObject.GetComponent<TutorialArchiveOptionBhv>().Init(item, ListUtils.Contains(viewedTutorials, item));
-					m_typeDictionary.Add(gameObject, item);
-					selectable = SetupExplicitNavigation(gameObject, selectable);
-					IReadOnlyList<TutorialType> minorTypes = TutorialType.GetMinorTypes(item.m_category);
-					foreach (TutorialType item2 in minorTypes)
+					GameObject option = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
+					option.GetComponent<TutorialArchiveOptionBhv>().Init(tutorial, ListUtils.Contains(viewedTutorials, tutorial));
+					m_typeDictionary.Add(option, tutorial);
+					selectable = SetupExplicitNavigation(option, selectable);
+					IReadOnlyList<TutorialType> minorTypes = TutorialType.GetMinorTypes(tutorial.m_category);
+					foreach (TutorialType minorType in minorTypes)
 					{
 						// A minor is listed if it can never be triggered, or if it has been
 						// finished.
-						if (!item2.CanBeTriggered || list.Contains(item2))
+						if (!minorType.CanBeTriggered || sortedTutorials.Contains(minorType))
 						{
-							GameObject gameObject2 = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
+							GameObject minorOption = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
 							// Child index 2 of the option prefab is shrunk to 75% to mark it as a
 							// minor entry. This breaks if the prefab's child order changes.
-							gameObject2.transform.GetChild(2).localScale = new Vector3(0.75f, 0.75f, 0.75f);
-							gameObject2.GetComponent<HorizontalLayoutGroup>().padding.left = m_minorCategoryLeftPadding;
-							gameObject2.GetComponent<TutorialArchiveOptionBhv>().Init(item2, ListUtils.Contains(viewedTutorials, item2));
-							m_typeDictionary.Add(gameObject2, item2);
-							selectable = SetupExplicitNavigation(gameObject2, selectable);
+							minorOption.transform.GetChild(2).localScale = new Vector3(0.75f, 0.75f, 0.75f);
+							minorOption.GetComponent<HorizontalLayoutGroup>().padding.left = m_minorCategoryLeftPadding;
+							minorOption.GetComponent<TutorialArchiveOptionBhv>().Init(minorType, ListUtils.Contains(viewedTutorials, minorType));
+							m_typeDictionary.Add(minorOption, minorType);
+							selectable = SetupExplicitNavigation(minorOption, selectable);
 						}
 					}
 				}
@@ -128,11 +126,11 @@ namespace Assets.Code.UI.Widgets
 				StartCoroutine(ViewTutorialType(tutorialArchivePushParams.m_type, tutorialButton));
 				EventSystem.current.SetSelectedGameObject(tutorialButton);
 			}
-			else if (list.Count > 0)
+			else if (sortedTutorials.Count > 0)
 			{
-				TutorialType tutorialType = list[0];
-				GameObject tutorialButton2 = GetTutorialButton(tutorialType);
-				EventSystem.current.SetSelectedGameObject(tutorialButton2);
+				TutorialType firstTutorial = sortedTutorials[0];
+				GameObject firstTutorialButton = GetTutorialButton(firstTutorial);
+				EventSystem.current.SetSelectedGameObject(firstTutorialButton);
 			}
 			// Pauses only in driving or combat, and only when no pause or options menu already
 			// holds the pause. OnScreenCloseStart tests the same condition to undo it.
@@ -160,17 +158,17 @@ namespace Assets.Code.UI.Widgets
 		/// </summary>
 		private Selectable SetupExplicitNavigation(GameObject currentGameObject, Selectable previous)
 		{
-			Selectable component = currentGameObject.GetComponent<Selectable>();
-			Navigation navigation = component.navigation;
+			Selectable current = currentGameObject.GetComponent<Selectable>();
+			Navigation navigation = current.navigation;
 			navigation.selectOnUp = previous;
-			component.navigation = navigation;
+			current.navigation = navigation;
 			if (previous != null)
 			{
-				Navigation navigation2 = previous.navigation;
-				navigation2.selectOnDown = component;
-				previous.navigation = navigation2;
+				Navigation previousNavigation = previous.navigation;
+				previousNavigation.selectOnDown = current;
+				previous.navigation = previousNavigation;
 			}
-			return component;
+			return current;
 		}
 		/// <summary>
 		/// Rebuilds up/down navigation in sibling order. This is needed after buttons are added at
@@ -181,9 +179,9 @@ namespace Assets.Code.UI.Widgets
 			Selectable previous = null;
 			for (int i = 1; i < m_tutorialOptionContainer.childCount; i++)
 			{
-				GameObject gameObject = m_tutorialOptionContainer.GetChild(i).gameObject;
-				SetupExplicitNavigation(gameObject, previous);
-				previous = gameObject.GetComponent<Selectable>();
+				GameObject option = m_tutorialOptionContainer.GetChild(i).gameObject;
+				SetupExplicitNavigation(option, previous);
+				previous = option.GetComponent<Selectable>();
 			}
 		}
 
@@ -264,23 +262,23 @@ namespace Assets.Code.UI.Widgets
 		{
 			if (m_selectedTutorial != null)
 			{
-				Vector2 vector = m_tutorialOptionScroll.transform.InverseTransformPoint(m_tutorialOptionScroll.content.position) - m_tutorialOptionScroll.transform.InverseTransformPoint(m_selectedTutorial.transform.position);
-				vector.x = m_tutorialOptionScroll.content.anchoredPosition.x;
-				m_tutorialOptionScroll.content.anchoredPosition = vector;
+				Vector2 contentPosition = m_tutorialOptionScroll.transform.InverseTransformPoint(m_tutorialOptionScroll.content.position) - m_tutorialOptionScroll.transform.InverseTransformPoint(m_selectedTutorial.transform.position);
+				contentPosition.x = m_tutorialOptionScroll.content.anchoredPosition.x;
+				m_tutorialOptionScroll.content.anchoredPosition = contentPosition;
 				Vector2 anchoredPosition = m_tutorialOptionScroll.content.anchoredPosition;
-				float num = 10f;
-				anchoredPosition.y += m_tutorialOptionScroll.viewport.rect.yMax - m_baseTutorialOption.GetComponent<RectTransform>().rect.yMax - num;
+				float topMargin = 10f;
+				anchoredPosition.y += m_tutorialOptionScroll.viewport.rect.yMax - m_baseTutorialOption.GetComponent<RectTransform>().rect.yMax - topMargin;
 				m_tutorialOptionScroll.content.anchoredPosition = anchoredPosition;
 			}
 		}
 
 		public GameObject GetTutorialButton(TutorialType type)
 		{
-			foreach (KeyValuePair<GameObject, TutorialType> item in m_typeDictionary)
+			foreach (KeyValuePair<GameObject, TutorialType> entry in m_typeDictionary)
 			{
-				if (item.Value == type)
+				if (entry.Value == type)
 				{
-					return item.Key;
+					return entry.Key;
 				}
 			}
 			return null;
@@ -302,7 +300,7 @@ namespace Assets.Code.UI.Widgets
 		/// Shows the tutorial. If it has no button yet, one is created for it, and for its major if
 		/// that is missing. It then marks the tutorial viewed and saves.
 		/// </summary>
-		private System.Collections.IEnumerator ViewTutorialType(TutorialType tutorialType, GameObject obj)
+		private System.Collections.IEnumerator ViewTutorialType(TutorialType tutorialType, GameObject tutorialButton)
 		{
 			if (tutorialType == null)
 			{
@@ -312,60 +310,60 @@ namespace Assets.Code.UI.Widgets
 			{
 				m_selectedTutorial.GetComponent<HighlightableIconButtonBhv>().Deselect();
 			}
-			if (obj == null)
+			if (tutorialButton == null)
 			{
 				// A minor's button needs its major's button to exist, so the major is created
 				// first if missing.
-				TutorialType tutorialType2 = (tutorialType.IsMajor ? tutorialType : tutorialType.m_parent);
-				if (GetTutorialButton(tutorialType2) == null)
+				TutorialType majorType = (tutorialType.IsMajor ? tutorialType : tutorialType.m_parent);
+				if (GetTutorialButton(majorType) == null)
 				{
-					GameObject gameObject = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
-					gameObject.GetComponent<TutorialArchiveOptionBhv>().Init(tutorialType2, viewed: true);
-					gameObject.SetActive(value: true);
-					m_typeDictionary.Add(gameObject, tutorialType2);
-					if (tutorialType2 == tutorialType)
+					GameObject majorOption = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
+					majorOption.GetComponent<TutorialArchiveOptionBhv>().Init(majorType, viewed: true);
+					majorOption.SetActive(value: true);
+					m_typeDictionary.Add(majorOption, majorType);
+					if (majorType == tutorialType)
 					{
-						obj = gameObject;
+						tutorialButton = majorOption;
 					}
 				}
 				// Reached when the tutorial is a minor. A new button is appended for it, and it is
 				// marked unviewed so the viewed branch below clears its icon.
-				if (obj == null)
+				if (tutorialButton == null)
 				{
-					IReadOnlyList<TutorialType> minorTypes = TutorialType.GetMinorTypes(tutorialType2.m_category);
-					foreach (TutorialType item in minorTypes)
+					IReadOnlyList<TutorialType> minorTypes = TutorialType.GetMinorTypes(majorType.m_category);
+					foreach (TutorialType minorType in minorTypes)
 					{
-						if (item == tutorialType)
+						if (minorType == tutorialType)
 						{
-							GameObject gameObject2 = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
-							gameObject2.SetActive(true);
-							gameObject2.transform.GetChild(2).localScale = new Vector3(0.75f, 0.75f, 0.75f);
-							gameObject2.GetComponent<HorizontalLayoutGroup>().padding.left = m_minorCategoryLeftPadding;
-							gameObject2.GetComponent<TutorialArchiveOptionBhv>().Init(item, viewed: false);
-							m_typeDictionary.Add(gameObject2, item);
-							obj = gameObject2;
+							GameObject minorOption = Object.Instantiate(m_baseTutorialOption, m_tutorialOptionContainer);
+							minorOption.SetActive(true);
+							minorOption.transform.GetChild(2).localScale = new Vector3(0.75f, 0.75f, 0.75f);
+							minorOption.GetComponent<HorizontalLayoutGroup>().padding.left = m_minorCategoryLeftPadding;
+							minorOption.GetComponent<TutorialArchiveOptionBhv>().Init(minorType, viewed: false);
+							m_typeDictionary.Add(minorOption, minorType);
+							tutorialButton = minorOption;
 						}
 					}
 				}
 			}
 			SetExplicitNavigationFromOrderedActiveTutorials();
-			m_selectedTutorial = obj;
+			m_selectedTutorial = tutorialButton;
 			m_selectedTutorial.GetComponent<HighlightableIconButtonBhv>().Select();
 			m_infoContainer.SetActive(value: true);
 			string key = $"tutorial_t{tutorialType.m_eventId}_title";
 			m_dataContextBhv.SetStringValue("tutorial_title", Singleton<Localization>.Instance.GetString(key));
 			key = $"tutorial_t{tutorialType.m_eventId}_description";
 			m_dataContextBhv.SetStringValue("tutorial_description", Singleton<Localization>.Instance.GetString(key));
-			bool flag = false;
+			bool isMediaShown = false;
 			// A constant 1, so the video branch is taken whenever a clip exists for the event id.
-			int num = 1;
-			int num2 = m_tutorialVideoClips.FindIndex((TutorialVideoClipData x) => x.m_EventID == tutorialType.m_eventId);
-			if ((num != 0) && num2 >= 0 && m_tutorialVideoClips[num2].m_VideoClip != null)
+			int useVideo = 1;
+			int clipIndex = m_tutorialVideoClips.FindIndex((TutorialVideoClipData x) => x.m_EventID == tutorialType.m_eventId);
+			if ((useVideo != 0) && clipIndex >= 0 && m_tutorialVideoClips[clipIndex].m_VideoClip != null)
 			{
 				m_videoPlayer.gameObject.SetActive(value: true);
-				m_videoPlayer.clip = m_tutorialVideoClips[num2].m_VideoClip;
+				m_videoPlayer.clip = m_tutorialVideoClips[clipIndex].m_VideoClip;
 				m_videoPlayer.Play();
-				flag = true;
+				isMediaShown = true;
 			}
 			else
 			{
@@ -399,7 +397,7 @@ namespace Assets.Code.UI.Widgets
 					m_tutorialImage.gameObject.SetActive(value: true);
 
 					m_scrollLayoutElement.minHeight = m_imageScrollSize;
-					flag = true;
+					isMediaShown = true;
 				}
 				if(m_videoPlayer.isPlaying)
                 {
@@ -410,14 +408,13 @@ namespace Assets.Code.UI.Widgets
 			}
 			// Neither video nor image was found, so the text area grows to fill the space left by
 			// the picture.
-			if (!flag)
+			if (!isMediaShown)
 			{
 				m_tutorialImage.gameObject.SetActive(value: false);
 				m_scrollLayoutElement.minHeight = m_imagelessScrollSize;
 			}
 			m_infoScroll.verticalNormalizedPosition = 1f;
-			ContentSizeFitter[] componentsInChildren = m_infoScroll.GetComponentsInChildren<ContentSizeFitter>();
-			foreach (ContentSizeFitter contentSizeFitter in componentsInChildren)
+			foreach (ContentSizeFitter contentSizeFitter in m_infoScroll.GetComponentsInChildren<ContentSizeFitter>())
 			{
 				contentSizeFitter.SetLayoutVertical();
 				contentSizeFitter.SetLayoutHorizontal();
@@ -429,7 +426,7 @@ namespace Assets.Code.UI.Widgets
 			if (!viewedTutorials.Contains(tutorialType))
 			{
 				viewedTutorials.Add(tutorialType);
-				obj.GetComponent<DataContextBhv>().SetBoolValue("notification_icon", value: false);
+				tutorialButton.GetComponent<DataContextBhv>().SetBoolValue("notification_icon", value: false);
 				SingletonMonoBehaviour<CommonUiBhv>.Instance.RefreshPauseMenuNotificationsIfActive();
 				SaveUtils.SaveTutorialManager();
 			}
