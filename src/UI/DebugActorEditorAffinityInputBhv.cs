@@ -77,16 +77,16 @@ namespace Assets.Code.UI
 				return;
 			}
 
-			Int32 value2;
-			if (ParseInvariantUtils.TryParse(value, out value2))
+			Int32 newLeaning;
+			if (ParseInvariantUtils.TryParse(value, out newLeaning))
 			{
-				Int32 pastValue2 = ParseInvariantUtils.ParseInteger(m_lastValidValue);
-				if(pastValue2 != value2)
+				Int32 pastLeaning = ParseInvariantUtils.ParseInteger(m_lastValidValue);
+				if(pastLeaning != newLeaning)
 				{
 					m_lastValidValue = value;
 					// The connection takes a change rather than an absolute value, so the
 					// difference is applied: going from 10 to 25 sends +15.
-					m_connection.ChangeLeaning(value2 - pastValue2, null, SourceType.DEBUG);
+					m_connection.ChangeLeaning(newLeaning - pastLeaning, null, SourceType.DEBUG);
 				}
 			}
 			else
