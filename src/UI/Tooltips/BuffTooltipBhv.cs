@@ -33,10 +33,10 @@ namespace Assets.Code.UI.Tooltips
 					stringBuilder.AppendLine();
 				}
 
-				string @string = Singleton<Localization>.Instance.GetString(iconProperties.NameLocKey, true);
-				string string2 = Singleton<Localization>.Instance.GetString(iconProperties.DescriptionLocKey, true);
-				stringBuilder.AppendLine(@string);
-				stringBuilder.Append(string2);
+				string iconName = Singleton<Localization>.Instance.GetString(iconProperties.NameLocKey, true);
+				string iconDescription = Singleton<Localization>.Instance.GetString(iconProperties.DescriptionLocKey, true);
+				stringBuilder.AppendLine(iconName);
+				stringBuilder.Append(iconDescription);
 			}
 
 			foreach (BuffInstance buffInst in buffInsts)
@@ -65,13 +65,13 @@ namespace Assets.Code.UI.Tooltips
 			for (int i = 0; i < iconProperties.RequiredStatusTypeCount; i++)
 			{
 				ActorStatusType requiredStatusType = iconProperties.GetRequiredStatusType(i);
-				ActorStatusDefinition libraryElement = SingletonMonoBehaviour<Library.Library<string, ActorStatusDefinition>>.Instance.GetLibraryElement(requiredStatusType.GetName());
-				if (libraryElement == null || libraryElement.ActorDataExternalBuffs == null)
+				ActorStatusDefinition statusDefinition = SingletonMonoBehaviour<Library.Library<string, ActorStatusDefinition>>.Instance.GetLibraryElement(requiredStatusType.GetName());
+				if (statusDefinition == null || statusDefinition.ActorDataExternalBuffs == null)
 				{
 					continue;
 				}
 
-				foreach (BuffDefinition buff in libraryElement.ActorDataExternalBuffs.GetBuffs())
+				foreach (BuffDefinition buff in statusDefinition.ActorDataExternalBuffs.GetBuffs())
 				{
 					string description = BuffDescription.GetDescription(buff, true);
 					if (description.Length > 0)
@@ -112,19 +112,19 @@ namespace Assets.Code.UI.Tooltips
 					stringBuilder.AppendLine();
 				}
 
-				string @string = Singleton<Localization>.Instance.GetString(iconProperties.NameLocKey, true);
-				ActorInstance libraryElement = SingletonMonoBehaviour<Library.Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
+				string iconName = Singleton<Localization>.Instance.GetString(iconProperties.NameLocKey, true);
+				ActorInstance actor = SingletonMonoBehaviour<Library.Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
 				// On team index 1 with SkipDescriptionOnEnemy set, only the icon name is shown; an
 				// unknown actor guid still gets the full description.
-				if (iconProperties.SkipDescriptionOnEnemy && libraryElement != null && libraryElement.TeamIndex == 1)
+				if (iconProperties.SkipDescriptionOnEnemy && actor != null && actor.TeamIndex == 1)
 				{
-					stringBuilder.Append(@string);
+					stringBuilder.Append(iconName);
 				}
 				else
 				{
-					string string2 = Singleton<Localization>.Instance.GetString(iconProperties.DescriptionLocKey, true);
-					stringBuilder.AppendLine(@string);
-					stringBuilder.Append(string2);
+					string iconDescription = Singleton<Localization>.Instance.GetString(iconProperties.DescriptionLocKey, true);
+					stringBuilder.AppendLine(iconName);
+					stringBuilder.Append(iconDescription);
 				}
 			}
 
@@ -142,13 +142,13 @@ namespace Assets.Code.UI.Tooltips
 			for (int i = 0; i < iconProperties.RequiredStatusTypeCount; i++)
 			{
 				ActorStatusType requiredStatusType = iconProperties.GetRequiredStatusType(i);
-				ActorStatusDefinition libraryElement2 = SingletonMonoBehaviour<Library.Library<string, ActorStatusDefinition>>.Instance.GetLibraryElement(requiredStatusType.GetName());
-				if (libraryElement2 == null || libraryElement2.ActorDataExternalBuffs == null)
+				ActorStatusDefinition statusDefinition = SingletonMonoBehaviour<Library.Library<string, ActorStatusDefinition>>.Instance.GetLibraryElement(requiredStatusType.GetName());
+				if (statusDefinition == null || statusDefinition.ActorDataExternalBuffs == null)
 				{
 					continue;
 				}
 
-				foreach (BuffDefinition buff in libraryElement2.ActorDataExternalBuffs.GetBuffs())
+				foreach (BuffDefinition buff in statusDefinition.ActorDataExternalBuffs.GetBuffs())
 				{
 					// An override found under "buff_tooltip_<id>_override" replaces the generated
 					// description and suppresses the debug id for that buff.
@@ -164,15 +164,15 @@ namespace Assets.Code.UI.Tooltips
 					}
 					else
 					{
-						string description2 = BuffDescription.GetDescription(buff, true);
-						if (description2.Length > 0)
+						string buffDescription = BuffDescription.GetDescription(buff, true);
+						if (buffDescription.Length > 0)
 						{
 							if (stringBuilder.Length > 0)
 							{
 								stringBuilder.AppendLine();
 							}
 
-							stringBuilder.Append(description2);
+							stringBuilder.Append(buffDescription);
 							if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.TOOLTIP_DEBUG_INFO))
 							{
 								stringBuilder.Append("(" + Singleton<Localization>.Instance.GetString(buff.m_Id, true) + ")");
@@ -187,10 +187,9 @@ namespace Assets.Code.UI.Tooltips
 
 		public void Populate(UI.Data.BuffIconProperties iconProperties, IReadOnlyList<BuffInstance> buffInsts, BuffTooltipDisplayType displayType, uint actorGuid)
 		{
-			// Display type 0 selects the individual list; every other value selects the combined
+			// Individual selects the individual list; every other value selects the combined
 			// text.
-			string tooltipText = ((displayType != 0) ? MakeCombinedTooltipText(iconProperties, buffInsts, actorGuid) : MakeIndividualTooltipText(iconProperties, buffInsts));
-			m_text = tooltipText;
+			m_text = ((displayType != BuffTooltipDisplayType.Individual) ? MakeCombinedTooltipText(iconProperties, buffInsts, actorGuid) : MakeIndividualTooltipText(iconProperties, buffInsts));
 			SingletonMonoBehaviour<Canvases.TooltipCanvasUiBhv>.Instance.SetTooltipText(this, m_text);
 		}
 
