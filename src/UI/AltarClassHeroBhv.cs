@@ -150,11 +150,11 @@ namespace Assets.Code.UI
             {
                 m_isUnlocked = m_actorDataClass.GetIsUnlocked();
                 string id = m_unlockTrackDefinition.m_Id;
-                float value = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().GetProfileValuesForUnlockTrack(id).GetValue(ProfileValueType.CANDLES);
+                float candleCount = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().GetProfileValuesForUnlockTrack(id).GetValue(ProfileValueType.CANDLES);
 
                 // The colour portrait and highlighted name need the class unlocked and the track
                 // either progressable or already spent on.
-                if (m_isUnlocked && (m_canProgress || value > 0f))
+                if (m_isUnlocked && (m_canProgress || candleCount > 0f))
                 {
                     m_dataContextBhv.SetSpriteValue("actor_sprite", m_resourceActor.m_ClassAltarPortrait);
                 }
@@ -165,9 +165,9 @@ namespace Assets.Code.UI
 
                 // Locked when the track cannot progress and has no candles; the label then asks to
                 // complete a quest, not to buy DLC.
-                bool flag = !m_canProgress && !(value > 0f);
-                m_dataContextBhv.SetBoolValue("dlc_locked", flag);
-                if (flag)
+                bool isQuestLocked = !m_canProgress && !(candleCount > 0f);
+                m_dataContextBhv.SetBoolValue("dlc_locked", isQuestLocked);
+                if (isQuestLocked)
                 {
                     m_dataContextBhv.SetColorValue("actor_color", m_questLockedColor);
                     // The DLC icon is cleared when no DLC owns this actor, so a stale icon is not
@@ -189,13 +189,13 @@ namespace Assets.Code.UI
                     m_dataContextBhv.SetColorValue("actor_color", Color.white);
                 }
 
-                string text = Singleton<Locale.Localization>.Instance.GetString(m_actorDataClass.Id);
-                if (m_isUnlocked && (m_canProgress || value > 0f))
+                string actorName = Singleton<Locale.Localization>.Instance.GetString(m_actorDataClass.Id);
+                if (m_isUnlocked && (m_canProgress || candleCount > 0f))
                 {
-                    text = Singleton<Locale.Localization>.Instance.GetSubstitutedText("<color=#{stat_buff}>" + text + "</color>");
+                    actorName = Singleton<Locale.Localization>.Instance.GetSubstitutedText("<color=#{stat_buff}>" + actorName + "</color>");
                 }
 
-                m_dataContextBhv.SetStringValue("actor_name", text);
+                m_dataContextBhv.SetStringValue("actor_name", actorName);
             }
             else
             {
