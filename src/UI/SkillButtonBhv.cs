@@ -253,14 +253,14 @@ namespace Assets.Code.UI
 			SkillDataContextUtil.PopulateActorDataContextFromActorDataSkill(m_DataContextBhv, SkillButtonIndex, actorInstance, actorResource, SingletonMonoBehaviour<Library<string, ActorDataSkill>>.Instance.GetLibraryElement(skillId));
 			SkillDataContextUtil.PopulateArtDataContextFromResourceSkill(m_DataContextBhv, skillResource);
 			UnlockDataContextUtil.PopulateUnlockDataFromUnlockId(m_DataContextBhv, actorInstance.UnlockContainer, skillId);
-			bool flag = false;
+			bool isInlineItem = false;
 			if (skillResource is ResourceInLineSkill resourceInLineSkill)
 			{
-				flag = resourceInLineSkill.IsItem;
+				isInlineItem = resourceInLineSkill.IsItem;
 			}
 			// Heroes whose starting roster status is HIRE show the skill as unlocked, except when
 			// the skill is an inline item.
-			if (actorInstance.ActorDataClass.m_StartingRosterStatusType == RosterStatusType.HIRE && !flag)
+			if (actorInstance.ActorDataClass.m_StartingRosterStatusType == RosterStatusType.HIRE && !isInlineItem)
 			{
 				m_DataContextBhv.SetBoolValue("unlock_is_unlocked", value: true);
 			}
