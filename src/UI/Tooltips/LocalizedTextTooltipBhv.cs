@@ -56,12 +56,12 @@ namespace Assets.Code.UI.Tooltips
 
 		private void SetTooltipString()
 		{
-			bool flag = false;
+			bool shouldPushText = false;
 			m_text = Singleton<Localization>.Instance.GetString(m_locKey, true);
 			// With lazy init, an empty string is not pushed, and a panel is updated only if one
 			// already exists.
-			flag = ((!m_lazyInit) ? true : (!m_text.IsNullOrEmpty()));
-			if (flag && SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.HasTooltipPanel(this))
+			shouldPushText = ((!m_lazyInit) ? true : (!m_text.IsNullOrEmpty()));
+			if (shouldPushText && SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.HasTooltipPanel(this))
 			{
 				SingletonMonoBehaviour<TooltipCanvasUiBhv>.Instance.SetTooltipText(this, m_text);
 			}
