@@ -38,12 +38,12 @@ namespace Assets.Code.UI.Widgets
 				// under that parent.
 				m_originalParent = base.transform.parent;
 				Root.transform.SetParent(null);
-				RectTransform component = Root.GetComponent<RectTransform>();
-				if (component != null)
+				RectTransform rootRectTransform = Root.GetComponent<RectTransform>();
+				if (rootRectTransform != null)
 				{
 					// A RectTransform left on the object would keep UI layout rules after it
 					// leaves the canvas.
-					Object.Destroy(component);
+					Object.Destroy(rootRectTransform);
 				}
 				SceneManager.MoveGameObjectToScene(Root.gameObject, SceneManager.GetActiveScene());
 				Root.transform.localScale = Vector3.one;
