@@ -19,8 +19,8 @@ namespace Assets.Code.UI.Tooltips
 			{
 				// Fetches the definition again from the library by the item's id and shows only
 				// the title, type and quantity.
-				ItemDefinition libraryElement = SingletonMonoBehaviour<Library.Library<string, Item.ItemDefinition>>.Instance.GetLibraryElement(item.GetItemDefinition().m_id);
-				m_text = Item.ItemDescription.GetTitleAndType(libraryElement, item.GetQty());
+				ItemDefinition itemDefinition = SingletonMonoBehaviour<Library.Library<string, Item.ItemDefinition>>.Instance.GetLibraryElement(item.GetItemDefinition().m_id);
+				m_text = Item.ItemDescription.GetTitleAndType(itemDefinition, item.GetQty());
 			}
 			else
 			{
