@@ -1065,11 +1065,11 @@ namespace Assets.Code.UI
 				{
 					foreach (BuffDefinition buff in actorDataExternalBuffs.GetBuffs())
 					{
-						string description2 = BuffDescription.GetDescription(buff);
-						if (!string.IsNullOrEmpty(description2))
+						string buffDescription = BuffDescription.GetDescription(buff);
+						if (!string.IsNullOrEmpty(buffDescription))
 						{
 							stringBuilder.AppendLine();
-							stringBuilder.Append(description2);
+							stringBuilder.Append(buffDescription);
 						}
 					}
 				}
