@@ -86,14 +86,14 @@ namespace Assets.Code.UI
             // it once a spend happens later.
             base.Init(unlockTrackDef, parentScrollRect, trackSpendCmd);
 
-            float value = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().GetProfileValuesForUnlockTrack(unlockTrackDef.m_Id).GetValue(ProfileValueType.CANDLES);
+            float candleCount = SingletonMonoBehaviour<ProfileBhv>.Instance.GetCurrentProfile().GetProfileValuesForUnlockTrack(unlockTrackDef.m_Id).GetValue(ProfileValueType.CANDLES);
 
             m_resourceActor = Singleton<ResourceDatabaseActors>.Instance.GetResource(unlockTrackDef.m_Id, true);
             m_actorDataClass = SingletonMonoBehaviour<Library.Library<string, ActorDataClass>>.Instance.GetLibraryElement(unlockTrackDef.m_Id);
             m_isUnlocked = m_actorDataClass.GetIsUnlocked();
 
             // Clicks are enabled if the track can progress or candles were already spent on it.
-            m_uiPointerBhv.enabled = m_canProgress || value > 0f;
+            m_uiPointerBhv.enabled = m_canProgress || candleCount > 0f;
             RefreshIcon();
             SetMilestoneAutoAnchoringActive(true);
         }
