@@ -186,15 +186,15 @@ namespace Assets.Code.UI
 				yield return null;
 			}
 
-			GameObject obj = InventoryUiUtils.SpawnItemPrefabFromObjectPool(InventoryUiUtils.GetItemIconPrefab(m_selectedMemory));
-			VariableAppearanceBhv variableAppearanceBhv = obj.GetComponent<VariableAppearanceBhv>();
+			GameObject iconObject = InventoryUiUtils.SpawnItemPrefabFromObjectPool(InventoryUiUtils.GetItemIconPrefab(m_selectedMemory));
+			VariableAppearanceBhv variableAppearanceBhv = iconObject.GetComponent<VariableAppearanceBhv>();
 			// The sprite is read from the active child after the appearance is set, then the
 			// prefab goes back to the pool; only the sprite reference is kept.
 			variableAppearanceBhv.SetAppearance(1f, false);
 			m_dataContextBhv.SetSpriteValue(TextTemplateKeys.ITEM_ICON, variableAppearanceBhv.GetActiveChild().GetComponent<Image>().sprite);
 			m_tooltipBhv.AddPostStartCallback(() => { m_tooltipBhv.IsVisible = false; m_tooltipBhv.Populate(m_selectedMemory); });
 
-			InventoryUiUtils.RecycleItemPrefabToObjectPool(obj);
+			InventoryUiUtils.RecycleItemPrefabToObjectPool(iconObject);
 		}
 
 		public void OnPointerEnter(PointerEventData eventData)
