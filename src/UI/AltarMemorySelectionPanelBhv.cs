@@ -87,16 +87,16 @@ namespace Assets.Code.UI
 				// two of its slots.
 				if (actorInstance.GetMemoryInventory().GetItemQty((IItemDefinitionFilter)item.GetItemDefinition()) == 0)
 				{
-					GameObject obj = m_selectMemoryPool.Spawn(m_selectMemoryPool.transform);
-					obj.GetComponent<AltarSelectMemoryBhv>().Init(this, item);
+					GameObject memoryObject = m_selectMemoryPool.Spawn(m_selectMemoryPool.transform);
+					memoryObject.GetComponent<AltarSelectMemoryBhv>().Init(this, item);
 
-					m_memoriesSpawned.Add(obj);
+					m_memoriesSpawned.Add(memoryObject);
 
 					// Only controller input gets an automatic first selection, and only the first
 					// listed entry.
 					if (firstMemory == null && SingletonMonoBehaviour<InputSystemBhv>.Instance.ActiveInputDevice == InputSystemBhv.InputDevice.CONTROLLER)
 					{
-						firstMemory = obj;
+						firstMemory = memoryObject;
 						StartCoroutine(CommonUiBhv.WaitThenSelect(firstMemory));
 					}
 				}
