@@ -558,9 +558,9 @@ namespace Assets.Code.UI
             // Setup
             foreach (Item.IReadOnlyItemInstance memory in actor.GetMemoryInventory().GetValidItems())
             {
-                GameObject obj = m_memoryPool.Spawn(m_memoryPool.transform);
-                obj.GetComponent<UninteractableRewardItemBhv>().Init(memory.GetItemDefinition(), true);
-                m_memoriesAdded.Add(obj);
+                GameObject memoryObject = m_memoryPool.Spawn(m_memoryPool.transform);
+                memoryObject.GetComponent<UninteractableRewardItemBhv>().Init(memory.GetItemDefinition(), true);
+                m_memoriesAdded.Add(memoryObject);
             }
         }
 
