@@ -284,9 +284,9 @@ namespace Assets.Code.UI {
             }
             else {
               // Removes from the end so the remaining pips keep their indices.
-              GameObject obj = m_wheelObjectsAdded[m_wheelObjectsAdded.Count - 1];
-              m_wheelObjectsAdded.Remove(obj);
-              Destroy(obj);
+              GameObject lastPip = m_wheelObjectsAdded[m_wheelObjectsAdded.Count - 1];
+              m_wheelObjectsAdded.Remove(lastPip);
+              Destroy(lastPip);
             }
           }
 
@@ -313,9 +313,9 @@ namespace Assets.Code.UI {
               m_armorObjectsAdded.Add(inst);
             }
             else {
-              GameObject obj = m_armorObjectsAdded[m_armorObjectsAdded.Count - 1];
-              m_armorObjectsAdded.Remove(obj);
-              Destroy(obj);
+              GameObject lastPip = m_armorObjectsAdded[m_armorObjectsAdded.Count - 1];
+              m_armorObjectsAdded.Remove(lastPip);
+              Destroy(lastPip);
             }
           }
 
