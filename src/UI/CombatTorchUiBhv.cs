@@ -32,7 +32,7 @@ namespace Assets.Code.UI
 	public class CombatTorchUiBhv : UiScreenWidgetBhv, IPointerEnterHandler, IPointerExitHandler, IOnCombatPresentationStateChange
 	{
 		[SerializeField] private DataContextBhv m_DataContextBhv;
-		[SerializeField] private float m_DelayBeforeStoryClose = (float) 1.25;
+		[SerializeField] private float m_DelayBeforeStoryClose = 1.25f;
 		[SerializeField] private CanvasGroup m_torchValueAlpha;
 
 		[Header("Combat Torch - Bar")] [Tooltip("Determines how much of the bar fill is visible.")] 
