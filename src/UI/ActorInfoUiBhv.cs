@@ -1652,8 +1652,8 @@ namespace Assets.Code.UI
             {
                 foreach (var tokenIconPair in m_TokenIcons)
                 {
-                    TokenDefinition resource = SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenIconPair.Value.TokenId);
-                    if (resource != null && ListUtils.ContainsAny(tokenStrings, resource.Tags))
+                    TokenDefinition tokenDefinition = SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance.GetLibraryElement(tokenIconPair.Value.TokenId);
+                    if (tokenDefinition != null && ListUtils.ContainsAny(tokenStrings, tokenDefinition.Tags))
                     {
                         tokenIconPair.Value.Highlight(true);
                     }
