@@ -407,8 +407,8 @@ namespace Assets.Code.UI
                 case OnEnableFadeState.FadeIn:
 
                     // Do layout rebuild so that positions are recalculated.
-                    RectTransform parent = transform.parent.GetComponent<RectTransform>();
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(parent);
+                    RectTransform fadeInParent = transform.parent.GetComponent<RectTransform>();
+                    LayoutRebuilder.ForceRebuildLayoutImmediate(fadeInParent);
 
                     m_FadeState = OnEnableFadeState.None;
                     m_LastFadeState = OnEnableFadeState.FadeIn;
@@ -427,8 +427,8 @@ namespace Assets.Code.UI
                 case OnEnableFadeState.FadeOut:
 
                     // Do layout rebuild so that positions are recalculated.
-                    RectTransform parent2 = transform.parent.GetComponent<RectTransform>();
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(parent2);
+                    RectTransform fadeOutParent = transform.parent.GetComponent<RectTransform>();
+                    LayoutRebuilder.ForceRebuildLayoutImmediate(fadeOutParent);
 
                     m_FadeState = OnEnableFadeState.None;
                     m_LastFadeState = OnEnableFadeState.FadeOut;
