@@ -387,7 +387,7 @@ namespace Assets.Code.UI
 			{
 				ActorInfoUiBhv actorInfo = entry.Value;
 				// Only team 0 infos with a nonzero guid are toggled.
-				if (actorInfo.ActorGuid != 0 && SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorInfo.ActorGuid).TeamIndex == 0)
+				if (actorInfo.ActorGuid != 0 && SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorInfo.ActorGuid).TeamIndex == BattleTeams.HERO_TEAM_INDEX)
 				{
 					actorInfo.ToggleMoreInfo(active);
 				}
@@ -1209,7 +1209,7 @@ namespace Assets.Code.UI
 			}
 			// Team 0 plays the hero turn sound; other teams play the ordained sound when they have
 			// a boss modifier, otherwise the monster sound.
-			EventReference audioPath = ((actorInstance.TeamIndex != 0) ? ((actorInstance.BossModifier == null) ? AudioPathsBhv.TurnMonster : AudioPathsBhv.TurnMonsterOrdained) : AudioPathsBhv.TurnHero);
+			EventReference audioPath = ((actorInstance.TeamIndex != BattleTeams.HERO_TEAM_INDEX) ? ((actorInstance.BossModifier == null) ? AudioPathsBhv.TurnMonster : AudioPathsBhv.TurnMonsterOrdained) : AudioPathsBhv.TurnHero);
 			SingletonMonoBehaviour<AudioMgr>.Instance.Play(audioPath);
 		}
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using Assets.Code.Actor;
 using Assets.Code.Buff;
+using Assets.Code.Combat;
 using Assets.Code.Locale;
 using Assets.Code.Utils;
 using UnityEngine;
@@ -116,7 +117,7 @@ namespace Assets.Code.UI.Tooltips
 				ActorInstance actor = SingletonMonoBehaviour<Library.Library<uint, ActorInstance>>.Instance.GetLibraryElement(actorGuid);
 				// On team index 1 with SkipDescriptionOnEnemy set, only the icon name is shown; an
 				// unknown actor guid still gets the full description.
-				if (iconProperties.SkipDescriptionOnEnemy && actor != null && actor.TeamIndex == 1)
+				if (iconProperties.SkipDescriptionOnEnemy && actor != null && actor.TeamIndex == BattleTeams.ENEMY_TEAM_INDEX)
 				{
 					stringBuilder.Append(iconName);
 				}
