@@ -1376,8 +1376,8 @@ namespace Assets.Code.Utils.Serialization
 
 			// Roll through the sub saves, most recent first, and delete the rest once the amount of saves
 			// or json files allowed has been used up.
-			int savesRemaining = 4;
-			int filesRemaining = 200;
+			int savesRemaining = MAX_USER_REPORT_POST_INN_SAVES;
+			int filesRemaining = MAX_INDIVIDUAL_SAVE_FILES;
 			List<DirectoryInfo> subDirs = new List<DirectoryInfo>(new DirectoryInfo(dirs[mostRecentIdx]).GetDirectories());
 			subDirs.Sort((DirectoryInfo lhs, DirectoryInfo rhs) =>
 			{
