@@ -71,7 +71,7 @@ namespace Assets.Code.Utils
                 string[] cells = lines[i].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 if (cells.Length > 1)
                 {
-                    string key = cells[0];
+                    string key = cells[KEY_INDEX];
                     if (!parseLine(cells[KEY_INDEX], cells))
                     {
                         Debug.LogErrorFormat("CSV: {0} member does not exist in {1} [{2}] or parsed locally", key, parseDestinationObject.GetType(), parseId);
@@ -268,7 +268,7 @@ namespace Assets.Code.Utils
             {
                 // With only the key cell the list stays unchanged and the result is false.
                 int lineLength = cells.Length;
-                for (int i = 1; i < lineLength; ++i)
+                for (int i = VALUE_START_INDEX; i < lineLength; ++i)
                 {
                     PrimitiveDataType parsedItem = convertFromString(cells[i]);
                     destinationList.Add(parsedItem);
