@@ -364,7 +364,7 @@ namespace Assets.Code.Loading
                     }
                 }
                 //AMD specific check to prevent linux/windows crashes when graphics settings aren't saved
-                else if (Screen.width < 1280 || Screen.height < 720 ||
+                else if (Screen.width < RenderingManager.MINIMUM_ALLOWABLE_SCREEN_RESOLUTION_WIDTH || Screen.height < RenderingManager.MINIMUM_ALLOWABLE_SCREEN_RESOLUTION_HEIGHT ||
                          Screen.width > maxResolution.width || Screen.height > maxResolution.height)
                 {
                     Debug.Log($"Resolution sanity check failed, setting resolution to {maxResolution.width} x {maxResolution.height}");
