@@ -411,7 +411,7 @@ public class TalbeVikSplashSceneBhv : MonoBehaviour
                     PlayerPrefs.SetInt("RHResolutionWidth", closestWidth);
                 }
             }
-            else if (Screen.width < 1280 || Screen.height < 720 || Screen.width > maxResolution.width ||
+            else if (Screen.width < RenderingManager.MINIMUM_ALLOWABLE_SCREEN_RESOLUTION_WIDTH || Screen.height < RenderingManager.MINIMUM_ALLOWABLE_SCREEN_RESOLUTION_HEIGHT || Screen.width > maxResolution.width ||
                 Screen.height > maxResolution.height)
             {
                 UnityEngine.Debug.Log(string.Format("Resolution sanity check failed, setting resolution to {0} x {1}", maxResolution.width, maxResolution.height));
