@@ -239,7 +239,7 @@ namespace Assets.Code.Game {
 			// The lower priority value is passed for language fallback changes, so the handler
 			// runs relative to other listeners in that order when localized captions are
 			// refreshed.
-			EventManager.AddListener<EventLanguageFallbacksSet>( Handle_EventLanguageFallbacksSet, false, -1000 );
+			EventManager.AddListener<EventLanguageFallbacksSet>( Handle_EventLanguageFallbacksSet, false, EventManager.PRIORITY_VERY_LOW );
 			EventManager.AddListener<EventSaveCurrentGameModeStarted>( Handle_EventSaveCurrentGameModeStarted );
 			EventManager.AddListener<EventSaveCurrentGameModeCompleted>( Handle_EventSaveCurrentGameModeCompleted );
 			EventManager.AddListener<EventShortenRunSavesStarted>( Handle_EventShortenRunSavesStarted );
@@ -249,7 +249,7 @@ namespace Assets.Code.Game {
 			EventManager.AddListener<EventInventoryClosed>( Handle_EventInventoryClosed );
 
 			EventManager.AddListener<EventGamePauseChanged>( Handle_EventGamePauseChanged );
-			EventManager.AddListener<EventActiveInputDeviceChanged>( HandleEventActiveInputDeviceChanged, false, -1000 );
+			EventManager.AddListener<EventActiveInputDeviceChanged>( HandleEventActiveInputDeviceChanged, false, EventManager.PRIORITY_VERY_LOW );
 			InputSystemBhv.AddListener( "OpenToast", HandleOpenToast );
 			InputSystemBhv.AddListener( "DismissAllToasts", HandleDismissAllToasts );
 
