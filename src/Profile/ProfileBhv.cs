@@ -113,9 +113,9 @@ namespace Assets.Code.Profile
 
         public void AddEventListeners()
         {
-            EventManager.AddListener<EventLanguageChanged>(HandleEventLanguageChanged, false, -1000);
+            EventManager.AddListener<EventLanguageChanged>(HandleEventLanguageChanged, false, EventManager.PRIORITY_VERY_LOW);
             EventManager.AddListener<EventSelectBoss>(HandleEventSelectBoss, false, 0);
-            EventManager.AddListener<EventGameOver>(HandleEventGameOver, false, -100);
+            EventManager.AddListener<EventGameOver>(HandleEventGameOver, false, EventManager.PRIORITY_LOW);
             EventManager.AddListener<EventProfileUnlock>(HandleEventProfileUnlock, false, 0);
         }
 
@@ -489,7 +489,7 @@ namespace Assets.Code.Profile
         private void RefreshCurrentProfile()
         {
             bool foundCurrentProfile = false;
-            uint firstProfileGuid = 0;
+            uint firstProfileGuid = INVALID_PROFILE_GUID;
 
             foreach (ProfileInstance profileInstance in m_Profiles)
             {
