@@ -34,7 +34,7 @@ namespace Assets.Code.Data.Bhv
         {
             // Priority -1000 on run start so this runs relative to other run-start listeners that
             // set up run values.
-            EventManager.AddListener<EventRunStarted>(HandleEventRunStarted, false, -1000);
+            EventManager.AddListener<EventRunStarted>(HandleEventRunStarted, false, EventManager.PRIORITY_VERY_LOW);
             EventManager.AddListener<EventRunValueChanged>(HandleEventRunValueChanged, false, 0);
         }
 
