@@ -108,7 +108,7 @@ namespace Assets.Code.Game.StageCoach
         {
             // Registered with priority 1000. Skin changes may arrive while a load is still in
             // flight, and each one starts its own coroutine.
-            EventManager.AddListener<EventStageCoachSkinChanged>(OnStageCoachSkinChanged, false, 1000);
+            EventManager.AddListener<EventStageCoachSkinChanged>(OnStageCoachSkinChanged, false, EventManager.PRIORITY_VERY_HIGH);
             EventManager.AddListener<QueryStageCoachVisualsNeedsToChange>(OnQueryStageCoachVisualUpgradeNeedsToChange);
         }
 
