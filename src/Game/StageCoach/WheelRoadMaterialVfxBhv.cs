@@ -49,7 +49,7 @@ namespace Assets.Code.Game.StageCoach
 		{
 			// Registered with priority -1000, so its place among EventRoadMaterialChanged
 			// listeners differs from the default.
-			EventManager.AddListener<EventRoadMaterialChanged>(HandleEventRoadMaterialChanged, false, -1000);
+			EventManager.AddListener<EventRoadMaterialChanged>(HandleEventRoadMaterialChanged, false, EventManager.PRIORITY_VERY_LOW);
 		}
 
 		private void RemoveListeners()
