@@ -67,7 +67,7 @@ namespace Assets.Code.Inputs
         private void AddListeners()
         {
             // Priority -1000 is passed here; its effect on call order lies with EventManager.
-            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, -1000);
+            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, EventManager.PRIORITY_VERY_LOW);
         }
 
         private void RemoveListeners()
