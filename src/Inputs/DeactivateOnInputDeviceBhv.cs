@@ -44,7 +44,7 @@ namespace Assets.Code.Inputs
         {
             // Registers at Start, not OnEnable, so that the handler still runs while the object is
             // inactive.
-            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, -1000);
+            EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, EventManager.PRIORITY_VERY_LOW);
         }
 
         private void RemoveListeners()
