@@ -39,7 +39,7 @@ namespace Assets.Code.Locale
         [RunInMainThread]
         protected void Initialize()
         {
-            EventManager.AddListener<EventLanguageChanged>(HandleEventLanguageChanged, priority:1000);
+            EventManager.AddListener<EventLanguageChanged>(HandleEventLanguageChanged, priority:EventManager.PRIORITY_VERY_HIGH);
             EventManager.AddListener<EventCurrentProfileChanged>(HandleEventCurrentProfileChanged);
             CreateValidLanguages();
             // Valid languages are built before the start-up language is raised, so anything
