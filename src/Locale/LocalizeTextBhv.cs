@@ -47,8 +47,8 @@ namespace Assets.Code.Locale
         {
             // Registered with priority -1000 and refreshed on input device changes because the
             // resolved string can differ per device.
-            Assets.Code.Events.EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, false, -1000);
-            Assets.Code.Events.EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, -1000);
+            Assets.Code.Events.EventManager.AddListener<EventLanguageFallbacksSet>(HandleEventLanguageFallbacksSet, false, Assets.Code.Events.EventManager.PRIORITY_VERY_LOW);
+            Assets.Code.Events.EventManager.AddListener<EventActiveInputDeviceChanged>(HandleEventActiveInputDeviceChanged, false, Assets.Code.Events.EventManager.PRIORITY_VERY_LOW);
 
             SetText();
         }
