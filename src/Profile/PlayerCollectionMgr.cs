@@ -54,10 +54,10 @@ namespace Assets.Code.Profile
         private void AddListeners()
         {
             // Priority -1000 is passed for every event.
-            EventManager.AddListener<EventCurrentProfileChanged>(HandleEventCurrentProfileChanged, priority: -1000);
-            EventManager.AddListener<EventInventoryItemQtyChange>(HandleEventInventoryItemQtyChange, priority: -1000);
-            EventManager.AddListener<EventSkillFinalizeResults>(HandleEventSkillFinalizeResults, priority: -1000);
-            EventManager.AddListener<EventRunGoalCompleted>(HandleEventRunGoalCompleted, priority: -1000);
+            EventManager.AddListener<EventCurrentProfileChanged>(HandleEventCurrentProfileChanged, priority: EventManager.PRIORITY_VERY_LOW);
+            EventManager.AddListener<EventInventoryItemQtyChange>(HandleEventInventoryItemQtyChange, priority: EventManager.PRIORITY_VERY_LOW);
+            EventManager.AddListener<EventSkillFinalizeResults>(HandleEventSkillFinalizeResults, priority: EventManager.PRIORITY_VERY_LOW);
+            EventManager.AddListener<EventRunGoalCompleted>(HandleEventRunGoalCompleted, priority: EventManager.PRIORITY_VERY_LOW);
         }
 
         private void RemoveListeners()
