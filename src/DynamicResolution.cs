@@ -36,7 +36,7 @@ public class DynamicResolution : MonoBehaviour
     /// </summary>
     private int k_ThresholdMaxFrames => m_FramesWithinThresholdForStableCondition + m_MissedFramesBeforeUnlocking;
 
-    private FrameTiming[] m_FrameTimings = new FrameTiming[1];
+    private FrameTiming[] m_FrameTimings = new FrameTiming[k_NumFrameTimings];
 
     private uint m_FrameCount;
 
