@@ -21,6 +21,6 @@ namespace Assets.Code.Profile.Events
 		/// <summary>
 		/// A guid of zero means there was no previous profile, for example on the first selection.
 		/// </summary>
-		public bool IsPreviousProfileValid => m_PreviousProfileGuid != 0u;
+		public bool IsPreviousProfileValid => m_PreviousProfileGuid != ProfileBhv.INVALID_PROFILE_GUID;
 	}
 }
