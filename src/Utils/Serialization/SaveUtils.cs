@@ -140,7 +140,7 @@ namespace Assets.Code.Utils.Serialization
 		{
 			string runSavesPath = null;
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				runSavesPath = "";
 				if (includeRoot)
@@ -331,7 +331,7 @@ namespace Assets.Code.Utils.Serialization
 			ProfileBhv.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, true);
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				NarrationMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 				TutorialMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
@@ -356,7 +356,7 @@ namespace Assets.Code.Utils.Serialization
 			ProfileBhv.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, false);
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				NarrationMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 				TutorialMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
@@ -376,7 +376,7 @@ namespace Assets.Code.Utils.Serialization
 			}
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				TutorialMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 			}
@@ -393,7 +393,7 @@ namespace Assets.Code.Utils.Serialization
 			}
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				PlayerCollectionMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 			}
@@ -410,7 +410,7 @@ namespace Assets.Code.Utils.Serialization
 			}
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				PlayerLoadoutMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 			}
@@ -427,7 +427,7 @@ namespace Assets.Code.Utils.Serialization
 			}
 
 			uint currentProfileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
-			if (currentProfileGuid != 0u)
+			if (currentProfileGuid != ProfileBhv.INVALID_PROFILE_GUID)
 			{
 				NarrationMgr.Instance.SaveToJson(PROFILES_SAVE_ROOT_PATH, currentProfileGuid);
 			}
