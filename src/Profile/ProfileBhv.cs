@@ -483,13 +483,13 @@ namespace Assets.Code.Profile
         }
 
         /// <summary>
-        /// When the current guid is not in the list, it switches to the last profile in the list,
-        /// despite the variable name. With an empty list it does nothing.
+        /// When the current guid is not in the list, it switches to the last profile in the list.
+        /// With an empty list it does nothing.
         /// </summary>
         private void RefreshCurrentProfile()
         {
             bool foundCurrentProfile = false;
-            uint firstProfileGuid = INVALID_PROFILE_GUID;
+            uint lastProfileGuid = INVALID_PROFILE_GUID;
 
             foreach (ProfileInstance profileInstance in m_Profiles)
             {
@@ -499,12 +499,12 @@ namespace Assets.Code.Profile
                     break;
                 }
                 
-                firstProfileGuid = profileInstance.ProfileGuid;
+                lastProfileGuid = profileInstance.ProfileGuid;
             }
 
-            if (!foundCurrentProfile && firstProfileGuid != INVALID_PROFILE_GUID)
+            if (!foundCurrentProfile && lastProfileGuid != INVALID_PROFILE_GUID)
             {
-                SetCurrentProfile(firstProfileGuid);
+                SetCurrentProfile(lastProfileGuid);
             }
         }
 
