@@ -22,7 +22,7 @@ namespace Assets.Code.Utils
 		/// </summary>
 		public static bool IsValid(this uint actorGuid)
 		{
-			return actorGuid != 0;
+			return actorGuid != LibraryActors.INVALID_ACTOR_GUID;
 		}
         /// <summary>
         /// These overrides are shared static instances. The rim colour is held in a separate
