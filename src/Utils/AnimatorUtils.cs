@@ -50,18 +50,15 @@ namespace Assets.Code.Utils {
             return setAnimatorBool;
         }
 
-        /// <summary>
-        /// The parameter boolName is an Int parameter's name, despite its name.
-        /// </summary>
-        public static bool AttemptSetInt(this Animator animator, string boolName, int intValue) {
-            bool setAnimatorBool = false;
+        public static bool AttemptSetInt(this Animator animator, string intName, int intValue) {
+            bool setAnimatorInt = false;
 
-            if(animator.HasParamater(AnimatorControllerParameterType.Int, boolName)) {
-                animator.SetInteger(boolName, intValue);
-                setAnimatorBool = true;
+            if(animator.HasParamater(AnimatorControllerParameterType.Int, intName)) {
+                animator.SetInteger(intName, intValue);
+                setAnimatorInt = true;
             }
 
-            return setAnimatorBool;
+            return setAnimatorInt;
         }
 
         public static void AttemptResetTrigger(this Animator animator, string triggerName) {
@@ -122,8 +119,8 @@ namespace Assets.Code.Utils {
             if(needsController) {
                 // Inactive children are included; the first one in hierarchy order that has a
                 // controller is returned.
-                Animator[] myParentAnimators = me.GetComponentsInChildren<Animator>(true);
-                foreach(var animator in myParentAnimators) {
+                Animator[] myChildAnimators = me.GetComponentsInChildren<Animator>(true);
+                foreach(var animator in myChildAnimators) {
                     if(animator.runtimeAnimatorController != null) {
                         return animator;
                     }
