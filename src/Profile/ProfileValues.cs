@@ -77,12 +77,12 @@ namespace Assets.Code.Profile
 		/// </summary>
 		public bool GetHasEnoughValue(ProfileValueType profileValueType, float profileValue)
 		{
-			bool hasValue = true;
+			bool hasEnoughValue = true;
 			if (profileValueType != null)
 			{
-				hasValue = GetValue(profileValueType) >= profileValue;
+				hasEnoughValue = GetValue(profileValueType) >= profileValue;
 			}
-			return hasValue;
+			return hasEnoughValue;
 		}
 
 		public float SetValue(ProfileValueType profileValueType, float value)
