@@ -274,10 +274,10 @@ public class GameInstaller : MonoBehaviourInstaller, IMainInstaller, IInstaller,
     }
 
     /// <summary>
-    /// Counts consecutive failed loads and resets to zero on the first success. Despite the s_
-    /// prefix it is an instance field, so each installer keeps its own count.
+    /// Counts consecutive failed loads and resets to zero on the first success. It is an
+    /// instance field, so each installer keeps its own count.
     /// </summary>
-    private int s_failedInstalls;
+    private int m_failedInstalls;
 
     /// <summary>
     /// PostLoad runs only on success, so scene installers waiting on the main installer are not
@@ -289,12 +289,12 @@ public class GameInstaller : MonoBehaviourInstaller, IMainInstaller, IInstaller,
         if (success)
         {
             PostLoad();
-            s_failedInstalls = 0;
+            m_failedInstalls = 0;
         }
         else
         {
             // A failed load leaves the camera inactive and the post-install callbacks uninvoked.
-            s_failedInstalls += 1;
+            m_failedInstalls += 1;
         }
     }
 
