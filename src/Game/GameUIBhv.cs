@@ -1040,7 +1040,7 @@ namespace Assets.Code.Game {
 		}
 
 		public void HandleBiomeGoalPanelOpenSfx() {
-			AudioMgr.Instance.Play( AudioPathsBhv.RegionGoalPanelShow, 8, null);
+			AudioMgr.Instance.Play( AudioPathsBhv.RegionGoalPanelShow, AudioMgr.DEFAULT_MAX_CONCURRENT, null);
 		}
 
 		void OnBiomePanelCloseWithMinimapOpen( PlayableDirector director ) {
@@ -1049,7 +1049,7 @@ namespace Assets.Code.Game {
 			m_biomePanelDirector.Play( m_biomePanelCloseAsset );
 		}
 		public void HandleBiomeGoalPanelCloseSfx() {
-			AudioMgr.Instance.Play( AudioPathsBhv.RegionGoalPanelHide, 8, null);
+			AudioMgr.Instance.Play( AudioPathsBhv.RegionGoalPanelHide, AudioMgr.DEFAULT_MAX_CONCURRENT, null);
 		}
 
 		public void ShowBiomePanel() {
