@@ -1205,7 +1205,7 @@ namespace Assets.Code.Achievements {
       
       uint profileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
       // Zero is treated as no active profile, and nothing is recorded locally or queued.
-      if (profileGuid == 0) {
+      if (profileGuid == ProfileBhv.INVALID_PROFILE_GUID) {
         Debug.LogError($"Can't queue \"{achievementDefId}\" achievement unlock with no active profile.", gameObject);
         return;
       }
@@ -1273,7 +1273,7 @@ namespace Assets.Code.Achievements {
       uint profileGuid = ProfileBhv.Instance.GetCurrentProfileGuid();
       // Zero means no active profile, and the queue is held until a profile is selected rather
       // than dropped.
-      if (profileGuid == 0) {
+      if (profileGuid == ProfileBhv.INVALID_PROFILE_GUID) {
         return;
       }
       if (m_storefrontUnlockQueue.IsNullOrEmpty()) {
