@@ -708,13 +708,12 @@ namespace Assets.Code.Campaign
             {
                 ScreenStackBhv.Instance.RemoveScreenFromOrder(ScreenStackBhv.ScreenOrderType.HERO_SELECT_PARTY_LOADOUT);
 
-                // Despite its name, this value is true when the character sheet is closed. Other
-                // selectables are only re-enabled in that case.
-                bool anyScreensOpen = !CommonUiBhv.Instance.IsCharacterSheetActive;
-                SetHeroesInteractable(anyScreensOpen);
-                SetRosterInteractable(anyScreensOpen);
-                m_resetButton.GetComponent<Selectable>().interactable = anyScreensOpen;
-                m_controllerButtonLegend.SetActive(anyScreensOpen);
+                // Other selectables are only re-enabled when the character sheet is closed.
+                bool isCharacterSheetClosed = !CommonUiBhv.Instance.IsCharacterSheetActive;
+                SetHeroesInteractable(isCharacterSheetClosed);
+                SetRosterInteractable(isCharacterSheetClosed);
+                m_resetButton.GetComponent<Selectable>().interactable = isCharacterSheetClosed;
+                m_controllerButtonLegend.SetActive(isCharacterSheetClosed);
 
                 foreach (Selectable panelSelectable in m_partyLoadoutPanelDirector.GetComponentsInChildren<Selectable>())
                 {
