@@ -139,8 +139,8 @@ namespace Assets.Code.Gfx.Timeline
             }
 
             var time = (float)playable.GetTime();
-            // Despite the name, this is the absolute timeline time: clip start plus local time.
-            var remainingClipTime = m_Asset.clip.start + playable.GetTime();
+            // The absolute timeline time: clip start plus local time.
+            var timelineTime = m_Asset.clip.start + playable.GetTime();
             if (m_ControlledByClip)
             {
                 // Going back in time can't be undone, so it restarts and re-simulates from zero;
@@ -161,11 +161,11 @@ namespace Assets.Code.Gfx.Timeline
                 if (m_Asset.playAfterClip)
                 {
                     // If we are inside the clip we had to have passed the start time for TimeContinued
-                    var continuing = m_LastTime != kUnsetTime && remainingClipTime > m_Asset.clip.start;
+                    var continuing = m_LastTime != kUnsetTime && timelineTime > m_Asset.clip.start;
                     var behavior = data.timeHeld;
 
                     // Ensure last frame is played
-                    behavior |= m_Asset.clip.end - remainingClipTime < 0.1;
+                    behavior |= m_Asset.clip.end - timelineTime < 0.1;
 
                     if (continuing && behavior)
                     {
@@ -173,7 +173,7 @@ namespace Assets.Code.Gfx.Timeline
                     }
                 }
             }
-            else if (m_Asset.clip.end - remainingClipTime > 0.1)
+            else if (m_Asset.clip.end - timelineTime > 0.1)
             {
                 // This case handle Scrubbing.
                 // If the playhead is within the boundaries of the clip, we bring back the control
