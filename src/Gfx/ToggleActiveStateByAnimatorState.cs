@@ -50,15 +50,14 @@ namespace Assets.Code.Gfx {
                 return;
             }
 
-            // Despite the name, true here means the object should be active.
-            bool shouldBeDisabledOnThisState = m_StateHashes.Contains(fullPathHash);
+            bool shouldBeActiveOnThisState = m_StateHashes.Contains(fullPathHash);
 
             if (m_Invert) {
                 // if we are supposed to be disabled on this state, instead enable
-                shouldBeDisabledOnThisState = !shouldBeDisabledOnThisState;
+                shouldBeActiveOnThisState = !shouldBeActiveOnThisState;
             }
 
-            if (shouldBeDisabledOnThisState) {
+            if (shouldBeActiveOnThisState) {
                 m_ActivatedByLayerIndex = AnimatorUtils.GetLayerIndexForAnimatorState(m_Animator, fullPathHash);
             } else {
                 m_ActivatedByLayerIndex = -1;
@@ -68,20 +67,20 @@ namespace Assets.Code.Gfx {
 
             // The state that turned the object on is remembered. Entering that same state again
             // while active makes the object toggle off and on, which restarts its OnEnable.
-            if(shouldBeDisabledOnThisState && !currentGameObject) {
+            if(shouldBeActiveOnThisState && !currentGameObject) {
                 m_ActivatedByStateHash = fullPathHash;
             }
 
             // If we activate a game object multiple times and then try to disable it, deactivate once
-            if(shouldBeDisabledOnThisState && currentGameObject && m_ActivatedByStateHash == fullPathHash) {
+            if(shouldBeActiveOnThisState && currentGameObject && m_ActivatedByStateHash == fullPathHash) {
                 gameObject.SetActive(false);
             }
 
-            gameObject.SetActive(shouldBeDisabledOnThisState);
+            gameObject.SetActive(shouldBeActiveOnThisState);
 
             // Overrides are applied only when the active state actually changed and the object is
             // visible in the hierarchy.
-            if (gameObject.activeInHierarchy && currentGameObject != shouldBeDisabledOnThisState) {
+            if (gameObject.activeInHierarchy && currentGameObject != shouldBeActiveOnThisState) {
                 MaterialPropertyOverrideUtils.ApplyMaterialPropertyOverridesToRenderers(gameObject);
             }
         }
