@@ -379,16 +379,15 @@ namespace Assets.Code.Inn
          {
             foreach (uint actorGuid in m_HireActorGuids)
             {
-               // Despite its name, this flag is true when the entry is still a valid HIRE entry;
-               // only guids that fail the check are logged, and they stay in the list.
-               bool foundInvalidData = false;
+               // Only guids that are not a valid HIRE entry are logged, and they stay in the list.
+               bool isValidHireEntry = false;
                IReadOnlyRosterEntry rosterEntry = SingletonMonoBehaviour<CampaignBhv>.Instance.Roster.GetReadOnlyRosterEntryByActorGuid(actorGuid);
                if (rosterEntry != null && rosterEntry.GetRosterStatus() == RosterStatusType.HIRE)
                {
-                  foundInvalidData = true;
+                  isValidHireEntry = true;
                }
 
-               if (!foundInvalidData)
+               if (!isValidHireEntry)
                {
                   Debug.LogError(string.Format("Inn: Invalid hire actor guid: {0}", actorGuid));
                }
