@@ -804,7 +804,7 @@ namespace Assets.Code.Map.Generation.Row {
 			return (new List<Vector2Int>(decorCoords)).GetRandomOfBestValues(m_scaffold.GetGenRandomId(), m_decorComparer);
 		}
 
-		bool IsNotEmptyAndOutOfBounds(Vector2Int coords) {
+		bool IsOutOfBoundsOrNotEmpty(Vector2Int coords) {
 			return !m_scaffold.IsWithinBounds(coords) || m_gridRef.GetCell(coords).GetGridObject() != null;
 		}
 
@@ -985,8 +985,7 @@ namespace Assets.Code.Map.Generation.Row {
 				m_gridRef.AddNeighboringCoords(coords, decorCoords);
 			}
 			ListUtils.RemoveRange(decorCoords, previousCoords);
-			// Despite its name, this predicate is true when a cell is out of bounds or occupied.
-			decorCoords.RemoveWhere(IsNotEmptyAndOutOfBounds);
+			decorCoords.RemoveWhere(IsOutOfBoundsOrNotEmpty);
 			return decorCoords;
 		}
 
