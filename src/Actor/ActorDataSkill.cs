@@ -484,7 +484,7 @@ namespace Assets.Code.Actor
 
                 // For multi-hit damaging skills, a token ignore may only cover token types that
                 // allow it, and only conditions that target the target are checked. A failing
-                // ignore stops checking the rest of m_TokenIgnores through a break.
+                // condition stops checking the rest of that ignore's conditions through a break.
                 if(GetIsMultiHitDamaging() == true)
                 {
                     void ValidateTokenIgnoreCondition(ConditionDefinition tokenIgnoreConditionDefinition)
@@ -510,11 +510,11 @@ namespace Assets.Code.Actor
                         foreach(ConditionDefinition conditionDefinition in tokenIgnore.AllConditions)
                         {
                             ValidateTokenIgnoreCondition(conditionDefinition);
-                        }
 
-                        if(isTokenIgnoreValidForAoe == false)
-                        {
-                            break;
+                            if(isTokenIgnoreValidForAoe == false)
+                            {
+                                break;
+                            }
                         }
                     }
 
@@ -523,11 +523,11 @@ namespace Assets.Code.Actor
                         foreach(ConditionDefinition conditionDefinition in tokenIgnore.AnyConditions)
                         {
                             ValidateTokenIgnoreCondition(conditionDefinition);
-                        }
 
-                        if(isTokenIgnoreValidForAoe == false)
-                        {
-                            break;
+                            if(isTokenIgnoreValidForAoe == false)
+                            {
+                                break;
+                            }
                         }
                     }
 

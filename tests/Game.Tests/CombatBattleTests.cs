@@ -27,6 +27,7 @@ using Assets.Code.Skill;
 using Assets.Code.Skill.Events;
 using Assets.Code.Source;
 using Assets.Code.Stress;
+using Assets.Code.Token;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Interfaces;
 using Game.Tests.Actors;
@@ -572,6 +573,16 @@ namespace Game.Tests.Combat
 
             Assert.Equal(new[] { expectedCrits }, crits);
             Assert.Equal(expectedTargetHp, Actor(target).HpRaw);
+        }
+
+        [Fact]
+        public void MultiHitDamagingSkillFailsValidationWhenItsTargetConditionedIgnoreNamesATypeMultiHitsMayNotIgnore()
+        {
+            m_Scope.AddCondition("target_hurt", "m_ConditionType,health_percent\nm_ConditionActorType,TARGET\nm_ConditionNumberType,LESS_THAN\nm_ConditionNumber,0.5\n");
+            Library<string, TokenIgnoreDefinition>.Instance.AddLibraryElement(new TokenIgnoreDefinition("past_crit", "m_IgnoredTokenTypes,crit\nall_conditions,target_hurt\n"));
+            m_Scope.AddSkill("sweep", "launch_ranks,1\ntarget_ranks,1,2\nm_IsMultiHit,true\ntoken_ignores,past_crit\n", "key_map,health_damage\nadd_stats,3\n");
+
+            Assert.False(Library<string, ActorDataSkill>.Instance.GetLibraryElement("sweep").Validate());
         }
     }
 
