@@ -1803,8 +1803,8 @@ namespace Assets.Code.Buff
 				string overrideString = Localization.Instance.TryGetString($"buff_desc_{buffDef.m_Id}_override");
 				if(!string.IsNullOrEmpty(overrideString))
 				{
-					// The "_override" suffix keeps description overrides apart from the effect and
-					// token-ignore entries keyed by the bare id.
+					// The "_override" suffix keeps description overrides apart from the effect
+					// entries keyed by the bare id and the "_token_ignore" entries.
 					overrideStrings.Add($"{buffDef.m_Id}_override", overrideString);
 					dictIdAddOrder.Add($"{buffDef.m_Id}_override");
 				}
@@ -1842,8 +1842,6 @@ namespace Assets.Code.Buff
 						}
 						
 						// Add throws if another invisible-skip path already used this id.
-						// Token-ignore text for the same buff, added below, would then collide
-						// with this key.
 						overrideStrings.Add($"{buffDef.Id}", actorDataEffectsString);
 						dictIdAddOrder.Add(buffDef.Id);
 					}
@@ -1883,10 +1881,9 @@ namespace Assets.Code.Buff
 
 						if(tokenIgnoreString.Length > 0)
 						{
-							// Uses the same key as the effect text above, so a buff that has both
-							// effects and visible token ignores throws on the duplicate key.
-							overrideStrings.Add($"{buffDef.Id}", tokenIgnoreString.ToString());
-							dictIdAddOrder.Add(buffDef.Id);
+							// Keyed apart from the effect text above, which uses the bare id.
+							overrideStrings.Add($"{buffDef.Id}_token_ignore", tokenIgnoreString.ToString());
+							dictIdAddOrder.Add($"{buffDef.Id}_token_ignore");
 						}
 					}
 				}

@@ -19,6 +19,7 @@ using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Library;
 using Assets.Code.Loading;
+using Assets.Code.Locale;
 using Assets.Code.Loot;
 using Assets.Code.Resource;
 using Assets.Code.Rules;
@@ -434,6 +435,18 @@ namespace Game.Tests.Combat
             Assert.Equal(new[] { slow, fast, fast, slow }, m_Scope.PlayTurns(battle, 4));
             Assert.Equal(0, Actor(slow).BuffContainer.GetNumberOfInstances());
             Assert.Equal(1f, Actor(slow).GetClampedStatValue(ActorStatType.SPEED));
+        }
+
+        [Fact]
+        public void DescriptionOfABuffWithEffectsAndAVisibleTokenIgnoreShowsTheIgnore()
+        {
+            Library<string, TokenIgnoreDefinition>.Instance.AddLibraryElement(new TokenIgnoreDefinition("past_guard", "m_IgnoredTokenTypes,guard\nm_IsVisible,true\n"));
+            var effects = new ActorDataEffects("keen", "");
+            effects.Init("keen");
+            Library<string, ActorDataEffects>.Instance.AddLibraryElement(effects);
+            BuffDefinition keen = m_Scope.AddBuff("keen", "token_ignores,past_guard\n", "key_map,speed\nadd_stats,1\n");
+
+            Assert.Contains(Localization.Instance.GetString("effect_tooltip_ignore_token"), BuffDescription.GetDescription(new[] { keen }, false));
         }
     }
 
