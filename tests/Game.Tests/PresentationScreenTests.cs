@@ -115,6 +115,41 @@ namespace Game.Tests.Presentation
             }
         }
 
+        // A 500 high list of 120 high rows fits four rows a page.
+        [Fact]
+        public void APagedListFillsAPageWithTheRowsThatFit()
+        {
+            var go = new GameObject("List");
+            go.SetActive(false);
+            var rowPrefab = Player.CreatePrefab("Row", row => row.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 120));
+            try
+            {
+                var list = go.AddComponent<Assets.Code.UI.Widgets.PagedListWidgetBhv>();
+                var layout = new GameObject("Layout").AddComponent<RectTransform>();
+                layout.SetParent(go.transform);
+                layout.sizeDelta = new Vector2(400, 500);
+                var pool = go.AddComponent<Assets.Code.CommonLogic.Pooling.GameObjectPoolBhv>();
+                pool.prefab = rowPrefab;
+                var context = go.AddComponent<Assets.Code.Data.DataContextBhv>();
+                Set(context, "m_Values", new System.Collections.Generic.List<Assets.Code.Data.DataContextValue>());
+                Set(list, "m_layoutGroup", layout.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
+                Set(list, "m_gameObjectPoolBhv", pool);
+                Set(list, "m_dataContextBhv", context);
+                Set(list, "m_populateFunc", new UnityEngine.Events.UnityEvent<GameObject, int>());
+                go.SetActive(true);
+
+                list.SetTotalItemCount(9);
+
+                Assert.Equal(4, layout.childCount);
+                Assert.Equal("Page 1/3", context.GetStringValue("page_count"));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+                UnityEngine.Object.DestroyImmediate(rowPrefab);
+            }
+        }
+
         // The stack tells prefabs from scene objects by their scene's IsValid().
         [Fact]
         public void APrefabPushedTwiceHasOneInstanceWhichPopDestroysAndEmptiesTheLayer()

@@ -40,10 +40,10 @@ namespace Assets.Code.UI.Widgets
         private RectTransform ItemPrefabTransform => (RectTransform)m_gameObjectPoolBhv.prefab.transform;
         private float ItemHeight => ItemPrefabTransform.rect.height;
         /// <summary>
-        /// Rounds up, so a partly visible last row counts as a full slot. Example: a 500 high view
-        /// with 120 high items gives 5 per page. A zero item height divides by zero.
+        /// Rounds down, so only rows that fit whole count. Example: a 500 high view with 120 high
+        /// items gives 4 per page. A zero item height divides by zero.
         /// </summary>
-        private int MaxItemsPerPage => Mathf.CeilToInt(TargetTransform.rect.height / ItemHeight);
+        private int MaxItemsPerPage => Mathf.FloorToInt(TargetTransform.rect.height / ItemHeight);
         /// <summary>
         /// Ceiling division with at least one page, so an empty list still shows "Page 1/1".
         /// Example: 11 items at 5 per page give 3 pages.
