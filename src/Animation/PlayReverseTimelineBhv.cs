@@ -67,8 +67,10 @@ namespace Assets.Code.Animation
         {
             var currentTime = m_PlayableDirector.time;
             m_PlayableDirector.initialTime = currentTime;
-            m_PlayableDirector.Play();
+            // Stopping first: OnDisable stops the director (back at initialTime), which would
+            // cancel a Play issued before it.
             Stop();
+            m_PlayableDirector.Play();
         }
 
         /// <summary>

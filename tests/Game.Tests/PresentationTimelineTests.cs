@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
@@ -70,6 +71,21 @@ namespace Game.Tests.Presentation
             Assert.Same(outro, m_director.playableAsset);
             Assert.Equal(PlayState.Playing, m_director.state);
             Assert.Equal(new[] { "begin", "end" }, heard);
+        }
+
+        [Fact]
+        public void StoppingAReversePlayPlaysForwardFromWhereItWas()
+        {
+            m_director.playableAsset = Timeline("poster", 1.0);
+            m_director.Play();
+            RunFrames(6);
+            m_director.PlayReverse();
+            RunFrames(2);
+            double reversedTo = m_director.time;
+            m_director.StopPlayReverse();
+            RunFrames(2);
+            Assert.Equal(PlayState.Playing, m_director.state);
+            Assert.True(m_director.time > reversedTo);
         }
     }
 }
