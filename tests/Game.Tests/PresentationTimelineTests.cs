@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Code.Combat.Signals;
 using Assets.Code.Utils;
 using UnityEngine;
 using UnityEngine.Events;
@@ -86,6 +87,18 @@ namespace Game.Tests.Presentation
             RunFrames(2);
             Assert.Equal(PlayState.Playing, m_director.state);
             Assert.True(m_director.time > reversedTo);
+        }
+
+        [Fact]
+        public void TriggeringACommonEffectWithoutResetPlaysIt()
+        {
+            var go = new GameObject("effect");
+            m_created.Add(go);
+            var particles = go.AddComponent<ParticleSystem>();
+            var effect = go.AddComponent<CommonEffectBhv>();
+            Set(effect, "m_ResetParticleSystemOnTrigger", false);
+            effect.Trigger();
+            Assert.True(particles.isPlaying);
         }
     }
 }

@@ -21,10 +21,12 @@ namespace Assets.Code.Combat.Signals {
          if(!m_IsInitialized) {
             Initialize();
          }
-         // Stop then Play restarts the effect from the beginning; with reset off, Trigger does
-         // nothing.
-         if(m_ResetParticleSystemOnTrigger && m_ParticleSystem != null) {
-            m_ParticleSystem.Stop();
+         // Stop then Play restarts the effect from the beginning; with reset off, Play alone
+         // leaves an effect that is still playing running on.
+         if(m_ParticleSystem != null) {
+            if(m_ResetParticleSystemOnTrigger) {
+               m_ParticleSystem.Stop();
+            }
             m_ParticleSystem.Play();
          }
       }
