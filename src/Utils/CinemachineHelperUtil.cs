@@ -76,16 +76,16 @@ namespace Assets.Code.Utils
                 return brain.ActiveVirtualCamera == targetCamera ? 1f : 0f;
             }
 
-            // The blend weight is returned as is for CamA, and CamB gets the complement, so the
-            // two values for one blend always add up to 1.
+            // The blend weight is CamB's (the camera blended toward), and CamA gets the complement,
+            // so the two values for one blend always add up to 1.
             if (brain.ActiveBlend.CamA == targetCamera)
             {
-                return brain.ActiveBlend.BlendWeight;
+                return 1f - brain.ActiveBlend.BlendWeight;
             }
 
             if (brain.ActiveBlend.CamB == targetCamera)
             {
-                return 1f - brain.ActiveBlend.BlendWeight;
+                return brain.ActiveBlend.BlendWeight;
             }
 
             // A camera that takes no part in the current blend counts as fully out.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Combat.Signals;
 using Assets.Code.Utils;
+using Cinemachine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
@@ -99,6 +100,24 @@ namespace Game.Tests.Presentation
             Set(effect, "m_ResetParticleSystemOnTrigger", false);
             effect.Trigger();
             Assert.True(particles.isPlaying);
+        }
+
+        [Fact]
+        public void MidBlendTheIncomingCameraHasTheSmallProgressAndTheOutgoingTheLarge()
+        {
+            var brainObject = new GameObject("brain");
+            var outgoing = new GameObject("outgoing");
+            var incoming = new GameObject("incoming");
+            m_created.AddRange(new[] { brainObject, outgoing, incoming });
+            var brain = brainObject.AddComponent<CinemachineBrain>();
+            var from = outgoing.AddComponent<CinemachineVirtualCamera>();
+            RunFrames(1);
+            var to = incoming.AddComponent<CinemachineVirtualCamera>();
+            to.Priority = from.Priority + 1;
+            RunFrames(1);
+            Assert.True(brain.IsBlending);
+            Assert.True(to.GetCameraBlendProgress(brain) < 0.5f);
+            Assert.True(from.GetCameraBlendProgress(brain) > 0.5f);
         }
     }
 }
