@@ -29,11 +29,11 @@ namespace Assets.Code.Gfx
         private void LateUpdate()
         {
             if (Target == null) { return; }
-            // Converts the target into local space, then multiplies back by lossy scale. Example:
-            // scale 2 and a target 3 units ahead gives 1.5 local, which becomes a shape position
-            // of 3.
+            // Converts the target into local space, then multiplies back by the parents' scale
+            // only, as the default (Local) scaling mode applies just the system's own scale to the
+            // shape. Example: own scale 2 and a target 3 units ahead gives a shape position of 1.5.
             var target = transform.InverseTransformPoint(Target.position);
-            target = Vector3.Scale(target, transform.lossyScale);
+            target = Vector3.Scale(target, transform.parent != null ? transform.parent.lossyScale : Vector3.one);
             m_ShapeModule.position = target;
         }
     }

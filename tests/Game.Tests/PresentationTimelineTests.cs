@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Code.Combat.Signals;
+using Assets.Code.Gfx;
 using Assets.Code.Utils;
 using Cinemachine;
 using UnityEngine;
@@ -118,6 +119,25 @@ namespace Game.Tests.Presentation
             Assert.True(brain.IsBlending);
             Assert.True(to.GetCameraBlendProgress(brain) < 0.5f);
             Assert.True(from.GetCameraBlendProgress(brain) > 0.5f);
+        }
+
+        [Fact]
+        public void AScaledParticleSystemEmitsAtTheTargetItsShapeFollows()
+        {
+            var go = new GameObject("vfx");
+            var targetObject = new GameObject("target");
+            m_created.AddRange(new[] { go, targetObject });
+            go.transform.localScale = Vector3.one * 2f;
+            targetObject.transform.position = new Vector3(3f, 0f, 0f);
+            var particles = go.AddComponent<ParticleSystem>();
+            var main = particles.main;
+            main.simulationSpace = ParticleSystemSimulationSpace.World;
+            go.AddComponent<VFXSetShapePositionToTargetBhv>().Target = targetObject.transform;
+            RunFrames(1);
+            particles.Emit(new ParticleSystem.EmitParams(), 1);
+            var emitted = new ParticleSystem.Particle[1];
+            particles.GetParticles(emitted);
+            Assert.Equal(3f, emitted[0].position.x, 3);
         }
     }
 }
