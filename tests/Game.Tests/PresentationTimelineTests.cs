@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Combat.Signals;
 using Assets.Code.Gfx;
+using Assets.Code.Rendering.Lighting;
 using Assets.Code.Utils;
 using Cinemachine;
 using UnityEngine;
@@ -138,6 +139,22 @@ namespace Game.Tests.Presentation
             var emitted = new ParticleSystem.Particle[1];
             particles.GetParticles(emitted);
             Assert.Equal(3f, emitted[0].position.x, 3);
+        }
+
+        [Fact]
+        public void ReleasingOneOfTwoPushesOfAPresetKeepsItsSkybox()
+        {
+            var stackObject = new GameObject("lighting stack");
+            var preset = ScriptableObject.CreateInstance<EnvironmentLightingContainer>();
+            m_created.AddRange(new UnityEngine.Object[] { stackObject, preset });
+            Set(preset.Data, "m_CustomSkyboxPrefab", Player.CreatePrefab("sky", go => { }));
+            var stack = stackObject.AddComponent<EnvironmentEffectsStackBhv>();
+            stack.PushLightingData(preset);
+            var second = stack.PushLightingData(preset);
+            m_created.Add(GameObject.Find("sky"));
+            second.Release();
+            RunFrames(1);
+            Assert.NotNull(GameObject.Find("sky"));
         }
     }
 }

@@ -129,7 +129,12 @@ namespace Assets.Code.Rendering.Lighting
             int idx = this.m_LightingStack.FindLastIndex(x => x.Container == container);
             if (idx > -1)
             {
-                this.m_LightingStack[idx].Data.Dispose();
+                // Data still held by another entry (the same container pushed again, or another
+                // container with the same preset) keeps its skybox until its last entry goes.
+                if (this.m_LightingStack.Count(x => x.Data == this.m_LightingStack[idx].Data) == 1)
+                {
+                    this.m_LightingStack[idx].Data.Dispose();
+                }
                 this.m_LightingStack.RemoveAt(idx);
                 // Shifting the index keeps it on the same entry after the removal.
                 if (idx <= this.m_NextIndex)
