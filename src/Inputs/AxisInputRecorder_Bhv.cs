@@ -94,10 +94,10 @@ namespace Assets.Code.Inputs
                     {
                         m_recordingStreamReader.Close();
                         m_recordingStreamReader = null;
-                    }
 
-                    // Called on every exhaustion, including right after a new batch was loaded.
-                    ReplayDisplayBhv.MarkPlaybackAsComplete();
+                        // Only once the file has no more batches.
+                        ReplayDisplayBhv.MarkPlaybackAsComplete();
+                    }
                 }
             } else if (m_recordingStreamWriter != null)
             {
