@@ -472,6 +472,11 @@ namespace Assets.Code.Map
     /// </summary>
     public void ClearGame()
     {
+      // A culling job still reads the map and the collections below: it is let finish and its
+      // results are dropped, so none of them reach the next map.
+      if (_task != null)
+        Task.WaitAny(_task);
+      _task = null;
       UnityEngine.Object.Destroy(this.m_stagecoach);
       this.m_stagecoachBhv = null;
       this.m_stagecoach = null;
@@ -914,6 +919,11 @@ namespace Assets.Code.Map
 
     public void EndCurrentBiome()
     {
+      // A culling job still reads the map and the collections below: it is let finish and its
+      // results are dropped, so none of them reach the next map.
+      if (_task != null)
+        Task.WaitAny(_task);
+      _task = null;
       this.m_map.QueueUnloadCurrentBiome(null);
       UnityEngine.Object.Destroy(this.m_stagecoach);
       this.m_stagecoach = null;
