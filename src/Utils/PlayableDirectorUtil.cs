@@ -59,8 +59,7 @@ namespace Assets.Code.Utils {
         }
 
         /// <summary>
-        /// Ends the reverse play; the director is stopped where it was and a later Play resumes
-        /// forward from there.
+        /// Ends the reverse play; the director plays forward again from where it was.
         /// </summary>
         public static void StopPlayReverse(this PlayableDirector director) {
             if(!IsPlayingReverse(director)) {
