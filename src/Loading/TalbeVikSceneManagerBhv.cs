@@ -920,70 +920,61 @@ namespace Assets.Code.Loading
 
 			// Do final setup and then release the queue
 			List<Scene> scenes = new List<Scene>(scenesToLoad.Count);
-			// The outer loop runs once per load handle, while the inner loop tracks every scene
-			// and calls ReleaseLoad each time. With more than one scene, scenes are tracked
-			// repeatedly, and ReleaseLoad runs loadQueue.Count times scenesToLoad.Count times
-			// against one RequestLoad per queued scene. For example, 2 scenes give 4 releases for
-			// 2 requests.
-			for (int i = 0; i < loadQueue.Count; i++)
+			for (int j = 0; j < scenesToLoad.Count; j++)
 			{
-				scenes.Clear();
-				for (int j = 0; j < scenesToLoad.Count; j++)
+				SceneLoadData sceneLoadData = scenesToLoad[j];
+				// sceneNamesLoading is filled in by each handle's Completed callback. A handle
+				// that was never valid leaves its slot null, so the lookup finds no valid
+				// scene, and SendSceneEvent later skips it.
+				Scene loadedScene = SceneManager.GetSceneByName(sceneNamesLoading[j]);
+				scenes.Add(loadedScene);
+				TrackScene(loadedScene);
+
+				// Do final setup
+				if (sceneLoadData.offset != null)
 				{
-					SceneLoadData sceneLoadData = scenesToLoad[j];
-					// sceneNamesLoading is filled in by each handle's Completed callback. A handle
-					// that was never valid leaves its slot null, so the lookup finds no valid
-					// scene, and SendSceneEvent later skips it.
-					Scene loadedScene = SceneManager.GetSceneByName(sceneNamesLoading[j]);
-					scenes.Add(loadedScene);
-					TrackScene(loadedScene);
-
-					// Do final setup
-					if (sceneLoadData.offset != null)
+					// Make a separate copy of the list so that we can keep transform updates from moving kinematic rigidbodies
+					GameObject[] rootGameObjects = loadedScene.GetRootGameObjects();
+					foreach (GameObject rootGameObject in rootGameObjects)
 					{
-						// Make a separate copy of the list so that we can keep transform updates from moving kinematic rigidbodies
-						GameObject[] rootGameObjects = loadedScene.GetRootGameObjects();
-						foreach (GameObject rootGameObject in rootGameObjects)
+						// Non-kinematic bodies are briefly made kinematic so that moving the
+						// root carries them with it. Bodies that were kinematic already are
+						// dropped from the list, so the reset loop leaves them kinematic as
+						// they were.
+						List<Rigidbody> rigidbodies = new List<Rigidbody>(rootGameObject.GetComponentsInChildren<Rigidbody>());
+						for (int k = rigidbodies.Count - 1; k > -1; k--)
 						{
-							// Non-kinematic bodies are briefly made kinematic so that moving the
-							// root carries them with it. Bodies that were kinematic already are
-							// dropped from the list, so the reset loop leaves them kinematic as
-							// they were.
-							List<Rigidbody> rigidbodies = new List<Rigidbody>(rootGameObject.GetComponentsInChildren<Rigidbody>());
-							for (int k = rigidbodies.Count - 1; k > -1; k--)
+							if (rigidbodies[k].isKinematic)
 							{
-								if (rigidbodies[k].isKinematic)
-								{
-									rigidbodies.RemoveAt(k);
-								}
-								else
-								{
-									rigidbodies[k].isKinematic = false;
-								}
+								rigidbodies.RemoveAt(k);
 							}
-
-							rootGameObject.transform.position += sceneLoadData.offset.Value;
-
-							// Reset kinematic
-							for (int k = rigidbodies.Count - 1; k > -1; k--)
+							else
 							{
-								rigidbodies[k].isKinematic = true;
+								rigidbodies[k].isKinematic = false;
 							}
 						}
-					}
 
-					RedDebug.Log(TextBasedEditorPrefsBaseType.SCENE_MANAGER_TAG, sceneLoadData.sceneName + " loaded", gameObject);
-					ReleaseLoad();
+						rootGameObject.transform.position += sceneLoadData.offset.Value;
+
+						// Reset kinematic
+						for (int k = rigidbodies.Count - 1; k > -1; k--)
+						{
+							rigidbodies[k].isKinematic = true;
+						}
+					}
 				}
 
-				RequestLoad();
-
-				LogTalbeVikSceneMgr("SendSceneLoadedEvents from RunLoad");
-
-				SendSceneLoadedEvents(scenes, isAdditiveLoad);
-
+				RedDebug.Log(TextBasedEditorPrefsBaseType.SCENE_MANAGER_TAG, sceneLoadData.sceneName + " loaded", gameObject);
 				ReleaseLoad();
 			}
+
+			RequestLoad();
+
+			LogTalbeVikSceneMgr("SendSceneLoadedEvents from RunLoad");
+
+			SendSceneLoadedEvents(scenes, isAdditiveLoad);
+
+			ReleaseLoad();
 
 			m_loadingCoroutine = null;
 		}

@@ -34,6 +34,13 @@ namespace Game.Tests.Flow
         public void OnGameModeExitComplete(GameModeType mode) => Log.Add($"{Who} exit complete {mode.GetName()}");
     }
 
+    // A scene's object that counts the scene manager's scenes-loaded calls.
+    public class ScenesLoadedCounter : MonoBehaviour, IScenesLoadedStart
+    {
+        public static int Calls;
+        public void OnScenesLoadedStart() => Calls++;
+    }
+
     // The game's installer with the systems a mode change calls on, in place of the whole game's.
     public class FlowInstaller : GameInstaller
     {
@@ -211,6 +218,26 @@ namespace Game.Tests.Flow
                 "system exit start HERO_SELECT", "system exit complete HERO_SELECT",
                 "system enter start INN", "system enter complete INN",
             }, FlowListener.Log.Where(line => line.StartsWith("system")));
+        }
+
+        // Two scenes requested in one frame load as one batch: its scenes are told once that they loaded.
+        [Fact]
+        public void ScenesLoadedTogetherAreToldOnceThatTheyLoaded()
+        {
+            ScenesLoadedCounter.Calls = 0;
+            Player.RegisterScene("flow_a", () => new GameObject("counter").AddComponent<ScenesLoadedCounter>());
+            Player.RegisterScene("flow_b", () => { });
+            StandInCatalog.RegisterScene("flow_a");
+            StandInCatalog.RegisterScene("flow_b");
+
+            TalbeVikSceneManagerBhv.LoadSceneAdditively("flow_a");
+            TalbeVikSceneManagerBhv.LoadSceneAdditively("flow_b");
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.UnloadAdditiveSceneByForce("flow_a");
+            TalbeVikSceneManagerBhv.UnloadAdditiveSceneByForce("flow_b");
+            RunUntilSettled();
+
+            Assert.Equal(1, ScenesLoadedCounter.Calls);
         }
     }
 }
