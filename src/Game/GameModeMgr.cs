@@ -136,7 +136,7 @@ namespace Assets.Code.Game
         /// <summary>
         /// Calls the action on every component of the interface type in the given scenes, sorted
         /// when a comparison is passed. With trackNotified, each scene is handled only once per
-        /// interface type until SetModeInternal clears the record, so repeat notices for a scene
+        /// interface type until ChangeModeAndNotify clears the record, so repeat notices for a scene
         /// that is already loaded do not call its receivers twice.
         /// </summary>
         private void CallOnScenes<InterfaceType>(IEnumerable<Scene> loadedScenes, Action<InterfaceType> perInterfaceFunction, bool trackNotified, Comparison<InterfaceType> comparison = null)
@@ -315,12 +315,6 @@ namespace Assets.Code.Game
                 return false;
             }
 
-            // Clears the per-scene records so every scene is notified again for the new mode.
-            foreach (var keyValPair in m_NotifiedSceneByType)
-            {
-                keyValPair.Value.Clear();
-            }
-
             List<Scene> loadedScenes = SceneUtils.GetLoadedScenes();
             // The first switch, away from UNDETERMINED, has no exit phase.
             MonoBehaviourRunner.RunRoutine(ChangeModeAndNotify(loadedScenes, newMode, isLoad, m_CurrentMode != GameModeType.UNDETERMINED, true, transitionOverride, showTransitionThrobberOverride));
@@ -399,6 +393,14 @@ namespace Assets.Code.Game
             {
                 yield return null;
             }
+
+            // Clears the per-scene records so every scene is notified again for the new mode, and
+            // reads the scenes again, only now that an earlier change has finished with both.
+            foreach (var keyValPair in m_NotifiedSceneByType)
+            {
+                keyValPair.Value.Clear();
+            }
+            loadedScenes = SceneUtils.GetLoadedScenes();
 
             m_LastGameModeType = m_CurrentMode;
             m_NextGameModeType = to;

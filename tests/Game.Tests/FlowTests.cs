@@ -220,6 +220,32 @@ namespace Game.Tests.Flow
             }, FlowListener.Log.Where(line => line.StartsWith("system")));
         }
 
+        // A second SetMode made while a change is running: a scene open through both changes hears the whole of each, and
+        // the first mode's scene hears that mode's exit.
+        [Fact]
+        public void SetModeDuringAChangeTellsTheOpenScenesOfBothChanges()
+        {
+            Player.RegisterScene("flow_c", () => new GameObject("listener in flow_c").AddComponent<FlowListener>());
+            StandInCatalog.RegisterScene("flow_c");
+            TalbeVikSceneManagerBhv.LoadSceneAdditively("flow_c");
+            InstallerFixture.RunFrames(10);
+            RunUntilSettled();
+            FlowListener.Log.Clear();
+
+            m_modes.SetMode(GameModeType.HERO_SELECT, transitionOverride: SceneTransition.SKIP, showTransitionThrobberOverride: false);
+            SetModeAndWait(GameModeType.INN);
+            TalbeVikSceneManagerBhv.UnloadAdditiveSceneByForce("flow_c");
+            RunUntilSettled();
+
+            Assert.Equal(new[]
+            {
+                "flow_c enter start HERO_SELECT", "flow_c enter complete HERO_SELECT",
+                "hero_select exit start HERO_SELECT", "flow_c exit start HERO_SELECT",
+                "hero_select exit complete HERO_SELECT", "flow_c exit complete HERO_SELECT",
+                "flow_c enter start INN", "flow_c enter complete INN",
+            }, FlowListener.Log.Where(line => line.StartsWith("flow_c") || line.StartsWith("hero_select exit")));
+        }
+
         // Two scenes requested in one frame load as one batch: its scenes are told once that they loaded.
         [Fact]
         public void ScenesLoadedTogetherAreToldOnceThatTheyLoaded()
