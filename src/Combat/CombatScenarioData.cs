@@ -258,9 +258,8 @@ namespace Assets.Code.Combat
             // Otherwise, defer combat start until the arena scene is eventually loaded
             if (TalbeVikSceneManagerBhv.LoadSceneAdditively(m_BackgroundSceneName, source))
             {
-                // The handler unsubscribes itself after the first sceneLoaded event, even if that
-                // scene is a different one. In that case the loading flag is never cleared by this
-                // path.
+                // The handler unsubscribes itself once the arena scene has loaded; other scenes
+                // loading first are passed over.
                 SceneManager.sceneLoaded += SceneLoadedFunc;
 
                 void SceneLoadedFunc(UnityEngine.SceneManagement.Scene scene, LoadSceneMode loadSceneMode)
@@ -268,9 +267,9 @@ namespace Assets.Code.Combat
                     if (scene.name == m_BackgroundSceneName)
                     {
                         OnBackgroundSceneLoaded(scene);
-                    }
 
-                    SceneManager.sceneLoaded -= SceneLoadedFunc;
+                        SceneManager.sceneLoaded -= SceneLoadedFunc;
+                    }
                 }
             }
             else

@@ -1,14 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Combat;
+using Assets.Code.Combat.BattleConfiguration;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
 using Assets.Code.Loading;
 using Assets.Code.Management;
+using Assets.Code.Run;
 using Assets.Code.UI;
 using Assets.Code.UI.Managers;
 using Assets.Code.UI.Transitions;
+using Assets.Code.Utils;
+using Assets.Code.Utils.Interfaces;
 using Game.Tests.Core;
 using Game.Tests.Presentation;
 using UnityEngine;
@@ -68,12 +74,14 @@ namespace Game.Tests.Flow
             "  \"CommonUiBhv\": [\"EventManager\", \"InputSystemBhv\"] }";
 
         private const string StartScene = "flow_start";
+        private const string Arena = "combat_arena_flow";
 
         private readonly InstallerFixture m_fixture = new InstallerFixture();
         private readonly SceneCategorizationData m_categories = ScriptableObject.CreateInstance<SceneCategorizationData>();
         private readonly SceneDependancyData m_sceneDependencies = ScriptableObject.CreateInstance<SceneDependancyData>();
         private readonly GameObject m_prefabObjects = new GameObject("flow prefab systems");
         private readonly GameModeMgr m_modes;
+        private readonly GameObject m_combatSystems = new GameObject("flow combat systems");
         private readonly SteamBehindLicenceCheck m_platform;
 
         public FlowTests()
@@ -122,11 +130,13 @@ namespace Game.Tests.Flow
 
         public void Dispose()
         {
-            foreach (string scene in new[] { GameModeType.HERO_SELECT.m_sceneName, GameModeType.INN.m_sceneName })
+            foreach (string scene in new[] { GameModeType.HERO_SELECT.m_sceneName, GameModeType.INN.m_sceneName, CombatScenarioData.SCENE_NAME_COMBAT, Arena, "flow_b" })
             {
                 if (SceneManager.GetSceneByName(scene).isLoaded) SceneManager.UnloadSceneAsync(scene);
             }
             InstallerFixture.RunFrames(2);
+            foreach (ISingletonTeardown system in m_combatSystems.GetComponents<ISingletonTeardown>()) system.TeardownSingleton();
+            Object.DestroyImmediate(m_combatSystems);
             m_fixture.Dispose();
             if (m_prefabObjects != null) Object.DestroyImmediate(m_prefabObjects);
             Object.DestroyImmediate(m_categories);
@@ -143,6 +153,25 @@ namespace Game.Tests.Flow
                 Player.RunFrame(1f / 60f);
             }
             Assert.False(m_modes.IsChangingState(), "the mode change never finished");
+        }
+
+        // The systems a combat scenario's load reads as a run holds them (the run with its manager, the torch level groups
+        // and the actor spawner), with the combat scene open; the scenario's battle names its torch level group.
+        private CombatScenarioData CombatScenario()
+        {
+            foreach (string scene in new[] { CombatScenarioData.SCENE_NAME_COMBAT, Arena, "flow_b" })
+            {
+                Player.RegisterScene(scene, () => { });
+                StandInCatalog.RegisterScene(scene);
+            }
+            TalbeVikSceneManagerBhv.LoadSceneAdditively(CombatScenarioData.SCENE_NAME_COMBAT);
+            InstallerFixture.RunFrames(10);
+            Set(m_combatSystems.AddComponent<RunBhv>(), "m_RunManager", new RunManager());
+            m_combatSystems.AddComponent<ActorCreateGameObjectBhv>();
+            Type torchLevels = typeof(RunBhv).Assembly.GetType("Assets.Code.Torch.LibraryTorchLevelGroup");
+            torchLevels.GetMethod("PreInit").Invoke(m_combatSystems.AddComponent(torchLevels), null);
+            Assert.True(SingletonMonoBehaviour<RunBhv>.HasInstance(true) && SingletonMonoBehaviour<ActorCreateGameObjectBhv>.HasInstance(true));
+            return new CombatScenarioData(new[] { new BattleConfigurationDefinition("fight", "m_TorchOverride,torch\n") }, 0, null, Arena, new uint[0], CombatSource.DEBUG);
         }
 
         private void SetModeAndWait(GameModeType mode)
@@ -264,6 +293,21 @@ namespace Game.Tests.Flow
             RunUntilSettled();
 
             Assert.Equal(1, ScenesLoadedCounter.Calls);
+        }
+
+        // The combat scene open, a combat scenario starts loading its arena in the frame another scene was asked for: the
+        // scenario has loaded once its arena has, though the other scene loaded first.
+        [Fact]
+        public void ACombatScenarioHasLoadedOnceItsArenaHasThoughAnotherSceneLoadedFirst()
+        {
+            CombatScenarioData scenario = CombatScenario();
+
+            TalbeVikSceneManagerBhv.LoadSceneAdditively("flow_b");
+            scenario.Load(m_combatSystems);
+            InstallerFixture.RunFrames(10);
+
+            Assert.True(SceneManager.GetSceneByName(Arena).isLoaded);
+            Assert.False(scenario.IsLoading);
         }
     }
 }
