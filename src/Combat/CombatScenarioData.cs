@@ -282,7 +282,8 @@ namespace Assets.Code.Combat
         }
 
         /// <summary>
-        /// With an empty scene name, IsUnloaded becomes true at once.
+        /// With an empty scene name, or an arena scene that is not loaded, IsUnloaded becomes true
+        /// at once.
         /// </summary>
         public void Unload()
         {
@@ -292,11 +293,11 @@ namespace Assets.Code.Combat
 
             if (!string.IsNullOrEmpty(m_BackgroundSceneName))
             {
-                m_IsBackgroundSceneUnloading = true;
                 if (TalbeVikSceneManagerBhv.UnloadAdditiveScene(m_BackgroundSceneName, m_LoadSource))
                 {
                     // IsUnloading stays true until a scene with the background name raises
                     // sceneUnloaded.
+                    m_IsBackgroundSceneUnloading = true;
                     SceneManager.sceneUnloaded += SceneUnloadedFunc;
                 }
             }

@@ -309,5 +309,16 @@ namespace Game.Tests.Flow
             Assert.True(SceneManager.GetSceneByName(Arena).isLoaded);
             Assert.False(scenario.IsLoading);
         }
+
+        // A scenario set for a battle whose load has not started yet is cleared: it has unloaded, since its arena was never loaded.
+        [Fact]
+        public void ACombatScenarioWhoseArenaNeverLoadedHasUnloadedAtOnce()
+        {
+            CombatScenarioData scenario = CombatScenario();
+
+            scenario.Unload();
+
+            Assert.True(scenario.IsUnloaded);
+        }
     }
 }
