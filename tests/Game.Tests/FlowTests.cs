@@ -4,6 +4,8 @@ using System.Linq;
 using Assets.Code.Actor;
 using Assets.Code.Combat;
 using Assets.Code.Combat.BattleConfiguration;
+using Assets.Code.Data;
+using Assets.Code.Data.Bhv;
 using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
@@ -247,6 +249,29 @@ namespace Game.Tests.Flow
                 "system exit start HERO_SELECT", "system exit complete HERO_SELECT",
                 "system enter start INN", "system enter complete INN",
             }, FlowListener.Log.Where(line => line.StartsWith("system")));
+        }
+
+        // A scene's reset of shared values set for HERO_SELECT: leaving INN keeps the value, leaving HERO_SELECT resets it.
+        [Fact]
+        public void SharedValuesAreResetOnlyAsAModeInTheResetsMaskIsLeft()
+        {
+            var parameter = ScriptableObject.CreateInstance<ScriptableBoolParameter>();
+            parameter.name = "flow_reset_value";
+            var reset = new GameObject("reset").AddComponent<ResetScriptableValuesOnGameModeChangeBhv>();
+            Set(reset, "m_ActiveOnModeTypeMask", GameModeType.HERO_SELECT.m_flag);
+            Set(reset, "m_ScriptableValues", new ScriptableParameterBase[] { parameter });
+            var kept = new List<bool>();
+
+            SetModeAndWait(GameModeType.INN);
+            parameter.value = true;
+            SetModeAndWait(GameModeType.HERO_SELECT);
+            kept.Add(parameter.value);
+            SetModeAndWait(GameModeType.INN);
+            kept.Add(parameter.value);
+            Object.DestroyImmediate(reset.gameObject);
+            Object.DestroyImmediate(parameter);
+
+            Assert.Equal(new[] { true, false }, kept);
         }
 
         // A second SetMode made while a change is running: a scene open through both changes hears the whole of each, and

@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Assets.Code.Data.Bhv
 {
     /// <summary>
-    /// Resets the listed shared parameters either as a game mode starts or after one exits,
-    /// depending on m_ResetOnExit.
+    /// Resets the listed shared parameters either as a game mode in the mask starts or after one
+    /// exits, depending on m_ResetOnExit.
     /// </summary>
     public class ResetScriptableValuesOnGameModeChangeBhv : MonoBehaviour, IGameModeEnterStart, IGameModeExitComplete
     {
@@ -24,7 +24,7 @@ namespace Assets.Code.Data.Bhv
         public void OnGameModeEnterStart(GameModeType enteringGameMode, bool isLoad)
         {
             // With reset-on-exit, entering does nothing so each mode change resets exactly once.
-            if(m_ResetOnExit)
+            if(m_ResetOnExit || (enteringGameMode.m_flag & m_ActiveOnModeTypeMask) == 0)
             {
                 return;
             }
@@ -33,7 +33,7 @@ namespace Assets.Code.Data.Bhv
 
         public void OnGameModeExitComplete(GameModeType exitingGameMode)
         {
-            if(!m_ResetOnExit)
+            if(!m_ResetOnExit || (exitingGameMode.m_flag & m_ActiveOnModeTypeMask) == 0)
             {
                 return;
             }
