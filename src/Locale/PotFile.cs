@@ -111,6 +111,14 @@ namespace Assets.Code.Locale
                     msgctxt = null;
                     msgid = null;
                 }
+                else if (line.StartsWith("msgstr"))
+                {
+                    // A msgstr closes the entry, so one still missing its context or id is dropped
+                    // here rather than paired with the next entry's.
+                    comments.Clear();
+                    msgctxt = null;
+                    msgid = null;
+                }
             }
 
             locDatas.Sort(LocalizationData.Comparer);

@@ -538,5 +538,27 @@ namespace Game.Tests.Core
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ThePotFilesEntryWithoutAContextIsDroppedAndTheNextEntriesKeepTheirIds()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "tcore_" + Guid.NewGuid().ToString("N") + ".pot");
+            File.WriteAllLines(path, new[]
+            {
+                "#. no context", "msgid \"Orphan\"", "msgstr \"\"", "",
+                "msgctxt \"tcore_menu_play\"", "msgid \"Play\"", "msgstr \"\"", "",
+                "msgctxt \"tcore_menu_quit\"", "msgid \"Quit\"", "msgstr \"\"",
+            });
+            try
+            {
+                PotFile pot = PotFile.Load(path);
+                Assert.Equal(new[] { "tcore_menu_play=Play", "tcore_menu_quit=Quit" }, pot.Data.Select(data => data.msgctxt + "=" + data.msgid));
+                Assert.Empty(pot.Data[0].comments);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
