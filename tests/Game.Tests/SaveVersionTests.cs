@@ -9,6 +9,7 @@ using Assets.Code.Analytics;
 using Assets.Code.Audio.Narration;
 using Assets.Code.Campaign;
 using Assets.Code.CommonLogic.Pooling;
+using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Embark;
 using Assets.Code.Inn;
@@ -16,6 +17,7 @@ using Assets.Code.Item;
 using Assets.Code.Library;
 using Assets.Code.Loading;
 using Assets.Code.Loadout;
+using Assets.Code.Locale;
 using Assets.Code.Management;
 using Assets.Code.Math.Randomizer;
 using Assets.Code.Map.Generation.Overrides;
@@ -173,6 +175,28 @@ namespace Game.Tests.World
             Assert.Equal("inn_end_run_travelogue_entry_party_wipe", (string)end.ToJson()["m_entryLocId"]);
             JToken savedEnd = saved[RunSaveFile.RUN_LOG_MANAGER.GetName()].SelectToken("m_Chapters[0].m_Phases[0].entries[0]");
             Assert.True(JToken.DeepEquals(end.ToJson(), RunLogEntryBase.FromJson(savedEnd).ToJson()));
+        }
+
+        // The journal shows the run log's end entry as the English text of its key.
+        [Fact]
+        public void TheRunLogsEndEntryShowsTheTextOfItsKey()
+        {
+            GameModeMgr.Create();
+            string source = Path.Combine(LocalizationUtil.ENGLISH_SOURCE_PATH, "tsave_end_run.txt");
+            Directory.CreateDirectory(LocalizationUtil.ENGLISH_SOURCE_PATH);
+            File.WriteAllText(source, "inn_end_run_travelogue_entry_party_wipe=The party has fallen.");
+            try
+            {
+                Assert.True(Localization.Instance.SetLanguage(LanguageDefinition.CreateISO(SystemLanguage.English)));
+                DataContextBhv journalLine = m_run.AddComponent<DataContextBhv>();
+                Set(journalLine, "m_Values", new List<DataContextValue>());
+                new EndRunLogEntry("inn_end_run_travelogue_entry_party_wipe").PopulateDataContext(journalLine);
+                Assert.Equal("The party has fallen.", journalLine.GetStringValue(RunLogEntryBase.DATA_KEY_BODY_TEXT));
+            }
+            finally
+            {
+                File.Delete(source);
+            }
         }
     }
 }

@@ -1,11 +1,13 @@
 using Assets.Code.Data;
+using Assets.Code.Locale;
+using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
 using Assets.Code.UI.Tooltips;
 
 namespace Assets.Code.Run.RunLogEntry
 {
     /// <summary>
-    /// Final journal line; the stored id is shown as given.
+    /// Final journal line; the stored id is a localization key.
     /// </summary>
     public class EndRunLogEntry : RunLogEntryBase
     {
@@ -42,9 +44,7 @@ namespace Assets.Code.Run.RunLogEntry
 
         public override void PopulateDataContext(DataContextBhv dataContext)
         {
-            // The stored value goes out unchanged, with no localization lookup, so the caller must
-            // store the final display text.
-            dataContext.SetStringValue(DATA_KEY_BODY_TEXT, m_entryLocId);
+            dataContext.SetStringValue(DATA_KEY_BODY_TEXT, Singleton<Localization>.Instance.GetString(m_entryLocId));
         }
         
         public override void PopulateTooltipBhv(TooltipUiBhv tooltip)
