@@ -1,6 +1,7 @@
 using Assets.Code.Actor;
 using Assets.Code.Events;
 using Assets.Code.Library;
+using Assets.Code.Profile;
 using Assets.Code.Profile.Events;
 using Assets.Code.Utils;
 using Assets.Code.Utils.Serialization;
@@ -62,12 +63,14 @@ namespace Assets.Code.Loadout
 
         private void HandleEventCurrentProfileChanged(EventCurrentProfileChanged eventCurrentProfileChanged)
         {
-            // Loading only happens when the previous profile was valid, so the first switch away
-            // from an invalid profile keeps the empty instance made in Initialize.
-            if (eventCurrentProfileChanged.IsPreviousProfileValid)
+            // The outgoing profile's edits are written first, unless there was none or it is gone.
+            uint previousProfileGuid = eventCurrentProfileChanged.m_PreviousProfileGuid;
+            if (ProfileBhv.Instance.GetProfileByGUID(previousProfileGuid) != null)
             {
-                SaveUtils.LoadLoadoutsForProfile(eventCurrentProfileChanged.m_CurrentProfileGuid);
+                SaveToJson(SaveUtils.PROFILES_SAVE_ROOT_PATH, previousProfileGuid);
             }
+
+            SaveUtils.LoadLoadoutsForProfile(eventCurrentProfileChanged.m_CurrentProfileGuid);
         }
 
         /// <summary>

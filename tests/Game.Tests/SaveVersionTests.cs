@@ -177,6 +177,18 @@ namespace Game.Tests.World
             Assert.True(JToken.DeepEquals(end.ToJson(), RunLogEntryBase.FromJson(savedEnd).ToJson()));
         }
 
+        // A party loadout made on the first profile, not yet saved, is still there after a switch to a new profile and back.
+        [Fact]
+        public void AnUnsavedPartyLoadoutSurvivesASwitchToANewProfileAndBack()
+        {
+            GameModeMgr.Create();
+            uint first = ProfileBhv.Instance.GetCurrentProfileGuid();
+            PlayerLoadoutMgr.Instance.AddPartyLoadout(new List<uint>());
+            ProfileBhv.Instance.CreateProfile("second");
+            ProfileBhv.Instance.SetCurrentProfile(first);
+            Assert.Single(PlayerLoadoutMgr.Instance.GetPartyLoadouts());
+        }
+
         // The journal shows the run log's end entry as the English text of its key.
         [Fact]
         public void TheRunLogsEndEntryShowsTheTextOfItsKey()
