@@ -82,11 +82,11 @@ namespace Assets.Code.Profile
                 {
                     SaveToJson(SaveUtils.PROFILES_SAVE_ROOT_PATH, prevGuid);
                 }
-
-                m_saveInst.Clear();
-
-                SaveUtils.LoadPlayerCollectionForProfile(ProfileBhv.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
             }
+
+            m_saveInst.Clear();
+
+            SaveUtils.LoadPlayerCollectionForProfile(ProfileBhv.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
         }
 
         /// <summary>

@@ -189,6 +189,33 @@ namespace Game.Tests.World
             Assert.Single(PlayerLoadoutMgr.Instance.GetPartyLoadouts());
         }
 
+        // A start that finds no profile file marked current (the current one's file is gone) selects the remaining profile,
+        // which keeps its saved collection.
+        [Fact]
+        public void AStartWithNoProfileMarkedCurrentKeepsTheSelectedProfilesCollection()
+        {
+            GameModeMgr.Create();
+            uint first = ProfileBhv.Instance.GetCurrentProfileGuid();
+            PlayerCollectionMgr.Instance.SaveInstance.OnItemCollected("gold");
+            ProfileBhv.Instance.CreateProfile("second");
+            File.Delete(SaveUtils.PROFILES_SAVE_ROOT_PATH + "/" + ProfileBhv.GetProfileSaveFileName(ProfileBhv.Instance.GetCurrentProfileGuid()));
+            var stop = new LoadSequencer();
+            stop.RegisterOperations(ProfileBhv.Instance);
+            ActorSystems.Run(stop, "SystemStop");
+            var start = new LoadSequencer();
+            start.RegisterOperations(m_run.AddComponent<ProfileBhv>());
+            ActorSystems.Run(start, "SystemStart");
+            try
+            {
+                Assert.Equal(first, ProfileBhv.Instance.GetCurrentProfileGuid());
+                Assert.True(PlayerCollectionMgr.Instance.SaveInstance.HasCollectedItem("gold"));
+            }
+            finally
+            {
+                ActorSystems.Run(start, "SystemStop");
+            }
+        }
+
         // The journal shows the run log's end entry as the English text of its key.
         [Fact]
         public void TheRunLogsEndEntryShowsTheTextOfItsKey()
