@@ -229,13 +229,13 @@ namespace Assets.Code.Tutorial
                 if (SingletonMonoBehaviour<ProfileBhv>.Instance.GetProfileByGUID(previousGuid) != null) {
                     SaveToJson(SaveUtils.PROFILES_SAVE_ROOT_PATH, previousGuid);
                 }
-
-                // Clear out state of tutorial mgr regardless of whether the previous profile existed or not.
-                m_saveInst.Clear();
-
-                // Load state of tutorial mgr for current profile.
-                SaveUtils.LoadTutorialsForProfile(SingletonMonoBehaviour<ProfileBhv>.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
             }
+
+            // Clear out state of tutorial mgr regardless of whether the previous profile existed or not.
+            m_saveInst.Clear();
+
+            // Load state of tutorial mgr for current profile.
+            SaveUtils.LoadTutorialsForProfile(SingletonMonoBehaviour<ProfileBhv>.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
 
             // Debug! Automatically complete all tutorial types.
             if (TextBasedEditorPrefs.GetBool(TextBasedEditorPrefsBaseType.TEST_ALL_TUTORIALS)) {

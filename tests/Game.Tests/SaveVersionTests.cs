@@ -192,11 +192,23 @@ namespace Game.Tests.World
         // A start that finds no profile file marked current (the current one's file is gone) selects the remaining profile,
         // which keeps its saved collection.
         [Fact]
-        public void AStartWithNoProfileMarkedCurrentKeepsTheSelectedProfilesCollection()
+        public void AStartWithNoProfileMarkedCurrentKeepsTheSelectedProfilesCollection() => StartWithNoProfileMarkedCurrent(
+            () => PlayerCollectionMgr.Instance.SaveInstance.OnItemCollected("gold"),
+            () => Assert.True(PlayerCollectionMgr.Instance.SaveInstance.HasCollectedItem("gold")));
+
+        // ... and its finished tutorials.
+        [Fact]
+        public void AStartWithNoProfileMarkedCurrentKeepsTheSelectedProfilesFinishedTutorials() => StartWithNoProfileMarkedCurrent(
+            () => TutorialMgr.Instance.SaveInstance.FinishedTutorials.Add(TutorialType.PARTY_INTRO),
+            () => Assert.Contains(TutorialType.PARTY_INTRO, TutorialMgr.Instance.SaveInstance.FinishedTutorials));
+
+        // The first profile gets what `made` puts in; after a second profile, whose file is then lost, the profiles start
+        // again, select the first and `check` looks at its state.
+        private void StartWithNoProfileMarkedCurrent(Action made, Action check)
         {
             GameModeMgr.Create();
             uint first = ProfileBhv.Instance.GetCurrentProfileGuid();
-            PlayerCollectionMgr.Instance.SaveInstance.OnItemCollected("gold");
+            made();
             ProfileBhv.Instance.CreateProfile("second");
             File.Delete(SaveUtils.PROFILES_SAVE_ROOT_PATH + "/" + ProfileBhv.GetProfileSaveFileName(ProfileBhv.Instance.GetCurrentProfileGuid()));
             var stop = new LoadSequencer();
@@ -208,7 +220,7 @@ namespace Game.Tests.World
             try
             {
                 Assert.Equal(first, ProfileBhv.Instance.GetCurrentProfileGuid());
-                Assert.True(PlayerCollectionMgr.Instance.SaveInstance.HasCollectedItem("gold"));
+                check();
             }
             finally
             {
