@@ -202,6 +202,12 @@ namespace Game.Tests.World
             () => TutorialMgr.Instance.SaveInstance.FinishedTutorials.Add(TutorialType.PARTY_INTRO),
             () => Assert.Contains(TutorialType.PARTY_INTRO, TutorialMgr.Instance.SaveInstance.FinishedTutorials));
 
+        // ... and its narration history.
+        [Fact]
+        public void AStartWithNoProfileMarkedCurrentKeepsTheSelectedProfilesNarrationHistory() => StartWithNoProfileMarkedCurrent(
+            () => NarrationMgr.Instance.SaveInstance.PlayedNarrations.Add(new NarrationLogEntry("intro")),
+            () => Assert.Single(NarrationMgr.Instance.SaveInstance.PlayedNarrations));
+
         // The first profile gets what `made` puts in; after a second profile, whose file is then lost, the profiles start
         // again, select the first and `check` looks at its state.
         private void StartWithNoProfileMarkedCurrent(Action made, Action check)

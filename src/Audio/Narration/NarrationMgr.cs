@@ -315,12 +315,12 @@ namespace Assets.Code.Audio.Narration
 				{
 					SaveToJson(SaveUtils.PROFILES_SAVE_ROOT_PATH, previousProfileGuid);
 				}
-				// The outgoing profile's history is written before the in-memory log is cleared.
-				// Reversing this order would save an empty history over that profile's file. The
-				// save is skipped if the old profile no longer exists.
-				m_saveInst.Clear();
-				SaveUtils.LoadNarrationForProfile(ProfileBhv.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
 			}
+			// The outgoing profile's history is written before the in-memory log is cleared.
+			// Reversing this order would save an empty history over that profile's file. The
+			// save is skipped if the old profile no longer exists.
+			m_saveInst.Clear();
+			SaveUtils.LoadNarrationForProfile(ProfileBhv.Instance.GetProfileByGUID(evt.m_CurrentProfileGuid));
 		}
 
 		private void HandleEventExecuteNodeCompleted(EventExecuteNodeCompleted evt)
