@@ -1261,13 +1261,12 @@ namespace Assets.Code.Buff
 					bool shouldAdd = statMultValue != 0;
 					if(shouldAdd)
 					{
+						// Multipliers are always shown as percents whatever the stat's number
+						// type, so every number type is scaled, as for the stat multiplier below.
 						switch(statType.m_NumberType)
 						{
 							case StatType<T>.NumberType.VALUE:
 							case StatType<T>.NumberType.VALUE_ROUNDED:
-							{
-								break;
-							}
 							case StatType<T>.NumberType.PERCENT:
 							{
 								statMultValue = statMultValue * 100f;

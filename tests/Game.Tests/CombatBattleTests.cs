@@ -448,6 +448,19 @@ namespace Game.Tests.Combat
 
             Assert.Contains(Localization.Instance.GetString("effect_tooltip_ignore_token"), BuffDescription.GetDescription(new[] { keen }, false));
         }
+
+        [Fact]
+        public void ConditionsScaleASubStatMultiplierOnANumberStatToAPercent()
+        {
+            // The bleed multiplier is 0.1 scaled by its sub-stat's 1: 0.2. The line's text needs a loaded language, so its entry is read.
+            BuffDefinition venom = m_Scope.AddBuff("venom", "", "key_map,dot_effect_value_dealt_change\nmultiply_stats,0.1\nsub_stat,dot_effect_value_dealt_change,bleed,,1\n");
+            Dictionary<string, BuffDescription.ActorCombinedBuffStat<ActorStatType>> Dict() => new Dictionary<string, BuffDescription.ActorCombinedBuffStat<ActorStatType>>();
+            var subMult = Dict();
+            typeof(BuffDescription).GetMethod("ProcessStatContainer", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(ActorStatType))
+                .Invoke(null, new object[] { venom, SourceType.SKILL, null, 0, true, Dict(), Dict(), Dict(), subMult, venom.ActorDataStats.StatContainer, true, new List<string>() });
+
+            Assert.Equal(20f, subMult.Values.Single().value, 3);
+        }
     }
 
     public class DotTests : BattleTestBase
