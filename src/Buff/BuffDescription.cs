@@ -643,10 +643,14 @@ namespace Assets.Code.Buff
 				if (buffDef.ActorDataStats != null)
 				{
 					IReadOnlyStatContainer<ActorStatType> statContainer = buffDef.ActorDataStats.StatContainer;
+					// Only a buff holding nothing but the one stat is bundled and removed. Any other
+					// buff stays in the list and is described whole.
+					bool holdsOnlyOneStat = statContainer.GetStatTypes().Count == 1 && buffDef.RunDataStats == null
+						&& buffDef.ActorDataEffects == null && ListUtils.IsEmpty(buffDef.TokenIgnores);
 					foreach (string subStatType in statContainer.GetStatSubStatKeys(resistStat))
 					{
 						float value = statContainer.GetStatAddValue(resistStat, subStatType);
-						if (value == 0.0f) continue;
+						if (value == 0.0f || !holdsOnlyOneStat) continue;
 						
 						// A zero first value means no value has been fixed yet, so the first
 						// nonzero value becomes the bundle value. Later values that differ are
@@ -664,8 +668,8 @@ namespace Assets.Code.Buff
 								resistBuffPackForRemoval = new List<BuffDefinition>();
 							}
 							
-							// A buff is removed if any of its sub-stats matched, even if it also
-							// holds other values. Those other values then appear nowhere.
+							// A buff is removed if any of its sub-stats matched. It holds no
+							// other stat, but a differing value of this stat then appears nowhere.
 							ListUtils.AddIfDoesntContain(resistBuffPackForRemoval, buffDef);
 								
 							resistBundledStrings.Add(subStatType);
@@ -675,7 +679,7 @@ namespace Assets.Code.Buff
 					foreach (string subStatType in statContainer.GetStatSubStatKeys(dotDurationStat))
 					{
 						float value = statContainer.GetStatAddValue(dotDurationStat, subStatType);
-						if (value == 0.0f) continue;
+						if (value == 0.0f || !holdsOnlyOneStat) continue;
 
 						if (value == firstDotValue || firstDotValue == 0.0f)
 						{

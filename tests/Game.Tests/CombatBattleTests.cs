@@ -461,6 +461,14 @@ namespace Game.Tests.Combat
 
             Assert.Equal(20f, subMult.Values.Single().value, 3);
         }
+
+        [Fact]
+        public void ExternalBuffWithBundledDotDurationsAndAnotherStatIsDescribedWhole()
+        {
+            BuffDefinition steady = m_Scope.AddBuff("steady", "", "key_map,speed\nadd_stats,1\nsub_stat,dot_extra_duration_dealt,bleed,1\nsub_stat,dot_extra_duration_dealt,blight,1\n");
+
+            Assert.Equal(BuffDescription.GetDescription(steady, false), BuffDescription.GetDataExternalBuffsDescription(new DataExternalBuffs("trinket", "buffs,steady\n")));
+        }
     }
 
     public class DotTests : BattleTestBase
