@@ -167,8 +167,8 @@ namespace Assets.Code.Locale
 
         public static string GetRussianPluralizationVariant(string locKey, int qty)
         {
-            // Only quantities 2 to 4 take the variant. Other quantities keep the plural key.
-            if (qty >= 2 && qty <= 4)
+            // Quantities ending in 2 to 4, except 12 to 14, take the variant. Other quantities keep the plural key.
+            if (qty % 10 >= 2 && qty % 10 <= 4 && (qty % 100 < 12 || qty % 100 > 14))
             {
                 locKey = LocalizationCascadingLookup.GetLocKey(locKey, "ru");
             }

@@ -483,6 +483,7 @@ namespace Game.Tests.Core
                 "tcore_greeting=Hello ${name}, 1+1=2",
                 "this line has no separator",
                 "tcore_menu_play=Start",
+                "tcore_coins+ru=монеты",
             });
         }
 
@@ -517,6 +518,19 @@ namespace Game.Tests.Core
             Assert.True(localization.SetLanguage(LanguageDefinition.CreateISO(SystemLanguage.English)));
 
             Assert.Equal("${who} says Hello ${name}, 1+1=2", localization.GetSubstitutedText("${who} says #{tcore_greeting}"));
+        }
+
+        [Fact]
+        public void ARussianQuantityEndingIn2To4TakesTheFewVariantButTeensDoNot()
+        {
+            using var platform = new SteamBehindLicenceCheck();
+            using var systems = new SystemsUnderTest();
+            InputSystemStart.StartInput(systems); // a key's lookup asks for the active input device
+            Localization localization = Localization.Create();
+            Assert.True(localization.SetLanguage(LanguageDefinition.CreateISO(SystemLanguage.English)));
+
+            Assert.Equal("tcore_coins+ru", LocalizationUtil.GetRussianPluralizationVariant("tcore_coins", 22));
+            Assert.Equal("tcore_coins", LocalizationUtil.GetRussianPluralizationVariant("tcore_coins", 12));
         }
 
         [Fact]
