@@ -119,11 +119,12 @@ namespace Assets.Code.Utils
                 }
 
                 object referenceValue = fieldInfo.GetValue(from);
-                // Resolvers are looked up by exact runtime type, so a subclass such as
-                // MeshRenderer does not use the Component resolver.
+                // Resolvers are looked up by exact runtime type; any other component, such as a
+                // MeshRenderer, falls back to the Component resolver.
                 if (referenceValue != null && 
                     !referenceValue.GetType().IsValueType && 
-                    CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(referenceValue.GetType(), out var customReferenceResolver))
+                    (CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(referenceValue.GetType(), out var customReferenceResolver) ||
+                     referenceValue is Component && CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(typeof(Component), out customReferenceResolver)))
                 {
                     referenceValue = customReferenceResolver(from, referenceValue, to);
                 }
@@ -139,7 +140,8 @@ namespace Assets.Code.Utils
                 object referenceValue = fieldInfo.GetValue(from);
                 if (referenceValue != null && 
                     !referenceValue.GetType().IsValueType && 
-                    CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(referenceValue.GetType(), out var customReferenceResolver))
+                    (CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(referenceValue.GetType(), out var customReferenceResolver) ||
+                     referenceValue is Component && CUSTOM_MEMBER_REFERENCE_RESOLVERS.TryGetValue(typeof(Component), out customReferenceResolver)))
                 {
                     referenceValue = customReferenceResolver(from, referenceValue, to);
                 }
@@ -199,7 +201,7 @@ namespace Assets.Code.Utils
             if (((Component)referenceValue).GetTransformPathAndIndexOfComponent(out var relativePath, out int componentIndex))
             {
                 // Find equivalent component
-                return relativeTo.gameObject.GetComponentAtPathAndIndex<Component>(relativePath, componentIndex);
+                return relativeTo.transform.root.Find(relativePath)?.GetComponents(referenceValue.GetType()).ElementAtOrDefault(componentIndex);
             }
 
             return null;

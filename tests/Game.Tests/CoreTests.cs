@@ -575,4 +575,30 @@ namespace Game.Tests.Core
             }
         }
     }
+
+    public class ColliderHolder : MonoBehaviour
+    {
+        public BoxCollider m_Box;
+    }
+
+    // ComponentUtils and ReflectionUtils: copying components between hierarchies, fields by path.
+    public class UtilsTests
+    {
+        [Fact]
+        public void ACopiedComponentFieldPointsAtTheTargetsComponent()
+        {
+            var fromBody = new GameObject("Body");
+            fromBody.transform.SetParent(new GameObject("From").transform);
+            var toBody = new GameObject("Body");
+            toBody.transform.SetParent(new GameObject("To").transform);
+            fromBody.AddComponent<ColliderHolder>().m_Box = fromBody.AddComponent<BoxCollider>();
+            BoxCollider toBox = toBody.AddComponent<BoxCollider>();
+
+            ComponentUtils.CopyComponents(fromBody.transform, toBody.transform);
+
+            Assert.Same(toBox, toBody.GetComponent<ColliderHolder>().m_Box);
+            Object.DestroyImmediate(fromBody.transform.root.gameObject);
+            Object.DestroyImmediate(toBody.transform.root.gameObject);
+        }
+    }
 }
