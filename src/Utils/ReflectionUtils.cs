@@ -106,13 +106,15 @@ namespace Assets.Code.Utils {
 		/// <summary>
 		/// The path is dot-separated field names. An "Array.data[N]" pair indexes into an IList,
 		/// e.g. "items.Array.data[2].hp" reads element 2 and then its hp field. On return, fieldObj
-		/// is the object that owns the returned field.
+		/// is the object that owns the returned field. A path ending in "data[N]" names element N
+		/// itself: elementIndex is N and fieldObj is the list, otherwise elementIndex is -1.
 		/// </summary>
-		private static FieldInfo GetMemberFromPath( object obj, string varName, out object fieldObj ) {
+		private static FieldInfo GetMemberFromPath( object obj, string varName, out object fieldObj, out int elementIndex ) {
 			var type = obj.GetType();
 			var split = varName.Split( '.' );
 			FieldInfo member = null;
 			fieldObj = obj;
+			elementIndex = -1;
 			for ( int i = 0; i < split.Length; ++i ) {
 				var varN = split[i];
 				// Steps into the previous field's value before resolving the next name. The first
@@ -125,6 +127,10 @@ namespace Assets.Code.Utils {
 				// This needs a segment after "Array".
 				if ( varN == "Array" && int.TryParse( split[ i + 1 ].Substring( 5, split[ i + 1 ].Length - 6 ), out index ) ) {
 					var list = fieldObj as System.Collections.IList;
+					if ( i + 2 == split.Length ) {
+						elementIndex = index;
+						break;
+					}
 					fieldObj = list[ index ];
 					member = fieldObj.GetType().GetFieldWithInheritance( split[ i + 2 ], ALL_INFO_FLAGS );
 					// Skips the "data[N]" segment and the field name already resolved.
@@ -141,14 +147,18 @@ namespace Assets.Code.Utils {
 
 		public static object GetMemberByName( this object obj, string varName ) {
 			object fieldObject;
-			var member = GetMemberFromPath( obj, varName, out fieldObject );
-			return member.GetValue( fieldObject );
+			var member = GetMemberFromPath( obj, varName, out fieldObject, out int elementIndex );
+			return elementIndex >= 0 ? ( (System.Collections.IList)fieldObject )[ elementIndex ] : member.GetValue( fieldObject );
 		}
 
 		public static void SetMemberByName( this object obj, string varName, object value ) {
 			object fieldObject;
-			var member = GetMemberFromPath( obj, varName, out fieldObject );
-			member.SetValue( fieldObject, value );
+			var member = GetMemberFromPath( obj, varName, out fieldObject, out int elementIndex );
+			if ( elementIndex >= 0 ) {
+				( (System.Collections.IList)fieldObject )[ elementIndex ] = value;
+			} else {
+				member.SetValue( fieldObject, value );
+			}
 		}
 
 		/// <summary>

@@ -600,5 +600,16 @@ namespace Game.Tests.Core
             Object.DestroyImmediate(fromBody.transform.root.gameObject);
             Object.DestroyImmediate(toBody.transform.root.gameObject);
         }
+
+        private sealed class PathHolder { public List<int> m_values = new List<int> { 1, 2, 3 }; }
+
+        [Fact]
+        public void APathEndingInAListIndexGetsAndSetsTheElement()
+        {
+            var holder = new PathHolder();
+            holder.SetMemberByName("m_values.Array.data[1]", 20);
+            Assert.Equal(new[] { 1, 20, 3 }, holder.m_values);
+            Assert.Equal(3, holder.GetMemberByName("m_values.Array.data[2]"));
+        }
     }
 }
