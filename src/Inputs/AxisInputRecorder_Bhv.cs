@@ -65,6 +65,8 @@ namespace Assets.Code.Inputs
             }
 
             m_currentRecordingSetup = new SerializedRecordingSetup();
+            // Captured when recording starts, so a replay restores the random state the inputs began from.
+            m_currentRecordingSetup.randomStateJson = RandomContainer.SaveToJson().ToString();
             // Captures the scenes loaded at startup so a replay can open them directly.
             for (int i = 0; i < SceneManager.sceneCount; i++)
             {
@@ -143,8 +145,6 @@ namespace Assets.Code.Inputs
                 // flush rest of file output now that we know there will be no new entries
                 m_recordingStreamWriter?.Close();
 
-                // The random state is captured now, at write time, not at the start of recording.
-                m_currentRecordingSetup.randomStateJson = RandomContainer.SaveToJson().ToString();
                 m_currentRecordingSetup.currentChangeset = m_currentChangeset;
                 m_currentRecordingSetup.editorPrefSettings = TextBasedEditorPrefs.CreateEditorPrefsString();
                 m_currentRecordingSetup.screenWidth = Screen.width;

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Assets.Code.Game;
 using Assets.Code.Inputs;
+using Assets.Code.Math;
 using Assets.Code.Options;
 using Assets.Code.Platform;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -131,6 +134,25 @@ namespace Game.Tests.Presentation
 
             Assert.True(File.Exists(Path.Combine(folder.Root, InputSystemBhv.GetSaveFilename())));
             Assert.Equal("<Keyboard>/space", submit.bindings[0].effectivePath);
+        }
+
+        [Fact]
+        public void AReplayFileHoldsTheRandomStateFromWhenRecordingStarted()
+        {
+            using var folder = new TempWorkingFolder();
+            var stream = new RandomIdentifierDynamic("tinput_replay", true);
+            RandomContainer.SetSeed(stream, 7);
+            InputSystemStart.StartInput(m_systems);
+            PlaybackRecorderBhv recorder = m_systems.Start<PlaybackRecorderBhv>();
+            string atStart = RandomContainer.SaveToJson().ToString();
+
+            recorder.OpenTempFileForWriting(Path.Combine(folder.Root, "inputs.tmp"));
+            RandomContainer.Range(stream, 0, 1000);
+            var output = new StringWriter();
+            recorder.WriteReplayFile(output);
+
+            var setup = JsonConvert.DeserializeObject<SerializedRecordingSetup>(new StringReader(output.ToString()).ReadLine());
+            Assert.Equal(atStart, setup.randomStateJson);
         }
     }
 
