@@ -156,5 +156,27 @@ namespace Game.Tests.Presentation
             RunFrames(1);
             Assert.NotNull(GameObject.Find("sky"));
         }
+
+        [Fact]
+        public void DestroyingAnUpdateModeContainerTakesItsPresetOffTheStack()
+        {
+            using var systems = new SystemsUnderTest();
+            EnvironmentEffectsStackBhv stack = null;
+            systems.Start<EnvironmentEffectsMgr>(mgr => (stack = new GameObject("lighting stack").AddComponent<EnvironmentEffectsStackBhv>()).transform.SetParent(mgr.transform));
+            stack.enabled = true; // as the main installer's callback leaves it
+            var preset = ScriptableObject.CreateInstance<EnvironmentLightingContainer>();
+            var go = new GameObject("update container");
+            go.SetActive(false); // fields set before OnEnable, as the prefab holds them
+            m_created.Add(preset);
+            var container = go.AddComponent<EnvironmentEffectContainerBhv>();
+            Set(container, "m_executeOn", EnvironmentEffectContainerBhv.ExecuteOnTypes.Update);
+            Set(container, "m_override", preset);
+            go.SetActive(true);
+            RunFrames(1);
+            Assert.Same(container, stack.Top.Container);
+
+            UnityEngine.Object.DestroyImmediate(go);
+            Assert.Null(stack.Top.Container);
+        }
     }
 }

@@ -84,8 +84,8 @@ namespace Assets.Code.Rendering.Lighting
         }
 
         /// <summary>
-        /// Each mode releases in the callback that pairs with where it pushed; Update mode never
-        /// releases on destroy or disable.
+        /// Each mode releases in the callback that pairs with where it pushed; Update mode releases
+        /// on disable, as it pushes only while enabled.
         /// </summary>
         private void OnDestroy()
         {
@@ -98,7 +98,7 @@ namespace Assets.Code.Rendering.Lighting
 
         private void OnDisable()
         {
-            if(this.m_executeOn == ExecuteOnTypes.OnEnable)
+            if(this.m_executeOn == ExecuteOnTypes.OnEnable || this.m_executeOn == ExecuteOnTypes.Update)
             {
                 m_effect?.Release();
                 m_effect = null;
