@@ -950,7 +950,7 @@ namespace Assets.Code.Loading
 							}
 							else
 							{
-								rigidbodies[k].isKinematic = false;
+								rigidbodies[k].isKinematic = true;
 							}
 						}
 
@@ -959,7 +959,7 @@ namespace Assets.Code.Loading
 						// Reset kinematic
 						for (int k = rigidbodies.Count - 1; k > -1; k--)
 						{
-							rigidbodies[k].isKinematic = true;
+							rigidbodies[k].isKinematic = false;
 						}
 					}
 				}

@@ -320,6 +320,23 @@ namespace Game.Tests.Flow
             Assert.Equal(1, ScenesLoadedCounter.Calls);
         }
 
+        // A scene loaded with an offset moves with it: its body that physics moves is left moving under physics.
+        [Fact]
+        public void ASceneLoadedWithAnOffsetLeavesItsBodiesUnderPhysics()
+        {
+            Rigidbody body = null;
+            Player.RegisterScene("flow_d", () => body = new GameObject("body").AddComponent<Rigidbody>());
+            StandInCatalog.RegisterScene("flow_d");
+
+            TalbeVikSceneManagerBhv.LoadSceneAdditively("flow_d", null, null, new Vector3(5f, 0f, 0f));
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.UnloadAdditiveSceneByForce("flow_d");
+            RunUntilSettled();
+
+            Assert.Equal(5f, body.transform.position.x);
+            Assert.False(body.isKinematic);
+        }
+
         // The combat scene open, a combat scenario starts loading its arena in the frame another scene was asked for: the
         // scenario has loaded once its arena has, though the other scene loaded first.
         [Fact]
