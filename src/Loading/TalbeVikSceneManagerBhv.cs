@@ -494,13 +494,8 @@ namespace Assets.Code.Loading
 
 				if (unloadScene)
 				{
+					// Unloading the scene instance also releases its addressable handle.
 					UnloadSceneAsync(scene);
-				}
-
-				// The addressable handle is released even when other sources still hold the scene.
-				if (m_addressableSceneHandles.TryGetValue(sceneName, out AsyncOperationHandle<SceneInstance> sceneHandle))
-				{
-					Addressables.Release(sceneHandle);
 					m_addressableSceneHandles.Remove(sceneName);
 				}
 
@@ -1138,8 +1133,8 @@ namespace Assets.Code.Loading
 			}
 
 			AsyncOperationHandle<SceneInstance> asyncOp = sceneLoadData.sceneRef.LoadSceneAsync(loadSceneMode);
-			// Add throws if the same name already has a handle. The unload path removes the entry
-			// after releasing the handle.
+			// Add throws if the same name already has a handle. Unloading the scene releases the
+			// handle and removes the entry.
 			m_addressableSceneHandles.Add(sceneLoadData.sceneName, asyncOp);
 
 			asyncOp.Completed += (AsyncOperationHandle<SceneInstance> handle) =>

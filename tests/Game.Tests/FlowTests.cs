@@ -337,6 +337,29 @@ namespace Game.Tests.Flow
             Assert.False(body.isKinematic);
         }
 
+        // A scene loaded through its asset reference by two sources: the first source's release keeps its handle.
+        [Fact]
+        public void AnAddressableSceneKeepsItsHandleWhileAnotherSourceHoldsIt()
+        {
+            Player.RegisterScene("flow_e", () => { });
+            StandInCatalog.RegisterScene("flow_e");
+            var scene = new AssetReference("flow_e");
+            var first = new GameObject("first");
+            var second = new GameObject("second");
+
+            TalbeVikSceneManagerBhv.LoadSceneAdditively(scene, "flow_e", first);
+            TalbeVikSceneManagerBhv.LoadSceneAdditively(scene, "flow_e", second);
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.UnloadAdditiveScene("flow_e", first);
+            bool kept = scene.OperationHandle.IsValid();
+            TalbeVikSceneManagerBhv.UnloadAdditiveScene("flow_e", second);
+            RunUntilSettled();
+            Object.DestroyImmediate(first);
+            Object.DestroyImmediate(second);
+
+            Assert.True(kept);
+        }
+
         // The combat scene open, a combat scenario starts loading its arena in the frame another scene was asked for: the
         // scenario has loaded once its arena has, though the other scene loaded first.
         [Fact]
