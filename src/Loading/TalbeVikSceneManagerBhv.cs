@@ -824,6 +824,7 @@ namespace Assets.Code.Loading
 					{
 						m_AdditiveLoadingSources.Remove(sceneName);
 					}
+					m_addressableSceneHandles.Remove(sceneName);
 
 					AsyncOperationHandle unloadOp = UnloadSceneAsync(scene);
 					do

@@ -360,6 +360,28 @@ namespace Game.Tests.Flow
             Assert.True(kept);
         }
 
+        // A scene loaded through its asset reference and unloaded with its category loads again through it: it is told so.
+        [Fact]
+        public void AnAddressableSceneUnloadedWithItsCategoryLoadsAgain()
+        {
+            ScenesLoadedCounter.Calls = 0;
+            Player.RegisterScene("flow_f", () => new GameObject("counter").AddComponent<ScenesLoadedCounter>());
+            StandInCatalog.RegisterScene("flow_f");
+            Set(m_categories, "m_sceneToCategoryMap", new Dictionary<string, SceneCategories> { { "flow_f", SceneCategories.Combat } });
+            var scene = new AssetReference("flow_f");
+
+            TalbeVikSceneManagerBhv.LoadSceneAdditively(scene, "flow_f");
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.UnloadSceneCategory(SceneCategories.Combat);
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.LoadSceneAdditively(scene, "flow_f");
+            InstallerFixture.RunFrames(10);
+            TalbeVikSceneManagerBhv.UnloadAdditiveSceneByForce("flow_f");
+            RunUntilSettled();
+
+            Assert.Equal(2, ScenesLoadedCounter.Calls);
+        }
+
         // The combat scene open, a combat scenario starts loading its arena in the frame another scene was asked for: the
         // scenario has loaded once its arena has, though the other scene loaded first.
         [Fact]
