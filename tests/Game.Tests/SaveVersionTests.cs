@@ -68,6 +68,8 @@ namespace Game.Tests.World
             SteamLocalClient.IsRunning = true;
             SteamLocalClient.StartedBySteam = true;
             SteamLocalClient.DataPath = m_folder.Root;
+            // The save folder stays beside the tests' output across tests: each test starts from none.
+            if (Directory.Exists(SaveUtils.SAVE_FILES_ROOT_PATH)) Directory.Delete(SaveUtils.SAVE_FILES_ROOT_PATH, true);
             PlatformMgr.Initialize();
 
             m_shipped = Path.Combine(StartHarness.RepoRoot, "Data", "AddressableResources");
@@ -253,6 +255,8 @@ namespace Game.Tests.World
             finally
             {
                 File.Delete(source);
+                // Its language would outlive the input system that its lookups ask for.
+                Localization.Instance.TeardownSingleton();
             }
         }
     }
