@@ -77,9 +77,10 @@ namespace Game.Tests.Start
             // stresses the hero it hits, who barks.
             string[] lines = Lines("Warlord");
             Assert.Equal(new[] { "entered", "battle coast_warlord", "summoned: enemies enemy_a, coast_kraken", "won", "mode RESULTS", "loot gold +6", "done in DRIVING" }, lines.Where(l => !l.StartsWith("stress ") && !l.StartsWith("bark ") && !l.StartsWith("torch ")));
-            string stressed = lines.First(l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$"));
-            // The stress from a skill makes the hero stressed bark (the bark trigger stress_damage).
-            Assert.Contains("bark bark_stress_damage on " + stressed[^6..], lines);
+            string[] stressed = lines.Where(l => System.Text.RegularExpressions.Regex.IsMatch(l, "^stress \\+1 from skill on hero_[abcd]$")).Select(l => l[^6..]).ToArray();
+            // The stress from a skill makes a hero stressed bark (the bark trigger stress_damage; of several, the queue's
+            // random priority picks which).
+            Assert.Contains(lines, l => l.StartsWith("bark bark_stress_damage on ") && stressed.Contains(l[^6..]));
         }
     }
 
